@@ -1,0 +1,231 @@
+using System;
+using System.IO;
+using Android.App;
+using Android.OS;
+using Android.Content;
+using Android.Content.PM;
+using Java.Security;
+
+namespace Galvira.AppBase
+{
+	/// <summary>
+	/// Process-wide application state built from the package info and the Manifest.xml asset; the
+	/// paths, settings and logging are created lazily.
+	/// </summary>
+	internal class App
+	{
+		private static App g_aSingleton;
+
+		private string m_sVersionName;
+		private Int32 m_nBuildNumber;
+
+		private string m_sCaption;
+		private string m_sAppDataPath;
+		private string m_sMyDocumentsPath;
+
+		private AppManifest m_aManifest;
+		private AppSettingsAndroid m_aSettings;
+		private AppLogging m_aLogging;
+
+		public static App CreateAppSingleton()
+		{
+			// The manifest loads only on first creation; a failed load throws and leaves the
+			// singleton set, without a manifest.
+			if (g_aSingleton == null)
+			{
+				g_aSingleton = new App();
+				g_aSingleton._LoadManifest();
+			}
+
+			return g_aSingleton;
+		}
+
+		private App()
+		{
+			Context aContext = Android.App.Application.Context;
+			PackageInfo aPackageInfo = aContext.PackageManager.GetPackageInfo(aContext.PackageName, 0);
+
+			m_sVersionName = aPackageInfo.VersionName;
+			m_nBuildNumber = aPackageInfo.VersionCode;
+
+			ApplicationInfo aApplicationInfo = aPackageInfo.ApplicationInfo;
+			// Provisional caption from the package label; _LoadManifest overwrites it with
+			// AppFullName.
+			m_sCaption = aApplicationInfo.NonLocalizedLabel.ToString();
+		}
+
+		public static App Singleton
+		{
+			get
+			{
+				return g_aSingleton;
+			}
+		}
+
+		public string Caption
+		{
+			get
+			{
+				return m_sCaption;
+			}
+		}
+
+		public string AppBuild
+		{
+			get
+			{
+				return m_sVersionName;
+			}
+		}
+
+		public Int32 AppBuildNumber
+		{
+			get
+			{
+				return m_nBuildNumber;
+			}
+		}
+
+		public string AppDataPath
+		{
+			get
+			{
+				if (m_sAppDataPath == null)
+				{
+					m_sAppDataPath = _GetAppDataPath();
+
+					// An empty path stays cached and is returned again on later reads instead of
+					// null.
+					if (m_sAppDataPath == null || m_sAppDataPath == "")
+					{
+						Logging.Message("No AppDataPath!");
+						return null;
+					}
+
+					if (!Directory.Exists(m_sAppDataPath))
+						Directory.CreateDirectory(m_sAppDataPath);
+				}
+
+				return m_sAppDataPath;
+			}
+		}
+
+		public string MyDocumentsPath
+		{
+			get
+			{
+				if (m_sMyDocumentsPath == null)
+				{
+					m_sMyDocumentsPath = _GetMyDocumentsPath();
+
+					if (m_sMyDocumentsPath == null || m_sMyDocumentsPath == "")
+					{
+						Logging.Message("No MyDocumentsPath!");
+						return null;
+					}
+					
+					if (!Directory.Exists(m_sMyDocumentsPath))
+						Directory.CreateDirectory(m_sMyDocumentsPath);
+				}
+
+				return m_sMyDocumentsPath;
+			}
+		}
+
+		/// <summary>
+		/// Returns null instead of throwing when the asset cannot be opened.
+		/// </summary>
+		public Stream OpenAsset(string sAssetName)
+		{
+			try
+			{
+				Context aContext = Android.App.Application.Context;
+				Android.Content.Res.AssetManager aAssetManager = aContext.Assets;
+				Stream aStream = aAssetManager.Open(sAssetName);
+				return aStream;
+			}
+			catch
+			{
+				return null;
+			}
+		}
+
+		public AppManifest Manifest
+		{
+			get
+			{
+				return m_aManifest;
+			}
+		}
+
+		public AppSettings Settings
+		{
+			get
+			{
+				if (m_aSettings == null)
+				{
+					Context aContext = Android.App.Application.Context;
+					m_aSettings = new AppSettingsAndroid(aContext);
+				}
+
+				return m_aSettings;
+			}
+		}
+
+		public void FlushSettings()
+		{
+			if (m_aSettings != null)
+				m_aSettings.Flush();
+		}
+
+		public AppLogging Logging
+		{
+			get
+			{
+				// This depends on the manifest being loaded, because the log file name comes from
+				// AppBaseName.
+				if (m_aLogging == null)
+					m_aLogging = new AppLogging(MyDocumentsPath, m_aManifest.AppBaseName);
+
+				return m_aLogging;
+			}
+		}
+
+		private void _LoadManifest()
+		{
+			m_aManifest = new AppManifest();
+
+			if (!m_aManifest.LoadManifestXml(this))
+				throw new ApplicationException("Failed to load Manifest.xml!");
+
+			m_sCaption = m_aManifest.AppFullName;
+		}
+
+		private string _GetAppDataPath()
+		{
+			Context aContext = Android.App.Application.Context;
+			Java.IO.File vFilesDir = aContext.FilesDir;
+			return vFilesDir.AbsolutePath;
+		}
+
+		private string _GetMyDocumentsPath()
+		{
+			string sMyDocumentsPath;
+
+			// Before KitKat there is no public Documents directory constant, so a Documents folder
+			// under external storage root is used instead.
+			if (Build.VERSION.SdkInt < BuildVersionCodes.Kitkat)
+			{
+				Java.IO.File vExternalStorageDir = Android.OS.Environment.ExternalStorageDirectory;
+                sMyDocumentsPath = Path.Combine(vExternalStorageDir.Path, "Documents");
+            }
+			else
+			{
+                Java.IO.File vPublicDirectory = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments);
+				sMyDocumentsPath = vPublicDirectory.Path;
+            }
+
+            return sMyDocumentsPath;
+        }
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Android.App;
+using Android.Content;
+
+namespace Galvira.AppBase
+{
+	/// <summary>
+	/// Settings stored as strings in the private shared preferences file "App".
+	/// </summary>
+	internal class AppSettingsAndroid : AppSettings
+	{
+		private ISharedPreferences m_vPreferences;
+
+		public AppSettingsAndroid(Context aContext)
+		{
+			m_vPreferences = aContext.GetSharedPreferences("App", FileCreationMode.Private);
+		}
+
+		protected override string OnGetValue(string sValueName)
+		{
+			string sValue = m_vPreferences.GetString(sValueName, null);
+			return sValue;
+		}
+		
+		protected override void OnSetValue(string sValueName, string sValue)
+		{
+			ISharedPreferencesEditor aEditor = m_vPreferences.Edit();
+			aEditor.PutString(sValueName, sValue);
+			// Every change is committed synchronously on its own, so OnFlush has nothing left to
+			// write.
+			aEditor.Commit();
+		}
+		
+		protected override void OnDeleteValue(string sValueName)
+		{
+			ISharedPreferencesEditor aEditor = m_vPreferences.Edit();
+			aEditor.Remove(sValueName);
+			aEditor.Commit();
+		}
+		
+		protected override string[] OnGetValueNames()
+		{
+			IDictionary<string, object> aPrefs = m_vPreferences.All;
+			ICollection<string> aKeys = aPrefs.Keys;
+			
+			string[] asNames = new string[aKeys.Count];
+			aKeys.CopyTo(asNames, 0);
+			
+			return asNames;
+		}
+	}
+}

@@ -1,0 +1,5 @@
+using Galvira.SubFS;
+
+namespace Galvira.FSAccess
+{
+}

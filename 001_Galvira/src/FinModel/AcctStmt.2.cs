@@ -1,0 +1,7 @@
+using Galvira.SubFS;
+using Galvira.Swift;
+using Galvira.Util;
+
+namespace Galvira.FinModel
+{
+}

@@ -1,0 +1,37 @@
+using System;
+using Galvira.Swift;
+using Galvira.Util;
+
+namespace Galvira.FinModel
+{
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.AcctStoTimeUnit
+
+    public enum AcctStoTimeUnit
+    {
+        /// <summary>
+        /// Values are the character codes of the units.
+        /// </summary>
+        Null = '\0',
+        Month = 'M', Week = 'W'
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.AcctStoState
+
+    [Flags]
+    public enum AcctStoState
+    {
+        Null            = 0x0000,
+        Local           = 0x0001,
+        OutboxSetupSto  = 0x0002,   OutboxModifySto = 0x0004,
+        OutboxCancelSto = 0x0008,
+        Bank            = 0x0010,   _QuatetecFuzzy  = 0x0020,
+        Warning         = 0x10000,
+        /// <summary>
+        /// The low 16 bits hold states; Warning is a flag above them.
+        /// </summary>
+        All             = 0x0000FFFF
+    }
+}

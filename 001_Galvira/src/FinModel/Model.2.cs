@@ -1,0 +1,357 @@
+using System;
+using System.Xml.Serialization;
+using Galvira.Crypto;
+using Galvira.Printing;
+using Galvira.Sepa;
+using Galvira.SubFS;
+using Galvira.Swift;
+using Galvira.Util;
+using Galvira.FinBanks;
+
+namespace Galvira.FinModel
+{
+    ////////////////////////////////////////////////////////////////////////
+    // FinModel.AcctTypes
+
+    [Flags]
+    public enum AcctTypes : byte
+    {
+        /// <summary>
+        /// Bit flags for account types; the groups below are ORs of them and must keep to the seven
+        /// low bits covered by All.
+        /// </summary>
+        None = 0,
+        Bank = 0x01,        Cash = 0x02,        CreditCard = 0x04,
+        Portfolio = 0x08,   Asset = 0x10,       PayPal = 0x20,
+        Bitcoin = 0x40,     All = 0x7F,
+
+        /// <summary>
+        /// Balance and Stmt hold the same set of types.
+        /// </summary>
+        Balance = Bank | Cash | CreditCard              | PayPal | Bitcoin,
+        Stmt    = Bank | Cash | CreditCard              | PayPal | Bitcoin,
+        Paymts  = Bank | CreditCard              | PayPal,
+        Stos    = Bank | CreditCard              | PayPal,
+        Files   = Bank | CreditCard | Portfolio | Asset | Cash | PayPal | Bitcoin,
+
+        OnlineBanking   = Bank | CreditCard | Portfolio | Asset | PayPal,
+        Sepa            = Bank,
+        Hbci            = Bank | CreditCard | Portfolio | Asset,
+        Ebics           = Bank,
+
+        BankCode        = Bank | CreditCard | Portfolio | Asset,
+        Currency        = Bank | Cash | CreditCard | Portfolio | Asset | PayPal,
+        Country         = Bank | CreditCard | Portfolio | Asset,
+        AcctHolder      = Bank | CreditCard | Portfolio | Asset,
+        SummaryContent  = Portfolio | Asset
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OutboxOrderType
+
+    public enum OutboxOrderType
+    {
+        /// <summary>
+        /// Numbers are fixed codes; entries marked _UNSUPPORTED_ keep their number so stored values
+        /// keep their meaning.
+        /// </summary>
+        None = 0,
+        _UNSUPPORTED_SingRemitt = 1,
+        _UNSUPPORTED_SingDirDeb = 2,
+        Reclassification = 3,
+        _UNSUPPORTED_EuroPaymt = 4,
+        _UNSUPPORTED_SubmitPostdatedSingRemitt = 5,
+        CancelPostdatedSingRemitt = 6,
+        _UNSUPPORTED_SetupStandingOrder = 7,
+        _UNSUPPORTED_ModifyStandingOrder = 8,
+        CancelStandingOrder = 9,
+        _UNSUPPORTED_SingDirDeb04 = 10,
+        SepaSingRemitt = 11,
+        _UNSUPPORTED_MultRemitt = 12,
+        _UNSUPPORTED_MultDirDeb = 13,
+        IntRemitt = 14,
+        PrepaidLoad = 15,
+        CustMsg = 16,
+
+        SepaSingDirDeb = 17,
+        SepaMultRemitt = 18,
+        SepaMultDirDeb = 19,
+        _UNSUPPORTED_SepaPostdatedSingRemitt = 20,
+        SepaSetupStandingOrder = 21,
+        SepaModifyStandingOrder = 22,
+        SepaCancelStandingOrder = 23,
+        SepaCancelPostdatedSingRemitt = 24,
+        SepaCancelPostdatedSingDirDeb = 25,
+        MultIntRemitt = 26,
+        SepaReclassification = 27,
+        SepaSetupStandingDirDeb = 28,
+        SepaModifyStandingDirDeb = 29,
+        SepaCancelStandingDirDeb = 30,
+    }
+
+
+    ////////////////////////////////////////////////////////////////////////
+    // FinModel.OutboxOrderState
+
+    public enum OutboxOrderState
+    {
+        /// <summary>
+        /// Negative so it stays apart from the stored states from 0 upwards.
+        /// </summary>
+        Sending = -1,
+
+        None = 0,
+        Active = 1,
+        Succeeded = 2,
+        SucceededInfo = 3,
+        SucceededWarning = 4,
+        Failed = 5,
+        Deleted = 6
+    }
+
+
+    ////////////////////////////////////////////////////////////////////////
+    // FinModel.OutboxOrderEventHandler
+
+    public delegate void OutboxOrderEventHandler(object aSender,
+                                        OutboxOrderEventArgs aOutboxOrderEventArgs);
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.AcctPaymtState
+
+    [Flags]
+    public enum AcctPaymtState
+    {
+        /// <summary>
+        /// The low 16 bits hold states covered by All, and the high bits hold flags covered by
+        /// Flags.
+        /// </summary>
+        Null =          0x0000,
+        Local =         0x0001,
+        OutboxRemitt =  0x0002, _NOTIMPLEMENTED_OutboxPostdatedRemitt = 0x0004,
+        OutboxCancelPostdatedRemitt = 0x0008, AdvisedPaymt =            0x0010,
+        PostdatedRemitt = 0x0020, OutboxRemittSent =     0x0040,
+        Warning =       0x10000, Delete =          0x00020000,
+        BatchSlave =    0x40000, BatchMaster =     0x00080000,
+        All =           0x0000FFFF,
+        Flags =         0x7FFF0000,
+        /// <summary>
+        /// BatchFlags is BatchSlave | BatchMaster.
+        /// </summary>
+        BatchFlags =    0x000C0000
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.AcctSummaryFlags
+
+    [Flags]
+    public enum AcctSummaryFlags
+    {
+        None        = 0x00000000,
+        Balance     = 0x00000002,
+        Bold        = 0x00010000,
+        Important   = 0x00020000
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.PaymtClass
+
+    public enum PaymtClass
+    {
+        ANY = 0,
+        SEPA = 1,
+        DTAZV = 2,
+        DTAUS = 3,
+        Unknown = -1
+    }
+
+
+    ////////////////////////////////////////////////////////////////////////
+    // FinModel.IntRemittCostBearer
+
+    public enum IntRemittCostBearer
+    {
+        Null = 0,
+        OUR = 1,                        // sender bears all
+        SHA = 2,                        // shared costs
+        BEN = 3                         // recipient bears all
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.PaymtIcon
+
+    public enum PaymtIcon
+    {
+        Null = 0,
+        Paymt = 1, Remitt = 2, Book = 3,
+        MultPaymt = 4, MultRemitt = 5, MultBook = 6,
+        OverlayWarn = 0x100, OverlaySync = 0x200, OverlaySuccess = 0x400,
+        /// <summary>
+        /// A value holds one base icon in the low byte and OR-ed overlays in the high byte.
+        /// </summary>
+        BaseMask = 0x00FF, OverlayMask = 0xFF00
+    }
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.CategoryTotalsRange
+
+    public enum CategoryTotalsRange : byte
+    {
+        Day, Week, Month, Quarter, Year, All, MonthRange
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.CategoryTotalsBucket
+
+    public enum CategoryTotalsBucket : byte
+    {
+        Auto, Exclude, Income, Expense
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.InvokeUI
+
+    public delegate void InvokeUI(Action fnAction);
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactPinState
+
+    public enum OnlineContactPinState
+    {
+        Null = 0,
+        Tentative = 1,
+        Proven = 2
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactProtocol
+
+    public enum OnlineContactProtocol
+    {
+        Undefined = 0,
+        FinTS = 1,
+        EBICS = 2,
+        PayPal = 4,
+        /// <summary>
+        /// Placed far above the protocol codes so it cannot collide with them.
+        /// </summary>
+        ScreenScraping = 0x1000
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactResult
+
+    public enum OnlineContactResult
+    {
+        Success = 0,
+        Error = 1,
+        Disconnect = 2,
+        Cancel = 3
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactSecurityMediaType
+
+    public enum OnlineContactSecurityMediaType
+    {
+        TanList = 0,
+        KeyFile = 1,
+        SmartCard = 2,
+        None = 4
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactTanProcType
+
+    public enum OnlineContactTanProcType
+    {
+        Default = 0,
+        MobileTan = 1,
+        ChipTan = 2,
+        BestSign = 3
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineCredentialFlags
+
+    [Flags]
+    public enum OnlineCredentialFlags
+    {
+        None            = 0x0000,
+        VisibleInput    = 0x0001,
+        NumericInput    = 0x0004,
+        SaveOption      = 0x0010,
+        PromptOnly      = 0x0100
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineDocketIcon
+
+    public enum OnlineDocketIcon
+    {
+        None = -2,
+        Progress = -1,
+        Heading1 = 1,
+        Heading2 = 2,
+        SendRecv = 3,
+        Success = 4,
+        Info = 5,
+        Error = 6,
+        Fatal = 7
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineDocketState
+
+    public enum OnlineDocketState
+    {
+        Null = 0,
+        Closed = 1,
+        Running = 2,
+        Finished = 3,
+        GetCredential = 4,
+        SelectObject = 5,
+        Aborted = 6
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineSendReceiveFlags
+
+    [Flags]
+    public enum OnlineSendReceiveFlags
+    {
+        None                = 0x0000,
+        /// <summary>
+        /// Rundruf shares 0 with None.
+        /// </summary>
+        Rundruf             = 0x0000,
+        Balances            = 0x0002,
+        Statements          = 0x0004,
+        StandingOrders      = 0x0008,
+        PostdatedRemitts    = 0x0010,
+        Portfolio           = 0x0020,
+        Assets              = 0x0040,
+        Files               = 0x0080,
+        AcctInfo            = 0x0100,
+        /// <summary>
+        /// All sets every bit of the low 16 bits.
+        /// </summary>
+        All                 = 0xFFFF
+    }
+}

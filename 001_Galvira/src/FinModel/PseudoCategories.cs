@@ -1,0 +1,21 @@
+using System;
+
+namespace Galvira.FinModel
+{
+    /// <summary>
+    /// Pseudo categories.
+    /// </summary>
+    [Flags]
+    public enum PseudoCategories
+    {
+        /// <summary>
+        /// These are bit flags, so one category may be marked with several pseudo categories at
+        /// once.
+        /// </summary>
+        None = 0,
+        Root = 1,
+        Need = 2,
+        Auto = 4,
+        Omit = 8,
+    }
+}

@@ -1,0 +1,8 @@
+using Galvira.SubFS;
+using Galvira.Swift;
+using Galvira.Util;
+using Galvira.Printing;
+
+namespace Galvira.FinModel
+{
+}

@@ -1,0 +1,42 @@
+using System;
+
+namespace Galvira.FinModel
+{
+    /// <summary>
+    /// Raised whenever a view's persisted settings change.
+    /// </summary>
+    public delegate void ViewSettingsChangedEventHandler(object sender, ViewSettingsChangedEventArgs e);
+
+    /// <summary>
+    /// Persistent settings of each view.
+    /// </summary>
+    [Flags]
+    public enum ViewID
+    {
+        /// <summary>
+        /// Each view has its own bit, so one value can name a set of views; add new views at the
+        /// next free power of two, here 65536.
+        /// </summary>
+        None = 0,
+        Home = 1,
+        Acct = 2,
+        Payments = 4,
+        StandingOrders = 8,
+        Portfolio = 16,
+        Contacts = 32,
+        Payees = 64,
+        TanLists = 128,
+        Categories = 256,
+        Outbox = 512,
+        SearchResult = 1024,
+        Files = 2048,
+        Totals = 4096,
+        Traces = 8192,
+        Welcome = 16384,
+        Assets = 32768,
+        /// <summary>
+        /// A mask of every account-related view; test membership with (id &amp; AllAcctViews) != 0.
+        /// </summary>
+        AllAcctViews = Acct | Payments | StandingOrders | Portfolio | Assets,
+    }
+}

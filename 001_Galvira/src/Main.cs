@@ -1,0 +1,54 @@
+using System.IO;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using Galvira.AppBase;
+using Galvira.BluetoothHHD;
+using Galvira.FinModel;
+using Galvira.Printing;
+using Galvira.SubFileSystem;
+
+namespace Galvira
+{
+  internal static class Main
+  {
+    private static Model g_aModel = null;
+    public static Model Model { get { return g_aModel; } }
+
+    #region Open/create/close the model from/in a SubFileSystem folder
+
+    // Create a new model
+    internal static void CreateModel(SubFile aSubFile)
+    {
+      // The new model is published before the categories are imported, because the import writes
+      // into Model.Categories through this field.
+      g_aModel = new Model(aSubFile);
+
+      // Every newly created store is seeded with the standard category tree from the app asset;
+      // opening an existing store skips this.
+      using (Stream aTreStream = App.Singleton.OpenAsset("Standard.tre"))
+      {
+        ImportExportTabCategories aImporter = new ImportExportTabCategories();
+        aImporter.ImportCategories(aTreStream, Model.Categories);
+      }
+    }
+
+    // Load an existing SubFile containing the model
+    internal static void OpenModel(SubFile aSubFile)
+    {
+      g_aModel = new Model(aSubFile);
+    }
+
+    // Closes the current model
+    internal static void CloseModel(SubFile aSubFile, bool fExpunge)
+    {
+      // Closes and removes from memory.
+      if (Model != null)
+      {
+        Model.Close(fExpunge);
+        g_aModel = null;
+      }
+    }
+    #endregion
+  }
+}

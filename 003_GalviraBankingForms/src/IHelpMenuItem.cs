@@ -1,0 +1,17 @@
+using System;
+using Galvira.FinModel;
+
+namespace Galvira.BankingForms
+{
+    #region IHelpMenuItem
+
+    /// <summary>
+    /// A menu item that opens the given URI.
+    /// </summary>
+    public interface IHelpMenuItem : IMenuItem
+    {
+        System.Uri ActionUrl { get; }
+    }
+
+    #endregion // IHelpMenuItem
+}

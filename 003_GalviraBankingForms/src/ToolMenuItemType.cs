@@ -1,0 +1,27 @@
+namespace Galvira.BankingForms
+{
+    #region ToolMenuItemType
+
+    /// <summary>
+    /// DIVIDER stays 0; GetToolType returns it for unknown names and the hidden-extras code drops
+    /// it.
+    /// </summary>
+    public enum ToolMenuItemType
+    {
+        DIVIDER = 0,
+
+        ADDACCT,
+        ADDFINTS,
+        ADDEBICS,
+        EDITACCTS,
+        SETTINGS,
+        BANKINGSETTINGS,
+        IMPORT,
+        EXPORT,
+        IMPORTLEDGER,
+        EXPORTLEDGER,
+        IMPORTCSV
+    }
+
+    #endregion // ToolMenuItemType
+}

@@ -1,0 +1,10 @@
+namespace Galvira.Banking.Views
+{
+    public interface IViewFragment
+    {
+        /// <summary>
+        /// Returns true when the fragment handled the back press itself.
+        /// </summary>
+        bool OnBackPressed();
+    }
+}
