@@ -1,0 +1,560 @@
+// Stand-in for the Android platform: AndroidX fragments. A fragment manager belongs to a FragmentActivity (or a
+// parent fragment); transactions run on the main thread's queue and bring each fragment to its host's state
+// (attach, create, create view into its container, start, resume, and back down), as on a device.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+using Android.StandIn;
+using Android.Views;
+
+namespace AndroidX.Fragment.App
+{
+	public class Fragment : Java.Lang.Object, Android.Content.IComponentCallbacks
+	{
+		internal const int Initializing = 0, Created = 1, ViewCreated = 2, Started = 3, Resumed = 4;
+		internal int m_nState;
+		internal FragmentManager m_aManager;
+		internal FragmentManager m_aChildManager;
+		internal ViewGroup m_aContainer;
+
+		public Fragment() { }
+		protected Fragment(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
+
+		public FragmentActivity Activity => m_aManager?.HostActivity;
+		public Context Context => Activity;
+		public Bundle Arguments { get; set; }
+		public View View { get; internal set; }
+		public string Tag { get; internal set; }
+		public int Id { get; internal set; }
+		public bool IsAdded => m_aManager != null && m_nState >= Created;
+		public bool IsHidden { get; internal set; }
+		public bool IsVisible => IsAdded && !IsHidden && View != null && View.IsAttachedToWindow;
+		public bool IsResumed => m_nState == Resumed;
+		public bool IsDetached { get; internal set; }
+		public bool IsRemoving { get; internal set; }
+		public bool RetainInstance { get; set; }
+		public bool HasOptionsMenu { get; private set; }
+		public void SetHasOptionsMenu(bool f) { HasOptionsMenu = f; Activity?.InvalidateOptionsMenu(); }
+		public bool UserVisibleHint { get; set; } = true;
+		public Fragment TargetFragment { get; private set; }
+		public int TargetRequestCode { get; private set; }
+		public void SetTargetFragment(Fragment aFragment, int nRequestCode) { TargetFragment = aFragment; TargetRequestCode = nRequestCode; }
+		public Fragment ParentFragment => m_aManager?.ParentFragment;
+		public FragmentManager ParentFragmentManager => m_aManager ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not associated with a fragment manager.");
+		public FragmentManager FragmentManager => m_aManager;
+		public FragmentManager ChildFragmentManager => m_aChildManager ?? (m_aChildManager = FragmentManager.Create(Activity, this));
+		public Android.Content.Res.Resources Resources => (Context ?? throw new Java.Lang.IllegalStateException("Fragment not attached to a context.")).Resources;
+		public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
+		public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to an activity.");
+		public Context RequireContext() => RequireActivity();
+		public View RequireView() => View ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " did not return a View from onCreateView()");
+		public Bundle RequireArguments() => Arguments ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " does not have any arguments.");
+
+		public string GetString(int nResId) => Resources.GetString(nResId);
+		public string GetString(int nResId, params Java.Lang.Object[] vArgs) => Resources.GetString(nResId, vArgs);
+		public string GetText(int nResId) => Resources.GetText(nResId);
+
+		//---------------------------------------------------------------------
+		// Lifecycle
+
+		public virtual void OnAttach(Context aContext) { }
+		public virtual void OnAttach(Android.App.Activity aActivity) { }
+		public virtual void OnCreate(Bundle aSavedInstanceState) { }
+		public virtual View OnCreateView(LayoutInflater aInflater, ViewGroup aContainer, Bundle aSavedInstanceState) => null;
+		public virtual void OnViewCreated(View aView, Bundle aSavedInstanceState) { }
+		public virtual void OnActivityCreated(Bundle aSavedInstanceState) { }
+		public virtual void OnViewStateRestored(Bundle aSavedInstanceState) { }
+		public virtual void OnStart() { }
+		public virtual void OnResume() { }
+		public virtual void OnPause() { }
+		public virtual void OnStop() { }
+		public virtual void OnDestroyView() { }
+		public virtual void OnDestroy() { }
+		public virtual void OnDetach() { }
+		public virtual void OnSaveInstanceState(Bundle aOutState) { }
+		public virtual void OnLowMemory() { }
+		public virtual void OnConfigurationChanged(Android.Content.Res.Configuration aNewConfig) { }
+		public virtual void OnHiddenChanged(bool fHidden) { }
+		public virtual void OnActivityResult(int nRequestCode, int nResultCode, Intent aData) { }
+		public virtual void OnRequestPermissionsResult(int nRequestCode, string[] vsPermissions, [GeneratedEnum] Permission[] vnGrantResults) { }
+		public virtual void OnCreateOptionsMenu(IMenu aMenu, MenuInflater aInflater) { }
+		public virtual void OnPrepareOptionsMenu(IMenu aMenu) { }
+		public virtual bool OnOptionsItemSelected(IMenuItem aItem) => false;
+		public virtual void OnCreateContextMenu(IContextMenu aMenu, View aView, IContextMenuContextMenuInfo aMenuInfo) { }
+		public virtual bool OnContextItemSelected(IMenuItem aItem) => false;
+
+		public void RegisterForContextMenu(View aView)
+		{
+			RequireActivity().RegisterForContextMenu(aView);
+			Activity.m_vContextMenuFragments[aView] = this;
+		}
+
+		public void UnregisterForContextMenu(View aView)
+		{
+			Activity?.UnregisterForContextMenu(aView);
+			Activity?.m_vContextMenuFragments.Remove(aView);
+		}
+
+		//---------------------------------------------------------------------
+		// Navigation
+
+		public void StartActivity(Intent aIntent) => RequireActivity().StartActivity(aIntent);
+		public void StartActivityForResult(Intent aIntent, int nRequestCode) => ActivityStack_Start(aIntent, nRequestCode);
+		void ActivityStack_Start(Intent aIntent, int nRequestCode) => FragmentManager.StartForFragment(this, aIntent, nRequestCode);
+
+		public void RequestPermissions(string[] vsPermissions, int nRequestCode)
+		{
+			var vnGranted = Array.ConvertAll(vsPermissions, s => Permission.Granted);
+			Device.Post(() => OnRequestPermissionsResult(nRequestCode, vsPermissions, vnGranted));
+		}
+
+		public bool ShouldShowRequestPermissionRationale(string sPermission) => false;
+
+		public override string ToString() => GetType().Name + "{" + (Tag ?? "") + "}";
+	}
+
+	public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener
+	{
+		public const int StyleNormal = 0;
+		public const int StyleNoTitle = 1;
+		public const int StyleNoFrame = 2;
+		public const int StyleNoInput = 3;
+
+		bool m_fCancelable = true;
+		bool m_fDismissed;
+
+		public DialogFragment() { }
+		protected DialogFragment(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
+
+		public Dialog Dialog { get; private set; }
+		public bool ShowsDialog { get; set; } = true;
+		public int Theme { get; private set; }
+		public bool Cancelable { get => m_fCancelable; set { m_fCancelable = value; Dialog?.SetCancelable(value); } }
+		public void SetStyle(int nStyle, int nTheme) => Theme = nTheme;
+
+		public virtual Dialog OnCreateDialog(Bundle aSavedInstanceState) => new Dialog(RequireActivity(), Theme);
+		public virtual void OnCancel(IDialogInterface aDialog) { }
+		public virtual void OnDismiss(IDialogInterface aDialog)
+		{
+			if (!m_fDismissed)
+				DismissInternal();
+		}
+
+		public void Show(FragmentManager aManager, string sTag)
+		{
+			m_fDismissed = false;
+			aManager.BeginTransaction().Add(this, sTag).Commit();
+		}
+
+		public int Show(FragmentTransaction aTransaction, string sTag)
+		{
+			m_fDismissed = false;
+			return aTransaction.Add(this, sTag).Commit();
+		}
+
+		public void ShowNow(FragmentManager aManager, string sTag)
+		{
+			m_fDismissed = false;
+			aManager.BeginTransaction().Add(this, sTag).CommitNow();
+		}
+
+		public virtual void Dismiss() => DismissInternal();
+		public virtual void DismissAllowingStateLoss() => DismissInternal();
+
+		void DismissInternal()
+		{
+			if (m_fDismissed)
+				return;
+			m_fDismissed = true;
+			Dialog?.Dismiss();
+			m_aManager?.BeginTransaction().Remove(this).CommitAllowingStateLoss();
+		}
+
+		internal void CreateDialog()
+		{
+			if (!ShowsDialog)
+				return;
+			Dialog = OnCreateDialog(null);
+			Dialog.SetCancelable(m_fCancelable);
+			Dialog.SetOnCancelListener(this);
+			Dialog.SetOnDismissListener(this);
+		}
+
+		internal void AttachView(View aView)
+		{
+			if (Dialog != null && aView != null)
+				Dialog.SetContentView(aView);
+		}
+
+		internal void ShowDialog() => Dialog?.Show();
+		internal void HideDialog() => Dialog?.Hide();
+		internal void DestroyDialog()
+		{
+			if (Dialog != null && Dialog.IsShowing)
+			{
+				m_fDismissed = true;
+				Dialog.Dismiss();
+			}
+		}
+	}
+
+	public class FragmentActivity : Android.App.Activity
+	{
+		FragmentManager m_aFragments;
+		internal readonly Dictionary<View, Fragment> m_vContextMenuFragments = new Dictionary<View, Fragment>();
+
+		public FragmentActivity() { }
+		protected FragmentActivity(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
+
+		public FragmentManager SupportFragmentManager => m_aFragments ?? (m_aFragments = FragmentManager.Create(this, null));
+
+		internal override void PerformCreate(Bundle aState)
+		{
+			base.PerformCreate(aState);
+			SupportFragmentManager.DispatchState(Fragment.ViewCreated);
+		}
+
+		internal override void PerformStart()
+		{
+			base.PerformStart();
+			SupportFragmentManager.DispatchState(Fragment.Started);
+		}
+
+		internal override void PerformResume()
+		{
+			base.PerformResume();
+			SupportFragmentManager.DispatchState(Fragment.Resumed);
+		}
+
+		internal override void PerformPause()
+		{
+			SupportFragmentManager.DispatchState(Fragment.Started);
+			base.PerformPause();
+		}
+
+		internal override void PerformStop()
+		{
+			SupportFragmentManager.DispatchState(Fragment.ViewCreated);
+			base.PerformStop();
+		}
+
+		internal override void PerformDestroy()
+		{
+			SupportFragmentManager.DispatchState(Fragment.Initializing);
+			base.PerformDestroy();
+		}
+
+		// Results for a fragment's request go to that fragment.
+		internal override void DispatchActivityResult(int nRequestCode, Result nResult, Intent aData) => base.DispatchActivityResult(nRequestCode, nResult, aData);
+
+		protected override void OnActivityResult(int nRequestCode, [GeneratedEnum] Result nResultCode, Intent aData) { }
+
+		public override void OnRequestPermissionsResult(int nRequestCode, string[] vsPermissions, [GeneratedEnum] Permission[] vnGrantResults) { }
+
+		public override void InvalidateOptionsMenu()
+		{
+			base.InvalidateOptionsMenu();
+			if (m_aOptionsMenu != null && m_aFragments != null)
+			{
+				var vInflater = MenuInflater;
+				foreach (var f in m_aFragments.ActiveFragments.Where(f => f.HasOptionsMenu))
+				{
+					f.OnCreateOptionsMenu(m_aOptionsMenu, vInflater);
+					f.OnPrepareOptionsMenu(m_aOptionsMenu);
+				}
+			}
+		}
+
+		internal override bool OnMenuItemSelectedCore(IMenuItem aItem)
+		{
+			if (OnOptionsItemSelected(aItem))
+				return true;
+			return m_aFragments != null && m_aFragments.ActiveFragments.Where(f => f.HasOptionsMenu).Any(f => f.OnOptionsItemSelected(aItem));
+		}
+
+		internal override bool OnContextItemSelectedCore(IMenuItem aItem)
+		{
+			if (OnContextItemSelected(aItem))
+				return true;
+			return m_vContextMenuFragments.Values.Distinct().Any(f => f.OnContextItemSelected(aItem));
+		}
+
+		public override void OnCreateContextMenu(IContextMenu aMenu, View aView, IContextMenuContextMenuInfo aMenuInfo)
+		{
+			if (m_vContextMenuFragments.TryGetValue(aView, out var aFragment))
+				aFragment.OnCreateContextMenu(aMenu, aView, aMenuInfo);
+		}
+
+		public virtual void OnAttachFragment(Fragment aFragment) { }
+	}
+
+	public class FragmentManager : Java.Lang.Object
+	{
+		readonly List<Fragment> m_vFragments = new List<Fragment>();
+		int m_nState;
+
+		internal FragmentManager(FragmentActivity aHost, Fragment aParent) { HostActivity = aHost; ParentFragment = aParent; }
+
+		// Every manager is also the Support library's manager: the app uses both names for the same thing.
+		internal static FragmentManager Create(FragmentActivity aHost, Fragment aParent) => new Android.Support.V4.App.FragmentManager(aHost, aParent);
+
+		internal FragmentActivity HostActivity { get; }
+		internal Fragment ParentFragment { get; }
+		internal IEnumerable<Fragment> ActiveFragments => m_vFragments.ToArray();
+
+		public IList<Fragment> Fragments => m_vFragments.ToList();
+		public bool IsDestroyed => m_nState == Fragment.Initializing && HostActivity != null && HostActivity.IsDestroyed;
+		public bool IsStateSaved => false;
+		public int BackStackEntryCount => 0;
+
+		public FragmentTransaction BeginTransaction() => new Android.Support.V4.App.FragmentTransaction(this);
+		public Fragment FindFragmentByTag(string sTag) => m_vFragments.LastOrDefault(f => f.Tag == sTag);
+		public Fragment FindFragmentById(int nId) => m_vFragments.LastOrDefault(f => f.Id == nId);
+		public bool ExecutePendingTransactions() => Device.Pump() > 0;
+		public void PopBackStack() { }
+		public bool PopBackStackImmediate() => false;
+
+		int HostState => ParentFragment != null ? Math.Min(ParentFragment.m_nState, ParentFragment.View != null ? Fragment.Resumed : Fragment.Created) : m_nState;
+
+		internal void DispatchState(int nState)
+		{
+			m_nState = nState;
+			foreach (var f in m_vFragments.ToArray())
+				MoveTo(f, HostState);
+		}
+
+		internal void Add(Fragment aFragment, int nContainerId, string sTag)
+		{
+			if (m_vFragments.Contains(aFragment))
+				throw new Java.Lang.IllegalStateException("Fragment already added: " + aFragment);
+			aFragment.m_aManager = this;
+			aFragment.Id = nContainerId;
+			aFragment.Tag = sTag ?? aFragment.Tag;
+			aFragment.IsRemoving = false;
+			m_vFragments.Add(aFragment);
+			MoveTo(aFragment, HostState);
+		}
+
+		internal void Remove(Fragment aFragment)
+		{
+			if (!m_vFragments.Contains(aFragment))
+				return;
+			aFragment.IsRemoving = true;
+			MoveTo(aFragment, Fragment.Initializing);
+			m_vFragments.Remove(aFragment);
+			aFragment.m_aManager = null;
+		}
+
+		internal void Replace(int nContainerId, Fragment aFragment, string sTag)
+		{
+			foreach (var f in m_vFragments.Where(f => f.Id == nContainerId).ToArray())
+				Remove(f);
+			Add(aFragment, nContainerId, sTag);
+		}
+
+		internal void SetHidden(Fragment aFragment, bool fHidden)
+		{
+			if (aFragment.IsHidden == fHidden) return;
+			aFragment.IsHidden = fHidden;
+			if (aFragment.View != null) aFragment.View.Visibility = fHidden ? ViewStates.Gone : ViewStates.Visible;
+			aFragment.OnHiddenChanged(fHidden);
+		}
+
+		/// <summary>A &lt;fragment&gt; tag in a layout: the fragment's view goes into the given container now.</summary>
+		public void AddFromLayout(Fragment aFragment, ViewGroup aContainer, string sTag)
+		{
+			aFragment.m_aManager = this;
+			aFragment.Id = aContainer.Id;
+			aFragment.Tag = sTag;
+			m_vFragments.Add(aFragment);
+			aFragment.m_aContainer = aContainer;
+			MoveTo(aFragment, Math.Max(HostState, Fragment.ViewCreated));
+		}
+
+		View FindContainer(int nId)
+		{
+			if (nId == 0) return null;
+			if (ParentFragment != null) return ParentFragment.View?.FindViewById(nId);
+			return HostActivity?.FindViewById(nId);
+		}
+
+		void MoveTo(Fragment f, int nTarget)
+		{
+			while (f.m_nState < nTarget)
+			{
+				switch (f.m_nState)
+				{
+					case Fragment.Initializing:
+						f.OnAttach((Context)HostActivity);
+						f.OnAttach((Android.App.Activity)HostActivity);
+						HostActivity?.OnAttachFragment(f);
+						f.OnCreate(null);
+						f.m_nState = Fragment.Created;
+						break;
+					case Fragment.Created:
+						var aDialogFragment = f as DialogFragment;
+						aDialogFragment?.CreateDialog();
+						var aContainer = f.m_aContainer ?? FindContainer(f.Id) as ViewGroup;
+						if (aContainer == null && aDialogFragment == null && f.Id != 0)
+							throw new Java.Lang.IllegalArgumentException("No view found for id 0x" + f.Id.ToString("x") + " (" + (ResourceTable.NameOf("id", f.Id) ?? "unknown") + ") for fragment " + f);
+						var aView = f.OnCreateView(LayoutInflater.From(HostActivity), aDialogFragment != null ? null : aContainer, null);
+						f.View = aView;
+						f.m_aContainer = aContainer;
+						if (aView != null)
+						{
+							if (aDialogFragment != null)
+								aDialogFragment.AttachView(aView);
+							else if (aContainer != null && aView.Parent == null)
+								aContainer.AddView(aView);
+							if (f.IsHidden) aView.Visibility = ViewStates.Gone;
+						}
+						f.m_nState = Fragment.ViewCreated;
+						if (aView != null) f.OnViewCreated(aView, null);
+						f.OnActivityCreated(null);
+						f.OnViewStateRestored(null);
+						f.m_aChildManager?.DispatchState(Fragment.ViewCreated);
+						break;
+					case Fragment.ViewCreated:
+						f.OnStart();
+						f.m_nState = Fragment.Started;
+						(f as DialogFragment)?.ShowDialog();
+						f.m_aChildManager?.DispatchState(Fragment.Started);
+						break;
+					case Fragment.Started:
+						f.OnResume();
+						f.m_nState = Fragment.Resumed;
+						f.m_aChildManager?.DispatchState(Fragment.Resumed);
+						break;
+				}
+			}
+			while (f.m_nState > nTarget)
+			{
+				switch (f.m_nState)
+				{
+					case Fragment.Resumed:
+						f.m_aChildManager?.DispatchState(Fragment.Started);
+						f.OnPause();
+						f.m_nState = Fragment.Started;
+						break;
+					case Fragment.Started:
+						f.m_aChildManager?.DispatchState(Fragment.ViewCreated);
+						f.OnStop();
+						f.m_nState = Fragment.ViewCreated;
+						break;
+					case Fragment.ViewCreated:
+						f.m_aChildManager?.DispatchState(Fragment.Created);
+						f.OnDestroyView();
+						(f as DialogFragment)?.DestroyDialog();
+						if (f.View?.Parent is ViewGroup aParent)
+							aParent.RemoveView(f.View);
+						f.View = null;
+						f.m_aContainer = null;
+						f.m_nState = Fragment.Created;
+						break;
+					case Fragment.Created:
+						f.m_aChildManager?.DispatchState(Fragment.Initializing);
+						f.OnDestroy();
+						f.OnDetach();
+						f.m_nState = Fragment.Initializing;
+						break;
+				}
+			}
+		}
+
+		internal static void StartForFragment(Fragment aFragment, Intent aIntent, int nRequestCode) => Android.App.ActivityStack.StartFor(aFragment, aIntent, nRequestCode);
+	}
+
+	public abstract class FragmentTransaction : Java.Lang.Object
+	{
+		readonly FragmentManager m_aManager;
+		readonly List<Action> m_vOps = new List<Action>();
+		bool m_fCommitted;
+
+		internal FragmentTransaction(FragmentManager aManager) { m_aManager = aManager; }
+
+		FragmentTransaction Op(Action fnOp) { m_vOps.Add(fnOp); return this; }
+
+		public FragmentTransaction Add(Fragment aFragment, string sTag) => Op(() => m_aManager.Add(aFragment, 0, sTag));
+		public FragmentTransaction Add(int nContainerId, Fragment aFragment) => Op(() => m_aManager.Add(aFragment, nContainerId, null));
+		public FragmentTransaction Add(int nContainerId, Fragment aFragment, string sTag) => Op(() => m_aManager.Add(aFragment, nContainerId, sTag));
+		public FragmentTransaction Replace(int nContainerId, Fragment aFragment) => Op(() => m_aManager.Replace(nContainerId, aFragment, null));
+		public FragmentTransaction Replace(int nContainerId, Fragment aFragment, string sTag) => Op(() => m_aManager.Replace(nContainerId, aFragment, sTag));
+		public FragmentTransaction Replace(int nContainerId, Java.Lang.Class aClass, Bundle aArgs) => Replace(nContainerId, aClass, aArgs, null);
+		public FragmentTransaction Replace(int nContainerId, Java.Lang.Class aClass, Bundle aArgs, string sTag)
+		{
+			var aFragment = (Fragment)Activator.CreateInstance(aClass.Type);
+			aFragment.Arguments = aArgs;
+			return Replace(nContainerId, aFragment, sTag);
+		}
+		public FragmentTransaction Remove(Fragment aFragment) => Op(() => m_aManager.Remove(aFragment));
+		public FragmentTransaction Hide(Fragment aFragment) => Op(() => m_aManager.SetHidden(aFragment, true));
+		public FragmentTransaction Show(Fragment aFragment) => Op(() => m_aManager.SetHidden(aFragment, false));
+		public FragmentTransaction AddToBackStack(string sName) => this;
+		public FragmentTransaction SetTransition(int nTransition) => this;
+		public FragmentTransaction SetCustomAnimations(int nEnter, int nExit) => this;
+		public FragmentTransaction SetReorderingAllowed(bool f) => this;
+		public bool IsEmpty => m_vOps.Count == 0;
+
+		void Run()
+		{
+			foreach (var fnOp in m_vOps)
+				fnOp();
+		}
+
+		int Schedule()
+		{
+			if (m_fCommitted)
+				throw new Java.Lang.IllegalStateException("commit already called");
+			m_fCommitted = true;
+			Device.Post(Run);
+			return 1;
+		}
+
+		public int Commit() => Schedule();
+		public int CommitAllowingStateLoss() => Schedule();
+
+		public void CommitNow()
+		{
+			if (m_fCommitted)
+				throw new Java.Lang.IllegalStateException("commit already called");
+			m_fCommitted = true;
+			Run();
+		}
+
+		public void CommitNowAllowingStateLoss() => CommitNow();
+	}
+
+	public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
+	{
+		public const int BehaviorResumeOnlyCurrentFragment = 1;
+		readonly FragmentManager m_aManager;
+		readonly Dictionary<int, Fragment> m_vMade = new Dictionary<int, Fragment>();
+
+		protected FragmentPagerAdapter(FragmentManager aManager) { m_aManager = aManager; }
+		protected FragmentPagerAdapter(FragmentManager aManager, int nBehavior) { m_aManager = aManager; }
+
+		public abstract Fragment GetItem(int nPosition);
+		public virtual long GetItemId(int nPosition) => nPosition;
+
+		internal override View PageView(ViewGroup aContainer, int nPosition)
+		{
+			if (!m_vMade.TryGetValue(nPosition, out var aFragment))
+			{
+				aFragment = GetItem(nPosition);
+				m_vMade[nPosition] = aFragment;
+				m_aManager.Add(aFragment, aContainer.Id, "android:switcher:" + aContainer.Id + ":" + GetItemId(nPosition));
+			}
+			return aFragment.View;
+		}
+	}
+}
+
+namespace Android.Content
+{
+	public interface IComponentCallbacks : Android.Runtime.IJavaObject { }
+}
