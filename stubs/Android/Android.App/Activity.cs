@@ -107,6 +107,7 @@ namespace Android.App
 		{
 			IsStarted = true;
 			OnStart();
+			AndroidX.Lifecycle.ProcessLifecycleOwner.ActivityStarted();
 		}
 
 		internal virtual void PerformRestart()
@@ -142,6 +143,7 @@ namespace Android.App
 		{
 			IsStarted = false;
 			OnStop();
+			AndroidX.Lifecycle.ProcessLifecycleOwner.ActivityStopped();
 		}
 
 		internal virtual void PerformDestroy()
