@@ -103,6 +103,11 @@ namespace Android.StandIn
 			Android.Bluetooth.BluetoothAdapter.ResetDevice();
 			Android.BillingClient.Api.BillingClient.ResetDevice();
 			Android.Content.PreferenceStore.ResetDevice();
+			Activity.OpenMenu = null;
+			Activity.CurrentActionMode = null;
+			Android.Views.View.FocusedView = null;
+			Android.Views.WindowManagerImpl.s_vOverlays.Clear();
+			AndroidX.Lifecycle.ProcessLifecycleOwner.ResetDevice();
 		}
 
 		/// <summary>

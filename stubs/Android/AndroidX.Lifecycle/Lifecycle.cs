@@ -42,6 +42,8 @@ namespace AndroidX.Lifecycle
 		public static ILifecycleOwner Get() => s_aOwner;
 		public Lifecycle Lifecycle => m_aLifecycle;
 
+		internal static void ResetDevice() => s_aOwner.m_nStarted = 0;
+
 		internal static void ActivityStarted()
 		{
 			if (s_aOwner.m_nStarted++ == 0)
