@@ -13,9 +13,18 @@ namespace Android.StandIn
 			{
 				case AndroidX.AppCompat.Widget.Toolbar t: yield return (Menu)t.Menu; break;
 				case AndroidX.AppCompat.Widget.ActionMenuView a: yield return (Menu)a.Menu; break;
+				case Google.Android.Material.Navigation.NavigationView n: yield return (Menu)n.Menu; break;
 			}
 		}
 
-		public static bool Pick(View aView, string sPosition) => false;
+		public static bool Pick(View aView, string sPosition)
+		{
+			if (aView is Google.Android.Material.Tabs.TabLayout aTabs && int.TryParse(sPosition, out int n) && aTabs.GetTabAt(n) != null)
+			{
+				aTabs.GetTabAt(n).Select();
+				return true;
+			}
+			return false;
+		}
 	}
 }
