@@ -226,8 +226,8 @@ namespace Android.Content.Res
 		public int GetInt(int nIndex, int nDefault) => int.TryParse(GetString(nIndex), NumberStyles.Integer, CultureInfo.InvariantCulture, out int n) ? n : nDefault;
 		public int GetInteger(int nIndex, int nDefault) => GetInt(nIndex, nDefault);
 		public float GetFloat(int nIndex, float fDefault) => float.TryParse(GetString(nIndex), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : fDefault;
-		public int GetColor(int nIndex, int nDefault) => Raw(nIndex) == null ? nDefault : Resources.ParseColor(Raw(nIndex));
-		public ColorStateList GetColorStateList(int nIndex) => Raw(nIndex) == null ? null : ColorStateList.ValueOf(new Color(GetColor(nIndex, 0)));
+		public Color GetColor(int nIndex, int nDefault) => new Color(Raw(nIndex) == null ? nDefault : Resources.ParseColor(Raw(nIndex)));
+		public ColorStateList GetColorStateList(int nIndex) => Raw(nIndex) == null ? null : ColorStateList.ValueOf(GetColor(nIndex, 0));
 		public float GetDimension(int nIndex, float fDefault) => Raw(nIndex) == null ? fDefault : Resources.ParseDimension(Raw(nIndex));
 		public int GetDimensionPixelSize(int nIndex, int nDefault) => Raw(nIndex) == null ? nDefault : (int)Math.Round(GetDimension(nIndex, 0));
 		public int GetDimensionPixelOffset(int nIndex, int nDefault) => Raw(nIndex) == null ? nDefault : (int)GetDimension(nIndex, 0);
@@ -255,8 +255,6 @@ namespace Android.Content.Res
 		}
 	}
 
-	public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2, Square = 3 }
-
 	[Flags]
 	public enum ScreenLayout { SizeUndefined = 0, SizeSmall = 1, SizeNormal = 2, SizeLarge = 3, SizeXlarge = 4, SizeMask = 15, LongNo = 16, LongYes = 32 }
 
@@ -274,7 +272,6 @@ namespace Android.Content.Res
 		public int SmallestScreenWidthDp { get; set; } = 360;
 		public int DensityDpi { get; set; } = 320;
 		public float FontScale { get; set; } = 1f;
-		public Orientation Orientation { get; set; } = Orientation.Portrait;
 		public UiMode UiMode { get; set; } = UiMode.NightNo | UiMode.TypeNormal;
 		public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
 		public void SetLocale(Java.Util.Locale aLocale) => Locale = aLocale;

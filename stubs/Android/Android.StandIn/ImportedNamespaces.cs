@@ -15,3 +15,6 @@ namespace Java.Net { internal static class NamespaceMarker { } }
 namespace Java.Nio { internal static class NamespaceMarker { } }
 namespace Java.Nio.Channels { internal static class NamespaceMarker { } }
 namespace Java.Util.Concurrent { internal static class NamespaceMarker { } }
+namespace Android.Hardware.Input { internal static class NamespaceMarker { } }
+namespace Android.Hardware.Usb { internal static class NamespaceMarker { } }
+namespace AndroidX.AppCompat.Widget { public class ToolbarWidgetWrapper : Java.Lang.Object { } }

@@ -30,6 +30,7 @@ namespace Android.Support.V4.App
 	{
 		internal FragmentManager(AndroidX.Fragment.App.FragmentActivity aHost, AndroidX.Fragment.App.Fragment aParent) : base(aHost, aParent) { }
 		public new FragmentTransaction BeginTransaction() => (FragmentTransaction)base.BeginTransaction();
+		public new Fragment FindFragmentByTag(string sTag) => base.FindFragmentByTag(sTag) as Fragment;
 	}
 
 	public class FragmentTransaction : AndroidX.Fragment.App.FragmentTransaction

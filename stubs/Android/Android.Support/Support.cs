@@ -19,9 +19,10 @@ namespace Android.Support.V4.App
 {
 	public class ActivityCompat : AndroidX.Core.App.ActivityCompat { }
 	public class NotificationCompat : AndroidX.Core.App.NotificationCompat { }
-	public class NotificationManagerCompat
+	public class NotificationManagerCompat : AndroidX.Core.App.NotificationManagerCompat
 	{
-		public static AndroidX.Core.App.NotificationManagerCompat From(Context aContext) => AndroidX.Core.App.NotificationManagerCompat.From(aContext);
+		NotificationManagerCompat(Context aContext) : base(aContext) { }
+		public static new NotificationManagerCompat From(Context aContext) => new NotificationManagerCompat(aContext);
 	}
 
 	public abstract class JobIntentService : AndroidX.Core.App.JobIntentService

@@ -20,6 +20,7 @@ namespace Android.Widget
 	{
 		public const int InvalidPosition = -1;
 		public const long InvalidRowId = long.MinValue;
+		public const long InvalidItemId = long.MinValue;
 		public const int ItemViewTypeIgnore = -1;
 		public const int ItemViewTypeHeaderOrFooter = -2;
 
@@ -312,7 +313,7 @@ namespace Android.Widget
 		public int PointToPosition(int x, int y) => InvalidPosition;
 		public void SmoothScrollBy(int nDistance, int nDuration) { }
 		public void SmoothScrollToPosition(int nPosition) { }
-		public int CacheColorHint { get; set; }
+		public Android.Graphics.Color CacheColorHint { get; set; }
 		public bool FastScrollEnabled { get; set; }
 		public bool TextFilterEnabled { get; set; }
 		public bool ScrollingCacheEnabled { get; set; }

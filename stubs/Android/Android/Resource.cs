@@ -23,6 +23,8 @@ namespace Android
 			public const int Tabcontent = 0x01020011;
 			public const int Text1 = 0x01020014;
 			public const int Text2 = 0x01020015;
+			public const int text1 = Text1;
+			public const int text2 = Text2;
 			public const int Title = 0x01020016;
 			public const int Toggle = 0x01020017;
 			public const int WidgetFrame = 0x01020018;

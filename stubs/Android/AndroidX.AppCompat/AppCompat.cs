@@ -102,7 +102,7 @@ namespace AndroidX.AppCompat.App
 		}
 	}
 
-	public class ActionBarDrawerToggle : Java.Lang.Object
+	public class ActionBarDrawerToggle : Java.Lang.Object, AndroidX.DrawerLayout.Widget.DrawerLayout.IDrawerListener
 	{
 		readonly AndroidX.DrawerLayout.Widget.DrawerLayout m_aDrawer;
 		public ActionBarDrawerToggle(Android.App.Activity aActivity, AndroidX.DrawerLayout.Widget.DrawerLayout aDrawer, AndroidX.AppCompat.Widget.Toolbar aToolbar, int nOpenRes, int nCloseRes)
@@ -114,6 +114,10 @@ namespace AndroidX.AppCompat.App
 		public ActionBarDrawerToggle(Android.App.Activity aActivity, AndroidX.DrawerLayout.Widget.DrawerLayout aDrawer, int nOpenRes, int nCloseRes) { m_aDrawer = aDrawer; }
 		public bool DrawerIndicatorEnabled { get; set; } = true;
 		public void SyncState() { }
+		public virtual void OnDrawerClosed(View aDrawerView) { }
+		public virtual void OnDrawerOpened(View aDrawerView) { }
+		public virtual void OnDrawerSlide(View aDrawerView, float fSlideOffset) { }
+		public virtual void OnDrawerStateChanged(int nNewState) { }
 		public void OnConfigurationChanged(Configuration aConfig) { }
 		public bool OnOptionsItemSelected(IMenuItem aItem)
 		{
@@ -317,7 +321,7 @@ namespace AndroidX.AppCompat.Widget
 
 		public string Query { get; private set; } = "";
 		public string QueryHint { get; set; }
-		public Android.Text.InputTypes InputType { get; set; }
+		public int InputType { get; set; }
 		public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
 		public bool Iconified { get; set; } = true;
 		public bool SubmitButtonEnabled { get; set; }

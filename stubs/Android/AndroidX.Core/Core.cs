@@ -97,7 +97,7 @@ namespace AndroidX.Core.App
 	public class NotificationManagerCompat : Java.Lang.Object
 	{
 		readonly NotificationManager m_aManager;
-		NotificationManagerCompat(Context aContext) { m_aManager = (NotificationManager)aContext.GetSystemService(Context.NotificationService); }
+		internal NotificationManagerCompat(Context aContext) { m_aManager = (NotificationManager)aContext.GetSystemService(Context.NotificationService); }
 		public static NotificationManagerCompat From(Context aContext) => new NotificationManagerCompat(aContext);
 		public void Notify(int nId, Notification aNotification) => m_aManager.Notify(nId, aNotification);
 		public void Notify(string sTag, int nId, Notification aNotification) => m_aManager.Notify(sTag, nId, aNotification);
