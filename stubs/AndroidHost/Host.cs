@@ -72,7 +72,7 @@ namespace AndroidHost
 		//---------------------------------------------------------------------
 		// Commands
 
-		public const string Commands = "show | tap ID [N] | hold ID [N] | type ID TEXT | enter ID | check ID | pick ID N | menu ID | back | file PATH | camera PATH | refresh ID | wait MS | quit";
+		public const string Commands = "show | tap ID [N] | hold ID [N] | type ID TEXT | enter ID | check ID | pick ID N | menu ID | back | file PATH | camera PATH | text TEXT | refresh ID | wait MS | quit";
 
 		/// <summary>Execute one command; returns what the host reports (messages, then the screen).</summary>
 		public string Execute(string sCommand)
@@ -99,6 +99,7 @@ namespace AndroidHost
 					case "file": Answer(Device.AnswerDocument(PathArg(sArg, sRest)), "document picker"); break;
 					case "camera": Camera(PathArg(sArg, sRest)); break;
 					case "refresh": Refresh(sArg); break;
+					case "text": Device.RecognisedText = (sRest == null ? sArg : sArg + " " + sRest)?.Replace("\\n", "\n"); break;
 					case "wait": System.Threading.Thread.Sleep(int.Parse(sArg ?? "100", CultureInfo.InvariantCulture)); break;
 					default: Messages.Add("Unknown command. Commands: " + Commands); break;
 				}

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.StandIn;
 
 namespace Android.Content
@@ -64,7 +65,7 @@ namespace Android.StandIn
 	{
 		internal const string ProviderRoot = "/root";
 
-		public static Android.Net.Uri UriOf(string sAuthority, string sPath) => Android.Net.Uri.Parse("content://" + sAuthority + ProviderRoot + System.Uri.EscapeUriString(Path.GetFullPath(sPath)));
+		public static Android.Net.Uri UriOf(string sAuthority, string sPath) => Android.Net.Uri.Parse("content://" + sAuthority + ProviderRoot + string.Join("/", Path.GetFullPath(sPath).Split('/').Select(System.Uri.EscapeDataString)));
 
 		public static string PathOf(Android.Net.Uri aUri)
 		{

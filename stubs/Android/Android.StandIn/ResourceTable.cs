@@ -265,10 +265,9 @@ namespace Android.StandIn
 
 		internal static string Value(string sKind, int nId)
 		{
-			string sName = NameOf(sKind, nId);
-			if (sName == null)
-				return s_vFrameworkValues.TryGetValue(nId, out string sFw) ? sFw : null;
-			return Value(sKind, sName);
+			if (s_vNames.TryGetValue((sKind, nId), out string sName))
+				return Value(sKind, sName);
+			return s_vFrameworkValues.TryGetValue(nId, out string sFw) ? sFw : null;
 		}
 
 		internal static string Value(string sKind, string sName)
