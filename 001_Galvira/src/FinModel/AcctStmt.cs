@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using Galvira.Swift;
 using Galvira.Util;
-using Galvira.Sepa.Camt;
 
 namespace Galvira.FinModel
 {
