@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Galvira.AppBase;
+using Galvira.Json;
 using Galvira.SubFileSystem;
 using Galvira.Util;
 

@@ -4,6 +4,7 @@ using System.Net;
 using System.Text;
 using System.Xml;
 using Galvira.Json;
+using Galvira.Util;
 using Galvira.Sepa;
 using Galvira.Swift;
 using Galvira.Interweb;

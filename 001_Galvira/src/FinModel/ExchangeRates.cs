@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using Galvira.Json;
 using Galvira.Util;
 
 namespace Galvira.FinModel {

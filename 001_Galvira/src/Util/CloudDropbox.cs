@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Galvira.AppBase;
 using Galvira.Crypto;
+using Galvira.Json;
 
 namespace Galvira.Util
 {
