@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using Galvira.Interweb;
+using Galvira.Util;
 
 namespace Galvira.Scraper
 {

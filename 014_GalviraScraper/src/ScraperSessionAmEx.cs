@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Text;
 using Galvira.Crypto;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 

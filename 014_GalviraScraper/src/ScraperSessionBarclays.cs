@@ -1,4 +1,5 @@
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 using System;

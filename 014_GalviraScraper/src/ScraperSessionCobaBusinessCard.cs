@@ -8,6 +8,7 @@ using Galvira.Json;
 using Galvira.Supa;
 using Galvira.Sepa;
 using Galvira.Interweb;
+using Galvira.Util;
 
 namespace Galvira.Scraper
 {

@@ -6,6 +6,7 @@ using Galvira.Csv;
 using Galvira.FinTS;
 using Galvira.FinTS.Core;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Scraper.Properties;
 using Galvira.Sepa;

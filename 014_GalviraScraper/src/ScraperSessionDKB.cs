@@ -1,5 +1,6 @@
 using Galvira.FinTS;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 using System;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 using Galvira.Supa;

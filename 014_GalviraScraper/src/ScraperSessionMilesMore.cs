@@ -3,6 +3,7 @@ using System.Text;
 
 using Galvira.Csv;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 using Galvira.Swift;

@@ -4,6 +4,7 @@ using System.Text;
 using Galvira.Crypto;
 using Galvira.Json;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Sepa;
 
 namespace Galvira.Scraper

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml;
 using System.Net;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 

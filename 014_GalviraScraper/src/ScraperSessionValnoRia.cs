@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Json;
 using Galvira.Sepa;
 

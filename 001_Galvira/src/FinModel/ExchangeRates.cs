@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using Galvira.Json;
 using Galvira.Util;
+using Galvira.Interweb;
 
 namespace Galvira.FinModel {
 	public class ExchangeRates : ModelCollection {

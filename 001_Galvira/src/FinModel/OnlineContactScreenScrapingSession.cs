@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Galvira.Util;
+using Galvira.Interweb;
 using Galvira.AppBase;
 using Galvira.Swift;
 

@@ -5,6 +5,7 @@ using System.Text;
 using Galvira.Sepa;
 using Galvira.Swift;
 using Galvira.Util;
+using Galvira.Interweb;
 
 namespace Galvira.FinModel
 {

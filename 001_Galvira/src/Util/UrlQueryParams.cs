@@ -137,6 +137,36 @@ namespace Galvira.Util
       return null;
     }
 
+    /// <summary>
+    /// Like GetValue(string), with names compared as nComparison says.
+    /// </summary>
+    public string GetValue(string sName, StringComparison nComparison)
+    {
+      foreach (UrlQueryParam aParam in m_vParams)
+      {
+        if (String.Equals(aParam.Name, sName, nComparison))
+        {
+          return aParam.Value;
+        }
+      }
+      return null;
+    }
+    /// <summary>
+    /// Replaces the value of the first parameter named sName, or adds the parameter.
+    /// </summary>
+    public void Set(string sName, string sValue)
+    {
+      int nIndex = m_vParams.FindIndex(aParam => aParam.Name == sName);
+      if (nIndex < 0)
+      {
+        Add(sName, sValue);
+      }
+      else
+      {
+        m_vParams[nIndex] = new UrlQueryParam(sName, sValue);
+      }
+    }
+
     public string ToDebug()
     {
       StringBuilder sb = new StringBuilder();

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Text.RegularExpressions;
 using Galvira.Interweb;
+using Galvira.Util;
 using Galvira.Sepa;
 using Galvira.Supa;
 using Galvira.Swift;
