@@ -6,7 +6,6 @@ using Galvira.Csv;
 using Galvira.Sepa;
 using Galvira.Swift;
 using Galvira.Crypto;
-using Galvira.FinTS.Core;
 
 namespace Galvira.Scraper
 {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Text;
 using Galvira.Csv;
 using Galvira.FinTS;
-using Galvira.FinTS.Core;
 using Galvira.Interweb;
 using Galvira.Util;
 using Galvira.Json;

@@ -613,5 +613,20 @@ namespace Galvira.FinTS
 				return false;
 			}
 		}
+
+		/// <summary>
+		/// True for an EU standard remittance: a valid remittance in euro with shared costs, to
+		/// the IBAN and BIC of a payee whose IBAN country is in the list of EU countries.
+		/// </summary>
+		public bool IsValidEuStdRemitt
+		{
+			get
+			{
+				if (!IsValid || m_tAmount.Currency != "EUR" || m_nCostBearer != FinIntRemittCostBearer.SHA)
+					return false;
+				string sIBAN = m_aPayeeAcct.IBAN;
+				return sIBAN != null && sIBAN.Length > 2 && m_aPayeeAcct.BIC != null && IsEuAlphaCountryCode(sIBAN.Substring(0, 2));
+			}
+		}
 	}
 }

@@ -4,6 +4,11 @@ using System.Security;
 namespace Galvira.FinTS
 {
 	/// <summary>
+	/// Handles a trace event of the <see cref="FinMonitor"/>.
+	/// </summary>
+	public delegate void FinMonitorTraceEventHandler(object aSender, FinMonitorTraceEventArgs aEventArgs);
+
+	/// <summary>
 	/// Encapsulates the trace or debug information that is generated
 	/// by the <see cref="FinMonitor"/>,
 	/// </summary>

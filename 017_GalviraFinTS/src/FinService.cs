@@ -984,7 +984,7 @@ namespace Galvira.FinTS
 			{
 				// A security medium that is not yet authenticated is unlocked with the PIN before
 				// the dialog is created. The PIN is not sent online in that case.
-				if (m_aContact.SecurityMediaType != FinMediaType.None)
+				if (m_aContact.SecurityMediaType != FinSecurityMediaType.None)
 				{
 					if (m_aContact.SecurityMedia == null || m_aContact.SecurityMedia.State != FinSecurityMediaState.Authenticated)
 					{
@@ -1027,7 +1027,7 @@ namespace Galvira.FinTS
 			// The PIN goes online only when no security medium is used. Otherwise the medium has
 			// already been unlocked.
 			string sOnlinePIN = null;
-			if (m_aContact.SecurityMediaType == FinMediaType.None)
+			if (m_aContact.SecurityMediaType == FinSecurityMediaType.None)
 			{
 				if (sPIN == null)
 				{

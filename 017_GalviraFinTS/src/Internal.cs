@@ -34,6 +34,7 @@ namespace Galvira.FinTS
 	public enum FinAcctStmtFormat
 	{
 		Null = 0,
+		NotSpecified = Null,
 		MT940 = 1,
 		ISO8583 = 2,
 		PDF = 3
@@ -71,7 +72,8 @@ namespace Galvira.FinTS
 		MustChangePassphrase         = -13,
 		UserNameRequired             = -14,
 		AuthenticateSecureNotSupported = -15,
-		Cancelled                    = -16
+		Cancelled                    = -16,
+		ContactAuthenticated         = Success
 	} // enum
 
 
@@ -184,6 +186,8 @@ namespace Galvira.FinTS
 		InitUserKey          = 0x0100,
 		KeyBlock             = 0x0200,
 		KeyBlockAnon         = 0x0400,
+		Synchronise          = SyncCustSysID,
+		SynchronisationCustSys = SyncCustSysID,
 		RefreshUPD           = 0x10000,
 		RefreshBPD           = 0x20000,
 		Any                  = 0xFFFF,
@@ -198,6 +202,7 @@ namespace Galvira.FinTS
 	public enum FinEncryption
 	{
 		None          = 0x00,
+		Null          = None,
 		Encrypted     = 0x04,
 		PlainText     = 998
 	} // enum
@@ -205,6 +210,7 @@ namespace Galvira.FinTS
 	public enum FinExchRateQuality
 	{
 		Unknown            = 0,
+		Undefined          = Unknown,
 		Delayed            = 1,
 		Realtime           = 2
 	} // enum
@@ -223,6 +229,7 @@ namespace Galvira.FinTS
 	public enum FinIntRemittCostBearer
 	{
 		Null          = 0,
+		UNDEFINED     = Null,
 		OUR           = 1,
 		SHA           = 2,
 		BEN           = 3,
@@ -242,6 +249,7 @@ namespace Galvira.FinTS
 		None           = 1,
 		Verified       = 2,
 		TentativelyVerified  = 3,
+		KeyAccepted    = TentativelyVerified,
 		BankKeyNotFound = 4,
 		VerifyFailed   = 5,
 		DummySignature = 6
@@ -297,6 +305,7 @@ namespace Galvira.FinTS
 		Null          = 0,
 		New           = 1,
 		Passive       = 2,
+		InitialLocked = Passive,
 		Active        = 3
 	} // enum
 
@@ -357,6 +366,7 @@ namespace Galvira.FinTS
 	public enum FinSecurityMediaState
 	{
 		Null              = 0,
+		None              = Null,
 		Selected          = 1,
 		Authenticated     = 2,
 		Error             = -1
@@ -450,6 +460,7 @@ namespace Galvira.FinTS
 	public enum FinTanMediaStatus
 	{
 		Undefined            = 0,
+		Unknown              = Undefined,
 		Active               = 1,
 		Available            = 2,
 		ActiveFollowupCard   = 3,
