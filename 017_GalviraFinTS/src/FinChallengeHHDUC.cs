@@ -71,6 +71,16 @@ namespace Galvira.FinTS
       return vb;
     }
 
+    /// <summary>
+    /// The text of the QR code that carries the challenge: the transmission block (see
+    /// CreateTransmissionBlock) in hexadecimal digits; null without a start code.
+    /// </summary>
+    public string CreateBQR()
+    {
+      byte[] vbBlock = CreateTransmissionBlock();
+      return (vbBlock == null) ? null : Convert.ToHexString(vbBlock);
+    }
+
     void _Parse(string sChallengeHHDUC)
 		{
       int nOffset = 0;

@@ -1045,6 +1045,15 @@ namespace Galvira.FinTS
 		}
 
 		/// <summary>
+		/// Gets the TAN media of the user as the bank listed them last (HKTAB), or null.
+		/// </summary>
+		public FinTanMedia[] TanMedias
+		{
+			get;
+			internal set;
+		}
+
+		/// <summary>
 		/// Gets the minimum length of PIN or passphrase that can be specified for this contact.
 		/// </summary>
 		/// <value>The minumum number of characters for a passphrase on the current security media.</value>

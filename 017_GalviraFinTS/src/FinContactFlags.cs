@@ -17,4 +17,12 @@ namespace Galvira.FinTS
 		/// <summary>Bank administrative orders such as a PIN change.</summary>
 		public const int BankAdministrative = 62;
 	}
+
+	/// <summary>
+	/// Formats of a TAN (<see cref="FinTanProcessParameters.TanFormat"/>).
+	/// </summary>
+	public static class FinTanFormat
+	{
+		public const int Numeric = 1;
+	}
 }

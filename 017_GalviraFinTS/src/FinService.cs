@@ -465,6 +465,17 @@ namespace Galvira.FinTS
 		}
 
 		/// <summary>
+		/// The TAN media name and order reference of the pending TAN order, or null.
+		/// </summary>
+		internal FinTanInfo TanInfo
+		{
+			get
+			{
+				return m_aTanInfo;
+			}
+		}
+
+		/// <summary>
 		/// Get the TAN media list in case this service returned <see cref="FinServiceResult.NeedTanMediaName"/>.
 		/// Might be null even then.
 		/// </summary>

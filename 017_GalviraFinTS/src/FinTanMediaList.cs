@@ -7,9 +7,10 @@ namespace Galvira.FinTS
 	/// </summary>
 	public class FinTanMediaList : FinOrder
 	{
-		internal FinTanMediaList(FinSegment aOrderSegment)
+		internal FinTanMediaList(FinContact aContact, FinSegment aOrderSegment)
 			: base(aOrderSegment, "FinTanMediaList")
 		{
+			m_aContact = aContact;
 		}
 
 		public FinTanMedia[] TanMedias
@@ -29,8 +30,10 @@ namespace Galvira.FinTS
 					vTanMedias.Add(new FinTanMedia(aHITAB, nDEG));
 			}
 			m_vaTanMedias = vTanMedias.ToArray();
+			m_aContact.TanMedias = m_vaTanMedias;
 		}
 
+		private FinContact m_aContact;
 		private FinTanMedia[] m_vaTanMedias;
 	}
 
@@ -54,7 +57,7 @@ namespace Galvira.FinTS
 			FinSegment aSegment = BuildOrderSegment();
 			aSegment.SetIntegerElement(2, 1, (int)nTanMediaType);
 			aSegment.SetStringElement(3, 1, (sTanMediaClass != null) ? sTanMediaClass : "A");
-			return new FinTanMediaList(aSegment);
+			return new FinTanMediaList(Contact, aSegment);
 		}
 	}
 }

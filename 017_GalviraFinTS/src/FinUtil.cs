@@ -231,6 +231,37 @@ public static class FinUtil {
 		return sErrorMsg;
 	}
 
+	/// <summary>The time in Germany (Europe/Berlin) at the given local time.</summary>
+	///
+	public static DateTime ConvertToGermanTime(DateTime tTime) {
+		return TimeZoneInfo.ConvertTime(tTime, TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin"));
+	}
+
+	/// <summary>Today's date in Germany.</summary>
+	///
+	public static DateTime Today {
+		get { return ConvertToGermanTime(DateTime.Now).Date; }
+	}
+
+	/// <summary>The RDH and RAH versions of the security profiles a security media
+	/// offers.</summary>
+	///
+	public static FinBanksRdhVersionSet GetSecurityProcVersionSet(this IFinSecurityMedia aMedia, FinContact aContact) {
+		FinBanksRdhVersionSet vSet = FinBanksRdhVersionSet.None;
+		foreach (FinSecurityProfile aProfile in aMedia.SecurityProfiles) {
+			int nVersion = aProfile.SecurityProcVersion;
+			if (aProfile.SecurityProcCode == "RDH" && nVersion >= 1 && nVersion <= 10)
+				vSet |= (FinBanksRdhVersionSet)(1 << (nVersion - 1));
+			else if (aProfile.SecurityProcCode == "RAH" && nVersion == 7)
+				vSet |= FinBanksRdhVersionSet.RAH7;
+			else if (aProfile.SecurityProcCode == "RAH" && nVersion == 9)
+				vSet |= FinBanksRdhVersionSet.RAH9;
+			else if (aProfile.SecurityProcCode == "RAH" && nVersion == 10)
+				vSet |= FinBanksRdhVersionSet.RAH10;
+		}
+		return vSet;
+	}
+
 	/// <summary>Gets the FinTS Client API version number.</summary>
 	///
 	public static Version ApiVersion {

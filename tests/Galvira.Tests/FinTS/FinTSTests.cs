@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Galvira.FinTS;
 using Galvira.Sepa;
+using Galvira.Swift;
 using Xunit;
 
 namespace Galvira.Tests.FinTS
@@ -286,6 +287,89 @@ namespace Galvira.Tests.FinTS
 				FinCommServiceException aError = Assert.Throws<FinCommServiceException>(() => aService.SendReceive(aRequest, null));
 				Assert.Equal(FinCommServiceExceptionCode.ProtocolError, aError.Code);
 			}
+		}
+
+		static SwiftTextLines _FourLines(string sText)
+		{
+			SwiftTextLines aLines = new SwiftTextLines(sText);
+			aLines.SetLineCount(4);
+			return aLines;
+		}
+
+		[Fact]
+		public void DtazvFileIsReadBackToItsRemittances()
+		{
+			FinIntRemitt aRemitt = new FinIntRemitt();
+			aRemitt.OrderingCustAcct = new FinAcct("532013000", "37040044");
+			aRemitt.OrderingCustName = _FourLines("Erika Muster");
+			FinAcct aPayeeAcct = new FinAcct();
+			aPayeeAcct.IBAN = "CH9300762011623852957";
+			aPayeeAcct.BIC = "UBSWCHZH80A";
+			aRemitt.PayeeAcct = aPayeeAcct;
+			aRemitt.PayeeName = _FourLines("Hans Beispiel");
+			aRemitt.PayeeInstName = _FourLines("UBS");
+			aRemitt.PaymtPurpose = _FourLines("Rechnung 4711");
+			aRemitt.PayeeCountry = "CH";
+			aRemitt.Amount = new SwiftAmt(1250.75m, "CHF");
+			aRemitt.CostBearer = FinIntRemittCostBearer.OUR;
+			string sFile = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllBytes(sFile, FinDtaBuilder.GenerateDTAZV(aRemitt, 2013).ToBytes());
+
+				FinIntRemitt[] vRead = FinDtaParser.ReadDTAZV(sFile);
+
+				FinIntRemitt aRead = Assert.Single(vRead);
+				Assert.Equal("37040044", aRead.OrderingCustAcct.BankCode);
+				Assert.Equal("532013000", aRead.OrderingCustAcct.AcctNo);
+				Assert.Equal("ERIKA MUSTER", aRead.OrderingCustName[0]);
+				Assert.Equal("CH9300762011623852957", aRead.PayeeAcct.IBAN);
+				Assert.Equal("UBSWCHZH80A", aRead.PayeeAcct.BIC);
+				Assert.Equal("HANS BEISPIEL", aRead.PayeeName[0]);
+				Assert.Equal(1250.75m, aRead.Amount.Value);
+				Assert.Equal("CHF", aRead.Amount.Currency);
+				Assert.Equal(FinIntRemittCostBearer.OUR, aRead.CostBearer);
+
+				// a wrong control total in the Z record is found
+				string sData = File.ReadAllText(sFile, Encoding.Latin1);
+				File.WriteAllText(sFile, sData.Substring(0, sData.Length - 256) + "0256Z000000000009999" + sData.Substring(sData.Length - 236), Encoding.Latin1);
+				Assert.Equal(FinDtaExceptionCode.BadChecksum, Assert.Throws<FinDtaException>(() => FinDtaParser.ReadDTAZV(sFile)).Code);
+			}
+			finally
+			{
+				File.Delete(sFile);
+			}
+		}
+
+		[Fact]
+		public void RdhKeySignsAndTheStoredPublicKeyVerifies()
+		{
+			FinSecureKey aUserKey = FinSecureKey.Generate(128);
+			aUserKey.KeyType = FinSecureKeyType.BankAuthenticationKey;
+			aUserKey.BankCode = "12345678";
+			aUserKey.KeyNumber = 2;
+			byte[] vbHash = System.Security.Cryptography.SHA256.HashData(Encoding.ASCII.GetBytes("HNSHK...HKCCS..."));
+
+			// the public part goes through the INKEY form in which a contact keeps bank keys
+			FinSecureKey aPublicKey = FinSecureKey.ParseINKEY(aUserKey.GenerateINKEY(FinOperationMode.None));
+			Assert.False(aPublicKey.IsPrivateRSA);
+			Assert.Equal("12345678", aPublicKey.BankCode);
+			Assert.Equal(2, aPublicKey.KeyNumber);
+			Assert.Equal(aUserKey.ComputeFingerprint(FinHash.Sha256), aPublicKey.ComputeFingerprint(FinHash.Sha256));
+
+			foreach (FinOperationMode nOpMode in new[] { FinOperationMode.PKCS1, FinOperationMode.PSS })
+			{
+				byte[] vbSignature = aUserKey.SignHash(nOpMode, FinHash.Sha256, vbHash);
+				Assert.True(aPublicKey.Verify(nOpMode, FinHash.Sha256, vbHash, vbSignature));
+				vbHash[0] ^= 1;
+				Assert.False(aPublicKey.Verify(nOpMode, FinHash.Sha256, vbHash, vbSignature));
+				vbHash[0] ^= 1;
+			}
+
+			// a session key enciphered with the public key comes back with the private one
+			byte[] vbSessionKey = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16 };
+			byte[] vbBlock = aUserKey.Decrypt(FinOperationMode.ZeroPad, aPublicKey.Encrypt(FinOperationMode.ZeroPad, vbSessionKey));
+			Assert.Equal(vbSessionKey, vbBlock[^16..]);
 		}
 	}
 }
