@@ -140,8 +140,10 @@ namespace Galvira.Sepa
 				_Text("PmtMtd", aCT != null ? "TRF" : "DD"),
 				aPmtInf.BatchBooking == SepaTriState.Default ? null
 					: _Text("BtchBookg", aPmtInf.BatchBooking == SepaTriState.True ? "true" : "false"),
-				_Text("NbOfTxs", aPmtInf.NumberOfTransactions.ToString(CultureInfo.InvariantCulture)),
-				_Text("CtrlSum", _FormatAmount(aPmtInf.ControlSum)));
+				// the old formats count the transactions in the group header only
+				m_aMessageInfo.IsOldPain ? null
+					: _Text("NbOfTxs", aPmtInf.NumberOfTransactions.ToString(CultureInfo.InvariantCulture)),
+				m_aMessageInfo.IsOldPain ? null : _Text("CtrlSum", _FormatAmount(aPmtInf.ControlSum)));
 			if (aCT != null) {
 				ePmtInf.Add(
 					_E("PmtTpInf", _E("SvcLvl", _Text("Cd", "SEPA"))),
@@ -277,7 +279,9 @@ namespace Galvira.Sepa
 				aTx.Amount = _ParseDecimal(eAmount.Value);
 				aTx.AmountCurrency = (string)eAmount.Attribute("Ccy");
 			}
-			aTx.EndToEndId = _Value(eTx, "PmtId", "EndToEndId");
+			// the writer's stand-in for a missing reference reads back as none
+			string sEndToEndId = _Value(eTx, "PmtId", "EndToEndId");
+			aTx.EndToEndId = (sEndToEndId == NOTPROVIDED) ? null : sEndToEndId;
 			aTx.PurposeCode = _Value(eTx, "Purp", "Cd");
 			aTx.RemittanceInformation = _Value(eTx, "RmtInf", "Ustrd");
 		}
@@ -348,7 +352,7 @@ namespace Galvira.Sepa
 				_WriteSepaAmount("Amt", aEntry.Amount),
 				_Text("CdtDbtInd", _FormatIndicator(aEntry.Amount)),
 				aEntry.ReversalIndicator ? _Text("RvslInd", "true") : null,
-				_Text("Sts", aEntry.Status),
+				_Text("Sts", aEntry.Status ?? "BOOK"),
 				aEntry.BookingDate == DateTime.MinValue ? null : _E("BookgDt", _Text("Dt", _FormatDate(aEntry.BookingDate))),
 				aEntry.ValueDate == DateTime.MinValue ? null : _E("ValDt", _Text("Dt", _FormatDate(aEntry.ValueDate))),
 				_Text("AcctSvcrRef", aEntry.AccountServicerReference),

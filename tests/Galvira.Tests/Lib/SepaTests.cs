@@ -160,7 +160,7 @@ namespace Galvira.Tests.Lib
 			Assert.Equal("AT611904300234573201", aReadTx.CreditorAccountIBAN.IBAN);
 			Assert.True(aReadTx.CreditorAgentBIC.IsNull);
 			Assert.Equal("Rechnung 4", aReadTx.RemittanceInformation);
-			Assert.Equal("NOTPROVIDED", aReadTx.EndToEndId);
+			Assert.Null(aReadTx.EndToEndId);
 		}
 
 		[Fact]
