@@ -24,27 +24,11 @@ namespace Galvira.Sepa
 	/// </summary>
 	public class SepaAmount
 	{
-		public SepaAmount()
-			: this("Amt", true)
-		{
-		}
-
-		/// <param name="sTagName">the XML element name, e.g. "Amt" or "InstdAmt"</param>
+		/// <param name="sTagName">the XML element of the amount, e.g. "Amt" or "InstdAmt"</param>
 		/// <param name="fCreditDebit">whether the element has a credit/debit indicator</param>
+		/// <remarks>Both only describe the amount; <see cref="SepaDocument"/> names the elements.</remarks>
 		public SepaAmount(string sTagName, bool fCreditDebit)
 		{
-			m_sTagName = sTagName;
-			m_fCreditDebit = fCreditDebit;
-		}
-
-		internal string TagName
-		{
-			get { return m_sTagName; }
-		}
-
-		internal bool HasCreditDebitIndicator
-		{
-			get { return m_fCreditDebit; }
 		}
 
 		/// <summary>True when an amount or currency has been set.</summary>
@@ -89,8 +73,6 @@ namespace Galvira.Sepa
 			m_nCreditDebitIndicator = (dValue < 0) ? SepaCreditDebitIndicator.DBIT : SepaCreditDebitIndicator.CRDT;
 		}
 
-		private readonly string m_sTagName;
-		private readonly bool m_fCreditDebit;
 		private decimal m_dAmount;
 		private string m_sCurrency;
 		private SepaCreditDebitIndicator m_nCreditDebitIndicator;

@@ -25,9 +25,6 @@ namespace Galvira.Sepa
 		/// <summary>Message identification (GrpHdr/MsgId).</summary>
 		public string MessageIdentification { get; set; }
 
-		/// <summary>Creation time (GrpHdr/CreDtTm).</summary>
-		internal DateTime CreationDateTime { get; set; }
-
 		private readonly string m_sTagName;
 	}
 
@@ -351,11 +348,6 @@ namespace Galvira.Sepa
 				}
 				return m_vStatements[0];
 			}
-		}
-
-		internal string StatementTagName
-		{
-			get { return m_sStatementTagName; }
 		}
 
 		private readonly string m_sStatementTagName;

@@ -165,11 +165,6 @@ namespace Galvira.Sepa
 			get { return m_nMessageType; }
 		}
 
-		internal SepaWellKnownMessageInfos WellKnownMessageInfo
-		{
-			get { return m_nWellKnown; }
-		}
-
 		/// <summary>
 		/// The old pain formats (pain.001.001.02, pain.001.002.02, pain.008.001.01,
 		/// pain.008.002.01) name the root element after the format and group the payments.

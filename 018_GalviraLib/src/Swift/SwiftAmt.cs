@@ -47,11 +47,6 @@ namespace Galvira.Swift
 			get { return m_sCurrency; }
 		}
 
-		public override string ToString()
-		{
-			return IsNull ? "" : Format(m_dValue, ',', -1) + " " + m_sCurrency;
-		}
-
 		/// <summary>
 		/// Parses an amount such as "1234,56", "1234.56", "1.234,56" or "-12,5". Where both
 		/// separators occur, the last one is the decimal separator.

@@ -32,11 +32,6 @@ namespace Galvira.Swift
 			get { return m_sISIN == null; }
 		}
 
-		public override string ToString()
-		{
-			return m_sISIN ?? "";
-		}
-
 		private static bool _IsValid(string s)
 		{
 			if (s.Length != 12 || !SwiftCharset.IsAlpha(s.Substring(0, 2))

@@ -60,11 +60,6 @@ namespace Galvira.Swift
 			get { return m_sAccountIdentification; }
 		}
 
-		internal string StatementNumber
-		{
-			get { return m_sStatementNumber; }
-		}
-
 		internal SwiftBalance OpeningBalance
 		{
 			get { return m_aOpeningBalance; }
@@ -184,9 +179,7 @@ namespace Galvira.Swift
 					continue;
 				}
 				if (aRept == null) aRept = new SwiftInterimTransRept();
-				if (nState == SwiftStatementReaderState.AcctID && aRept.m_sAccountIdentification == null) {
-					aRept.m_sAccountIdentification = aReader.Field.Content.Trim();
-				} else if (nState == SwiftStatementReaderState.OtherField && aReader.Field.Tag == "34F") {
+				if (nState == SwiftStatementReaderState.OtherField && aReader.Field.Tag == "34F") {
 					// floor limit "EURD0," gives the currency of the report
 					string sLimit = aReader.Field.Content.Trim();
 					if (sLimit.Length >= 3) aRept.m_sCurrency = sLimit.Substring(0, 3);
@@ -202,17 +195,11 @@ namespace Galvira.Swift
 			return aRept;
 		}
 
-		internal string AccountIdentification
-		{
-			get { return m_sAccountIdentification; }
-		}
-
 		public IEnumerable<SwiftStatementLine> StatementLines
 		{
 			get { return m_vLines; }
 		}
 
-		private string m_sAccountIdentification;
 		private string m_sCurrency;
 		private readonly List<SwiftStatementLine> m_vLines = new List<SwiftStatementLine>();
 	}

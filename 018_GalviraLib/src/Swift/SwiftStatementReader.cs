@@ -23,12 +23,11 @@ namespace Galvira.Swift
 	public class SwiftStatementReader
 	{
 		/// <param name="aReader">the fields</param>
-		/// <param name="nMsgType">940, 942, or 0 for statements of either kind</param>
+		/// <param name="nMsgType">940, 942, or 0 for statements of either kind; both are read alike</param>
 		public SwiftStatementReader(SwiftReader aReader, int nMsgType)
 		{
 			if (aReader == null) throw new ArgumentNullException();
 			m_aReader = aReader;
-			m_nMsgType = nMsgType;
 		}
 
 		/// <summary>The field last read.</summary>
@@ -41,11 +40,6 @@ namespace Galvira.Swift
 		public SwiftStatementLine StatementLine
 		{
 			get { return m_aStatementLine; }
-		}
-
-		internal int MsgType
-		{
-			get { return m_nMsgType; }
 		}
 
 		public SwiftStatementReaderState ReadField()
@@ -86,7 +80,6 @@ namespace Galvira.Swift
 		}
 
 		private readonly SwiftReader m_aReader;
-		private readonly int m_nMsgType;
 		private SwiftField m_aField;
 		private SwiftStatementLine m_aStatementLine;
 	}

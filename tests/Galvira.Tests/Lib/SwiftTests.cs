@@ -73,6 +73,46 @@ namespace Galvira.Tests.Lib
 		}
 
 		[Fact]
+		public void Mt942ReportGivesPendingBookingsInItsCurrency()
+		{
+			string sMT942 = ":20:STARTDISPE\r\n:25:37040044/532013000\r\n:28C:1/1\r\n:34F:EURD0,\r\n:13D:2001031200+0100\r\n" +
+							":61:2001030103DR20,NMSCNONREF\r\n:86:005?00LASTSCHRIFT?20Vormerkung\r\n:90D:1EUR20,\r\n-\r\n";
+			var aReader = new SwiftReader(new MemoryStream(Encoding.UTF8.GetBytes(sMT942)), SwiftOptions.ISSBackwardsCompatible);
+			SwiftInterimTransRept aRept = SwiftInterimTransRept.ReadMT942(new SwiftStatementReader(aReader, 942), true);
+			SwiftStatementLine aLine = Assert.Single(aRept.StatementLines);
+			Assert.Equal(-20m, aLine.DecValue);
+			Assert.Equal("EUR", aLine.Amount.Currency);
+			Assert.Equal("Vormerkung", aLine.SepaPaymtPurpose);
+		}
+
+		[Fact]
+		public void Mt535GivesHoldingsWithQuantityAndPrice()
+		{
+			string sMT535 = ":16R:GENL\r\n:28E:1/ONLY\r\n:16S:GENL\r\n:16R:FIN\r\n" +
+							":35B:ISIN DE0005140008\r\n/DE/514000\r\nDEUTSCHE BANK AG\r\nNAMENS-AKTIEN O.N.\r\n" +
+							":90B::MRKT//ACTU/EUR12,34\r\n:98C::PRIC//20240301173000\r\n:93B::AGGR//UNIT/100,\r\n" +
+							":16R:SUBBAL\r\n:93C::TAVI//UNIT/AVAI/100,\r\n:70C::SUBB//1 LAGERSTELLE\r\n:16S:SUBBAL\r\n" +
+							":70E::HOLD//1STK++++20230102+\r\n210,5+EUR\r\n:16S:FIN\r\n-\r\n";
+			var aReader = new SwiftReader(new MemoryStream(Encoding.UTF8.GetBytes(sMT535)), SwiftOptions.All);
+			SwiftStatementOfHoldings aHoldings = SwiftStatementOfHoldings.Read(535, aReader);
+			Assert.Equal(1, aHoldings.NumberOfFinancialInstruments);
+			SwiftStatementOfHoldingsFinancialInstrument aItem = aHoldings[0];
+			Assert.Equal("DE0005140008", aItem.ISIN);
+			Assert.Equal("514000", aItem.WKN);
+			Assert.Equal("DEUTSCHE BANK AG NAMENS-AKTIEN O.N.", aItem.SecurityName.Pack());
+			Assert.Equal(SwiftQuantityType.UNIT, aItem.QuantityType);
+			Assert.Equal(100m, aItem.Quantity);
+			Assert.Equal(SwiftPriceType.AdvisedPrice, aItem.PriceType);
+			Assert.Equal(12.34m, aItem.Price);
+			Assert.Equal("EUR", aItem.PriceCurrency);
+			Assert.Equal(new SwiftDate(2024, 3, 1), aItem.QuotationDateOfPrice);
+			Assert.Equal(17, aItem.QuotationTimeOfPrice.Hour);
+			Assert.Equal("1 LAGERSTELLE", aItem.GetSubBalance(0).PortfolioKey);
+			Assert.Equal(10.5m, aItem.CostPriceRate);
+			Assert.Equal(new SwiftDate(2023, 1, 2), aItem.BuyingDate);
+		}
+
+		[Fact]
 		public void MalformedBookingThrowsSwiftException()
 		{
 			Assert.Throws<SwiftException>(() => _Read(MT940.Replace("DR12,50NDDT", "X12,50NDDT")));
