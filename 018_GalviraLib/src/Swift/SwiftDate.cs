@@ -156,6 +156,11 @@ namespace Galvira.Swift
 			return m_nDate;
 		}
 
+		public static implicit operator SwiftDate(DateTime tDate)
+		{
+			return new SwiftDate(tDate);
+		}
+
 		public static bool operator ==(SwiftDate t1, SwiftDate t2) { return t1.m_nDate == t2.m_nDate; }
 		public static bool operator !=(SwiftDate t1, SwiftDate t2) { return t1.m_nDate != t2.m_nDate; }
 		public static bool operator <(SwiftDate t1, SwiftDate t2) { return t1.m_nDate < t2.m_nDate; }

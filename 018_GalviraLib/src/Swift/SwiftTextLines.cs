@@ -55,6 +55,12 @@ namespace Galvira.Swift
 			_AddSplit(sText, sSeparator, nMaxChars, fWordWrap);
 		}
 
+		/// <summary>One line for each line of the text.</summary>
+		public static implicit operator SwiftTextLines(string sText)
+		{
+			return new SwiftTextLines(sText);
+		}
+
 	// properties ------------------------------------------------------
 
 		public int Count
