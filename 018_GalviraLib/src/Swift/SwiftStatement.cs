@@ -98,7 +98,11 @@ namespace Galvira.Swift
 		/// </summary>
 		public void WriteMT940(SwiftWriter aWriter)
 		{
-			SwiftBalance aOpening = m_aOpeningBalance ?? new SwiftBalance(0, null, SwiftDate.Now);
+			SwiftBalance aOpening = (m_aOpeningBalance ?? new SwiftBalance()).Clone();
+			if (aOpening.Date.IsNull) {
+				// a balance field needs a date: that of the first booking, else today
+				aOpening.Date = (m_vLines.Count > 0 && !m_vLines[0].EntryDate.IsNull) ? m_vLines[0].EntryDate : SwiftDate.Now;
+			}
 			SwiftBalance aClosing = aOpening.Clone();
 			foreach (SwiftStatementLine aLine in m_vLines) {
 				aClosing.Add(aLine.DecValue);
