@@ -1,6 +1,5 @@
 using System.Linq;
 using Galvira.Interweb;
-using Galvira.Interweb.Utilities;
 using Galvira.VisionML.Banking;
 
 namespace Galvira.VisionML

@@ -1,4 +1,3 @@
-using Galvira.Interweb.Utilities;
 
 namespace Galvira.VisionML.Banking
 {

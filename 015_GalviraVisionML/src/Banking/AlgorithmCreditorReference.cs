@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Galvira.Interweb.Utilities;
 
 namespace Galvira.VisionML.Banking
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Galvira.Interweb.Utilities;
 using Galvira.Sepa;
 
 namespace Galvira.VisionML.Banking

@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Galvira.Interweb.Utilities;
 
 namespace Galvira.VisionML.Banking
 {

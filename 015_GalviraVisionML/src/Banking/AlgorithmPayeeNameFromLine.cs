@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Galvira.Interweb.Utilities;
 
 namespace Galvira.VisionML.Banking
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Galvira.Interweb.Utilities;
 using Galvira.Sepa;
 
 namespace Galvira.VisionML.Banking
