@@ -40,7 +40,7 @@ namespace Galvira.BankingForms
 			m_vbBluetoothHHDUC = vbBluetoothHHDUC;
 
 			if (m_aHHDHost == null)
-				m_aHHDHost = new HHDHost(aActivity);
+				m_aHHDHost = new HHDHost();
 
 			// When permissions are missing, nothing is sent here; sending resumes in
 			// OnRequestPermissionsResult.
