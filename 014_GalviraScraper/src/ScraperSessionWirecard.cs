@@ -55,8 +55,8 @@ namespace Galvira.Scraper
     public override void OnLoad(JsonObject js)
     {
       m_sAccessToken = js.GetIfNotEmpty("m_sAccessToken");
-      m_aBookedBalance = SupaConverter.ProduceBalance(js.GetIfNotEmpty("m_aBookedBalance") as JsonObject);
-      m_aOnlineBalance = SupaConverter.ProduceBalance(js.GetIfNotEmpty("m_aOnlineBalance") as JsonObject);
+      m_aBookedBalance = SupaConverter.ProduceBalance(js["m_aBookedBalance"] as JsonObject);
+      m_aOnlineBalance = SupaConverter.ProduceBalance(js["m_aOnlineBalance"] as JsonObject);
       m_sLoginAlias = js.GetIfNotEmpty("m_sLoginAlias");
       m_sBrandName = js.GetIfNotEmpty("m_sBrandName");
       m_sAliasType = js.GetIfNotEmpty("m_sAliasType");
