@@ -60,11 +60,6 @@ namespace Galvira.Swift
 			get { return m_sAccountIdentification; }
 		}
 
-		internal string StatementNumber
-		{
-			get { return m_sStatementNumber; }
-		}
-
 		internal SwiftBalance OpeningBalance
 		{
 			get { return m_aOpeningBalance; }
@@ -103,7 +98,11 @@ namespace Galvira.Swift
 		/// </summary>
 		public void WriteMT940(SwiftWriter aWriter)
 		{
-			SwiftBalance aOpening = m_aOpeningBalance ?? new SwiftBalance(0, null, SwiftDate.Now);
+			SwiftBalance aOpening = (m_aOpeningBalance ?? new SwiftBalance()).Clone();
+			if (aOpening.Date.IsNull) {
+				// a balance field needs a date: that of the first booking, else today
+				aOpening.Date = (m_vLines.Count > 0 && !m_vLines[0].EntryDate.IsNull) ? m_vLines[0].EntryDate : SwiftDate.Now;
+			}
 			SwiftBalance aClosing = aOpening.Clone();
 			foreach (SwiftStatementLine aLine in m_vLines) {
 				aClosing.Add(aLine.DecValue);
@@ -184,9 +183,7 @@ namespace Galvira.Swift
 					continue;
 				}
 				if (aRept == null) aRept = new SwiftInterimTransRept();
-				if (nState == SwiftStatementReaderState.AcctID && aRept.m_sAccountIdentification == null) {
-					aRept.m_sAccountIdentification = aReader.Field.Content.Trim();
-				} else if (nState == SwiftStatementReaderState.OtherField && aReader.Field.Tag == "34F") {
+				if (nState == SwiftStatementReaderState.OtherField && aReader.Field.Tag == "34F") {
 					// floor limit "EURD0," gives the currency of the report
 					string sLimit = aReader.Field.Content.Trim();
 					if (sLimit.Length >= 3) aRept.m_sCurrency = sLimit.Substring(0, 3);
@@ -202,17 +199,11 @@ namespace Galvira.Swift
 			return aRept;
 		}
 
-		internal string AccountIdentification
-		{
-			get { return m_sAccountIdentification; }
-		}
-
 		public IEnumerable<SwiftStatementLine> StatementLines
 		{
 			get { return m_vLines; }
 		}
 
-		private string m_sAccountIdentification;
 		private string m_sCurrency;
 		private readonly List<SwiftStatementLine> m_vLines = new List<SwiftStatementLine>();
 	}
