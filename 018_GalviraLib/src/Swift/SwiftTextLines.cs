@@ -68,9 +68,10 @@ namespace Galvira.Swift
 			get { return m_vLines.Count; }
 		}
 
+		/// <summary>A line past the last one is null (fixed-layout writers read a set number of lines).</summary>
 		public string this[int nIndex]
 		{
-			get { return m_vLines[nIndex]; }
+			get { return nIndex < m_vLines.Count ? m_vLines[nIndex] : null; }
 			set { m_vLines[nIndex] = value; }
 		}
 
