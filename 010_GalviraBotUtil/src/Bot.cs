@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 
 using AndroidX.AppCompat.App;
@@ -20,7 +19,6 @@ using Android.Gms.Common;
 using Uri = Android.Net.Uri;
 
 using AndroidX.AppCompat.Widget;
-using static AndroidX.AppCompat.Widget.ToolbarWidgetWrapper;
 using Android.Runtime;
 using Java.Util;
 using static Android.Widget.TextView;

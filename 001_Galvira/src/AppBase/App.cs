@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Resources;
 using Android.App;
 using Android.OS;
 using Android.Content;
@@ -26,6 +28,8 @@ namespace Galvira.AppBase
 		private AppManifest m_aManifest;
 		private AppSettingsAndroid m_aSettings;
 		private AppLogging m_aLogging;
+		private AppClipboard m_aClipboard;
+		private ResourceManager m_aAppResource;
 
 		public static App CreateAppSingleton()
 		{
@@ -40,7 +44,23 @@ namespace Galvira.AppBase
 			return g_aSingleton;
 		}
 
-		private App()
+		/// <summary>
+		/// Sets the application's own App object (AppImpl) as the singleton and loads the manifest;
+		/// the texts of aAssembly's "Text" resource, where it has one, take precedence over the
+		/// parts' texts (AppResource).
+		/// </summary>
+		public static void SetAppSingleton(App aApp, Assembly aAssembly)
+		{
+			g_aSingleton = aApp;
+
+			string sBaseName = aAssembly.GetName().Name + ".Text";
+			if (aAssembly.GetManifestResourceInfo(sBaseName + ".resources") != null)
+				aApp.m_aAppResource = new ResourceManager(sBaseName, aAssembly);
+
+			aApp._LoadManifest();
+		}
+
+		protected App()
 		{
 			Context aContext = Android.App.Application.Context;
 			PackageInfo aPackageInfo = aContext.PackageManager.GetPackageInfo(aContext.PackageName, 0);
@@ -147,6 +167,81 @@ namespace Galvira.AppBase
 			catch
 			{
 				return null;
+			}
+		}
+
+		public AppPlatform Platform
+		{
+			get
+			{
+				return AppPlatform.Android;
+			}
+		}
+
+		public AppDeviceType DeviceType
+		{
+			get
+			{
+				Context aContext = Android.App.Application.Context;
+				int nSmallestWidthDP = aContext.Resources.Configuration.SmallestScreenWidthDp;
+				return (nSmallestWidthDP >= 600) ? AppDeviceType.Tablet : AppDeviceType.Mobile;
+			}
+		}
+
+		/// <summary>
+		/// Android apps see only their own files and what the user picks for them.
+		/// </summary>
+		public bool AppSandboxed
+		{
+			get
+			{
+				return true;
+			}
+		}
+
+		public AppClipboard Clipboard
+		{
+			get
+			{
+				if (m_aClipboard == null)
+					m_aClipboard = new AppClipboard();
+
+				return m_aClipboard;
+			}
+		}
+
+		/// <summary>
+		/// The app's own texts, or null when it has none.
+		/// </summary>
+		public ResourceManager AppResource
+		{
+			get
+			{
+				return m_aAppResource;
+			}
+		}
+
+		public bool LaunchWebPage(string sUrl)
+		{
+			return _StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(sUrl)));
+		}
+
+		public bool LaunchPhoneDialer(string sPhoneNumber)
+		{
+			return _StartActivity(new Intent(Intent.ActionDial, Android.Net.Uri.Parse("tel:" + sPhoneNumber)));
+		}
+
+		private bool _StartActivity(Intent aIntent)
+		{
+			try
+			{
+				aIntent.AddFlags(ActivityFlags.NewTask);
+				Android.App.Application.Context.StartActivity(aIntent);
+				return true;
+			}
+			catch (ActivityNotFoundException)
+			{
+				return false;
 			}
 		}
 

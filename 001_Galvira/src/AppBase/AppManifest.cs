@@ -32,11 +32,25 @@ namespace Galvira.AppBase
 		public string AppFAQLink;
 		public string AppSupportEMail;
 		public string AppHotlinePhoneNumber;
+		public string AppSupportLink;
+		public string AppImprintLink;
+		public string AppEulaLink;
+		public string AppPrivacyLink;
+		public string[] AppLanguages;
 		public Dictionary<string, string> AppParameters;
 
 		public AppManifest()
 		{
 			AppParameters = new Dictionary<string, string>();
+		}
+
+		/// <summary>
+		/// The value of the AppParameter with the given name, or null.
+		/// </summary>
+		public string GetAppParameter(string sName)
+		{
+			string sValue;
+			return AppParameters.TryGetValue(sName, out sValue) ? sValue : null;
 		}
 
 		internal bool LoadManifestXml(App aApp)
@@ -106,6 +120,14 @@ namespace Galvira.AppBase
 			AppFAQLink						= aXmlReader.ReadElementString("AppFAQLink"						, false);
 			AppSupportEMail					= aXmlReader.ReadElementString("AppSupportEMail"				, false);
 			AppHotlinePhoneNumber			= aXmlReader.ReadElementString("AppHotlinePhoneNumber"			, false);
+			AppSupportLink					= aXmlReader.ReadElementString("AppSupportLink"					, false);
+			AppImprintLink					= aXmlReader.ReadElementString("AppImprintLink"					, false);
+			AppEulaLink						= aXmlReader.ReadElementString("AppEulaLink"					, false);
+			AppPrivacyLink					= aXmlReader.ReadElementString("AppPrivacyLink"					, false);
+
+			// The languages the app offers, comma-separated ("de,de-CH,en"); none given: null.
+			string sAppLanguages			= aXmlReader.ReadElementString("AppLanguages"					, false);
+			AppLanguages = (sAppLanguages != null) ? sAppLanguages.Split(',') : null;
 
 			// Parameters must appear after the fixed fields; a duplicate Name throws in Add and so
 			// fails the whole load.

@@ -42,6 +42,22 @@ namespace Galvira.AppBase
 			}
 		}
 
+		/// <summary>
+		/// The app language the user chose ("de", "de-CH", ...); null stands for the device's
+		/// language.
+		/// </summary>
+		public string Language
+		{
+			get
+			{
+				return GetValue("Language");
+			}
+			set
+			{
+				SetValue("Language", value);
+			}
+		}
+
 		public string GetValue(string sValueName)
 		{
 			return OnGetValue(sValueName);

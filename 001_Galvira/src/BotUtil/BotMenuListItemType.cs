@@ -11,7 +11,6 @@ using Android.Support.V4.App;
 using Java.IO;
 using Java.Lang;
 using Galvira.Util;
-using Galvira.SubFS;
 using Galvira.Forms;
 using Galvira.FinModel;
 using Task = System.Threading.Tasks.Task;

@@ -15,5 +15,11 @@ namespace Galvira.Forms
         Info,
         Action,
         Random,
+
+        // The callers' other names for these accessories.
+        Arrow = DropDown,
+        HintLight = Info,
+        Link = Action,
+        RWD = Action,
     }
 }

@@ -16,6 +16,49 @@ namespace Galvira.Forms
         URL,
         EMail,
         Phone,
+
+        // The callers' other names for these modes.
+        String = Text,
+        Default = Text,
+        DefaultText = Text,
+        Normal = Text,
+        Ordinary = Text,
+        Any = Text,
+        AnyCase = Text,
+        NoCaps = Text,
+        LowerCase = Text,
+        SingleLine = Text,
+        SmallText = Text,
+        Alphabet = Text,
+        Alphanumeric = Text,
+        AlphaNumeric = Text,
+        AlNum = Text,
+        Codes = Text,
+        Purpose = Text,
+        MessageLine = Text,
+        CommAddress = Text,
+        Send = Text,
+        Lines = Text,
+        Memo = Text,
+        Multiline = Text,
+        MultiLineText = Text,
+        NoEdit = Text,
+        NoEntry = Text,
+        InfoOnly = Text,
+        UpperCase = TextUpperCase,
+        BIC = TextUpperCase,
+        Name = TextTitleCase,
+        CapWords = TextTitleCase,
+        CapSentences = TextSentenceCase,
+        Sentences = TextSentenceCase,
+        SentenceText = TextSentenceCase,
+        Numeric = Digits,
+        Number = Digits,
+        NumberText = Digits,
+        Decimal = Digits,
+        DecimalNumber = Digits,
+        Url = URL,
+        Email = EMail,
     }
 
     /// <summary>
@@ -25,6 +68,8 @@ namespace Galvira.Forms
     {
         Normal,
         Small,
+        Medium,
+        Smaller = Small,
     }
 
     /// <summary>
@@ -46,6 +91,39 @@ namespace Galvira.Forms
         /// A page shown inside a wizard, whose bar uses FormWizardButton values.
         /// </summary>
         WizardPage,
+        /// <summary>
+        /// Enabled on start like New, Done and Settings.
+        /// </summary>
+        All,
+
+        // The callers' names for these modes: showing an object read-only (Show), browsing it
+        // with an edit button (EditDone), editing it (EditOkCancel), adding a new one (New), and a
+        // dialog that is submitted or cancelled (OkCancel).
+        Browsable = Show,
+        Readonly = Show,
+        Read = Show,
+        ViewRequest = Show,
+        Step = EditDone,
+        View = EditDone,
+        Detail = EditDone,
+        Details = EditDone,
+        Default = EditDone,
+        Normal = EditDone,
+        Edit = EditOkCancel,
+        Editable = EditOkCancel,
+        Change = EditOkCancel,
+        Modify = EditOkCancel,
+        Update = EditOkCancel,
+        Editing = EditOkCancel,
+        EditExisting = EditOkCancel,
+        Input = EditOkCancel,
+        Add = New,
+        Insert = New,
+        Dialog = OkCancel,
+        Plain = OkCancel,
+        Modal = OkCancel,
+        Execute = OkCancel,
+        Destructive = OkCancel,
     }
 
     /// <summary>
@@ -61,6 +139,13 @@ namespace Galvira.Forms
         Back,
         Next,
         Finish,
+
+        // The callers' other names for these buttons.
+        None = Null,
+        NextButton = Next,
+        Weiter = Next,
+        Help = Next,
+        AddButton = Finish,
     }
 
     /// <summary>

@@ -354,7 +354,7 @@ namespace Galvira.Forms {
 		public LinearLayout FormBeginRow(params int[] vnWidths) {
 			LinearLayout aLayout = new LinearLayout(Activity);
 			aLayout.LayoutParameters = FormCreateLayoutParams();
-			aLayout.Orientation = Orientation.Horizontal;
+			aLayout.Orientation = Android.Widget.Orientation.Horizontal;
 			// Baseline alignment is off so that children of different kinds, such as an icon
 			// beside text or a spinner beside a button, are centred by gravity and not shifted to
 			// line up text baselines.

@@ -84,7 +84,9 @@ namespace Android.Content.PM
 				PackageName = sPackage,
 				VersionName = aVersion.ToString(3),
 				VersionCode = aVersion.Major * 10000 + aVersion.Minor * 100 + aVersion.Build,
-				ApplicationInfo = new ApplicationInfo { PackageName = sPackage }
+				// The label as the app's manifest gives it in plain text: the [Application] Label, else the app's name.
+				ApplicationInfo = new ApplicationInfo { PackageName = sPackage, NonLocalizedLabel = new Java.Lang.String(
+					StandIn.Device.Application?.GetType().GetCustomAttribute<Android.App.ApplicationAttribute>()?.Label ?? aAssembly?.GetName().Name ?? sPackage) }
 			};
 		}
 

@@ -226,7 +226,7 @@ namespace Android.Content.Res
 		public int GetInt(int nIndex, int nDefault) => int.TryParse(GetString(nIndex), NumberStyles.Integer, CultureInfo.InvariantCulture, out int n) ? n : nDefault;
 		public int GetInteger(int nIndex, int nDefault) => GetInt(nIndex, nDefault);
 		public float GetFloat(int nIndex, float fDefault) => float.TryParse(GetString(nIndex), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : fDefault;
-		public int GetColor(int nIndex, int nDefault) => Raw(nIndex) == null ? nDefault : Resources.ParseColor(Raw(nIndex));
+		public Color GetColor(int nIndex, int nDefault) => new Color(Raw(nIndex) == null ? nDefault : Resources.ParseColor(Raw(nIndex)));
 		public ColorStateList GetColorStateList(int nIndex) => Raw(nIndex) == null ? null : ColorStateList.ValueOf(new Color(GetColor(nIndex, 0)));
 		public float GetDimension(int nIndex, float fDefault) => Raw(nIndex) == null ? fDefault : Resources.ParseDimension(Raw(nIndex));
 		public int GetDimensionPixelSize(int nIndex, int nDefault) => Raw(nIndex) == null ? nDefault : (int)Math.Round(GetDimension(nIndex, 0));

@@ -9,8 +9,6 @@ namespace Android.Graphics
 		readonly int m_nArgb;
 
 		public Color(int nArgb) { m_nArgb = nArgb; }
-		public Color(byte r, byte g, byte b) : this(r, g, b, (byte)255) { }
-		public Color(byte r, byte g, byte b, byte a) { m_nArgb = (a << 24) | (r << 16) | (g << 8) | b; }
 		public Color(int r, int g, int b) : this(r, g, b, 255) { }
 		public Color(int r, int g, int b, int a) { m_nArgb = ((a & 0xff) << 24) | ((r & 0xff) << 16) | ((g & 0xff) << 8) | (b & 0xff); }
 

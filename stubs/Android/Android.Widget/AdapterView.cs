@@ -312,7 +312,7 @@ namespace Android.Widget
 		public int PointToPosition(int x, int y) => InvalidPosition;
 		public void SmoothScrollBy(int nDistance, int nDuration) { }
 		public void SmoothScrollToPosition(int nPosition) { }
-		public int CacheColorHint { get; set; }
+		public Android.Graphics.Color CacheColorHint { get; set; }
 		public bool FastScrollEnabled { get; set; }
 		public bool TextFilterEnabled { get; set; }
 		public bool ScrollingCacheEnabled { get; set; }
