@@ -145,17 +145,18 @@ namespace Galvira.Forms
 			//
 			View aFragmentView = ReplaceFragment(0, m_aFormFragment);
 			
-			// set title
+			// set title (the form's own when ShowForm gave none)
 			//
-			if (m_sTitle != null)
+			string sTitle = m_sTitle ?? m_aForm.FormTitle;
+			if (sTitle != null)
 				{
 				// A Title view in the fragment layout gets the title; otherwise it goes to the
 				// activity title.
 				TextView aTitleView = (TextView)aFragmentView.FindViewById(global::Android.Resource.Id.Title);
 				if (aTitleView != null)
-					aTitleView.Text = m_sTitle;
+					aTitleView.Text = sTitle;
 				else
-					Title = m_sTitle;
+					Title = sTitle;
 				}
 			
 			// set up views

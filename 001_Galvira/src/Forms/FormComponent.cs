@@ -342,13 +342,18 @@ namespace Galvira.Forms
         /// Gets the text
         /// </summary>
         /// <returns>The text of the component, or null if no text is contained</returns>
-        protected abstract string GetText();
+        protected virtual string GetText()
+        {
+            return null;
+        }
 
         /// <summary>
         /// Sets the text
         /// </summary>
-        /// <param name="sText">The text to set</param>
-        protected abstract void SetText(string sText);
+        /// <param name="sText">The text to set; a component that holds no text ignores it</param>
+        protected virtual void SetText(string sText)
+        {
+        }
 
         /// <summary>
         /// Selects the control

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Galvira.Printing;
 
 namespace Galvira.Forms
 {
@@ -30,14 +31,22 @@ namespace Galvira.Forms
         #region Form Content
 
         /// <summary>
-        ///     Called when the form has been created.
+        ///     Called when the form has been created; a form without components of its own adds
+        ///     nothing.
         /// </summary>
-        protected abstract void OnFormCreate();
+        protected virtual void OnFormCreate()
+        {
+            // nop
+        }
 
         /// <summary>
-        ///     Called to fill in the form from the given object.
+        ///     Called to fill in the form from the given object; a form that shows no object fills
+        ///     in nothing.
         /// </summary>
-        protected abstract void OnFormFillIn(object aObject);
+        protected virtual void OnFormFillIn(object aObject)
+        {
+            // nop
+        }
 
         /// <summary>
         ///     Add a text-only component.
@@ -141,6 +150,39 @@ namespace Galvira.Forms
         {
             get { return m_aObject; }
         }
+
+        /// <summary>
+        ///     Gets or sets the form's title; its host shows it.
+        /// </summary>
+        public string FormTitle
+        {
+            get { return m_sTitle; }
+            set
+            {
+                if (m_sTitle == value) return;
+                m_sTitle = value;
+                if (FormTitleChanged != null)
+                {
+                    FormTitleChanged(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        ///     Raised when the form's title has changed.
+        /// </summary>
+        public event EventHandler FormTitleChanged;
+
+        /// <summary>
+        ///     Gets or sets the name of the icon that stands for the form (e.g. in a list of
+        ///     settings forms).
+        /// </summary>
+        public string FormIconName { get; set; }
+
+        /// <summary>
+        ///     Raised when the form has been closed and its views are gone.
+        /// </summary>
+        public event EventHandler FormDestroyed;
 
         #endregion
         #region State
@@ -389,6 +431,14 @@ namespace Galvira.Forms
         /// <summary>
         ///     Called to cancel the filled-in form.
         /// </summary>
+        /// <summary>
+        ///     Submits the form without adding its object (as a wizard page does).
+        /// </summary>
+        public void FormSubmit()
+        {
+            FormSubmit(false);
+        }
+
         public void FormCancel()
         {
             m_aController.FormCancelled();
@@ -397,6 +447,60 @@ namespace Galvira.Forms
         /// <summary>
         ///     Finda a component by its tag.
         /// </summary>
+        /// <summary>
+        ///     Suspends revalidation while the form's components are filled in outside
+        ///     OnFormFillIn; FormEndFillingIn revalidates once.
+        /// </summary>
+        protected void FormBeginFillingIn()
+        {
+            m_fFillingIn = true;
+        }
+
+        protected void FormEndFillingIn()
+        {
+            m_fFillingIn = false;
+            FormRevalidateComponents();
+        }
+
+        /// <summary>
+        ///     Validates the form as FormSubmit does, without submitting it: returns the error
+        ///     text (null when the form is valid) and the first failing component.
+        /// </summary>
+        protected string FormValidate(out FormComponent aComponentToSelect)
+        {
+            StringBuilder aError = new StringBuilder();
+            aComponentToSelect = null;
+            foreach (FormComponent aComponent in m_vFormComponents)
+            {
+                if (aComponent.Enabled && aComponent.Visible && !aComponent.Validate())
+                {
+                    if (!String.IsNullOrEmpty(aComponent.Name))
+                    {
+                        aError.Append(aComponent.Name + ": ");
+                    }
+                    aError.AppendLine(aComponent.ErrorText);
+                    if (aComponentToSelect == null)
+                    {
+                        aComponentToSelect = aComponent;
+                    }
+                }
+            }
+            String sValidateError = OnFormValidate(m_aObject);
+            if (sValidateError != null)
+            {
+                aError.AppendLine(sValidateError);
+            }
+            return (aError.Length > 0) ? aError.ToString() : null;
+        }
+
+        /// <summary>
+        ///     Called by the host when the form has been closed.
+        /// </summary>
+        public void FormDestroy()
+        {
+            OnFormDestroy();
+        }
+
         public FormComponent FormComponentFindByTag(object aTag)
         {
             if (aTag == null) return null;
@@ -595,6 +699,33 @@ namespace Galvira.Forms
             // nop
         }
 
+        protected virtual void OnFormDestroy()
+        {
+            if (FormDestroyed != null)
+            {
+                FormDestroyed(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        ///     Whether the form can print the given object; FormCreateReport then makes the report
+        ///     in FormPageFormat.
+        /// </summary>
+        public virtual bool FormPrintable(object aObject)
+        {
+            return false;
+        }
+
+        public virtual ReportPageFormat FormPageFormat
+        {
+            get { return null; }
+        }
+
+        public virtual ReportDocument FormCreateReport(object aObject)
+        {
+            return null;
+        }
+
         #endregion
         #region Helpers
 
@@ -639,6 +770,9 @@ namespace Galvira.Forms
 
         private Object
                 m_aObject;
+
+        private String
+                m_sTitle;
 
         #endregion
     }

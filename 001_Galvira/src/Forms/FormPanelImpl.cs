@@ -11,10 +11,10 @@ using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 
-using Galvira.Printing;
+using Galvira.BotUtil;
 
 namespace Galvira.Forms {
-	public abstract class FormPanelImpl : FormPanel {
+	public abstract class FormPanelImpl : FormPanel, IFormHost, IFormHostActivity {
 		// constants
 		public const int TEXTSIZE_CAPTION = 20;
 		public const int TEXTSIZE_HEADING = 18;
@@ -100,6 +100,7 @@ namespace Galvira.Forms {
 		}
 
 		public virtual void OnDestroyView() {
+			FormDestroy();
 		}
 
 
@@ -208,6 +209,46 @@ namespace Galvira.Forms {
 			aLine.LayoutParameters = oLayoutParams;
 			aLine.SetBackgroundColor(Resources.GetColor(Resource.Color.FormLabelText));
 			FormAddView(aLine);
+		}
+
+		/// <summary>
+		/// Whether the form's toolbar shows: it has components and its frame is visible (forms that
+		/// are not being edited).
+		/// </summary>
+		public bool FormToolbarVisible {
+			get {
+				View aToolbarFrame = m_aFragmentView?.FindViewById(Resource.Id.toolbar_frame);
+				return ToolbarComponents.Length > 0 && (aToolbarFrame == null || aToolbarFrame.Visibility == ViewStates.Visible);
+			}
+		}
+
+		protected void AddDivider() {
+			FormAddDivider();
+		}
+
+		/// <summary>
+		/// Shows a nested form over this form's activity; its result comes back to this form's
+		/// OnActivityResult under nRequestCode.
+		/// </summary>
+		public void ShowForm(int nRequestCode, FormPanelImpl aPanel, object aObject, FormMode nMode) {
+			FormActivity.ShowForm(Activity, nRequestCode, aPanel, aObject, null, nMode);
+		}
+
+		public void ShowForm(FormPanelImpl aPanel, object aObject, FormMode nMode) {
+			ShowForm(0, aPanel, aObject, nMode);
+		}
+
+		Activity IFormHostActivity.Activity {
+			get { return Activity; }
+		}
+
+		protected void ShowAlert(string sTitle, string sMessage, Action fnOK = null) {
+			BotDialogs.Alert(Activity, sMessage, sTitle, (a, e) => fnOK?.Invoke());
+		}
+
+		protected void ShowConfirm(string sTitle, string sMessage, Action fnConfirmed, Action fnCancelled = null) {
+			BotDialogs.Confirm(Activity, sTitle ?? Activity.GetString(Android.Resource.String.DialogAlertTitle), sMessage,
+				(a, e) => fnConfirmed?.Invoke(), (a, e) => fnCancelled?.Invoke());
 		}
 
 		public FormTextComponent FormAddEditText(InputTypes nInputType=InputTypes.ClassText) {
@@ -438,6 +479,12 @@ namespace Galvira.Forms {
 		}
 
 		/* overrides */
+
+		protected override void AddSpace() {
+			View aSpace = new View(Activity);
+			aSpace.LayoutParameters = FormCreateLayoutParams(VMARGIN_HEADINGDEFAULT);
+			FormAddView(aSpace);
+		}
 
 		public override void FormInvokeUI(Action fnAction) {
 			Activity.RunOnUiThread(fnAction);
@@ -776,6 +823,41 @@ namespace Galvira.Forms {
 			m_aToolbarLayout.AddView(aView);
 			FormToolbarComponent aComponent = new FormToolbarComponentImpl(this, aView);
 			AddToolbarComponent(aComponent);
+			return aComponent;
+		}
+
+		protected FormListBoxComponent AddListBoxComponent(string sLabel = null) {
+			TextView aLabel = FormAddLabel(sLabel);
+			LinearLayout aListLayout = new LinearLayout(Activity);
+			aListLayout.LayoutParameters = FormCreateLayoutParams();
+			aListLayout.Orientation = Android.Widget.Orientation.Vertical;
+			FormAddView(aListLayout);
+			FormListBoxComponent aComponent = new FormListBoxComponent(this, aListLayout);
+			aComponent.SetLabelTextView(aLabel, sLabel);
+			aComponent.SetComponentView(aListLayout);
+			AddComponent(aComponent);
+			return aComponent;
+		}
+
+		protected FormActionButtonComponent AddActionButtonComponent() {
+			Button aButton = new Button(Activity);
+			aButton.LayoutParameters = FormCreateLayoutParams();
+			FormAddView(aButton);
+			FormActionButtonComponent aComponent = new FormActionButtonComponent(this, aButton);
+			aComponent.SetComponentView(aButton);
+			AddComponent(aComponent);
+			return aComponent;
+		}
+
+		protected FormFileSaveComponent AddFileSaveComponent(string sLabel) {
+			TextView aLabel = FormAddLabel(sLabel);
+			EditText aTextBox = new EditText(Activity);
+			aTextBox.LayoutParameters = FormCreateLayoutParams();
+			FormAddView(aTextBox);
+			FormFileSaveComponent aComponent = new FormFileSaveComponent(this, aTextBox);
+			aComponent.SetLabelTextView(aLabel, sLabel);
+			aComponent.SetComponentView(aTextBox);
+			AddComponent(aComponent);
 			return aComponent;
 		}
 

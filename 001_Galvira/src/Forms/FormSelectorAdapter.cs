@@ -189,7 +189,7 @@ namespace Galvira.Forms
             // A null text, whether from the leading row or a null entry in the array, is shown as
             // the localized "please select" prompt.
             if (sText == null)
-                sText = m_aContext.GetString(Resource.String.FormSelector_PleaseSelect);
+                sText = (m_aSelector as FormSelectorComponent)?.NullChoiceText ?? m_aContext.GetString(Resource.String.FormSelector_PleaseSelect);
             else if (m_fFileNames)
                 sText = System.IO.Path.GetFileName(sText);
             

@@ -91,6 +91,85 @@ namespace Galvira.Forms
         /// Gets the text of the selected item.
         /// </summary>
         /// <returns>The selected item. Null if none is selected.</returns>
+        /// <summary>
+        /// The object of the selected item: for an IFormSelectorItem the object it stands for,
+        /// else the item itself; null when nothing (or the null choice) is selected.
+        /// </summary>
+        public Object SelectedObject
+        {
+            get
+            {
+                Object aItem = SelectedItem;
+                IFormSelectorItem aSelectorItem = aItem as IFormSelectorItem;
+                return (aSelectorItem != null) ? aSelectorItem.Object : aItem;
+            }
+            set
+            {
+                SelectedIndex = FindObject(value);
+                Form.FormRevalidateComponents();
+            }
+        }
+
+        /// <summary>
+        /// The text of the leading choice that stands for no object (shown by a selector that is
+        /// not mandatory); null shows the "please select" prompt.
+        /// </summary>
+        public String NullChoiceText { get; set; }
+
+        public FormSelectorComponentFlags Flags { get; set; }
+
+        /// <summary>
+        /// Raised, as ItemSelected, when the selection has changed.
+        /// </summary>
+        public event EventHandler SelectedIndexChanged
+        {
+            add { ItemSelected += value; }
+            remove { ItemSelected -= value; }
+        }
+
+        /// <summary>
+        /// The index of the item that stands for the given object (see SelectedObject), or -1.
+        /// </summary>
+        public Int32 FindObject(Object aObject)
+        {
+            if (m_vItems != null)
+            {
+                for (Int32 i = 0; i < m_vItems.Length; i++)
+                {
+                    IFormSelectorItem aSelectorItem = m_vItems[i] as IFormSelectorItem;
+                    Object aItemObject = (aSelectorItem != null) ? aSelectorItem.Object : m_vItems[i];
+                    if (Object.Equals(aItemObject, aObject))
+                        return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// Sets texts that are their own items.
+        /// </summary>
+        public void SetStrings(String[] vsTexts)
+        {
+            SetItems(vsTexts, vsTexts);
+        }
+
+        public void SetObjects(Object[] vItems)
+        {
+            SetItems(vItems);
+        }
+
+        /// <summary>
+        /// Adds an item at the end of the list.
+        /// </summary>
+        public void AddItem(String sText, Object aItem)
+        {
+            List<String> vTexts = new List<String>(m_vTexts ?? new String[0]);
+            List<Object> vItems = new List<Object>(m_vItems ?? new Object[0]);
+            vTexts.Add(sText);
+            vItems.Add(aItem);
+            SetItems(vTexts.ToArray(), vItems.ToArray());
+        }
+
         protected sealed override String GetText()
         {
             if (m_vTexts == null)

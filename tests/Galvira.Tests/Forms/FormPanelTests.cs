@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using Android.App;
+using Android.Content;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+using Galvira.Forms;
+using Xunit;
+
+namespace Galvira.Tests.Forms
+{
+	[Collection("Device")]
+	public class FormPanelTests
+	{
+		sealed class PayeeForm : FormPanelImpl
+		{
+			public FormTextComponent NameComp;
+			public FormSelectorComponent KindComp;
+			public int nSelections;
+
+			protected override void OnFormCreate()
+			{
+				NameComp = AddTextComponent("Name");
+				NameComp.Mandatory = true;
+				KindComp = AddSelectorComponent("Kind");
+				KindComp.NullChoiceText = "Any";
+				KindComp.SetItems(new[] { new FormSelectorItem("P", "Payee"), new FormSelectorItem("D", "Debtor") });
+				KindComp.ItemSelected += (s, e) => nSelections++;
+			}
+		}
+
+		// The form in a FormActivity over a screen of the app, as Payments shows its forms.
+		static FormActivity ShowForm(FormPanelImpl aForm, FormMode nMode)
+		{
+			Device.Reset(Path.Combine(Path.GetTempPath(), "galvira-forms-" + Guid.NewGuid().ToString("N")));
+			Device.RegisterResources(typeof(Galvira.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(AppContext.BaseDirectory, "Assets"));
+			Context aContext = Application.Context;
+			aContext.StartActivity(new Intent(aContext, typeof(Activity)).AddFlags(ActivityFlags.NewTask));
+			Device.Pump();
+			FormActivity.ShowForm(Device.TopActivity, 1, aForm, null, "Payee", nMode);
+			Device.Pump();
+			return (FormActivity)Device.TopActivity;
+		}
+
+		[Fact]
+		public void EmptyRequiredFieldKeepsTheFormFromBeingSubmitted()
+		{
+			var aForm = new PayeeForm();
+			FormActivity aActivity = ShowForm(aForm, FormMode.New);
+			View aOK = aActivity.FindViewById(Galvira.Resource.Id.action_submit);
+			Assert.False(aForm.FormAcceptable);
+			Assert.False(aOK.Enabled);
+
+			aForm.NameComp.Text = "Ann";
+			Assert.True(aOK.Enabled);
+			aOK.PerformClick();
+			Device.Pump();
+			Assert.DoesNotContain(aActivity, Device.Activities);
+		}
+
+		[Fact]
+		public void SelectorSelectsTheObjectOfTheItemThePersonPicks()
+		{
+			var aForm = new PayeeForm();
+			ShowForm(aForm, FormMode.EditOkCancel);
+			Spinner aSpinner = ((FormSelectorComponentImpl)aForm.KindComp).Spinner;
+			// an optional selector leads with its null choice
+			Assert.Equal("Any", ((TextView)aSpinner.SelectedView.FindViewById(Android.Resource.Id.Text1)).Text);
+			Assert.Null(aForm.KindComp.SelectedObject);
+
+			int nSelections = aForm.nSelections;
+			aSpinner.SetSelection(2);
+			Device.Pump();
+			Assert.Equal("D", aForm.KindComp.SelectedObject);
+			Assert.Equal("Debtor", aForm.KindComp.Text);
+			Assert.Equal(nSelections + 1, aForm.nSelections);
+
+			aForm.KindComp.SelectedObject = "P";
+			Assert.Equal(1, aSpinner.SelectedItemPosition);
+			Assert.Equal(-1, aForm.KindComp.FindObject("X"));
+		}
+	}
+}
