@@ -36,6 +36,10 @@ namespace Galvira.BotUtil
 		//******************************************************************
 		public const ConfigChanges AllConfigChanges = ConfigChanges.Mcc|ConfigChanges.Mnc|ConfigChanges.Locale|ConfigChanges.Touchscreen|ConfigChanges.Keyboard|ConfigChanges.KeyboardHidden|ConfigChanges.Navigation|ConfigChanges.Orientation|ConfigChanges.ScreenLayout|ConfigChanges.UiMode|ConfigChanges.ScreenSize|ConfigChanges.SmallestScreenSize|ConfigChanges.Density|ConfigChanges.LayoutDirection|ConfigChanges.FontScale;
 		static readonly DateTime g_tUnixEpochBaseDate = new DateTime( 1970, 1, 1, 0, 0, 0, DateTimeKind.Utc );
+		/// <summary>
+		/// An amount that has not been given: below every amount.
+		/// </summary>
+		public const decimal NotSpecifiedDecimal = decimal.MinValue;
 
 		//******************************************************************
 		// Util
@@ -52,6 +56,18 @@ namespace Galvira.BotUtil
 			dt = TimeZoneInfo.ConvertTimeToUtc( dt );
 			// Rounded to whole milliseconds; for example 1970-01-01 00:00:01.0006 UTC gives 1001.
 			return (long) Math.Round((dt - g_tUnixEpochBaseDate).TotalMilliseconds);
+		}
+
+		/// <summary>
+		/// The UTC time of milliseconds since the Unix epoch; 0 gives MinValue, as ToUnixEpoch
+		/// writes it.
+		/// </summary>
+		public static DateTime FromUnixEpoch( long nMilliseconds )
+		{
+			if( nMilliseconds == 0 )
+				return DateTime.MinValue;
+
+			return g_tUnixEpochBaseDate.AddMilliseconds( nMilliseconds );
 		}
 
 		//******************************************************************
@@ -131,7 +147,7 @@ namespace Galvira.BotUtil
 		//******************************************************************
 		// Resources
 		//******************************************************************
-		public static int ScaleDP( Context aContext, double nDP )
+		public static int ScaleDP( this Context aContext, double nDP )
 		{
 			// Density is the scale from dp to pixels; at 2.0, 16 dp becomes 32 px.
 			double nScale = aContext.Resources.DisplayMetrics.Density;

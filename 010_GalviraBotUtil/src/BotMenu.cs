@@ -113,6 +113,19 @@ namespace Galvira.BotUtil
         {
             m_aActivity = aActivity;
         }
+        public BotMenu(Context aContext) : this((Android.App.Activity)aContext)
+        {
+        }
+
+        /// <summary>
+        /// The title of the menu's pop-up list.
+        /// </summary>
+        public string MenuTitle { get { return m_sMenuTitle; } set { m_sMenuTitle = value; } }
+        /// <summary>
+        /// Raised when an item of the drawer is tapped.
+        /// </summary>
+        public event System.EventHandler Close;
+        internal IList<BotMenuItem> Items { get { return m_vMenuItems; } }
 
         public Android.App.Activity Activity { get { return m_aActivity; } }
         public int ItemLayoutResID { get { return m_nItemLayoutResID; } set { m_nItemLayoutResID = value; } }
@@ -142,6 +155,44 @@ namespace Galvira.BotUtil
             aMenuItem.ItemType = BotMenuListItemType.Divider;
             AddItem(aMenuItem);
             return aMenuItem;
+        }
+        public BotMenuItem AddDivider(int nTextResID)
+        {
+            return AddDivider(m_aActivity.GetString(nTextResID));
+        }
+        public BotMenuItem AddDivider(string sText)
+        {
+            var aMenuItem = AddDivider();
+            aMenuItem.Text = sText;
+            return aMenuItem;
+        }
+        /// <summary>
+        /// Add a gap (no text).
+        /// </summary>
+        public BotMenuItem AddGap()
+        {
+            var aMenuItem = new BotMenuItem();
+            aMenuItem.ItemType = BotMenuListItemType.Gap;
+            AddItem(aMenuItem);
+            return aMenuItem;
+        }
+
+        /// <summary>
+        /// Build the menu as the list of a side drawer; a tap raises Close, then the item's click.
+        /// </summary>
+        public View BuildDrawer(Android.App.Activity aActivity, ViewGroup aParentLayout)
+        {
+            LayoutInflater aInflater = aActivity.LayoutInflater;
+            View aLayout = aInflater.Inflate(Resource.Layout.BotListNavBar, aParentLayout, false);
+            ListView aListView = aLayout.FindViewById<ListView>(Resource.Id.BotListNavBar_List);
+            var aAdapter = new BotMenuListAdapter(aInflater, this, m_vMenuItems);
+            aListView.Adapter = aAdapter;
+            aListView.ItemClick += (object o, AdapterView.ItemClickEventArgs e) =>
+            {
+                Close?.Invoke(this, System.EventArgs.Empty);
+                aAdapter[e.Position]?.OnClick(new BotMenuItemClickEventArgs(aActivity, null));
+            };
+            return aLayout;
         }
 
         /// <summary>
@@ -188,7 +239,7 @@ namespace Galvira.BotUtil
             // The adapter is given the live item list, so items added later also appear in menus
             // that have already been built.
             var aAdapter = new BotMenuListAdapter(m_aActivity.LayoutInflater, this, m_vMenuItems);
-            BotDialogs.Choose(m_aActivity, (string)null, aAdapter, fnEvent);
+            BotDialogs.Choose(m_aActivity, m_sMenuTitle, aAdapter, fnEvent);
         }
         public void Choose(object aContext = null)
         {
@@ -208,6 +259,7 @@ namespace Galvira.BotUtil
         /// Private implementation
         /// </summary>
         private Android.App.Activity m_aActivity;
+        private string m_sMenuTitle;
         private int m_nItemLayoutResID;
         private List<BotMenuItem> m_vMenuItems = new List<BotMenuItem>();
     }
@@ -328,6 +380,7 @@ namespace Galvira.BotUtil
                     case BotMenuListItemType.Item: nLayoutID = (m_aMenu.ItemLayoutResID == 0) ? Resource.Layout.botmenu_listitem : m_aMenu.ItemLayoutResID; break;
                     case BotMenuListItemType.Header: nLayoutID = Resource.Layout.botmenu_headeritem; break;
                     case BotMenuListItemType.Divider: nLayoutID = Resource.Layout.botmenu_divideritem; break;
+                    case BotMenuListItemType.Gap: nLayoutID = Resource.Layout.BotListNavBarGap; break;
                 }
                 aConvertView = m_aInflater.Inflate(nLayoutID, aParentView, false);
             }

@@ -9,6 +9,12 @@ namespace Galvira.BotUtil
 {
     public static class BotTheme
     {
+        /// <summary>
+        /// The configuration changes a screen with a splash handles itself (all of them), so it is
+        /// not recreated.
+        /// </summary>
+        public const Android.Content.PM.ConfigChanges SplashConfigChanges = Bot.AllConfigChanges;
+
         //-----------------------------------------------------------------------------------------
         public static Color GetColor(Context aContext, int nAttr, bool fDisabled = false)
         {
@@ -48,7 +54,7 @@ namespace Galvira.BotUtil
         }
 
         //-----------------------------------------------------------------------------------------
-        public static Drawable CreateIconDrawable(Context aContext, int nImageResID)
+        public static Drawable CreateIconDrawable(this Context aContext, int nImageResID)
         {
             Color aColor = GetColor(aContext, Resource.Attribute.shinyColorTextSecondary);
             return BotDrawable.CreateTintedDrawable(aContext, nImageResID, aColor);
