@@ -98,6 +98,34 @@ namespace Galvira.Forms
 			aParentActivity.StartActivityForResult(aIntent, nRequestCode);
 			}
 
+		/// <summary>
+		///  Shows the given form in a form activity, titled with the form's own title.
+		///  </summary>
+		public static void ShowForm(Activity aParentActivity, int nRequestCode, FormPanelImpl aForm, object aObject,
+			FormMode nMode, FormActivityPrintDelegate aPrintDelegate = null)
+			{
+			ShowForm(aParentActivity, nRequestCode, aForm, aObject, (string)null, nMode, aPrintDelegate);
+			}
+
+		/// <summary>
+		///  Shows the form for the object at nPosition of vObjects (e.g. a statement entry out of
+		///  its list).
+		///  </summary>
+		public static void ShowForm(Activity aParentActivity, int nRequestCode, FormPanelImpl aForm, object[] vObjects,
+			int nPosition, FormMode nMode)
+			{
+			object aObject = (nPosition >= 0 && nPosition < vObjects.Length) ? vObjects[nPosition] : null;
+			ShowForm(aParentActivity, nRequestCode, aForm, aObject, nMode);
+			}
+
+		/// <summary>
+		///  Shows the given wizard in a wizard activity.
+		///  </summary>
+		public static void ShowWizard(FormWizard aWizard, Activity aParentActivity, int nRequestCode = 0)
+			{
+			FormWizardActivity.ShowWizard(aParentActivity, aWizard, nRequestCode);
+			}
+
 		#endregion
 		#region Constructor
 		//

@@ -29,7 +29,9 @@ namespace Galvira.Forms {
     private static FormWizard g_aWizardParam;
 
     private FormWizard m_aWizard;
-    private int m_nCurrentPanelNumber = 0;
+    private int m_nCurrentPanelNumber;
+    // The panels shown before the current one, so Back returns to the panel the user came from.
+    private System.Collections.Generic.Stack<int> m_vPreviousPanels = new System.Collections.Generic.Stack<int>();
     private FormPanelImpl m_aCurrentPanel;
     private FormPanelFragment m_aCurrentFragment;
 
@@ -52,6 +54,7 @@ namespace Galvira.Forms {
     public FormWizardActivity() {
       m_aWizard = g_aWizardParam;
       g_aWizardParam = null;
+      m_nCurrentPanelNumber = m_aWizard.StartPanel;
     }
 
     #region Activity implementation
@@ -88,11 +91,11 @@ namespace Galvira.Forms {
     /// steps back one panel without closing.
     /// </summary>
     public override void OnBackPressed() {
-      if (m_nCurrentPanelNumber == 0) {
+      if (m_vPreviousPanels.Count == 0) {
         m_aWizard.WizardCancel();
         base.OnBackPressed();
       } else {
-        m_nCurrentPanelNumber = m_nCurrentPanelNumber - 1;
+        m_nCurrentPanelNumber = m_vPreviousPanels.Pop();
         _SwitchPanel(m_nCurrentPanelNumber);
       }
     }
@@ -108,8 +111,8 @@ namespace Galvira.Forms {
     /// Back on the first panel does nothing here, unlike the hardware Back key.
     /// </summary>
     private void BackButton_Click(Object sender, EventArgs e) {
-      if (m_nCurrentPanelNumber > 0) {
-        m_nCurrentPanelNumber = m_nCurrentPanelNumber - 1;
+      if (m_vPreviousPanels.Count > 0) {
+        m_nCurrentPanelNumber = m_vPreviousPanels.Pop();
         _SwitchPanel(m_nCurrentPanelNumber);
       }
     }
@@ -157,6 +160,7 @@ namespace Galvira.Forms {
     /// negative one, finishes the wizard with an OK result.
     /// </summary>
     public void FormSubmitted() {
+      m_vPreviousPanels.Push(m_nCurrentPanelNumber);
       m_nCurrentPanelNumber = m_aWizard.WizardNext(m_nCurrentPanelNumber);
       if (m_nCurrentPanelNumber < 0 || m_nCurrentPanelNumber >= m_aWizard.PanelCount) {
         m_aWizard.WizardOK();

@@ -26,6 +26,7 @@ namespace Galvira.Util
         /// Null is 0 and is the state before any authorization.
         /// </summary>
         Null = 0,
+        NotAuthorized = Null,
         Disposed,
         Authorized,
         Authorizing,
