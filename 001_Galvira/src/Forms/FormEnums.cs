@@ -179,4 +179,14 @@ namespace Galvira.Forms
         /// </summary>
         void FormShowMessage(string sText, string sCaption);
     }
+
+    /// <summary>
+    /// Shows a form's messages to the user; the actions follow the user's answer.
+    /// </summary>
+    public interface IFormMessageBox
+    {
+        void ShowAlert(string sTitle, string sMessage, System.Action fnOK = null);
+        void ShowInfo(string sTitle, string sMessage, System.Action fnOK = null);
+        void ShowConfirm(string sTitle, string sMessage, System.Action fnConfirmed, System.Action fnCancelled = null);
+    }
 }

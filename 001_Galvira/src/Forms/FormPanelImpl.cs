@@ -246,6 +246,13 @@ namespace Galvira.Forms {
 			BotDialogs.Alert(Activity, sMessage, sTitle, (a, e) => fnOK?.Invoke());
 		}
 
+		/// <summary>
+		/// An info box with a title, as Payments shows one (FormPanel.ShowInfo takes the text first).
+		/// </summary>
+		protected void ShowInfo(string sTitle, string sMessage, Action fnOK) {
+			BotDialogs.Info(Activity, sMessage, sTitle, (a, e) => fnOK?.Invoke());
+		}
+
 		protected void ShowConfirm(string sTitle, string sMessage, Action fnConfirmed, Action fnCancelled = null) {
 			BotDialogs.Confirm(Activity, sTitle ?? Activity.GetString(Android.Resource.String.DialogAlertTitle), sMessage,
 				(a, e) => fnConfirmed?.Invoke(), (a, e) => fnCancelled?.Invoke());
