@@ -369,6 +369,7 @@ namespace Galvira.FinModel
         public override bool ExcludeFromTotals
         {
             get { return (m_nFlags & AcctFlags.ExcludeFromTotals) != 0; }
+            set { Flags = value ? (m_nFlags | AcctFlags.ExcludeFromTotals) : (m_nFlags & ~AcctFlags.ExcludeFromTotals); }
         }
 
         public override decimal DecValue

@@ -76,9 +76,13 @@ namespace Galvira.FinModel
 			get { return false; }
 		}
 
+		/// <summary>
+		/// Whether the choice is left out of totals; accounts and groups can be set.
+		/// </summary>
 		public virtual bool ExcludeFromTotals
 		{
 			get { return false; }
+			set { }
 		}
 
 		public virtual ViewID SupportedViews

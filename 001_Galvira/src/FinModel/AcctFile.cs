@@ -1426,12 +1426,12 @@ namespace Galvira.FinModel
                 string sBankCode = sAcctID.Substring(0, nIndex);
                 string sAcctNo = sAcctID.Substring(nIndex + 1);
 
-                m_aWriter.WriteLine("Konto {0} BLZ {1}", Galvira.Util.Util.FormatAcctNo(sAcctNo), Galvira.Util.Util.FormatBankCode(sBankCode));
+                m_aWriter.WriteLine("Konto {0} BLZ {1}", Util.FormatAcctNo(sAcctNo), Util.FormatBankCode(sBankCode));
             }
             else
             {
                 // Just account number.
-                m_aWriter.WriteLine("Konto {0}", Galvira.Util.Util.FormatAcctNo(sAcctID));
+                m_aWriter.WriteLine("Konto {0}", Util.FormatAcctNo(sAcctID));
             }
 
         }
@@ -1488,7 +1488,7 @@ namespace Galvira.FinModel
 
             if (aLine.PayeePayerAcctNo != null && aLine.PayeePayerBankCode != null)
             {
-                _WriteEntryLine(String.Format("KTO {0} BLZ {1}", Galvira.Util.Util.FormatAcctNo(aLine.PayeePayerAcctNo), aLine.PayeePayerBankCode));
+                _WriteEntryLine(String.Format("KTO {0} BLZ {1}", Util.FormatAcctNo(aLine.PayeePayerAcctNo), aLine.PayeePayerBankCode));
             }
             string[] sPaymtPurpose = aLine.PaymtPurpose;
             if (sPaymtPurpose != null)

@@ -37,6 +37,7 @@ namespace Galvira.FinModel
         OnlineBanking   = Bank | CreditCard | Portfolio | Asset | PayPal,
         Sepa            = Bank,
         Hbci            = Bank | CreditCard | Portfolio | Asset,
+        AllFinTS        = Hbci,
         Ebics           = Bank,
 
         BankCode        = Bank | CreditCard | Portfolio | Asset,
@@ -88,6 +89,14 @@ namespace Galvira.FinModel
         SepaSetupStandingDirDeb = 28,
         SepaModifyStandingDirDeb = 29,
         SepaCancelStandingDirDeb = 30,
+
+        /// <summary>
+        /// The classical (DTAUS) orders are the unsupported ones of the same number.
+        /// </summary>
+        ClassicalRemitt = _UNSUPPORTED_SingRemitt,
+        ClassicalDirDeb = _UNSUPPORTED_SingDirDeb,
+        MultClassicalRemitt = _UNSUPPORTED_MultRemitt,
+        MultClassicalDirDeb = _UNSUPPORTED_MultDirDeb,
     }
 
 
@@ -190,6 +199,7 @@ namespace Galvira.FinModel
         Null = 0,
         Paymt = 1, Remitt = 2, Book = 3,
         MultPaymt = 4, MultRemitt = 5, MultBook = 6,
+        OutboxCollective = Remitt, MultOutboxCollective = MultRemitt,
         OverlayWarn = 0x100, OverlaySync = 0x200, OverlaySuccess = 0x400,
         /// <summary>
         /// A value holds one base icon in the low byte and OR-ed overlays in the high byte.
@@ -281,20 +291,6 @@ namespace Galvira.FinModel
         MobileTan = 1,
         ChipTan = 2,
         BestSign = 3
-    }
-
-
-    /////////////////////////////////////////////////////////////////////////
-    // FinModel.OnlineCredentialFlags
-
-    [Flags]
-    public enum OnlineCredentialFlags
-    {
-        None            = 0x0000,
-        VisibleInput    = 0x0001,
-        NumericInput    = 0x0004,
-        SaveOption      = 0x0010,
-        PromptOnly      = 0x0100
     }
 
 

@@ -9,7 +9,6 @@ using Galvira.AppBase;
 using Galvira.SubFileSystem;
 using Galvira.Printing;
 using Galvira.FinTS;
-using Galvira.Banking;
 using Galvira.Swift;
 using Galvira.Sepa;
 using Galvira.FinBanks;
@@ -60,6 +59,8 @@ namespace Galvira.FinModel {
 			m_vTraces = null;
 			m_aPayees = null;
 			m_aCategories = null;
+			m_aGroups = null;
+			m_aNotifications = null;
 			m_aOutbox = null;
 			m_aTanLists = null;
 			m_aRegionInfo = null;
@@ -282,6 +283,90 @@ namespace Galvira.FinModel {
 				}
 				return m_aCategories;
 			}
+		}
+
+		public AcctGroups Groups {
+			get {
+				if( m_aGroups == null )
+					m_aGroups = new AcctGroups(this);
+				return m_aGroups;
+			}
+		}
+
+		public ModelNotifications Notifications {
+			get {
+				if( m_aNotifications == null ) {
+					m_aNotifications = new ModelNotifications();
+					m_aNotifications.Changed += delegate { OnChanged(EventArgs.Empty); };
+				}
+				return m_aNotifications;
+			}
+		}
+
+		// Raised when the notifications of the model change.
+		public event EventHandler Changed;
+
+		protected virtual void OnChanged(EventArgs aArgs)
+		{
+			EventHandler aChanged = Changed;
+			if( aChanged != null )
+				aChanged(this, aArgs);
+		}
+
+		// Unread statement entries and files of all accounts.
+		public int UnreadCount {
+			get {
+				int nCount = 0;
+				foreach( Acct aAcct in Accts ) {
+					if( aAcct.Stmt != null )
+						nCount += aAcct.Stmt.UnreadCount;
+					if( aAcct.Files != null )
+						nCount += aAcct.Files.UnreadCount;
+				}
+				return nCount;
+			}
+		}
+
+		// Makes every suggested category the user category of its entry.
+		public void CategorizeAll()
+		{
+			foreach( Acct aAcct in Accts ) {
+				AcctStmt aStmt = aAcct.Stmt;
+				if( aStmt == null )
+					continue;
+				aStmt.BeginUpdate();
+				foreach( AcctStmtEntry aEntry in aStmt ) {
+					if( aEntry.UserCategory == null && aEntry.SuggestedCategory != null )
+						aEntry.UserCategory = aEntry.SuggestedCategory;
+				}
+				aStmt.EndUpdate();
+			}
+		}
+
+		// Runs an action on a pool thread, outside the screen's thread.
+		public void RunOnModelThread(System.Threading.WaitCallback fnAction, object aState)
+		{
+			System.Threading.ThreadPool.QueueUserWorkItem(fnAction, aState);
+		}
+
+		// Whether a contact of the OEM bank exists; always false without OEM bank.
+		public bool IsOEMBankCodeUsed {
+			get {
+				foreach( string sBankCode in ModelOEM.OEMBankCodes ) {
+					if( Contacts.ContainsReadyBankCode(sBankCode) )
+						return true;
+				}
+				return false;
+			}
+		}
+
+		// Whether new contacts are bound to the one OEM bank code.
+		public bool IsBankCodeLocked {
+			get { return ModelOEM.OEMSingleBankCode != null; }
+		}
+
+		public bool BankCodeLock {
+			get { return IsBankCodeLocked; }
 		}
 
 		public Outbox Outbox {
@@ -963,6 +1048,55 @@ namespace Galvira.FinModel {
 			}
 		}
 
+		// The smallest amount that counts as not zero.
+		public const decimal MIN_POSITIVE_AMOUNT = 0.005m;
+
+		// The value that stands for "no amount".
+		public static decimal NullVal {
+			get { return decimal.MinValue; }
+		}
+
+		public static string FormatDate(DateTime tDate)
+		{
+			return (tDate == DateTime.MinValue) ? String.Empty : tDate.ToString("d", CultureInfo.CurrentCulture);
+		}
+
+		public static string FormatDate(SwiftDate tDate)
+		{
+			return tDate.IsNull ? String.Empty : FormatDate(tDate.ToDateTime());
+		}
+
+		public static string FormatDateTime(DateTime tDateTime)
+		{
+			if( tDateTime == DateTime.MinValue )
+				return String.Empty;
+			// A date without time of day is shown as date only.
+			if( tDateTime.TimeOfDay == TimeSpan.Zero )
+				return FormatDate(tDateTime);
+			return tDateTime.ToString("g", CultureInfo.CurrentCulture);
+		}
+
+		// Card numbers of 12 to 19 digits whose Luhn check sum is right.
+		public static bool IsValidCreditCardNo(string sCardNo)
+		{
+			sCardNo = Squeeze(sCardNo);
+			if( sCardNo == null || sCardNo.Length < 12 || sCardNo.Length > 19 || !SwiftCharset.IsNumeric(sCardNo) )
+				return false;
+			int nSum = 0;
+			bool fDouble = false;
+			for( int i = sCardNo.Length - 1; i >= 0; i-- ) {
+				int n = sCardNo[i] - '0';
+				if( fDouble ) {
+					n *= 2;
+					if( n > 9 )
+						n -= 9;
+				}
+				nSum += n;
+				fDouble = !fDouble;
+			}
+			return (nSum % 10) == 0;
+		}
+
 		public static DateTime Ultimo
 		{
 			get {
@@ -1413,7 +1547,7 @@ namespace Galvira.FinModel {
 			foreach( Acct aAcct in this.Accts ) {
 				if( aAcct.IsOnlineAccount ) {
 					if( (aAcct.Flags & AcctFlags.ExcludeFromGeneralSendRecv) == 0 )
-						if( aAcct.SendRecvFlags != SendRecvFlags.None )
+						if( aAcct.SendRecvFlags != OnlineSendReceiveFlags.None )
 							if( aAcct.SendRecvDateTime < tMax )
 								return true;
 				}
@@ -1515,6 +1649,8 @@ namespace Galvira.FinModel {
 		private OnlineTraces			m_vTraces;
 		private Payees					m_aPayees;
 		private Categories				m_aCategories;
+		private AcctGroups				m_aGroups;
+		private ModelNotifications		m_aNotifications;
 		private Outbox					m_aOutbox;
 		private TanLists				m_aTanLists;
 		private AcctRegionInfo			m_aRegionInfo;

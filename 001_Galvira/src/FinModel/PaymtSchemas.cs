@@ -48,7 +48,7 @@ internal PaymtSchemas(Model aModel) {
 			PaymtSchema aSchema = new PaymtSchema();
 			aSchema.ReadXml(aReader);
 			switch (aSchema.OrderType) {
-			case OutboxOrderType.NONE:
+			case OutboxOrderType.None:
 				// Schemas without an order type are sorted by tag: StmtEntry by account type,
 				// Expense and Income into the class list, anything else by its tag.
 				if (aSchema.OrderTag == "StmtEntry")

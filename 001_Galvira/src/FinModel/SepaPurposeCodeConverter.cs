@@ -22,36 +22,36 @@ namespace Galvira.FinModel
             switch(sPurpCd)
             {
                 case "RINP" :
-                    sDesc += Util.Txt.Get("SepaPurposeCode_RINP");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_RINP");
                     break;
                 case "BONU" :
-                    sDesc += Util.Txt.Get("SepaPurposeCode_BONU");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_BONU");
                     break;
                 case "PENS" :
-                    sDesc += Util.Txt.Get("SepaPurposeCode_PENS");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_PENS");
                     break;
                 // PAYR shares the SALA text, so both codes show the same description.
                 case "PAYR" :
                 case "SALA" :
-                    sDesc += Util.Txt.Get("SepaPurposeCode_SALA");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_SALA");
                     break;
                 case "GOVT" :
                 // BENE and SSBE are shown with the GOVT text.
                 case "BENE" :  // beneficiary payment (social security or war disability payment)
                 case "SSBE" :  // social security payment
-                    sDesc += Util.Txt.Get("SepaPurposeCode_GOVT");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_GOVT");
                     break;
                 case "CBFF" :
                 case "CBFR" :
-                    sDesc += Util.Txt.Get("SepaPurposeCode_CBFF");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_CBFF");
                     break;
                 case "CHAR" :
-                    sDesc += Util.Txt.Get("SepaPurposeCode_CHAR");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_CHAR");
                     break;
                 // Null or unrecognised codes still get the code prefix and the unknown text. A
                 // null code gives ": " followed by that text.
                 default :
-                    sDesc += Util.Txt.Get("SepaPurposeCode_Unknown");
+                    sDesc += Galvira.Util.Txt.Get("SepaPurposeCode_Unknown");
                     break;
             }
 

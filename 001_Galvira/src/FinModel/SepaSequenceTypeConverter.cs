@@ -17,13 +17,13 @@ namespace Galvira.FinModel
             switch(sSeqTp)
             {
 		        case "OOFF" : // Einmalige Lastschrift
-                    return Util.Txt.Get("SepaSequenceType_OOFF");
+                    return Galvira.Util.Txt.Get("SepaSequenceType_OOFF");
 		        case "FRST" : // Erste  von wiederkehrenden Lastschriften
-                    return Util.Txt.Get("SepaSequenceType_FRST");
+                    return Galvira.Util.Txt.Get("SepaSequenceType_FRST");
                 case "RCUR" : // Wiederkehrende Lastschrift
-                    return Util.Txt.Get("SepaSequenceType_RCUR");
+                    return Galvira.Util.Txt.Get("SepaSequenceType_RCUR");
                 case "FNAL" : // Letzte von wiederkehrenden Lastschriften
-                    return Util.Txt.Get("SepaSequenceType_FNAL");
+                    return Galvira.Util.Txt.Get("SepaSequenceType_FNAL");
             }
 
             return null;

@@ -270,7 +270,7 @@ namespace Galvira.FinModel
             m_sTag = sTag;
             // The display name is looked up once, when the column info is created, with the tag as
             // the text key.
-            m_sDisplayName = Util.Txt.Get(sTag);
+            m_sDisplayName = Galvira.Util.Txt.Get(sTag);
             m_nDefaultWidth = nDefaultWidth;
 
             m_nDataType = nDataType;
