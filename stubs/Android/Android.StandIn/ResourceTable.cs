@@ -124,7 +124,10 @@ namespace Android.StandIn
 		{
 			if (sName.StartsWith("android:"))
 				return s_vFramework.TryGetValue(sKind, out var vFw) && vFw.TryGetValue(Normalise(sName.Substring(8)), out int nFw) ? nFw : 0;
-			return s_vIds.TryGetValue(sKind, out var vMap) && vMap.TryGetValue(sName, out int nId) ? nId : 0;
+			if (!s_vIds.TryGetValue(sKind, out var vMap))
+				return 0;
+			// the build writes dotted names (styles) with underscores
+			return vMap.TryGetValue(sName, out int nId) || vMap.TryGetValue(sName.Replace('.', '_'), out nId) ? nId : 0;
 		}
 
 		/// <summary>Id for "@+id/name" in a layout: the app's Resource.Id value, or a new one if the app has none.</summary>
@@ -309,7 +312,7 @@ namespace Android.StandIn
 			{
 				if (sStyle.StartsWith("@style/"))
 					sStyle = sStyle.Substring(7);
-				if (!s_vStyles.TryGetValue(sStyle, out var aStyle))
+				if (!s_vStyles.TryGetValue(sStyle, out var aStyle) && !s_vStyles.TryGetValue(sStyle.Replace('_', '.'), out aStyle))
 					return null;
 				if (aStyle.vItems.TryGetValue(sItem, out string sValue))
 					return sValue;

@@ -180,7 +180,7 @@ namespace Android.StandIn
 	internal static class ViewTypes
 	{
 		static Dictionary<string, Type> s_vTypes;
-		static readonly string[] s_vsFrameworkPrefixes = { "android.widget.", "android.view.", "android.webkit.", "android.app." };
+		static readonly string[] s_vsFrameworkPrefixes = { "android.widget.", "android.views.", "android.webkit.", "android.app." };
 
 		internal static void Reset() => s_vTypes = null;
 
@@ -232,7 +232,11 @@ namespace Android.StandIn
 						return t;
 				return null;
 			}
-			return vTypes.TryGetValue(sTag.ToLowerInvariant(), out var tView) ? tView : null;
+			string sName = sTag.ToLowerInvariant();
+			// Java's android.view package is Xamarin's Android.Views namespace
+			if (sName.StartsWith("android.view."))
+				sName = "android.views." + sName.Substring(13);
+			return vTypes.TryGetValue(sName, out var tView) ? tView : null;
 		}
 
 		internal static Type FindAny(string sName) => Find(sName);
