@@ -67,6 +67,7 @@ namespace Galvira.FinModel
     public enum AcctStmtFilterAmount
     {
         IgnoreAmount = 0,
+        None = IgnoreAmount,
         /// <summary>
         /// IncludeBoth is IncludeCredit | IncludeDebit.
         /// </summary>

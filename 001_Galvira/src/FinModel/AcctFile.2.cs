@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Galvira.SubFS;
 using Galvira.Util;
 
 namespace Galvira.FinModel

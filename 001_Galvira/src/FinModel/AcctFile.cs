@@ -1127,14 +1127,14 @@ namespace Galvira.FinModel
                    Txt.Get("AcctFilesView_SendReceiveCaption"))
         {
             // Be notified when settings changes
-            this.ViewSettings.Changed += new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
+            ViewSettings.Changed += new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
         }
 
         protected override void Dispose(bool fDisposing)
         {
             if (fDisposing)
             {
-                this.ViewSettings.Changed -= new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
+                ViewSettings.Changed -= new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
             }
 
             base.Dispose(fDisposing);
@@ -1207,7 +1207,7 @@ namespace Galvira.FinModel
                 else if ((this.SortColumn == null) || 
                          (this.SortOrder == TableSortOrder.Unspecified))
                 {
-                    if (!this.ViewSettings.SortOrderDescending)
+                    if (!ViewSettings.SortOrderDescending)
                     {
                         return (TableScrollPosition.Bottom);
                     }
@@ -1305,7 +1305,7 @@ namespace Galvira.FinModel
         /// </param>
         protected override void OnSortObjects(System.Collections.Generic.List<AcctFile> vObjects)
         {
-            bool fDescending = this.ViewSettings.SortOrderDescending;
+            bool fDescending = ViewSettings.SortOrderDescending;
             System.Collections.Generic.IComparer<AcctFile> aComparer = new AcctFileDateComparer(fDescending);
             vObjects.Sort(aComparer);
         }

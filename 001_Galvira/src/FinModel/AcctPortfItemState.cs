@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Galvira.SubFS;
 using Galvira.Util;
 
 namespace Galvira.FinModel

@@ -404,7 +404,7 @@ namespace Galvira.FinModel
             AcctSto aSto = new AcctSto(Model, m_aAcct, aBinData);
             // Records in this state are consumed but not loaded, and returning true still claims
             // the record for this class.
-            if (aSto.State == AcctStoState._SteganosFuzzy)
+            if (aSto.State == AcctStoState._QuatetecFuzzy)
                 return true;    // not an AcctSto
 
             LoadObject(aSto);

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Galvira.Crypto;
 using Galvira.Printing;
 using Galvira.Sepa;
-using Galvira.SubFS;
 using Galvira.Swift;
 using Galvira.Util;
 using Galvira.FinBanks;
@@ -172,6 +171,7 @@ namespace Galvira.FinModel
     public enum PaymtClass
     {
         ANY = 0,
+        None = ANY,
         SEPA = 1,
         DTAZV = 2,
         DTAUS = 3,

@@ -360,7 +360,7 @@ namespace Galvira.FinModel
 		protected virtual OnlineContactResult OnDownloadBalance(Acct aAcct, out SwiftBalance aBalance, out SwiftAmt tOverdraftLimit)
 		{
 			aBalance = null;
-			tOverdraftLimit = SwiftAmt.Null;
+			tOverdraftLimit = SwiftAmt.NullAmt;
 			return OnlineContactResult.Error;
 		}
 

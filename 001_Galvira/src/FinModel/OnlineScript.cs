@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 
 using Galvira.AppBase;
-using Galvira.Banking;
 using Galvira.Swift;
 using Galvira.Sepa;
 using Galvira.Util;
@@ -35,7 +34,7 @@ namespace Galvira.FinModel {
             m_aDocket = aDocket;
 
             // ensure all config and card parameters are loaded
-            Contacts vContacts = Model.Contacts;
+            OnlineContacts vContacts = Model.Contacts;
 
             m_aScriptThread = new Thread(_ScriptThread);
             m_aScriptThread.Start();

@@ -1,4 +1,3 @@
-using Galvira.SubFS;
 using Galvira.Swift;
 using Galvira.Util;
 using Galvira.Printing;

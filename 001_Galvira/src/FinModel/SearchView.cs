@@ -6,6 +6,15 @@ using Galvira.Util;
 namespace Galvira.FinModel
 {
 	/// <summary>
+	/// The columns by which search results are in date order.
+	/// </summary>
+	public enum SearchResultSortColumn
+	{
+		OID,
+		Date
+	}
+
+	/// <summary>
 	/// Live search over payments with a delayed update, a summary text and a EUR total as status.
 	/// </summary>
 	public class SearchView : ModelObjectView<Paymt>

@@ -13,7 +13,9 @@ namespace Galvira.FinModel
         /// </summary>
         None,
         Ascending,
-        Descending
+        Descending,
+        // Other names of None, as the views use them.
+        Unordered = None, Unspecified = None, Auto = None
     }
 
     #region TableColumn

@@ -215,7 +215,7 @@ namespace Galvira.FinModel
 	{
 		#region Constructors
 
-		public TanListsView(Model aModel, Galvira.Forms.InvokeUI fnInvokeUI) : base(aModel, fnInvokeUI, ViewID.TanLists)
+		public TanListsView(Model aModel, InvokeUI fnInvokeUI) : base(aModel, fnInvokeUI, ViewID.TanLists)
 		{
 			// The list is filled before subscribing, so the first Refresh does not race a change
 			// event.

@@ -1,5 +1,4 @@
 using System;
-using Galvira.Audit;
 using Galvira.Crypto;
 using Galvira.Sepa;
 
