@@ -79,6 +79,47 @@ namespace Galvira.FinModel {
             return avAccts.ToArray();
             }
 
+        /// <summary>Returns all accounts, the hidden ones included, in the order of the list.
+        ///</summary>
+        public AcctChoice[] GetAllAccts()
+            {
+            var avAccts = new List<AcctChoice>(Count);
+            foreach (Acct aAcct in this)
+                avAccts.Add(aAcct);
+            return avAccts.ToArray();
+            }
+
+        /// <summary>Returns the online accounts that can send orders of the given type.
+        ///</summary>
+        public Acct[] GetOrderAccts(OutboxOrderType nOrderType)
+            {
+            return GetAccts(AcctTypes.All, true, false, nOrderType);
+            }
+
+        /// <summary>Returns the online accounts whose contact can fetch files for them.
+        ///</summary>
+        public Acct[] GetFileRequestAccts()
+            {
+            var avAccts = new List<Acct>();
+            foreach (Acct aAcct in GetAccts(AcctTypes.Files, true, false))
+                {
+                OnlineContact aContact = aAcct.Contact;
+                if (aContact != null && aContact.SupportsFiles(aAcct))
+                    avAccts.Add(aAcct);
+                }
+            return avAccts.ToArray();
+            }
+
+        /// <summary>Deletes the given accounts with all their persistent data.
+        ///</summary>
+        public void DeleteAccts(IList vAccts)
+            {
+            BeginUpdate();
+            foreach (Acct aAcct in vAccts)
+                Remove(aAcct);
+            EndUpdate();
+            }
+
         /// <summary>Returns the account with the given database ID.
         ///</summary>
         /// <param name="nOID">The database ID (OID) of the account to look up.
