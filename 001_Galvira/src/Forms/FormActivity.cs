@@ -98,6 +98,34 @@ namespace Galvira.Forms
 			aParentActivity.StartActivityForResult(aIntent, nRequestCode);
 			}
 
+		/// <summary>
+		///  Shows the given form in a form activity, titled with the form's own title.
+		///  </summary>
+		public static void ShowForm(Activity aParentActivity, int nRequestCode, FormPanelImpl aForm, object aObject,
+			FormMode nMode, FormActivityPrintDelegate aPrintDelegate = null)
+			{
+			ShowForm(aParentActivity, nRequestCode, aForm, aObject, (string)null, nMode, aPrintDelegate);
+			}
+
+		/// <summary>
+		///  Shows the form for the object at nPosition of vObjects (e.g. a statement entry out of
+		///  its list).
+		///  </summary>
+		public static void ShowForm(Activity aParentActivity, int nRequestCode, FormPanelImpl aForm, object[] vObjects,
+			int nPosition, FormMode nMode)
+			{
+			object aObject = (nPosition >= 0 && nPosition < vObjects.Length) ? vObjects[nPosition] : null;
+			ShowForm(aParentActivity, nRequestCode, aForm, aObject, nMode);
+			}
+
+		/// <summary>
+		///  Shows the given wizard in a wizard activity.
+		///  </summary>
+		public static void ShowWizard(FormWizard aWizard, Activity aParentActivity, int nRequestCode = 0)
+			{
+			FormWizardActivity.ShowWizard(aParentActivity, aWizard, nRequestCode);
+			}
+
 		#endregion
 		#region Constructor
 		//
@@ -145,17 +173,18 @@ namespace Galvira.Forms
 			//
 			View aFragmentView = ReplaceFragment(0, m_aFormFragment);
 			
-			// set title
+			// set title (the form's own when ShowForm gave none)
 			//
-			if (m_sTitle != null)
+			string sTitle = m_sTitle ?? m_aForm.FormTitle;
+			if (sTitle != null)
 				{
 				// A Title view in the fragment layout gets the title; otherwise it goes to the
 				// activity title.
 				TextView aTitleView = (TextView)aFragmentView.FindViewById(global::Android.Resource.Id.Title);
 				if (aTitleView != null)
-					aTitleView.Text = m_sTitle;
+					aTitleView.Text = sTitle;
 				else
-					Title = m_sTitle;
+					Title = sTitle;
 				}
 			
 			// set up views

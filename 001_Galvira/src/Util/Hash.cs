@@ -4,17 +4,12 @@ using System.Security.Cryptography;
 namespace Galvira.Util
 {
 	/// <summary>
-	/// The app's running digest (SHA-256): HashCore adds bytes, HashFinal ends the digest and
-	/// returns it. Used to seal Manifest.xml (see AppBase.AppXmlReader).
+	/// Running message digest (SHA-256): data is fed in with HashCore, and HashFinal ends the
+	/// digest and returns it. AppXmlReader seals Manifest.xml with it.
 	/// </summary>
-	public sealed class Hash
+	internal sealed class Hash
 	{
-		private IncrementalHash m_aHash;
-
-		public Hash()
-		{
-			m_aHash = IncrementalHash.CreateHash(HashAlgorithmName.SHA256);
-		}
+		private IncrementalHash m_aHash = IncrementalHash.CreateHash(HashAlgorithmName.SHA256);
 
 		public void HashCore(byte[] vbData)
 		{
