@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Resources;
@@ -224,6 +225,41 @@ namespace Galvira.AppBase
 		public bool LaunchWebPage(string sUrl)
 		{
 			return _StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(sUrl)));
+		}
+
+		/// <summary>
+		/// The folder the app runs from.
+		/// </summary>
+		public string AppPath
+		{
+			get { return AppContext.BaseDirectory; }
+		}
+
+		/// <summary>
+		/// Hands the e-mail to the user's mail app; the attachments are shared from the app's
+		/// "mail" folder. False when no mail app is there.
+		/// </summary>
+		public bool LaunchEMail(AppEmail aEmail)
+		{
+			Context aContext = Android.App.Application.Context;
+			var vUris = new List<IParcelable>();
+			foreach (AppEmailAttachment aAttachment in aEmail.Attachments)
+			{
+				Android.Net.Uri aUri = Galvira.BotUtil.Bot.PrepareProvideFile(aContext, "mail", aAttachment.FileName, out string sFilePath);
+				File.WriteAllBytes(sFilePath, aAttachment.Data);
+				vUris.Add(aUri);
+			}
+			Intent aIntent = new Intent(vUris.Count > 1 ? Intent.ActionSendMultiple : Intent.ActionSend);
+			aIntent.SetType(vUris.Count > 0 ? aEmail.Attachments[0].MimeType : "message/rfc822");
+			aIntent.PutExtra(Intent.ExtraEmail, new string[] { aEmail.To });
+			aIntent.PutExtra(Intent.ExtraSubject, aEmail.Subject);
+			aIntent.PutExtra(Intent.ExtraText, aEmail.Body);
+			if (vUris.Count == 1)
+				aIntent.PutExtra(Intent.ExtraStream, vUris[0]);
+			else if (vUris.Count > 1)
+				aIntent.PutParcelableArrayListExtra(Intent.ExtraStream, vUris);
+			aIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
+			return _StartActivity(aIntent);
 		}
 
 		public bool LaunchPhoneDialer(string sPhoneNumber)

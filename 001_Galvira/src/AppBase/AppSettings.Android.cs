@@ -13,6 +13,15 @@ namespace Galvira.AppBase
 	{
 		private ISharedPreferences m_vPreferences;
 
+		/// <summary>
+		/// The user lets screenshots of the app's screens be taken.
+		/// </summary>
+		public static bool ScreenShotEnabled
+		{
+			get { return App.Singleton.Settings.GetBoolValue("ScreenShotEnabled"); }
+			set { App.Singleton.Settings.SetBoolValue("ScreenShotEnabled", value); }
+		}
+
 		public AppSettingsAndroid(Context aContext)
 		{
 			m_vPreferences = aContext.GetSharedPreferences("App", FileCreationMode.Private);

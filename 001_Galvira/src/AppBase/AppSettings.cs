@@ -8,7 +8,7 @@ namespace Galvira.AppBase
 	/// Typed access over string-valued storage; a subclass supplies the raw get, set, delete and
 	/// enumerate operations.
 	/// </summary>
-	internal abstract class AppSettings
+	internal abstract class AppSettings : IAppSettings
 	{
 		public const int TIMEOUT_DEFAULT = 30000; // 30s
 
@@ -187,5 +187,14 @@ namespace Galvira.AppBase
 		protected virtual void OnFlush()
 		{
 		}
+	}
+
+	/// <summary>
+	/// The app's settings as forms and views read and write them.
+	/// </summary>
+	public interface IAppSettings
+	{
+		bool GetBoolValue(string sValueName);
+		void SetBoolValue(string sValueName, bool fValue);
 	}
 }

@@ -121,6 +121,40 @@ namespace Galvira.Forms
 		/// <summary>
 		///  Shows the given wizard in a wizard activity.
 		///  </summary>
+		/// <summary>
+		/// Shows a form fragment in its own activity; its result comes back under nRequestCode.
+		/// (fShowAsDialog: over a form activity, where a tablet shows it as a dialog.)
+		/// </summary>
+		public static void ShowFragment(FormFragmentBase aFragment, Activity aParentActivity, int nRequestCode, bool fShowAsDialog)
+			{
+			FormFragmentActivity.g_aFragmentParam = aFragment;
+			aParentActivity.StartActivityForResult(new Intent(aParentActivity, typeof(FormFragmentActivity)), nRequestCode);
+			}
+
+		/// <summary>
+		/// Lets the user pick one of the settings panels and shows it for aObject (null: the
+		/// model's settings); the panels read out their settings when the user confirms.
+		/// </summary>
+		public static void ShowSettings(FormPanelImpl[] vPanels, string sCaption, object aObject, Activity aParentActivity, int nRequestCode)
+			{
+			if (vPanels.Length == 1)
+				{
+				ShowForm(aParentActivity, nRequestCode, vPanels[0], aObject, vPanels[0].FormTitle ?? sCaption, FormMode.OkCancel);
+				return;
+				}
+			BotMenu aMenu = new BotMenu(aParentActivity);
+			if (sCaption != null)
+				aMenu.AddHeader(sCaption);
+			foreach (FormPanelImpl aPanel in vPanels)
+				{
+				BotMenuItem aItem = new BotMenuItem();
+				aItem.Text = aPanel.FormTitle;
+				aItem.Click += (a, e) => ShowForm(aParentActivity, nRequestCode, aPanel, aObject, aPanel.FormTitle, FormMode.OkCancel);
+				aMenu.AddItem(aItem);
+				}
+			aMenu.Choose();
+			}
+
 		public static void ShowWizard(FormWizard aWizard, Activity aParentActivity, int nRequestCode = 0)
 			{
 			FormWizardActivity.ShowWizard(aParentActivity, aWizard, nRequestCode);

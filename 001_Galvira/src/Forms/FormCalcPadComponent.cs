@@ -116,6 +116,93 @@ namespace Galvira.Forms {
 		/// <summary>
 		/// A null string gives -1 so callers can tell "no input" from a real zero.
 		/// </summary>
+		private int m_nMaxDecimals;
+		private string[] m_vsPrefixChoices;
+		private string m_sPrefixChoice;
+		private bool m_fBig;
+		private string m_sPreHintText;
+
+		public event EventHandler PrefixChoiceChanged;
+
+		/// <summary>
+		/// The signed amount: negative when Debit is set.
+		/// </summary>
+		public decimal Value {
+			get { return m_fDebit ? -m_nAmount : m_nAmount; }
+			set {
+				Debit = value < 0;
+				Amount = Math.Abs(value);
+			}
+		}
+
+		/// <summary>
+		/// The decimals always shown (Decimals).
+		/// </summary>
+		public int MinDecimals {
+			get { return Decimals; }
+			set { Decimals = value; }
+		}
+
+		/// <summary>
+		/// The most decimals accepted; never fewer than MinDecimals.
+		/// </summary>
+		public int MaxDecimals {
+			get { return Math.Max(m_nMaxDecimals, m_nDecimals); }
+			set {
+				if (value != m_nMaxDecimals) {
+					m_nMaxDecimals = value;
+					this.Form.FormRevalidateComponents();
+				}
+			}
+		}
+
+		/// <summary>
+		/// The choices offered in front of the amount (e.g. currency codes); PrefixChoice is the
+		/// chosen one and is shown as the currency symbol.
+		/// </summary>
+		public string[] PrefixChoices {
+			get { return m_vsPrefixChoices; }
+			set { m_vsPrefixChoices = value; }
+		}
+
+		public string PrefixChoice {
+			get { return m_sPrefixChoice; }
+			set {
+				if (value != m_sPrefixChoice) {
+					m_sPrefixChoice = value;
+					CurrencySymbol = value;
+					if (PrefixChoiceChanged != null)
+						PrefixChoiceChanged(this, EventArgs.Empty);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The amount is shown in a large font.
+		/// </summary>
+		public bool Big {
+			get { return m_fBig; }
+			set {
+				if (value != m_fBig) {
+					m_fBig = value;
+					OnAmountChanged();
+				}
+			}
+		}
+
+		/// <summary>
+		/// A hint shown before the amount.
+		/// </summary>
+		public string PreHintText {
+			get { return m_sPreHintText; }
+			set {
+				if (value != m_sPreHintText) {
+					m_sPreHintText = value;
+					OnAmountChanged();
+				}
+			}
+		}
+
 		internal decimal ParseAmount(string sAmount) {
 			if (sAmount == null)
 				return -1;
@@ -124,7 +211,7 @@ namespace Galvira.Forms {
 		}
 
 		internal string FormatAmount(decimal nAmount) {
-			return FormAmount.FormatAmount(nAmount, m_nDecimals);
+			return FormAmount.FormatAmount(nAmount, Math.Max(m_nDecimals, Math.Min(FormAmount.DecimalPlaces(nAmount), MaxDecimals)));
 		}
 
 		protected sealed override string GetText() {
@@ -150,7 +237,7 @@ namespace Galvira.Forms {
 			if (string.IsNullOrEmpty(sText))
 				return base.Validate();
 
-			string sError = FormAmount.ValidateAmount(m_nAmount, m_fNonZero, m_nDecimals);
+			string sError = FormAmount.ValidateAmount(m_nAmount, m_fNonZero, MaxDecimals);
 			if (sError != null) {
 				this.ErrorText = sError;
 				return false;

@@ -93,6 +93,9 @@ namespace Galvira.Forms {
 
 			if (!string.IsNullOrEmpty(this.CurrencySymbol))
 				sText += " " + this.CurrencySymbol;
+			if (!string.IsNullOrEmpty(this.PreHintText))
+				sText = this.PreHintText + " " + sText;
+			m_aButton.TextSize = this.Big ? FormPanelImpl.TEXTSIZE_CAPTION : FormPanelImpl.TEXTSIZE_NORMAL;
 
 			return sText;
 		}

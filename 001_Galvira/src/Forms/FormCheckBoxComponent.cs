@@ -27,6 +27,19 @@ namespace Galvira.Forms {
 		}
 
 
+		/// <summary>
+		/// The check box heads a group of fields and is shown like a heading.
+		/// </summary>
+		public bool HeaderStyle {
+			get { return m_fHeaderStyle; }
+			set {
+				if (value != m_fHeaderStyle) {
+					m_fHeaderStyle = value;
+					OnCaptionChanged(EventArgs.Empty);
+				}
+			}
+		}
+
 		protected sealed override string GetText() {
 			return this.Checked ? "true" : "false";
 		}
@@ -54,6 +67,7 @@ namespace Galvira.Forms {
 		}
 
 		private string m_sCaption;
+		private bool m_fHeaderStyle;
 	}
 
 }

@@ -31,6 +31,13 @@ namespace Galvira.Forms {
 			}
 		}
 
+		protected override void OnCaptionChanged(EventArgs e) {
+			if (this.Caption != null)
+				m_aCheckBox.Text = this.Caption;
+			m_aCheckBox.TextSize = this.HeaderStyle ? FormPanelImpl.TEXTSIZE_HEADING : FormPanelImpl.TEXTSIZE_MEDIUM;
+			base.OnCaptionChanged(e);
+		}
+
 		protected override void OnEnabledChanged(EventArgs e) {
 			m_aCheckBox.Enabled = this.EffectiveEnabled;
 

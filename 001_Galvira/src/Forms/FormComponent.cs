@@ -28,6 +28,8 @@ namespace Galvira.Forms
             m_fVisible;
         private string
             m_sErrorText;
+        private FormComponentEnable
+            m_nEnabledWhen;
 
         /// <summary>
         /// Occurs when the Mandatory flag has changed
@@ -197,7 +199,7 @@ namespace Galvira.Forms
         /// <summary>
         /// Gets/sets the contained text, or an empty string ("") if no text is associated with the component
         /// </summary>
-        public string Text
+        public virtual string Text
         {
             get { return GetText(); }
             set
@@ -236,11 +238,44 @@ namespace Galvira.Forms
             get
             {
                 // A component counts as enabled only when both the form and its own flag are
-                // enabled.
+                // enabled, unless EnabledWhen lets it be used in a form that is only shown.
                 bool
-                    fEffectiveEnabled = (Form.FormEnabled && Enabled);
+                    fEffectiveEnabled = Enabled && IsEnabledWhen(m_nEnabledWhen);
 
                 return fEffectiveEnabled;
+            }
+        }
+
+        /// <summary>
+        /// When the component can be used (see FormComponentEnable).
+        /// </summary>
+        public FormComponentEnable EnabledWhen
+        {
+            get { return m_nEnabledWhen; }
+            set
+            {
+                if (value != m_nEnabledWhen)
+                {
+                    m_nEnabledWhen = value;
+                    OnEnabledChanged(EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the form's state allows what nEnabledWhen asks for.
+        /// </summary>
+        protected bool IsEnabledWhen(FormComponentEnable nEnabledWhen)
+        {
+            switch (nEnabledWhen)
+            {
+            case FormComponentEnable.Always:
+                return true;
+            case FormComponentEnable.HaveFormObject:
+            case FormComponentEnable.IsNotNew:
+                return Form.FormObject != null;
+            default:
+                return Form.FormEnabled;
             }
         }
 

@@ -24,6 +24,20 @@ namespace Galvira.Forms {
 			get { return m_tMaxDate; }
 		}
 
+		/// <summary>
+		/// Sets a date that may lie outside the range: it is moved into it (an unset date stays
+		/// unset).
+		/// </summary>
+		public void SetSafeDate(DateTime tDate) {
+			if (tDate != DateTime.MinValue) {
+				if (m_tMinDate != DateTime.MinValue && tDate < m_tMinDate)
+					tDate = m_tMinDate;
+				if (m_tMaxDate != DateTime.MinValue && m_tMaxDate != DateTime.MaxValue && tDate > m_tMaxDate)
+					tDate = m_tMaxDate;
+			}
+			Date = tDate;
+		}
+
 		public void SetDateRange(DateTime tMinDate, DateTime tMaxDate) {
 			m_tMinDate = tMinDate;
 			m_tMaxDate = tMaxDate;

@@ -149,6 +149,50 @@ namespace Galvira.Forms
     }
 
     /// <summary>
+    /// When a component (or its accessory button) can be used. FormEnabled, the default, follows
+    /// the form's enabled state; the others also keep it usable in a form that is only shown.
+    /// </summary>
+    public enum FormComponentEnable
+    {
+        FormEnabled = 0,
+        Always,
+        HaveFormObject,
+        IsNotNew,
+        Online,
+    }
+
+    /// <summary>
+    /// The horizontal alignment of a static text.
+    /// </summary>
+    public enum FormTextAlignment
+    {
+        Left = 0,
+        Center,
+        Right,
+    }
+
+    /// <summary>
+    /// The look of a button or toolbar button.
+    /// </summary>
+    public enum FormButtonKind
+    {
+        Normal = 0,
+        DefaultButton,
+        Submit,
+        Cancel,
+        Discard,
+        Inline,
+        Menu,
+        Section,
+        Text,
+        RoundPlain,
+        SquarePlain,
+        SecondaryIconText,
+        DeleteIconText,
+        EmojiOfficeBuilding,
+    }
+
+    /// <summary>
     /// A component that can deliver messages to a form controller.
     /// </summary>
     public interface IFormController

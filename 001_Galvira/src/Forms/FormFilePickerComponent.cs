@@ -23,6 +23,16 @@ namespace Galvira.Forms
         {
         }
 
+        /// <summary>
+        /// What kind of file is picked, e.g. "statement file", for the picker's texts.
+        /// </summary>
+        public string FileTypeName { get; set; }
+
+        /// <summary>
+        /// The picked file is read once and then not needed any more.
+        /// </summary>
+        public bool Temporary { get; set; }
+
         public string FilePath
         {
             set

@@ -357,7 +357,12 @@ namespace Galvira.Forms
                 fAccept = OnFormAcceptable();
             }
 
+            bool fAcceptableChanged = (fAccept != m_fAcceptable);
             m_fAcceptable = fAccept;
+            if (fAcceptableChanged)
+            {
+                OnFormAcceptableChanged(EventArgs.Empty);
+            }
             if (m_aController != null)
             {
                 m_aController.FormUpdateButtons();
@@ -686,6 +691,13 @@ namespace Galvira.Forms
         /// <summary>
         ///     Returns a flag whether the form can currently be submitted (accepted).
         /// </summary>
+        /// <summary>
+        ///     FormAcceptable changed, e.g. to enable a panel's own submit button.
+        /// </summary>
+        protected virtual void OnFormAcceptableChanged(EventArgs e)
+        {
+        }
+
         protected virtual bool OnFormAcceptable()
         {
             return true;

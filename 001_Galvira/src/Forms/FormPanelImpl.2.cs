@@ -84,6 +84,11 @@ namespace Galvira.Forms
 		/// Buttons have no text value and always pass validation, and subclasses cannot change
 		/// that.
 		/// </summary>
+		/// <summary>
+		/// The button's look; a DefaultButton is the one that submits the form.
+		/// </summary>
+		public FormButtonKind Kind { get; set; }
+
 		protected sealed override string GetText() { return null; }
 		protected sealed override void SetText(string sText) {}
 		public sealed override bool Validate() { return true; }

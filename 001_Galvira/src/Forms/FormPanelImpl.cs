@@ -38,6 +38,7 @@ namespace Galvira.Forms {
 		private View m_aFragmentView;
 		private ViewGroup m_aFormLayout;
 		private ViewGroup m_aToolbarLayout;
+		private ViewGroup m_aGroupParentLayout;
 		private Intent m_aResultIntent;
 		private LinearLayout m_aRowLayout;
 		private int[] m_vnRowWidths;
@@ -68,12 +69,26 @@ namespace Galvira.Forms {
 			OnFormCreate();
 		}
 
+		/// <summary>
+		/// The form is shown by an AndroidX fragment (FormFragmentBase), which is its controller.
+		/// </summary>
+		internal void FormCreate(FormFragmentBase aFragment, ViewGroup aFormLayout, ViewGroup aToolbarLayout) {
+			Fragment = aFragment;
+			m_aInflater = aFragment.Activity.LayoutInflater;
+			m_aFragmentView = aFragment.View;
+			m_aFormLayout = aFormLayout;
+			m_aToolbarLayout = aToolbarLayout;
+			OnFormCreate();
+			FormFillIn(aFragment.FormObject);
+			FormCreated(aFragment);
+		}
+
 		internal LayoutInflater Inflater {
 			get { return m_aInflater; }
 		}
 
 		internal Activity Activity {
-			get { return m_aFragment.Activity; }
+			get { return m_aFragment != null ? m_aFragment.Activity : Fragment?.Activity; }
 		}
 
 		/// <summary>
@@ -82,7 +97,7 @@ namespace Galvira.Forms {
 		/// </summary>
 		public Resources Resources {
 			get {
-				Activity x = m_aFragment.Activity;
+				Activity x = Activity;
 				return (x == null ? null : x.Resources);
 			}
 		}
@@ -91,7 +106,7 @@ namespace Galvira.Forms {
 		/// This returns null when the fragment is detached.
 		/// </summary>
 		public string GetString(int nResID) {
-			Activity x = m_aFragment.Activity;
+			Activity x = Activity;
 			return (x == null ? null : x.GetString(nResID));
 		}
 
@@ -202,13 +217,14 @@ namespace Galvira.Forms {
 		/// The divider is 1 dp high with a heading-sized gap above and below. It is always built
 		/// outside row logic, so using it inside an open row ignores the row widths.
 		/// </summary>
-		public void FormAddDivider() {
+		public View FormAddDivider() {
 			LinearLayout.LayoutParams oLayoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, _ScaleDP(1));
 			oLayoutParams.TopMargin = oLayoutParams.BottomMargin = _ScaleDP(VMARGIN_HEADINGDEFAULT);
 			View aLine = new View(Activity);
 			aLine.LayoutParameters = oLayoutParams;
 			aLine.SetBackgroundColor(Resources.GetColor(Resource.Color.FormLabelText));
 			FormAddView(aLine);
+			return aLine;
 		}
 
 		/// <summary>
@@ -222,8 +238,15 @@ namespace Galvira.Forms {
 			}
 		}
 
-		protected void AddDivider() {
-			FormAddDivider();
+		/// <summary>
+		/// The divider is returned as a component, so that a panel can hide it with the fields it
+		/// separates.
+		/// </summary>
+		protected FormComponent AddDivider() {
+			View aLine = FormAddDivider();
+			FormComponentImpl aComponent = new FormLabelComponentImpl(this);
+			aComponent.SetComponentView(aLine);
+			return aComponent;
 		}
 
 		/// <summary>
@@ -866,6 +889,185 @@ namespace Galvira.Forms {
 			aComponent.SetComponentView(aTextBox);
 			AddComponent(aComponent);
 			return aComponent;
+		}
+
+		/// <summary>
+		/// The AndroidX fragment that shows the form, where one does (FormFragmentBase); results of
+		/// activities it starts come back to it.
+		/// </summary>
+		public AndroidX.Fragment.App.Fragment Fragment { get; internal set; }
+
+		/// <summary>
+		/// The height of a form row, e.g. of a text field.
+		/// </summary>
+		public int RowHeight {
+			get { return _ScaleDP(ICONWIDTH_DEFAULT); }
+		}
+
+		/// <summary>
+		/// Layout parameters with the given margins in dp, in a row or on the form.
+		/// </summary>
+		public LinearLayout.LayoutParams FormCreateLayoutParams(int nLeftMargin, int nTopMargin, int nRightMargin) {
+			LinearLayout.LayoutParams oLayoutParams = FormCreateLayoutParams(nTopMargin);
+			oLayoutParams.LeftMargin = _ScaleDP(nLeftMargin);
+			oLayoutParams.TopMargin = _ScaleDP(nTopMargin);
+			oLayoutParams.RightMargin = _ScaleDP(nRightMargin);
+			return oLayoutParams;
+		}
+
+		/// <summary>
+		/// Inflates a layout for a form row; the caller adds it with FormAddView.
+		/// </summary>
+		public View FormInflateLayout(int nLayoutResID) {
+			return m_aInflater.Inflate(nLayoutResID, m_aFormLayout, false);
+		}
+
+		/// <summary>
+		/// A row of a text field and an image button beside it; returns the row.
+		/// </summary>
+		public View FormAddEditTextAndImageButton(int nImageResID, out EditText aEditText, out ImageButton aImageButton) {
+			int nRightMargin = m_nHMarginRight;
+			m_nHMarginRight = 0;
+			View aRowLayout = FormBeginRow(0, ACCESSORYWIDTH_DEFAULT);
+			m_nHMarginRight = nRightMargin;
+			aEditText = new EditText(Activity);
+			aEditText.LayoutParameters = FormCreateLayoutParams();
+			FormAddView(aEditText);
+			aImageButton = new ImageButton(Activity);
+			aImageButton.LayoutParameters = FormCreateLayoutParams();
+			aImageButton.SetImageResource(nImageResID);
+			aImageButton.SetScaleType(ImageView.ScaleType.Center);
+			FormAddView(aImageButton);
+			return aRowLayout;
+		}
+
+		/// <summary>
+		/// A component's value changed in a way the form can't see from its text.
+		/// </summary>
+		public void FormComponentValueChanged(FormComponent aComponent) {
+			FormRevalidateComponents();
+		}
+
+		/// <summary>
+		/// The image of the given name; subclasses add their own images.
+		/// </summary>
+		public virtual Android.Graphics.Drawables.Drawable GetDrawable(Context aContext, string sImageName) {
+			int nResID = GetDrawableResID(sImageName);
+			return nResID == 0 ? null : aContext.GetDrawable(nResID);
+		}
+
+		public virtual int GetDrawableResID(string sImageName) {
+			return GetResourceID(sImageName);
+		}
+
+		/// <summary>
+		/// A toolbar button of the given kind; its caption and image are set afterwards.
+		/// </summary>
+		protected FormToolbarComponent AddToolbarComponent(FormButtonKind nKind) {
+			Button aButton = new Button(Activity);
+			LinearLayout.LayoutParams oLayoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+			int nHPadding = _ScaleDP(HPADDING_DEFAULT);
+			oLayoutParams.SetMargins(nHPadding, 0, nHPadding, 0);
+			aButton.LayoutParameters = oLayoutParams;
+			// A form without a toolbar (e.g. in an order fragment) keeps its tools out of sight.
+			m_aToolbarLayout?.AddView(aButton);
+			FormToolbarComponent aComponent = new FormToolbarComponentImpl(this, aButton);
+			AddToolbarComponent(aComponent);
+			return aComponent;
+		}
+
+		/// <summary>
+		/// A multi-line text shown in a fixed-width font, read only (e.g. a bank's protocol).
+		/// </summary>
+		protected FormTextComponent AddTeletypeTextComponent(string sLabel = null) {
+			FormTextComponent aComponent = AddMultilineTextComponent(sLabel);
+			EditText aTextBox = ((FormTextComponentImpl)aComponent).EditText;
+			aTextBox.SetTypeface(Typeface.Monospace, TypefaceStyle.Normal);
+			aTextBox.KeyListener = null;
+			return aComponent;
+		}
+
+		protected FormQRImageComponent AddQRImageComponent(FormAccessory nAccessory = FormAccessory.None) {
+			ImageView aImageView = new ImageView(Activity);
+			ImageButton aButton = null;
+			View aView = aImageView;
+			if (nAccessory != FormAccessory.None) {
+				aView = FormBeginRow(0, ACCESSORYWIDTH_DEFAULT);
+				aImageView.LayoutParameters = FormCreateLayoutParams();
+				FormAddView(aImageView);
+				aButton = new ImageButton(Activity);
+				aButton.LayoutParameters = FormCreateLayoutParams();
+				aButton.SetImageResource(Resource.Drawable.list_chevron);
+				FormAddView(aButton);
+			}
+			else {
+				aImageView.LayoutParameters = FormCreateLayoutParams();
+				FormAddView(aImageView);
+			}
+			FormQRImageComponent aComponent = new FormQRImageComponent(this, aImageView, aButton);
+			aComponent.SetComponentView(aView);
+			AddComponent(aComponent);
+			return aComponent;
+		}
+
+		protected FormAvatarComponent AddAvatarComponent() {
+			BotAvatarView aAvatarView = new BotAvatarView(Activity);
+			LinearLayout.LayoutParams oLayoutParams = FormCreateLayoutParams();
+			oLayoutParams.Width = oLayoutParams.Height = _ScaleDP(ICONWIDTH_DEFAULT * 2);
+			aAvatarView.LayoutParameters = oLayoutParams;
+			FormAddView(aAvatarView);
+			FormAvatarComponent aComponent = new FormAvatarComponent(this, aAvatarView);
+			aComponent.SetComponentView(aAvatarView);
+			AddComponent(aComponent);
+			return aComponent;
+		}
+
+		protected FormFolderPickerComponent AddFolderPickerComponent(string sLabel) {
+			TextView aLabel = FormAddLabel(sLabel);
+			EditText aTextBox = new EditText(Activity);
+			aTextBox.LayoutParameters = FormCreateLayoutParams();
+			FormAddView(aTextBox);
+			FormFolderPickerComponent aComponent = new FormFolderPickerComponent(this, aTextBox);
+			aComponent.SetLabelTextView(aLabel, sLabel);
+			aComponent.SetComponentView(aTextBox);
+			AddComponent(aComponent);
+			return aComponent;
+		}
+
+		/// <summary>
+		/// The check boxes added until EndCheckBoxGroup stand together in one block.
+		/// </summary>
+		protected void BeginCheckBoxGroup() {
+			LinearLayout aGroupLayout = new LinearLayout(Activity);
+			aGroupLayout.LayoutParameters = FormCreateLayoutParams();
+			aGroupLayout.Orientation = Android.Widget.Orientation.Vertical;
+			FormAddView(aGroupLayout);
+			m_aGroupParentLayout = m_aFormLayout;
+			m_aFormLayout = aGroupLayout;
+		}
+
+		protected void EndCheckBoxGroup() {
+			if (m_aGroupParentLayout != null) {
+				m_aFormLayout = m_aGroupParentLayout;
+				m_aGroupParentLayout = null;
+			}
+		}
+
+		/// <summary>
+		/// Lets the user pick one of the items; fnSelected gets its index.
+		/// </summary>
+		protected void ShowSelection(string sTitle, FormSelectorItem[] vItems, FormComponent aComponent, Action<int> fnSelected) {
+			BotMenu aMenu = new BotMenu(Activity);
+			if (!String.IsNullOrEmpty(sTitle))
+				aMenu.AddHeader(sTitle);
+			for (int i = 0; i < vItems.Length; i++) {
+				int nIndex = i;
+				BotMenuItem aItem = new BotMenuItem();
+				aItem.Text = vItems[i].PrimaryText;
+				aItem.Click += (a, e) => fnSelected(nIndex);
+				aMenu.AddItem(aItem);
+			}
+			aMenu.Choose();
 		}
 
 		/* new virtual */

@@ -19,6 +19,15 @@ namespace Galvira.Forms
 
         public abstract void SetRange (int nMinValue, int nMaxValue);
 
+        public abstract int MinValue { get; }
+
+        public abstract int MaxValue { get; }
+
+        /// <summary>
+        /// The step between the values the user can pick.
+        /// </summary>
+        public int Increment { get; set; } = 1;
+
         /// <summary>
         /// Sealed, so the text form is always the decimal integer Value.
         /// </summary>

@@ -56,8 +56,20 @@ namespace Galvira.Forms
 
             get
             {
-                return m_aSeekBar.Progress + m_nMinValue;
+                // The user's pick is rounded to a step of Increment.
+                int nIncrement = Math.Max(Increment, 1);
+                return (m_aSeekBar.Progress + nIncrement / 2) / nIncrement * nIncrement + m_nMinValue;
             }
+        }
+
+        public override int MinValue
+        {
+            get { return m_nMinValue; }
+        }
+
+        public override int MaxValue
+        {
+            get { return m_nMaxValue; }
         }
 
         public override void SetRange (int nMinValue, int nMaxValue)

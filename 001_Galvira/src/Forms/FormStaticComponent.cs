@@ -56,6 +56,24 @@ namespace Galvira.Forms
         /// <summary>
         /// Occurs when text size changes.
         /// </summary>
+        private FormTextAlignment m_nTextAlignment;
+
+        /// <summary>
+        /// The horizontal alignment of the text; a change is shown like a change of TextSize.
+        /// </summary>
+        public FormTextAlignment TextAlignment
+        {
+            get { return m_nTextAlignment; }
+            set
+            {
+                if (value != m_nTextAlignment)
+                {
+                    m_nTextAlignment = value;
+                    OnTextSizeChanged(EventArgs.Empty);
+                }
+            }
+        }
+
         public event EventHandler TextSizeChanged;
 
         /// <summary>

@@ -40,6 +40,15 @@ namespace Galvira.Forms
         /// Raises the <see cref="IconNameChanged"/> event.
         /// </summary>
         /// <param name="e">Event arguments.</param>
+        protected override void OnTextSizeChanged(EventArgs e)
+        {
+            m_aTextView.TextSize = TextSize == FormTextSize.Small ? FormPanelImpl.TEXTSIZE_SMALL :
+                TextSize == FormTextSize.Medium ? FormPanelImpl.TEXTSIZE_MEDIUM : FormPanelImpl.TEXTSIZE_NORMAL;
+            m_aTextView.Gravity = TextAlignment == FormTextAlignment.Center ? Android.Views.GravityFlags.CenterHorizontal :
+                TextAlignment == FormTextAlignment.Right ? Android.Views.GravityFlags.End : Android.Views.GravityFlags.Start;
+            base.OnTextSizeChanged(e);
+        }
+
         protected sealed override void OnIconNameChanged(EventArgs e)
         {
             // A result of 0 means no resource was found, including for a null name, so the image

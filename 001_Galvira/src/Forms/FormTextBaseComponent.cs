@@ -1,5 +1,7 @@
 using System;
 
+using Android.Widget;
+
 using Galvira.Util;
 
 namespace Galvira.Forms
@@ -15,6 +17,9 @@ namespace Galvira.Forms
         int m_nMinLength;
         int m_nMaxLength;
         string m_sHint;
+        string m_sText;
+        EditText m_aInputEditText;
+        bool m_fSettingInput;
 
         public event EventHandler TextChanged;
         public event EventHandler LostFocus;
@@ -71,6 +76,108 @@ namespace Galvira.Forms
             get
             {
                 return m_sHint;
+            }
+        }
+
+        /// <summary>
+        /// The value kept from the text the user typed: what TrimText leaves of it.
+        /// </summary>
+        public virtual string TrimText(string sText)
+        {
+            return sText;
+        }
+
+        /// <summary>
+        /// The text shown for a value, e.g. an IBAN in groups of four.
+        /// </summary>
+        public virtual string FormatText(string sText)
+        {
+            return sText;
+        }
+
+        /// <summary>
+        /// The user typed sText with the cursor at nCursorPosition: the value becomes its trimmed
+        /// form and the formatted text to show is returned (subclasses move the cursor).
+        /// </summary>
+        public virtual string TextInput(string sText, ref int nCursorPosition)
+        {
+            string sTrimmedText = TrimText(sText);
+            if (sTrimmedText != m_sText)
+            {
+                m_sText = sTrimmedText;
+                OnTextChanged(EventArgs.Empty);
+            }
+            return FormatText(sTrimmedText);
+        }
+
+        /// <summary>
+        /// Shows sInputText in the component's view without treating it as typed text.
+        /// </summary>
+        protected virtual void SetInput(string sInputText)
+        {
+        }
+
+        /// <summary>
+        /// The view lost the focus: the value is shown formatted.
+        /// </summary>
+        protected void LooseFocus()
+        {
+            SetInput(FormatText(m_sText));
+            OnLostFocus(EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Lets aEditText carry the value: typing goes through TextInput and the formatted text
+        /// replaces what was typed.
+        /// </summary>
+        protected void SetupEditTextEvents(EditText aEditText)
+        {
+            m_aInputEditText = aEditText;
+            aEditText.TextChanged += (a, e) =>
+            {
+                if (!m_fSettingInput)
+                {
+                    int nCursorPosition = aEditText.SelectionStart;
+                    string sFormattedText = TextInput(aEditText.Text, ref nCursorPosition);
+                    if (sFormattedText != aEditText.Text)
+                    {
+                        SetEditTextInput(sFormattedText);
+                        aEditText.SetSelection(Math.Min(nCursorPosition, (sFormattedText ?? "").Length));
+                    }
+                }
+            };
+            aEditText.FocusChange += (a, e) =>
+            {
+                if (!e.HasFocus)
+                {
+                    LooseFocus();
+                }
+            };
+        }
+
+        /// <summary>
+        /// Writes sInputText into the EditText set up by SetupEditTextEvents.
+        /// </summary>
+        protected void SetEditTextInput(string sInputText)
+        {
+            m_fSettingInput = true;
+            m_aInputEditText.Text = sInputText;
+            m_fSettingInput = false;
+        }
+
+        protected override string GetText()
+        {
+            return m_sText;
+        }
+
+        protected override void SetText(string sText)
+        {
+            string sTrimmedText = TrimText(sText);
+            SetInput(FormatText(sTrimmedText));
+            if (sTrimmedText != m_sText)
+            {
+                m_sText = sTrimmedText;
+                OnTextChanged(EventArgs.Empty);
             }
         }
 

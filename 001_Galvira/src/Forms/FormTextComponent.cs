@@ -36,7 +36,7 @@ namespace Galvira.Forms
         /// </summary>
         /// <returns>Trimmed text.</returns>
         /// <param name="sText">Input text.</param>
-        public String TrimText(String sText)
+        public override String TrimText(String sText)
         {
             if (sText == null)
                 sText = String.Empty;
@@ -208,6 +208,80 @@ namespace Galvira.Forms
         /// Validates the "Text" property.
         /// </summary>
         /// <returns><c>true</c> if the value is valid; otherwise, <c>false</c> and the "ErrorText" property will indicate why.</returns>
+        private Int32 m_nMaxMultipleLines;
+        private FormComponentEnable m_nAccessoryButtonEnabledWhen;
+        private FormTextSize m_nTextSize;
+
+        /// <summary>
+        /// The most lines a multi-line text shows (0: as many as it has).
+        /// </summary>
+        public Int32 MaxMultipleLines
+        {
+            get { return m_nMaxMultipleLines; }
+            set
+            {
+                if (value != m_nMaxMultipleLines)
+                {
+                    m_nMaxMultipleLines = value;
+                    OnMinMultipleLinesChanged(EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// When the accessory button can be used, also while the text itself is disabled.
+        /// </summary>
+        public FormComponentEnable AccessoryButtonEnabledWhen
+        {
+            get { return m_nAccessoryButtonEnabledWhen; }
+            set
+            {
+                if (value != m_nAccessoryButtonEnabledWhen)
+                {
+                    m_nAccessoryButtonEnabledWhen = value;
+                    OnEnabledChanged(EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the accessory button can be used now.
+        /// </summary>
+        public Boolean AccessoryButtonEnabled
+        {
+            get
+            {
+                if (m_fAccessoryButtonIsAlwaysEnabled)
+                    return true;
+                if (m_nAccessoryButtonEnabledWhen == FormComponentEnable.FormEnabled)
+                    return EffectiveEnabled;
+                return IsEnabledWhen(m_nAccessoryButtonEnabledWhen);
+            }
+        }
+
+        /// <summary>
+        /// The enter key submits the form.
+        /// </summary>
+        public Boolean SubmitOnEnter { get; set; }
+
+        /// <summary>
+        /// The whole text is selected when the field gets the focus.
+        /// </summary>
+        public Boolean SelectAllWhenFocused { get; set; }
+
+        public FormTextSize TextSize
+        {
+            get { return m_nTextSize; }
+            set
+            {
+                if (value != m_nTextSize)
+                {
+                    m_nTextSize = value;
+                    OnMinMultipleLinesChanged(EventArgs.Empty);
+                }
+            }
+        }
+
         public override Boolean Validate()
         {
             if (!base.Validate())

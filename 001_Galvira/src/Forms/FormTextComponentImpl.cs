@@ -30,6 +30,7 @@ namespace Galvira.Forms
             // SetText.
             m_aEditText.TextChanged += EditText_TextChanged;
             m_aEditText.FocusChange += EditText_FocusChange;
+            m_aEditText.EditorAction += EditText_EditorAction;
             // A multiline field keeps the plain text class, and later InputMode changes are
             // ignored for it so the multiline flag is kept.
             m_aEditText.InputType = m_fMultiline ? InputTypes.ClassText | InputTypes.TextFlagMultiLine : InputTypes.ClassText;
@@ -45,7 +46,30 @@ namespace Galvira.Forms
         {
             if (!e.HasFocus)
                 OnLostFocus(EventArgs.Empty);
+            else if (SelectAllWhenFocused)
+                m_aEditText.SelectAll();
         }
+        private void EditText_EditorAction(object sender, TextView.EditorActionEventArgs e)
+        {
+            // The enter key submits the form when it asks for that and can be submitted.
+            e.Handled = false;
+            if (SubmitOnEnter && Form.FormAcceptable)
+            {
+                Form.FormSubmit();
+                e.Handled = true;
+            }
+        }
+
+        protected override void OnMinMultipleLinesChanged(EventArgs e)
+        {
+            // MinMultipleLines, MaxMultipleLines and TextSize all change how the text is laid out.
+            if (m_fMultiline && MaxMultipleLines > 0)
+                m_aEditText.SetMaxLines(MaxMultipleLines);
+            m_aEditText.TextSize = TextSize == FormTextSize.Small ? FormPanelImpl.TEXTSIZE_SMALL :
+                TextSize == FormTextSize.Medium ? FormPanelImpl.TEXTSIZE_MEDIUM : FormPanelImpl.TEXTSIZE_NORMAL;
+            base.OnMinMultipleLinesChanged(e);
+        }
+
         private void AccessoryImageButton_Click(object sender, EventArgs e)
         {
             OnAccessoryClick(EventArgs.Empty);
@@ -101,7 +125,7 @@ namespace Galvira.Forms
             if (m_aEditText != null)
                 m_aEditText.Enabled = fEnabled;
             if (m_aAccessoryImageButton != null)
-                m_aAccessoryImageButton.Enabled = fEnabled;
+                m_aAccessoryImageButton.Enabled = AccessoryButtonEnabled;
             base.OnEnabledChanged(e);
         }
 

@@ -49,6 +49,53 @@ namespace Galvira.Forms
 
 		public abstract string			Label { get; }
 
+		private		string						m_sCaption;
+		private		string						m_sImageName;
+
+		/// <summary>
+		/// The text shown on the button.
+		/// </summary>
+		public string							Caption
+		{
+			get	{ return m_sCaption; }
+			set
+			{
+				if (value != m_sCaption)
+				{
+					m_sCaption		= value;
+					OnAppearanceChanged();
+				}
+			}
+		}
+
+		/// <summary>
+		/// What the button does, for the user who asks.
+		/// </summary>
+		public string							HelpText { get; set; }
+
+		/// <summary>
+		/// The name of the button's image (see FormPanelImpl.GetDrawable).
+		/// </summary>
+		public string							ImageName
+		{
+			get	{ return m_sImageName; }
+			set
+			{
+				if (value != m_sImageName)
+				{
+					m_sImageName	= value;
+					OnAppearanceChanged();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Caption or ImageName changed.
+		/// </summary>
+		protected virtual void OnAppearanceChanged()
+		{
+		}
+
 		public bool								Enabled
 		{
 			get	{ return m_fEnabled; }

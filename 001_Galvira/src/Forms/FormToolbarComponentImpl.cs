@@ -31,6 +31,24 @@ namespace Galvira.Forms
         }
 
         /// <summary>
+        /// A text button shows the caption with the image beside it, an image button only the image.
+        /// </summary>
+        protected override void OnAppearanceChanged()
+        {
+            Android.Graphics.Drawables.Drawable aImage = ImageName == null ? null : Form.GetDrawable(m_aButton.Context, ImageName);
+            if (m_aButton is Button aButton)
+            {
+                aButton.Text = Caption;
+                aButton.SetCompoundDrawablesWithIntrinsicBounds(null, aImage, null, null);
+            }
+            else if (m_aButton is ImageButton aImageButton)
+            {
+                aImageButton.SetImageDrawable(aImage);
+            }
+            m_aButton.ContentDescription = Caption;
+        }
+
+        /// <summary>
         /// Raises the <see cref="EnabledChanged"/> event.
         /// </summary>
         /// <param name="e">Event arguments.</param>
