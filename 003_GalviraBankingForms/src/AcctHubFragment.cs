@@ -11,7 +11,7 @@ using Android.Widget;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 using BarcodeFormat = ZXing.BarcodeFormat;
-using BarcodeWriter = ZXing.BarcodeWriter;
+using BarcodeWriter = ZXing.BarcodeWriter<Android.Graphics.Bitmap>;
 using EncodingOptions = ZXing.Common.EncodingOptions;
 
 using Galvira.AppBase;
@@ -207,6 +207,7 @@ namespace Galvira.BankingForms
 			BarcodeWriter aWriter = new BarcodeWriter();
 			aWriter.Format = BarcodeFormat.QR_CODE;
 			aWriter.Options = aOpts;
+			aWriter.Renderer = new Galvira.Forms.FormBitmapRenderer();
 
 			string sData = PaymtGrabber.CreateSepaQrCodeData(aAcct);
 			Bitmap aBitmap = aWriter.Write(sData);

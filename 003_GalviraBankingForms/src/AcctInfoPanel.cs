@@ -4,7 +4,6 @@ using Galvira.AppBase;
 using Galvira.FinBanks;
 using Galvira.FinModel;
 using Galvira.Forms;
-using Galvira.Printing;
 using Galvira.Sepa;
 using Galvira.Swift;
 

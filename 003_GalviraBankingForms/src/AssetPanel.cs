@@ -3,8 +3,6 @@ using Android.Content;
 using Galvira.FinModel;
 using Galvira.AppBase;
 using Galvira.Forms;
-using Galvira.Charting;
-using Galvira.AppTheme;
 
 namespace Galvira.BankingForms
 {

@@ -30,7 +30,7 @@ namespace Galvira.BankingForms
 			aPanel.FormAddView(aSpinner);
 
 			// Create the object.
-			AcctSelectorComponent aSelector = new AcctSelectorComponentImpl(aPanel, aSpinner);
+			AcctSelectorComponent aSelector = new AcctSelectorComponentImpl(aPanel, aSpinner, new AcctChoicesListAdapter(true));
 
 			// Initialize common component properties.
 			aSelector.SetLabelTextView(aLabelView, sLabel);

@@ -275,13 +275,13 @@ namespace Galvira.BankingForms
 		// Protected Interface
 
 		/*---------------------------------------------------------------------------------------------*/
-		protected AcctSelectorComponent AddAcctSelectorComponent(string sLabel)
+		protected AcctSelectorComponent AddAcctSelectorComponent(string sLabel = null)
 		{
 			return g_aComponentFactory.AddAcctSelectorComponent(this, sLabel);
 		}
 
 		/*---------------------------------------------------------------------------------------------*/
-		protected PayeeComponent AddPayeeComponent(string sLabel)
+		protected PayeeComponent AddPayeeComponent(string sLabel = null)
 		{
 			return g_aComponentFactory.AddPayeeComponent(this, sLabel);
 		}

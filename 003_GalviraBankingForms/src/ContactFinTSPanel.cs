@@ -138,7 +138,7 @@ namespace Galvira.BankingForms
         void TanProcSelector_ItemSelected(object sender, EventArgs e)
         {
             string sSelectedTanProcID = (string)m_aTanProcSelectorComp.SelectedObject;
-            OnlineContactTanProcType nTanProcType = FinTanProcInfo.GuessTanProcType(sSelectedTanProcID);
+            OnlineContactTanProcType nTanProcType = OnlineContact.GetTanProcType(sSelectedTanProcID, null);
             // The warning shows only when the selected ID is guessed to be chipTAN; a null ID for
             // classic TAN hides it.
             m_aMobileTanWarningComp.Visible = (nTanProcType == OnlineContactTanProcType.ChipTan);

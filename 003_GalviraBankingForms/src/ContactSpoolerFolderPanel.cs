@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using Galvira.AppTheme;
 using Galvira.EBICS;
 using Galvira.Forms;
 using Galvira.FinBanks;

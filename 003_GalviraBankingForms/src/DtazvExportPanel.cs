@@ -1,6 +1,5 @@
 using System;
 using Galvira.AppBase;
-using Galvira.AppTheme;
 using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.Swift;

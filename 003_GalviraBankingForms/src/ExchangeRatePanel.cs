@@ -4,7 +4,6 @@ using Galvira.FinModel;
 using Galvira.Forms;
 using System.Xml.Serialization;
 using Galvira.Swift;
-using Galvira.AppTheme;
 
 namespace Galvira.BankingForms
 {

@@ -4,9 +4,7 @@ using Galvira.FinModel;
 using Galvira.Forms;
 using System.Collections.Generic;
 using System.Linq;
-using Galvira.Platform;
 using System.IO;
-using Galvira.AppTheme;
 using Galvira.Swift;
 
 namespace Galvira.BankingForms
@@ -68,7 +66,7 @@ namespace Galvira.BankingForms
 			m_aFileFormatSelectorComp.ItemSelected += FileFormatSelectorComp_ItemSelected;
 			// The filter identifier field exists only on Android or iOS and when commands are
 			// enabled; elsewhere the field stays null.
-			if ((App.Singleton.Platform & (Platforms.Android | Platforms.iOS)) != 0 && !ModelOEM.NoCmd)
+			if ((App.Singleton.Platform & (AppPlatform.Android | AppPlatform.iOS)) != 0 && !ModelOEM.NoCmd)
 			{
 				m_aFilterIdTextComp = AddTextComponent(Txt.Get("ExportPanel_FilterIdLabel"));
 				m_aFilterIdTextComp.Enabled = false;
@@ -250,7 +248,7 @@ namespace Galvira.BankingForms
 					// nothing is written.
 					if (vStartBalance == null)
 					{
-						ShowInfo(null, Txt.Get("ExportPanel_NoStmtEntries"));
+						ShowInfo(null, Txt.Get("ExportPanel_NoStmtEntries"), null);
 						return false;
 					}
 
@@ -306,7 +304,7 @@ namespace Galvira.BankingForms
 			string sInfo = eExportResult.GetExportResultText(sFileName);
 			if (sInfo != null)
 			{
-				ShowInfo(sFileName, sInfo);
+				ShowInfo(sFileName, sInfo, null);
 			}
 
 			// Settings are stored only after success, so a failed export does not replace the

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime;
 
 using Galvira.AppBase;
-using Galvira.AppTheme;
 using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.Json;
@@ -269,7 +268,7 @@ namespace Galvira.BankingForms
       else if( nFailedCount > 1 )
         sMessage += ( Environment.NewLine + Txt.Format( "ExportStmtsPanel_ExportsFailed", nFailedCount ) );
 
-      ShowInfo( FormTitle, sMessage );
+      ShowInfo( FormTitle, sMessage, null );
     }
 
 

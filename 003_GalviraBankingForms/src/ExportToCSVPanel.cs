@@ -4,7 +4,6 @@ using System.Text;
 using System.Runtime;
 
 using Galvira.AppBase;
-using Galvira.AppTheme;
 using Galvira.Forms;
 using Galvira.FinModel;
 

@@ -63,7 +63,7 @@ public class ImportPanel : BankingPanelImpl
 		m_aFileFormatSelectorComp = AddSelectorComponent(Txt.Get("ImportPanel_FileFormatLabel"));
 		m_aFileFormatSelectorComp.Mandatory = true;
 		m_aFileFormatSelectorComp.ItemSelected += FileFormatSelectorComp_ItemSelected;
-		if ((App.Singleton.Platform & PlatformFlags.Desktop) != 0 && !ModelOEM.NoCmd)
+		if ((App.Singleton.Platform & AppPlatform.Desktop) != 0 && !ModelOEM.NoCmd)
 		{
 			m_aFilterIdTextComp = AddTextComponent(Txt.Get("ImportPanel_FilterIdLabel"));
 			m_aFilterIdTextComp.Enabled = false;
@@ -189,13 +189,13 @@ public class ImportPanel : BankingPanelImpl
 		string filePath = m_aFilePickerComp.FilePath;
 		if (string.IsNullOrEmpty(filePath))
 		{
-			ShowInfo(null, Txt.Get("ImportPanel_FileNameRequired"));
+			ShowInfo(null, Txt.Get("ImportPanel_FileNameRequired"), null);
 			return;
 		}
 		ImportExport importExport = m_aFileFormatSelectorComp.SelectedObject as ImportExport;
 		if (importExport == null)
 		{
-			ShowInfo(null, Txt.Get("ImportPanel_FileFormatRequired"));
+			ShowInfo(null, Txt.Get("ImportPanel_FileFormatRequired"), null);
 			return;
 		}
 		ImportExportSupports what = _GetSubject();
@@ -204,7 +204,7 @@ public class ImportPanel : BankingPanelImpl
 		ImportExportResult importExportResult = importExport.Import(what, filePath, base.Model, selectedAcct);
 		if (importExportResult == null)
 		{
-			ShowInfo(null, Txt.Get("ImportPanel_SubjectRequired"));
+			ShowInfo(null, Txt.Get("ImportPanel_SubjectRequired"), null);
 			return;
 		}
 		// The import result is shown even on failure, titled with the file name.
@@ -212,7 +212,7 @@ public class ImportPanel : BankingPanelImpl
 		string importResultText = importExportResult.GetImportResultText(sSubject);
 		if (importResultText != null)
 		{
-			ShowInfo(sSubject, importResultText);
+			ShowInfo(sSubject, importResultText, null);
 		}
 		// Settings are saved only on success, so a failed attempt does not overwrite the last good
 		// choices.

@@ -7,7 +7,6 @@ using Galvira.Sepa;
 using Galvira.FinModel;
 using Galvira.FinBanks;
 using Galvira.FinTS;
-using Galvira.AppTheme;
 
 using FormStaticComponent = Galvira.Forms.FormStaticComponent;
 

@@ -1,5 +1,4 @@
 using Galvira.AppBase;
-using Galvira.AppTheme;
 using Galvira.Forms;
 using Galvira.Swift;
 using Galvira.FinModel;

@@ -665,7 +665,8 @@ namespace Galvira.BankingForms
                 Margin= 4
             };
 
-            var barcodeWriter = new ZXing.BarcodeWriter(){
+            var barcodeWriter = new ZXing.BarcodeWriter<Bitmap>(){
+                Renderer = new Galvira.Forms.FormBitmapRenderer(),
                 Format = ZXing.BarcodeFormat.QR_CODE,
                 Options =  aOptions
             };

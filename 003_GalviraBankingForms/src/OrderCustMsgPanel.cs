@@ -2,7 +2,6 @@ using System;
 
 using Galvira.FinModel;
 using Galvira.Forms;
-using Galvira.Cloud;
 
 namespace Galvira.BankingForms
 {

@@ -2,7 +2,6 @@ using System;
 
 using Galvira.FinModel;
 using Galvira.Forms;
-using Galvira.Cloud;
 using Galvira.Sepa;
 
 namespace Galvira.BankingForms

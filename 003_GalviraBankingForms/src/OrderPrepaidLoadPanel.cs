@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Galvira.Forms;
 using Galvira.FinModel;
-using Galvira.Cloud;
 
 namespace Galvira.BankingForms
 {

@@ -14,11 +14,9 @@ using Android.Text;
 
 using Com.Google.Android.Material.TextField;
 
-using Galvira.Api;
 using Galvira.BotUtil;
 using Galvira.AppBase;
 using Galvira.Forms;
-using Galvira.Payments.Printing;
 using Galvira.FinModel;
 using Galvira.FinModelClient;
 

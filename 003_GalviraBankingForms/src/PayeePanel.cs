@@ -4,7 +4,6 @@ using Galvira.FinModel;
 using Galvira.AppBase;
 using Galvira.Forms;
 using Galvira.Sepa;
-using Galvira.BankingServices;
 
 namespace Galvira.BankingForms
 {

@@ -9,7 +9,6 @@ using Galvira.Swift;
 using Galvira.Supa;
 
 using Galvira.Forms;
-using Galvira.Printing;
 using Galvira.AppBase;
 using Android.OS;
 using Android.App;

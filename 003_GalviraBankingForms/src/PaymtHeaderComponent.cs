@@ -2,7 +2,6 @@ using System;
 
 using Galvira.Forms;
 using Galvira.FinModel;
-using Galvira.Charting;
 
 namespace Galvira.BankingForms
 {

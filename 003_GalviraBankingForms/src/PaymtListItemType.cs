@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Java.Lang;
 using Galvira.FinModel;
-using Galvira.Android;
 using Galvira.Sepa;
 
 namespace Galvira.BankingForms

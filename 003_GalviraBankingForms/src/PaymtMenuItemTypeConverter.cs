@@ -1,8 +1,6 @@
 using Galvira.Json;
 
-using Galvira.Printing;
 
-using Galvira.SubFS;
 
 using Galvira.FinModel;
 
@@ -11,7 +9,6 @@ using Galvira.Sepa;
 using Galvira.Forms;
 
 using Galvira.AppBase;
-using static Galvira.AppBase.Resource;
 
 namespace Galvira.BankingForms;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Galvira.Swift;
-using Galvira.SubFS;
 
 using Galvira.Forms;
 
@@ -10,7 +9,6 @@ using Galvira.FinModel;
 using static Galvira.FinModel.FinModelConvert;
 
 using Galvira.AppBase;
-using static Galvira.AppBase.Txt;
 
 namespace Galvira.BankingForms;
 

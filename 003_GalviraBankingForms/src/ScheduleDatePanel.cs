@@ -7,7 +7,6 @@ using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.Sepa;
 using Galvira.AppBase;
-using Galvira.Charting;
 using Galvira.Swift;
 using static Galvira.FinModel.ModelCollection;
 

@@ -1,7 +1,6 @@
 using System;
 using Galvira.FinModel;
 using Galvira.Forms;
-using Galvira.Printing;
 
 namespace Galvira.BankingForms {
     /// <summary>

@@ -4,7 +4,6 @@ using Galvira.Forms;
 using System;
 using System.Globalization;
 
-using static Galvira.AppBase.BasicApp;
 
 namespace Galvira.BankingForms
 {

@@ -13,7 +13,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 
-using Galvira.Android;
 using Galvira.BotUtil;
 using Galvira.FinModel;
 using Galvira.FinTS;

@@ -9,7 +9,6 @@ using Android.Graphics.Drawables;
 using AndroidX.Core.Graphics.Drawable;
 
 using Galvira.BotUtil;
-using Galvira.AppTheme;
 using Galvira.AppBase;
 
 namespace Galvira.BankingForms

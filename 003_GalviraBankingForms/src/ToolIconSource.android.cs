@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Graphics;
 
-using Galvira.AppTheme;
 using Galvira.AppBase;
 using Galvira.BotUtil;
 

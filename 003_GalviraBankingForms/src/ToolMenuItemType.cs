@@ -20,7 +20,17 @@ namespace Galvira.BankingForms
         EXPORT,
         IMPORTLEDGER,
         EXPORTLEDGER,
-        IMPORTCSV
+        IMPORTCSV,
+
+        // The names MainActivity's menu handler tests for these items.
+        NewAccount = ADDACCT,
+        NewFintsBank = ADDFINTS,
+        NewEbicsBank = ADDEBICS,
+        BankAccts = EDITACCTS,
+        BankTypes = SETTINGS,
+        Contacts = BANKINGSETTINGS,
+        ImportMT940 = IMPORT,
+        ExportMT940 = EXPORT,
     }
 
     #endregion // ToolMenuItemType

@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Galvira.FinModel;
-using Galvira.Android;
 
 namespace Galvira.BankingForms
 {

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Galvira.FinModel;
-using Galvira.Android; 
 
 namespace Galvira.BankingForms
 {

@@ -81,9 +81,10 @@ namespace Galvira.Forms
 
 		private Bitmap _CreateQRImage(string sText)
 		{
-			var aWriter = new BarcodeWriterPixelData
+			var aWriter = new BarcodeWriter<Bitmap>
 			{
 				Format = BarcodeFormat.QR_CODE,
+				Renderer = new FormBitmapRenderer(),
 				Options = new QrCodeEncodingOptions
 				{
 					Width = SIZE_QRIMAGE, Height = SIZE_QRIMAGE, Margin = 1, CharacterSet = "UTF-8",
@@ -91,11 +92,7 @@ namespace Galvira.Forms
 						QRCodeErrorCorrectionLevel == "H" ? ErrorCorrectionLevel.H : ErrorCorrectionLevel.M,
 				},
 			};
-			var aPixelData = aWriter.Write(sText);
-			// The pixel data is BGRA, four bytes a pixel; Android's colours are ARGB ints.
-			int[] vnColors = new int[aPixelData.Width * aPixelData.Height];
-			Buffer.BlockCopy(aPixelData.Pixels, 0, vnColors, 0, vnColors.Length * 4);
-			return Bitmap.CreateBitmap(vnColors, aPixelData.Width, aPixelData.Height, Bitmap.Config.Argb8888);
+			return aWriter.Write(sText);
 		}
 	}
 }
