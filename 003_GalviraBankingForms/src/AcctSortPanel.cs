@@ -12,7 +12,7 @@ namespace Galvira.BankingForms
     {
         #region ************************* Static methods ************************
 
-        public static IMenuItem MenuItem
+        public static IBaseMenuItem MenuItem
         {
             get
             {

@@ -225,7 +225,7 @@ namespace Galvira.BankingForms
 			}
 			foreach (PaymtMenuItem aPaymtMenuItem in aPaymtMenu.Items)
 			{
-				if (aPaymtMenuItem.ItemType == PaymtMenuItem.Type.Separator)
+				if (aPaymtMenuItem.ItemType == PaymtMenuItemType.DIVIDER)
 				{
 					aBotMenu.AddDivider();
 				}

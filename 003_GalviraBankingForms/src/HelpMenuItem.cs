@@ -3,7 +3,7 @@ using Galvira.FinModel;
 
 namespace Galvira.BankingForms {
     //=======================================================================
-    public class HelpMenuItem : BaseMenuItem, IHelpMenuItem, IMenuItem {
+    public class HelpMenuItem : BaseMenuItem, IHelpMenuItem, IBaseMenuItem {
         //===================================================================
         public static HelpMenuItem Divider = new HelpMenuItem( "-", null, null );
         //-------------------------------------------------------------------

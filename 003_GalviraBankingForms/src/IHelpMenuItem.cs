@@ -8,7 +8,7 @@ namespace Galvira.BankingForms
     /// <summary>
     /// A menu item that opens the given URI.
     /// </summary>
-    public interface IHelpMenuItem : IMenuItem
+    public interface IHelpMenuItem : IBaseMenuItem
     {
         System.Uri ActionUrl { get; }
     }

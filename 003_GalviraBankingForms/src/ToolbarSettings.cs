@@ -464,7 +464,7 @@ namespace Galvira.BankingForms
     /// <summary>
     /// Description of a menu item for settings (tools).
     /// </summary>
-    public class ToolMenuItem : IMenuItem
+    public class ToolMenuItem : IBaseMenuItem
     {
         #region Members
 
