@@ -88,6 +88,11 @@ namespace Galvira.Forms
 		protected sealed override void SetText(string sText) {}
 		public sealed override bool Validate() { return true; }
 	
+		/// <summary>
+		/// The text on the button.
+		/// </summary>
+		public abstract string Caption { get; set; }
+	
 		protected virtual void OnClick(EventArgs e)
 			{
 			if (Click != null)
@@ -112,6 +117,12 @@ namespace Galvira.Forms
 		private void Button_Click(object sender, EventArgs e)
 			{
 			OnClick(EventArgs.Empty);
+			}
+	
+		public override string Caption
+			{
+			get { return ((TextView)m_aButton).Text; }
+			set { ((TextView)m_aButton).Text = value; }
 			}
 	
 		public override void Select()
