@@ -30,10 +30,18 @@ namespace Galvira.Scraper
 			string sClientRSA = js.GetIfNotEmpty("m_aClientRSA");
 			// The client private key is stored as Base64 PKCS#8. OnSave writes it the same way, so
 			// both methods must keep this format.
-			if (sClientRSA != null) m_aClientRSA = Bunq.Sdk.Security.RsaKeyUtils.DecodePrivateKeyInfo(Convert.FromBase64String(sClientRSA));
+			if (sClientRSA != null)
+			{
+				m_aClientRSA = RSA.Create();
+				m_aClientRSA.ImportPkcs8PrivateKey(Convert.FromBase64String(sClientRSA), out _);
+			}
 			string sServerRSA = js.GetIfNotEmpty("m_aServerRSA");
 			// The server public key is stored as Base64 X.509, which matches the export in OnSave.
-			if (sServerRSA != null) m_aServerRSA = Bunq.Sdk.Security.RsaKeyUtils.DecodePublicKey(Convert.FromBase64String(sServerRSA));
+			if (sServerRSA != null)
+			{
+				m_aServerRSA = RSA.Create();
+				m_aServerRSA.ImportSubjectPublicKeyInfo(Convert.FromBase64String(sServerRSA), out _);
+			}
 			// The default value is 0, so a missing entry gives the epoch and not NaN. Only a
 			// stored NaN skips the assignment.
 			double dtLastLogin = js.GetIfNotNaN<double>("m_dtLastLogin", 0d);
@@ -48,13 +56,13 @@ namespace Galvira.Scraper
 			{
 				// This export includes private parameters, so the saved JSON holds the client
 				// private key.
-				byte[] aClientKey = Bunq.Sdk.Security.RsaKeyUtils.PrivateKeyToPkcs8(m_aClientRSA.ExportParameters(true));
+				byte[] aClientKey = m_aClientRSA.ExportPkcs8PrivateKey();
 				js["m_aClientRSA"] = Convert.ToBase64String(aClientKey);
 			}
 			if (m_aServerRSA != null)
 			{
 				// Only the public parameters are exported for the server key.
-				byte[] aServerKey = Bunq.Sdk.Security.RsaKeyUtils.PublicKeyToX509(m_aServerRSA.ExportParameters(false));
+				byte[] aServerKey = m_aServerRSA.ExportSubjectPublicKeyInfo();
 				js["m_aServerRSA"] = Convert.ToBase64String(aServerKey);
 			}
 			// The default value DateTime.MinValue means "never logged in", so it is not written.

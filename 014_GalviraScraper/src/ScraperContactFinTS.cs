@@ -46,7 +46,7 @@ namespace Galvira.Scraper
 			m_sAdviceText = aServer.Advice;
 			//
 			m_aFinContact = new FinContact();
-			m_aFinContact.SetCommService(FinCommService.HBCI_PIN_TAN, sLoginURL);
+			m_aFinContact.SetCommService(FinCommService.Https, sLoginURL, null);
 			m_aFinContact.SetFilterFunction("MIM");
 			m_aFinContact.CountryCode = "280";
 			m_aFinContact.BankCode = sBankCode;

@@ -147,7 +147,7 @@ namespace Galvira.Scraper
 			{
 				if (IsNull) return null;
 				// The raw slice is entity-decoded, so "&amp;" comes back as "&".
-				return ScraperHtmlUtil.HtmlDecode(m_sHtml.Substring(m_nOffset, m_nLength));
+				return HtmlUtil.HtmlDecode(m_sHtml.Substring(m_nOffset, m_nLength));
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace Galvira.Scraper
 			{
 				// Tags are stripped before a second decode, and the result is trimmed with no
 				// length limit.
-				return ScraperUtil.Trim(ScraperHtmlUtil.HtmlDecode(ScraperHtmlUtil.StripHtmlTags(this.HtmlRange)), int.MaxValue);
+				return ScraperUtil.Trim(HtmlUtil.HtmlDecode(HtmlUtil.StripHtmlTags(this.HtmlRange)), int.MaxValue);
 			}
 		}
 
@@ -353,7 +353,7 @@ namespace Galvira.Scraper
 				{
 					sVal = oMatch.Value;
 				}
-				sVal = ScraperHtmlUtil.HtmlDecode(sVal);
+				sVal = HtmlUtil.HtmlDecode(sVal);
 			}
 			return sVal;
 		}
@@ -406,13 +406,13 @@ namespace Galvira.Scraper
 				// Defensive skip for a closing position before the link's content.
 				if (iInnerEnd < iInnerStart) continue;
 
-				string sText = ScraperHtmlUtil.HtmlDecode(m_sHtml.Substring(iInnerStart, iInnerEnd - iInnerStart));
+				string sText = HtmlUtil.HtmlDecode(m_sHtml.Substring(iInnerStart, iInnerEnd - iInnerStart));
 				// The search is an ordinal, case-sensitive search on the decoded link content,
 				// which may still contain markup. The first matching link wins.
 				if (sText.Contains(sContains))
 				{
 					sUrl = _ParseAttribute(sAttrs, "href");
-					sUrl = ScraperHtmlUtil.HtmlDecode(sUrl);
+					sUrl = HtmlUtil.HtmlDecode(sUrl);
 					break;
 				}
 			}
@@ -443,7 +443,7 @@ namespace Galvira.Scraper
 				// If the first matching tag lacks the value attribute, null is returned; later
 				// tags are not examined.
 				sVal = _ParseAttribute(sAttrs, sValueAttribute);
-				sVal = ScraperHtmlUtil.HtmlDecode(sVal);
+				sVal = HtmlUtil.HtmlDecode(sVal);
 				break;
 			}
 			return sVal;
@@ -468,7 +468,7 @@ namespace Galvira.Scraper
 				// number of matching tags.
 				if (!string.IsNullOrEmpty(sVal))
 				{
-					sVal = ScraperHtmlUtil.HtmlDecode(sVal);
+					sVal = HtmlUtil.HtmlDecode(sVal);
 					v.Add(sVal);
 				}
 			}

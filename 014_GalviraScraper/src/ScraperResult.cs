@@ -74,7 +74,7 @@ namespace Galvira.Scraper
 		/// <param name="nChallengeType">The type of challenge</param>
 		/// <param name="sDisplayText">The internationalized text for the challenge.</param>
 		/// <param name="vbChallengeData">Challenge data</param>
-		public ScraperResult(ScraperResultChallengeType nChallengeType, string sDisplayText, byte[] vbChallengeData) :
+		public ScraperResult(ScraperResultChallengeType nChallengeType, string sDisplayText, byte[] vbChallengeData = null) :
 			this(nChallengeType, sDisplayText, vbChallengeData, null)
 		{
 		}
@@ -90,7 +90,7 @@ namespace Galvira.Scraper
 		{
 			// A challenge result needs a real challenge type. The code is always
 			// ChallengeResponseNeeded.
-			if (nChallengeType == ScraperResultChallengeType.NONE) throw new ArgumentException();
+			if (nChallengeType == ScraperResultChallengeType.None) throw new ArgumentException();
 			m_nCode = ScraperResultCode.ChallengeResponseNeeded;
 			m_sDisplayText = sDisplayText;
 			m_nChallengeType = nChallengeType;
@@ -318,7 +318,7 @@ namespace Galvira.Scraper
 			}
 		}
 
-		internal void SetQuery(string sQueryFieldName, string sQueryHeading, string sQueryPrompt, string sQueryLabel, ScraperResultQueryChoice[] vQueryChoices)
+		internal void SetQuery(string sQueryFieldName, string sQueryHeading, string sQueryPrompt, string sQueryLabel = null, ScraperResultQueryChoice[] vQueryChoices = null)
 		{
 			if (sQueryFieldName == null) throw new ArgumentNullException();
 			if (sQueryFieldName == string.Empty) throw new ArgumentException();

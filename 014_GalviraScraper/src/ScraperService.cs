@@ -68,6 +68,31 @@ namespace Galvira.Scraper
 		}
 
 		// ----------------------------------------------------------------------------
+		public static ScraperProductInfo[] FindScrapers(JsonObject jsAcct)
+		{
+			if (jsAcct == null) throw new ArgumentNullException();
+
+			List<ScraperProductInfo> vScrapers = new List<ScraperProductInfo>();
+			lock (g_vScrapers)
+			{
+				if (g_vScrapers.Count == 0)
+				{
+					RegisterBuiltInScrapers();
+				}
+
+				// Every scraper that accepts the account, highest Priority first.
+				foreach (IScraper aScraper in g_vScrapers)
+				{
+					if (aScraper.CanScrape(jsAcct))
+					{
+						vScrapers.Add(new ScraperProductInfo(aScraper));
+					}
+				}
+			}
+			return vScrapers.ToArray();
+		}
+
+		// ----------------------------------------------------------------------------
 		public static string GetIconName(JsonObject jsAcct)
 		{
 			if (jsAcct == null) throw new ArgumentNullException();

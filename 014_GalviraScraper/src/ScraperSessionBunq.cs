@@ -10,7 +10,6 @@ using Galvira.Swift;
 using Galvira.Sepa;
 using Galvira.Interweb;
 using Galvira.Crypto;
-using Bunq.Sdk.Security;
 
 namespace Galvira.Scraper
 {
@@ -67,7 +66,7 @@ namespace Galvira.Scraper
 				// outlive this session and are reused later.
 				_GetContact().ClientKey = new RSACryptoServiceProvider(RSA_KEY_SIZE);
 				_GetContact().ClientKey.KeySize = RSA_KEY_SIZE;
-				var vClientKey = RsaKeyUtils.PublicKeyToX509(_GetContact().ClientKey.ExportParameters(false));
+				var vClientKey = _GetContact().ClientKey.ExportSubjectPublicKeyInfo();
 				var sClientKey = PUBLIC_KEY_START+Convert.ToBase64String(vClientKey)+PUBLIC_KEY_END;
 
 				var jsInstall = new JsonObject();
@@ -85,7 +84,9 @@ namespace Galvira.Scraper
 				var sServerKey = (string)jsRes[2]["ServerPublicKey.server_public_key"];
 				// The PEM markers are stripped so that only the base64 body is decoded.
 				sServerKey = sServerKey.Replace(PUBLIC_KEY_START,string.Empty).Replace(PUBLIC_KEY_END,string.Empty).Trim();
-				_GetContact().ServerKey = RsaKeyUtils.DecodePublicKey(Convert.FromBase64String(sServerKey));
+				RSA aServerKey = RSA.Create();
+				aServerKey.ImportSubjectPublicKeyInfo(Convert.FromBase64String(sServerKey), out _);
+				_GetContact().ServerKey = aServerKey;
 
 
 				var jsDevice = new JsonObject();

@@ -272,7 +272,7 @@ namespace Galvira.Scraper
       string sCurrency = sBalValue.Substring(0, 3);
       sBalValue = sBalValue.Substring(3).Trim();
       DateTime tBalDate = ScraperUtil.ParseDate(sBalDate, "DMY");
-      decimal nBalValue = ScraperUtil.ParseValue(sBalValue, negate: false);
+      decimal nBalValue = ScraperUtil.ParseValue(sBalValue, fUS: false);
       m_aBalance = new SepaBalance(nBalValue, sCurrency, tBalDate,
         SepaBalanceType.Opening);
 
@@ -284,7 +284,7 @@ namespace Galvira.Scraper
         // would throw here.
         sCurrency = sCredLine.Substring(0, 3);
         sCredLine = sCredLine.Substring(3).Trim();
-        decimal nCredLineValue = ScraperUtil.ParseValue(sCredLine, negate: false);
+        decimal nCredLineValue = ScraperUtil.ParseValue(sCredLine, fUS: false);
         m_aBalance.CreditLineAmount.Currency = sCurrency;
         m_aBalance.CreditLineAmount.Amount = nCredLineValue;
       }
@@ -541,7 +541,7 @@ namespace Galvira.Scraper
         string sTxnValue = aCol3.HtmlText;
         if (!string.IsNullOrWhiteSpace(sTxnValue))
         {
-          decimal nValue = ScraperUtil.ParseValue(sTxnValue, negate: false);
+          decimal nValue = ScraperUtil.ParseValue(sTxnValue, fUS: false);
           // Only a literal "-" in the fourth column means debit; anything else, including empty,
           // counts as credit.
           SepaCreditDebitIndicator nIndicator = aCol4.HtmlText == "-"

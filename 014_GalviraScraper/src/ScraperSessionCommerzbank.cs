@@ -7,11 +7,27 @@ using Galvira.FinTS;
 using Galvira.Interweb;
 using Galvira.Util;
 using Galvira.Json;
-using Galvira.Scraper.Properties;
 using Galvira.Sepa;
 
 namespace Galvira.Scraper {
   public class ScraperSessionCommerzbank: ScraperSession {
+
+    public override void OnLoad(JsonObject js) {
+      m_sPToken = js.GetIfNotEmpty("m_sPToken");
+      m_sProcessContextId = js.GetIfNotEmpty("m_sProcessContextId");
+      m_sOverviewHtmlPage = js.GetIfNotEmpty("m_sOverviewHtmlPage");
+      // The account list is scraped again from the saved overview page.
+      m_vAccts = null;
+      if (m_sOverviewHtmlPage != null) {
+        _ScrapeAccts();
+      }
+    }
+
+    public override void OnSave(JsonObject js) {
+      js.SetIfNotEmpty("m_sPToken", m_sPToken);
+      js.SetIfNotEmpty("m_sProcessContextId", m_sProcessContextId);
+      js.SetIfNotEmpty("m_sOverviewHtmlPage", m_sOverviewHtmlPage);
+    }
 
     public override ScraperResult OnLogin(out SepaAccount[] vAccts, JsonObject jsCredential) {
       vAccts = null;

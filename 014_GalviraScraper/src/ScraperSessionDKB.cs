@@ -809,7 +809,7 @@ namespace Galvira.Scraper
 					}
 
 					// Without a value attribute, the option's visible text is used as the value.
-					sOptionValue = ScraperHtmlUtil.StripHtmlTags(sOption);
+					sOptionValue = HtmlUtil.StripHtmlTags(sOption);
 					break;
 				}
 			}

@@ -135,7 +135,7 @@ namespace Galvira.Scraper
             // the first attempt or none after a reload.
             if (m_aFinBanking == null)
             {
-                m_aFinBanking = new FinBanking(m_aFinContact, new FinCredentialManager(sPIN));
+                m_aFinBanking = new FinBanking(m_aFinContact, new PinCredentialManager(sPIN));
             }
 
             // BeginDialog may ask for a TAN process, TAN media or a challenge. _ProduceResult
@@ -234,11 +234,11 @@ namespace Galvira.Scraper
 
             if (camtStmtOrderBuilder.IsSupported)
             {
-                order = camtStmtOrderBuilder.Build(finAcct, tFrom);
+                order = camtStmtOrderBuilder.Build(finAcct, tFrom, SwiftDate.NullDate);
             }
             else if (mt940StmtOrderBuilder.IsSupported)
             {
-                order = mt940StmtOrderBuilder.Build(finAcct, false, tFrom);
+                order = mt940StmtOrderBuilder.Build(finAcct, false, tFrom, SwiftDate.NullDate, 0, null);
             }
 
             FinDialogResult result = m_aFinBanking.SendOrder(order);
@@ -276,8 +276,9 @@ namespace Galvira.Scraper
             var vEntry = new List<SepaStatementEntry>();
 
             // Aggregate multiple CAMT52 statements...
-            foreach (SepaDocument aCamt in aFinCamtStatement.BookedCamts)
+            foreach (FinByteBuffer aCamtBuf in aFinCamtStatement.BookedTransBuffers)
             {
+                SepaDocument aCamt = SepaDocument.NewDocument(new MemoryStream(aCamtBuf.ToArray()));
                 SepaStatement stmt = ((SepaBankToCustomerMessage)aCamt.Message).Statement;
 
                 // Check for multiple opening/closing bookings...
@@ -478,14 +479,14 @@ namespace Galvira.Scraper
 
                     switch (finAcctInfo.AcctTypeClass)
                     {
-                        case FinAcctTypeClass.CashAcct:
-                        case FinAcctTypeClass.SparAcct:
-                        case FinAcctTypeClass.TermDepAcct:
-                        case FinAcctTypeClass.LoanAcct:
+                        case FinAcctTypeClass.Giro:
+                        case FinAcctTypeClass.Savings:
+                        case FinAcctTypeClass.FixedtermDeposit:
+                        case FinAcctTypeClass.Loan:
                             sepaAcct = _CreateCashAcct(finAcctInfo);
                             break;
 
-                        case FinAcctTypeClass.CreditCardAcct:
+                        case FinAcctTypeClass.CreditCard:
                             sepaAcct = _CreateCreditCardAcct(finAcctInfo);
                             break;
 
@@ -506,6 +507,23 @@ namespace Galvira.Scraper
             return akSepaAccts;
         }
 
+        FinAcctInfo _FindAcctInfo(string sIBAN, string sCurrency)
+        {
+            // The account of the user parameter data with this IBAN and, where both have one,
+            // this currency.
+            if (m_aFinContact.UPD != null)
+            {
+                foreach (FinAcctInfo aAcctInfo in m_aFinContact.UPD)
+                {
+                    if (aAcctInfo.IBAN == sIBAN && (sCurrency == null || aAcctInfo.AcctCcy == null || aAcctInfo.AcctCcy == sCurrency))
+                    {
+                        return aAcctInfo;
+                    }
+                }
+            }
+            return null;
+        }
+
         FinAcct _ProduceAcct(SepaAccount aAcct)
         {
             // Produce a FinTS account reference to pass to one of the order routines...
@@ -515,7 +533,7 @@ namespace Galvira.Scraper
             // number. Returns null when there is no UPD or no match.
             if (! aAcct.IBAN.IsNull)
             {
-                acctInfo = m_aFinContact.UPD?.FindAccount(aAcct.IBAN, aAcct.Currency);
+                acctInfo = _FindAcctInfo(aAcct.IBAN.IBAN, aAcct.Currency);
             }
             else
             {
@@ -624,5 +642,23 @@ namespace Galvira.Scraper
         }
 
         #endregion
+
+        /// <summary>
+        /// Answers the FinTS session with the PIN that the user entered into the login form.
+        /// </summary>
+        class PinCredentialManager : FinCredentialManager
+        {
+            string m_sPin;
+
+            public PinCredentialManager(string sPin) : base((IFinCredentialForm)null)
+            {
+                m_sPin = sPin;
+            }
+
+            public override string GetPin(FinContact aContact)
+            {
+                return m_sPin;
+            }
+        }
     }
 }

@@ -26,6 +26,42 @@ namespace Galvira.Scraper
 
  
         ///////////////////////////////////////////////////////////////////////
+        // Session state
+
+        public override void OnLoad(JsonObject js)
+            {
+            m_sSessionUrl = js.GetIfNotEmpty("m_sSessionUrl");
+            m_aBookedBalance = _LoadBalance(js, "m_aBookedBalance");
+            m_aExpectedBalance = _LoadBalance(js, "m_aExpectedBalance");
+            m_vsStmtIDs = null;
+            m_vtStmtDates = null;
+            JsonArray jsStmtIDs = js["m_vsStmtIDs"] as JsonArray;
+            if (jsStmtIDs != null)
+                {
+                m_vsStmtIDs = jsStmtIDs.ToStringArray();
+                m_vtStmtDates = Array.ConvertAll(((JsonArray)js["m_vtStmtDates"]).ToStringArray(),
+                                                 s => DateTime.ParseExact(s, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture));
+                }
+            }
+
+        public override void OnSave(JsonObject js)
+            {
+            js.SetIfNotEmpty("m_sSessionUrl", m_sSessionUrl);
+            if (m_aBookedBalance != null) js["m_aBookedBalance"] = Supa.SupaConverter.ProduceJson(m_aBookedBalance);
+            if (m_aExpectedBalance != null) js["m_aExpectedBalance"] = Supa.SupaConverter.ProduceJson(m_aExpectedBalance);
+            if (m_vsStmtIDs != null)
+                {
+                js["m_vsStmtIDs"] = new JsonArray(m_vsStmtIDs);
+                js["m_vtStmtDates"] = new JsonArray(Array.ConvertAll(m_vtStmtDates, t => t.ToString("yyyy-MM-dd")));
+                }
+            }
+
+        private static SepaBalance _LoadBalance(JsonObject js, string sName)
+            {
+            return js.HasOwnProperty(sName) ? Supa.SupaConverter.ProduceBalance((JsonObject)js[sName]) : null;
+            }
+
+        ///////////////////////////////////////////////////////////////////////
         // Login/logout
 
         public override ScraperResult OnLogin(out SepaAccount[] vAccts,
@@ -64,7 +100,7 @@ namespace Galvira.Scraper
             // problem.
             if (s1 != null)
                 {
-                s1 = ScraperHtmlUtil.StripHtmlTags(s1);
+                s1 = HtmlUtil.StripHtmlTags(s1);
                 s1 = ScraperUtil.CoalesceSpaces(s1);
                 return new ScraperResult(ScraperResultCode.ScraperFailure, s1, sHtml);
                 }

@@ -304,7 +304,7 @@ namespace Galvira.Scraper
         if (sDocUrl != null)
         {
           if (sTitle != null)
-            sTitle = ScraperHtmlUtil.StripHtmlTags(sTitle).Trim();
+            sTitle = HtmlUtil.StripHtmlTags(sTitle).Trim();
           if (string.IsNullOrEmpty(sTitle))
             sTitle = Txt.Get("ScraperSessionMilesMore_FileTitle");
 

@@ -325,7 +325,7 @@ namespace Galvira.Scraper
 				int  nFrom = sImport.IndexOf("Entschuldigung!");
 				int  nTo   = sImport.Substring(nFrom).IndexOf("<a ");
 				string sError = sImport.Substring(nFrom, nTo);
-				sError = ScraperHtmlUtil.StripHtmlTags(sError);
+				sError = HtmlUtil.StripHtmlTags(sError);
 
 				return new ScraperResult(ScraperResultCode.ScraperFailure,
 					Txt.Get("ScraperSessionMoneyou_Error") + ":\n" + sError,

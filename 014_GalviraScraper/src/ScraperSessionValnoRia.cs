@@ -121,7 +121,7 @@ namespace Galvira.Scraper
             {
                 string sError = ScraperHelper.ScrapeElementByClassname(sPage.Substring(iError), "span", "gad-text",
                     ignoreLineBreaks:false);
-                sError = ScraperHtmlUtil.StripHtmlTags(sError);
+                sError = HtmlUtil.StripHtmlTags(sError);
                 return new ScraperResult(ScraperResultCode.LoginFailure, sError);
             }
 
@@ -160,7 +160,7 @@ namespace Galvira.Scraper
 
                 ScraperRange aInfoForm   = aScrapeInfoPage.ScrapeElement("div", "aria-label", "Formular",
                     ScraperElementPart.InnerHtml);
-                ScraperRange aScrapeInfo = aInfoForm.ScrapeAllElements("div", "class", "gad-block", int.MaxValue,
+                ScraperRange[] aScrapeInfo = aInfoForm.ScrapeAllElements("div", "class", "gad-block", int.MaxValue,
                     ScraperElementPart.InnerHtml);
 
                 foreach(ScraperRange aInfoDiv in aScrapeInfo)
@@ -397,7 +397,7 @@ namespace Galvira.Scraper
             if(sPage.Contains("gad-error"))
             {
                 string sError = ScraperHelper.ScrapeElement(sPage, "span", "class", "gad-text gad-error");
-                sError = ScraperHtmlUtil.StripHtmlTags(sError);
+                sError = HtmlUtil.StripHtmlTags(sError);
                 return new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSessionValnoRia_ErrorSendMail"),
                     "SendMessage: Error on sending mail: " + sError + "\n" + sPage);
             }

@@ -176,6 +176,17 @@ namespace Galvira.Util
             return sText.ToString();
         }
 
+        /// <summary>
+        /// Removes all tags, e.g. "&lt;b&gt;Saldo&lt;/b&gt;" gives "Saldo"; entities stay encoded.
+        /// </summary>
+        public static string StripHtmlTags(string sHtml)
+        {
+            if (sHtml == null)
+                return null;
+
+            return System.Text.RegularExpressions.Regex.Replace(sHtml, "<[^>]*>", "");
+        }
+
 
         private static string _ResolveEntityName(string sEntityName)
         {

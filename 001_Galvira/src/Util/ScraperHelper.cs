@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
+using Galvira.Scraper;
 
 namespace Galvira.Util
 {
@@ -276,6 +277,52 @@ namespace Galvira.Util
       return asResult.ToArray();
     }
 
+
+    #endregion
+
+    #region Scraper range helpers
+
+    // Scrape the inner HTML of the first <tag> element, e.g. the <tbody> of a table
+    public static string ScrapeElement(string sHtml, string sTag)
+    {
+      return new ScraperRange(sHtml).ScrapeElement(sTag).HtmlRange;
+    }
+
+    // Scrape the inner HTML of the first element having the classname; line breaks can be taken out of the source first
+    public static string ScrapeElementByClassname(string sHtml, string sTag, string sClassname, bool ignoreLineBreaks)
+    {
+      return new ScraperRange(_RemoveLineBreaks(sHtml, ignoreLineBreaks)).ScrapeElementByClassname(sTag, sClassname).HtmlRange;
+    }
+
+    // Scrape the inner HTML of the n-th (zero-based) <tag> element, e.g. the third <td> of a row
+    public static string ScrapeElementByPosition(string sHtml, string sTag, int nPos, bool ignoreLineBreaks = false)
+    {
+      return new ScraperRange(_RemoveLineBreaks(sHtml, ignoreLineBreaks)).ScrapeElementByPosition(sTag, nPos).HtmlRange;
+    }
+
+    // Scrape the href of the first link whose text contains the given text
+    public static string ScrapeLinkContaining(string sHtml, string sContains)
+    {
+      return new ScraperRange(sHtml).ScrapeLinkContaining(sContains);
+    }
+
+    // Scrape the action and all named input values of a form; null if there is no such form
+    public static UrlQueryParams ScrapeFormParams(out string sFormAction, string sHtml, string sFormName, string sNameAttribute)
+    {
+      ScraperRange aForm = new ScraperRange(sHtml).ScrapeForm(out sFormAction, sFormName, sNameAttribute);
+      if (aForm.IsNull)
+      {
+        return null;
+      }
+      UrlQueryParams aParams = new UrlQueryParams();
+      aForm.AddAllInputs(aParams);
+      return aParams;
+    }
+
+    private static string _RemoveLineBreaks(string sHtml, bool fRemove)
+    {
+      return (fRemove && sHtml != null) ? sHtml.Replace("\r", "").Replace("\n", "") : sHtml;
+    }
 
     #endregion
   }
