@@ -67,6 +67,7 @@ namespace Galvira.FinModel
     public enum AcctStmtFilterAmount
     {
         IgnoreAmount = 0,
+        None = IgnoreAmount,
         /// <summary>
         /// IncludeBoth is IncludeCredit | IncludeDebit.
         /// </summary>
@@ -369,6 +370,7 @@ namespace Galvira.FinModel
         public override bool ExcludeFromTotals
         {
             get { return (m_nFlags & AcctFlags.ExcludeFromTotals) != 0; }
+            set { Flags = value ? (m_nFlags | AcctFlags.ExcludeFromTotals) : (m_nFlags & ~AcctFlags.ExcludeFromTotals); }
         }
 
         public override decimal DecValue

@@ -1127,14 +1127,14 @@ namespace Galvira.FinModel
                    Txt.Get("AcctFilesView_SendReceiveCaption"))
         {
             // Be notified when settings changes
-            this.ViewSettings.Changed += new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
+            ViewSettings.Changed += new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
         }
 
         protected override void Dispose(bool fDisposing)
         {
             if (fDisposing)
             {
-                this.ViewSettings.Changed -= new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
+                ViewSettings.Changed -= new ViewSettingsChangedEventHandler(this.ViewSettings_Changed);
             }
 
             base.Dispose(fDisposing);
@@ -1207,7 +1207,7 @@ namespace Galvira.FinModel
                 else if ((this.SortColumn == null) || 
                          (this.SortOrder == TableSortOrder.Unspecified))
                 {
-                    if (!this.ViewSettings.SortOrderDescending)
+                    if (!ViewSettings.SortOrderDescending)
                     {
                         return (TableScrollPosition.Bottom);
                     }
@@ -1305,7 +1305,7 @@ namespace Galvira.FinModel
         /// </param>
         protected override void OnSortObjects(System.Collections.Generic.List<AcctFile> vObjects)
         {
-            bool fDescending = this.ViewSettings.SortOrderDescending;
+            bool fDescending = ViewSettings.SortOrderDescending;
             System.Collections.Generic.IComparer<AcctFile> aComparer = new AcctFileDateComparer(fDescending);
             vObjects.Sort(aComparer);
         }
@@ -1426,12 +1426,12 @@ namespace Galvira.FinModel
                 string sBankCode = sAcctID.Substring(0, nIndex);
                 string sAcctNo = sAcctID.Substring(nIndex + 1);
 
-                m_aWriter.WriteLine("Konto {0} BLZ {1}", Galvira.Util.Util.FormatAcctNo(sAcctNo), Galvira.Util.Util.FormatBankCode(sBankCode));
+                m_aWriter.WriteLine("Konto {0} BLZ {1}", Util.FormatAcctNo(sAcctNo), Util.FormatBankCode(sBankCode));
             }
             else
             {
                 // Just account number.
-                m_aWriter.WriteLine("Konto {0}", Galvira.Util.Util.FormatAcctNo(sAcctID));
+                m_aWriter.WriteLine("Konto {0}", Util.FormatAcctNo(sAcctID));
             }
 
         }
@@ -1488,7 +1488,7 @@ namespace Galvira.FinModel
 
             if (aLine.PayeePayerAcctNo != null && aLine.PayeePayerBankCode != null)
             {
-                _WriteEntryLine(String.Format("KTO {0} BLZ {1}", Galvira.Util.Util.FormatAcctNo(aLine.PayeePayerAcctNo), aLine.PayeePayerBankCode));
+                _WriteEntryLine(String.Format("KTO {0} BLZ {1}", Util.FormatAcctNo(aLine.PayeePayerAcctNo), aLine.PayeePayerBankCode));
             }
             string[] sPaymtPurpose = aLine.PaymtPurpose;
             if (sPaymtPurpose != null)
