@@ -20,6 +20,7 @@ namespace Android.Widget
 	{
 		public const int InvalidPosition = -1;
 		public const long InvalidRowId = long.MinValue;
+		public const long InvalidItemId = long.MinValue;
 		public const int ItemViewTypeIgnore = -1;
 		public const int ItemViewTypeHeaderOrFooter = -2;
 
