@@ -19,6 +19,8 @@ using Galvira.AppBase;
 using Galvira.BotUtil;
 using Galvira.BluetoothHHD;
 using Galvira.Biometric;
+using AuthChallengeHHDUC = Galvira.FinTS.FinChallengeHHDUC;
+using IAuthHHD = Galvira.BankingForms.IOnlineDocketHHD;
 
 namespace Galvira.AuthUI
 {

@@ -8,6 +8,7 @@ using Android.Views;
 using Android.Widget;
 
 using Galvira.BluetoothHHD;
+using IAuthHHD = Galvira.BankingForms.IOnlineDocketHHD;
 
 #pragma warning disable 0168    // unused variable
 

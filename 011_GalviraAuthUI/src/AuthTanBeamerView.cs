@@ -12,6 +12,7 @@ using Android.Views;
 
 using Galvira.BotUtil;
 using Galvira.AppBase;
+using AuthChallengeHHDUC = Galvira.FinTS.FinChallengeHHDUC;
 
 #pragma warning disable 0168    // unused variable
 
@@ -46,7 +47,7 @@ public class AuthTanBeamerView: View, Java.Lang.IRunnable {
 			else {
 				m_nWidthDP -= 8;
 				}
-			AppSettingsExtensions.SetIntValue(AppBase.App.Singleton.Settings, "TanBeamerView_WidthDP", m_nWidthDP);
+			AppBase.App.Singleton.Settings.SetIntValue("TanBeamerView_WidthDP", m_nWidthDP);
 			Invalidate();
 			return true;
 			}
@@ -186,7 +187,7 @@ Implementation
 */
 
 private void _Init() {
-	m_nWidthDP = AppSettingsExtensions.GetIntValue(AppBase.App.Singleton.Settings, "TanBeamerView_WidthDP", m_nWidthDP);
+	m_nWidthDP = AppBase.App.Singleton.Settings.GetIntValue("TanBeamerView_WidthDP", m_nWidthDP);
 	}
 
 private AuthChallengeHHDUC m_aChallengeHHDUC;

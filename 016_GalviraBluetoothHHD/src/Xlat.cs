@@ -34,6 +34,25 @@ public enum HHDHostState
 	/// </summary>
 	Disconnecting,     // Waiting for disconnection to complete
 	Disconnected,      // Not connected to HHD device
+
+	/// <summary>
+	/// An HHD's state is its host's (HHD.BluetoothState); the objects that run an HHD and their
+	/// callers name these states so, and add the two states before an HHD exists.
+	/// </summary>
+	BluetoothAbsent  = NotPresent,
+	BluetoothOff     = Off,
+	Scanning         = Connecting,
+	IsTransmitting   = Connected,     // The HHD device has the challenge; its TAN is awaited
+	Idle             = Disconnected,
+	HHD_Disabled     = Off,
+	HHD_Scanning     = Connecting,
+	HHD_Transmitting = Connected,
+	HHD_Done         = Disconnected,
+	Unattached,        // No HHD has been created yet
+	Unattachable,      // No HHD can be used: the app may not use Bluetooth
+	None             = Unattached,
+	HHD_Failed       = Unattachable,
+	Error            = Unattachable,
 }
 
 }
