@@ -4,6 +4,7 @@ using Galvira.AppBase;
 using Galvira.FinTS;
 using Galvira.FinTS.Online;
 using Galvira.FinBanks;
+using FinBanksRdhVersionSet = Galvira.FinBanks.FinBanksRdhVersionSet;
 using Galvira.Printing;
 using Galvira.Util;
 
@@ -118,9 +119,9 @@ namespace Galvira.FinModel
 				{
 				// open:
 				FinAuthenticateResult aResult = aKeyFile.Authenticate(null, sPin);
-				if (aResult != FinAuthenticateResult.Ok)
+				if (aResult != FinAuthenticateResult.Success)
 					{
-					sErrorText = FinOnlineBanking.GetAuthenticateResultMessage(aResult, FinSecurityMediaType.RDH);
+					sErrorText = FinUtil.GetAuthenticateResultMessage(aResult, FinSecurityMediaType.KeyFile);
 					return null;
 					}
 
@@ -142,20 +143,20 @@ namespace Galvira.FinModel
 
 				// copy keys:
 				FinSecureKey vKey;
-				vKey = aKeyFile.ObtainKey(aYourFinSecurity, FinSecureKeyType.Sig, 999, 999);
+				vKey = aKeyFile.ObtainKey(aYourFinSecurity, FinSecureKeyType.UserSignatureKey, 999, 999);
 				if (vKey != null)
 					{
 					aNewMedia.StoreKey(aYourFinSecurity, vKey);
 					}
 
-				vKey = aKeyFile.ObtainKey(aYourFinSecurity, FinSecureKeyType.Enc, 999, 999);
+				vKey = aKeyFile.ObtainKey(aYourFinSecurity, FinSecureKeyType.UserCipheringKey, 999, 999);
 				if (vKey != null)
 					{
 					aNewMedia.StoreKey(aYourFinSecurity, vKey);
 					}
 
 				// change media:
-				aYourFinSecurity.SetSecurityMedia(FinSecurityMediaType.None, null, null);
+				aYourFinSecurity.SetSecurityMedia(FinSecurityMediaType.None, null);
 				aYourFinSecurity.SecurityMediaID = null;
 
 				// release resources:
@@ -250,7 +251,7 @@ namespace Galvira.FinModel
 					aFinContact.FinTSVersion = aBanksServer.Version;
 					}
 
-				aFinContact.SetCommService(FinCommService.Tcp, aBanksServer.TcpCommAddress, null);
+				aFinContact.SetCommService(FinCommService.TcpIp, aBanksServer.TcpCommAddress, null);
 				aFinContact.SetFilterFunction(null);
 				}
 
@@ -302,7 +303,7 @@ namespace Galvira.FinModel
 					// grow; the steps can be reordered without changing the result.
 					vRdhSet &= (FinBanksRdhVersionSet)aSecMedia.GetSecurityProcVersionSet(aContact);
 				
-					FinSecureKey aEncKey = aSecMedia.ObtainKey(aContact, FinSecureKeyType.Enc, 999, 999);
+					FinSecureKey aEncKey = aSecMedia.ObtainKey(aContact, FinSecureKeyType.UserCipheringKey, 999, 999);
 					if (aEncKey != null)
 						{
 						int nKeyLen = aEncKey.KeyLength;
@@ -397,8 +398,8 @@ namespace Galvira.FinModel
 				return null;
 				}
 
-			FinSecureKey aSigKey = aFinContact.GetBankKey(FinSecureKeyType.BankSig);
-			FinSecureKey aEncKey = aFinContact.GetBankKey(FinSecureKeyType.BankEnc);
+			FinSecureKey aSigKey = aFinContact.GetBankKey(FinSecureKeyType.BankAuthenticationKey);
+			FinSecureKey aEncKey = aFinContact.GetBankKey(FinSecureKeyType.BankCipheringKey);
 
 			byte[] vFingerprint = null;
 			// The encryption key is preferred, and the signature key is used only when no

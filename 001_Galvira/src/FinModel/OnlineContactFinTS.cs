@@ -144,12 +144,12 @@ namespace Galvira.FinModel
 			set	{	string sValue = Model.Trim(value);
 					if (m_aFinContact.IsPinTan) 
 					{
-						m_aFinContact.SetCommService(FinCommService.HTTPS, sValue, null);
+						m_aFinContact.SetCommService(FinCommService.Https, sValue, null);
 						m_aFinContact.SetFilterFunction("MIM");
 					}
 					else 
 					{
-						m_aFinContact.SetCommService(FinCommService.TCPIP, sValue, null);
+						m_aFinContact.SetCommService(FinCommService.TcpIp, sValue, null);
 						m_aFinContact.SetFilterFunction(null);
 					}
                 }
@@ -219,7 +219,7 @@ namespace Galvira.FinModel
 		{
 			get {
 				switch (m_aFinContact.SecurityMediaType) {
-				case FinSecurityMediaType.TanList   : return OnlineContactSecurityMediaType.TanList;
+				case FinSecurityMediaType.None      : return OnlineContactSecurityMediaType.TanList;
 				case FinSecurityMediaType.KeyFile   : return OnlineContactSecurityMediaType.KeyFile;
 				case FinSecurityMediaType.SmartCard : return OnlineContactSecurityMediaType.SmartCard;
 				case FinSecurityMediaType.Void	    : return OnlineContactSecurityMediaType.None; }
@@ -399,7 +399,7 @@ namespace Galvira.FinModel
 					// mean that no PIN change is offered.
 					IFinSecurityMedia aSecurityMedium = null;
 					try { aSecurityMedium = m_aFinContact.SecurityMedia; } catch {}
-					if (aSecurityMedium != null && (aSecurityMedium.PassphraseFlags & FinPinTanPassphraseFlags.PassphraseChange) != 0)
+					if (aSecurityMedium != null && (aSecurityMedium.PassphraseFlags & FinSecurityMediaPassphraseFlags.CanChange) != 0)
 					{
 						switch (m_aFinContact.SecurityMediaType) {
 						case FinSecurityMediaType.Void	   : sPinChangeText = Txt.Get("OnlineContactFinTS_ChangePinVoid");		break;
@@ -442,7 +442,7 @@ namespace Galvira.FinModel
 		{
 			_StartTrace();
 
-			FinOnlineBankingResult  nBankingResult    = FinOnlineBankingResult.Error;
+			FinOnlineBankingResult  nBankingResult    = FinOnlineBankingResult.Failed;
 				
 			try {
 				_InvokeCreateBanking();
@@ -464,7 +464,7 @@ namespace Galvira.FinModel
 
 					Docket.Append(OnlineDocketIcon.Progress, Txt.Get("OnlineContactFinTS_InitUserKeys"));
 
-					nBankingResult = FinOnlineBankingResult.Error;
+					nBankingResult = FinOnlineBankingResult.Failed;
 					nBankingResult = m_aBanking.InitUserKeys(m_aFinContact);
 					if (nBankingResult == FinOnlineBankingResult.Success) 
 					{
@@ -475,7 +475,7 @@ namespace Galvira.FinModel
 					}
 				}
 
-				if (nBankingResult == FinOnlineBankingResult.Cancel) 
+				if (nBankingResult == FinOnlineBankingResult.Cancelled) 
 					DocketCancel();
 			}
 			finally {
@@ -496,12 +496,12 @@ namespace Galvira.FinModel
 			m_vBuilders.Clear();
 			_StartTrace();
 
-			FinOnlineBankingResult nBankingResult = FinOnlineBankingResult.Error;
+			FinOnlineBankingResult nBankingResult = FinOnlineBankingResult.Failed;
 
 			try {
 			    _InvokeCreateBanking();
 				nBankingResult = m_aBanking.SyncContact(m_aFinContact);
-				if (nBankingResult == FinOnlineBankingResult.Cancel)
+				if (nBankingResult == FinOnlineBankingResult.Cancelled)
 					DocketCancel();
 				else if (vTanMediaList != null && m_aFinContact.IsSynchronised && m_aFinContact.IsPinTan && 
 						 m_aBanking.TanMediaListSupported(m_aFinContact)) 
@@ -530,17 +530,17 @@ namespace Galvira.FinModel
 		{
 			_StartTrace();
 
-			FinOnlineBankingResult nBankingResult = FinOnlineBankingResult.Error;
+			FinOnlineBankingResult nBankingResult = FinOnlineBankingResult.Failed;
 
 			try {
 				try {
 					_InvokeCreateBanking();
 					nBankingResult = m_aBanking.BeginDialog(m_aFinContact, CustomerID, false);
 					_GetAcctsFromUPD(vAcctList); }
-				catch { nBankingResult = FinOnlineBankingResult.Error; }
+				catch { nBankingResult = FinOnlineBankingResult.Failed; }
 			} finally {
 				if (nBankingResult != FinOnlineBankingResult.Success) {
-					if (nBankingResult == FinOnlineBankingResult.Cancel) DocketCancel();
+					if (nBankingResult == FinOnlineBankingResult.Cancelled) DocketCancel();
 					_DisposeBanking();
 					_StopTrace(); } }
 
@@ -794,7 +794,7 @@ namespace Galvira.FinModel
 
 			foreach (FinBuildingSavingsInfo aInfo in aInfos.BuildingSavingsInfos) 
 			{
-				if (aInfo.ContractStatus != BuildingSavingsContractStatus.None) 
+				if (aInfo.ContractStatus != BuildingSavingsContractStatus.Null) 
 				{
 					FinBuildingSavingsMvmts aMvmts = aBuildingSavingsMvmtsBuilder.Build(aFinAcct, aInfo.AcctType, 0, null);
 					nResult = _ExecuteOrder(aMvmts, false);
@@ -932,7 +932,7 @@ namespace Galvira.FinModel
 		{
 			FinAcct aAcctForOrder = _GetFinAcct(aAcct);
 
-			FinAcctStmtFormat nStmtFormat = FinAcctStmtFormat.Text;
+			FinAcctStmtFormat nStmtFormat = FinAcctStmtFormat.NotSpecified;
 			foreach (FinAcctStmtFormat nNextStmtFormat in aStmtBuilder.StmtFormats) 
 				{ if (nNextStmtFormat == FinAcctStmtFormat.PDF) 
 						{ nStmtFormat = FinAcctStmtFormat.PDF; break; } }
@@ -1097,7 +1097,7 @@ namespace Galvira.FinModel
 
 			switch (aAcctStmt.StmtFormat) {
 			case FinAcctStmtFormat.MT940 : aAcctFile.FileType = AcctFileType.StmtMT940;  break;
-			case FinAcctStmtFormat.CAMT53: aAcctFile.FileType = AcctFileType.StmtISO8583;break;
+			case FinAcctStmtFormat.ISO8583: aAcctFile.FileType = AcctFileType.StmtISO8583;break;
 			case FinAcctStmtFormat.PDF   : aAcctFile.FileType = AcctFileType.StmtPDF;    break; }
 
 			SwiftDate sToDate = aAcctStmt.ToDate;
@@ -1306,7 +1306,7 @@ namespace Galvira.FinModel
 				if (nResult == OnlineContactResult.Success)
 					vaItems = _ImportFondsList(aAcct, aFonds.DekaFondsList); }
 			else {
-				FinPortfList aPortf = aPortfBuilder.Build(aFinAcct, null, FinExchRateQuality.BestPossible, 0, null);
+				FinPortfList aPortf = aPortfBuilder.Build(aFinAcct, null, FinExchRateQuality.Undefined, 0, null);
 				nResult = this._ExecuteOrder(aPortf, false);
 				if (nResult == OnlineContactResult.Success) {
 					aHoldings = aPortf.PortfSecuritiesList;
@@ -1395,11 +1395,11 @@ namespace Galvira.FinModel
 			FinOnlineBankingResult	nBankingResult = m_aBanking.SendOrder (aFinOrder, fNeedTan);
 			switch (nBankingResult) {
 			case FinOnlineBankingResult.Success: return OnlineContactResult.Success;
-			case FinOnlineBankingResult.Cancel : return OnlineContactResult.Cancel;
+			case FinOnlineBankingResult.Cancelled : return OnlineContactResult.Cancel;
 			// An Error result is reported as Disconnect while the dialog is not itself in the
 			// Error state, so callers can tell a failed order apart from a broken dialog. Any
 			// result not listed is also treated as Disconnect.
-			case FinOnlineBankingResult.Error  : return m_aBanking.Dialog.State != FinDialogState.Error ? OnlineContactResult.Disconnect : OnlineContactResult.Error; }
+			case FinOnlineBankingResult.Failed  : return m_aBanking.Dialog.State != FinDialogState.Null ? OnlineContactResult.Disconnect : OnlineContactResult.Error; }
 			return OnlineContactResult.Disconnect;
 		}
 
@@ -1553,11 +1553,11 @@ namespace Galvira.FinModel
 			    string			  sAcctCurrency = null;
 
 			    switch (aAcct.AcctType) {
-			    case AcctTypes.Bank		: nAcctTypeClass = FinAcctTypeClass.CurrentAccount;	sAcctCurrency = aAcct.Currency; break;
-			    case AcctTypes.Asset	: nAcctTypeClass = FinAcctTypeClass.FixedtermAccount; sAcctCurrency = aAcct.Currency;	break;
+			    case AcctTypes.Bank		: nAcctTypeClass = FinAcctTypeClass.Giro;	sAcctCurrency = aAcct.Currency; break;
+			    case AcctTypes.Asset	: nAcctTypeClass = FinAcctTypeClass.FixedtermDeposit; sAcctCurrency = aAcct.Currency;	break;
 			    case AcctTypes.CreditCard	: nAcctTypeClass = FinAcctTypeClass.CreditCard;	     sAcctCurrency = aAcct.Currency;	break;
-			    case AcctTypes.Portfolio: nAcctTypeClass = FinAcctTypeClass.PortfolioAccount;    sAcctCurrency = null;		break;
-			    default			: nAcctTypeClass = FinAcctTypeClass.CurrentAccount;	sAcctCurrency = null;	break; }
+			    case AcctTypes.Portfolio: nAcctTypeClass = FinAcctTypeClass.Portfolio;    sAcctCurrency = null;		break;
+			    default			: nAcctTypeClass = FinAcctTypeClass.Giro;	sAcctCurrency = null;	break; }
 
 			    aHIUPD = aUPD.FindAccount(null, aAcct.AcctNo, sAcctCurrency, aAcct.HbciAcctSubID, nAcctTypeClass);
 			}
@@ -1642,14 +1642,13 @@ namespace Galvira.FinModel
 			bool       fDKKKU      = aHIUPD.IsAllowed("DKKKU");
 
 			switch (aHIUPD.AcctTypeClass) {
-			case FinAcctTypeClass.CurrentAccount          : nAcctType = AcctTypes.Bank; break;
-			case FinAcctTypeClass.SavingsAccount          : nAcctType = AcctTypes.Bank; break;
-			case FinAcctTypeClass.PortfolioAccount        : nAcctType = AcctTypes.Portfolio; break;
-			case FinAcctTypeClass.FixedtermAccount        : nAcctType = fFGB ? AcctTypes.Asset : (fBalance || fStatement ? AcctTypes.Bank : AcctTypes.None); break;
+			case FinAcctTypeClass.Giro          : nAcctType = AcctTypes.Bank; break;
+			case FinAcctTypeClass.Savings          : nAcctType = AcctTypes.Bank; break;
+			case FinAcctTypeClass.Portfolio        : nAcctType = AcctTypes.Portfolio; break;
+			case FinAcctTypeClass.FixedtermDeposit        : nAcctType = fFGB ? AcctTypes.Asset : (fBalance || fStatement ? AcctTypes.Bank : AcctTypes.None); break;
 			case FinAcctTypeClass.CreditCard              : nAcctType = AcctTypes.CreditCard; break;
-			case FinAcctTypeClass.TerminDepot             : nAcctType = AcctTypes.Portfolio; break;
-			case FinAcctTypeClass.BuildingSocietyAccount  : nAcctType = (fBalance || fStatement || fBuildingSav) ? AcctTypes.Bank : (fDKKKU ? AcctTypes.CreditCard : AcctTypes.None); break;
-			case FinAcctTypeClass.SecurityUnderCreation   : nAcctType = (fBalance || fStatement || fBuildingSav) ? AcctTypes.Bank : (fDKKKU ? AcctTypes.CreditCard : AcctTypes.None); break;
+			case FinAcctTypeClass.FondsPortfolio           : nAcctType = AcctTypes.Portfolio; break;
+			case FinAcctTypeClass.BuildingSaving  : nAcctType = (fBalance || fStatement || fBuildingSav) ? AcctTypes.Bank : (fDKKKU ? AcctTypes.CreditCard : AcctTypes.None); break;
 			default						  : nAcctType = (fBalance || fStatement || fBuildingSav) ? AcctTypes.Bank : (fDKKKU ? AcctTypes.CreditCard : AcctTypes.None); break; }
 
 				return nAcctType;

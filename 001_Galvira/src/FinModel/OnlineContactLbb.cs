@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using HtmlAgilityPack;
 using Galvira.Util;
-using Galvira.GetPost;
-using Galvira.Gui;
-using Galvira.Print;
 using Galvira.Swift;
 
 namespace Galvira.FinModel {

@@ -3,7 +3,6 @@ using System.Net;
 using System.Text;
 using System.Xml.Schema;
 using Galvira.FinTS;
-using Galvira.Printing;
 using Galvira.Sepa;
 using Galvira.Swift;
 using Galvira.Util;

@@ -4,7 +4,6 @@ using System.Text;
 using System.Globalization;
 using System.Xml.Schema;
 using Galvira.FinTS;
-using Galvira.Printing;
 using Galvira.Sepa;
 using Galvira.Swift;
 using Galvira.Util;

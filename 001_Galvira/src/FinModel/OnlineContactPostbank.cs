@@ -247,7 +247,7 @@ namespace Galvira.FinModel
 			OnlineContactFinTS aParentContact = null;
 			foreach (OnlineContact aContact in aContacts)
 			{
-				if (aContact.Protocol == OnlineContactProtocol.FinTS && aContact.SecurityMediaType == OnlineContactSecurityMediaType.PIN)
+				if (aContact.Protocol == OnlineContactProtocol.FinTS && aContact.SecurityMediaType == OnlineContactSecurityMediaType.TanList)
 				{
 					if (Model.IsPostbankBankCode(aContact.BankCode))
 					{

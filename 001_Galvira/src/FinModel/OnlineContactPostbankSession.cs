@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using Galvira.FinClasses;
 using Galvira.Swift;
 using Galvira.Util;
 
@@ -117,6 +116,16 @@ namespace Galvira.FinModel
             HttpGet(m_sLogoutLink);
         }
 
+        /// <summary>
+        /// The balance comes with the turnover download (OnDownloadEntries); there is no page of
+        /// its own for it.
+        /// </summary>
+        protected override OnlineContactResult OnDownloadBalance(Acct aAcct, out SwiftBalance aBalance)
+        {
+            aBalance = null;
+            return OnlineContactResult.Error;
+        }
+
 		/// <summary>
 		/// Submits the transaction search for one account and date range, then downloads the export
 		/// file and imports it. Form field names are read from the page, not hard-coded, so only
@@ -202,7 +211,7 @@ namespace Galvira.FinModel
             // The whole downloaded buffer is parsed. Booked entries are appended to
             // vBookedEntries, and the balance comes back through the out parameter.
             nResult = aImportExport.InternalImportStmt(vRaw, 0, vRaw.Length, aAcct, vBookedEntries, out aBookedBalance);
-            if (nResult != ImportExportResult.OK)
+            if (nResult != ImportExportResult.Success)
             {
                 sErrorMessage = aImportExport.ErrorText;
                 // Fall back to a generic text when the importer gives no reason.
@@ -213,7 +222,7 @@ namespace Galvira.FinModel
                 Docket.Append(OnlineDocketIcon.Error, sErrorMessage);
             }
 
-            return (nResult == ImportExportResult.OK) ? OnlineContactResult.OK : OnlineContactResult.Error;
+            return (nResult == ImportExportResult.Success) ? OnlineContactResult.Success : OnlineContactResult.Error;
         }
 
         /// <summary>

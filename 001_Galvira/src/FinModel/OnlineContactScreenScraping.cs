@@ -4,7 +4,6 @@ using Galvira.Util;
 using Galvira.AppBase;
 using Galvira.Swift;
 using Galvira.FinTS;
-using Galvira.PayPal.Xsd;
 
 namespace Galvira.FinModel {
 /// <summary>

@@ -6,8 +6,6 @@ using System.IO;
 using Android.Content;
 
 using Galvira.AppBase;
-using Galvira.FinClasses;
-using Galvira.FinCommon;
 using Galvira.Util;
 
 namespace Galvira.FinModel

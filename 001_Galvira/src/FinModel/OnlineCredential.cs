@@ -1,6 +1,4 @@
 using System;
-using Galvira.FinClasses;
-using Galvira.FinCommon;
 using Galvira.Util;
 
 namespace Galvira.FinModel

@@ -1,6 +1,4 @@
 using System;
-using Galvira.FinClasses;
-using Galvira.FinCommon;
 using Galvira.FinTS;
 using Galvira.FinTS.Online;
 using Galvira.AppBase;
@@ -33,7 +31,7 @@ namespace Galvira.FinModel
             aOnlineCredential.Caption         = aCredential.Heading;
             aOnlineCredential.Prompt          = aCredential.Prompt;
 
-            if ((aCredential.Options & FinCredentialOptions.SecretEntry) == 0)
+            if ((aCredential.Options & FinCredentialFlags.Secret) == 0)
             {
                 aOnlineCredential.Flags = OnlineCredentialFlags.PromptOnly;
             }
@@ -45,17 +43,17 @@ namespace Galvira.FinModel
 
                 aOnlineCredential.Flags    = OnlineCredentialFlags.None;
 
-                if ((aCredential.Options & FinCredentialOptions.ClearTextEntry) == 0)
+                if ((aCredential.Options & FinCredentialFlags.SecretMask) != 0)
                 {
                     aOnlineCredential.Flags |= OnlineCredentialFlags.VisibleInput;
                 }
 
-                if ((aCredential.Options & FinCredentialOptions.NumericEntry) != 0)
+                if ((aCredential.Options & FinCredentialFlags.SecretNumeric) != 0)
                 {
                     aOnlineCredential.Flags |= OnlineCredentialFlags.NumericInput;
                 }
 
-                if ((aCredential.Options & FinCredentialOptions.SecretSave) != 0)
+                if ((aCredential.Options & FinCredentialFlags.SaveOption) != 0)
                 {
                     aOnlineCredential.Flags       |= OnlineCredentialFlags.SaveOption;
                     aOnlineCredential.SaveOption   = aCredential.SaveOption;
@@ -90,17 +88,17 @@ namespace Galvira.FinModel
 
             switch (nResult)
             {
-                case FinAuthenticateResult.OK:
+                case FinAuthenticateResult.Success:
 		            m_aDocket.Append(OnlineDocketIcon.Success, Txt.Get("OnlineCredentialFormFinTS_PinOK"));
                     return;
 
-                case FinAuthenticateResult.Cancel:
+                case FinAuthenticateResult.Cancelled:
 		            m_aDocket.Append(OnlineDocketIcon.Info, Txt.Get("OnlineCredentialFormFinTS_PinCancelled"));
                     return;
             }
 
             // Convert the result code into a human readable text.
-            sMessage = FinOnlineBanking.GetAuthenticateResultMessage(nResult, FinSecurityMediaType.PasswordPIN9);
+            sMessage = FinUtil.GetAuthenticateResultMessage(nResult, FinSecurityMediaType.Void);
             m_aDocket.Append(OnlineDocketIcon.Error, sMessage);
         }
     }

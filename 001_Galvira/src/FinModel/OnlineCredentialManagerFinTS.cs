@@ -1,6 +1,4 @@
 using System;
-using Galvira.FinClasses;
-using Galvira.FinCommon;
 using Galvira.FinTS;
 using Galvira.FinTS.Online;
 using Galvira.Util;

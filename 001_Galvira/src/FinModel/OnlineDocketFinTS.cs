@@ -1,4 +1,3 @@
-using Galvira.FinCommon;
 using Galvira.FinTS.Online;
 
 namespace Galvira.FinModel

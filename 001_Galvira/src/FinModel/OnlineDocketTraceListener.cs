@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using Galvira.FinClasses;
-using Galvira.FinCommon;
 using Galvira.FinTS.Online;
 
 namespace Galvira.FinModel

@@ -32,7 +32,7 @@ namespace Galvira.FinModel
 	//====================
 
 	public FinTanMedia
-	GetTanMedia(object aOwnerWindow, FinContact aContact, FinTanMedia[] vTanMedias)
+	GetTanMedia(FinContact aContact, FinTanMedia[] vTanMedias)
 		{
 		// prompt to select a TAN mech/medium
 		string sCaption= Txt.Get("OnlineTanMediaFormFinTS_Heading");

@@ -32,7 +32,7 @@ namespace Galvira.FinModel
 	//====================
 
 	public FinTanProcInfo
-	GetTanProc(object aOwnerWindow, FinContact aContact, FinTanProcInfo[] vTanProcs)
+	GetTanProc(FinContact aContact, FinTanProcInfo[] vTanProcs)
 		{
 		// prompt to select a TAN proc
 		string sCaption = Txt.Get("OnlineTanProcFormFinTS_Heading");
