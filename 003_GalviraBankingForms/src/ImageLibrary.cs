@@ -120,6 +120,19 @@ public abstract class ImageLibrary<TImageType> where TImageType : class
 		return val;
 	}
 
+	/// <summary>
+	/// The names of the images the archive holds for its resolution.
+	/// </summary>
+	public string[] GetImageNames()
+	{
+		List<string> vsNames = new List<string>();
+		foreach (SubDirEntry aEntry in m_aResolutionDir.GetEntries())
+		{
+			vsNames.Add(aEntry.Name);
+		}
+		return vsNames.ToArray();
+	}
+
 	public abstract int ResolutionDPI { get; }
 
 	protected string ResolutionName => m_sResolutionName;
