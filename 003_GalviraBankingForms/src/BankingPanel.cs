@@ -176,12 +176,12 @@ namespace Galvira.BankingForms
 		}
 
 		/*---------------------------------------------------------------------------------------------*/
-		public IFormSelectorItem[] GetCountryItems(string[] vsCountries = null)
+		public IFormSelectorItem[] GetCountryItems(params string[] vsCountries)
 		{
 			AcctCountryInfo[] vCountries;
-			// Null means every known country; a given list keeps its order and silently drops
+			// None (or null) means every known country; a given list keeps its order and silently drops
 			// codes that are not found.
-			if (vsCountries == null)
+			if (vsCountries == null || vsCountries.Length == 0)
 			{
 				vCountries = ModelRegionInfo.GetCountries();
 			}
@@ -273,6 +273,12 @@ namespace Galvira.BankingForms
 
 		//-------------------------------------------------------------------------------------------------------------------------
 		// Protected Interface
+
+		/*---------------------------------------------------------------------------------------------*/
+		protected void InvokeUI(Action fnAction)
+		{
+			FormInvokeUI(fnAction);
+		}
 
 		/*---------------------------------------------------------------------------------------------*/
 		protected AcctSelectorComponent AddAcctSelectorComponent(string sLabel = null)

@@ -10,7 +10,11 @@ namespace Galvira.BankingForms
     {
         None,
         InitializeNewContact,
-        SyncNewContact
+        SyncNewContact,
+
+        // The names MainActivity's wizard result handler tests.
+        StartOnboarding = InitializeNewContact,
+        QuickSyncNewContact = SyncNewContact,
     }
 }
 

@@ -17,7 +17,7 @@ namespace Galvira.BankingForms {
 /// </summary>
 
 public class OnlineBankingImpl : OnlineBanking {
-	public OnlineBankingImpl(FragmentActivity aActivity) {
+	public OnlineBankingImpl(Activity aActivity) {
 		m_aActivity = aActivity;
 		}
 
@@ -81,7 +81,7 @@ public class OnlineBankingImpl : OnlineBanking {
 			_OpenVisibleDocket(m_aActivity, aScript);
 			}
 			else {
-			_OpenInvisibleDocket(m_aActivity, aScript);
+			_OpenInvisibleDocket((FragmentActivity)m_aActivity, aScript);
 			}
 
 		return true;
@@ -145,7 +145,7 @@ public class OnlineBankingImpl : OnlineBanking {
 
 	// Private ================================================================
 
-	private FragmentActivity m_aActivity;
+	private Activity m_aActivity;
 	private static OnlineBanking g_aCurrentBanking;
 	private static OnlineScript g_aCurrentScript;
 	private static OnlineDocketProxy g_aDocketProxy;

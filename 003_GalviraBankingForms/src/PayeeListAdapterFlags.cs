@@ -21,7 +21,14 @@ namespace Galvira.BankingForms
         /// <summary>
         /// Clipboard is left out of ViewPayees.
         /// </summary>
-        ViewPayees = WithActionAddPayee | WithActionScanQR | WithActionPhoto | WithRemittIcon
+        ViewPayees = WithActionAddPayee | WithActionScanQR | WithActionPhoto | WithRemittIcon,
+
+        // The names the payees views use for these flags.
+        Add = WithActionAddPayee,
+        QRScan = WithActionScanQR,
+        Camera = WithActionPhoto,
+        Remitt = WithRemittIcon,
+        OmitAll = ViewPayees,
     }
 }
 

@@ -19,6 +19,7 @@ using Android.Provider;
 using Android.Database;
 using Android.Renderscripts;
 using Android.Widget;
+using TableLayout = Galvira.FinModel.TableLayout;
 
 namespace Galvira.BankingForms
 {

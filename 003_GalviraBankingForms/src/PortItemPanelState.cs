@@ -9,7 +9,13 @@ namespace Galvira.BankingForms
     {
         Online,
         Offline,
-        NewItem
+        NewItem,
+
+        // The names Payments and PortfItemPanel use: an item of an online account comes from the
+        // bank and is edited as an existing item; an offline one is edited like a new one.
+        OnlineEdit = Online,
+        OfflineEdit = Offline,
+        ExistingItem = Online,
     }
 
     #endregion // PortItemPanelState

@@ -117,7 +117,7 @@ namespace Galvira.BankingForms {
 
 			if (aMasterEntry != null) {
 				FormCancel();
-				m_aCreatorPayments.ShowStmtEntry(aMasterEntry);
+				m_aCreatorPayments.ShowStmtEntry(aMasterEntry, FormMode.Step, null);
 			}
 		}
 

@@ -425,7 +425,7 @@ namespace Galvira.Forms
             {
                 // Read-out and FormSubmitted happen only when the override invokes the callback,
                 // so an override can defer submission or drop it.
-                OnFormSubmit(m_aObject, delegate
+                OnFormSubmit(m_aObject, fAddObject, delegate
                 {
                     FormReadOut(fAddObject);
                     m_aController.FormSubmitted();
@@ -686,6 +686,14 @@ namespace Galvira.Forms
         {
             // The default submits immediately and synchronously.
             fnSubmit();
+        }
+
+        /// <summary>
+        ///     Called to submit the form; fAddObject tells whether the object is new.
+        /// </summary>
+        protected virtual void OnFormSubmit(Object aObject, bool fAddObject, Action fnSubmit)
+        {
+            OnFormSubmit(aObject, fnSubmit);
         }
 
         /// <summary>

@@ -196,6 +196,14 @@ namespace Galvira.Forms
 
 
         /// <summary>
+        /// Sets the items as a list built by the caller.
+        /// </summary>
+        public void SetItems(System.Collections.Generic.List<IFormSelectorItem> vItems)
+        {
+            SetItems(vItems.ToArray());
+        }
+
+        /// <summary>
         /// Gets the index of the selector item with the specified text.
         /// </summary>
         /// <returns>Index of the item in the standard text list. -1 if the text is not found.</returns>

@@ -24,6 +24,16 @@ namespace Galvira.Forms {
     protected virtual FormPanel OnCreatePanel(int nPanelNumber) { return null; }
     public virtual int OnWizardNext(int nPanelNumber) { return -1; }
 
+    /// <summary>
+    /// The panels shown before the current one (kept by the wizard activity for Back).
+    /// </summary>
+    internal System.Collections.Generic.Stack<int> PreviousPanels { get; } = new System.Collections.Generic.Stack<int>();
+
+    /// <summary>
+    /// Back no longer returns to the panels shown so far.
+    /// </summary>
+    public void ClearPanelHistory() { PreviousPanels.Clear(); }
+
     public abstract void WizardOK();
     public abstract void WizardCancel();
 

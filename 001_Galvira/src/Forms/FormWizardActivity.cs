@@ -31,7 +31,7 @@ namespace Galvira.Forms {
     private FormWizard m_aWizard;
     private int m_nCurrentPanelNumber;
     // The panels shown before the current one, so Back returns to the panel the user came from.
-    private System.Collections.Generic.Stack<int> m_vPreviousPanels = new System.Collections.Generic.Stack<int>();
+    private System.Collections.Generic.Stack<int> m_vPreviousPanels { get { return m_aWizard.PreviousPanels; } }
     private FormPanelImpl m_aCurrentPanel;
     private FormPanelFragment m_aCurrentFragment;
 
