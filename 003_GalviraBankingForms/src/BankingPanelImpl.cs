@@ -81,6 +81,14 @@ namespace Galvira.BankingForms
 			}
 		}
 
+		/// <summary>
+		/// Opens the accounts screen; the form is filled in again when it returns.
+		/// </summary>
+		protected void ShowEditAccts()
+		{
+			Activity.StartActivityForResult(typeof(EditAcctsActivity), REQUESTCODE_EDITACCTSACTIVITY);
+		}
+
 		protected override Payments CreatePayments()
 		{
 			return new PaymentsImpl(Model, Activity);

@@ -4,7 +4,6 @@ using AndroidX.Fragment.App;
 using Android.App;
 using Android.Graphics;
 using Java.Net;
-using Dalvik.SystemInterop;
 
 namespace Galvira.BankingForms
 {

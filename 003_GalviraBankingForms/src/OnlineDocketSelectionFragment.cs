@@ -67,7 +67,7 @@ namespace Galvira.BankingForms
 
 		public override void OnDestroyView()
 		{
-			Dialog aDialog = Dialog;
+			Android.App.Dialog aDialog = Dialog;
 			// Clears the dismiss message so the dialog does not report back to a fragment whose
 			// view is gone.
 			if (aDialog != null)

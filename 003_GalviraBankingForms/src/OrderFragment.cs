@@ -13,7 +13,6 @@ using Android.Content;
 using Galvira.BotUtil;
 using Galvira.EBICS;
 using Galvira.FinBanks;
-using Galvira.FinBanks.DE;
 using Galvira.FinModel;
 using Galvira.AuthUI;
 using Galvira.Forms;

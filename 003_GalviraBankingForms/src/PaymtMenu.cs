@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Galvira.FinModel;
+using Galvira.Forms;
 
 namespace Galvira.BankingForms
 {

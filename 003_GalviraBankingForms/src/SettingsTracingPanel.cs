@@ -1,6 +1,5 @@
 using Galvira.AppBase;
 using Galvira.FinModel;
-using Galvira.FinModel.Client;
 using Galvira.Forms;
 
 namespace Galvira.BankingForms

@@ -30,6 +30,13 @@ public class BotAvatarView : View
 		{
 		MaskCircular,
 		CenterImage,
+
+		// The names the payee forms and lists use: the masked shapes are drawn as a circle, the
+		// own account's icon centred.
+		Circle = MaskCircular,
+		RoundRect = MaskCircular,
+		Normal = MaskCircular,
+		Personal = CenterImage,
 		}
 
 	#endregion
