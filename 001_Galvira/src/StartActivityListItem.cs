@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Widget;
 
 using Galvira.BotUtil;
+using Galvira.Cloud;
 
 namespace Galvira
 {
@@ -164,7 +165,7 @@ namespace Galvira
 			// Sync button view
 			switch (this.m_aWalletInfo.SyncState)
 			{
-				case WalletSyncState.NoRemote:
+				case WalletSyncState.NoCloud:
 					this.m_aSyncButton.Visibility = ViewStates.Gone;
 					break;
 				case WalletSyncState.LocalOnly:

@@ -3,6 +3,7 @@ using System;
 using Android.App;
 
 using Galvira.BotUtil;
+using Galvira.Cloud;
 using Galvira.Crypto;
 using Galvira.Forms;
 using Galvira.SubFileSystem;

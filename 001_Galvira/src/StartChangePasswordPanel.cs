@@ -1,6 +1,7 @@
 using System;
 
 using Galvira.BotUtil;
+using Galvira.Cloud;
 using Galvira.Crypto;
 using Galvira.Forms;
 using Galvira.SubFileSystem;

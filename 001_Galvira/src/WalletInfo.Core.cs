@@ -1,15 +1,17 @@
 using System;
 using System.IO;
 
+using Android.App;
+using Galvira.AppBase;
 using Galvira.SubFileSystem;
 using Galvira.Util;
 
-namespace Galvira
+namespace Galvira.Cloud
 {
     /// <summary>
     /// WalletInfo
     /// </summary>
-    internal sealed class WalletInfo : IComparable
+    public sealed class WalletInfo : IComparable
     {
         private const int GLITCHSECONDS = 17;
         private WalletManager	m_aManager;
@@ -20,6 +22,7 @@ namespace Galvira
         private Guid            m_tFileGuid;
 
         private SubFile         m_aSubFile;
+        private AppSettings     m_aLocalSettings;
 
         internal WalletInfo(WalletManager aManager, string sFilePath)
         {
@@ -213,14 +216,14 @@ namespace Galvira
             SubFileResult nResult = aFile.Create(m_sFilePath, 512, sPassword, 0, OEM.WALLETTYPEGUID, SubFileSecurityFlags.NONE, SubFileCipher.AES_CTR_HMAC);
             if (nResult == SubFileResult.SUCCESS)
             {
-                // On success the file stays open and is owned here until Close.
+                // On success the file stays open and is owned here until Close; the model is
+                // created on it when the main activity starts (CloudGlue).
                 m_aSubFile = aFile;
 
                 m_fChecked = true;
                 m_nSecFlags = aFile.SecurityFlags;
                 m_tFileGuid = aFile.FileGuid;
 
-                Main.CreateModel(aFile);
                 m_aManager.SetLastWallet(this);
             }
             else
@@ -364,8 +367,6 @@ namespace Galvira
             Boolean fUpdated = false;
             if (m_aSubFile != null)
             {
-                // The model is closed before the file it was built on.
-                Main.CloseModel(m_aSubFile, fExpunge);
                 SubFileCloseResult nResult = m_aSubFile.Close();
 
                 // Only a SUCCESS close counts as an update and sets the modified time; the file is
@@ -397,6 +398,43 @@ namespace Galvira
 
             SubFileResult nResult = m_aSubFile.ChangePassword(sNewPassword, 0, SubFileSecurityFlags.NONE);
             return (nResult == SubFileResult.SUCCESS);
+        }
+
+        /// <summary>
+        /// The wallet file while the wallet is open, else null.
+        /// </summary>
+        public SubFile WalletFile
+        {
+            get { return (m_aSubFile); }
+        }
+
+        /// <summary>
+        /// Whether the wallet is open.
+        /// </summary>
+        public Boolean InUse
+        {
+            get { return (m_aSubFile != null); }
+        }
+
+        /// <summary>
+        /// The name of the wallet's biometric key.
+        /// </summary>
+        public string TouchKeyName
+        {
+            get { return ("TouchKey_" + FileName); }
+        }
+
+        /// <summary>
+        /// The settings this device keeps for the wallet (not in the wallet file).
+        /// </summary>
+        internal AppSettings LocalSettings
+        {
+            get
+            {
+                if (m_aLocalSettings == null)
+                    m_aLocalSettings = new AppSettingsAndroid(Application.Context, "Wallet_" + FileName);
+                return (m_aLocalSettings);
+            }
         }
 
         public CloudFile CloudFile
@@ -470,7 +508,6 @@ namespace Galvira
             m_nSecFlags = aSubFile.SecurityFlags;
             m_tFileGuid = aSubFile.FileGuid;
 
-            Main.OpenModel(aSubFile);
             m_aManager.SetLastWallet(this);
         }
 

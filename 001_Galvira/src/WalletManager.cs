@@ -3,12 +3,15 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Android.App;
+using Android.OS;
 using Galvira.AppBase;
+using Galvira.Crypto;
 using Galvira.Json;
 using Galvira.SubFileSystem;
 using Galvira.Util;
 
-namespace Galvira
+namespace Galvira.Cloud
 {
 	/// <summary>
 	/// Represents a list of wallets.
@@ -60,6 +63,11 @@ namespace Galvira
 		/// The file path of the wallet list file.
 		/// </summary>
 		private string m_sWalletListFilePath;
+
+		/// <summary>
+		/// The wallet manager of the app, created on first use.
+		/// </summary>
+		private static WalletManager g_aSingleton;
 
 		#region --------  Cloud files  --------
 
@@ -156,6 +164,30 @@ namespace Galvira
 			RefreshWalletList();
 		}
 
+		/// <summary>
+		/// The wallet manager of the app; it is created on first use and delegates to the main thread.
+		/// </summary>
+		public static WalletManager Singleton
+		{
+			get {
+				if (g_aSingleton == null) {
+					Handler aHandler = new Handler(Looper.MainLooper);
+					g_aSingleton = new WalletManager((Action fnAction) => aHandler.Post(fnAction));
+				}
+				return g_aSingleton;
+			}
+		}
+
+		/// <summary>
+		/// Gets whether the wallet manager of the app has been created.
+		/// </summary>
+		public static bool IsCreated
+		{
+			get {
+				return g_aSingleton != null;
+			}
+		}
+
 		#endregion
 
 		#region --------  Helpers  --------
@@ -222,6 +254,17 @@ namespace Galvira
 
 			// A rating outside the listed values gives null.
 			return sLocalizedText;
+		}
+
+		/// <summary>
+		/// Rates the specified password; the message is the text of the rating, the recommendations tell how to make a good password.
+		/// </summary>
+		public WalletPasswordRating GetPasswordRating(string sPassword, out string sRecommendations, out string sMessage)
+		{
+			PasswordRating nRating = PasswordGenerator.GetRating(PasswordGenerator.GetStrength(sPassword, default(CipherAlgorithm)));
+			sMessage = GetPasswordRatingText(nRating);
+			sRecommendations = Application.Context.GetString(Resource.String.Password_Hint);
+			return (WalletPasswordRating)nRating;
 		}
 
 		/// <summary>

@@ -191,14 +191,15 @@ namespace AndroidHost
 			}
 		}
 
-		/// <summary>The view named by an id name (or its text or description) on the top window.</summary>
+		/// <summary>The view named by an id name (or its text, description or a field's hint, spaces written as _) on the top window.</summary>
 		public View Find(string sName)
 		{
 			if (string.IsNullOrEmpty(sName))
 				throw new HostException("Which view?");
 			var vAll = Roots.SelectMany(Walk).ToList();
 			var aFound = vAll.Where(v => IdName(v) == sName).OrderBy(v => v.IsShown ? 0 : 1).FirstOrDefault()
-				?? vAll.Where(v => v.IsShown && (string.Equals(TextOf(v), sName, StringComparison.OrdinalIgnoreCase) || string.Equals(v.ContentDescription, sName, StringComparison.OrdinalIgnoreCase))).FirstOrDefault();
+				?? vAll.Where(v => v.IsShown && (string.Equals(TextOf(v), sName, StringComparison.OrdinalIgnoreCase) || string.Equals(v.ContentDescription, sName, StringComparison.OrdinalIgnoreCase))).FirstOrDefault()
+				?? vAll.Where(v => v.IsShown && v is TextView t && string.Equals(t.Hint?.Replace(' ', '_'), sName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 			return aFound ?? throw new HostException("No view '" + sName + "' on this screen.");
 		}
 

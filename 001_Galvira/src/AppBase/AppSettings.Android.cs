@@ -7,15 +7,15 @@ using Android.Content;
 namespace Galvira.AppBase
 {
 	/// <summary>
-	/// Settings stored as strings in the private shared preferences file "App".
+	/// Settings stored as strings in a private shared preferences file ("App" for the app's).
 	/// </summary>
 	internal class AppSettingsAndroid : AppSettings
 	{
 		private ISharedPreferences m_vPreferences;
 
-		public AppSettingsAndroid(Context aContext)
+		public AppSettingsAndroid(Context aContext, string sName = "App")
 		{
-			m_vPreferences = aContext.GetSharedPreferences("App", FileCreationMode.Private);
+			m_vPreferences = aContext.GetSharedPreferences(sName, FileCreationMode.Private);
 		}
 
 		protected override string OnGetValue(string sValueName)

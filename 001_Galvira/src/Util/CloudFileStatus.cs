@@ -27,6 +27,7 @@ namespace Galvira.Util
         /// </summary>
         Null = 0,
         NotAuthorized = Null,
+        None = Null,
         Disposed,
         Authorized,
         Authorizing,
