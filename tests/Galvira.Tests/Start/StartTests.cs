@@ -64,6 +64,24 @@ namespace Galvira.Tests.Start
 		}
 
 		[Fact]
+		public void WalletIsRenamedGetsANewPasswordAndIsDeleted()
+		{
+			CreateWallet("Secret-Pass-42");
+			Run("back", "tap ContextButton", "pick List 0", "type Konten Privat", "tap action_submit");
+			Assert.True(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Privat.sub")));
+
+			string sScreen = Run("tap ContextButton", "pick List 1", "type Password_old Secret-Pass-42",
+				"type Password Other-Pass-43", "type Password_repeat Other-Pass-43", "tap action_submit");
+			Assert.Contains("Password wallet success", sScreen);
+			Run("tap OK", "type PasswordEditText Other-Pass-43", "tap OKButton");
+			Assert.Equal("Privat", CloudGlue.Wallet.WalletName);
+
+			sScreen = Run("back", "tap ContextButton", "pick List 2", "tap OK");
+			Assert.Contains("startactivity_list ListView (0 items)", sScreen);
+			Assert.False(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Privat.sub")));
+		}
+
+		[Fact]
 		public void WrongPasswordIsRefused()
 		{
 			CreateWallet("Secret-Pass-42");
