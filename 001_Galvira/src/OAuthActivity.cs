@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Widget;
 
 using Galvira.AppBase;
+using Galvira.Cloud;
 using Galvira.Util;
 
 

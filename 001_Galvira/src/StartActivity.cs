@@ -52,6 +52,7 @@ namespace Galvira
         const int REQUESTCODE_CHANGEPASSWORD = 3;
         const int REQUESTCODE_ABOUT = 4;
         const int REQUESTCODE_MAINACTIVITY = 5;
+        const int REQUESTCODE_CLOUD = 6;
 
         StartActivityState m_nState = StartActivityState.Splash;
         string m_sError;
@@ -114,6 +115,22 @@ namespace Galvira
                     m_aSetupParams.DefaultWalletName = OEM.WALLETDEFAULTNAME;
                     FormActivity.ShowForm(this, REQUESTCODE_SETUP, new StartSetupPanel(m_aWalletManager), m_aSetupParams, GetString(Resource.String.WalletsSetup));
                     return true;
+                case Resource.Id.startactivity_cloud:
+                    // Dropbox where the app is set up for it, else WebDAV
+                    if (CloudFactory.AppSupportsDropbox())
+                    {
+                        string[] vsItems = new string[] { CloudDropbox.SERVICENAME, CloudWebDAV.SERVICENAME };
+                        BotDialogs.Choose(this, aMenuItem.TitleFormatted?.ToString(), vsItems, delegate(object aSender, DialogClickEventArgs e)
+                        {
+                            if (e.Which == 0)
+                                _ShowDropbox();
+                            else
+                                _ShowWebDAV();
+                        });
+                    }
+                    else
+                        _ShowWebDAV();
+                    return true;
                 case Resource.Id.startactivity_about:
                     BotActivity.StartForResult(this, new StartAboutFragment(), aMenuItem.TitleFormatted?.ToString(), REQUESTCODE_ABOUT);
                     return true;
@@ -141,6 +158,12 @@ namespace Galvira
                     // The main activity has closed the wallet; with a cloud, the wallet goes up
                     m_aWalletManager.RefreshWalletList();
                     if (m_aSelectedWallet != null && m_aWalletManager.CloudStartPushFile(m_aSelectedWallet))
+                        _SetState(StartActivityState.WaitForUpload);
+                    break;
+
+                case REQUESTCODE_CLOUD:
+                    // A new cloud: its wallets are looked up
+                    if (m_aWalletManager.CloudStartFindAllFiles())
                         _SetState(StartActivityState.WaitForUpload);
                     break;
 
@@ -250,6 +273,24 @@ namespace Galvira
         void _StartMainActivity(WalletInfo aWalletInfo, bool fNewWallet)
         {
             CloudGlue.Starter.StartMainActivity(this, aWalletInfo, fNewWallet, REQUESTCODE_MAINACTIVITY);
+        }
+
+        void _ShowWebDAV()
+        {
+            CloudWebDAV aCloudWebDAV = m_aWalletManager.Cloud as CloudWebDAV ?? CloudFactory.CreateWebDAV();
+            FormActivity.ShowForm(this, REQUESTCODE_CLOUD, new WebDAVFragment(m_aWalletManager, aCloudWebDAV), aCloudWebDAV, GetString(Resource.String.HeaderCloudWebDAV));
+        }
+
+        void _ShowDropbox()
+        {
+            CloudDropbox aCloudDropbox = m_aWalletManager.Cloud as CloudDropbox ?? CloudFactory.CreateDropbox();
+            if (aCloudDropbox == null)
+                return;
+            OAuthActivity.OAuthWalletManager = m_aWalletManager;
+            OAuthActivity.OAuthCloudService = aCloudDropbox;
+            OAuthActivity.OAuthParam = aCloudDropbox.OAuth;
+            OAuthActivity.OAuthNameParam = aCloudDropbox.Name;
+            StartActivityForResult(typeof(OAuthActivity), REQUESTCODE_CLOUD);
         }
 
         void _DeleteWallet(WalletInfo aWalletInfo)

@@ -198,7 +198,7 @@ namespace AndroidHost
 				throw new HostException("Which view?");
 			var vAll = Roots.SelectMany(Walk).ToList();
 			var aFound = vAll.Where(v => IdName(v) == sName).OrderBy(v => v.IsShown ? 0 : 1).FirstOrDefault()
-				?? vAll.Where(v => v.IsShown && (string.Equals(TextOf(v), sName, StringComparison.OrdinalIgnoreCase) || string.Equals(v.ContentDescription, sName, StringComparison.OrdinalIgnoreCase))).FirstOrDefault()
+				?? vAll.Where(v => v.IsShown && (string.Equals(TextOf(v)?.Replace(' ', '_'), sName, StringComparison.OrdinalIgnoreCase) || string.Equals(v.ContentDescription, sName, StringComparison.OrdinalIgnoreCase))).FirstOrDefault()
 				?? vAll.Where(v => v.IsShown && v is TextView t && string.Equals(t.Hint?.Replace(' ', '_'), sName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 			return aFound ?? throw new HostException("No view '" + sName + "' on this screen.");
 		}
@@ -266,6 +266,9 @@ namespace AndroidHost
 					d.UpdateDate(tDate.Year, tDate.Month - 1, tDate.Day);
 					break;
 				case TextView t:
+					// a form field's label: the field after it
+					if (!t.Editable && t.Parent is ViewGroup aGroup)
+						t = Enumerable.Range(aGroup.IndexOfChild(t) + 1, Math.Max(0, aGroup.ChildCount - aGroup.IndexOfChild(t) - 1)).Select(aGroup.GetChildAt).FirstOrDefault(v => v.IsShown && v is TextView f && f.Editable) as TextView ?? t;
 					if (!t.Editable)
 						throw new HostException("'" + sName + "' is not an input field.");
 					t.SetFocus(true);
