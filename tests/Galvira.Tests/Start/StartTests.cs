@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using Android.App;
 using Android.OS;
 using Galvira.AppBase;
@@ -14,7 +18,7 @@ namespace Galvira.Tests.Start
 	public class StartTests : IDisposable
 	{
 		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-start-" + Guid.NewGuid().ToString("N"));
-		readonly AndroidHost.Host m_aHost;
+		AndroidHost.Host m_aHost;
 
 		// Until the main activity builds, the opened wallet goes to this screen; like it, it closes the wallet when it finishes.
 		[Activity] public class OpenedActivity : Activity { protected override void OnDestroy() { base.OnDestroy(); CloudGlue.Starter.CloseMainActivity(); } }
@@ -22,10 +26,15 @@ namespace Galvira.Tests.Start
 
 		public StartTests()
 		{
-			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, m_sDir);
+			StartDevice(Path.Combine(m_sDir, "device1"));
+		}
+
+		void StartDevice(string sDataDir)
+		{
+			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, sDataDir);
 			App.SetAppSingleton(new AppImpl(), typeof(App).Assembly);
 			CloudGlue.Starter = new Glue();
-			// a new process: the wallet manager of an earlier test is gone
+			// a new process: the wallet manager of an earlier one is gone
 			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Assert.True(m_aHost.Start());
 		}
@@ -79,6 +88,88 @@ namespace Galvira.Tests.Start
 			sScreen = Run("back", "tap ContextButton", "pick List 2", "tap OK");
 			Assert.Contains("startactivity_list ListView (0 items)", sScreen);
 			Assert.False(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Privat.sub")));
+		}
+
+		// A WebDAV server in the test: PROPFIND lists its files, PUT, GET and DELETE store, send and drop them.
+		sealed class WebDAVServer : IDisposable
+		{
+			readonly HttpListener m_aListener = new HttpListener();
+			public readonly Dictionary<string, (byte[] vbData, DateTime tModified)> Files = new Dictionary<string, (byte[], DateTime)>();
+			public readonly string Url;
+
+			public WebDAVServer()
+			{
+				var aSocket = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+				aSocket.Start();
+				Url = "http://localhost:" + ((IPEndPoint)aSocket.LocalEndpoint).Port + "/dav/";
+				aSocket.Stop();
+				m_aListener.Prefixes.Add(Url);
+				m_aListener.Start();
+				m_aListener.BeginGetContext(Serve, null);
+			}
+
+			void Serve(IAsyncResult aResult)
+			{
+				HttpListenerContext c;
+				try { c = m_aListener.EndGetContext(aResult); m_aListener.BeginGetContext(Serve, null); }
+				catch (Exception) { return; }
+				string sName = c.Request.Url.AbsolutePath.Substring("/dav/".Length);
+				byte[] vbBody = new byte[0];
+				lock (Files)
+					switch (c.Request.HttpMethod)
+					{
+						case "PROPFIND":
+							c.Response.StatusCode = 207;
+							vbBody = Encoding.UTF8.GetBytes("<d:multistatus xmlns:d=\"DAV:\"><d:response><d:href>/dav/</d:href></d:response>" + string.Concat(Files.Select(f =>
+								"<d:response><d:href>/dav/" + f.Key + "</d:href><d:propstat><d:prop><d:getlastmodified>" + f.Value.tModified.ToString("R") +
+								"</d:getlastmodified><d:getcontentlength>" + f.Value.vbData.Length + "</d:getcontentlength></d:prop></d:propstat></d:response>")) + "</d:multistatus>");
+							break;
+						case "PUT":
+							var aData = new MemoryStream();
+							c.Request.InputStream.CopyTo(aData);
+							Files[sName] = (aData.ToArray(), DateTime.UtcNow);
+							c.Response.StatusCode = 201;
+							break;
+						case "GET":
+							vbBody = Files[sName].vbData;
+							break;
+						case "DELETE":
+							Files.Remove(sName);
+							break;
+					}
+				c.Response.OutputStream.Write(vbBody, 0, vbBody.Length);
+				c.Response.Close();
+			}
+
+			public void Dispose() => m_aListener.Close();
+		}
+
+		string Sync(params string[] vCommands)
+		{
+			Run(vCommands);
+			for (int i = 0; i < 50 && m_aHost.Screen.Contains("[disabled]"); i++)
+				Run("wait 100");
+			return m_aHost.Screen;
+		}
+
+		[Fact]
+		public void WalletGoesToTheWebDAVCloudAndComesDownOnAnotherDevice()
+		{
+			using var aServer = new WebDAVServer();
+			CreateWallet("Secret-Pass-42");
+			Run("back");
+			Sync("menu startactivity_cloud", "type Web_davserver_URL " + aServer.Url, "tap action_submit");
+			Sync("tap Icon2");
+			Assert.True(aServer.Files.ContainsKey("Konten.sub"));
+
+			StartDevice(Path.Combine(m_sDir, "device2"));
+			string sScreen = Sync("menu startactivity_cloud", "type Web_davserver_URL " + aServer.Url, "tap action_submit");
+			Assert.Contains("0: Konten", sScreen);
+			Assert.False(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Konten.sub")));
+
+			Sync("tap Icon2");
+			Run("tap text1", "type PasswordEditText Secret-Pass-42", "tap OKButton");
+			Assert.Equal("Konten", CloudGlue.Wallet?.WalletName);
 		}
 
 		[Fact]
