@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using Galvira.FinModel;
-using Galvira.FinioApp;
 using Galvira.Printing;
 
 namespace Galvira.BankingViews

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Galvira.FinModel;
-using Galvira.FinioApp;
 
 namespace Galvira.BankingViews
 {

@@ -10,7 +10,6 @@ using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.Sepa;
-using Galvira.AppTheme;
 
 namespace Galvira.BotBanking.ListAdapters
 {   

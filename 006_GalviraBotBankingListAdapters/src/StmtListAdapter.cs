@@ -10,7 +10,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Widget;
 using AndroidX.Core.Graphics.Drawable;
 
-using Galvira.AppTheme;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
 using Galvira.Crypto;

@@ -8,7 +8,6 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.FinModel;
 using Galvira.Sepa;
-using Galvira.AppTheme;
 using Galvira.BotUtil;
 
 namespace Galvira.BotBanking.ListAdapters

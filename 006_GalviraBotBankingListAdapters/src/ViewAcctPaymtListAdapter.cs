@@ -4,7 +4,6 @@ using Android.Views;
 
 using Android.Widget;
 
-using Galvira.AppTheme;
 using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.FinModel;

@@ -9,7 +9,6 @@ using Android.Provider;
 using Android.Widget;
 using Android.Graphics;
 
-using Galvira.BankingFields;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
 using Galvira.BotUtil;

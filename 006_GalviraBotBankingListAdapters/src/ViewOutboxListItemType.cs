@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Text;
 using Android.Util;
 using Galvira.FinModel;
-using Galvira.AppTheme;
 using Galvira.BankingForms;
 using Galvira.BotUtil;
 

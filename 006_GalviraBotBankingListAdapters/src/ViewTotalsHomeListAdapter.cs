@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Widget;
 using Galvira.BankingViews;
 using Galvira.BankingForms;
-using Galvira.AppTheme;
 using Galvira.FinModel;
 using Galvira.BotUtil;
 

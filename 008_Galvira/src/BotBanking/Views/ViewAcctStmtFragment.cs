@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Runtime;
 
-using Galvira.Android;
 using Galvira.Forms;
 using Galvira.AppBase;
 using Galvira.FinModel;

@@ -9,19 +9,13 @@ namespace Galvira.BotBanking.Views
 	using Android.Views;
 	using Android.Widget;
 
-	using Galvira.Android;
 	using Galvira.Forms;
 	using Galvira.BankingForms;
 	using Galvira.BankingViews;
 	using Galvira.FinModel;
 
 	using AppCompatActivity = AndroidX.AppCompat.App.AppCompatActivity;
-	using XamlIO = Galvira.AppBase.XamlIO;
 
-	using BarGraph = Galvira.Charting.BarGraph;
-	using BarGraphView = Galvira.Charting.BarGraphView;
-	using ConstLegendView = Galvira.Charting.ConstLegendView;
-	using GraphPoint = Galvira.Charting.GraphPoint;
 
 	// ************************************************************************
 	//## --BEGIN CLASS--

@@ -3,7 +3,6 @@ namespace Galvira.BotBanking.Views
 	using AndroidX.Fragment.App;
 	using Galvira.FinModel;
 
-	using Galvira.Android;
 	using Galvira.AppBase;
 
 	// ************************************************************************

@@ -13,7 +13,6 @@ namespace Galvira.BotBanking.Views
 	using Android.Views;
 	using Android.Widget;
 
-	using Galvira.Android;
 	using Galvira.AppBase;
 	using Galvira.BankingForms;
 	using Galvira.BankingViews;
@@ -23,12 +22,7 @@ namespace Galvira.BotBanking.Views
 	using BotBanking.ListAdapters;
 
 	using AppCompatActivity = AndroidX.AppCompat.App.AppCompatActivity;
-	using XamlIO = Galvira.AppBase.XamlIO;
 
-	using BarGraph = Galvira.Charting.BarGraph;
-	using BarGraphView = Galvira.Charting.BarGraphView;
-	using ConstLegendView = Galvira.Charting.ConstLegendView;
-	using GraphPoint = Galvira.Charting.GraphPoint;
 
 	// ************************************************************************
 	//## --BEGIN CLASS--

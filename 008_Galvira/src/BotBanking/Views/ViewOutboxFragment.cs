@@ -9,7 +9,6 @@ namespace Galvira.BotBanking.Views
 	using Android.Views;
 	using Android.Widget;
 
-	using Galvira.Android;
 	using Galvira.AppBase;
 	using Galvira.BankingForms;
 	using Galvira.BankingViews;
@@ -17,12 +16,7 @@ namespace Galvira.BotBanking.Views
 	using Galvira.FinModel;
 
 	using AppCompatActivity = AndroidX.AppCompat.App.AppCompatActivity;
-	using XamlIO = Galvira.AppBase.XamlIO;
 
-	using BarGraph = Galvira.Charting.BarGraph;
-	using BarGraphView = Galvira.Charting.BarGraphView;
-	using ConstLegendView = Galvira.Charting.ConstLegendView;
-	using GraphPoint = Galvira.Charting.GraphPoint;
 
 	// ************************************************************************
 	//## --BEGIN CLASS--

@@ -9,7 +9,6 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.FinModel;
 
-using Galvira.Android;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;

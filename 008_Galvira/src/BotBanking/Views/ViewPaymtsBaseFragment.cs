@@ -5,7 +5,6 @@ using Android.Views;
 using Galvira.FinModel;
 using Galvira.BankingForms;
 
-using Galvira.Android;
 
 using Resource = Galvira.BotBanking.Resource;
 

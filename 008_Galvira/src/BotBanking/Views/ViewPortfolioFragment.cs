@@ -7,7 +7,6 @@ using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 
-using Galvira.Android;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;

@@ -11,7 +11,6 @@ using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 using Galvira.BankingForms;
 
-using Galvira.Android;
 using Galvira.BotUtil;
 using Galvira.Forms;
 

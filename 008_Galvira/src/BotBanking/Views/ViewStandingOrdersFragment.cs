@@ -8,7 +8,6 @@ using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 
-using Galvira.Android;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Service.Voice;
 using Android.Views;
 using Android.Widget;
-using Galvira.Android;
 using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotBanking.ListAdapters;
