@@ -135,7 +135,7 @@ namespace Galvira.BankingViews
         }
         protected override void OnFillReport(ModelDocument aReport, AcctPortfItem[] vObjects, bool fAllObjects)
         {
-            Galvira.Printing.ReportSnippet aSnippet = TableLayout.CreateReportTable(Model.Settings, vObjects);
+            Galvira.Printing.ReportSnippet aSnippet = TableLayout.CreateReportSnippet(Model.Settings, vObjects);
             aReport.AddSnippet(aSnippet);
             // The summary is added only when all rows are printed, since the totals cover the
             // whole list, not a selection.

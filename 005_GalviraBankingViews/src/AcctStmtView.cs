@@ -476,7 +476,7 @@ namespace Galvira.BankingViews
 
 		protected override void OnFillReport(ModelDocument aReport, AcctStmtEntry[] vObjects, bool fAllObjects)
 		{
-			var aReport1 = TableLayout.CreateReportTable(Model.Settings, vObjects);
+			var aReport1 = TableLayout.CreateReportSnippet(Model.Settings, vObjects);
 			aReport.AddSnippet(aReport1);
 
 			// A full report adds the balances and a header; a printed selection instead shows its

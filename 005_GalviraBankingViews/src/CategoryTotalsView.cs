@@ -480,7 +480,7 @@ namespace Galvira.BankingViews
             ReportDocument aReport = m_aModel.CreateReportDocument(ViewID.CategoryTotals, null);
             aReport.HeaderText = m_aSelection.Title;
             TableLayout aTable = new TableLayout(ViewID.CategoryTotals, AcctTypes.All);
-            ReportTable aReportTable = aTable.CreateReportTable(m_aModel.Settings);
+            ReportTable aReportTable = (ReportTable)aTable.CreateReportSnippet(m_aModel.Settings, null);
             ReportTableRow aRow;
             foreach (CategoryTotalsItem aItem in vItems)
             {

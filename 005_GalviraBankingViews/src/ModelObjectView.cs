@@ -603,7 +603,7 @@ namespace Galvira.BankingViews
         protected virtual void OnFillReport(ModelDocument aReport, TModelObject[] vObjects, bool fAllObjects)
         {
             // add table containing model objects
-            ReportSnippet aTable = TableLayout.CreateReportTable(m_aModel.Settings, vObjects);
+            ReportSnippet aTable = TableLayout.CreateReportSnippet(m_aModel.Settings, vObjects);
             aReport.AddSnippet(aTable);
 
             if (fAllObjects)

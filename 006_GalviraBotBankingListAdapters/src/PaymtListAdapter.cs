@@ -14,6 +14,7 @@ using Galvira.BankingForms;
 using Galvira.BotUtil;
 using Galvira.FinModel;
 using Galvira.Swift;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.ListAdapters
 {
@@ -117,9 +118,9 @@ namespace Galvira.BotBanking.ListAdapters
 		{
 			PaymtListItem aItem = _GetItemAt(nPosition);
 
-			// Prefix types are the enum values from PrefixType0 upward; anything below is a built
+			// Prefix types are the enum values from Prefix0 upward; anything below is a built
 			// in row type.
-			if (aItem != null && aItem.ItemType >= PaymtListItemType.PrefixType0)
+			if (aItem != null && aItem.ItemType >= PaymtListItemType.Prefix0)
 			{
 				return (int)aItem.ItemType;
 			}

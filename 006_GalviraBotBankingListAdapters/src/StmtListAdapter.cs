@@ -17,6 +17,7 @@ using Galvira.FinModel;
 using Galvira.BotUtil;
 
 using Math = System.Math;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.ListAdapters
 {

@@ -6,6 +6,7 @@ using Android.Widget;
 using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.FinModel;
+using AcctAssetsView = Galvira.BankingViews.AcctAssetsView;
 
 namespace Galvira.BotBanking.ListAdapters
 {

@@ -10,6 +10,7 @@ using Galvira.Charting;
 using Galvira.Crypto;
 using Galvira.FinModel;
 using Galvira.BotUtil;
+using AcctPortfView = Galvira.BankingViews.AcctPortfView;
 
 namespace Galvira.BotBanking.ListAdapters
 {

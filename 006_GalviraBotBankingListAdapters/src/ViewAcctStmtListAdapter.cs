@@ -18,6 +18,7 @@ using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.FinModel;
 using Galvira.Charting;
+using AcctStmtView = Galvira.BankingViews.AcctStmtView;
 
 namespace Galvira.BotBanking.ListAdapters
 {

@@ -14,6 +14,7 @@ using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.Sepa;
+using TableLayout = Android.Widget.TableLayout;
 
 namespace Galvira.BotBanking.ListAdapters
 {

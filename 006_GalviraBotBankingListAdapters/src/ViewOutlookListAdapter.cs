@@ -21,7 +21,7 @@ namespace Galvira.BotBanking.ListAdapters
 		private AcctOutlookView m_aModelView;
 
 		public ViewOutlookListAdapter(AcctOutlookView aModelView)
-			: base(aModelView, separators:true, navigable:false)
+			: base(aModelView, fWithStatusItem:true, fIconClickable:false)
 		{
 			m_aModelView = aModelView;
 		}

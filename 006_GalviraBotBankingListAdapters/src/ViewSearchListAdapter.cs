@@ -7,6 +7,7 @@ using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.Swift;
+using SearchView = Galvira.BankingViews.SearchView;
 
 namespace Galvira.BotBanking.ListAdapters
 {
@@ -16,7 +17,7 @@ namespace Galvira.BotBanking.ListAdapters
 	public class ViewSearchListAdapter : StmtListAdapter
 	{
 		public ViewSearchListAdapter(SearchView aModelView, CategoryIconSource aCategoryIconSource, int nItemResID):
-			base (aModelView, aCategoryIconSource, nItemResID, separators:true, navigable:false)
+			base (aModelView, aCategoryIconSource, nItemResID, fWithStatusItem:true, fIconClickable:false)
 		{
 		}
 	}

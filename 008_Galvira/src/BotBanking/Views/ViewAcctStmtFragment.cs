@@ -11,6 +11,9 @@ using Galvira.FinModel;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
+using AcctStmtView = Galvira.BankingViews.AcctStmtView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewAcctStmtListAdapter = Galvira.BotBanking.ListAdapters.ViewAcctStmtListAdapter;
 
 namespace Galvira.BotBanking.Views
 {

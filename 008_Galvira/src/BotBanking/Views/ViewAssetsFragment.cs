@@ -10,6 +10,8 @@ using Galvira.FinModel;
 using Galvira.AppBase;
 using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
+using AcctAssetsView = Galvira.BankingViews.AcctAssetsView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Views
 {

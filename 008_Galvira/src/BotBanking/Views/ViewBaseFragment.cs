@@ -30,6 +30,7 @@ using Galvira.BankingViews;
 using Galvira.Forms;
 
 using SearchView = AndroidX.AppCompat.Widget.SearchView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Views
 {

@@ -20,6 +20,7 @@ using Galvira.FinModel;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
 using Galvira.Forms;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Views
 {

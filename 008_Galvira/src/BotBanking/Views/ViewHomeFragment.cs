@@ -22,6 +22,7 @@ namespace Galvira.BotBanking.Views
 	using BotBanking.ListAdapters;
 
 	using AppCompatActivity = AndroidX.AppCompat.App.AppCompatActivity;
+	using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 
 	// ************************************************************************

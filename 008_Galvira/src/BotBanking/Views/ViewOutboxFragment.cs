@@ -16,6 +16,8 @@ namespace Galvira.BotBanking.Views
 	using Galvira.FinModel;
 
 	using AppCompatActivity = AndroidX.AppCompat.App.AppCompatActivity;
+	using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+	using OutboxView = Galvira.BankingViews.OutboxView;
 
 
 	// ************************************************************************

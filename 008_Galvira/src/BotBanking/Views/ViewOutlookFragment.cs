@@ -15,6 +15,7 @@ namespace Galvira.BotBanking.Views
 	using Galvira.FinModel;
 
 	using AppCompatActivity = AndroidX.AppCompat.App.AppCompatActivity;
+	using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 
 	// ************************************************************************

@@ -12,6 +12,7 @@ using Galvira.FinModel;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Views {
 	//

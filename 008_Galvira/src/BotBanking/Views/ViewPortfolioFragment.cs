@@ -10,6 +10,9 @@ using Galvira.FinModel;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
+using AcctPortfView = Galvira.BankingViews.AcctPortfView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewAcctPortfListAdapter = Galvira.BotBanking.ListAdapters.ViewAcctPortfListAdapter;
 
 namespace Galvira.BotBanking.Views {
 	//

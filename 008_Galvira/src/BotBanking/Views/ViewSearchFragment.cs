@@ -16,6 +16,8 @@ using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
 using SearchView = Android.Widget.SearchView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewSearchListAdapter = Galvira.BotBanking.ListAdapters.ViewSearchListAdapter;
 
 namespace Galvira.BotBanking.Views {
 	//

@@ -11,6 +11,8 @@ using Galvira.FinModel;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewAcctStosListAdapter = Galvira.BotBanking.ListAdapters.ViewAcctStosListAdapter;
 
 namespace Galvira.BotBanking.Views {
 	//

@@ -11,6 +11,10 @@ using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 using Galvira.Charting;
 using Galvira.Forms;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewTotalsHomeListAdapter = Galvira.BotBanking.ListAdapters.ViewTotalsHomeListAdapter;
+using ViewTotalsListAdapter = Galvira.BotBanking.ListAdapters.ViewTotalsListAdapter;
+using ViewTotalsMode = Galvira.BotBanking.ListAdapters.ViewTotalsMode;
 
 namespace Galvira.BotBanking.Views
 {

@@ -6,6 +6,8 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewTracesListAdapter = Galvira.BotBanking.ListAdapters.ViewTracesListAdapter;
 
 namespace Galvira.BotBanking.Views
 {
