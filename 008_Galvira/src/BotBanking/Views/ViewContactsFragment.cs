@@ -111,7 +111,7 @@ namespace Galvira.BotBanking.Views
 			}
 			if (!ModelOEM.NoEBICS)
 			{
-				AddMenuItem(GetString(Resource.String.viewcontacts_addebicsmenuitem), MENUID_ADDEBICS);
+				AddMenuItem(GetString(Resource.String.viewcontacts_addebicsmenuitem), MENUID_ADDEBICS, 0);
 			}
 
 			_EnableSendReceive();
