@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using Galvira.FinModel;
-using Galvira.FinioApp;
 using Galvira.Printing;
 
 namespace Galvira.BankingViews
@@ -477,7 +476,7 @@ namespace Galvira.BankingViews
 
 		protected override void OnFillReport(ModelDocument aReport, AcctStmtEntry[] vObjects, bool fAllObjects)
 		{
-			var aReport1 = TableLayout.CreateReportTable(Model.Settings, vObjects);
+			var aReport1 = TableLayout.CreateReportSnippet(Model.Settings, vObjects);
 			aReport.AddSnippet(aReport1);
 
 			// A full report adds the balances and a header; a printed selection instead shows its

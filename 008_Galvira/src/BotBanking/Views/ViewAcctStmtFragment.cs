@@ -5,13 +5,15 @@ using Android.Views;
 using Android.Widget;
 using Android.Runtime;
 
-using Galvira.Android;
 using Galvira.Forms;
 using Galvira.AppBase;
 using Galvira.FinModel;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
+using AcctStmtView = Galvira.BankingViews.AcctStmtView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewAcctStmtListAdapter = Galvira.BotBanking.ListAdapters.ViewAcctStmtListAdapter;
 
 namespace Galvira.BotBanking.Views
 {

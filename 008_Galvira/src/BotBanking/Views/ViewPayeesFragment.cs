@@ -9,10 +9,10 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.FinModel;
 
-using Galvira.Android;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Views {
 	//

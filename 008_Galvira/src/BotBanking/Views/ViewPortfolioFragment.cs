@@ -7,10 +7,12 @@ using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 
-using Galvira.Android;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
+using AcctPortfView = Galvira.BankingViews.AcctPortfView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewAcctPortfListAdapter = Galvira.BotBanking.ListAdapters.ViewAcctPortfListAdapter;
 
 namespace Galvira.BotBanking.Views {
 	//

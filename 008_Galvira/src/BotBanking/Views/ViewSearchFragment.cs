@@ -11,12 +11,13 @@ using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 using Galvira.BankingForms;
 
-using Galvira.Android;
 using Galvira.BotUtil;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
 using SearchView = Android.Widget.SearchView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewSearchListAdapter = Galvira.BotBanking.ListAdapters.ViewSearchListAdapter;
 
 namespace Galvira.BotBanking.Views {
 	//

@@ -5,13 +5,16 @@ using Android.OS;
 using Android.Service.Voice;
 using Android.Views;
 using Android.Widget;
-using Galvira.Android;
 using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 using Galvira.Charting;
 using Galvira.Forms;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewTotalsHomeListAdapter = Galvira.BotBanking.ListAdapters.ViewTotalsHomeListAdapter;
+using ViewTotalsListAdapter = Galvira.BotBanking.ListAdapters.ViewTotalsListAdapter;
+using ViewTotalsMode = Galvira.BotBanking.ListAdapters.ViewTotalsMode;
 
 namespace Galvira.BotBanking.Views
 {
