@@ -8,10 +8,11 @@ using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
 
-using Galvira.Android;
 using Galvira.Forms;
 
 using Resource = Galvira.BotBanking.Resource;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewAcctStosListAdapter = Galvira.BotBanking.ListAdapters.ViewAcctStosListAdapter;
 
 namespace Galvira.BotBanking.Views {
 	//
