@@ -17,12 +17,12 @@ namespace Galvira
 
     #region Open/create/close the model from/in a SubFileSystem folder
 
-    // Create a new model
-    internal static void CreateModel(SubFile aSubFile)
+    // Create a new model (the glue has made it on the new wallet file)
+    internal static void CreateModel(Model aModel)
     {
       // The new model is published before the categories are imported, because the import writes
       // into Model.Categories through this field.
-      g_aModel = new Model(aSubFile);
+      g_aModel = aModel;
 
       // Every newly created store is seeded with the standard category tree from the app asset;
       // opening an existing store skips this.
@@ -33,10 +33,10 @@ namespace Galvira
       }
     }
 
-    // Load an existing SubFile containing the model
-    internal static void OpenModel(SubFile aSubFile)
+    // Load an existing SubFile containing the model (the glue has made it on the wallet file)
+    internal static void OpenModel(Model aModel)
     {
-      g_aModel = new Model(aSubFile);
+      g_aModel = aModel;
     }
 
     // Closes the current model

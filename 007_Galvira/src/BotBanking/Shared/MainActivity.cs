@@ -19,11 +19,10 @@ namespace Galvira.BotBanking.Shared
     using Galvira.AppBase;
     using Galvira.AuthUI;
     using Galvira.BankingForms;
-    using Galvira.BankingForms.GrabPaymt;
+    using static Galvira.BankingForms.GrabPaymt;
     using Galvira.BotBanking.Views;
     using Galvira.BotUtil;
     using Galvira.Cloud;
-    using Galvira.Cloud.CloudGlue;
     using Galvira.EBICS;
     using Galvira.Forms;
     using Galvira.InAppPurchase;

@@ -20,8 +20,13 @@ namespace Galvira.BotBanking.Shared
 
 		protected override void OnPrepareModel(object aContext) {
 			// The cast assumes aContext is the Model built by OnCreateModel; any other object
-			// throws InvalidCastException.
-			ModelSession.Create((Model)aContext);
+			// throws InvalidCastException. A new wallet gets the standard categories.
+			Model aModel = (Model)aContext;
+			if (IsNewWallet)
+				Main.CreateModel(aModel);
+			else
+				Main.OpenModel(aModel);
+			ModelSession.Create(aModel);
 		}
 	}
 }

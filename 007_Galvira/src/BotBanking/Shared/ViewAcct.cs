@@ -13,8 +13,6 @@ using Google.Android.Material.FloatingActionButton;
  using Galvira.BankingForms;
 using Galvira.FinModel;
 using Galvira.Forms;
-using Galvira.Android;
-using Galvira.AppBase.Android;
 using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.Util;

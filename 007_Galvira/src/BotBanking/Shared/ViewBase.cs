@@ -11,7 +11,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using Galvira.BotBanking.Shared.Resources;
 
 using Galvira.AppBase;
 using Galvira.BankingForms;

@@ -3,7 +3,6 @@ using Google.Android.Material.FloatingActionButton;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using Galvira.Android.UI;
 using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BankingForms;

@@ -1,7 +1,6 @@
 using System;
 using Android.Views;
 using Android.Widget;
-using Galvira.Android.UI;
 using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.BankingForms;

@@ -2,7 +2,6 @@ using System;
 using Android.Content;
 using Android.Views;
 using Android.Widget;
-using Galvira.Android.UI;
 using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.BankingForms;

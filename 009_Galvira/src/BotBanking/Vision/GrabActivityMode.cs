@@ -14,7 +14,6 @@ using Xamarin.Google.MLKit.Vision.Common;
 using Xamarin.Google.MLKit.Vision.Text;
 using Xamarin.Google.MLKit.Vision.BarCode;
 
-using Galvira.Android;
 
 using Galvira.AppBase;
 using Galvira.BankingForms;
