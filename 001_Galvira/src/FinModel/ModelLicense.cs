@@ -2,6 +2,7 @@ using System;
 using Galvira.AppBase;
 using Galvira.InAppPurchase;
 using Galvira.Util;
+using Txt = Galvira.Util.Txt;
 
 namespace Galvira.FinModel
 {

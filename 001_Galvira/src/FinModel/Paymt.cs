@@ -1875,7 +1875,7 @@ namespace Galvira.FinModel {
 			m_sPayeeCountryCode = aRemitt.PayeeCountry;
 			m_aPaymtPurpose = aRemitt.PaymtPurpose.Clone();
 			_SplitNameAndAddress(aRemitt.PayeeInstName, out m_sPayeeBankName, out m_sPayeeBankAddressStreet, out m_sPayeeBankAddressCity);
-			m_nCostBearer = aRemitt.CostBearer;
+			m_nCostBearer = (IntRemittCostBearer) aRemitt.CostBearer;
 			m_sPaymtMethod = aRemitt.PaymtType;
 
 			_InvalidateSuggestedCategoryCache();
@@ -1957,7 +1957,7 @@ namespace Galvira.FinModel {
 
 			aRemitt.PaymtPurpose = vPaymtPurpose;
 			aRemitt.Amount = new SwiftAmt(m_dAmount, m_sCurrencyCode);
-			aRemitt.CostBearer = m_nCostBearer;
+			aRemitt.CostBearer = (FinIntRemittCostBearer) m_nCostBearer;
 			aRemitt.PaymtType = m_sPaymtMethod;
 
 			// An invalid remittance gives null, which CanCreateFinIntRemitt and CanCreateOrder

@@ -33,8 +33,11 @@ namespace Galvira.Swift
 						? 0 : tDate.Year * 10000 + tDate.Month * 100 + tDate.Day;
 		}
 
+		/// <summary>
+		/// 0, 0, 0 is the null date (as binary model files store it).
+		/// </summary>
 		public SwiftDate(int nYear, int nMonth, int nDay)
-			: this(new DateTime(nYear, nMonth, nDay))
+			: this((nYear | nMonth | nDay) == 0 ? DateTime.MinValue : new DateTime(nYear, nMonth, nDay))
 		{
 		}
 
