@@ -252,9 +252,39 @@ namespace Galvira.FinModel
         EBICS = 2,
         PayPal = 4,
         /// <summary>
+        /// Orders and statements through the folders of an EBICS spooler.
+        /// </summary>
+        SpoolerFolder = 8,
+        /// <summary>
         /// Placed far above the protocol codes so it cannot collide with them.
         /// </summary>
-        ScreenScraping = 0x1000
+        ScreenScraping = 0x1000,
+        /// <summary>
+        /// A scraper of Galvira.Scraper.
+        /// </summary>
+        Scraper = 0x2000,
+        /// <summary>
+        /// Other names of EBICS in the program.
+        /// </summary>
+        Ebics = EBICS,
+        EBICS2 = EBICS
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactStatus
+
+    public enum OnlineContactStatus
+    {
+        New = 0,
+        Pending = 1,
+        Success = 2,
+        Warning = 3,
+        Failure = 4,
+        /// <summary>
+        /// Not a state: asks for the contacts that are set up (Pending and Success).
+        /// </summary>
+        ActiveInit = 0x100
     }
 
 
@@ -322,7 +352,37 @@ namespace Galvira.FinModel
         Finished = 3,
         GetCredential = 4,
         SelectObject = 5,
-        Aborted = 6
+        Aborted = 6,
+        /// <summary>
+        /// The script's run has ended (the program's name for Finished).
+        /// </summary>
+        Completed = Finished,
+        /// <summary>
+        /// The script's run has ended with an exception.
+        /// </summary>
+        Exception = 7
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineDocketSound
+
+    public enum OnlineDocketSound
+    {
+        Ding,
+        Finish,
+        Error
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineKeyManagementAction
+
+    public enum OnlineKeyManagementAction
+    {
+        KeyBlock,
+        KeyChange,
+        KeyUpgrade
     }
 
 

@@ -142,6 +142,11 @@ namespace Galvira.FinModel
 		public virtual bool NeedSynchronisation						{ get { return false; } }
 		public virtual bool NeedInitialisation						{ get { return false; } }
 
+		/// <summary>
+		/// The contact has keys whose INI letter can be printed (OnlineBanking.ShowIniLetter).
+		/// </summary>
+		public virtual bool CanCreateIniLetter						{ get { return false; } }
+
 		#endregion
 		#region PIN and TAN
 
@@ -263,6 +268,23 @@ namespace Galvira.FinModel
 			get { return m_aOrder; }
 		}
 
+		/// <summary>
+		/// Sets the docket of an operation that a kind of contact adds.
+		/// </summary>
+		protected void SetDocket(IOnlineDocket aDocket)
+		{
+			m_aDocket = aDocket;
+		}
+
+		/// <summary>
+		/// Blocks, changes or upgrades the contact's keys at the bank.
+		/// </summary>
+		public OnlineContactResult KeyManagement(IOnlineDocket aDocket, OnlineKeyManagementAction nAction)
+		{
+			m_aDocket = aDocket;
+			return OnKeyManagement(nAction);
+		}
+
 		public void Initialize(IOnlineDocket aDocket)
 		{
 			m_aDocket = aDocket;
@@ -345,6 +367,15 @@ namespace Galvira.FinModel
 		protected abstract bool OnConnect(IList<Acct> vAcctList);
 		protected abstract void OnDisconnect(bool fAbort);
 		protected abstract void OnDelete();
+
+		/// <summary>
+		/// A kind of contact without key management says so in the docket.
+		/// </summary>
+		protected virtual OnlineContactResult OnKeyManagement(OnlineKeyManagementAction nAction)
+		{
+			m_aDocket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContact_KeyManagementNotSupported"));
+			return OnlineContactResult.Error;
+		}
 
 		protected virtual OnlineContactResult OnSendOrder(OnlineScript aScript, Acct aAcct, OutboxOrder aOrder)
 		{

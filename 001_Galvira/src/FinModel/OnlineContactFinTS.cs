@@ -487,6 +487,57 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
+		/// The bank offers to synchronise a chipTAN generator with a synchronised PIN/TAN contact.
+		/// </summary>
+		public override bool CanCreateIniLetter
+		{
+			get { return m_aFinContact != null && m_aFinContact.IsRDH; }
+		}
+
+		public bool SupportsTanGeneratorSync
+		{
+			get {
+				return m_aFinContact != null && m_aFinContact.IsSynchronised && m_aFinContact.IsPinTan &&
+					new FinTanGeneratorSyncBuilder(m_aFinContact).IsSupported;
+			}
+		}
+
+		public OnlineContactResult TanGeneratorSync(IOnlineDocket aDocket)
+		{
+			SetDocket(aDocket);
+			return _RunBanking(() => m_aBanking.TanGeneratorSync(m_aFinContact));
+		}
+
+		/// <summary>
+		/// FinTS changes the keys of an RDH contact; it has no key block or upgrade here.
+		/// </summary>
+		protected override OnlineContactResult OnKeyManagement(OnlineKeyManagementAction nAction)
+		{
+			if (nAction != OnlineKeyManagementAction.KeyChange || !m_aFinContact.IsRSA)
+				return base.OnKeyManagement(nAction);
+			return _RunBanking(() => m_aBanking.KeyChange(m_aFinContact));
+		}
+
+		private OnlineContactResult _RunBanking(Func<FinOnlineBankingResult> fnBanking)
+		{
+			_StartTrace();
+			FinOnlineBankingResult nBankingResult = FinOnlineBankingResult.Failed;
+			try {
+				_InvokeCreateBanking();
+				nBankingResult = fnBanking();
+				if (nBankingResult == FinOnlineBankingResult.Cancelled)
+					DocketCancel();
+			}
+			finally {
+				_DisposeBanking();
+				_StopTrace(); }
+			switch (nBankingResult) {
+			case FinOnlineBankingResult.Success: return OnlineContactResult.Success;
+			case FinOnlineBankingResult.Cancelled: return OnlineContactResult.Cancel; }
+			return OnlineContactResult.Error;
+		}
+
+		/// <summary>
 		/// The TAN media list is requested only after a successful sync, for PIN/TAN contacts and
 		/// only when the bank supports it. Accounts are read from the UPD even when the sync
 		/// failed.

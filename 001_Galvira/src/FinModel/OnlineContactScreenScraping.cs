@@ -31,9 +31,11 @@ public abstract class OnlineContactScreenScraping: OnlineContact {
             string sFileName= CONTACTSFOLDERNAME + Path.DirectorySeparatorChar + sFile;
             if (oData.Load (sFileName))
                 {
-                OnlineContactScreenScraping oContact= null;
+                // A contact of a Galvira.Scraper scraper is known by its stored scraper contact.
+                OnlineContactScreenScraping oContact= OnlineContactScraper.Load (aModel, oData);
                 // Files with an unlisted bank code load fine but are neither added nor deleted, so
                 // they stay on disk.
+                if (oContact == null)
                 switch (oData.BankCode)
                     {
                     case "01005000":

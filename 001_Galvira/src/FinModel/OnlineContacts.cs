@@ -18,18 +18,25 @@ namespace Galvira.FinModel
         private Model                   m_aModel;
         private ArrayList               m_vContacts;
         private OnlineContactFactoryFinTS   m_aFactoryFinTS;
+        private OnlineContactFactoryEbics   m_aFactoryEBICS;
 
         internal OnlineContacts(Model aModel)
         {
             m_aModel       = aModel;
             m_vContacts    = new ArrayList();
             m_aFactoryFinTS = new OnlineContactFactoryFinTS(m_aModel);
+            m_aFactoryEBICS = new OnlineContactFactoryEbics(m_aModel);
 
         }
 
         public OnlineContactFactoryFinTS FactoryFinTS
         {
             get { return m_aFactoryFinTS; }
+        }
+
+        public OnlineContactFactoryEbics FactoryEBICS
+        {
+            get { return m_aFactoryEBICS; }
         }
 
         public Model Model
@@ -379,6 +386,7 @@ namespace Galvira.FinModel
         private void _LoadAllContacts()
         {
 		    m_aFactoryFinTS.LoadAllContacts();
+		    m_aFactoryEBICS.LoadAllContacts();
 
             OnlineContactScreenScraping.AddAllContacts(m_aModel);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text;
 using System.Threading;
 
 using Galvira.AppBase;
@@ -49,10 +50,172 @@ namespace Galvira.FinModel {
             if (m_aScriptThread != null) {
                 Docket.Abort();
                 LockModel();
-                m_aScriptThread.Abort();
+                // .NET has no Thread.Abort (it throws PlatformNotSupportedException): the aborted
+                // docket raises CancelFlag, at which the script thread stops.
                 m_aScriptThread = null;
                 UnlockModel();
             }
+        }
+
+        #endregion
+
+        #region Running for OnlineBanking
+
+        /// <summary>
+        /// Runs the script for aBanking in its own thread. The script keeps its docket itself (the
+        /// lines, the trace, the state) and hands each line and each question to the user on to
+        /// aDocket, the docket the app shows. An unattended run, or one without a docket, asks the
+        /// user nothing: a question gets no answer.
+        /// </summary>
+        public void RunScript(
+            OnlineBanking aBanking,
+            IOnlineDocket aDocket,
+            bool fUnattended
+        ) {
+            m_aBanking = aBanking;
+            m_fUnattended = fUnattended;
+            RunScript(new ScriptDocket(this, aDocket));
+        }
+
+        /// <summary>
+        /// Waits until the script thread has ended.
+        /// </summary>
+        public void AwaitScript() {
+            Thread aThread = m_aScriptThread;
+            if (aThread != null) {
+                aThread.Join();
+            }
+        }
+
+        /// <summary>
+        /// The user cancels: the script stops at its next cancel check, and a question to the user
+        /// still open is answered with no.
+        /// </summary>
+        public void CancelScript() {
+            if (m_aDocket != null) {
+                m_aDocket.Cancel();
+            }
+        }
+
+        /// <summary>
+        /// Whether the app shows the whole docket rather than a docket bar.
+        /// </summary>
+        public bool Modal {
+            get { return m_fModal; }
+            set { m_fModal = value; }
+        }
+
+        public OnlineBanking Banking {
+            get { return m_aBanking; }
+        }
+
+        public OnlineDocketState DocketState {
+            get { return m_nDocketState; }
+        }
+
+        public bool CancelFlag {
+            get { return m_fCancelFlag; }
+        }
+
+        /// <summary>
+        /// A copy of the docket lines so far.
+        /// </summary>
+        public OnlineDocketItems DocketItems {
+            get {
+                lock (m_vDocketItems) {
+                    return new OnlineDocketItems(m_vDocketItems);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The last line, an empty one while there is none.
+        /// </summary>
+        public OnlineDocketItem CurrentDocketItem {
+            get {
+                lock (m_vDocketItems) {
+                    return (m_vDocketItems.Count > 0) ?
+                        m_vDocketItems[m_vDocketItems.Count - 1] :
+                        new OnlineDocketItem(OnlineDocketIcon.None, String.Empty);
+                }
+            }
+        }
+
+        public OnlineDocketItem WorstDocketItem {
+            get {
+                lock (m_vDocketItems) {
+                    return m_vDocketItems.WorstItem;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The trace saved with the model when the run ended.
+        /// </summary>
+        public OnlineTrace SavedTrace {
+            get { return m_aSavedTrace; }
+        }
+
+        /// <summary>
+        /// The run has ended, was not cancelled, and nothing worse than Info was reported (as
+        /// OnlineDocketFinishedEventArgs.Success).
+        /// </summary>
+        public bool Success {
+            get {
+                return m_nDocketState == OnlineDocketState.Completed && !m_fCancelFlag &&
+                    WorstDocketItem.Icon <= OnlineDocketIcon.Info;
+            }
+        }
+
+        /// <summary>
+        /// Appends a line to the docket (e.g. from the app's credential form).
+        /// </summary>
+        public void DocketAppend(
+            OnlineDocketIcon nIcon,
+            string sText
+        ) {
+            if (m_aDocket != null) {
+                m_aDocket.Append(nIcon, sText);
+            }
+        }
+
+        /// <summary>
+        /// The app's answer to a credential question of the docket.
+        /// </summary>
+        public void GetCredentialFinished(
+            bool fSuccess
+        ) {
+            m_fDialogResult = fSuccess;
+            m_aDialogSignal.Set();
+        }
+
+        /// <summary>
+        /// The app's answer to a selection question of the docket: the object picked, or null.
+        /// </summary>
+        public void SelectObjectFinished(
+            object aObject
+        ) {
+            m_aDialogObject = aObject;
+            m_fDialogResult = (aObject != null);
+            m_aDialogSignal.Set();
+        }
+
+        /// <summary>
+        /// A docket that asks the user calls this before it hands the question to the app, and
+        /// then waits in AwaitDocketDialog for the answer.
+        /// </summary>
+        internal void BeginDocketDialog() {
+            m_fDialogResult = false;
+            m_aDialogObject = null;
+            m_aDialogSignal.Reset();
+        }
+
+        internal bool AwaitDocketDialog(
+            out object aObject
+        ) {
+            m_aDialogSignal.WaitOne();
+            aObject = m_aDialogObject;
+            return m_fDialogResult && !m_fCancelFlag;
         }
 
         #endregion
@@ -692,6 +855,7 @@ namespace Galvira.FinModel {
             } catch (Exception ex) {
 
                 App.Singleton.Logging.Exception(ex, "_ScriptThread");
+                m_fException = true;
 
             } finally {
 
@@ -716,6 +880,150 @@ namespace Galvira.FinModel {
         private Mutex m_aModelLock;
         private IOnlineDocket m_aDocket;
         private Thread m_aScriptThread;
+
+        private OnlineBanking m_aBanking;
+        private bool m_fModal;
+        private bool m_fUnattended;
+        private bool m_fException;
+        private OnlineDocketState m_nDocketState = OnlineDocketState.Null;
+        private bool m_fCancelFlag;
+        private OnlineDocketItems m_vDocketItems = new OnlineDocketItems();
+        private StringBuilder m_aTrace = new StringBuilder();
+        private OnlineTrace m_aSavedTrace;
+        private ManualResetEvent m_aDialogSignal = new ManualResetEvent(false);
+        private bool m_fDialogResult;
+        private object m_aDialogObject;
+
+        #endregion
+
+        #region Private Classes
+
+        /// <summary>
+        /// The docket the contacts of a run for OnlineBanking work with: it keeps the lines, the
+        /// trace and the state in the script, and hands lines, questions and the end on to the
+        /// docket the app shows (none when unattended).
+        /// </summary>
+        private sealed class ScriptDocket : IOnlineDocket {
+            public ScriptDocket(
+                OnlineScript aScript,
+                IOnlineDocket aAppDocket
+            ) {
+                m_aScript = aScript;
+                m_aAppDocket = aAppDocket;
+                m_aScript.m_nDocketState = OnlineDocketState.Running;
+            }
+
+            public event EventHandler<OnlineDocketFinishedEventArgs> Finished;
+
+            public OnlineDocketState State {
+                get { return m_aScript.m_nDocketState; }
+            }
+
+            public void Init(string sTitle) {
+            }
+
+            public bool CancelFlag {
+                get { return m_aScript.m_fCancelFlag; }
+            }
+
+            public void Abort() {
+                m_aScript.m_fCancelFlag = true;
+                m_aScript.m_nDocketState = OnlineDocketState.Aborted;
+                m_aScript.m_aDialogSignal.Set();
+            }
+
+            public void Cancel() {
+                m_aScript.m_fCancelFlag = true;
+                m_aScript.m_aDialogSignal.Set();
+                if (m_aAppDocket != null) {
+                    m_aAppDocket.Cancel();
+                }
+            }
+
+            public void Append(OnlineDocketIcon nIcon, string sText) {
+                lock (m_aScript.m_vDocketItems) {
+                    m_aScript.m_vDocketItems.Add(new OnlineDocketItem(nIcon, sText));
+                }
+                // As the trace of the docket screen: lines are told apart from protocol text.
+                TraceAppendLine("#### " + OnlineDocketIconText.FromValue(nIcon) + ": " + sText);
+                if (m_aAppDocket != null) {
+                    m_aAppDocket.Append(nIcon, sText);
+                }
+            }
+
+            /// <summary>
+            /// Ends the run: the trace is saved with the model under the first line (cut to 40
+            /// characters), then the app's docket is told; without one, the run's OnlineBanking
+            /// learns at once that its docket is closed.
+            /// </summary>
+            public void Finish() {
+                OnlineDocketItems vItems = m_aScript.DocketItems;
+                string sTitle = (vItems.Count > 0) ? vItems[0].Text ?? "" : "";
+                if (sTitle.Length > 40) {
+                    sTitle = sTitle.Substring(0, 40);
+                }
+                string sTrace;
+                lock (m_aScript.m_aTrace) {
+                    sTrace = m_aScript.m_aTrace.ToString();
+                }
+                try {
+                    m_aScript.m_aSavedTrace = m_aScript.Model.Traces.SaveTrace(DateTime.Now, sTitle, sTrace);
+                } catch (Exception ex) {
+                    App.Singleton.Logging.Exception(ex, "ScriptDocket.Finish");
+                }
+                m_aScript.m_nDocketState = m_aScript.m_fException ? OnlineDocketState.Exception : OnlineDocketState.Completed;
+
+                if (Finished != null) {
+                    Finished(this, new OnlineDocketFinishedEventArgs(WorstIcon, m_aScript.m_fCancelFlag));
+                }
+                if (m_aAppDocket != null) {
+                    m_aAppDocket.Finish();
+                } else if (m_aScript.m_aBanking != null) {
+                    m_aScript.m_aBanking.OnDocketClosed(EventArgs.Empty);
+                }
+            }
+
+            public void TraceAppend(string sText) {
+                lock (m_aScript.m_aTrace) {
+                    m_aScript.m_aTrace.Append(sText);
+                }
+            }
+
+            public void TraceAppendLine(string sText) {
+                TraceAppend(sText + Model.CRLF);
+            }
+
+            public bool ConnectToInternet() {
+                return (m_aAppDocket != null) ? m_aAppDocket.ConnectToInternet() : true;
+            }
+
+            public void DisconnectFromInternet() {
+                if (m_aAppDocket != null) {
+                    m_aAppDocket.DisconnectFromInternet();
+                }
+            }
+
+            public bool GetCredential(OnlineCredential aCredential) {
+                if (m_aScript.m_fUnattended || m_aAppDocket == null || m_aScript.m_fCancelFlag) {
+                    return false;
+                }
+                return m_aAppDocket.GetCredential(aCredential);
+            }
+
+            public object SelectObject(string sHeading, string sPrompt, object[] vObjects) {
+                if (m_aScript.m_fUnattended || m_aAppDocket == null || m_aScript.m_fCancelFlag) {
+                    return null;
+                }
+                return m_aAppDocket.SelectObject(sHeading, sPrompt, vObjects);
+            }
+
+            public OnlineDocketIcon WorstIcon {
+                get { return m_aScript.WorstDocketItem.Icon; }
+            }
+
+            private OnlineScript m_aScript;
+            private IOnlineDocket m_aAppDocket;
+        }
 
         #endregion
     }

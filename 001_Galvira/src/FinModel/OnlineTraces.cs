@@ -45,7 +45,8 @@ namespace Galvira.FinModel
 		/// <param name="tTimeStamp">Online trace timestamp.</param>
 		/// <param name="sTitle">Online trace title.</param>
 		/// <param name="sTrace">Online trace contents.</param>
-		public void SaveTrace(DateTime tTimeStamp, string sTitle, string sTrace)
+		/// <returns>The trace saved.</returns>
+		public OnlineTrace SaveTrace(DateTime tTimeStamp, string sTitle, string sTrace)
 		{
 			// Make sure we do not exceed MAXTRACEFILES
 			while (m_vTraces.Count >= MAXTRACEFILES)
@@ -56,6 +57,7 @@ namespace Galvira.FinModel
 			// Saving after insertion keeps the file count in line with the list; if saving fails
 			// the entry stays listed.
 			aTrace.Save(sTrace); // Only store a trace that has been inserted
+			return aTrace;
 		}
 
 		/// <summary>Number of online trace objects.</summary>

@@ -1,0 +1,55 @@
+using System;
+
+namespace Galvira.EBICS
+{
+	/// <summary>
+	/// The authorisation a user has for orders (EBICS signature classes E, A, B, T).
+	/// </summary>
+	public enum EbicsAuthorisationLevel
+	{
+		Blank = 0,
+		/// <summary>Single signature (E).</summary>
+		Verfueger = 1,
+		/// <summary>First signature (A).</summary>
+		Autorisationsmanager = 2,
+		/// <summary>Second signature (B).</summary>
+		Serviceleister = 3,
+		/// <summary>Transport signature only (T).</summary>
+		Einreicher_Verweigert = 4
+	}
+
+	/// <summary>
+	/// An authorisation level with its signature class and description, for selection lists.
+	/// </summary>
+	public sealed class EbicsAuthorisationLevelInfo
+	{
+		private EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel nLevel, string sSignatureClass, string sDescription)
+		{
+			AuthorisationLevel = nLevel;
+			SignatureClass = sSignatureClass;
+			Description = sDescription;
+		}
+
+		public EbicsAuthorisationLevel AuthorisationLevel { get; }
+
+		/// <summary>E, A, B or T; null for Blank.</summary>
+		public string SignatureClass { get; }
+
+		public string Description { get; }
+
+		public static EbicsAuthorisationLevelInfo[] GetAll()
+		{
+			return new EbicsAuthorisationLevelInfo[] {
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Verfueger, "E", "Einzelunterschrift (E)"),
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Autorisationsmanager, "A", "Erstunterschrift (A)"),
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Serviceleister, "B", "Zweitunterschrift (B)"),
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Einreicher_Verweigert, "T", "Transportunterschrift (T)")
+			};
+		}
+
+		public override string ToString()
+		{
+			return Description;
+		}
+	}
+}
