@@ -126,6 +126,25 @@ namespace Galvira.FinBanks {
 			return aInfo;
 		}
 
+		/// <summary>
+		/// Every bank of the file, in the order of its records.
+		/// </summary>
+		public IEnumerable<FinBanksInfo> GetAllBanks() {
+			if (null == m_vFileContent)
+				yield break;
+
+			int index = 0;
+			while (index < m_vFileContent.Length) {
+				FinBanksRecordTag nTag = (FinBanksRecordTag)_DecodeWord(m_vFileContent, index);
+				int nLength = (int)(nTag & FinBanksRecordTag.LengthMask);
+				if (nLength == 0)
+					yield break;
+				if ((nTag & FinBanksRecordTag.TypeMask) == FinBanksRecordTag.Bank)
+					yield return _ExtractBankInfo(index, nLength);
+				index += nLength;
+			}
+		}
+
 		public FinBanksServer FindServer(string sBankCode) {
 			FinBanksInfo aInfo = FindBank(sBankCode);
 			if (null == aInfo)

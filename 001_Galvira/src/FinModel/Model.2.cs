@@ -272,6 +272,37 @@ namespace Galvira.FinModel
 
 
     /////////////////////////////////////////////////////////////////////////
+    // FinModel.BankingMethods
+
+    /// <summary>
+    /// The ways an account can be kept: offline (Local, Disabled, Manual …) or online by FinTS,
+    /// EBICS, a scraper or PayPal.
+    /// </summary>
+    [Flags]
+    public enum BankingMethods
+    {
+        None            = 0x00000,
+        Local           = 0x00001,
+        FinKeyFile      = 0x00002,
+        FinSmartCard    = 0x00004,
+        FinKeyDB        = 0x00008,
+        RDHDigiKeys     = 0x00010,
+        FinTSV3         = 0x00020,
+        EBICSKeyFile    = 0x00040,
+        EBICSSmartCard  = 0x00080,
+        EBICSKeyDB      = 0x00100,
+        EbicsV3         = 0x00200,
+        Ebics           = 0x00400,
+        Scraper         = 0x00800,
+        PayPalAPI       = 0x01000,
+        OutOfBand       = 0x02000,
+        Manual          = 0x04000,
+        Print           = 0x08000,
+        Disabled        = 0x10000
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
     // FinModel.OnlineContactStatus
 
     public enum OnlineContactStatus

@@ -767,6 +767,18 @@ namespace Galvira.FinModel {
 			}
 		}
 
+		/// <summary>
+		/// The bank directory (of the banks file).
+		/// </summary>
+		public BankInfoService BankInfoService {
+			get {
+				if( m_aBankInfoService == null )
+					m_aBankInfoService = new BankInfoService(BanksFile);
+				return m_aBankInfoService;
+			}
+		}
+		private BankInfoService m_aBankInfoService;
+
 		public FinBanksInfo FindBankInfo(string sBankCode)
 		{
 			FinBanksInfo aResult = null;

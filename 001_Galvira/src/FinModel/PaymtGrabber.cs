@@ -54,6 +54,30 @@ namespace Galvira.FinModel
             return false;
         }
         
+        /// <summary>
+        /// The payment data of a QR code as VisionML reads it (EPC QR code, SUPA or Bezahlcode
+        /// link, QR-TAN); InvalidData for a code it cannot read.
+        /// </summary>
+        public static PaymtGrabResult GrabQrCode(String sDataFromQrCode)
+        {
+            Galvira.VisionML.Banking.VisionPaymtGrab aGrab = Galvira.VisionML.Banking.VisionPaymtGrabber.GrabQrCode(sDataFromQrCode);
+            if (aGrab == null)
+                return new PaymtGrabResult(PaymtGrabResultCode.InvalidData);
+            return new PaymtGrabResult(new PaymtGrab(aGrab));
+        }
+
+        /// <summary>
+        /// The EPC QR code text with which others pay into the account (holder, IBAN, BIC).
+        /// </summary>
+        public static String CreateSepaQrCodeData(Acct aAcct)
+        {
+            SepaQrCode aQrCode = new SepaQrCode();
+            aQrCode.BeneficiaryName = aAcct.AcctHolderName;
+            aQrCode.BeneficiaryIBAN = SepaIBAN.TryCapture(aAcct.IBAN);
+            aQrCode.BeneficiaryBIC = SepaBIC.TryCapture(aAcct.BIC);
+            return aQrCode.Create(SepaQrCodeCharacterSet.UTF8);
+        }
+
         public static OutboxOrderType GrabQrCode(Model aModel, Paymt aPaymt, String sDataFromQrCode)
         {
             if (GrabSepaCreditTransferQrCode(aPaymt, sDataFromQrCode))
