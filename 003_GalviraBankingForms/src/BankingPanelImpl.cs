@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 
 using AndroidX.AppCompat.App;
 
@@ -80,6 +79,14 @@ namespace Galvira.BankingForms
 				}
 				return m_aCategoryIconSource;
 			}
+		}
+
+		/// <summary>
+		/// Opens the accounts screen; the form is filled in again when it returns.
+		/// </summary>
+		protected void ShowEditAccts()
+		{
+			Activity.StartActivityForResult(typeof(EditAcctsActivity), REQUESTCODE_EDITACCTSACTIVITY);
 		}
 
 		protected override Payments CreatePayments()
@@ -226,7 +233,7 @@ namespace Galvira.BankingForms
 			}
 			foreach (PaymtMenuItem aPaymtMenuItem in aPaymtMenu.Items)
 			{
-				if (aPaymtMenuItem.ItemType == PaymtMenuItem.Type.Separator)
+				if (aPaymtMenuItem.ItemType == PaymtMenuItemType.DIVIDER)
 				{
 					aBotMenu.AddDivider();
 				}

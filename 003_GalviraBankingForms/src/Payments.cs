@@ -9,7 +9,6 @@ using Galvira.Swift;
 using Galvira.Supa;
 
 using Galvira.Forms;
-using Galvira.Printing;
 using Galvira.AppBase;
 using Android.OS;
 using Android.App;
@@ -20,6 +19,7 @@ using Android.Provider;
 using Android.Database;
 using Android.Renderscripts;
 using Android.Widget;
+using TableLayout = Galvira.FinModel.TableLayout;
 
 namespace Galvira.BankingForms
 {

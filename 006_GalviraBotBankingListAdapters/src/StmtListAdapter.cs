@@ -10,7 +10,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Widget;
 using AndroidX.Core.Graphics.Drawable;
 
-using Galvira.AppTheme;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
 using Galvira.Crypto;
@@ -18,6 +17,7 @@ using Galvira.FinModel;
 using Galvira.BotUtil;
 
 using Math = System.Math;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.ListAdapters
 {

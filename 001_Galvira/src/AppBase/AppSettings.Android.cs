@@ -7,15 +7,24 @@ using Android.Content;
 namespace Galvira.AppBase
 {
 	/// <summary>
-	/// Settings stored as strings in the private shared preferences file "App".
+	/// Settings stored as strings in a private shared preferences file ("App" for the app's).
 	/// </summary>
 	internal class AppSettingsAndroid : AppSettings
 	{
 		private ISharedPreferences m_vPreferences;
 
-		public AppSettingsAndroid(Context aContext)
+		/// <summary>
+		/// The user lets screenshots of the app's screens be taken.
+		/// </summary>
+		public static bool ScreenShotEnabled
 		{
-			m_vPreferences = aContext.GetSharedPreferences("App", FileCreationMode.Private);
+			get { return App.Singleton.Settings.GetBoolValue("ScreenShotEnabled"); }
+			set { App.Singleton.Settings.SetBoolValue("ScreenShotEnabled", value); }
+		}
+
+		public AppSettingsAndroid(Context aContext, string sName = "App")
+		{
+			m_vPreferences = aContext.GetSharedPreferences(sName, FileCreationMode.Private);
 		}
 
 		protected override string OnGetValue(string sValueName)

@@ -396,17 +396,6 @@ namespace Galvira.FinModel
 
 
     /////////////////////////////////////////////////////////////////////////
-    // FinModel.OnlineDocketSound
-
-    public enum OnlineDocketSound
-    {
-        Ding,
-        Finish,
-        Error
-    }
-
-
-    /////////////////////////////////////////////////////////////////////////
     // FinModel.OnlineKeyManagementAction
 
     public enum OnlineKeyManagementAction

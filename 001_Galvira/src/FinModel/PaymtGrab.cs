@@ -5,46 +5,40 @@ using Galvira.VisionML.Banking;
 namespace Galvira.FinModel
 {
 	/////////////////////////////////////////////////////////////////////////
-	// FinModel.PaymtGrabSource
+	// PaymtGrabSource
 
 	/// <summary>
-	/// Where grabbed payment data came from: the sources of VisionPaymtGrabSource, in its order,
-	/// and the clipboard.
+	/// Where a grabbed payment comes from: VisionML's sources, and the clipboard.
 	/// </summary>
 	public enum PaymtGrabSource
 	{
-		Unknown,
-		SepaQrCode,
-		Bezahlcode,
-		Text,
-		PhotoRemitt,
-		SupaUri,
-		Clipboard
+		Unknown = VisionPaymtGrabSource.Unknown,
+		SepaQrCode = VisionPaymtGrabSource.SepaQrCode,
+		Bezahlcode = VisionPaymtGrabSource.Bezahlcode,
+		Text = VisionPaymtGrabSource.Text,
+		PhotoRemitt = VisionPaymtGrabSource.PhotoRemitt,
+		SupaUri = VisionPaymtGrabSource.SupaUri,
+		Clipboard,
 	}
 
-
 	/////////////////////////////////////////////////////////////////////////
-	// FinModel.PaymtGrab
+	// PaymtGrab
 
 	/// <summary>
-	/// Payment data grabbed from a QR code, a photo, a link or the clipboard (VisionML's
-	/// VisionPaymtGrab, as the app uses it): the template of a new payee or payment.
+	/// A payment read from a QR code, a photo or a text (VisionML's VisionPaymtGrab), as a
+	/// template for a new transfer or payee.
 	/// </summary>
 	public class PaymtGrab : VisionPaymtGrab, IPaymtTemplate
 	{
-		public PaymtGrab(PaymtGrabSource nSource)
-			: base(nSource == PaymtGrabSource.Clipboard ? VisionPaymtGrabSource.Unknown : (VisionPaymtGrabSource)nSource)
+		public PaymtGrab(PaymtGrabSource nSource) : base((VisionPaymtGrabSource)nSource)
 		{
-			m_nSource = nSource;
 		}
 
 		/// <summary>
-		/// The data VisionML grabbed.
+		/// A payment that VisionML read.
 		/// </summary>
-		public PaymtGrab(VisionPaymtGrab aGrab)
-			: base(aGrab.Source)
+		public PaymtGrab(VisionPaymtGrab aGrab) : base(aGrab.Source)
 		{
-			m_nSource = (PaymtGrabSource)aGrab.Source;
 			Name = aGrab.Name;
 			IBAN = aGrab.IBAN;
 			BIC = aGrab.BIC;
@@ -55,88 +49,69 @@ namespace Galvira.FinModel
 			CountryCode = aGrab.CountryCode;
 		}
 
-		public new PaymtGrabSource Source
-		{
-			get { return m_nSource; }
-		}
-
-		// IPaymtTemplate: grabbed data belongs to no wallet or account and has no domestic
-		// account data.
-		public Model Model					{ get { return null; } }
-		public Acct Acct					{ get { return null; } }
-		public string DomesticAcctNo		{ get { return null; } }
-		public string DomesticBankCode		{ get { return null; } }
-		public string UserCategory			{ get { return null; } }
-		public string Address				{ get { return null; } }
-		public string BankName				{ get { return null; } }
-		public string BankAddress			{ get { return null; } }
-		public string MandateId				{ get { return null; } }
-		public SwiftDate MandateDateOfSignature	{ get { return SwiftDate.NullDate; } }
-
-		private PaymtGrabSource m_nSource;
+		// A grabbed payment knows only the payee's account and the payment itself.
+		public Model Model { get { return null; } }
+		public Acct Acct { get { return null; } }
+		public string DomesticAcctNo { get { return null; } }
+		public string DomesticBankCode { get { return null; } }
+		public string UserCategory { get { return null; } }
+		public string Address { get { return null; } }
+		public string BankName { get { return null; } }
+		public string BankAddress { get { return null; } }
+		public string MandateId { get { return null; } }
+		public SwiftDate MandateDateOfSignature { get { return SwiftDate.Null; } }
 	}
 
-
 	/////////////////////////////////////////////////////////////////////////
-	// FinModel.PaymtGrabResultCode
+	// PaymtGrabResultCode
 
 	public enum PaymtGrabResultCode
 	{
-		Success,
+		Success = 0,
 		Error,
 		Cancelled,
 		InvalidData,
 		AwaitingPermission,
-		ConsentActivity
+		ConsentActivity,
 	}
 
-
 	/////////////////////////////////////////////////////////////////////////
-	// FinModel.PaymtGrabResult
+	// PaymtGrabResult
 
 	/// <summary>
-	/// The result of a grab: the payment data grabbed, an error, or a state of the grab (waiting
-	/// for a permission, an activity started). BankingForms' GrabPaymtResult is an older form of
-	/// it.
+	/// The outcome of a grab: a payment, or why there is none.
 	/// </summary>
 	public class PaymtGrabResult
 	{
 		public static readonly PaymtGrabResult Cancelled = new PaymtGrabResult(PaymtGrabResultCode.Cancelled);
 
-		public PaymtGrabResult(PaymtGrabResultCode nResultCode)
+		public PaymtGrabResult(PaymtGrabResultCode nResultCode, string sErrorMessage = null)
 		{
-			m_nResultCode = nResultCode;
+			ResultCode = nResultCode;
+			ErrorMessage = sErrorMessage;
 		}
 
-		/// <summary>
-		/// An error with its message.
-		/// </summary>
-		public PaymtGrabResult(string sErrorMessage)
-		{
-			m_nResultCode = PaymtGrabResultCode.Error;
-			m_sErrorMessage = sErrorMessage;
-		}
-
-		/// <summary>
-		/// Success with the data grabbed.
-		/// </summary>
 		public PaymtGrabResult(PaymtGrab aResultPaymt)
 		{
-			m_nResultCode = PaymtGrabResultCode.Success;
-			m_aResultPaymt = aResultPaymt;
+			ResultCode = PaymtGrabResultCode.Success;
+			ResultPaymt = aResultPaymt;
 		}
 
-		public PaymtGrabResultCode ResultCode	{ get { return m_nResultCode; } }
-		public string ErrorMessage				{ get { return m_sErrorMessage; } }
-		public PaymtGrab ResultPaymt			{ get { return m_aResultPaymt; } }
+		public PaymtGrabResultCode ResultCode { get; private set; }
+
+		/// <summary>
+		/// Null unless the grab failed with a message.
+		/// </summary>
+		public string ErrorMessage { get; private set; }
+
+		/// <summary>
+		/// The payment when the grab succeeded.
+		/// </summary>
+		public PaymtGrab ResultPaymt { get; private set; }
 
 		public bool IsSuccess
 		{
-			get { return m_nResultCode == PaymtGrabResultCode.Success; }
+			get { return ResultCode == PaymtGrabResultCode.Success; }
 		}
-
-		private PaymtGrabResultCode m_nResultCode;
-		private string m_sErrorMessage;
-		private PaymtGrab m_aResultPaymt;
 	}
 }

@@ -357,7 +357,12 @@ namespace Galvira.Forms
                 fAccept = OnFormAcceptable();
             }
 
+            bool fAcceptableChanged = (fAccept != m_fAcceptable);
             m_fAcceptable = fAccept;
+            if (fAcceptableChanged)
+            {
+                OnFormAcceptableChanged(EventArgs.Empty);
+            }
             if (m_aController != null)
             {
                 m_aController.FormUpdateButtons();
@@ -420,7 +425,7 @@ namespace Galvira.Forms
             {
                 // Read-out and FormSubmitted happen only when the override invokes the callback,
                 // so an override can defer submission or drop it.
-                OnFormSubmit(m_aObject, delegate
+                OnFormSubmit(m_aObject, fAddObject, delegate
                 {
                     FormReadOut(fAddObject);
                     m_aController.FormSubmitted();
@@ -684,8 +689,23 @@ namespace Galvira.Forms
         }
 
         /// <summary>
+        ///     Called to submit the form; fAddObject tells whether the object is new.
+        /// </summary>
+        protected virtual void OnFormSubmit(Object aObject, bool fAddObject, Action fnSubmit)
+        {
+            OnFormSubmit(aObject, fnSubmit);
+        }
+
+        /// <summary>
         ///     Returns a flag whether the form can currently be submitted (accepted).
         /// </summary>
+        /// <summary>
+        ///     FormAcceptable changed, e.g. to enable a panel's own submit button.
+        /// </summary>
+        protected virtual void OnFormAcceptableChanged(EventArgs e)
+        {
+        }
+
         protected virtual bool OnFormAcceptable()
         {
             return true;

@@ -84,9 +84,19 @@ namespace Galvira.Forms
 		/// Buttons have no text value and always pass validation, and subclasses cannot change
 		/// that.
 		/// </summary>
+		/// <summary>
+		/// The button's look; a DefaultButton is the one that submits the form.
+		/// </summary>
+		public FormButtonKind Kind { get; set; }
+
 		protected sealed override string GetText() { return null; }
 		protected sealed override void SetText(string sText) {}
 		public sealed override bool Validate() { return true; }
+	
+		/// <summary>
+		/// The text on the button.
+		/// </summary>
+		public abstract string Caption { get; set; }
 	
 		protected virtual void OnClick(EventArgs e)
 			{
@@ -112,6 +122,12 @@ namespace Galvira.Forms
 		private void Button_Click(object sender, EventArgs e)
 			{
 			OnClick(EventArgs.Empty);
+			}
+	
+		public override string Caption
+			{
+			get { return ((TextView)m_aButton).Text; }
+			set { ((TextView)m_aButton).Text = value; }
 			}
 	
 		public override void Select()

@@ -5,12 +5,13 @@ using Android.Views;
 using Android.Widget;
 using Android.Runtime;
 
-using Galvira.Android;
 using Galvira.Forms;
 using Galvira.FinModel;
 using Galvira.AppBase;
 using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
+using AcctAssetsView = Galvira.BankingViews.AcctAssetsView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Views
 {
