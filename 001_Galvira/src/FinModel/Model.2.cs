@@ -252,9 +252,70 @@ namespace Galvira.FinModel
         EBICS = 2,
         PayPal = 4,
         /// <summary>
+        /// Orders and statements through the folders of an EBICS spooler.
+        /// </summary>
+        SpoolerFolder = 8,
+        /// <summary>
         /// Placed far above the protocol codes so it cannot collide with them.
         /// </summary>
-        ScreenScraping = 0x1000
+        ScreenScraping = 0x1000,
+        /// <summary>
+        /// A scraper of Galvira.Scraper.
+        /// </summary>
+        Scraper = 0x2000,
+        /// <summary>
+        /// Other names of EBICS in the program.
+        /// </summary>
+        Ebics = EBICS,
+        EBICS2 = EBICS
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.BankingMethods
+
+    /// <summary>
+    /// The ways an account can be kept: offline (Local, Disabled, Manual …) or online by FinTS,
+    /// EBICS, a scraper or PayPal.
+    /// </summary>
+    [Flags]
+    public enum BankingMethods
+    {
+        None            = 0x00000,
+        Local           = 0x00001,
+        FinKeyFile      = 0x00002,
+        FinSmartCard    = 0x00004,
+        FinKeyDB        = 0x00008,
+        RDHDigiKeys     = 0x00010,
+        FinTSV3         = 0x00020,
+        EBICSKeyFile    = 0x00040,
+        EBICSSmartCard  = 0x00080,
+        EBICSKeyDB      = 0x00100,
+        EbicsV3         = 0x00200,
+        Ebics           = 0x00400,
+        Scraper         = 0x00800,
+        PayPalAPI       = 0x01000,
+        OutOfBand       = 0x02000,
+        Manual          = 0x04000,
+        Print           = 0x08000,
+        Disabled        = 0x10000
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactStatus
+
+    public enum OnlineContactStatus
+    {
+        New = 0,
+        Pending = 1,
+        Success = 2,
+        Warning = 3,
+        Failure = 4,
+        /// <summary>
+        /// Not a state: asks for the contacts that are set up (Pending and Success).
+        /// </summary>
+        ActiveInit = 0x100
     }
 
 
@@ -322,7 +383,26 @@ namespace Galvira.FinModel
         Finished = 3,
         GetCredential = 4,
         SelectObject = 5,
-        Aborted = 6
+        Aborted = 6,
+        /// <summary>
+        /// The script's run has ended (the program's name for Finished).
+        /// </summary>
+        Completed = Finished,
+        /// <summary>
+        /// The script's run has ended with an exception.
+        /// </summary>
+        Exception = 7
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineKeyManagementAction
+
+    public enum OnlineKeyManagementAction
+    {
+        KeyBlock,
+        KeyChange,
+        KeyUpgrade
     }
 
 

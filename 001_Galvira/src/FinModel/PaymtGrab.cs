@@ -108,5 +108,10 @@ namespace Galvira.FinModel
 		/// The payment when the grab succeeded.
 		/// </summary>
 		public PaymtGrab ResultPaymt { get; private set; }
+
+		public bool IsSuccess
+		{
+			get { return ResultCode == PaymtGrabResultCode.Success; }
+		}
 	}
 }
