@@ -367,6 +367,8 @@ namespace Galvira.Cloud
             Boolean fUpdated = false;
             if (m_aSubFile != null)
             {
+                // The model is closed before the file it was built on.
+                Main.CloseModel(m_aSubFile, fExpunge);
                 SubFileCloseResult nResult = m_aSubFile.Close();
 
                 // Only a SUCCESS close counts as an update and sets the modified time; the file is

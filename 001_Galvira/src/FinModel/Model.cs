@@ -45,6 +45,17 @@ namespace Galvira.FinModel {
 			m_aSepaGermanIBAN = new SepaGermanIBAN();
 		}
 
+		// Create this Model from a wallet file whose biometric key has the given name.
+		public Model(SubFile aSubFile, string sTouchKeyName) : this(aSubFile)
+		{
+			m_sTouchKeyName = sTouchKeyName;
+		}
+
+		// The name of the wallet's biometric key.
+		public string TouchKeyName {
+			get { return m_sTouchKeyName; }
+		}
+
 		// Close this wallet (i.e. model).
 		public void Close(bool fExpunge)
 		{
@@ -1661,6 +1672,7 @@ namespace Galvira.FinModel {
 		private OnlineTraces			m_vTraces;
 		private Payees					m_aPayees;
 		private Categories				m_aCategories;
+		private string					m_sTouchKeyName;
 		private AcctGroups				m_aGroups;
 		private ModelNotifications		m_aNotifications;
 		private Outbox					m_aOutbox;
