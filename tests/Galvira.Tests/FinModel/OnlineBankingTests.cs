@@ -150,6 +150,7 @@ namespace Galvira.Tests.FinModel
 		[Fact]
 		public void ScraperContactReportsTheLicenceRefusingTheLogin()
 		{
+			ScraperService.FindScraper("N26"); // the built-in scrapers first, as in the program
 			ScraperService.RegisterDummyScraper();
 			Acct aAcct = _AddAcct("99000354", "9999999999", null);
 			IScraperContact aScraperContact = OnlineContactScraper.CreateScraperContact(aAcct);
