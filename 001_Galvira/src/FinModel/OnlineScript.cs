@@ -846,6 +846,13 @@ namespace Galvira.FinModel {
                 if (m_aDocket.CancelFlag) {
                     return;
                 }
+                // Online banking needs the app's licence (ModelLicense.HasBanking): without it
+                // the script only tells why in the docket.
+                ModelLicense aLicense = ModelLicense.Singleton;
+                if (aLicense != null && !aLicense.HasBanking) {
+                    aLicense.AppendNoBankingDocketMessages(this);
+                    return;
+                }
                 Run();
 
             } catch (ThreadAbortException) {
