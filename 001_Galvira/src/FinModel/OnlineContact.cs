@@ -143,6 +143,31 @@ namespace Galvira.FinModel
 		public virtual bool NeedInitialisation						{ get { return false; } }
 
 		/// <summary>
+		/// The contact's keys can be written to a key file (ExternalizeKeyFile), or taken into
+		/// the wallet from its key file (InternalizeKeyFile).
+		/// </summary>
+		public virtual bool CanExternalizeKeyFile						{ get { return false; } }
+		public virtual bool CanInternalizeKeyFile						{ get { return false; } }
+
+		/// <summary>
+		/// Writes the keys (opened with sPassword) to sFilePath, protected by sFilePassword;
+		/// fAdoptKeyFile: the contact uses the file from then on. Null on success, else why not.
+		/// </summary>
+		public virtual string ExternalizeKeyFile(string sFilePath, string sPassword, string sFilePassword, bool fAdoptKeyFile)
+		{
+			return Txt.Get("OnlineContact_KeyFileNotSupported");
+		}
+
+		/// <summary>
+		/// Takes the keys of the contact's key file (opened with sPassword) into the wallet. Null
+		/// on success, else why not.
+		/// </summary>
+		public virtual string InternalizeKeyFile(string sPassword)
+		{
+			return Txt.Get("OnlineContact_KeyFileNotSupported");
+		}
+
+		/// <summary>
 		/// The contact has keys whose INI letter can be printed (OnlineBanking.ShowIniLetter).
 		/// </summary>
 		public virtual bool CanCreateIniLetter						{ get { return false; } }

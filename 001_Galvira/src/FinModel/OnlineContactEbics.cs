@@ -226,6 +226,39 @@ namespace Galvira.FinModel
 			get { return m_aEbicsContact.HaveUserKeys; }
 		}
 
+		public override bool CanExternalizeKeyFile
+		{
+			get { return m_aEbicsContact.HaveUserKeys; }
+		}
+
+		public override bool CanInternalizeKeyFile
+		{
+			get { return m_aEbicsContact.SecurityMediumType == EbicsSecurityMediumType.File; }
+		}
+
+		public override string ExternalizeKeyFile(string sFilePath, string sPassword, string sFilePassword, bool fAdoptKeyFile)
+		{
+			string sMessage;
+			try {
+				m_aEbicsContact.ExportKeyFile(sFilePath, sPassword, sFilePassword);
+			}
+			catch (CryptographicException) {
+				return Txt.Get("OnlineContactEbics_WrongPassword");
+			}
+			catch (Exception ex) {
+				return ex.Message;
+			}
+			if (fAdoptKeyFile && !m_aEbicsContact.AdoptSecurityKeyFile(sFilePath, sFilePassword, false, false, out sMessage))
+				return sMessage;
+			return null;
+		}
+
+		public override string InternalizeKeyFile(string sPassword)
+		{
+			string sMessage;
+			return m_aEbicsContact.AdoptSecurityKeyFile(m_aEbicsContact.KeyFilePath, sPassword, true, true, out sMessage) ? null : sMessage;
+		}
+
 		public override bool SupportsStatement(Acct aAcct)
 		{
 			return aAcct != null && aAcct.ContactName == ContactName;

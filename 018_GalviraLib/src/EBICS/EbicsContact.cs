@@ -138,11 +138,13 @@ namespace Galvira.EBICS
 		}
 
 		/// <summary>
-		/// Writes the user's keys, protected as with the contact, to a key file.
+		/// Writes the user's keys (opened with sPassword) to a key file, protected by
+		/// sFilePassword; a wrong password throws a CryptographicException.
 		/// </summary>
-		public void ExportKeyFile(string sPath)
+		public void ExportKeyFile(string sPath, string sPassword, string sFilePassword)
 		{
-			File.WriteAllText(sPath, _GetProtectedKeys());
+			using (EbicsUserKeys aKeys = OpenUserKeys(sPassword))
+				File.WriteAllText(sPath, aKeys.Protect(sFilePassword));
 		}
 
 		/// <summary>
