@@ -16,7 +16,7 @@ namespace Galvira.FinBanks {
 		private const int PREAMBLE_LENGTH = 24;
 		
 		static readonly DateTime BASEDATE = new DateTime(2000, 1, 1);
-		static Encoding g_aEncoding = Encoding.GetEncoding(1252);
+		static Encoding g_aEncoding = CodePagesEncodingProvider.Instance.GetEncoding(1252);
 
 		byte[] m_vFileContent;
 		int m_nFileVersion;

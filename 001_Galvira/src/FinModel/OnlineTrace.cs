@@ -111,6 +111,43 @@ namespace Galvira.FinModel
 			}
 		}
 
+		/// <summary>The wallet of the trace.</summary>
+		public Model Model
+		{
+			get { return m_aModel; }
+		}
+
+		/// <summary>The docket lines of the trace (see LoadTraceData).</summary>
+		public OnlineDocketItems DocketItems
+		{
+			get { return LoadTraceData().DocketItems; }
+		}
+
+		/// <summary>
+		/// The trace text and the docket lines in it: a run writes each docket line as
+		/// "#### " + icon text + ": " + text (see OnlineScript).
+		/// </summary>
+		public OnlineTraceData LoadTraceData()
+		{
+			string sTrace = Load() ?? "";
+			OnlineDocketItems vItems = new OnlineDocketItems();
+			foreach (string sLine in sTrace.Split(new string[] { Model.CRLF }, StringSplitOptions.None))
+			{
+				if (!sLine.StartsWith("#### "))
+					continue;
+				foreach (OnlineDocketIcon nIcon in Enum.GetValues(typeof(OnlineDocketIcon)))
+				{
+					string sPrefix = "#### " + OnlineDocketIconText.FromValue(nIcon) + ": ";
+					if (sLine.StartsWith(sPrefix))
+					{
+						vItems.Add(new OnlineDocketItem(nIcon, sLine.Substring(sPrefix.Length)));
+						break;
+					}
+				}
+			}
+			return new OnlineTraceData(vItems, sTrace);
+		}
+
 		/// <summary>Read trace contents from the trace file.</summary>
 		/// <returns>The trace contents.</returns>
 		public string Load()
@@ -224,7 +261,7 @@ namespace Galvira.FinModel
 		#region Private member variables
 
 		/// <value>Encoding of trace files.</value>
-		private static Encoding g_aTraceEncoding = Encoding.GetEncoding(1252);
+		private static Encoding g_aTraceEncoding = CodePagesEncodingProvider.Instance.GetEncoding(1252);
 
 		/// <value>Current model.</value>
 		private Model m_aModel;
@@ -235,5 +272,20 @@ namespace Galvira.FinModel
 		/// <value>Online trace user-supplied title.</value>
 		private string m_sTitle;
 		#endregion
+	}
+
+	/// <summary>
+	/// A trace read back: its text and its docket lines.
+	/// </summary>
+	public class OnlineTraceData
+	{
+		public OnlineTraceData(OnlineDocketItems vDocketItems, string sTraceText)
+		{
+			DocketItems = vDocketItems;
+			TraceText = sTraceText;
+		}
+
+		public OnlineDocketItems DocketItems { get; private set; }
+		public string TraceText { get; private set; }
 	}
 }

@@ -194,6 +194,10 @@ namespace Galvira.Tests.FinModel
 			aBanking.RunPending();
 			Assert.False(aScript.Success);
 			Assert.Equal(OnlineDocketIcon.Error, aScript.WorstDocketItem.Icon);
+			// the trace kept with the wallet gives the docket lines back
+			OnlineDocketItems vItems = aScript.SavedTrace.DocketItems;
+			Assert.Equal(OnlineDocketIcon.Error, vItems.WorstIcon);
+			Assert.Equal(aScript.WorstDocketItem.Text, vItems.WorstItem.Text);
 		}
 
 		[Fact]
