@@ -360,6 +360,15 @@ namespace Galvira.FinModel
 
     public enum OnlineDocketIcon
     {
+        /// <summary>
+        /// Lines of their own kind (a bank's alert or a TAN challenge kept in the docket, the
+        /// licence's notes) rank below None, so they never are a run's worst line.
+        /// </summary>
+        Payday = -7,
+        ShoppingCart = -6,
+        Checkmark = -5,
+        ChallengeHistorized = -4,
+        AlertHistorized = -3,
         None = -2,
         Progress = -1,
         Heading1 = 1,
@@ -367,8 +376,17 @@ namespace Galvira.FinModel
         SendRecv = 3,
         Success = 4,
         Info = 5,
-        Error = 6,
-        Fatal = 7
+        /// <summary>
+        /// Ordered by severity: the docket offers the trace from Warning on.
+        /// </summary>
+        Warning = 6,
+        Error = 7,
+        Fatal = 8,
+        /// <summary>
+        /// The icon names of the docket views.
+        /// </summary>
+        Warn = Warning,
+        Fail = Error
     }
 
 

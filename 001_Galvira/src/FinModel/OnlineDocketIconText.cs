@@ -20,6 +20,7 @@ public sealed class OnlineDocketIconText
             case OnlineDocketIcon.SendRecv:     return Txt.Get("OnlineDocketIcon_SendRecv");
             case OnlineDocketIcon.Success:      return Txt.Get("OnlineDocketIcon_Success");
             case OnlineDocketIcon.Info:         return Txt.Get("OnlineDocketIcon_Info");
+            case OnlineDocketIcon.Warning:      return Txt.Get("OnlineDocketIcon_Warning");
             case OnlineDocketIcon.Error:        return Txt.Get("OnlineDocketIcon_Error");
             case OnlineDocketIcon.Fatal:        return Txt.Get("OnlineDocketIcon_Fatal");
 			default:				            return Txt.Get("OnlineDocketIcon_None");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -135,7 +136,11 @@ namespace Galvira.FinModel
 			{
 				if (!sLine.StartsWith("#### "))
 					continue;
-				foreach (OnlineDocketIcon nIcon in Enum.GetValues(typeof(OnlineDocketIcon)))
+				// None first: the icons without a text of their own are written with its text
+				List<OnlineDocketIcon> vIcons = new List<OnlineDocketIcon>((OnlineDocketIcon[])Enum.GetValues(typeof(OnlineDocketIcon)));
+				vIcons.Remove(OnlineDocketIcon.None);
+				vIcons.Insert(0, OnlineDocketIcon.None);
+				foreach (OnlineDocketIcon nIcon in vIcons)
 				{
 					string sPrefix = "#### " + OnlineDocketIconText.FromValue(nIcon) + ": ";
 					if (sLine.StartsWith(sPrefix))
