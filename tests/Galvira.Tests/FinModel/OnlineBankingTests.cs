@@ -150,6 +150,8 @@ namespace Galvira.Tests.FinModel
 		[Fact]
 		public void ScraperContactReportsTheLicenceRefusingTheLogin()
 		{
+			// the built-in scrapers are registered first, as the first search does
+			ScraperService.FindScraper("N26");
 			ScraperService.RegisterDummyScraper();
 			Acct aAcct = _AddAcct("99000354", "9999999999", null);
 			IScraperContact aScraperContact = OnlineContactScraper.CreateScraperContact(aAcct);
