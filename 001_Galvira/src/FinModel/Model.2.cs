@@ -303,6 +303,36 @@ namespace Galvira.FinModel
 
 
     /////////////////////////////////////////////////////////////////////////
+    // FinModel.OnlineContactIcon
+
+    /// <summary>
+    /// The icons of the security media and TAN procedures of contacts.
+    /// </summary>
+    public enum OnlineContactIcon
+    {
+        Default = 0,
+        TanList,
+        MobileTan,
+        ChipTan,
+        Usb,
+        KeyFile,
+        SmartCard,
+        PayPal
+    }
+
+    public static class OnlineContactIconName
+    {
+        /// <summary>
+        /// The name in the security image library: "Security" and the icon's name.
+        /// </summary>
+        public static string GetIconName(OnlineContactIcon nIcon)
+        {
+            return "Security" + nIcon.ToString();
+        }
+    }
+
+
+    /////////////////////////////////////////////////////////////////////////
     // FinModel.OnlineContactStatus
 
     public enum OnlineContactStatus

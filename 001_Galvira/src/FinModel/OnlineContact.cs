@@ -143,6 +143,46 @@ namespace Galvira.FinModel
 		public virtual bool NeedInitialisation						{ get { return false; } }
 
 		/// <summary>
+		/// Set up (Success), waiting for its bank (Pending), or still to be set up (New).
+		/// </summary>
+		public virtual OnlineContactStatus Status
+		{
+			get {
+				if (NeedInitialisation)
+					return OnlineContactStatus.New;
+				return NeedSynchronisation ? OnlineContactStatus.Pending : OnlineContactStatus.Success;
+			}
+		}
+
+		/// <summary>
+		/// The icon of the contact's security medium (for a PIN/TAN contact, of its TAN procedure).
+		/// </summary>
+		public virtual OnlineContactIcon SecurityMediaIcon
+		{
+			get {
+				switch (SecurityMediaType) {
+					case OnlineContactSecurityMediaType.KeyFile:	return OnlineContactIcon.KeyFile;
+					case OnlineContactSecurityMediaType.SmartCard:	return OnlineContactIcon.SmartCard;
+					case OnlineContactSecurityMediaType.TanList:
+						switch (GetTanProcType(TanProcedure, null)) {
+							case OnlineContactTanProcType.MobileTan:	return OnlineContactIcon.MobileTan;
+							case OnlineContactTanProcType.ChipTan:		return OnlineContactIcon.ChipTan;
+						}
+						return OnlineContactIcon.TanList;
+				}
+				return (Protocol == OnlineContactProtocol.PayPal) ? OnlineContactIcon.PayPal : OnlineContactIcon.Default;
+			}
+		}
+
+		/// <summary>
+		/// The name of SecurityMediaIcon in the security image library ("SecurityKeyFile" …).
+		/// </summary>
+		public string SecurityMediaIconName
+		{
+			get { return OnlineContactIconName.GetIconName(SecurityMediaIcon); }
+		}
+
+		/// <summary>
 		/// The contact's keys can be written to a key file (ExternalizeKeyFile), or taken into
 		/// the wallet from its key file (InternalizeKeyFile).
 		/// </summary>

@@ -208,6 +208,39 @@ namespace Galvira.FinModel
             }
         }
 
+        /// <summary>
+        /// The contacts shown in the contact list: those that depend on no other contact.
+        /// </summary>
+        public OnlineContact[] GetVisibleContacts()
+        {
+            List<OnlineContact> vContacts = new List<OnlineContact>();
+            foreach (OnlineContact aContact in m_vContacts)
+            {
+                if (aContact.ParentContact == null)
+                {
+                    vContacts.Add(aContact);
+                }
+            }
+            return vContacts.ToArray();
+        }
+
+        /// <summary>
+        /// The contacts of a status; ActiveInit gives those that are set up (not New).
+        /// </summary>
+        public OnlineContact[] GetContacts(OnlineContactStatus nStatus)
+        {
+            List<OnlineContact> vContacts = new List<OnlineContact>();
+            foreach (OnlineContact aContact in m_vContacts)
+            {
+                OnlineContactStatus nContactStatus = aContact.Status;
+                if (nStatus == OnlineContactStatus.ActiveInit ? nContactStatus != OnlineContactStatus.New : nContactStatus == nStatus)
+                {
+                    vContacts.Add(aContact);
+                }
+            }
+            return vContacts.ToArray();
+        }
+
         public string[] GetAllContactNames()
         {
             List<string>    vNames;
