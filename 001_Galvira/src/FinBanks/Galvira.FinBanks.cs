@@ -13,7 +13,7 @@ namespace Galvira.FinBanks {
 	public class FinBanksFile {
 		private const string PREAMBLE_V1 = "Galvira.FinBanks.dat\r\n";
 		private const string PREAMBLE_V2 = "Galvira.FinBanks.002\r\n";
-		private const int PREAMBLE_LENGTH = 24;
+		private const int PREAMBLE_LENGTH = 22;
 		
 		static readonly DateTime BASEDATE = new DateTime(2000, 1, 1);
 		static Encoding g_aEncoding = CodePagesEncodingProvider.Instance.GetEncoding(1252);

@@ -17,7 +17,7 @@ namespace Galvira.FinTS.Banks
 
         const string                 FILEPREAMBLE = "Galvira.FinBanks.dat\r\n";
         const string                 FILEPREAMBLE_VERSION_2 = "Galvira.FinBanks.002\r\n";
-        const int                    FILEPREAMBLELENGTH = 24;
+        const int                    FILEPREAMBLELENGTH = 22;
         const int                    NEWESTFILEVERSION = 2;
 
         const int                    CONTENTSIZE = 2560000;

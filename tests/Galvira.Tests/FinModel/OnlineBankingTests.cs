@@ -121,6 +121,40 @@ namespace Galvira.Tests.FinModel
 			}
 		}
 
+		/// <summary>
+		/// A line of the Bundesbank's bank code list (168 characters, fixed columns).
+		/// </summary>
+		static string _BlzLine(string sBankCode, string sName, string sBIC)
+		{
+			return (sBankCode + "1" + sName.PadRight(58) + "10115" + "Berlin".PadRight(35) + sName.PadRight(27) + "     " +
+				sBIC.PadRight(11) + "00" + "000001" + "A" + "0" + "00000000").PadRight(168);
+		}
+
+		[Fact]
+		public void BankDirectoryFindsTheBanksOfTheBanksFile()
+		{
+			string sBlzFile = Path.Combine(m_sDir, "blz.txt");
+			File.WriteAllLines(sBlzFile, new[] {
+				_BlzLine("12345678", "Testbank Berlin", "TESTDEBBXXX"),
+				_BlzLine("20030000", "Beispielbank Hamburg", "BSPLDEHHXXX") }, Encoding.Latin1);
+			Galvira.FinTS.Banks.FinBanksFile aWriter = new Galvira.FinTS.Banks.FinBanksFile();
+			Assert.True(aWriter.LoadBundesbankFile(sBlzFile));
+			string sBanksFile = Path.Combine(m_sDir, "FinBanks.dat");
+			aWriter.SaveAs(sBanksFile);
+
+			Galvira.FinBanks.FinBanksFile aBanksFile = new Galvira.FinBanks.FinBanksFile();
+			aBanksFile.Load(sBanksFile);
+			Galvira.FinBanks.BankInfoService aService = new Galvira.FinBanks.BankInfoService(aBanksFile);
+
+			Galvira.Sepa.SepaBankInfo aInfo = aService.FindBankInfo("DE", "12345678");
+			Assert.Equal("Testbank Berlin", aInfo.BankName);
+			Assert.Equal("TESTDEBBXXX", aInfo.BIC.BIC);
+			Assert.Equal(new[] { "20030000" }, Array.ConvertAll(aService.FindBankInfos("hamburg", new[] { "DE" }, 10, null), aBank => aBank.BankCode));
+			Assert.Single(aService.FindBankInfos("bank", new[] { "DE" }, 1, null));
+			Assert.Empty(aService.FindBankInfos("bank", new[] { "AT" }, 10, null));
+			Assert.Null(aService.FindBankInfo("DE", "99999999"));
+		}
+
 		[Fact]
 		public void ExchangeRatesAreReadInTheFormatsOfTheEcbAndOfBitcoinCharts()
 		{
