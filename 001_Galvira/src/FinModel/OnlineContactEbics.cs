@@ -300,13 +300,17 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// Fetches the host's keys (HPB) and the accounts of the partner (HTD).
+		/// Fetches the host's keys (HPB) and the accounts of the partner (HTD); a contact that got
+		/// them is added to the wallet.
 		/// </summary>
 		protected override bool OnSynchronise(IList<Acct> vAcctList, IList<string> vTanMediaList)
 		{
 			if (!OnConnect(vAcctList))
 				return false;
 			OnDisconnect(false);
+			if (Model.Contacts.FindContact(ContactName) == null)
+				Model.Contacts.AddContact(this);
+			Save();
 			return true;
 		}
 
@@ -482,8 +486,8 @@ namespace Galvira.FinModel
 		#region Private
 
 		/// <summary>
-		/// Opens the user's keys with the contact's PIN (asked in the docket when unknown); a wrong
-		/// PIN is dropped.
+		/// Opens the user's keys with the contact's PIN (asked in the docket when unknown); keys
+		/// made without a password open without one. A wrong PIN is dropped.
 		/// </summary>
 		private bool _OpenClient()
 		{
@@ -491,20 +495,30 @@ namespace Galvira.FinModel
 				Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_NoKeys"));
 				return false;
 			}
-			string sPassword = GetPinForContact(0);
-			if (sPassword == null) {
-				DocketCancel();
-				return false;
+			if (GetPin() == null) {
+				try {
+					m_aKeys = m_aEbicsContact.OpenUserKeys(String.Empty);
+				}
+				catch (CryptographicException) {
+					m_aKeys = null;
+				}
 			}
-			try {
-				m_aKeys = m_aEbicsContact.OpenUserKeys(sPassword);
+			if (m_aKeys == null) {
+				string sPassword = GetPinForContact(0);
+				if (sPassword == null) {
+					DocketCancel();
+					return false;
+				}
+				try {
+					m_aKeys = m_aEbicsContact.OpenUserKeys(sPassword);
+				}
+				catch (CryptographicException) {
+					Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_WrongPassword"));
+					DisputePin();
+					return false;
+				}
+				ApprovePin();
 			}
-			catch (CryptographicException) {
-				Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_WrongPassword"));
-				DisputePin();
-				return false;
-			}
-			ApprovePin();
 			m_aClient = new EbicsClient(m_aEbicsContact, m_aKeys);
 			m_aClient.Product = App.Singleton.Manifest.AppProductID;
 			m_aClient.Trace = sText => Docket.TraceAppendLine(sText);

@@ -270,7 +270,7 @@ namespace Galvira.Tests.FinModel
 			aMedium.Create(null, "keypass");
 			aEbicsContact.AdoptSecurityMedium(aMedium);
 			aMedium.Release();
-			using (EbicsTestHost aHost = new EbicsTestHost())
+			using (EbicsTestHost aHost = new EbicsTestHost(aEbicsContact))
 			{
 				aEbicsContact.HostID = "HOST1";
 				aEbicsContact.HostURL = aHost.Url;
@@ -303,6 +303,39 @@ namespace Galvira.Tests.FinModel
 				Assert.Null(aContact.GetStoredPin());
 			}
 		}
+
+		[Fact]
+		public void EbicsContactFetchesTheHostKeysAndAStatement()
+		{
+			EbicsContact aEbicsContact = new EbicsContact(EbicsVersion.H004);
+			EbicsSecurityMediumVoid aMedium = new EbicsSecurityMediumVoid(aEbicsContact);
+			aMedium.Create(null, "");
+			aEbicsContact.AdoptSecurityMedium(aMedium);
+			aEbicsContact.UserKeysSent = true;
+			using (EbicsTestHost aHost = new EbicsTestHost(aEbicsContact))
+			{
+				aHost.Statement = MT940;
+				aEbicsContact.HostID = "HOST1";
+				aEbicsContact.HostURL = aHost.Url;
+				aEbicsContact.PartnerID = "PARTNER1";
+				aEbicsContact.UserID = "USER1";
+				aEbicsContact.Parameters["BankCode"] = "12345678";
+				// keys made without a password need no PIN
+				OnlineContactEbics aContact = m_aModel.Contacts.FactoryEBICS.NewContact(aEbicsContact);
+				Assert.Equal(OnlineContactStatus.Pending, aContact.Status);
+				Acct aAcct = _AddAcct("12345678", "532013000", aContact.ContactName);
+
+				StatementScript aScript = new StatementScript(m_aModel);
+				Assert.Equal(OnlineContactResult.Success, aScript.FetchStatement(aContact, aAcct));
+
+				// synchronising fetched the host's keys; the statement was acknowledged
+				Assert.Equal(new[] { "HPB", "HTD", "HTD", "STA", "Receipt" }, aHost.OrderTypes.ToArray());
+				Assert.Equal(aHost.EncryptionKey.ExportParameters(false).Modulus, aEbicsContact.BankEncryptionKey.Modulus);
+				Assert.Equal(OnlineContactStatus.Success, aContact.Status);
+				Assert.Equal(-12.50m, ((AcctStmtEntry)aAcct.Stmt[0]).DecValue);
+				Assert.Equal(987.50m, aAcct.StmtBalanceValue);
+			}
+		}
 	}
 
 	/// <summary>
@@ -313,8 +346,10 @@ namespace Galvira.Tests.FinModel
 	{
 		public StatementScript(Model aModel) : base(aModel)
 		{
-			RunAsSubScript(new TestDocket());
+			RunAsSubScript(m_aDocket);
 		}
+
+		private TestDocket m_aDocket = new TestDocket();
 
 		protected override void Run()
 		{
@@ -322,7 +357,7 @@ namespace Galvira.Tests.FinModel
 
 		public OnlineContactResult FetchStatement(OnlineContact aContact, Acct aAcct)
 		{
-			Assert.True(Connect(aContact));
+			Assert.True(Connect(aContact), String.Join(" | ", m_aDocket.Lines));
 			OnlineContactResult cr = DownloadStatement(aContact, aAcct);
 			Disconnect(aContact, false);
 			return cr;
@@ -372,13 +407,15 @@ namespace Galvira.Tests.FinModel
 	}
 
 	/// <summary>
-	/// An EBICS host on 127.0.0.1 that takes the user's keys (INI, HIA): it keeps the order type
-	/// and the order data (inflated) of each request and answers 000000.
+	/// An EBICS host on 127.0.0.1 for one contact: keeps the order types asked for ("Receipt" for
+	/// an acknowledgement) and the order data of INI and HIA (inflated); gives its own keys (HPB),
+	/// no accounts (HTD) and Statement as STA, enciphered for the contact's E002 key.
 	/// </summary>
 	internal sealed class EbicsTestHost : IDisposable
 	{
-		public EbicsTestHost()
+		public EbicsTestHost(EbicsContact aContact)
 		{
+			m_aContact = aContact;
 			TcpListener aPortFinder = new TcpListener(IPAddress.Loopback, 0);
 			aPortFinder.Start();
 			int nPort = ((IPEndPoint)aPortFinder.LocalEndpoint).Port;
@@ -392,6 +429,9 @@ namespace Galvira.Tests.FinModel
 		public string Url { get; }
 		public List<string> OrderTypes { get; } = new List<string>();
 		public List<XmlDocument> OrderData { get; } = new List<XmlDocument>();
+		public RSA AuthenticationKey { get; } = RSA.Create(2048);
+		public RSA EncryptionKey { get; } = RSA.Create(2048);
+		public string Statement { get; set; }
 
 		public void Dispose()
 		{
@@ -413,24 +453,82 @@ namespace Galvira.Tests.FinModel
 				}
 				XmlDocument aRequest = new XmlDocument();
 				aRequest.Load(aContext.Request.InputStream);
-				OrderTypes.Add(aRequest.SelectSingleNode("//*[local-name()='OrderType']").InnerText);
-				MemoryStream aOrderData = new MemoryStream();
-				using (ZLibStream aZip = new ZLibStream(new MemoryStream(Convert.FromBase64String(
-					aRequest.SelectSingleNode("//*[local-name()='OrderData']").InnerText)), CompressionMode.Decompress))
-					aZip.CopyTo(aOrderData);
-				XmlDocument aDoc = new XmlDocument();
-				aDoc.Load(new MemoryStream(aOrderData.ToArray()));
-				OrderData.Add(aDoc);
-				byte[] vbAnswer = Encoding.UTF8.GetBytes(
-					"<?xml version=\"1.0\" encoding=\"UTF-8\"?><ebicsKeyManagementResponse xmlns=\"urn:org:ebics:H004\" Version=\"H004\" Revision=\"1\">" +
-					"<header authenticate=\"true\"><static/><mutable><ReturnCode>000000</ReturnCode><ReportText>[EBICS_OK] OK</ReportText></mutable></header>" +
-					"<body><ReturnCode authenticate=\"true\">000000</ReturnCode></body></ebicsKeyManagementResponse>");
+				byte[] vbAnswer = Encoding.UTF8.GetBytes(_Answer(aRequest));
 				aContext.Response.ContentType = "text/xml; charset=UTF-8";
 				aContext.Response.OutputStream.Write(vbAnswer, 0, vbAnswer.Length);
 				aContext.Response.Close();
 			}
 		}
 
+		private string _Answer(XmlDocument aRequest)
+		{
+			string sOrderType = aRequest.SelectSingleNode("//*[local-name()='OrderType']")?.InnerText ?? "Receipt";
+			OrderTypes.Add(sOrderType);
+			switch (sOrderType)
+			{
+				case "INI":
+				case "HIA":
+					MemoryStream aOrderData = new MemoryStream();
+					using (ZLibStream aZip = new ZLibStream(new MemoryStream(Convert.FromBase64String(
+						aRequest.SelectSingleNode("//*[local-name()='OrderData']").InnerText)), CompressionMode.Decompress))
+						aZip.CopyTo(aOrderData);
+					XmlDocument aDoc = new XmlDocument();
+					aDoc.Load(new MemoryStream(aOrderData.ToArray()));
+					OrderData.Add(aDoc);
+					return _Response("ebicsKeyManagementResponse", "", "000000", "");
+				case "HPB":
+					return _Response("ebicsKeyManagementResponse", "", "000000", _DataTransfer(
+						"<HPBResponseOrderData xmlns=\"urn:org:ebics:H004\" xmlns:ds=\"http://www.w3.org/2000/09/xmldsig#\">" +
+						"<AuthenticationPubKeyInfo>" + _PubKeyValue(AuthenticationKey) + "<AuthenticationVersion>X002</AuthenticationVersion></AuthenticationPubKeyInfo>" +
+						"<EncryptionPubKeyInfo>" + _PubKeyValue(EncryptionKey) + "<EncryptionVersion>E002</EncryptionVersion></EncryptionPubKeyInfo>" +
+						"<HostID>HOST1</HostID></HPBResponseOrderData>"));
+				case "STA":
+					return _Response("ebicsResponse", "<TransactionID>0123456789ABCDEF0123456789ABCDEF</TransactionID><NumSegments>1</NumSegments>",
+						"000000", _DataTransfer(Statement));
+				case "Receipt":
+					return _Response("ebicsResponse", "", "011000", "");
+			}
+			// no data, e.g. no accounts (HTD)
+			return _Response("ebicsResponse", "", "000000", "", "090005");
+		}
+
+		private static string _Response(string sName, string sStatic, string sCode, string sBody, string sBodyCode = "000000")
+		{
+			return "<?xml version=\"1.0\" encoding=\"UTF-8\"?><" + sName + " xmlns=\"urn:org:ebics:H004\" Version=\"H004\" Revision=\"1\">" +
+				"<header authenticate=\"true\"><static>" + sStatic + "</static><mutable><ReturnCode>" + sCode + "</ReturnCode><ReportText>[EBICS]</ReportText></mutable></header>" +
+				"<body>" + sBody + "<ReturnCode authenticate=\"true\">" + sBodyCode + "</ReturnCode></body></" + sName + ">";
+		}
+
+		private static string _PubKeyValue(RSA aKey)
+		{
+			RSAParameters aPublic = aKey.ExportParameters(false);
+			return "<PubKeyValue><ds:RSAKeyValue><ds:Modulus>" + Convert.ToBase64String(aPublic.Modulus) + "</ds:Modulus><ds:Exponent>" +
+				Convert.ToBase64String(aPublic.Exponent) + "</ds:Exponent></ds:RSAKeyValue></PubKeyValue>";
+		}
+
+		/// <summary>
+		/// Order data as a host sends it: compressed, enciphered with a new AES key, the key
+		/// enciphered for the user's E002 key.
+		/// </summary>
+		private string _DataTransfer(string sOrderData)
+		{
+			byte[] vbKey = RandomNumberGenerator.GetBytes(16);
+			MemoryStream aCompressed = new MemoryStream();
+			using (ZLibStream aZip = new ZLibStream(aCompressed, CompressionLevel.Optimal, true))
+				aZip.Write(Encoding.UTF8.GetBytes(sOrderData));
+			string sTransactionKey;
+			using (RSA aUserKey = RSA.Create(m_aContact.GetUserPublicKey("E002")))
+				sTransactionKey = Convert.ToBase64String(aUserKey.Encrypt(vbKey, RSAEncryptionPadding.Pkcs1));
+			using (Aes aAes = Aes.Create())
+			{
+				aAes.Key = vbKey;
+				return "<DataTransfer><DataEncryptionInfo authenticate=\"true\"><EncryptionPubKeyDigest Version=\"E002\">x</EncryptionPubKeyDigest>" +
+					"<TransactionKey>" + sTransactionKey + "</TransactionKey></DataEncryptionInfo><OrderData>" +
+					Convert.ToBase64String(aAes.EncryptCbc(aCompressed.ToArray(), new byte[16], PaddingMode.ANSIX923)) + "</OrderData></DataTransfer>";
+			}
+		}
+
+		private EbicsContact m_aContact;
 		private HttpListener m_aListener = new HttpListener();
 	}
 }
