@@ -110,6 +110,7 @@ namespace Galvira.FinModel
         StatementScheduleWeekly     = 0x00000100,
         StatementScheduleMonthly    = 0x00000200,
         ShowSummaryItems            = 0x00000800,
+        IsReplenishAcct             = 0x00001000,   // fetched in the background (Replenish)
         _QuatetecAlertActive        = 0x01000000
     }
 
@@ -174,6 +175,7 @@ namespace Galvira.FinModel
         private AcctFiles m_aFiles;
         private AcctPortf m_aPortf;
         private AcctAssets m_aAssets;
+        private AcctAlarms m_aAlarms;
 
         // Default storage period in days: 0 keeps every statement entry.
         public const int DEFAULTSTORAGEPERIOD = 0;
@@ -322,6 +324,7 @@ namespace Galvira.FinModel
             m_aFiles = null;
             m_aPortf = null;
             m_aAssets = null;
+            m_aAlarms = null;
         }
 
         #endregion
@@ -695,6 +698,14 @@ namespace Galvira.FinModel
         public bool IsRundrufAcct
         {
             get { return IsOnlineAccount && (m_nFlags & AcctFlags.ExcludeFromGeneralSendRecv) == 0; }
+        }
+
+        /// <summary>
+        /// Online accounts that the background fetch (Replenish) updates.
+        /// </summary>
+        public bool IsReplenishAcct
+        {
+            get { return IsOnlineAccount && (m_nFlags & AcctFlags.IsReplenishAcct) != 0; }
         }
 
         public bool CouldRundrufAcct
@@ -1086,6 +1097,18 @@ namespace Galvira.FinModel
                 if (m_aAssets == null && m_nAcctType == AcctTypes.Asset)
                     m_aAssets = new AcctAssets(Model, this);
                 return m_aAssets;
+            }
+        }
+
+        /// <summary>
+        /// The alarms the user set on payments and standing orders of the account.
+        /// </summary>
+        public AcctAlarms Alarms
+        {
+            get {
+                if (m_aAlarms == null)
+                    m_aAlarms = new AcctAlarms(Model, this);
+                return m_aAlarms;
             }
         }
 

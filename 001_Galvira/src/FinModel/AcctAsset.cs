@@ -91,7 +91,7 @@ namespace Galvira.FinModel
 			set { if (value != m_dAmount) { m_dAmount = value; SetDirty(); } }
 		}
 
-		public string CurrencyCode
+		public override string CurrencyCode
 		{
 			get { return m_sCurrencyCode; }
 			set { if (value != m_sCurrencyCode) { m_sCurrencyCode = value; SetDirty(); } }
@@ -129,7 +129,7 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// An asset past its expiry date is shown greyed.
 		/// </summary>
-		public bool IsGhost
+		public override bool IsGhost
 		{
 			get { return !m_tExpiryDate.IsNull && m_tExpiryDate < SwiftDate.Now; }
 		}
@@ -137,12 +137,12 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// An asset that expires within the next 30 days is emphasized.
 		/// </summary>
-		public bool IsEmphasized
+		public override bool IsEmphasized
 		{
 			get { return !m_tExpiryDate.IsNull && !IsGhost && m_tExpiryDate <= new SwiftDate(DateTime.Today.AddDays(30)); }
 		}
 
-		public string ListPrimaryText
+		public override string ListPrimaryText
 		{
 			get { return Caption; }
 		}

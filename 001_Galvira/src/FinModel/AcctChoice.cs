@@ -43,12 +43,12 @@ namespace Galvira.FinModel
 		/// </summary>
 		public abstract Acct[] GetAccts();
 
-		public virtual string ListPrimaryText
+		public override string ListPrimaryText
 		{
 			get { return Caption; }
 		}
 
-		public virtual string ListSecondaryText
+		public override string ListSecondaryText
 		{
 			get { return null; }
 		}
@@ -66,12 +66,12 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// A choice without accounts is shown greyed.
 		/// </summary>
-		public virtual bool IsGhost
+		public override bool IsGhost
 		{
 			get { return GetAccts().Length == 0; }
 		}
 
-		public virtual bool IsEmphasized
+		public override bool IsEmphasized
 		{
 			get { return false; }
 		}
@@ -104,7 +104,7 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// The balance of all accounts of this choice that count in totals, in EUR.
 		/// </summary>
-		public virtual decimal DecValue
+		public override decimal DecValue
 		{
 			get {
 				decimal dTotal = 0;
@@ -119,7 +119,7 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// The currency of DecValue; only an account's currency can be set.
 		/// </summary>
-		public virtual string CurrencyCode
+		public override string CurrencyCode
 		{
 			get { return "EUR"; }
 			set { }

@@ -295,7 +295,7 @@ namespace Galvira.FinModel
         /// <summary>
         /// True if this item is somehow "important" and to be emphasized in the UI.
         /// </summary>
-        public bool IsEmphasized
+        public override bool IsEmphasized
         {
             get
             {

@@ -28,6 +28,9 @@ namespace Galvira.FinModel
         private int m_nSplitOID;
         private string m_sNotes;
         private AcctStmtEntryStatus m_nBookingStatus;
+        private DateTime m_tTransactionDate;
+        private DateTime m_tAnalysisDate;
+        private bool m_fExportedToBooks;
 
         // transient attributes
         private int m_nSplitIndexOrSplitCount; // number of split slaves if Split == SplitMaster; index number if Split == SplitSlave
@@ -79,6 +82,8 @@ namespace Galvira.FinModel
                 m_sBankRef = aStmtEntry.m_sBankRef;
                 m_sNotes = aStmtEntry.m_sNotes;
                 m_nBookingStatus = aStmtEntry.m_nBookingStatus;
+                m_tTransactionDate = aStmtEntry.m_tTransactionDate;
+                m_tAnalysisDate = aStmtEntry.m_tAnalysisDate;
             }
             else if (aPaymt is AcctPaymt)
                 // We're in fact converting an instant or uploaded payment to an
@@ -158,6 +163,10 @@ namespace Galvira.FinModel
             m_sBankRef = aBinData.ReadString();
             m_sNotes = aBinData.ReadString();
             m_nBookingStatus = (AcctStmtEntryStatus)aBinData.ReadByte();
+            // Added last, so records written before them read as MinValue and false.
+            m_tTransactionDate = aBinData.ReadDateTime();
+            m_tAnalysisDate = aBinData.ReadDateTime();
+            m_fExportedToBooks = aBinData.ReadBool();
         }
 
         //--------------------------------------------------------------------------
@@ -184,6 +193,9 @@ namespace Galvira.FinModel
             aBinData.WriteString(m_sBankRef);
             aBinData.WriteString(m_sNotes);
             aBinData.WriteByte((byte)m_nBookingStatus);
+            aBinData.WriteDateTime(m_tTransactionDate);
+            aBinData.WriteDateTime(m_tAnalysisDate);
+            aBinData.WriteBool(m_fExportedToBooks);
         }
 
         //--------------------------------------------------------------------------
@@ -551,6 +563,103 @@ namespace Galvira.FinModel
         {
             // True while the entry still needs attention, meaning it is unflagged or unread.
             get { return this.m_nFlag == AcctStmtEntryFlag.None || !m_fReadStatus; }
+        }
+
+        //--------------------------------------------------------------------------
+        /*!
+            \brief The entry itself, as the payment of the forms and lists.
+        */
+        public Paymt Paymt
+        {
+            get { return this; }
+        }
+
+        //--------------------------------------------------------------------------
+        /*!
+            \brief The day of the purchase (e.g. of a card payment); MinValue if unknown.
+        */
+        public DateTime TransactionDate
+        {
+            get { return m_tTransactionDate; }
+            set { if (value != m_tTransactionDate) { m_tTransactionDate = value; SetDirty(false); } }
+        }
+
+        //--------------------------------------------------------------------------
+        /*!
+            \brief The day the entry counts for in the category totals; MinValue: its entry date.
+        */
+        public DateTime AnalysisDate
+        {
+            get { return m_tAnalysisDate; }
+            set { if (value != m_tAnalysisDate) { m_tAnalysisDate = value; SetDirty(false); } }
+        }
+
+        /*!
+            \brief The day the entry counts for: its analysis date, else its entry date; an entry
+            dated after today counts today.
+        */
+        public DateTime GetAnalysisDate(DateTime tToday)
+        {
+            DateTime tDate = (m_tAnalysisDate != DateTime.MinValue) ? m_tAnalysisDate : m_tEntryDate.ToDateTime();
+            return (tDate > tToday) ? tToday : tDate;
+        }
+
+        //--------------------------------------------------------------------------
+        /*!
+            \brief The entry went into a bookkeeping export.
+        */
+        public bool ExportedToBooks
+        {
+            get { return m_fExportedToBooks; }
+            set { if (value != m_fExportedToBooks) { m_fExportedToBooks = value; SetDirty(false); } }
+        }
+
+        //--------------------------------------------------------------------------
+        /*!
+            \brief The category the categorizer suggests for the entry.
+        */
+        public string SuggestCategory()
+        {
+            return SuggestedCategory;
+        }
+
+        /*!
+            \brief Sets the user category from a picked category (the pseudo categories included).
+        */
+        public void SelectCategory(Category aCategory)
+        {
+            UserCategory = aCategory?.FullName;
+        }
+
+        //--------------------------------------------------------------------------
+        /*!
+            \brief The third line of the list: the user's notes, else the bank's booking text.
+        */
+        public string ListTertiaryText
+        {
+            get { return m_sNotes ?? m_sEntryText; }
+        }
+
+        //--------------------------------------------------------------------------
+        /*!
+            \brief First and last part of a split booking, in the order of the statement.
+        */
+        public bool FirstInSplit
+        {
+            get { return _IsSplitEnd(true); }
+        }
+
+        public bool LastInSplit
+        {
+            get { return _IsSplitEnd(false); }
+        }
+
+        private bool _IsSplitEnd(bool fFirst)
+        {
+            if (m_nSplit != AcctStmtEntrySplit.SplitSlave || Stmt == null)
+                return false;
+            ModelObjectList vSlaves = Stmt.FindSplitSlaves(m_nSplitOID);
+            return vSlaves.Count > 0 && vSlaves[fFirst ? 0 : vSlaves.Count - 1] == this;
         }
 
         //--------------------------------------------------------------------------

@@ -23,6 +23,7 @@ namespace Galvira.FinModel
         private Int32 m_nPeriodLen;
         private Int32 m_nExecDay;
         private SwiftDate m_tLastScheduledDate;
+        private Int32 m_nOutlookOID;      // not stored
 
         #region Construction
         /// <summary>
@@ -516,28 +517,106 @@ namespace Galvira.FinModel
         /// </summary>
         public String GetExecDayString()
         {
-            switch (m_nTimeUnit)
+            return GetExecDayString(m_nTimeUnit, m_nExecDay);
+        }
+
+        /// <summary>
+        /// The text of an execution day of the time unit, as the order form lists them.
+        /// </summary>
+        public static String GetExecDayString(AcctStoTimeUnit nTimeUnit, Int32 nExecDay)
+        {
+            switch (nTimeUnit)
             {
                 case AcctStoTimeUnit.Month:
-                    if ((m_nExecDay >= 1) && (m_nExecDay <= 31))
-                        return Txt.Format("AcctSto_MonthDay", m_nExecDay);
-                    if (m_nExecDay == 97)
+                    if ((nExecDay >= 1) && (nExecDay <= 31))
+                        return Txt.Format("AcctSto_MonthDay", nExecDay);
+                    if (nExecDay == 97)
                         return Txt.Get("AcctSto_UltimoMinus2");
-                    if (m_nExecDay == 98)
+                    if (nExecDay == 98)
                         return Txt.Get("AcctSto_UltimoMinus1");
-                    if (m_nExecDay == 99)
+                    if (nExecDay == 99)
                         return Txt.Get("AcctSto_Ultimo");
                     break;
 
                 case AcctStoTimeUnit.Week:
-                    if (m_nExecDay == 0)
+                    if (nExecDay == 0)
                         return null;
-                    if ((m_nExecDay >= 1) && (m_nExecDay <= 7))
-                        return DateTimeFormatInfo.CurrentInfo.DayNames[(m_nExecDay) % 7];
+                    if ((nExecDay >= 1) && (nExecDay <= 7))
+                        return DateTimeFormatInfo.CurrentInfo.DayNames[(nExecDay) % 7];
                     break;
             }
 
             return null;
+        }
+
+        public String ExecDayString
+        {
+            get { return GetExecDayString(); }
+        }
+
+        public String FreqShortString
+        {
+            get { return GetFreqString(); }
+        }
+
+        /// <summary>
+        /// The order itself, as the payment of the forms and lists.
+        /// </summary>
+        public Paymt Paymt
+        {
+            get { return this; }
+        }
+
+        /// <summary>
+        /// The alarm of the order in Acct.Alarms (not stored with it).
+        /// </summary>
+        public Int32 OutlookOID
+        {
+            get { return m_nOutlookOID; }
+            set { m_nOutlookOID = value; }
+        }
+
+        /// <summary>
+        /// The order is kept at the bank.
+        /// </summary>
+        public Boolean IsBank
+        {
+            get { return (m_nState & AcctStoState.Bank) != 0; }
+        }
+
+        /// <summary>
+        /// Its deletion waits in the outbox.
+        /// </summary>
+        public Boolean IsDeleted
+        {
+            get { return (m_nState & AcctStoState.OutboxCancelSto) != 0; }
+        }
+
+        /// <summary>
+        /// The order can be changed unless an order for it waits in the outbox.
+        /// </summary>
+        public Boolean IsEditable
+        {
+            get { return (m_nState & (AcctStoState.OutboxSetupSto | AcctStoState.OutboxModifySto | AcctStoState.OutboxCancelSto)) == 0; }
+        }
+
+        /// <summary>
+        /// The amount per month in the currency, e.g. a quarterly 30.00 gives 10.00.
+        /// </summary>
+        public Decimal MonthlyValueInCurrency(String sCurrencyCode)
+        {
+            Decimal dValue = DecValueInCurrency(sCurrencyCode);
+            if (m_nPeriodLen <= 0)
+                return 0;
+            switch (m_nTimeUnit)
+            {
+                case AcctStoTimeUnit.Month:
+                    return dValue / m_nPeriodLen;
+                case AcctStoTimeUnit.Week:
+                    // A weekly order without execution day runs daily.
+                    return (m_nExecDay == 0) ? dValue * 365.25m / 12 : dValue * 52 / 12 / m_nPeriodLen;
+            }
+            return 0;
         }
 
         /// <summary>

@@ -11,8 +11,8 @@ namespace Galvira.FinModel
 
 	/// <summary>
 	/// Income and expense per category over a period: the statement entries of the accounts that
-	/// count for totals (CategoryTotalsSettings.GetAccts), dated from StartDate up to, not
-	/// including, EndDate. An entry goes by its user category, else its suggested one, and by the
+	/// count for totals (CategoryTotalsSettings.GetAccts) whose analysis date lies from StartDate
+	/// up to, not including, EndDate. An entry goes by its user category, else its suggested one, and by the
 	/// bucket of that category; in the Auto bucket credits are income and debits expense.
 	/// Expense values are negative.
 	/// </summary>
@@ -131,7 +131,7 @@ namespace Galvira.FinModel
 		/// </summary>
 		public void AddPaymt(AcctStmtEntry aEntry)
 		{
-			DateTime tDate = aEntry.EntryDate.ToDateTime();
+			DateTime tDate = aEntry.GetAnalysisDate(DateTime.Today);
 			if (tDate < m_tStartDate || tDate >= m_tEndDate)
 				return;
 			string sCategory = aEntry.AutoCategory;
@@ -178,6 +178,19 @@ namespace Galvira.FinModel
 		public List<Paymt> GetExpensePaymts(string sFullName)
 		{
 			return _GetPaymts(m_vExpense, sFullName);
+		}
+
+		/// <summary>
+		/// The payments of all categories of the bucket, those without category included.
+		/// </summary>
+		public List<Paymt> GetAllIncomePaymts()
+		{
+			return _GetAllPaymts(m_vIncome);
+		}
+
+		public List<Paymt> GetAllExpensePaymts()
+		{
+			return _GetAllPaymts(m_vExpense);
 		}
 
 		/// <summary>
@@ -281,6 +294,14 @@ namespace Galvira.FinModel
 				if (aPair.Key == sKey || (sKey.Length > 0 && Category.BelongsTo(aPair.Key, sKey)))
 					vResult.AddRange(aPair.Value);
 			}
+			return vResult;
+		}
+
+		private static List<Paymt> _GetAllPaymts(Dictionary<string, List<Paymt>> vPaymts)
+		{
+			List<Paymt> vResult = new List<Paymt>();
+			foreach (List<Paymt> vList in vPaymts.Values)
+				vResult.AddRange(vList);
 			return vResult;
 		}
 

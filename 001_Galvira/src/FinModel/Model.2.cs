@@ -197,6 +197,7 @@ namespace Galvira.FinModel
     public enum PaymtIcon
     {
         Null = 0,
+        None = Null,
         Paymt = 1, Remitt = 2, Book = 3,
         MultPaymt = 4, MultRemitt = 5, MultBook = 6,
         OutboxCollective = Remitt, MultOutboxCollective = MultRemitt,

@@ -12,6 +12,7 @@ using Galvira.FinTS;
 using Galvira.Swift;
 using Galvira.Sepa;
 using Galvira.FinBanks;
+using Galvira.FinModelClient;
 
 namespace Galvira.FinModel {
 	// ============= Model ===============
@@ -43,6 +44,9 @@ namespace Galvira.FinModel {
 			m_fAutoCloseDocket = m_aSettings.GetBoolValue("OnlineDocketForm_AutoClose");
 
 			m_aSepaGermanIBAN = new SepaGermanIBAN();
+
+			// Statement entries marked read from a notification while the wallet was closed.
+			ModelDisclosures.ApplyMarksAsRead(this);
 		}
 
 		// Close this wallet (i.e. model).
@@ -61,6 +65,9 @@ namespace Galvira.FinModel {
 			m_aCategories = null;
 			m_aGroups = null;
 			m_aNotifications = null;
+			m_aInvoices = null;
+			m_aMandates = null;
+			m_aAvatars = null;
 			m_aOutbox = null;
 			m_aTanLists = null;
 			m_aRegionInfo = null;
@@ -302,6 +309,55 @@ namespace Galvira.FinModel {
 				return m_aNotifications;
 			}
 		}
+
+		public Invoices Invoices {
+			get {
+				if( m_aInvoices == null )
+					m_aInvoices = new Invoices(this);
+				return m_aInvoices;
+			}
+		}
+
+		public Mandates Mandates {
+			get {
+				if( m_aMandates == null )
+					m_aMandates = new Mandates(this);
+				return m_aMandates;
+			}
+		}
+
+		// The pictures of the payees.
+		public ModelAvatars Avatars {
+			get {
+				if( m_aAvatars == null )
+					m_aAvatars = new ModelAvatars(this);
+				return m_aAvatars;
+			}
+		}
+
+		// The online accounts that the background fetch (Replenish) updates.
+		public Acct[] GetReplenishAccts()
+		{
+			List<Acct> vAccts = new List<Acct>();
+			foreach( Acct aAcct in Accts ) {
+				if( aAcct.IsReplenishAcct )
+					vAccts.Add(aAcct);
+			}
+			return vAccts.ToArray();
+		}
+
+		// The service for the prices of securities; none can be reached in this build.
+		public IStockInfoService GetStockInfoService()
+		{
+			return null;
+		}
+
+		public bool HaveStockInfoService {
+			get { return GetStockInfoService() != null; }
+		}
+
+		// The client of the maker's server, set by the application at start.
+		public static FimService FinModelServer { get; set; }
 
 		// Raised when the notifications of the model change.
 		public event EventHandler Changed;
@@ -1651,6 +1707,9 @@ namespace Galvira.FinModel {
 		private Categories				m_aCategories;
 		private AcctGroups				m_aGroups;
 		private ModelNotifications		m_aNotifications;
+		private Invoices				m_aInvoices;
+		private Mandates				m_aMandates;
+		private ModelAvatars			m_aAvatars;
 		private Outbox					m_aOutbox;
 		private TanLists				m_aTanLists;
 		private AcctRegionInfo			m_aRegionInfo;

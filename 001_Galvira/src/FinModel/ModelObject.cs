@@ -82,6 +82,22 @@ namespace Galvira.FinModel {
       return aValue;
     }
 
+    #region List display
+
+    /// <summary>
+    /// The texts, icon and value of the object in the model object lists; a value is shown only
+    /// where HasValue says so. An object without a currency of its own ignores one set.
+    /// </summary>
+    public virtual string ListPrimaryText { get { return Caption; } }
+    public virtual string ListSecondaryText { get { return null; } }
+    public virtual PaymtIcon Icon { get { return PaymtIcon.None; } }
+    public virtual bool IsGhost { get { return false; } }
+    public virtual bool IsEmphasized { get { return false; } }
+    public virtual bool HasValue { get { return false; } }
+    public virtual decimal DecValue { get { return 0.00m; } }
+    public virtual string CurrencyCode { get { return null; } set { } }
+
+    #endregion
     #region Report management
 
     public virtual int CurrencyDecimals {

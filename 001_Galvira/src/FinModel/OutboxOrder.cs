@@ -360,7 +360,7 @@ namespace Galvira.FinModel
         /// An order is highlighted while it is still waiting to be sent, or while it has protocol
         /// entries that have not been looked at yet.
         /// </summary>
-        public bool IsEmphasized { get { return m_nState == OutboxOrderState.Active || m_fNewProtocolEntries; } }
+        public override bool IsEmphasized { get { return m_nState == OutboxOrderState.Active || m_fNewProtocolEntries; } }
 
         public OutboxOrderType OrderType
         {

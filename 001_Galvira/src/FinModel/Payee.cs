@@ -215,7 +215,7 @@ namespace Galvira.FinModel
 			set { _Set(ref m_sBankAddress, Model.Trim(value), false); }
 		}
 
-		public string CurrencyCode
+		public override string CurrencyCode
 		{
 			get { return m_sCurrencyCode; }
 			set { _Set(ref m_sCurrencyCode, Model.Trim(value)?.ToUpper(), false); }
@@ -383,12 +383,12 @@ namespace Galvira.FinModel
 		#endregion
 		#region List and model object
 
-		public string ListPrimaryText
+		public override string ListPrimaryText
 		{
 			get { return Caption; }
 		}
 
-		public string ListSecondaryText
+		public override string ListSecondaryText
 		{
 			get { return SecondaryText; }
 		}
@@ -410,17 +410,17 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// A payer whose mandate was revoked is shown greyed.
 		/// </summary>
-		public bool IsGhost
+		public override bool IsGhost
 		{
 			get { return !m_tMandateDateOfRevocation.IsNull; }
 		}
 
-		public bool IsEmphasized
+		public override bool IsEmphasized
 		{
 			get { return false; }
 		}
 
-		public PaymtIcon Icon
+		public override PaymtIcon Icon
 		{
 			get { return ((m_nPayeeType & PayeeTypes.Payer) != 0) ? PaymtIcon.Paymt : PaymtIcon.Remitt; }
 		}

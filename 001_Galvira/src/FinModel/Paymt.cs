@@ -470,7 +470,7 @@ namespace Galvira.FinModel {
 		/// <summary>
 		/// Read/write the ISO 4217 currency code.
 		/// </summary>
-		public string CurrencyCode {
+		public override string CurrencyCode {
 			get {
 				return m_sCurrencyCode;
 			}
@@ -1093,6 +1093,22 @@ namespace Galvira.FinModel {
 			}
 		}
 
+		/// <summary>
+		/// The icons of the category the payment counts for and of its user category; null
+		/// without category or icon.
+		/// </summary>
+		public string AutoCategoryIconName {
+			get { return _GetCategoryIconName(AutoCategory); }
+		}
+
+		public string UserCategoryIconName {
+			get { return _GetCategoryIconName(m_sUserCategory); }
+		}
+
+		private string _GetCategoryIconName(string sCategory) {
+			return String.IsNullOrEmpty(sCategory) ? null : Model.Categories.FindCategory(sCategory)?.EffectiveIconName;
+		}
+
 		public string SuggestedCategory {
 			get {
 				// The cached suggestion holds only while the categorizer version is unchanged. -1
@@ -1163,6 +1179,18 @@ namespace Galvira.FinModel {
 		}
 
 		/// <summary>
+		/// The list shows the headline of GetPaymtText (the caption) above its subline.
+		/// </summary>
+		public override string ListSecondaryText {
+			get {
+				string sHeadline;
+				string sSubline;
+				GetPaymtText(out sHeadline, out sSubline);
+				return sSubline;
+			}
+		}
+
+		/// <summary>
 		/// Get the default text describing the object.
 		/// </summary>
 		public string PaymtText {
@@ -1173,7 +1201,7 @@ namespace Galvira.FinModel {
 
 
 		public abstract PaymtType Type { get; }
-		public abstract PaymtIcon Icon { get; }
+		public abstract override PaymtIcon Icon { get; }
 		public abstract string TypeCaption { get; }
 
 		protected abstract string OnGetDefaultPaymtText();
@@ -1215,7 +1243,7 @@ namespace Galvira.FinModel {
 		/// <summary>
 		/// Read only value for whether to display the payment in italics.
 		/// </summary>
-		public virtual bool IsEmphasized {
+		public override bool IsEmphasized {
 			get {
 				return false;
 			}
@@ -1224,7 +1252,7 @@ namespace Galvira.FinModel {
 		/// <summary>
 		/// Read only value for whether to display the payment in ghost style.
 		/// </summary>
-		public virtual bool IsGhost {
+		public override bool IsGhost {
 			get {
 				return false;
 			}
