@@ -200,7 +200,8 @@ namespace Galvira.FinModel
 
 		/// <summary>
 		/// The budget for the period of the totals: the budget per budget time, scaled to the
-		/// number of days of the period.
+		/// number of months of a period of whole months (a monthly budget of 100 gives 300 for a
+		/// quarter), else to the number of days of the period.
 		/// </summary>
 		public decimal GetBudgetAmount(CategoryTotals aTotals)
 		{
@@ -208,8 +209,23 @@ namespace Galvira.FinModel
 				return 0;
 			if (aTotals.Range == m_nBudgetTime)
 				return m_dBudgetAmount;
+			int nMonths = _MonthsOf(m_nBudgetTime);
+			DateTime tStart = aTotals.StartDate;
+			int nPeriodMonths = (aTotals.EndDate.Year - tStart.Year) * 12 + aTotals.EndDate.Month - tStart.Month;
+			if (nMonths > 0 && tStart.Day == 1 && nPeriodMonths > 0 && tStart.AddMonths(nPeriodMonths) == aTotals.EndDate)
+				return decimal.Round(m_dBudgetAmount * nPeriodMonths / nMonths, 2);
 			double dDays = (aTotals.EndDate - aTotals.StartDate).TotalDays;
 			return decimal.Round(m_dBudgetAmount * (decimal)(dDays / _DaysOf(m_nBudgetTime)), 2);
+		}
+
+		private static int _MonthsOf(CategoryTotalsRange nRange)
+		{
+			switch (nRange) {
+			case CategoryTotalsRange.Month:		return 1;
+			case CategoryTotalsRange.Quarter:	return 3;
+			case CategoryTotalsRange.Year:		return 12;
+			default:							return 0;
+			}
 		}
 
 		private static double _DaysOf(CategoryTotalsRange nRange)

@@ -5,6 +5,7 @@ using System.Text;
 using Android.StandIn;
 using Galvira.AppBase;
 using Galvira.FinModel;
+using Galvira.Json;
 using Galvira.SubFileSystem;
 using Galvira.Swift;
 using Xunit;
@@ -154,6 +155,146 @@ namespace Galvira.Tests.FinModel
 			aTotals.Calculate();
 			Assert.Equal(-70m, aTotals.GetExpenseValue("Food", false));
 			Assert.Equal(-30m, aTotals.GetExpenseValue("Household", false));
+		}
+
+		private static AcctStmtEntry _DirectDebit(Acct aAcct, DateTime tDate, decimal dAmount, string sMandateId)
+		{
+			AcctStmtEntry aEntry = _Book(aAcct, tDate, -dAmount, "Gym Ltd", null);
+			aEntry.MandateId = sMandateId;
+			aEntry.CreditorId = "DE98ZZZ09999999999";
+			return aEntry;
+		}
+
+		[Fact]
+		public void MandatesComeFromTheDirectDebitsAndKeepTheNameGiven()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			_DirectDebit(aAcct, new DateTime(2024, 1, 2), 30m, "M-1");
+			_DirectDebit(aAcct, new DateTime(2024, 2, 2), 30m, "M-1");
+			AcctStmtEntry aLast = _DirectDebit(aAcct, new DateTime(2024, 3, 2), 35m, "M-1");
+			_Book(aAcct, new DateTime(2024, 3, 3), -10m, "Kiosk", null);
+
+			Mandates vMandates = aModel.Mandates;
+			vMandates.CollectStmtEntries();
+			vMandates.TrimMandates();
+			Mandate aMandate = (Mandate)vMandates.ObjectAt(0);
+			Assert.Equal(1, vMandates.Count);
+			Assert.Equal(3, aMandate.TotalCount);
+			Assert.Equal(35m, aMandate.LastAmount);
+			Assert.Equal(1, aMandate.MonthPeriod);
+			Assert.Equal(31.67m, aMandate.MonthAverage);
+			Assert.True(aMandate.IsEmphasized);
+			aMandate.UserName = "Gym";
+			vMandates.RemoveStmtEntries();
+
+			aModel = _Reopen(aModel);
+			vMandates = aModel.Mandates;
+			vMandates.CollectStmtEntries();
+			Assert.Equal("Gym", ((Mandate)vMandates.ObjectAt(0)).Caption);
+			Assert.Equal(3, ((Mandate)vMandates.ObjectAt(0)).TotalCount);
+
+			// Without its entries the mandate goes.
+			Acct aLoaded = aModel.Accts.FindAcct("Giro");
+			foreach (AcctStmtEntry aEntry in aLoaded.Stmt)
+				if (aEntry.MandateId != null)
+					aLoaded.Stmt.Remove(aEntry);
+			vMandates.CollectStmtEntries();
+			vMandates.TrimMandates();
+			Assert.True(vMandates.IsEmpty);
+		}
+
+		[Fact]
+		public void ReceivableOwesDunningChargeAndInterestFromTheFirstLevel()
+		{
+			Model aModel = _CreateModel();
+			Invoice aInvoice = new Invoice(aModel, InvoiceType.Receivable);
+			aInvoice.Name = "Customer";
+			aInvoice.InvoiceNumber = "R-17";
+			aInvoice.Amount = 1000m;
+			aInvoice.InvoiceDate = new DateTime(2024, 1, 1);
+			aInvoice.DueDate = new DateTime(2024, 1, 31);
+			aInvoice.DunningDate = new DateTime(2024, 3, 1);
+			aInvoice.DunningCharge = 5m;
+			aInvoice.DunningInterestPercent = 9.12m;
+			aInvoice.DunningLevelCode = InvoiceDunningLevelConverter.ToCode(InvoiceDunningLevel.Gentle);
+			aModel.Invoices.Add(aInvoice);
+			Assert.Equal(1000m, aInvoice.AmountOpen);
+
+			// From 1 February (the day after the due date) to 1 March: 29 days at 9.12 %.
+			aInvoice.DunningLevelCode = InvoiceDunningLevelConverter.ToCode(InvoiceDunningLevel.First);
+			aInvoice.AmountPaid = 12.25m;
+
+			aModel = _Reopen(aModel);
+			Invoice aLoaded = aModel.Invoices.GetInvoices()[0];
+			Assert.Equal(InvoiceDunningLevel.First, aLoaded.DunningLevel);
+			Assert.Equal(InvoiceState.Open, aLoaded.InvoiceState);
+			Assert.Equal(1000m, aLoaded.AmountOpen);
+			Assert.Equal(7.25m, Invoice.ComputeInterestAmount(new DateTime(2024, 2, 1), new DateTime(2024, 3, 1), 1000m, 9.12m, 2));
+		}
+
+		[Fact]
+		public void TotalsSelectionListsTheCategoriesAndRatesTheBudget()
+		{
+			Model aModel = _CreateModel();
+			_ImportCategories(aModel, "Home\n\tRent\n\tPower\nSalary\n");
+			Category aHome = aModel.Categories.FindCategory("Home");
+			aHome.BudgetAmount = 1000m;
+			aHome.BudgetTime = CategoryTotalsRange.Month;
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			_Book(aAcct, new DateTime(2024, 3, 1), -800m, "Landlord", "Home:Rent");
+			_Book(aAcct, new DateTime(2024, 3, 5), -100m, "Power Co", "Home:Power");
+			_Book(aAcct, new DateTime(2024, 3, 15), 2000m, "Employer", "Salary");
+			_Book(aAcct, new DateTime(2024, 4, 1), -800m, "Landlord", "Home:Rent");
+			_Book(aAcct, new DateTime(2024, 4, 5), -300m, "Power Co", "Home:Power");
+
+			CategoryTotals[] vMonths = {
+				new CategoryTotals(aModel, "EUR", new DateTime(2024, 3, 1), new DateTime(2024, 4, 1)),
+				new CategoryTotals(aModel, "EUR", new DateTime(2024, 4, 1), new DateTime(2024, 5, 1)) };
+			foreach (AcctStmtEntry aEntry in aAcct.Stmt)
+				foreach (CategoryTotals aMonth in vMonths)
+					aMonth.AddPaymt(aEntry);
+			CategoryTotalsSelection aSelection = new CategoryTotalsSelection(aModel, "EUR", vMonths,
+				CategoryTotalsRange.MonthRange, new DateTime(2024, 3, 1), 2);
+
+			Assert.Equal(2000m, aSelection.IncomeTotal);
+			Assert.Equal(-2000m, aSelection.ExpenseTotal);
+			Assert.Equal(2000m, aSelection.BudgetTotal);
+			CategoryTotalsItem[] vHome = aSelection.GetExpenseListItems("Home");
+			Assert.Equal(CategoryTotalsItemType.Up, vHome[0].ItemType);
+			Assert.Equal("Power", vHome[1].Label);
+			Assert.Equal(-400m, vHome[1].DecValue);
+			Assert.Equal(0.2m, vHome[1].Percent);
+			CategoryTotalsItem aBudget = aSelection.GetBudgetListItems(null)[0];
+			Assert.Equal(aHome, aBudget.Category);
+			Assert.Equal(2000m, aBudget.DecValue);
+			Assert.Equal(CategoryTotalsBudgetRating.Caution, aBudget.BudgetRating);
+		}
+
+		[Fact]
+		public void AlarmOnAPaymentStaysWithItsAccount()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			AcctPaymt aPaymt = new AcctPaymt(aAcct);
+			aPaymt.PayeePayerName = "Landlord";
+			aPaymt.Amount = 800m;
+			aAcct.Paymts.Add(aPaymt);
+			AcctAlarm aAlarm = new AcctAlarm(aPaymt);
+			aAlarm.IsEnabled = true;
+			aAlarm.AlarmDateTime = new DateTime(2030, 5, 1, 8, 0, 0);
+			aAcct.Alarms.Add(aAlarm);
+
+			aModel = _Reopen(aModel);
+			Acct aLoaded = aModel.Accts.FindAcct("Giro");
+			AcctAlarm aLoadedAlarm = aLoaded.Alarms.FindAlarm(aLoaded.Paymts[0]);
+			Assert.NotNull(aLoadedAlarm);
+			ModelDisclosure aDisclosure = ModelDisclosure.FromJson(JsonObject.Parse(aLoadedAlarm.GetDisclosure().ToJson().ToString()));
+			Assert.Equal(aAlarm.OID, aDisclosure.OID);
+			Assert.Equal(ModelDisclosureType.Alarm, aDisclosure.DisclosureType);
+			Assert.Equal(new DateTime(2030, 5, 1, 8, 0, 0), aDisclosure.DateStamp);
+			Assert.Equal("Landlord", aDisclosure.Title);
+			Assert.Equal("Giro", aDisclosure.AcctName);
 		}
 
 		[Fact]
