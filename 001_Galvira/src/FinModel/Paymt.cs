@@ -66,10 +66,12 @@ namespace Galvira.FinModel {
     	private string m_sCreditorId;					// debit and credit, SEPA Creditor Identifier
 		private string m_sLclInstrmCd;				// debit only, Local instrument code
 		private string m_sSqTp;						// debit only, Sequence type of SEPA direct debit
+		private string m_sUltimateName;				// the ultimate creditor of a debit, the ultimate debtor of a credit
 
 		// DTAZV extensions
 		private IntRemittCostBearer m_nCostBearer;
 		private string m_sPaymtMethod;
+		private string m_sIntRemittInstruction;
 
 		// File import
 		private string m_sPayeeBankName;
@@ -129,6 +131,8 @@ namespace Galvira.FinModel {
 			m_tMandateDateOfSignature = aPaymt.m_tMandateDateOfSignature;
 			m_nCostBearer = aPaymt.m_nCostBearer;
 			m_sPaymtMethod = aPaymt.m_sPaymtMethod;
+			m_sIntRemittInstruction = aPaymt.m_sIntRemittInstruction;
+			m_sUltimateName = aPaymt.m_sUltimateName;
 			m_sPayeeBankName = aPaymt.m_sPayeeBankName;
 			m_sPayeeBankAddressStreet = aPaymt.m_sPayeeBankAddressStreet;
 			m_sPayeeBankAddressCity = aPaymt.m_sPayeeBankAddressCity;
@@ -216,6 +220,7 @@ namespace Galvira.FinModel {
 				if (nClass == PaymtClass.DTAZV) {
 					m_nCostBearer = aPaymt.m_nCostBearer;
 					m_sPaymtMethod = aPaymt.m_sPaymtMethod;
+					m_sIntRemittInstruction = aPaymt.m_sIntRemittInstruction;
 				}
 			}
 		}
@@ -936,6 +941,40 @@ namespace Galvira.FinModel {
 			set {
 				if (value != m_sPaymtMethod) {
 					m_sPaymtMethod = value;
+					SetDirty();
+				}
+			}
+		}
+
+
+		/// <summary>
+		/// Read/write the DTAZV instruction to the bank, as text
+		/// </summary>
+		public string IntRemittInstruction {
+			get {
+				return m_sIntRemittInstruction;
+			}
+			set {
+				string sInstruction = Model.Trim(value);
+				if (sInstruction != m_sIntRemittInstruction) {
+					m_sIntRemittInstruction = sInstruction;
+					SetDirty();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Read/write the party the payment is finally for (a debit) or from (a credit), when it
+		/// is another than the payee or payer (SEPA ultimate creditor or debtor)
+		/// </summary>
+		public string UltimatePayeePayerName {
+			get {
+				return m_sUltimateName;
+			}
+			set {
+				string sName = Model.Trim(value);
+				if (sName != m_sUltimateName) {
+					m_sUltimateName = sName;
 					SetDirty();
 				}
 			}
@@ -2757,6 +2796,13 @@ namespace Galvira.FinModel {
 						case "PTMT":
 							m_sPaymtMethod = sValue;
 							break;
+						case "PTIN":
+							m_sIntRemittInstruction = sValue;
+							break;
+						case "ABWA":
+						case "ABWE":
+							m_sUltimateName = sValue;
+							break;
 						case "PURP":
 							// the first four chars are the purpose code
 							if (sValue.Length > 4) {
@@ -2843,6 +2889,9 @@ namespace Galvira.FinModel {
 			if (m_sSqTp != null) {
 				vPaymtPurpose.AddLine("SQTP+" + m_sSqTp);
 			}
+			if (m_sUltimateName != null) {
+				vPaymtPurpose.AddLine((m_fDebit ? "ABWE+" : "ABWA+") + m_sUltimateName);
+			}
 
 			if (!String.IsNullOrEmpty(m_sPayeeAddressStreet) || !String.IsNullOrEmpty(m_sPayeeAddressCity)) {
 				string sAddressInfo = "PADR+";
@@ -2874,6 +2923,9 @@ namespace Galvira.FinModel {
 				}
 				if (m_sPaymtMethod != null) {
 					vPaymtPurpose.AddLine("PTMT+" + m_sPaymtMethod);
+				}
+				if (m_sIntRemittInstruction != null) {
+					vPaymtPurpose.AddLine("PTIN+" + m_sIntRemittInstruction);
 				}
 			}
 

@@ -93,7 +93,7 @@ namespace Galvira.Tests.FinModel
 			aPayee.Name = "Landlord";
 			aPayee.IBAN = "DE02120300000000202051";
 			aModel.Payees.Add(aPayee);
-			_Book(aAcct, new DateTime(2024, 3, 1), -800m, "Landlord", "Home:Rent");
+			_Book(aAcct, new DateTime(2024, 3, 1), -800m, "Landlord", "Home:Rent").UltimatePayeePayerName = "Property Ltd";
 			_Book(aAcct, new DateTime(2024, 3, 5), -60m, "ARAL", null);
 
 			aModel = _Reopen(aModel);
@@ -104,6 +104,7 @@ namespace Galvira.Tests.FinModel
 			Assert.Equal(-860m, aLoaded.StmtBalanceValue);
 			Assert.Equal(2, aLoaded.Stmt.Count);
 			Assert.Equal("Home:Rent", aLoaded.Stmt[0].UserCategory);
+			Assert.Equal("Property Ltd", aLoaded.Stmt[0].UltimatePayeePayerName);
 			Assert.Equal("Car:Fuel", aLoaded.Stmt[1].AutoCategory);
 			Assert.Equal("Landlord", aModel.Payees[0].Name);
 			Assert.NotNull(aModel.Categories.FindCategory("Car:Fuel"));
