@@ -26,6 +26,15 @@ namespace Galvira.FinModel
 			}
 
 		/// <summary>
+		/// A list of the one object, e.g. the object a context menu is opened on.
+		/// </summary>
+		public ModelObjectList(ModelObject aObject)
+		{
+			m_vObjects = new List<ModelObject>(1);
+			m_vObjects.Add(aObject);
+			}
+
+		/// <summary>
 		/// Linear Contains check makes each call cost the list length; equality is whatever
 		/// ModelObject defines.
 		/// </summary>
@@ -62,6 +71,26 @@ namespace Galvira.FinModel
 		public ModelObject[] ToArray()
 		{
 			return m_vObjects.ToArray();
+			}
+
+		/// <summary>
+		/// The objects as an array of their type; an object of another type throws.
+		/// </summary>
+		public T[] ToTypedArray<T>()
+		{
+			T[] vTyped = new T[m_vObjects.Count];
+			for (int i = 0; i < vTyped.Length; i++)
+				vTyped[i] = (T)(object)m_vObjects[i];
+			return vTyped;
+			}
+
+		/// <summary>
+		/// Runs the action on each object of the list, in its order.
+		/// </summary>
+		public static void ForEach(ModelObjectList vObjects, Action<ModelObject> fnAction)
+		{
+			foreach (ModelObject aObject in vObjects.ToArray())
+				fnAction(aObject);
 			}
 
 		/// <summary>
