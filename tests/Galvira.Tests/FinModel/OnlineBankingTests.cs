@@ -232,6 +232,38 @@ namespace Galvira.Tests.FinModel
 		}
 
 		[Fact]
+		public void ReplenishDisclosesTheNewEntriesOfItsAccounts()
+		{
+			string sFolder = Path.Combine(m_sDir, "spooler");
+			Directory.CreateDirectory(Path.Combine(sFolder, "HOST1", "PARTNER1"));
+			File.WriteAllText(Path.Combine(sFolder, "HOST1", "PARTNER1", "STA_20240304.sta"), MT940);
+			OnlineContactSpoolerFolder aContact = new OnlineContactSpoolerFolder(m_aModel);
+			aContact.ContactName = "Spooler";
+			aContact.SpoolerFolderPath = sFolder;
+			aContact.HostID = "HOST1";
+			aContact.CustomerID = "PARTNER1";
+			aContact.BankCode = "12345678";
+			m_aModel.Contacts.AddContact(aContact);
+			Acct aAcct = _AddAcct("12345678", "532013000", "Spooler");
+			aAcct.SendRecvFlags = OnlineSendReceiveFlags.Statements;
+			List<ModelDisclosure> vDisclosures = new List<ModelDisclosure>();
+			OnlineBankingUnattended aBanking = new OnlineBankingUnattended(m_aModel);
+			// without a Replenish account there is nothing to fetch
+			Assert.Null(aBanking.SendReceiveReplenish(vDisclosures.Add));
+
+			aAcct.Flags |= AcctFlags.IsReplenishAcct;
+			aBanking.SendReceiveReplenish(vDisclosures.Add).AwaitScript();
+
+			ModelDisclosure aDisclosure = Assert.Single(vDisclosures);
+			AcctStmtEntry aEntry = (AcctStmtEntry)aAcct.Stmt[0];
+			Assert.Equal(aEntry.OID, aDisclosure.OID);
+			Assert.Equal(aAcct.Caption, aDisclosure.AcctName);
+			Assert.Equal(aEntry.AmountDisplayString, aDisclosure.ValueString);
+			Assert.Equal(ModelDisclosureActions.MarkAsRead, aDisclosure.Actions);
+			Assert.False(aBanking.InProgress);
+		}
+
+		[Fact]
 		public void EbicsContactSendsTheUserKeysAndPrintsTheIniLetter()
 		{
 			EbicsContact aEbicsContact = new EbicsContact(EbicsVersion.H004);
