@@ -264,6 +264,33 @@ namespace Galvira.Tests.FinModel
 		}
 
 		[Fact]
+		public void JobWithoutBankingLicenceOnlyTellsWhy()
+		{
+			string sFolder = Path.Combine(m_sDir, "spooler");
+			Directory.CreateDirectory(Path.Combine(sFolder, "HOST1", "PARTNER1"));
+			OnlineContactSpoolerFolder aContact = new OnlineContactSpoolerFolder(m_aModel);
+			aContact.ContactName = "Spooler";
+			aContact.SpoolerFolderPath = sFolder;
+			aContact.HostID = "HOST1";
+			aContact.CustomerID = "PARTNER1";
+			TestBanking aBanking = new TestBanking();
+			ModelLicense.Singleton = new RefusingLicense();
+			try
+			{
+				OnlineScript aScript = aBanking.SyncContact(aContact, false, null);
+				aBanking.RunPending();
+
+				Assert.Equal("No banking licence", aScript.CurrentDocketItem.Text);
+				Assert.Null(m_aModel.Contacts.FindContact("Spooler"));
+				Assert.False(aBanking.InProgress);
+			}
+			finally
+			{
+				ModelLicense.Singleton = null;
+			}
+		}
+
+		[Fact]
 		public void EbicsContactSendsTheUserKeysAndPrintsTheIniLetter()
 		{
 			EbicsContact aEbicsContact = new EbicsContact(EbicsVersion.H004);
@@ -388,6 +415,22 @@ namespace Galvira.Tests.FinModel
 			m_aPending = null;
 			aScript.RunScript(this, null, true);
 			aScript.AwaitScript();
+		}
+	}
+
+	/// <summary>
+	/// A licence without online banking, as the Play licence that refuses.
+	/// </summary>
+	internal sealed class RefusingLicense : ModelLicense
+	{
+		public override bool HasBanking
+		{
+			get { return false; }
+		}
+
+		public override void AppendNoBankingDocketMessages(OnlineScript aScript)
+		{
+			aScript.DocketAppend(OnlineDocketIcon.Info, "No banking licence");
 		}
 	}
 
