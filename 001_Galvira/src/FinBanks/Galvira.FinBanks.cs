@@ -13,10 +13,10 @@ namespace Galvira.FinBanks {
 	public class FinBanksFile {
 		private const string PREAMBLE_V1 = "Galvira.FinBanks.dat\r\n";
 		private const string PREAMBLE_V2 = "Galvira.FinBanks.002\r\n";
-		private const int PREAMBLE_LENGTH = 24;
+		private const int PREAMBLE_LENGTH = 22;
 		
 		static readonly DateTime BASEDATE = new DateTime(2000, 1, 1);
-		static Encoding g_aEncoding = Encoding.GetEncoding(1252);
+		static Encoding g_aEncoding = CodePagesEncodingProvider.Instance.GetEncoding(1252);
 
 		byte[] m_vFileContent;
 		int m_nFileVersion;

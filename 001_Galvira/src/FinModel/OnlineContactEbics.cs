@@ -160,7 +160,7 @@ namespace Galvira.FinModel
 			set { m_aContactData.SetAttribute("PinState", ((int)value).ToString()); }
 		}
 
-		public OnlineContactStatus Status
+		public override OnlineContactStatus Status
 		{
 			get {
 				if (!m_aEbicsContact.UserKeysSent)
@@ -226,6 +226,39 @@ namespace Galvira.FinModel
 			get { return m_aEbicsContact.HaveUserKeys; }
 		}
 
+		public override bool CanExternalizeKeyFile
+		{
+			get { return m_aEbicsContact.HaveUserKeys; }
+		}
+
+		public override bool CanInternalizeKeyFile
+		{
+			get { return m_aEbicsContact.SecurityMediumType == EbicsSecurityMediumType.File; }
+		}
+
+		public override string ExternalizeKeyFile(string sFilePath, string sPassword, string sFilePassword, bool fAdoptKeyFile)
+		{
+			string sMessage;
+			try {
+				m_aEbicsContact.ExportKeyFile(sFilePath, sPassword, sFilePassword);
+			}
+			catch (CryptographicException) {
+				return Txt.Get("OnlineContactEbics_WrongPassword");
+			}
+			catch (Exception ex) {
+				return ex.Message;
+			}
+			if (fAdoptKeyFile && !m_aEbicsContact.AdoptSecurityKeyFile(sFilePath, sFilePassword, false, false, out sMessage))
+				return sMessage;
+			return null;
+		}
+
+		public override string InternalizeKeyFile(string sPassword)
+		{
+			string sMessage;
+			return m_aEbicsContact.AdoptSecurityKeyFile(m_aEbicsContact.KeyFilePath, sPassword, true, true, out sMessage) ? null : sMessage;
+		}
+
 		public override bool SupportsStatement(Acct aAcct)
 		{
 			return aAcct != null && aAcct.ContactName == ContactName;
@@ -267,13 +300,17 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// Fetches the host's keys (HPB) and the accounts of the partner (HTD).
+		/// Fetches the host's keys (HPB) and the accounts of the partner (HTD); a contact that got
+		/// them is added to the wallet.
 		/// </summary>
 		protected override bool OnSynchronise(IList<Acct> vAcctList, IList<string> vTanMediaList)
 		{
 			if (!OnConnect(vAcctList))
 				return false;
 			OnDisconnect(false);
+			if (Model.Contacts.FindContact(ContactName) == null)
+				Model.Contacts.AddContact(this);
+			Save();
 			return true;
 		}
 
@@ -449,8 +486,8 @@ namespace Galvira.FinModel
 		#region Private
 
 		/// <summary>
-		/// Opens the user's keys with the contact's PIN (asked in the docket when unknown); a wrong
-		/// PIN is dropped.
+		/// Opens the user's keys with the contact's PIN (asked in the docket when unknown); keys
+		/// made without a password open without one. A wrong PIN is dropped.
 		/// </summary>
 		private bool _OpenClient()
 		{
@@ -458,20 +495,30 @@ namespace Galvira.FinModel
 				Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_NoKeys"));
 				return false;
 			}
-			string sPassword = GetPinForContact(0);
-			if (sPassword == null) {
-				DocketCancel();
-				return false;
+			if (GetPin() == null) {
+				try {
+					m_aKeys = m_aEbicsContact.OpenUserKeys(String.Empty);
+				}
+				catch (CryptographicException) {
+					m_aKeys = null;
+				}
 			}
-			try {
-				m_aKeys = m_aEbicsContact.OpenUserKeys(sPassword);
+			if (m_aKeys == null) {
+				string sPassword = GetPinForContact(0);
+				if (sPassword == null) {
+					DocketCancel();
+					return false;
+				}
+				try {
+					m_aKeys = m_aEbicsContact.OpenUserKeys(sPassword);
+				}
+				catch (CryptographicException) {
+					Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_WrongPassword"));
+					DisputePin();
+					return false;
+				}
+				ApprovePin();
 			}
-			catch (CryptographicException) {
-				Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_WrongPassword"));
-				DisputePin();
-				return false;
-			}
-			ApprovePin();
 			m_aClient = new EbicsClient(m_aEbicsContact, m_aKeys);
 			m_aClient.Product = App.Singleton.Manifest.AppProductID;
 			m_aClient.Trace = sText => Docket.TraceAppendLine(sText);
