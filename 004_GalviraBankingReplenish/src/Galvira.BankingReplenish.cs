@@ -176,7 +176,7 @@ namespace Galvira.BankingReplenish
             Acct[]                  aRepAccts = aModel.GetReplenishAccts();
 
             // do we have securities to update online?
-            Acct[]                  aPfAccts = aModel.Accts.GetAccts(AcctTypes.PfAcct, true, true, AcctFlags.Online);
+            Acct[]                  aPfAccts = aModel.Accts.GetAccts(AcctTypes.Portfolio, true, false);
             IStockInfoService       iSIS = aModel.GetStockInfoService();
 
             // Replenish is wanted for accounts marked for it, or for online portfolio accounts
@@ -371,7 +371,7 @@ namespace Galvira.BankingReplenish
                 {
                     // Closing in finally releases the wallet on success, failure or exception
                     // alike.
-                    aWalletInfo.Close();
+                    aWalletInfo.Close(false);
                     aWalletInfo = null;
                 }
             }
@@ -471,5 +471,17 @@ namespace Galvira.BankingReplenish
             return null;
         }
 
+    }
+
+    /// <summary>
+    /// The replenish periods offered in the settings, in the order of their descriptions.
+    /// </summary>
+    public enum ReplenishInterval
+    {
+        HalfHour,
+        Hour,
+        TwoHours,
+        ThreeHours,
+        FourHours
     }
 }

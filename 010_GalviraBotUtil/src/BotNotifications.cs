@@ -43,11 +43,12 @@ namespace Galvira.BotUtil
         /// <summary>
         /// Create a Notification Builder for a notification..
         /// </summary>
-        public static AndroidX.Core.App.NotificationCompat.Builder CreateNotificationBuilder(Android.App.PendingIntent aContentIntent, string sNotificationChannelID, int nNotificationIconDrawableResID)
+        public static AndroidX.Core.App.NotificationCompat.Builder CreateNotificationBuilder(Android.App.PendingIntent aContentIntent, string sNotificationChannelID, int nNotificationIconDrawableResID, int nLargeIconDrawableResID)
         {
             var aNotificationBuilder = new AndroidX.Core.App.NotificationCompat.Builder(Android.App.Application.Context, sNotificationChannelID);
             aNotificationBuilder.SetPriority(AndroidX.Core.App.NotificationCompat.PriorityDefault);
             aNotificationBuilder.SetSmallIcon(nNotificationIconDrawableResID);
+            aNotificationBuilder.SetLargeIcon(BitmapFactory.DecodeResource(Android.App.Application.Context.Resources, nLargeIconDrawableResID));
             aNotificationBuilder.SetContentIntent(aContentIntent);
             // NotificationDefaults.All turns on the default sound, vibration and lights.
             aNotificationBuilder.SetDefaults((int)Android.App.NotificationDefaults.All);

@@ -55,6 +55,13 @@ namespace Galvira.FinModel {
 			m_sTouchKeyName = sTouchKeyName;
 		}
 
+		// Create this Model for a user (fInteractive), or for a run with nobody there to answer
+		// (the background refresh).
+		public Model(SubFile aSubFile, string sTouchKeyName, bool fInteractive) : this(aSubFile, sTouchKeyName)
+		{
+			m_fUnattended = !fInteractive;
+		}
+
 		// The name of the wallet's biometric key.
 		public string TouchKeyName {
 			get { return m_sTouchKeyName; }
