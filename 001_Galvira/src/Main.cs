@@ -42,8 +42,9 @@ namespace Galvira
     // Closes the current model
     internal static void CloseModel(SubFile aSubFile, bool fExpunge)
     {
-      // Closes and removes from memory.
-      if (Model != null)
+      // Closes and removes from memory, when it is the model on this file (the background
+      // refresh closes other wallets while the app may show one).
+      if (Model != null && Model.WalletFile == aSubFile)
       {
         Model.Close(fExpunge);
         g_aModel = null;

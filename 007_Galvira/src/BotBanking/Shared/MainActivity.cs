@@ -19,6 +19,7 @@ namespace Galvira.BotBanking.Shared
     using Galvira.AppBase;
     using Galvira.AuthUI;
     using Galvira.BankingForms;
+    using Galvira.BankingReplenish;
     using static Galvira.BankingForms.GrabPaymt;
     using Galvira.BotBanking.Views;
     using Galvira.BotUtil;
@@ -289,11 +290,23 @@ namespace Galvira.BotBanking.Shared
 
                 if(m_aModelSession != null)
                 {
+                    Model aModelForCloud = m_aModelSession.Model;
                     m_aModelSession.Dispose();
                     m_aModelSession = null;
+
+                    // If this is a Replenished app, resume background periodic services
+                    if(!ModelOEM.NoReplenish)
+                    {
+                        ReplenishServices.StartBackgroundServices(aModelForCloud);
+                    }
                 }
 
                 CloudGlue.Starter.CloseMainActivity();
+
+                if(!ModelOEM.NoReplenish)
+                {
+                    ReplenishService.StartService();
+                }
             }
         }
 
