@@ -71,8 +71,8 @@ namespace Galvira.BankingForms
 		public CategoryTotalsChart CreateCategoryTotalsChart(CategoryTotals[] vChartMonthlyTotals,
 			CategoryTotalsSelection tCurrentSelection)
 		{
-			// This start date is computed but never read below.
-			DateTime tChartStartDate = CategoryTotalsHelper.GetStartDate(CategoryTotalsRange.SixMonth, DateTime.Today);
+			// This start date (the first month's) is never read below.
+			DateTime tChartStartDate = (vChartMonthlyTotals.Length > 0) ? vChartMonthlyTotals[0].StartDate : DateTime.Today;
 
 			ChartColor aLabelCaptionAppThemeColor = GetAppThemeColor(AppThemeColors.ChartLabel);
 			ChartColor aScaleAppThemeColor = GetAppThemeColor(AppThemeColors.ChartScale);
@@ -282,10 +282,10 @@ namespace Galvira.BankingForms
 				StockPrice aPrice = aStock.Prices.GetPrice(tDate);
 				rResult = aPortfItem.ComputeValue(aPrice.Price);
 				// The value is converted when the item's currency differs from the chart currency.
-				if (aPortfItem.ValueCurrentCurrency != sCurrency)
+				if (aPortfItem.ValueCurrency != sCurrency)
 				{
 					// Portfolio is showing this value in a different currency.
-					rResult = aPortfItem.Model.ExchangeRates.Convert(aPortfItem.ValueCurrentCurrency, sCurrency, rResult);
+					rResult = aPortfItem.Model.ExchangeRates.Convert(aPortfItem.ValueCurrency, sCurrency, rResult);
 				}
 			}
 			else

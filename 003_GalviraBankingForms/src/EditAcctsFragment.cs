@@ -276,15 +276,15 @@ namespace Galvira.BankingForms
             switch (nItemID)
             {
                 case MENUID_VISIBILITY:
-                    _SetAcctFlags(AcctFlags.ShowInAccounts, !m_fSelectionVisibility);
+                    _SetAcctFlags(AcctFlags.Hide, !m_fSelectionVisibility);
                     break;
 
                 case MENUID_REFRESH:
-                    _SetAcctFlags(AcctFlags.AppendOnline, !m_fSelectionRefresh);
+                    _SetAcctFlags(AcctFlags.ExcludeFromGeneralSendRecv, !m_fSelectionRefresh);
                     break;
 
                 case MENUID_BALANCE:
-                    _SetAcctFlags(AcctFlags.AppendAvailable, !m_fSelectionBalance);
+                    _SetAcctFlags(AcctFlags.ExcludeFromTotals, !m_fSelectionBalance);
                     break;
             }
         }
@@ -364,7 +364,7 @@ namespace Galvira.BankingForms
 
                 foreach (Acct aAcct in aCheckedAccts)
                 {
-                    if ((aAcct.Flags & AcctFlags.ShowInAccounts) != 0)
+                    if ((aAcct.Flags & AcctFlags.Hide) != 0)
                     {
                         m_fSelectionVisibility = true;
                     }
@@ -382,7 +382,7 @@ namespace Galvira.BankingForms
                             fRefreshEnabled = false;
                         }
                     }
-                    if ((aAcct.Flags & AcctFlags.AppendAvailable) != 0)
+                    if ((aAcct.Flags & AcctFlags.ExcludeFromTotals) != 0)
                     {
                         m_fSelectionBalance = true;
                     }

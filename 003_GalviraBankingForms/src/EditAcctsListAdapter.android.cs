@@ -317,7 +317,7 @@ namespace Galvira.BankingForms
                     m_aVisibilityOffDrawable = Galvira.BotUtil.BotTheme.CreateDisabledIconDrawable(aView.Context, Resource.Drawable.ic_menu_visibility_off);
                 }//if
                 // Hidden accounts show the crossed-out eye.
-                aVisibilityImage.SetImageDrawable ((((int)aAcct.Flags & (int)AcctFlags.Hidden) != 0) ? m_aVisibilityOffDrawable : m_aVisibilityDrawable);
+                aVisibilityImage.SetImageDrawable ((((int)aAcct.Flags & (int)AcctFlags.Hide) != 0) ? m_aVisibilityOffDrawable : m_aVisibilityDrawable);
             }//if
 
             Android.Widget.ImageView aRefreshImage = aView.FindViewById<ImageView>(Resource.Id.editaccts_refresh);
@@ -348,7 +348,7 @@ namespace Galvira.BankingForms
                     m_aBalanceOffDrawable = Galvira.BotUtil.BotTheme.CreateDisabledIconDrawable(aView.Context, Resource.Drawable.ic_menu_balance_off);
                 }//if
                 // Accounts flagged NoBalance show the disabled balance icon.
-                aBalanceImage.SetImageDrawable((((int)aAcct.Flags & (int)AcctFlags.NoBalance) != 0) ? m_aBalanceOffDrawable : m_aBalanceDrawable);
+                aBalanceImage.SetImageDrawable((((int)aAcct.Flags & (int)AcctFlags.ExcludeFromTotals) != 0) ? m_aBalanceOffDrawable : m_aBalanceDrawable);
             }//if
 
         }//FillViewExtras()

@@ -268,19 +268,17 @@ namespace Galvira.BankingForms
 			if (m_aIconSource == null)
 				m_aIconSource = new StatusIconSource (aContext);
 
-			// Network activity shows the refresh icon. Each accepted or authorized state maps to
-			// success or warning, and every other state, including unknown ones, shows the failure
-			// icon.
+			// An active order shows the refresh icon. Each succeeded state maps to success or
+			// warning, and every other state, including unknown ones, shows the failure icon.
 			switch (aOrder.State)
 				{
-				case OutboxOrderState.NetworkActive :
+				case OutboxOrderState.Active :
 					return BotTheme.CreateIconDrawable (aContext, 
 						Resource.Drawable.ic_menu_refresh);
-				case OutboxOrderState.Accepted :
-				case OutboxOrderState.Authorized :
+				case OutboxOrderState.Succeeded :
+				case OutboxOrderState.SucceededInfo :
 					return m_aIconSource.SuccessIcon;
-				case OutboxOrderState.AcceptedWithWarning :
-				case OutboxOrderState.AuthorizedWithWarning :
+				case OutboxOrderState.SucceededWarning :
 					return m_aIconSource.WarnIcon;
 				default :
 					return m_aIconSource.FailIcon;

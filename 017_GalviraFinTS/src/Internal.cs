@@ -377,7 +377,19 @@ namespace Galvira.FinTS
 		None           = 0,
 		KeyFile        = 1,
 		SmartCard      = 2,
-		Void           = 4
+		Void           = 4,
+		/// <summary>No medium chosen yet (the account wizard's start).</summary>
+		Disabled       = -1,
+
+		// The names the account wizards use: PIN/TAN, a key file (RDH), keys kept in the
+		// wallet, a chip card (DDV).
+		TanProcedure   = None,
+		PinTan         = None,
+		RDH            = KeyFile,
+		File           = KeyFile,
+		KeyFileInt     = Void,
+		DDV            = SmartCard,
+		Chipcard       = SmartCard
 	} // enum
 
 

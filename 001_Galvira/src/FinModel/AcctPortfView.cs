@@ -550,6 +550,41 @@ public bool CanCalculateValueCurrent() {
   return m_dQuantity != 0 && m_dPriceCurrent != 0;
 }
 
+/// <summary>
+/// The value at the given price, computed as ValueCurrent is.
+/// </summary>
+public decimal ComputeValue(decimal dPrice) {
+  decimal nValue;
+  switch (m_nPriceType) {
+    default:
+    case SwiftPriceType.DEAL:
+      nValue = dPrice * m_dQuantity;
+      break;
+    case SwiftPriceType.FCUR:
+      nValue = dPrice * m_dQuantity / 100;
+      break;
+    case SwiftPriceType.FUNT:
+      nValue = m_dQuantity + dPrice * m_dQuantity / 100;
+      break;
+  }
+  return decimal.Round(nValue, 2, MidpointRounding.AwayFromZero);
+}
+
+/// <summary>
+/// The security with the prices the item knows: the buying price and the current price, each on
+/// its date. Null if the item knows no dated price (and fCreate is false).
+/// </summary>
+public StockInstrument GetStockInstrument(bool fCreate) {
+  StockInstrument aStock = new StockInstrument(m_sISIN);
+  if (m_dPriceInvest != 0 && !m_tPriceInvestDate.IsNull) {
+    aStock.Prices.AddPrice(m_tPriceInvestDate.ToDateTime(), m_dPriceInvest);
+  }
+  if (m_dPriceCurrent != 0 && !m_tPriceCurrentDate.IsNull) {
+    aStock.Prices.AddPrice(m_tPriceCurrentDate.ToDateTime(), m_dPriceCurrent);
+  }
+  return (aStock.Prices.Count > 0 || fCreate) ? aStock : null;
+}
+
 public string ValueCurrency {
   get {
     // The price currency wins. The quantity currency is used only when the price currency is null

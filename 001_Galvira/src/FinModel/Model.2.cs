@@ -43,7 +43,12 @@ namespace Galvira.FinModel
         Currency        = Bank | Cash | CreditCard | Portfolio | Asset | PayPal,
         Country         = Bank | CreditCard | Portfolio | Asset,
         AcctHolder      = Bank | CreditCard | Portfolio | Asset,
-        SummaryContent  = Portfolio | Asset
+        SummaryContent  = Portfolio | Asset,
+
+        // The names the account wizards use: no type filter, a bank account, a crypto wallet.
+        Unspecified     = None,
+        OnlineBank      = Bank,
+        Crypto          = Bitcoin
     }
 
 
@@ -368,7 +373,11 @@ namespace Galvira.FinModel
         Success = 4,
         Info = 5,
         Error = 6,
-        Fatal = 7
+        Fatal = 7,
+
+        // The status icons' names for the two.
+        Warn = Error,
+        Fail = Fatal
     }
 
 

@@ -119,6 +119,18 @@ namespace Galvira.FinModel
 			get { return NoOffline ? AcctTypes.OnlineBanking : AcctTypes.All; }
 		}
 
+		/// <summary>
+		/// The banking methods a new account may use.
+		/// </summary>
+		public static BankingMethods NewAcctBankingMethods
+		{
+			get {
+				return BankingMethods.Local | BankingMethods.Scraper | BankingMethods.PayPalAPI | BankingMethods.RDHDigiKeys |
+					BankingMethods.FinKeyDB | BankingMethods.FinKeyFile | BankingMethods.FinSmartCard |
+					BankingMethods.EBICSKeyDB | BankingMethods.EBICSKeyFile | BankingMethods.EBICSSmartCard;
+			}
+		}
+
 		public static OnlineSendReceiveFlags SupportedSendReceiveFlags
 		{
 			get { return OnlineSendReceiveFlags.All; }

@@ -7,6 +7,28 @@ using Galvira.Util;
 namespace Galvira.FinModel
 {
 	/////////////////////////////////////////////////////////////////////////
+	// FinModel.OnlineContactIcon
+
+	/// <summary>
+	/// The security media a contact's icon shows.
+	/// </summary>
+	public enum OnlineContactIcon
+	{
+		Password, TanList, MobileTan, ChipTan, KeyFile, SmartCard, Usb, PayPal
+	}
+
+	public static class OnlineContactIconName
+	{
+		/// <summary>
+		/// The icon's name in the security image library, e.g. "SecurityMobileTan".
+		/// </summary>
+		public static string GetIconName(OnlineContactIcon nIcon)
+		{
+			return "Security" + nIcon.ToString();
+		}
+	}
+
+	/////////////////////////////////////////////////////////////////////////
 	// FinModel.OnlineContact
 
 	/// <summary>
@@ -115,6 +137,32 @@ namespace Galvira.FinModel
 			if (s.Contains("bestsign"))
 				return OnlineContactTanProcType.BestSign;
 			return OnlineContactTanProcType.Default;
+		}
+
+		/// <summary>
+		/// The icon of the contact's security medium; for PIN/TAN the kind of TAN procedure.
+		/// </summary>
+		public virtual OnlineContactIcon SecurityMediaIcon
+		{
+			get {
+				if (Protocol == OnlineContactProtocol.PayPal)
+					return OnlineContactIcon.PayPal;
+				switch (SecurityMediaType) {
+				case OnlineContactSecurityMediaType.KeyFile:
+					return OnlineContactIcon.KeyFile;
+				case OnlineContactSecurityMediaType.SmartCard:
+					return OnlineContactIcon.SmartCard;
+				case OnlineContactSecurityMediaType.TanList:
+					switch (GetTanProcType(TanProcedure, null)) {
+					case OnlineContactTanProcType.MobileTan:
+						return OnlineContactIcon.MobileTan;
+					case OnlineContactTanProcType.ChipTan:
+						return OnlineContactIcon.ChipTan;
+					}
+					return OnlineContactIcon.TanList;
+				}
+				return OnlineContactIcon.Password;
+			}
 		}
 
 		#endregion

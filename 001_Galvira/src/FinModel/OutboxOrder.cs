@@ -362,6 +362,13 @@ namespace Galvira.FinModel
         /// </summary>
         public bool IsEmphasized { get { return m_nState == OutboxOrderState.Active || m_fNewProtocolEntries; } }
 
+        /// <summary>
+        /// The order's line in lists: its caption over the ordering account's name.
+        /// </summary>
+        public string ListPrimaryText { get { return Caption; } }
+        public string ListSecondaryText { get { Acct aAcct = OrderAcct; return (aAcct != null) ? aAcct.AcctName : null; } }
+        public string CurrencyCode { get { return OrderCurrency; } }
+
         public OutboxOrderType OrderType
         {
             get { return m_nType; }
