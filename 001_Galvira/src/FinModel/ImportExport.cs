@@ -5,6 +5,7 @@ using System.IO;
 using System.Text;
 
 using Galvira.Swift;
+using Galvira.Util;
 
 namespace Galvira.FinModel
 {
@@ -149,6 +150,99 @@ namespace Galvira.FinModel
 		public static object[] GetFilters(ImportExportSupports nWhat)
 		{
 			return ImportExportFactory.CreateAll(null, nWhat).ToArray();
+		}
+
+		/// <summary>
+		///  The name of a subject of the import and export panels, e.g. "Kontoauszüge".
+		/// </summary>
+		public static string GetTitle(ImportExportSupports nWhat)
+		{
+			return Txt.Get("ImportExport_Title" + _GetSubjectName(nWhat));
+		}
+
+		/// <summary>
+		///  The view that shows a subject (whose icon the subject lists show).
+		/// </summary>
+		public static ViewID GetViewID(ImportExportSupports nWhat)
+		{
+			switch (nWhat)
+			{
+			case ImportExportSupports.AcctStatement:
+			case ImportExportSupports.BankStatement:
+			case ImportExportSupports.AcctStmt:			return ViewID.Acct;
+			case ImportExportSupports.AcctPaymts:
+			case ImportExportSupports.AcctPaymt:			return ViewID.Payments;
+			case ImportExportSupports.AcctOrders:			return ViewID.Outbox;
+			case ImportExportSupports.ScheduledPayments:	return ViewID.StandingOrders;
+			case ImportExportSupports.OutgoingPayments:
+			case ImportExportSupports.PayeeSelector:
+			case ImportExportSupports.PayerSelector:		return ViewID.Payees;
+			case ImportExportSupports.Category:
+			case ImportExportSupports.CategorySelector:		return ViewID.Categories;
+			case ImportExportSupports.Portfolio:
+			case ImportExportSupports.PortfolioGroup:
+			case ImportExportSupports.AcctPortf:			return ViewID.Portfolio;
+			case ImportExportSupports.AcctFile:
+			case ImportExportSupports.CustomerFile:			return ViewID.Files;
+			case ImportExportSupports.AcctSelector:			return ViewID.Home;
+			}
+			return ViewID.None;
+		}
+
+		private static string _GetSubjectName(ImportExportSupports nWhat)
+		{
+			switch (nWhat)
+			{
+			case ImportExportSupports.AcctStatement:		return "AcctStatement";
+			case ImportExportSupports.BankStatement:		return "BankStatement";
+			case ImportExportSupports.AcctPaymts:			return "AcctPaymts";
+			case ImportExportSupports.AcctOrders:			return "AcctOrders";
+			case ImportExportSupports.OutgoingPayments:		return "OutgoingPayments";
+			case ImportExportSupports.Category:				return "Category";
+			case ImportExportSupports.ScheduledPayments:	return "ScheduledPayments";
+			case ImportExportSupports.InvoicesPayable:		return "InvoicesPayable";
+			case ImportExportSupports.Portfolio:			return "Portfolio";
+			case ImportExportSupports.PortfolioGroup:		return "PortfolioGroup";
+			case ImportExportSupports.AcctFile:				return "AcctFile";
+			case ImportExportSupports.CustomerFile:			return "CustomerFile";
+			case ImportExportSupports.AcctStmt:				return "AcctStmt";
+			case ImportExportSupports.AcctPaymt:			return "AcctPaymt";
+			case ImportExportSupports.AcctSelector:			return "AcctSelector";
+			case ImportExportSupports.CategorySelector:		return "CategorySelector";
+			case ImportExportSupports.PayeeSelector:		return "PayeeSelector";
+			case ImportExportSupports.PayerSelector:		return "PayerSelector";
+			case ImportExportSupports.InvoiceSelector:		return "InvoiceSelector";
+			case ImportExportSupports.AcctPortf:			return "AcctPortf";
+			}
+			return nWhat.ToString();
+		}
+
+		#endregion
+
+		#region Subjects of the import panel
+
+		/// <summary>
+		///  Reads sFilename as a subject of the import panel: a statement into aAcct, a file of
+		///  statements or payments for the accounts of aModel, payments of aAcct, payees or
+		///  categories. BadFile if this format does not read the subject.
+		/// </summary>
+		public ImportExportResult Import(ImportExportSupports nWhat, string sFilename, Model aModel, Acct aAcct)
+		{
+			m_sErrorText = null;
+			if ((m_nSupports & nWhat) != 0)
+			{
+				switch (nWhat)
+				{
+				case ImportExportSupports.AcctStatement:	return ImportStmt(sFilename, aAcct);
+				case ImportExportSupports.BankStatement:	return ImportStmtFile(sFilename, aModel);
+				case ImportExportSupports.AcctPaymts:		return ImportPaymts(sFilename, aAcct);
+				case ImportExportSupports.AcctOrders:		return ImportPaymtsFile(sFilename, aModel);
+				case ImportExportSupports.OutgoingPayments:	return ImportPayees(sFilename, aModel.Payees);
+				case ImportExportSupports.Category:			return ImportCategories(sFilename, aModel.Categories);
+				}
+			}
+			SetErrorText(Txt.Format("ImportExport_SubjectNotRead", FilterName, GetTitle(nWhat)));
+			return ImportExportResult.BadFile;
 		}
 
 		#endregion

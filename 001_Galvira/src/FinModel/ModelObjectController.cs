@@ -32,6 +32,70 @@ namespace Galvira.FinModel
         /// <summary>
         /// NeedAcct covers the statement and payment bits, the operations that need an account.
         /// </summary>
-        NeedAcct = 0x000F
+        NeedAcct = 0x000F,
+
+        /// <summary>
+        /// The subjects the import panel offers, each the bits of the operation that reads it.
+        /// Subjects no format reads have a bit of their own.
+        /// </summary>
+        AcctStatement = ImportStmt,         BankStatement = ImportStmtFile,
+        AcctPaymts = ImportPaymts,          AcctOrders = ImportPaymtsFile,
+        OutgoingPayments = ImportPayees,    Category = ImportCategories,
+        ScheduledPayments = 0x010000,       InvoicesPayable = 0x020000,
+        Portfolio = 0x040000,               PortfolioGroup = 0x080000,
+        AcctFile = 0x100000,                CustomerFile = 0x200000,
+
+        /// <summary>
+        /// The subjects the export panel offers; payers are written as payees are.
+        /// </summary>
+        AcctStmt = ExportStmt,              AcctPaymt = ExportPaymts,
+        AcctSelector = ExportAccts,         CategorySelector = ExportCategories,
+        PayeeSelector = ExportPayees,       PayerSelector = ExportPayees | 0x400000,
+        InvoiceSelector = 0x800000,         AcctPortf = 0x1000000,
+
+        StmtMask = ImportStmt | ExportStmt | ImportStmtFile,
+        PaymtMask = ImportPaymts | ExportPaymts | ImportPaymtsFile,
+        FileMask = AcctFile | CustomerFile,
+        PortfMask = Portfolio | PortfolioGroup | AcctPortf
+    }
+
+    /// <summary>
+    /// What the import and export panels ask of a result.
+    /// </summary>
+    public static class ImportExportResultExtensions
+    {
+        extension(ImportExportResult nResult)
+        {
+            public static ImportExportResult Failure => ImportExportResult.BadFile;
+
+            public bool IsSuccess => nResult == ImportExportResult.Success;
+
+            /// <summary>
+            /// The message after reading sSubject, with the format's reason of a failure; null
+            /// if the person cancelled.
+            /// </summary>
+            public string GetImportResultText(string sSubject, string sErrorText = null)
+            {
+                return _GetResultText(nResult, "ImportExport_ImportSucceeded", "ImportExport_ImportFailed", sSubject, sErrorText);
+            }
+
+            public string GetExportResultText(string sFileName, string sErrorText = null)
+            {
+                return _GetResultText(nResult, "ImportExport_ExportSucceeded", "ImportExport_ExportFailed", sFileName, sErrorText);
+            }
+        }
+
+        private static string _GetResultText(ImportExportResult nResult, string sSucceeded, string sFailed, string sName, string sErrorText)
+        {
+            switch (nResult)
+            {
+                case ImportExportResult.Success:
+                    return Txt.Format(sSucceeded, sName);
+                case ImportExportResult.Cancelled:
+                    return null;
+            }
+            string sText = Txt.Format(sFailed, sName);
+            return String.IsNullOrEmpty(sErrorText) ? sText : sText + Environment.NewLine + sErrorText;
+        }
     }
 }
