@@ -222,9 +222,9 @@ namespace Galvira.BankingForms {
         private void BucketSelector_ItemSelected(object sender, EventArgs e) {
             var aBucket = CategoryTotalsBucketConverter.FromCode((string)m_aBucketSelector.SelectedObject);
 
-            // Only Expense and Warmup buckets carry a budget. Any other bucket hides and disables
-            // the budget time and amount.
-            var bShow = aBucket == CategoryTotalsBucket.Expense || aBucket == CategoryTotalsBucket.Warmup;
+            // Only the Expense bucket carries a budget. Any other bucket hides and disables the
+            // budget time and amount.
+            var bShow = aBucket == CategoryTotalsBucket.Expense;
             m_aBudgetTimeSelector.Enabled = bShow;
             m_aBudgetTimeSelector.Visible = bShow;
             m_aBudgetAmount.Enabled = bShow;

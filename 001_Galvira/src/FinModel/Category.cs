@@ -85,6 +85,20 @@ namespace Galvira.FinModel
 			get { return GetParentFullName(m_sFullName); }
 		}
 
+		internal void SetFullName(string sFullName)
+		{
+			string s = _Normalize(sFullName);
+			if (s != m_sFullName) { m_sFullName = s; SetDirty(); }
+		}
+
+		/// <summary>
+		/// Which of the app's own categories this is; None for the person's categories.
+		/// </summary>
+		public StockCategory StockCategory
+		{
+			get { return (m_sFullName == Categories.ReclassCategoryFullName) ? StockCategory.Reclass : StockCategory.None; }
+		}
+
 		/// <summary>
 		/// The number of categories above this one; 0 for a top category.
 		/// </summary>
@@ -315,6 +329,18 @@ namespace Galvira.FinModel
 				vsParts[i] = vsParts[i].Trim();
 			return String.Join(SEPARATOR.ToString(), vsParts);
 		}
+	}
+
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.StockCategory
+
+	/// <summary>
+	/// The categories the app makes itself, which keep their place and budget.
+	/// </summary>
+	public enum StockCategory
+	{
+		None, Reclass
 	}
 
 
@@ -701,6 +727,37 @@ namespace Galvira.FinModel
 				aExisting.Description = aCategory.Description;
 				aExisting.Expression = aCategory.Expression;
 				aExisting.Bucket = aCategory.Bucket;
+			}
+			EndUpdate();
+			NewCategorizerVersion();
+		}
+
+		/// <summary>
+		/// Gives a category a new full name; the categories below it move along, and the
+		/// statement entries, payments and standing orders that name one of them follow.
+		/// </summary>
+		public void ChangeCategoryFullName(Category aCategory, string sFullName)
+		{
+			string sOldFullName = aCategory.FullName;
+			BeginUpdate();
+			if (IndexOf(aCategory) >= 0) {
+				foreach (Category aOther in ToArray())
+					if (aOther != aCategory && Category.BelongsTo(aOther.FullName, sOldFullName))
+						aOther.SetFullName(sFullName + aOther.FullName.Substring(sOldFullName.Length));
+			}
+			aCategory.SetFullName(sFullName);
+			if (!String.IsNullOrEmpty(sOldFullName)) {
+				foreach (Acct aAcct in Model.Accts) {
+					foreach (ModelCollection vPaymts in new ModelCollection[] { aAcct.Stmt, aAcct.Paymts, aAcct.Stos }) {
+						if (vPaymts == null)
+							continue;
+						foreach (ModelObject aObject in vPaymts) {
+							Paymt aPaymt = aObject as Paymt;
+							if (aPaymt != null && Category.BelongsTo(aPaymt.UserCategory, sOldFullName))
+								aPaymt.UserCategory = aCategory.FullName + aPaymt.UserCategory.Substring(sOldFullName.Length);
+						}
+					}
+				}
 			}
 			EndUpdate();
 			NewCategorizerVersion();

@@ -217,7 +217,11 @@ namespace Galvira.FinModel
 
     public enum CategoryTotalsRange : byte
     {
-        Day, Week, Month, Quarter, Year, All, MonthRange
+        Day, Week, Month, Quarter, Year, All, MonthRange,
+        /// <summary>
+        /// No range (a category without a budget).
+        /// </summary>
+        Unknown = 0xFF
     }
 
 

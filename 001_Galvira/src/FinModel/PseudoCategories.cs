@@ -17,5 +17,10 @@ namespace Galvira.FinModel
         Need = 2,
         Auto = 4,
         Omit = 8,
+
+        /// <summary>
+        /// The person's categories with the root, as a parent is chosen.
+        /// </summary>
+        UserCategoriesMask = Root,
     }
 }
