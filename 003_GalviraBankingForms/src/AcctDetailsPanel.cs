@@ -76,8 +76,8 @@ namespace Galvira.BankingForms
 			}
 
 			m_aCurrencySelectorComp = AddSelectorComponent( Txt.Get("AcctDetailsPanel_CurrencyLabel") );
-            // Currency is optional only for savings accounts.
-            m_aCurrencySelectorComp.Mandatory = (m_nAcctType != AcctTypes.Savings);
+            // Currency is mandatory (optional only for savings accounts, which the model lacks).
+            m_aCurrencySelectorComp.Mandatory = true;
 			
 			if ( (m_nAcctType & AcctTypes.AnyPaymentAcct) != 0 )
 			{
@@ -472,9 +472,7 @@ namespace Galvira.BankingForms
 					// hint null.
 					switch ( m_nAcctType )
 					{
-						case AcctTypes.Giro:
-						case AcctTypes.Savings:
-						case AcctTypes.Credit: {
+						case AcctTypes.Giro: {
 							sHint = Acct.FormatAcctNo( sCountryCode, sBankCode, sAcctNo, sIBAN );
 						}	break;
 						case AcctTypes.CreditCard: {

@@ -53,7 +53,7 @@ namespace Galvira.BankingForms
 			if (m_fWithAcctSelector)
 			{
 				m_aAcctSelector = AddAcctSelectorComponent();
-				m_aAcctSelector.Accts = this.Model.Accts.GetAccts(AcctTypes.CanDebit, fInclSussAcct: true);
+				m_aAcctSelector.Accts = this.Model.Accts.GetAccts(AcctTypes.CanDebit);
 				m_aAcctSelector.Mandatory = true;
 				m_aAcctSelector.SelectedAcctChanged += AcctSelectorComp_SelectedAcctChanged;
 			}
@@ -230,9 +230,9 @@ namespace Galvira.BankingForms
 		private void _FillIn(Acct aAcct)
 		{
 			AcctCurrencyInfo aCurrInfo = this.Model.RegionInfo.FindCurrency(aAcct.CurrencyCode);
-			// Amount and balance alerts are offered for Giro, Credit, Deposit and suspense
-			// accounts. Any other type hides all three groups.
-			bool fGeneralAccess = (aAcct.AcctType & (AcctTypes.Giro | AcctTypes.Credit | AcctTypes.Deposit | AcctTypes.IsSusp)) != 0;
+			// Amount and balance alerts are offered for Giro and Deposit accounts (the model has no
+			// credit or suspense accounts). Any other type hides all three groups.
+			bool fGeneralAccess = (aAcct.AcctType & (AcctTypes.Giro | AcctTypes.Deposit)) != 0;
 
 			m_fAmountNotifications = fGeneralAccess;
 			m_fBalanceNotifications = fGeneralAccess;

@@ -52,7 +52,7 @@ namespace Galvira.BankingForms
 			m_aAcctHeader = AddHeader(Txt.Get("ExportPanel_AcctHeader"));
 			m_aAcctSelectorComp = AddAcctSelectorComponent(null);
 			m_aAcctSelectorComp.Mandatory = true;
-			m_aAcctSelectorComp.Accts = Model.Accts.GetAccts(AcctTypes.All, true, true, AcctFlags.All);
+			m_aAcctSelectorComp.Accts = Model.Accts.GetAccts(AcctTypes.All, true, true);
 			m_aAcctSelectorComp.SelectedAcctChanged += AcctSelectorComp_SelectedAcctChanged;
 
 			m_aDateRangeHeader = AddHeader(Txt.Get("ExportPanel_DateRangeHeader"));
@@ -232,7 +232,7 @@ namespace Galvira.BankingForms
 				switch (nSubject)
 				{
 				case ImportExportSupports.AcctSelector:
-					eExportResult = vImportExport.ExportAccts(sFilePath, Model.Accts.GetAccts(AcctTypes.All, true, true, AcctFlags.All));
+					eExportResult = vImportExport.ExportAccts(sFilePath, Model.Accts.GetAccts(AcctTypes.All, true, true));
 					break;
 
 				case ImportExportSupports.AcctStmt:

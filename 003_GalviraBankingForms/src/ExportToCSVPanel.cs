@@ -133,7 +133,7 @@ namespace Galvira.BankingForms
       // For account-related views with exactly one account in the session, the suggested name is
       // the account name. Otherwise the display name of the view is used, and if that is empty, a
       // default name from the texts.
-      if( ( nViewID & ( ViewID.CategoryAccts | ViewID.Group | ViewID.Subsidiary | ViewID.Stmt_Category ) ) != 0 && ModelSession.Singleton.SingleAcct != null )
+      if( ( nViewID & ViewID.AllAcctViews ) != 0 && ModelSession.Singleton.SingleAcct != null )
       {
         sSuggestion = _MakeValidFileName( ModelSession.Singleton.SingleAcct.AcctName );
       }

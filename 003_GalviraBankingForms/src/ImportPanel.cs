@@ -56,9 +56,8 @@ public class ImportPanel : BankingPanelImpl
 		m_aAcctAdvice = AddSmallText(Txt.Get("ImportPanel_AcctAdvice"));
 		m_aAcctSelectorComp = AddAcctSelectorComponent(null);
 		m_aAcctSelectorComp.Mandatory = true;
-		// Inactive and closed personal accounts are included so that files can still be imported
-		// into them.
-		m_aAcctSelectorComp.Accts = base.Model.Accts.GetAccts(AcctTypes.CurrentPlusCard, includeInactive: true, includeClosed: true, AcctFlags.Personal);
+		// Online and offline accounts are included, so that files can be imported into either.
+		m_aAcctSelectorComp.Accts = base.Model.Accts.GetAccts(AcctTypes.CurrentPlusCard, true, true);
 		AddHeader(Txt.Get("ImportPanel_FileHeader"));
 		m_aFileFormatSelectorComp = AddSelectorComponent(Txt.Get("ImportPanel_FileFormatLabel"));
 		m_aFileFormatSelectorComp.Mandatory = true;

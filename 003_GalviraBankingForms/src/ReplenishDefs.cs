@@ -29,7 +29,7 @@ namespace Galvira.BankingForms
 
 			vPanels.Add(new SettingsReplenishPanel(aModel));
 
-			Acct[]				vAccts = aModel.Accts.GetAccts(AcctTypes.Giro, true, false, AcctFlags.None);
+			Acct[]				vAccts = aModel.Accts.GetAccts(AcctTypes.Giro, true, false);
 			Acct				aPreferredGiroAcct = null;
 
 			if (vAccts != null && vAccts.Length != 0)

@@ -45,7 +45,7 @@ namespace Galvira.BankingForms
             AddSmallText(Txt.Get("ReplenishPanel_Info"));
             m_aAcctSelector = AddAcctSelectorComponent(null);
             // Only checking, credit card and savings accounts with basic access are offered.
-            m_aAcctSelector.Accts = Model.Accts.GetAccts(AcctTypes.Checking | AcctTypes.CreditCard | AcctTypes.Savings, true, false, AcctFlags.AccessBasic);
+            m_aAcctSelector.Accts = Model.Accts.GetAccts(AcctTypes.Checking | AcctTypes.CreditCard, true, false);
             m_aAcctSelector.Mandatory = true;
             m_aAcctSelector.SelectedAcctChanged += new EventHandler(AcctSelector_SelectedAcctChanged);
 

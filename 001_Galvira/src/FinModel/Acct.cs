@@ -110,7 +110,32 @@ namespace Galvira.FinModel
         StatementScheduleWeekly     = 0x00000100,
         StatementScheduleMonthly    = 0x00000200,
         ShowSummaryItems            = 0x00000800,
-        _QuatetecAlertActive        = 0x01000000
+        /// <summary>
+        /// Downloaded files are not acknowledged to the bank.
+        /// </summary>
+        SendRecvFilesNoAck          = 0x00001000,
+        /// <summary>
+        /// The holder's name is the account's default description.
+        /// </summary>
+        NameWithAcctDescr           = 0x00002000,
+        /// <summary>
+        /// The account is checked in the background (replenish).
+        /// </summary>
+        IsReplenishAcct             = 0x00004000,
+        _QuatetecAlertActive        = 0x01000000,
+
+        // The names the account settings use.
+        HideAcct                    = Hide,
+        Hidden                      = Hide,
+        ExcludeBal                  = ExcludeFromTotals,
+        IncludeContent              = ShowSummaryItems,
+        NoSync                      = ExcludeFromGeneralSendRecv,
+        NoSepaDirectDebitOrb        = NaggingContact,
+        NoOrderContactOrb           = NaggingOrderContact,
+        SendRecvFilesMask           = StatementScheduleMask,
+        SendRecvFilesAlways         = StatementScheduleAlways,
+        SendRecvFilesWeekly         = StatementScheduleWeekly,
+        SendRecvFilesMonthly        = StatementScheduleMonthly
     }
 
 
@@ -700,6 +725,14 @@ namespace Galvira.FinModel
         public bool CouldRundrufAcct
         {
             get { return IsOnlineAccount; }
+        }
+
+        /// <summary>
+        /// The account is checked for news in the background.
+        /// </summary>
+        public bool IsReplenishAcct
+        {
+            get { return IsOnlineAccount && (m_nFlags & AcctFlags.IsReplenishAcct) != 0; }
         }
 
         public string ContactName

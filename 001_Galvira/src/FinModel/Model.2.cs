@@ -45,10 +45,19 @@ namespace Galvira.FinModel
         AcctHolder      = Bank | CreditCard | Portfolio | Asset,
         SummaryContent  = Portfolio | Asset,
 
-        // The names the account wizards use: no type filter, a bank account, a crypto wallet.
+        // The names the forms use: no type filter, a bank (current) account, a crypto wallet
+        // and the groups they test.
         Unspecified     = None,
         OnlineBank      = Bank,
-        Crypto          = Bitcoin
+        Crypto          = Bitcoin,
+        Giro            = Bank,     CurrentAcct     = Bank,     Checking        = Bank,
+        BankAcct        = Bank,     Account         = Bank,
+        CreditCardAcct  = CreditCard,                           PayPalAcct      = PayPal,
+        SecuritiesAcct  = Portfolio,PortfolioAcct   = Portfolio,Brokerage       = Portfolio,
+        Deposit         = Asset,
+        AnyPaymentAcct  = Paymts,   CanDebit        = Paymts,   WithIban        = Sepa,
+        ANY_Bal         = Balance,  AccountBalance  = Balance,  BankingAccess   = OnlineBanking,
+        CurrentPlusCard = Bank | CreditCard
     }
 
 
@@ -348,7 +357,18 @@ namespace Galvira.FinModel
         TanList = 0,
         KeyFile = 1,
         SmartCard = 2,
-        None = 4
+        None = 4,
+
+        /// <summary>
+        /// A contact without any security; no kind of contact has it.
+        /// </summary>
+        Unsecure = 3,
+
+        // The names the contact forms use: PIN/TAN, a key file, a chip card, keys made and kept
+        // in the wallet (which FinTS contacts report as None, with their INI letter).
+        PinTan = TanList,       Basic = TanList,
+        RDH = KeyFile,          ChipKarte = SmartCard,
+        IniLetter = None,       RDHAuto = None
     }
 
 
@@ -438,6 +458,14 @@ namespace Galvira.FinModel
         Assets              = 0x0040,
         Files               = 0x0080,
         AcctInfo            = 0x0100,
+        Payees              = 0x0200,
+        PayCheck            = 0x0400,
+        // The names the account settings use.
+        Balance             = Balances,
+        Statement           = Statements,
+        Stos                = StandingOrders,
+        Outbox              = PostdatedRemitts,
+        FileFolder          = Files,
         /// <summary>
         /// All sets every bit of the low 16 bits.
         /// </summary>

@@ -24,6 +24,23 @@ namespace Galvira.FinModel
 	}
 
 
+	public static class ModelAmountFormatConverter
+	{
+		/// <summary>
+		/// The formats the settings offer, e.g. "1.234,56" and "1 234,56".
+		/// </summary>
+		public static ModelAmountFormat[] GetSelectableFormats()
+		{
+			return new ModelAmountFormat[] { ModelAmountFormat.Default, ModelAmountFormat.DefaultWithSpaces };
+		}
+
+		public static string GetDescription(ModelAmountFormat nFormat)
+		{
+			return new ModelAmount(nFormat, 1234.56m, null).AmountString;
+		}
+	}
+
+
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.ModelAmount
 

@@ -31,6 +31,15 @@ namespace Galvira.FinModel
 				case Traces:			eViewID = ViewID.Traces;				break;
 				case Welcome:			eViewID = ViewID.Welcome;				break;
 				case Assets:			eViewID = ViewID.Assets;				break;
+				case Payers:	eViewID = ViewID.Payers;	break;
+				case Mandates:	eViewID = ViewID.Mandates;	break;
+				case Rates:	eViewID = ViewID.Rates;	break;
+				case Map:	eViewID = ViewID.Map;	break;
+				case Invoices:	eViewID = ViewID.Invoices;	break;
+				case Monitor:	eViewID = ViewID.Monitor;	break;
+				case Transactions:	eViewID = ViewID.Transactions;	break;
+				case Datev:	eViewID = ViewID.Datev;	break;
+				case News:	eViewID = ViewID.News;	break;
 			}
 			return eViewID;
 		}
@@ -59,6 +68,15 @@ namespace Galvira.FinModel
 				case ViewID.Traces:			sName = Traces;				break;
 				case ViewID.Welcome:		sName = Welcome;			break;
 				case ViewID.Assets:			sName = Assets;				break;
+				case ViewID.Payers:	sName = Payers;	break;
+				case ViewID.Mandates:	sName = Mandates;	break;
+				case ViewID.Rates:	sName = Rates;	break;
+				case ViewID.Map:	sName = Map;	break;
+				case ViewID.Invoices:	sName = Invoices;	break;
+				case ViewID.Monitor:	sName = Monitor;	break;
+				case ViewID.Transactions: sName = Transactions;	break;
+				case ViewID.Datev:	sName = Datev;	break;
+				case ViewID.News:	sName = News;	break;
 			}
 			return sName;
 		}
@@ -85,6 +103,15 @@ namespace Galvira.FinModel
 				case ViewID.Traces:			sName = Txt.Get(Traces);			break;
 				case ViewID.Welcome:		sName = Txt.Get(Welcome);			break;
 				case ViewID.Assets:			sName = Txt.Get(Assets);			break;
+				case ViewID.Payers:	sName = Txt.Get(Payers);	break;
+				case ViewID.Mandates:	sName = Txt.Get(Mandates);	break;
+				case ViewID.Rates:	sName = Txt.Get(Rates);	break;
+				case ViewID.Map:	sName = Txt.Get(Map);	break;
+				case ViewID.Invoices:	sName = Txt.Get(Invoices);	break;
+				case ViewID.Monitor:	sName = Txt.Get(Monitor);	break;
+				case ViewID.Transactions: sName = Txt.Get(Transactions);	break;
+				case ViewID.Datev:	sName = Txt.Get(Datev);	break;
+				case ViewID.News:	sName = Txt.Get(News);	break;
 			}
 			return sName;
 		}
@@ -111,6 +138,15 @@ namespace Galvira.FinModel
 		public const string Traces =		"ViewTraces";
 		public const string Welcome =		"ViewWelcome";
 		public const string Assets =		"ViewAssets";
+		public const string Payers =	"ViewPayers";
+		public const string Mandates =	"ViewMandates";
+		public const string Rates =	"ViewRates";
+		public const string Map =	"ViewMap";
+		public const string Invoices =	"ViewInvoices";
+		public const string Monitor =	"ViewMonitor";
+		public const string Transactions ="ViewTransactions";
+		public const string Datev =	"ViewDatev";
+		public const string News =	"ViewNews";
 
 		#endregion
 	}

@@ -34,6 +34,27 @@ namespace Galvira.FinModel
         Traces = 8192,
         Welcome = 16384,
         Assets = 32768,
+        Payers = 65536,
+        Mandates = 131072,
+        Rates = 262144,
+        Map = 524288,
+        Invoices = 1048576,
+        /// <summary>
+        /// Views the toolbar settings list that no screen shows.
+        /// </summary>
+        Monitor = 2097152,
+        Transactions = 4194304,
+        Datev = 8388608,
+        News = 16777216,
+
+        // The names the toolbar and settings menus use.
+        ToolMonitor = Monitor,          ToolTransactions = Transactions,    ToolATMSearch = Map,
+        ToolDatev = Datev,              ToolCategories = Categories,        ToolPayees = Payees,
+        ToolPayers = Payers,            ToolMandates = Mandates,            ToolInvoices = Invoices,
+        ToolAccounts = Home,            ToolPortfolio = Portfolio,          ToolNews = News,
+        ToolOrders = Outbox,
+        View_AssistData = Contacts,     View_Category = Categories,         View_Order = Payees,
+        View_ExchangeRate = Rates,
         /// <summary>
         /// A mask of every account-related view; test membership with (id &amp; AllAcctViews) != 0.
         /// </summary>

@@ -46,6 +46,14 @@ namespace Galvira.FinModel
 		public const string SETTING_SORTORDERDESCENDING = "ViewAcctSortOrderDescending";
 		public const string SETTING_MAXSUMMARYENTRIES = "MaxSummaryEntries";
 		public const string SETTING_OLDSTYLEAMOUNTS = "AcctsViewOldStyleAmounts";
+		public const string SETTING_NOTIFYADVANCEDAYS = "NotifyAdvanceDays";
+		public const string SETTING_TOOLBARHIDDENVIEWS = "ToolbarHiddenViews";
+		public const string SETTING_TOOLBARHIDDENTOOLS = "ToolbarHiddenTools";
+		public const string SETTING_TOOLBARHIDDENEXTRAS = "ToolbarHiddenExtras";
+		public const string SETTING_BALANCECHARTENABLED = "BalanceChartEnabled";
+		public const string SETTING_SHOWCATEGORIES = "ShowCategories";
+		public const string SETTING_AMOUNTFORMAT = "AmountFormat";
+		public const string SETTING_AMOUNTFLAGS = "AmountFlags";
 
 		#endregion
 
@@ -95,9 +103,89 @@ namespace Galvira.FinModel
 			}
 		}
 
+		/// <summary>
+		/// The settings store the views keep their settings in.
+		/// </summary>
+		internal static AppSettings Settings
+		{
+			get												{ return g_aSettings; }
+		}
+
+		/// <summary>
+		/// How many days ahead the notifications of due payments and standing orders look.
+		/// </summary>
+		public static int NotifyAdvanceDays
+		{
+			get												{ return g_aSettings.GetIntValue(SETTING_NOTIFYADVANCEDAYS, DEFAULT_NOTIFYADVANCEDAYS); }
+			set												{ _SetValue(SETTING_NOTIFYADVANCEDAYS, value.ToString(), NotifyAdvanceDays.ToString()); }
+		}
+
+		/// <summary>
+		/// The views, tools and extras the toolbar leaves out (names parted by ';'); null lets the
+		/// defaults apply.
+		/// </summary>
+		public static string ToolbarHiddenViews
+		{
+			get												{ return g_aSettings.GetValue(SETTING_TOOLBARHIDDENVIEWS); }
+			set												{ _SetValue(SETTING_TOOLBARHIDDENVIEWS, value, ToolbarHiddenViews); }
+		}
+
+		public static string ToolbarHiddenTools
+		{
+			get												{ return g_aSettings.GetValue(SETTING_TOOLBARHIDDENTOOLS); }
+			set												{ _SetValue(SETTING_TOOLBARHIDDENTOOLS, value, ToolbarHiddenTools); }
+		}
+
+		public static string ToolbarHiddenExtras
+		{
+			get												{ return g_aSettings.GetValue(SETTING_TOOLBARHIDDENEXTRAS); }
+			set												{ _SetValue(SETTING_TOOLBARHIDDENEXTRAS, value, ToolbarHiddenExtras); }
+		}
+
+		public static bool BalanceChartEnabled
+		{
+			get												{ return g_aSettings.GetBoolValue(SETTING_BALANCECHARTENABLED, true); }
+			set												{ _SetValue(SETTING_BALANCECHARTENABLED, value.ToString(), BalanceChartEnabled.ToString()); }
+		}
+
+		public static bool ShowCategories
+		{
+			get												{ return g_aSettings.GetBoolValue(SETTING_SHOWCATEGORIES, true); }
+			set												{ _SetValue(SETTING_SHOWCATEGORIES, value.ToString(), ShowCategories.ToString()); }
+		}
+
+		/// <summary>
+		/// How amounts are written; the flags hold the currency's place and the colours.
+		/// </summary>
+		public static ModelAmountFormat AmountFormat
+		{
+			get												{ return (ModelAmountFormat)g_aSettings.GetIntValue(SETTING_AMOUNTFORMAT, (int)ModelAmountFormat.Default); }
+			set												{ _SetValue(SETTING_AMOUNTFORMAT, ((int)value).ToString(), ((int)AmountFormat).ToString()); }
+		}
+
+		public static ModelAmountFlags AmountFlags
+		{
+			get												{ return (ModelAmountFlags)g_aSettings.GetIntValue(SETTING_AMOUNTFLAGS, (int)ModelAmountFlags.None); }
+			set												{ _SetValue(SETTING_AMOUNTFLAGS, ((int)value).ToString(), ((int)AmountFlags).ToString()); }
+		}
+
+		public static bool PrefixCurrency					{ get { return (AmountFlags & ModelAmountFlags.PrefixCurrency) != 0; } }
+		public static bool UseCurrencyCode					{ get { return (AmountFlags & ModelAmountFlags.UseCurrencyCode) != 0; } }
+		public static bool StmtBlackMinusAmount				{ get { return (AmountFlags & ModelAmountFlags.BlackMinusAmounts) != 0; } }
+		public static bool StmtBlackPlusAmount				{ get { return (AmountFlags & ModelAmountFlags.BlackPlusAmounts) != 0; } }
+
 		#endregion
 
 		#region Private Methods
+
+		private static void _SetValue(string sSetting, string sValue, string sOldValue)
+		{
+			if (sValue != sOldValue)
+			{
+				g_aSettings.SetValue(sSetting, sValue);
+				_OnChanged(sSetting);
+			}
+		}
 
 		private static void _OnChanged(string sSetting)
 		{
@@ -115,6 +203,7 @@ namespace Galvira.FinModel
 		private static bool g_fOldStyleAmounts;
 
 		private const int DEFAULT_MAXSUMMARYENTRIES = 1;
+		private const int DEFAULT_NOTIFYADVANCEDAYS = 3;
 
 		#endregion
 	}
