@@ -110,18 +110,15 @@ namespace Galvira.FinModel
         StatementScheduleWeekly     = 0x00000100,
         StatementScheduleMonthly    = 0x00000200,
         ShowSummaryItems            = 0x00000800,
+        IsReplenishAcct             = 0x00001000,   // fetched in the background (Replenish)
         /// <summary>
         /// Downloaded files are not acknowledged to the bank.
         /// </summary>
-        SendRecvFilesNoAck          = 0x00001000,
+        SendRecvFilesNoAck          = 0x00002000,
         /// <summary>
         /// The holder's name is the account's default description.
         /// </summary>
-        NameWithAcctDescr           = 0x00002000,
-        /// <summary>
-        /// The account is checked in the background (replenish).
-        /// </summary>
-        IsReplenishAcct             = 0x00004000,
+        NameWithAcctDescr           = 0x00004000,
         _QuatetecAlertActive        = 0x01000000,
 
         // The names the account settings use.
@@ -199,6 +196,7 @@ namespace Galvira.FinModel
         private AcctFiles m_aFiles;
         private AcctPortf m_aPortf;
         private AcctAssets m_aAssets;
+        private AcctAlarms m_aAlarms;
 
         // Default storage period in days: 0 keeps every statement entry.
         public const int DEFAULTSTORAGEPERIOD = 0;
@@ -347,6 +345,7 @@ namespace Galvira.FinModel
             m_aFiles = null;
             m_aPortf = null;
             m_aAssets = null;
+            m_aAlarms = null;
         }
 
         #endregion
@@ -722,18 +721,19 @@ namespace Galvira.FinModel
             get { return IsOnlineAccount && (m_nFlags & AcctFlags.ExcludeFromGeneralSendRecv) == 0; }
         }
 
-        public bool CouldRundrufAcct
-        {
-            get { return IsOnlineAccount; }
-        }
-
         /// <summary>
-        /// The account is checked for news in the background.
+        /// Online accounts that the background fetch (Replenish) updates.
         /// </summary>
         public bool IsReplenishAcct
         {
             get { return IsOnlineAccount && (m_nFlags & AcctFlags.IsReplenishAcct) != 0; }
         }
+
+        public bool CouldRundrufAcct
+        {
+            get { return IsOnlineAccount; }
+        }
+
 
         public string ContactName
         {
@@ -1119,6 +1119,18 @@ namespace Galvira.FinModel
                 if (m_aAssets == null && m_nAcctType == AcctTypes.Asset)
                     m_aAssets = new AcctAssets(Model, this);
                 return m_aAssets;
+            }
+        }
+
+        /// <summary>
+        /// The alarms the user set on payments and standing orders of the account.
+        /// </summary>
+        public AcctAlarms Alarms
+        {
+            get {
+                if (m_aAlarms == null)
+                    m_aAlarms = new AcctAlarms(Model, this);
+                return m_aAlarms;
             }
         }
 

@@ -7,28 +7,6 @@ using Galvira.Util;
 namespace Galvira.FinModel
 {
 	/////////////////////////////////////////////////////////////////////////
-	// FinModel.OnlineContactIcon
-
-	/// <summary>
-	/// The security media a contact's icon shows.
-	/// </summary>
-	public enum OnlineContactIcon
-	{
-		Password, TanList, MobileTan, ChipTan, KeyFile, SmartCard, Usb, PayPal
-	}
-
-	public static class OnlineContactIconName
-	{
-		/// <summary>
-		/// The icon's name in the security image library, e.g. "SecurityMobileTan".
-		/// </summary>
-		public static string GetIconName(OnlineContactIcon nIcon)
-		{
-			return "Security" + nIcon.ToString();
-		}
-	}
-
-	/////////////////////////////////////////////////////////////////////////
 	// FinModel.OnlineContact
 
 	/// <summary>
@@ -139,32 +117,6 @@ namespace Galvira.FinModel
 			return OnlineContactTanProcType.Default;
 		}
 
-		/// <summary>
-		/// The icon of the contact's security medium; for PIN/TAN the kind of TAN procedure.
-		/// </summary>
-		public virtual OnlineContactIcon SecurityMediaIcon
-		{
-			get {
-				if (Protocol == OnlineContactProtocol.PayPal)
-					return OnlineContactIcon.PayPal;
-				switch (SecurityMediaType) {
-				case OnlineContactSecurityMediaType.KeyFile:
-					return OnlineContactIcon.KeyFile;
-				case OnlineContactSecurityMediaType.SmartCard:
-					return OnlineContactIcon.SmartCard;
-				case OnlineContactSecurityMediaType.TanList:
-					switch (GetTanProcType(TanProcedure, null)) {
-					case OnlineContactTanProcType.MobileTan:
-						return OnlineContactIcon.MobileTan;
-					case OnlineContactTanProcType.ChipTan:
-						return OnlineContactIcon.ChipTan;
-					}
-					return OnlineContactIcon.TanList;
-				}
-				return OnlineContactIcon.Password;
-			}
-		}
-
 		#endregion
 		#region Capabilities
 
@@ -189,6 +141,71 @@ namespace Galvira.FinModel
 		public virtual string PinChangeText							{ get { return null; } }
 		public virtual bool NeedSynchronisation						{ get { return false; } }
 		public virtual bool NeedInitialisation						{ get { return false; } }
+
+		/// <summary>
+		/// Set up (Success), waiting for its bank (Pending), or still to be set up (New).
+		/// </summary>
+		public virtual OnlineContactStatus Status
+		{
+			get {
+				if (NeedInitialisation)
+					return OnlineContactStatus.New;
+				return NeedSynchronisation ? OnlineContactStatus.Pending : OnlineContactStatus.Success;
+			}
+		}
+
+		/// <summary>
+		/// The icon of the contact's security medium (for a PIN/TAN contact, of its TAN procedure).
+		/// </summary>
+		public virtual OnlineContactIcon SecurityMediaIcon
+		{
+			get {
+				switch (SecurityMediaType) {
+					case OnlineContactSecurityMediaType.KeyFile:	return OnlineContactIcon.KeyFile;
+					case OnlineContactSecurityMediaType.SmartCard:	return OnlineContactIcon.SmartCard;
+					case OnlineContactSecurityMediaType.TanList:
+						switch (GetTanProcType(TanProcedure, null)) {
+							case OnlineContactTanProcType.MobileTan:	return OnlineContactIcon.MobileTan;
+							case OnlineContactTanProcType.ChipTan:		return OnlineContactIcon.ChipTan;
+						}
+						return OnlineContactIcon.TanList;
+				}
+				return (Protocol == OnlineContactProtocol.PayPal) ? OnlineContactIcon.PayPal : OnlineContactIcon.Default;
+			}
+		}
+
+		/// <summary>
+		/// The name of SecurityMediaIcon in the security image library ("SecurityKeyFile" …).
+		/// </summary>
+		public string SecurityMediaIconName
+		{
+			get { return OnlineContactIconName.GetIconName(SecurityMediaIcon); }
+		}
+
+		/// <summary>
+		/// The contact's keys can be written to a key file (ExternalizeKeyFile), or taken into
+		/// the wallet from its key file (InternalizeKeyFile).
+		/// </summary>
+		public virtual bool CanExternalizeKeyFile						{ get { return false; } }
+		public virtual bool CanInternalizeKeyFile						{ get { return false; } }
+
+		/// <summary>
+		/// Writes the keys (opened with sPassword) to sFilePath, protected by sFilePassword;
+		/// fAdoptKeyFile: the contact uses the file from then on. Null on success, else why not.
+		/// </summary>
+		public virtual string ExternalizeKeyFile(string sFilePath, string sPassword, string sFilePassword, bool fAdoptKeyFile)
+		{
+			return Txt.Get("OnlineContact_KeyFileNotSupported");
+		}
+
+		/// <summary>
+		/// Takes the keys of the contact's key file (opened with sPassword) into the wallet. Null
+		/// on success, else why not.
+		/// </summary>
+		public virtual string InternalizeKeyFile(string sPassword)
+		{
+			return Txt.Get("OnlineContact_KeyFileNotSupported");
+		}
 
 		/// <summary>
 		/// The contact has keys whose INI letter can be printed (OnlineBanking.ShowIniLetter).
