@@ -9,7 +9,7 @@ using Galvira.Swift;
 namespace Galvira.BankingForms
 {
     /// <summary>
-    /// Shows a pending payment approval. Only an OutboxOrderType.Payment panel gets sign and reject
+    /// Shows a pending payment approval. Only an OutboxOrderType.None panel gets sign and reject
     /// toolbar buttons.
     /// </summary>
     internal sealed class AcctPayCheckPanel : BankingPanelImpl
@@ -55,7 +55,7 @@ namespace Galvira.BankingForms
             m_aDisplayFileTextComponent.MaxMultipleLines = 20;
 
             // For other order types the toolbar fields stay null, and OnFormFillIn skips them.
-            if (m_nOrderType == OutboxOrderType.Payment)
+            if (m_nOrderType == OutboxOrderType.None)
             {
                 m_aSignTool = AddToolbarComponent(FormButtonKind.Submit);
                 m_aSignTool.Caption = Txt.Get("AcctPayCheckPanel_SignButton");
@@ -87,16 +87,16 @@ namespace Galvira.BankingForms
 
             // Payment approvals use their own caption as the title; other order types use the
             // generic text for the type.
-            if (m_nOrderType == OutboxOrderType.Payment)
+            if (m_nOrderType == OutboxOrderType.None)
             {
                 FormTitle = aAcctPayCheck.Caption;
             }
             else
             {
-                FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(m_nOrderType);
+                FormTitle = OutboxOrder.GetOrderTypeText(m_nOrderType);
             }
 
-            m_aAcctSelectorComponent.Accts = Model.Accts.GetAccts(AcctTypes.Giro, true, true, AcctFlags.Unlocked);
+            m_aAcctSelectorComponent.Accts = Model.Accts.GetAccts(AcctTypes.Bank, true, true, AcctFlags.Unlocked);
             // If the approval's account is not in the filtered list, the selector drops the
             // selection and shows none.
             m_aAcctSelectorComponent.SelectedAcct = aAcctPayCheck.Acct;

@@ -11,7 +11,7 @@ namespace Galvira.BankingForms
 
         public AdvisedDirDebPanel(Model aModel) :
             base(aModel, aModel.PaymtSchemas.GetObjectSchema("AdvisedDirDeb")
-            , null, PaymtType.Debit)
+            , null, PaymtType.Expense)
         { }
 
         protected override void OnFormCreate()

@@ -68,7 +68,7 @@ namespace Galvira.BankingForms
 			if (aAsset.Parent == null)
 			{
 				m_aAcctSelectorComp.Accts = Model.Accts.GetAccts(
-					AcctTypes.Investment, false, true,
+					AcctTypes.Asset, false, true,
 					AcctFlags.NoExpenseAccts
 				);
 			}

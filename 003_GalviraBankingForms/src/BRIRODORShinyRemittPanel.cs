@@ -67,7 +67,7 @@ namespace Galvira.BankingForms {
         //===================================================================
         protected override void OnFormFillIn( Object aObject ) {
             OrderShinyRemitt aOrder = (OrderShinyRemitt)aObject;
-            Acct aAcct = Model.Accts.ChooseDefaultOrderAcct( OutboxOrderType.ShinyRemitt, aOrder.OrderingCustAcct );
+            Acct aAcct = Model.Accts.ChooseDefaultOrderAcct( OutboxOrderType.SepaSingRemitt, aOrder.OrderingCustAcct );
             m_aAcctSelectorComp.SelectedAcct = aAcct;
             m_aPayeeComp.Text = aOrder.PayeeName;
             m_aIbanComp.Text = aOrder.PayeeIBAN.IBAN;
@@ -198,21 +198,21 @@ namespace Galvira.BankingForms {
             }
             // If the account supports this order type directly, that type's limits win over any
             // reclassification.
-            if( aAcct.SupportsOrder( OutboxOrderType.ShinyRemitt ) ) {
-                m_aLimits = new PaymtLimits( aAcct, OutboxOrderType.ShinyRemitt );
+            if( aAcct.SupportsOrder( OutboxOrderType.SepaSingRemitt ) ) {
+                m_aLimits = new PaymtLimits( aAcct, OutboxOrderType.SepaSingRemitt );
             } else if( aRecipientAcct != null ) {
                 // Otherwise the real order type comes from the sender and recipient pair. Void
                 // falls back to this panel's own type.
                 OutboxOrderType nOrderType = OrderReclass.GetRealOrderType( m_aAcctSelectorComp.SelectedAcct, aRecipientAcct );
-                if( nOrderType == OutboxOrderType.Void ) {
-                    m_aLimits = new PaymtLimits( aAcct, OutboxOrderType.ShinyRemitt );
+                if( nOrderType == OutboxOrderType.None ) {
+                    m_aLimits = new PaymtLimits( aAcct, OutboxOrderType.SepaSingRemitt );
                 } else {
                     m_aLimits = new PaymtLimits( aAcct, nOrderType );
                 }
             } else {
                 // With neither option available, limits are built without an account for this
                 // order type.
-                m_aLimits = new PaymtLimits( null, OutboxOrderType.ShinyRemitt );
+                m_aLimits = new PaymtLimits( null, OutboxOrderType.SepaSingRemitt );
             }
         }
         

@@ -24,7 +24,7 @@ namespace Galvira.BankingForms {
 		public static void ShowFile(Activity aActivity, AcctFile aFile) {
 			try {
 				// Create a temp file for sharing with the external app
-				var sSuggestName = aFile.SuggestTempPreviewFileName();
+				var sSuggestName = aFile.SuggestExportFileName();
 				// The temp file is created under a "print" area; sTempPath is the local path
 				// written below, and aTempFile is what is handed to the viewer.
 				var aTempFile = Bot.PrepareProvideFile(aActivity, "print", sSuggestName, out string sTempPath);
@@ -32,7 +32,7 @@ namespace Galvira.BankingForms {
 				// Transform the AcctFile for external rendering
 				using (var aTempStream = File.Create(sTempPath)) {
 					// Import complete PDFs to be displayed by a PDF viewer in Android
-					AcctFiles.ExportFile(aFile, aTempStream, true);
+					aFile.Files.ExportFile(aFile, aTempStream, true);
 				}
 
 				// Share the file for external viewing

@@ -317,7 +317,7 @@ namespace Galvira.BankingForms
 			{
 				AddDivider();
 				AddCategoryComponent(Txt.Get("BankingPanel_CategoryLabel"));
-				m_aCategoryComponent.Categories = Model.Categories.GetCategories(PseudoCategories.NoCategory, null, false);
+				m_aCategoryComponent.Categories = Model.Categories.GetCategories(PseudoCategories.None, null, false);
 				// The category toolbar is only added on phones and tablets.
 				if (App.Singleton.DeviceType == AppDeviceType.Mobile || App.Singleton.DeviceType == AppDeviceType.Tablet)
 				{

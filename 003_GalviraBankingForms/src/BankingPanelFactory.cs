@@ -93,7 +93,7 @@ namespace Galvira.BankingForms
 
 			// Storage settings apply to any account that has at least one of these three type
 			// flags.
-			if ((nType & (AcctTypes.AccountBalance | AcctTypes.BankingAccess | AcctTypes.Brokerage)) != 0)
+			if ((nType & (AcctTypes.Balance | AcctTypes.OnlineBanking | AcctTypes.Portfolio)) != 0)
 			{
 				vPanels.Add(new AcctSettingsStoragePanel(aModel));
 			}

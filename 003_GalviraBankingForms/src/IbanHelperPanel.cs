@@ -114,7 +114,7 @@ namespace Galvira.BankingForms {
                 m_aIbanTextComp.Text = sIBAN;
                 m_aBicTextComp.Text = sBIC;
                 // Without a bank-specific icon, the generic Giro account icon is used.
-                String sIconName = AcctIcon.GetBankIconName( "DE", sBankCode ) ?? AcctIcon.GetAcctTypeIconName( AcctTypes.Giro );
+                String sIconName = AcctIcon.GetBankIconName( "DE", sBankCode ) ?? AcctIcon.GetAcctTypeIconName( AcctTypes.Bank );
                 m_aBankNameStaticComp.IconName = ICONNAME_ACCTICONPREFIX + sIconName;
                 m_aBankNameStaticComp.Text = Model.BankInfoService.FindBankName( "DE", sBankCode );
             } else {

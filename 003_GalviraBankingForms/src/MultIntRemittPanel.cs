@@ -20,7 +20,7 @@ namespace Galvira.BankingForms {
 
 		protected override void OnFormCreate() {
 
-			FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.MultIntRemitt);
+			FormTitle = OutboxOrder.GetOrderTypeText(OutboxOrderType.MultIntRemitt);
 
 			m_aAcctSelector = AddAcctSelectorComponent(null);
 			m_aAcctSelector.Mandatory = true;

@@ -23,7 +23,7 @@ namespace Galvira.BankingForms
 
     protected override void OnFormCreate()
     {
-      FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.CustMsgOrder);
+      FormTitle = OutboxOrder.GetOrderTypeText(OutboxOrderType.CustMsg);
       m_aAcctSelectorComp = AddAcctSelectorComponent();
       m_aAcctSelectorComp.Accts = m_vOrderAccts;
       m_aAcctSelectorComp.Mandatory = true;

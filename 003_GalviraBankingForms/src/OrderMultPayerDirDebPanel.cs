@@ -34,7 +34,7 @@ namespace Galvira.BankingForms
       m_vOrderAccts = vOrderAccts;
       // Limits are built without an account and are used only for the schedule date range and
       // check.
-      m_aLimits = new PaymtLimits(null, OutboxOrderType.MultPayerDirDebOrder);
+      m_aLimits = new PaymtLimits(null, OutboxOrderType.SepaMultDirDeb);
     }
 
     protected override void OnFormCreate()

@@ -33,7 +33,7 @@ namespace Galvira.BankingForms
 
     protected override void OnFormCreate()
     {
-      FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.PrepaidLoadOrder);
+      FormTitle = OutboxOrder.GetOrderTypeText(OutboxOrderType.PrepaidLoad);
       m_aAcctSelectorComp = AddAcctSelectorComponent();
       m_aAcctSelectorComp.Accts = m_vOrderAccts;
       m_aAcctSelectorComp.Mandatory = true;
@@ -170,7 +170,7 @@ namespace Galvira.BankingForms
         OnlineContact aContact = aAcct.Contact;
         if (aContact != null)
         {
-          string sParam = aContact.GetOrderParameter(OutboxOrderType.PrepaidLoadOrder, "Providers");
+          string sParam = aContact.GetOrderParameter(OutboxOrderType.PrepaidLoad, "Providers");
           if (!String.IsNullOrEmpty(sParam))
           {
             string[] vLines = sParam.Split('\n');

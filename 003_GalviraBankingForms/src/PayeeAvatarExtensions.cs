@@ -23,7 +23,7 @@ namespace Galvira.BankingForms
             if (aAvatarBitmap == null)
             {
                 PayeeTypes ePayeeType = aPayee.PayeeType;
-                if (ePayeeType == PayeeTypes.PayeeTypeAcct)
+                if (ePayeeType == PayeeTypes.Internal)
                 {
                     aAvatarBitmap = _CreatePayeeAcctBitmap(aPayee, aContext);
                 }

@@ -98,7 +98,7 @@ namespace Galvira.BankingForms
             {
                 return null;
             }
-            FinModel.Payee aPayee = new FinModel.Payee(FinModel.ModelSession.Singleton.Model, aPaymtGrab, FinModel.PayeeTypes.Recipient);
+            FinModel.Payee aPayee = new FinModel.Payee(FinModel.ModelSession.Singleton.Model, aPaymtGrab, FinModel.PayeeTypes.Payee);
 
             return aPayee;
         }

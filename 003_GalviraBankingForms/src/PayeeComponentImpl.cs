@@ -219,7 +219,7 @@ namespace Galvira.BankingForms
                 // A grabbed payment always becomes a plain payee entry, never an account entry.
                 Payee aPayee = new Payee( aBankingForm.Model, 
                                           aGrabResult.ResultPaymt, 
-                                          PayeeTypes.PayeeTypePayee );
+                                          PayeeTypes.Payee );
                 _PayeeSelected(aPayee);
             }
 
@@ -293,7 +293,7 @@ namespace Galvira.BankingForms
             {
                 // Account payees get a circular avatar; all other payee types get a rounded
                 // rectangle.
-                m_aAvatarView.AvatarStyle = aPayee.PayeeType == PayeeTypes.PayeeTypeAcct ? BotAvatarView.Style.Circle : BotAvatarView.Style.RoundRect;
+                m_aAvatarView.AvatarStyle = aPayee.PayeeType == PayeeTypes.Internal ? BotAvatarView.Style.Circle : BotAvatarView.Style.RoundRect;
                 m_aAvatarView.AvatarBitmap = aPayee.GetAvatarBitmap(m_aAvatarView.Context);
                 m_aAvatarView.AvatarPlaceholderText = aPayee.Initials;
                 OnPayeeSelected( new PayeeEventArgs(aPayee) );

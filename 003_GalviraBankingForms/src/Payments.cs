@@ -188,7 +188,7 @@ namespace Galvira.BankingForms
 			if (aFile.Parent == null)
 				nMode = FormMode.New;
 			
-			Acct[] vAccts = m_aModel.Accts.GetAccts(AcctTypes.All, true, true, AcctFlags.Active);
+			Acct[] vAccts = m_aModel.Accts.GetAccts(AcctTypes.All, true, true);
 			// Opening the file marks it as read before the form is shown.
 			aFile.ReadStatus = true;
 
@@ -365,9 +365,9 @@ namespace Galvira.BankingForms
 
 			switch (nOrderType)
 			{
-				case OutboxOrderType.Remitt:
+				case OutboxOrderType.SepaSingRemitt:
 				case OutboxOrderType.IntRemitt:
-				case OutboxOrderType.DirDeb:
+				case OutboxOrderType.SepaSingDirDeb:
 				case OutboxOrderType.InstPaymt:
 				case OutboxOrderType.SwissCH01:
 				case OutboxOrderType.SwissCH02:
@@ -375,26 +375,26 @@ namespace Galvira.BankingForms
 					aFormPanel = new PaymtPanel(m_aModel, nOrderType);
 					break;
 
-				case OutboxOrderType.MultiRemitt:
-				case OutboxOrderType.MultiDirDeb:
+				case OutboxOrderType.SepaMultRemitt:
+				case OutboxOrderType.SepaMultDirDeb:
 					SepaMultRemittPanelFlags nFlags = SepaMultRemittPanelFlags.Default;
 					aFormPanel = new SepaMultRemittPanel(m_aModel, nOrderType, nFlags);
 					break;
 
-				case OutboxOrderType.MultiIntRemitt:
+				case OutboxOrderType.MultIntRemitt:
 					aFormPanel = new MultIntRemittPanel(m_aModel);
 					break;
 
-				case OutboxOrderType.SetupStoRemitt:
-				case OutboxOrderType.SetupStoDirDeb:
+				case OutboxOrderType.SepaSetupStandingOrder:
+				case OutboxOrderType.SepaSetupStandingDirDeb:
 					aFormPanel = new StandingOrderPanel(m_aModel, nOrderType);
 					break;
 
-				case OutboxOrderType.ModifyStoDirDeb:
-				case OutboxOrderType.CancelStoDirDeb:
-				case OutboxOrderType.AcctMsg:
-				case OutboxOrderType.Prepaid:
-				case OutboxOrderType.Reclass:
+				case OutboxOrderType.SepaModifyStandingDirDeb:
+				case OutboxOrderType.SepaCancelStandingDirDeb:
+				case OutboxOrderType.CustMsg:
+				case OutboxOrderType.PrepaidLoad:
+				case OutboxOrderType.SepaReclassification:
 				// The listed types and any unknown type open nothing, and no message is shown.
 				default:
 					// Order types not supported
@@ -419,24 +419,24 @@ namespace Galvira.BankingForms
 			aOrder.SourceAcct = aReclassAcct;
 
 			ReclassPanel aFormPanel = new ReclassPanel(m_aModel);
-			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.Reclass, OrderFormMode.NewOrder);
+			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.SepaReclassification, OrderFormMode.NewOrder);
 		}
 
 		public void NewSepaRemitt(Acct aCurrentAcct)
 		{
 			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, AcctPaymtState.Local);
-			aAcctPaymt.Class = PaymtClass.Sepa;
+			aAcctPaymt.Class = PaymtClass.SEPA;
 			aAcctPaymt.CurrencyCode = "EUR";
 			aAcctPaymt.Debit = true;
 			aAcctPaymt.Acct = aCurrentAcct;
 			
-			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.Remitt, OrderFormMode.NewOrder);
+			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.SepaSingRemitt, OrderFormMode.NewOrder);
 		}
 
 		public void NewSwissCH01Remitt(Acct aCurrentAcct)
 		{
 			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, AcctPaymtState.Local);
-			aAcctPaymt.Class = PaymtClass.Sepa;
+			aAcctPaymt.Class = PaymtClass.SEPA;
 			aAcctPaymt.CurrencyCode = "CHF";
 			aAcctPaymt.Debit = true;
 			aAcctPaymt.Acct = aCurrentAcct;
@@ -447,7 +447,7 @@ namespace Galvira.BankingForms
 		public void NewSwissCH02Remitt(Acct aCurrentAcct)
 		{
 			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, AcctPaymtState.Local);
-			aAcctPaymt.Class = PaymtClass.Sepa;
+			aAcctPaymt.Class = PaymtClass.SEPA;
 			aAcctPaymt.CurrencyCode = "CHF";
 			aAcctPaymt.Debit = true;
 			aAcctPaymt.Acct = aCurrentAcct;
@@ -458,7 +458,7 @@ namespace Galvira.BankingForms
 		public void NewSwissCH03Remitt(Acct aCurrentAcct)
 		{
 			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, AcctPaymtState.Local);
-			aAcctPaymt.Class = PaymtClass.Sepa;
+			aAcctPaymt.Class = PaymtClass.SEPA;
 			aAcctPaymt.CurrencyCode = "CHF";
 			aAcctPaymt.Debit = true;
 			aAcctPaymt.Acct = aCurrentAcct;
@@ -468,22 +468,22 @@ namespace Galvira.BankingForms
 		
 		public void NewSepaRemitt(AcctPaymt aAcctPaymt, OrderFormMode nOrderFormMode = OrderFormMode.ConfirmOrder)
 		{
-			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.Remitt, nOrderFormMode);
+			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.SepaSingRemitt, nOrderFormMode);
 		}
         
 		public void NewSepaRemitt(IPaymtTemplate aTemplate)
 		{
-			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, aTemplate, PaymtClass.Sepa, true);
+			AcctPaymt aAcctPaymt = new AcctPaymt(aTemplate, PaymtClass.SEPA, true);
 			// The scheduled date is cleared, so an order built from a template never takes over
 			// the template's date.
 			aAcctPaymt.ScheduledDate = SwiftDate.NullDate;
-			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.Remitt, OrderFormMode.NewOrder);
+			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.SepaSingRemitt, OrderFormMode.NewOrder);
 		}
 
 		public void NewInstPaymt(Acct aCurrentAcct)
 		{
 			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, AcctPaymtState.Local);
-			aAcctPaymt.Class = PaymtClass.Sepa;
+			aAcctPaymt.Class = PaymtClass.SEPA;
 			aAcctPaymt.CurrencyCode = "EUR";
 			aAcctPaymt.Debit = true;
 			aAcctPaymt.Acct = aCurrentAcct;
@@ -500,7 +500,7 @@ namespace Galvira.BankingForms
         
 		public void NewInstPaymt(IPaymtTemplate aTemplate)
 		{
-			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, aTemplate, PaymtClass.Sepa, true);
+			AcctPaymt aAcctPaymt = new AcctPaymt(aTemplate, PaymtClass.SEPA, true);
 			aAcctPaymt.ScheduledDate = SwiftDate.NullDate;
 			aAcctPaymt.LocalInstrumentCode = "INST";
 			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.InstPaymt, OrderFormMode.NewOrder);
@@ -550,45 +550,45 @@ namespace Galvira.BankingForms
 		public void NewSepaDirDeb(Acct aCurrentAcct)
 		{
 			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, AcctPaymtState.Local);
-			aAcctPaymt.Class = PaymtClass.Sepa;
+			aAcctPaymt.Class = PaymtClass.SEPA;
 			aAcctPaymt.CurrencyCode = "EUR";
 			aAcctPaymt.Debit = false;
 			aAcctPaymt.Acct = aCurrentAcct;
 			
-			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.DirDeb, OrderFormMode.NewOrder);
+			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.SepaSingDirDeb, OrderFormMode.NewOrder);
 		}
 
 		public void NewSepaDirDeb(AcctPaymt aAcctPaymt, OrderFormMode nOrderFormMode = OrderFormMode.ConfirmOrder)
 		{
-			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.DirDeb, nOrderFormMode);
+			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.SepaSingDirDeb, nOrderFormMode);
 		}
         
 		public void NewSepaDirDeb(IPaymtTemplate aTemplate)
 		{
-			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, aTemplate, PaymtClass.Sepa, false);
+			AcctPaymt aAcctPaymt = new AcctPaymt(aTemplate, PaymtClass.SEPA, false);
 			aAcctPaymt.ScheduledDate = SwiftDate.NullDate;
-			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.DirDeb, OrderFormMode.NewOrder);
+			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.SepaSingDirDeb, OrderFormMode.NewOrder);
 		}
 
 		public void SetupStandingOrder(Acct aCurrentAcct)
 		{
 			AcctSto aAcctSto = new AcctSto(m_aModel);
 			aAcctSto.Acct = aCurrentAcct;
-			aAcctSto.Class = PaymtClass.Sepa;
+			aAcctSto.Class = PaymtClass.SEPA;
 			aAcctSto.Debit = true;
 			
-			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SetupStoRemitt, OrderFormMode.NewOrder);
+			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SepaSetupStandingOrder, OrderFormMode.NewOrder);
 		}
 
 		public void SetupStandingOrder(AcctSto aAcctSto, OrderFormMode nOrderFormMode = OrderFormMode.ConfirmOrder)
 		{
-			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SetupStoRemitt, nOrderFormMode);
+			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SepaSetupStandingOrder, nOrderFormMode);
 		}
         
 		public void SetupStandingOrder(IPaymtTemplate aTemplate)
 		{
-			AcctSto aAcctSto = new AcctSto(m_aModel, aTemplate, PaymtClass.Sepa, true);
-			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SetupStoRemitt, OrderFormMode.NewOrder);
+			AcctSto aAcctSto = new AcctSto(aTemplate, PaymtClass.SEPA, true);
+			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SepaSetupStandingOrder, OrderFormMode.NewOrder);
 		}
 
 		public void ModifyStandingOrder(AcctSto aAcctSto)
@@ -599,7 +599,7 @@ namespace Galvira.BankingForms
 			
 			// Modification is offered only for monthly periods of 1, 2, 3, 6 or 12 months. Any
 			// other unit or length shows an info message and stops.
-			if (aAcctSto.TimeUnit != AcctStoTimeUnit.Months || !_IsSupportedPeriodLen(aAcctSto.PeriodLen))
+			if (aAcctSto.TimeUnit != AcctStoTimeUnit.Month || !_IsSupportedPeriodLen(aAcctSto.PeriodLen))
 			{
 				ShowInfo(null, Txt.Get("Payments_NoModifyStoTimeUnit"));
 				return;
@@ -623,11 +623,11 @@ namespace Galvira.BankingForms
 		/// </summary>
 		public static OutboxOrderType GetModifyStandingOrderType(AcctSto aAcctSto)
 		{
-			OutboxOrderType nOrderType = OutboxOrderType.Null;
+			OutboxOrderType nOrderType = OutboxOrderType.None;
 			
 			PaymtClass nPaymtClass = aAcctSto.Class;
-			if (nPaymtClass == PaymtClass.Sepa)
-				nOrderType = aAcctSto.Debit ? OutboxOrderType.ModifyStoRemitt : OutboxOrderType.ModifyStoDirDeb;
+			if (nPaymtClass == PaymtClass.SEPA)
+				nOrderType = aAcctSto.Debit ? OutboxOrderType.SepaModifyStandingOrder : OutboxOrderType.SepaModifyStandingDirDeb;
 
 			return nOrderType;
 		}
@@ -637,7 +637,7 @@ namespace Galvira.BankingForms
 			OutboxOrderType nOrderType = GetCancelStandingOrderType(aAcctSto);
 			// A standing order with no cancel order type is only removed locally; nothing is sent
 			// to the bank.
-			if (nOrderType == OutboxOrderType.Null)
+			if (nOrderType == OutboxOrderType.None)
 			{
 				aAcctSto.Remove();
 				return;
@@ -666,11 +666,11 @@ namespace Galvira.BankingForms
 
 		public static OutboxOrderType GetCancelStandingOrderType(AcctSto aAcctSto)
 		{
-			OutboxOrderType nOrderType = OutboxOrderType.Null;
+			OutboxOrderType nOrderType = OutboxOrderType.None;
 			
 			PaymtClass nPaymtClass = aAcctSto.Class;
-			if (nPaymtClass == PaymtClass.Sepa)
-				nOrderType = aAcctSto.Debit ? OutboxOrderType.CancelStoRemitt : OutboxOrderType.CancelStoDirDeb;
+			if (nPaymtClass == PaymtClass.SEPA)
+				nOrderType = aAcctSto.Debit ? OutboxOrderType.SepaCancelStandingOrder : OutboxOrderType.SepaCancelStandingDirDeb;
 
 			return nOrderType;
 		}
@@ -679,21 +679,21 @@ namespace Galvira.BankingForms
 		{
 			AcctSto aAcctSto = new AcctSto(m_aModel);
 			aAcctSto.Acct = aCurrentAcct;
-			aAcctSto.Class = PaymtClass.Sepa;
+			aAcctSto.Class = PaymtClass.SEPA;
 			aAcctSto.Debit = false;
 			
-			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SetupStoDirDeb, OrderFormMode.NewOrder);
+			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SepaSetupStandingDirDeb, OrderFormMode.NewOrder);
 		}
 
 		public void SetupStandingDirDeb(AcctSto aAcctSto, OrderFormMode nOrderFormMode = OrderFormMode.ConfirmOrder)
 		{
-			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SetupStoDirDeb, nOrderFormMode);
+			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SepaSetupStandingDirDeb, nOrderFormMode);
 		}
         
 		public void SetupStandingDirDeb(IPaymtTemplate aTemplate)
 		{
-			AcctSto aAcctSto = new AcctSto(m_aModel, aTemplate, PaymtClass.Sepa, false);
-			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SetupStoDirDeb, OrderFormMode.NewOrder);
+			AcctSto aAcctSto = new AcctSto(aTemplate, PaymtClass.SEPA, false);
+			_NewSetupStandingOrder(aAcctSto, OutboxOrderType.SepaSetupStandingDirDeb, OrderFormMode.NewOrder);
 		}
         
 		public void CancelPostdatedSingRemitt(AcctPaymt aPaymt)
@@ -702,8 +702,8 @@ namespace Galvira.BankingForms
 			PaymtClass nPaymtClass = aPaymt.Class;
 			// Non-SEPA postdated payments and payments on accounts that cannot cancel them are
 			// removed locally without any message.
-			if (nPaymtClass == PaymtClass.Sepa)
-				nOrderType = aPaymt.Debit ? OutboxOrderType.CancelRemitt : OutboxOrderType.CancelDirDeb;
+			if (nPaymtClass == PaymtClass.SEPA)
+				nOrderType = aPaymt.Debit ? OutboxOrderType.SepaCancelPostdatedSingRemitt : OutboxOrderType.SepaCancelPostdatedSingDirDeb;
 			else
 			{
 				aPaymt.Remove();
@@ -730,7 +730,7 @@ namespace Galvira.BankingForms
 		public void NewIntRemitt(Acct aCurrentAcct)
 		{
 			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, AcctPaymtState.Local);
-			aAcctPaymt.Class = PaymtClass.Nonsepa;
+			aAcctPaymt.Class = PaymtClass.DTAZV;
 			aAcctPaymt.Debit = true;
 			aAcctPaymt.PayeePayerCountryCode = null;
 			aAcctPaymt.CurrencyCode = null;
@@ -746,80 +746,80 @@ namespace Galvira.BankingForms
         
 		public void NewIntRemitt(IPaymtTemplate aTemplate)
 		{
-			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, aTemplate, PaymtClass.Nonsepa, true);
+			AcctPaymt aAcctPaymt = new AcctPaymt(aTemplate, PaymtClass.DTAZV, true);
 			aAcctPaymt.ScheduledDate = SwiftDate.NullDate;
 			_NewPaymtOrder(aAcctPaymt, OutboxOrderType.IntRemitt, OrderFormMode.NewOrder);
 		}
         
 		public void NewCustMsg(Acct aCurrentAcct)
 		{
-			Acct aOrderAcct = _ChooseDefaultOrderAcct(aCurrentAcct, OutboxOrderType.AcctMsg);
+			Acct aOrderAcct = _ChooseDefaultOrderAcct(aCurrentAcct, OutboxOrderType.CustMsg);
 			if (aOrderAcct == null)
 				return;
 			
-			Acct[] vOrderAccts = m_vAccts.GetOrderAccts(OutboxOrderType.AcctMsg);
+			Acct[] vOrderAccts = m_vAccts.GetOrderAccts(OutboxOrderType.CustMsg);
 			OrderCustMsg aOrder = new OrderCustMsg();
 			aOrder.OrderingCustAcct = aOrderAcct;
 			
 			OrderCustMsgPanel aFormPanel = new OrderCustMsgPanel(m_aModel, vOrderAccts);
-			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.AcctMsg, OrderFormMode.NewOrder);
+			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.CustMsg, OrderFormMode.NewOrder);
 		}
 
 		public void NewPrepaidLoad(Acct aCurrentAcct)
 		{
-			Acct aOrderAcct = _ChooseDefaultOrderAcct(aCurrentAcct, OutboxOrderType.Prepaid);
+			Acct aOrderAcct = _ChooseDefaultOrderAcct(aCurrentAcct, OutboxOrderType.PrepaidLoad);
 			if (aOrderAcct == null)
 				return;
 			
-			Acct[] vOrderAccts = m_vAccts.GetOrderAccts(OutboxOrderType.Prepaid);
+			Acct[] vOrderAccts = m_vAccts.GetOrderAccts(OutboxOrderType.PrepaidLoad);
 			OrderPrepaidLoad aOrder = new OrderPrepaidLoad(m_aModel);
 			aOrder.OrderingCustAcct = aOrderAcct;
 			
 			OrderPrepaidLoadPanel aFormPanel = new OrderPrepaidLoadPanel(m_aModel, vOrderAccts);
-			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.Prepaid, OrderFormMode.NewOrder);
+			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.PrepaidLoad, OrderFormMode.NewOrder);
 		}
         
 		public void NewSepaMultRemitt(AcctPaymt aMasterPaymt)
 		{
-			if (!_OpensOrder(aMasterPaymt.Acct, OutboxOrderType.MultiRemitt))
+			if (!_OpensOrder(aMasterPaymt.Acct, OutboxOrderType.SepaMultRemitt))
 				return;
 			
 			SepaMultRemittPanelFlags nFlags = SepaMultRemittPanelFlags.Default;
-			BankingPanel aPanel = new SepaMultRemittPanel(m_aModel, OutboxOrderType.MultiRemitt, nFlags);
-			_ShowOrderForm(aPanel, aMasterPaymt, OutboxOrderType.MultiRemitt, OrderFormMode.NewOrder);
+			BankingPanel aPanel = new SepaMultRemittPanel(m_aModel, OutboxOrderType.SepaMultRemitt, nFlags);
+			_ShowOrderForm(aPanel, aMasterPaymt, OutboxOrderType.SepaMultRemitt, OrderFormMode.NewOrder);
 		}
         
 		public void NewSepaMultDirDeb(AcctPaymt aMasterPaymt)
 		{
-			if (!_OpensOrder(aMasterPaymt.Acct, OutboxOrderType.MultiDirDeb))
+			if (!_OpensOrder(aMasterPaymt.Acct, OutboxOrderType.SepaMultDirDeb))
 				return;
 			
 			SepaMultRemittPanelFlags nFlags = SepaMultRemittPanelFlags.Default;
-			BankingPanel aPanel = new SepaMultRemittPanel(m_aModel, OutboxOrderType.MultiDirDeb, nFlags);
-			_ShowOrderForm(aPanel, aMasterPaymt, OutboxOrderType.MultiDirDeb, OrderFormMode.NewOrder);
+			BankingPanel aPanel = new SepaMultRemittPanel(m_aModel, OutboxOrderType.SepaMultDirDeb, nFlags);
+			_ShowOrderForm(aPanel, aMasterPaymt, OutboxOrderType.SepaMultDirDeb, OrderFormMode.NewOrder);
 		}
 
 		public void NewSepaMultDirDeb(IList vPayers, Acct aCurrentAcct)
 		{
-			Acct aOrderAcct = _ChooseDefaultOrderAcct(aCurrentAcct, OutboxOrderType.MultiDirDeb);
+			Acct aOrderAcct = _ChooseDefaultOrderAcct(aCurrentAcct, OutboxOrderType.SepaMultDirDeb);
 			if (aOrderAcct == null)
 				return;
 			
-			Acct[] vOrderAccts = m_vAccts.GetOrderAccts(OutboxOrderType.MultiDirDeb);
+			Acct[] vOrderAccts = m_vAccts.GetOrderAccts(OutboxOrderType.SepaMultDirDeb);
 			OrderMultPayerDirDeb aOrder = new OrderMultPayerDirDeb(vPayers);
 			aOrder.OrderingCustAcct = aOrderAcct;
 			
 			OrderMultPayerDirDebPanel aFormPanel = new OrderMultPayerDirDebPanel(m_aModel, vOrderAccts);
-			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.MultiDirDeb, OrderFormMode.NewOrder);
+			_ShowOrderForm(aFormPanel, aOrder, OutboxOrderType.SepaMultDirDeb, OrderFormMode.NewOrder);
 		}
 
 		public void NewMultIntRemitt(AcctPaymt aMasterPaymt)
 		{
-			if (!_OpensOrder(aMasterPaymt.Acct, OutboxOrderType.MultiIntRemitt))
+			if (!_OpensOrder(aMasterPaymt.Acct, OutboxOrderType.MultIntRemitt))
 				return;
 			
 			BankingPanel aPanel = new MultIntRemittPanel(m_aModel);
-			_ShowOrderForm(aPanel, aMasterPaymt, OutboxOrderType.MultiIntRemitt, OrderFormMode.NewOrder);
+			_ShowOrderForm(aPanel, aMasterPaymt, OutboxOrderType.MultIntRemitt, OrderFormMode.NewOrder);
 		}
 		
 		public void SignPayCheck(AcctPayCheck aPayCheck, OutboxOrderType nOrderType)
@@ -833,7 +833,7 @@ namespace Galvira.BankingForms
 
 		public void ShowPayCheck(AcctPayCheck aPayCheck)
 		{
-			BankingPanel aPanel = new AcctPayCheckPanel(m_aModel, this, OutboxOrderType.Null);
+			BankingPanel aPanel = new AcctPayCheckPanel(m_aModel, this, OutboxOrderType.None);
 			ShowForm(aPanel, aPayCheck, FormMode.Browsable);
 		}
 
@@ -861,7 +861,7 @@ namespace Galvira.BankingForms
 
 		public bool SupportsRemitt()
 		{
-			return SupportsOrder(OutboxOrderType.Remitt);
+			return SupportsOrder(OutboxOrderType.SepaSingRemitt);
 		}
 
 		public bool SupportsOrder(OutboxOrderType nOrderType)
@@ -874,7 +874,7 @@ namespace Galvira.BankingForms
 
 			// True as soon as one active bank account can open the order type. Both OEM switches
 			// are checked first.
-			foreach (Acct aAcct in m_vAccts.GetAccts(AcctTypes.Bank, true, true, AcctFlags.Active))
+			foreach (Acct aAcct in m_vAccts.GetAccts(AcctTypes.Bank, true, true))
 			{
 				if (aAcct.OpensOrder(nOrderType))
 					return true;
@@ -950,7 +950,7 @@ namespace Galvira.BankingForms
 				if (aAcctPaymt.IsFailedOutboxRemitt)
 				{
 					// The outbox order has failed, change the payment back to a local payment
-					AcctPaymtState nExtraFlags = aAcctPaymt.State & AcctPaymtState.Filter;
+					AcctPaymtState nExtraFlags = aAcctPaymt.State & AcctPaymtState.Flags;
 					// BeginUpdate/EndUpdate bracket the state and OutboxOID changes so they are
 					// applied together rather than as two separate updates.
 					aAcctPaymt.BeginUpdate();
@@ -1039,7 +1039,7 @@ namespace Galvira.BankingForms
         
 		public bool NewAcctPaymt(IPaymtTemplate aTemplate, PaymtClass nClass, bool fDebit)
 		{
-			AcctPaymt aAcctPaymt = new AcctPaymt(m_aModel, aTemplate, nClass, fDebit);
+			AcctPaymt aAcctPaymt = new AcctPaymt(aTemplate, nClass, fDebit);
 			return NewPaymt(aAcctPaymt);
 		}
 
@@ -1051,7 +1051,7 @@ namespace Galvira.BankingForms
         
 		public bool NewAcctSto(IPaymtTemplate aTemplate, PaymtClass nClass, bool fDebit)
 		{
-			AcctSto aAcctSto = new AcctSto(m_aModel, aTemplate, nClass, fDebit);
+			AcctSto aAcctSto = new AcctSto(aTemplate, nClass, fDebit);
 			return NewPaymt(aAcctSto);
 		}
         
@@ -1064,8 +1064,8 @@ namespace Galvira.BankingForms
 			{
 				// A failed outbox remittance is editable even though it is not local, because
 				// EditPaymt turns it back into a local payment.
-				case PaymtType.AcctPaymt:
-				case PaymtType.PayCheck:
+				case PaymtType.Expense:
+				case PaymtType.Income:
 				{
 					var aAcctPaymt = aPaymt as AcctPaymt;
 					if (aAcctPaymt != null)
@@ -1077,14 +1077,14 @@ namespace Galvira.BankingForms
 					return aPaymt.IsLocal;
 				}
 				
-				case PaymtType.StandingOrder:
-				case PaymtType.AcctSto:
+				case PaymtType.StandingExpense:
+				case PaymtType.StandingIncome:
 				{
 					AcctSto aAcctSto = (AcctSto)aPaymt;
-					return aAcctSto.IsEditable;
+					return aAcctSto.IsLocal;
 				}
 				
-				case PaymtType.StmtEntry:
+				case PaymtType.StatementEntry:
 					return true;
 				
 				default:
@@ -1098,7 +1098,7 @@ namespace Galvira.BankingForms
 				return;
 			
 			AcctStmtEntrySplitSlaves aSplitParent = new AcctStmtEntrySplitSlaves(aSplitEntry);
-			SplitPanel aSplitPanel = new SplitPanel(m_aModel, this, aSplitParent.MasterEntry.Split == AcctStmtEntrySplit.Summary);
+			SplitPanel aSplitPanel = new SplitPanel(m_aModel, this, aSplitParent.MasterEntry.Split == AcctStmtEntrySplit.None);
 			ShowForm(aSplitPanel, aSplitParent, FormMode.Editable);
 		}
 
@@ -1156,13 +1156,13 @@ namespace Galvira.BankingForms
 			// still returned.
 			switch (aMasterPaymt.DeriveOrderType())
 			{
-				case OutboxOrderType.MultiDirDeb:
+				case OutboxOrderType.SepaMultDirDeb:
 					NewSepaMultDirDeb(aMasterPaymt);
 					break;
-				case OutboxOrderType.MultiRemitt:
+				case OutboxOrderType.SepaMultRemitt:
 					NewSepaMultRemitt(aMasterPaymt);
 					break;
-				case OutboxOrderType.MultiIntRemitt:
+				case OutboxOrderType.MultIntRemitt:
 					NewMultIntRemitt(aMasterPaymt);
 					break;
 			}
@@ -1193,11 +1193,11 @@ namespace Galvira.BankingForms
 			// Debit flag to its panel.
 			switch (aMasterPaymt.Class)
 			{
-				case PaymtClass.Sepa:
+				case PaymtClass.SEPA:
 					aExportPanel = new SepaExportPanel(m_aModel, !aMasterPaymt.Debit);
 					break;
 				
-				case PaymtClass.Nonsepa:
+				case PaymtClass.DTAZV:
 					aExportPanel = new DtazvExportPanel(m_aModel);
 					break;
 			}
@@ -1340,7 +1340,7 @@ namespace Galvira.BankingForms
 
 			ShowConfirm(Txt.Get("Payments_ConfirmBulkMakePaymtsTitle"), sMessage, () =>
 			{
-				AcctStos.MakePaymts(vStos);
+				AcctStos.MakePaymts(vStos, false);
 			});
 		}
 
@@ -1376,18 +1376,18 @@ namespace Galvira.BankingForms
 			else
 				sConfirm = Txt.Format("Payments_ConfirmDeleteStmtEntries", nNumEntries);
 
-			if ((nSplit & AcctStmtEntrySplit.Slaves) != 0)
+			if ((nSplit & AcctStmtEntrySplit.SplitSlave) != 0)
 				sConfirm += " " + Txt.Get("Payments_ConfirmDeleteSplitSlaves");
 
 			// Batch warnings are placed after a blank line, while split-slave warnings are
 			// appended on the same line.
-			if ((nSplit & AcctStmtEntrySplit.Batch) != 0)
+			if ((nSplit & AcctStmtEntrySplit.SplitMaster) != 0)
 				sConfirm += "\r\n\r\n" + Txt.Get("Payments_ConfirmDeleteBatchSlaves");
 			
 			ShowConfirm(null, sConfirm, () =>
 			{
 				// Collect stmt entries for removal for each account (they must belong to the same account)
-				foreach (var aAcct in Model.Accts)
+				foreach (Acct aAcct in Model.Accts)
 				{
 					AcctStmt aAcctStmt = aAcct.Stmt;
 					if (aAcctStmt != null)
@@ -1411,24 +1411,24 @@ namespace Galvira.BankingForms
 
 		public void DeleteStandingOrder(AcctSto aSto, Action fnDeleted = null)
 		{
-			// Only the bits in AcctStoState.Filter choose the message. Any state not listed keeps
+			// Only the bits in AcctStoState.All choose the message. Any state not listed keeps
 			// the local-deletion text set just below.
-			AcctStoState nAcctStoState = aSto.State & AcctStoState.Filter;
+			AcctStoState nAcctStoState = aSto.State & AcctStoState.All;
 			string sMessage = Txt.Get("Payments_ConfirmDeleteLocalSto");
 			switch (nAcctStoState)
 			{
 				case AcctStoState.Local:
-				case AcctStoState.Invalid:
+				case AcctStoState.Null:
 					break;
 
-				case AcctStoState.Pending:
-				case AcctStoState.Failed:
-				case AcctStoState.Confirmed:
-				case AcctStoState.Cancelled:
+				case AcctStoState.OutboxSetupSto:
+				case AcctStoState.OutboxModifySto:
+				case AcctStoState.Bank:
+				case AcctStoState.OutboxCancelSto:
 					sMessage = Txt.Get("Payments_ConfirmDeleteOnlineSto");
 					break;
 
-				case AcctStoState.Automatic:
+				case AcctStoState._QuatetecFuzzy:
 					sMessage = Txt.Get("Payments_ConfirmDeleteAutoSto");
 					break;
 			}
@@ -1458,7 +1458,7 @@ namespace Galvira.BankingForms
 			{
 				// A standing order counts as online when neither the Local nor the Automatic bit
 				// is set. One such order switches the whole message to the online wording.
-				if ((aSto.State & (AcctStoState.Local | AcctStoState.Automatic)) == 0)
+				if ((aSto.State & (AcctStoState.Local | AcctStoState._QuatetecFuzzy)) == 0)
 				{
 					sMessage = Txt.Format("Payments_ConfirmDeleteOnlineStos", nCount);
 					break;
@@ -1582,7 +1582,7 @@ namespace Galvira.BankingForms
 
 			// The extra text is added only when accounts may be added automatically and the
 			// account has a contact.
-			bool fExtraInfo = !m_aModel.Settings.DoNotAutoAddAccts && aAcct.Contact != null;
+			bool fExtraInfo = !m_aModel.DoNotAutoAddAccts && aAcct.Contact != null;
 			if (fExtraInfo)
 				sMessage += Txt.Get("Payments_ConfirmDeleteAcctExtraInfo");
 			
@@ -1862,7 +1862,7 @@ namespace Galvira.BankingForms
 			{
 				// Any file whose type is not FinTs selects the "Online" message variant. One such
 				// file decides the wording for the whole selection.
-				if (aFile.FileType != AcctFileType.FinTs)
+				if (aFile.FileType != AcctFileType.User)
 				{
 					fAnyOnline = true;
 					break;
@@ -1940,11 +1940,11 @@ namespace Galvira.BankingForms
 			
 			ShowConfirm(null, Txt.Get("Payments_ConfirmDiscardDownloads"), () =>
 			{
-				ModelObjectList.ForEach(vObjectList, delegate(ModelObject aModelObject)
+				foreach (ModelObject aModelObject in vObjectList)
 				{
 					AcctFile aFile = aModelObject as AcctFile;
 					aFile.DiscardDownload();
-				});
+				}
 
 				if (fnDeleted != null)
 					fnDeleted();
@@ -2045,7 +2045,7 @@ namespace Galvira.BankingForms
 				nInitialState = OrderFormMode.QuickOrder;
 			}
 				
-			_ShowOrderForm(aFormPanel, aShinyRemitt, OutboxOrderType.Remitt, nInitialState);
+			_ShowOrderForm(aFormPanel, aShinyRemitt, OutboxOrderType.SepaSingRemitt, nInitialState);
 		}
 
 		private void _NewSetupStandingOrder(AcctSto aAcctSto, OutboxOrderType nOrderType, OrderFormMode nMode = OrderFormMode.NewOrder)
@@ -2102,15 +2102,15 @@ namespace Galvira.BankingForms
 			{
 				switch (nPaymtType)
 				{
-					case PaymtType.AcctPaymt: case PaymtType.PayCheck:
+					case PaymtType.Expense: case PaymtType.Income:
 						fSupports = aAcct.Paymts != null;
 						break;
 
-					case PaymtType.StandingOrder: case PaymtType.AcctSto:
+					case PaymtType.StandingExpense: case PaymtType.StandingIncome:
 						fSupports = aAcct.Stos != null;
 						break;
 
-					case PaymtType.StmtEntry:
+					case PaymtType.StatementEntry:
 						// Statement entries can be created only on offline accounts that have a
 						// statement.
 						fSupports = aAcct.Stmt != null && aAcct.IsOfflineAccount;
@@ -2157,7 +2157,7 @@ namespace Galvira.BankingForms
 			Acct aSuitableAcct = m_vAccts.ChooseDefaultOrderAcct(nOrderType, aCurrentAcct);
 			if (aSuitableAcct == null)
 			{
-				string sMessage = Txt.Format("Payments_ErrorNoOrderAccts", OutboxOrderTypeConverter.GetOrderTypeText(nOrderType)) + Txt.Get("Payments_Clue");
+				string sMessage = Txt.Format("Payments_ErrorNoOrderAccts", OutboxOrder.GetOrderTypeText(nOrderType)) + Txt.Get("Payments_Clue");
 				ShowInfo(null, sMessage);
 			}
 			
@@ -2171,7 +2171,7 @@ namespace Galvira.BankingForms
 			if (aAcct != null && aAcct.OpensOrder(nOrderType))
 				return true;
 
-			string sMessage = Txt.Format("Payments_ErrorOrderTypeNotSupported", OutboxOrderTypeConverter.GetOrderTypeText(nOrderType)) + Txt.Get("Payments_Clue");
+			string sMessage = Txt.Format("Payments_ErrorOrderTypeNotSupported", OutboxOrder.GetOrderTypeText(nOrderType)) + Txt.Get("Payments_Clue");
 			ShowInfo(null, sMessage);
 			return false;
 		}
@@ -2181,7 +2181,7 @@ namespace Galvira.BankingForms
 			if (aAcct != null && aAcct.SupportsOrder(nOrderType))
 				return true;
 
-			string sMessage = Txt.Format("Payments_ErrorOrderTypeNotSupported", OutboxOrderTypeConverter.GetOrderTypeText(nOrderType)) + Txt.Get("Payments_Clue");
+			string sMessage = Txt.Format("Payments_ErrorOrderTypeNotSupported", OutboxOrder.GetOrderTypeText(nOrderType)) + Txt.Get("Payments_Clue");
 			ShowInfo(null, sMessage);
 			return false;
 		}
@@ -2192,7 +2192,7 @@ namespace Galvira.BankingForms
 			// debits need both batch and direct-debit support to be enabled.
 			switch (nOrderType)
 			{
-				case OutboxOrderType.MultiRemitt:
+				case OutboxOrderType.SepaMultRemitt:
 				{
 					if (ModelOEM.NoBatch)
 					{
@@ -2202,7 +2202,7 @@ namespace Galvira.BankingForms
 					break;
 				}
 				
-				case OutboxOrderType.MultiDirDeb:
+				case OutboxOrderType.SepaMultDirDeb:
 				{
 					if (ModelOEM.NoBatch)
 					{
@@ -2218,10 +2218,10 @@ namespace Galvira.BankingForms
 					break;
 				}
 				
-				case OutboxOrderType.DirDeb:
-				case OutboxOrderType.SetupStoDirDeb:
-				case OutboxOrderType.ModifyStoDirDeb:
-				case OutboxOrderType.CancelStoDirDeb:
+				case OutboxOrderType.SepaSingDirDeb:
+				case OutboxOrderType.SepaSetupStandingDirDeb:
+				case OutboxOrderType.SepaModifyStandingDirDeb:
+				case OutboxOrderType.SepaCancelStandingDirDeb:
 				{
 					if (ModelOEM.NoDirDeb)
 					{
@@ -2239,8 +2239,8 @@ namespace Galvira.BankingForms
 		{
 			switch (aPaymt.Type)
 			{
-				case PaymtType.AcctPaymt:
-				case PaymtType.PayCheck:
+				case PaymtType.Expense:
+				case PaymtType.Income:
 				{
 					AcctPaymt aAcctPaymt = (AcctPaymt)aPaymt;
 					OutboxOrderType nOrderType = aAcctPaymt.DeriveOrderType();
@@ -2258,14 +2258,14 @@ namespace Galvira.BankingForms
 					if (!aAcctPaymt.IsLocal)
 						nMode = FormMode.Browsable;
 
-					if (nOrderType == OutboxOrderType.MultiRemitt || nOrderType == OutboxOrderType.MultiDirDeb)
+					if (nOrderType == OutboxOrderType.SepaMultRemitt || nOrderType == OutboxOrderType.SepaMultDirDeb)
 					{
 						BankingPanel aMultPanel = new SepaMultRemittPanel(m_aModel, nOrderType, SepaMultRemittPanelFlags.Default);
 						ShowForm(aMultPanel, aAcctPaymt, nMode);
 						return;
 					}
 
-					if (nOrderType == OutboxOrderType.MultiIntRemitt)
+					if (nOrderType == OutboxOrderType.MultIntRemitt)
 					{
 						BankingPanel aMultIntPanel = new MultIntRemittPanel(m_aModel);
 						ShowForm(aMultIntPanel, aAcctPaymt, nMode);
@@ -2274,27 +2274,27 @@ namespace Galvira.BankingForms
 					break;
 				}
 
-				case PaymtType.StandingOrder:
-				case PaymtType.AcctSto:
+				case PaymtType.StandingExpense:
+				case PaymtType.StandingIncome:
 				{
 					AcctSto aAcctSto = (AcctSto)aPaymt;
-					if (!aAcctSto.IsEditable)
+					if (!aAcctSto.IsLocal)
 						nMode = FormMode.Browsable;
 					break;
 				}
 
-				case PaymtType.StmtEntry:
+				case PaymtType.StatementEntry:
 				{
 					AcctStmtEntry aStmtEntry = (AcctStmtEntry)aPaymt;
 					// An exact Slaves value opens the split editor instead. The bit test below
 					// covers masters and batch masters, which are shown read-only.
-					if (aStmtEntry.Split == AcctStmtEntrySplit.Slaves)
+					if (aStmtEntry.Split == AcctStmtEntrySplit.SplitSlave)
 					{
 						EditSplit(aStmtEntry);
 						return;
 					}
 
-					if ((aStmtEntry.Split & (AcctStmtEntrySplit.Master | AcctStmtEntrySplit.BatchMaster)) != 0)
+					if ((aStmtEntry.Split & AcctStmtEntrySplit.SplitMaster) != 0)
 						nMode = FormMode.Browsable;
 					break;
 				}
@@ -2312,23 +2312,23 @@ namespace Galvira.BankingForms
 
 			switch (aPaymt.Type)
 			{
-				case PaymtType.AcctPaymt:
-				case PaymtType.PayCheck:
+				case PaymtType.Expense:
+				case PaymtType.Income:
 				{
 					AcctPaymt aAcctPaymt = (AcctPaymt)aPaymt;
-					if ((aAcctPaymt.State & AcctPaymtState.Advised) != 0)
+					if ((aAcctPaymt.State & AcctPaymtState.AdvisedPaymt) != 0)
 						aFormPanel = new AdvisedDirDebPanel(m_aModel);
 					else
 						aFormPanel = new PaymtPanel(aAcctPaymt, this);
 					break;
 				}
 
-				case PaymtType.StandingOrder:
-				case PaymtType.AcctSto:
+				case PaymtType.StandingExpense:
+				case PaymtType.StandingIncome:
 					aFormPanel = new StandingOrderPanel((AcctSto)aPaymt, this);
 					break;
 
-				case PaymtType.StmtEntry:
+				case PaymtType.StatementEntry:
 					aFormPanel = new StmtEntryPanel((AcctStmtEntry)aPaymt, this);
 					break;
 			}

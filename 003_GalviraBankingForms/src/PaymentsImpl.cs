@@ -88,7 +88,7 @@ namespace Galvira.BankingForms
 		{
 			// Split children, or a call without a list, fall back to the single-entry base
 			// behavior.
-			if ((vStmtEntries == null) || (aStmtEntry.Split == AcctStmtEntrySplit.Child))
+			if ((vStmtEntries == null) || (aStmtEntry.Split == AcctStmtEntrySplit.SplitSlave))
 			{
 				// split children cannot be scrolled
 				base.ShowStmtEntry(aStmtEntry, nInitialMode, null);

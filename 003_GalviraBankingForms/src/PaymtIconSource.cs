@@ -22,7 +22,7 @@ namespace Galvira.BankingForms
 			Drawable aIcon = null;
 
 			// Dropping the overlay bits before the lookup is left to GetPaymtBaseIconName.
-			if (nPaymtIcon != PaymtIcon.None)
+			if (nPaymtIcon != PaymtIcon.Null)
 			{
 				string sBaseIconName = PaymtIconName.GetPaymtBaseIconName(nPaymtIcon);
 				aIcon = GetIcon(sBaseIconName);

@@ -311,7 +311,7 @@ namespace Galvira.BankingForms
 
       // The booking entry needs a template, so it is absent when the menu is only probed by
       // HaveContextNewMenu.
-      if (!ModelOEM.NoOffline && aModel.HaveOfflineAccts(AcctTypes.Printing) && m_aPaymt != null)
+      if (!ModelOEM.NoOffline && aModel.HaveOfflineAccts(AcctTypes.Stmt) && m_aPaymt != null)
       {
         PaymtMenuItem aMenuItem = new PaymtMenuItem(this, PaymtMenuItemType.STMTENTRY);
 
@@ -328,8 +328,8 @@ namespace Galvira.BankingForms
 
       // Add paymt, sto
       //
-      bool fHavePaymtAccts = !ModelOEM.NoAcctPaymts && aModel.HaveAccts(AcctTypes.Banking);
-      bool fHaveStoAccts   = !ModelOEM.NoAcctStos   && aModel.HaveAccts(AcctTypes.Banking);
+      bool fHavePaymtAccts = !ModelOEM.NoAcctPaymts && aModel.HaveAccts(AcctTypes.Paymts);
+      bool fHaveStoAccts   = !ModelOEM.NoAcctStos   && aModel.HaveAccts(AcctTypes.Paymts);
 
       if (fHavePaymtAccts) 
       {
@@ -347,15 +347,15 @@ namespace Galvira.BankingForms
 
       // Add remitt tools
       //
-      if (m_aPayments.SupportsOrder(OutboxOrderType.SepaRemitt       )) this._AddMenuItem(PaymtMenuItemType.SEPAREMITT        );
+      if (m_aPayments.SupportsOrder(OutboxOrderType.SepaSingRemitt       )) this._AddMenuItem(PaymtMenuItemType.SEPAREMITT        );
       if (m_aPayments.SupportsOrder(OutboxOrderType.InstPaymt        )) this._AddMenuItem(PaymtMenuItemType.REMITTINSTPAYMT   );
 
-      if (m_aPayments.SupportsOrder(OutboxOrderType.SetupStandingOrder)) this._AddMenuItem(PaymtMenuItemType.SETUPSTANDINGORDER);
+      if (m_aPayments.SupportsOrder(OutboxOrderType.SepaSetupStandingOrder)) this._AddMenuItem(PaymtMenuItemType.SETUPSTANDINGORDER);
 
       if (!(ModelOEM.NoDirDeb))
       {
-        if (m_aPayments.SupportsOrder(OutboxOrderType.SepaDirDeb      )) this._AddMenuItem(PaymtMenuItemType.SEPADIRDEB       );
-        if (m_aPayments.SupportsOrder(OutboxOrderType.SetupStandingDirDeb)) this._AddMenuItem(PaymtMenuItemType.SETUPSTANDINGDIRDEB);
+        if (m_aPayments.SupportsOrder(OutboxOrderType.SepaSingDirDeb      )) this._AddMenuItem(PaymtMenuItemType.SEPADIRDEB       );
+        if (m_aPayments.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb)) this._AddMenuItem(PaymtMenuItemType.SETUPSTANDINGDIRDEB);
       }
 
       if (m_aPayments.SupportsOrder(OutboxOrderType.IntRemitt        )) this._AddMenuItem(PaymtMenuItemType.INTREMITT         );
@@ -369,7 +369,7 @@ namespace Galvira.BankingForms
       {
         this._AddMenuItem(PaymtMenuItemType.SEPAREMITT);
 
-        if (!ModelOEM.NoDirDeb && m_aPayments.SupportsOrder(OutboxOrderType.SepaDirDeb)) 
+        if (!ModelOEM.NoDirDeb && m_aPayments.SupportsOrder(OutboxOrderType.SepaSingDirDeb)) 
         {
           this._AddMenuItem(PaymtMenuItemType.SEPADIRDEB);
         }
@@ -391,13 +391,13 @@ namespace Galvira.BankingForms
 
     private void _CreateStandingOrdersNewMenu()
     {
-      bool fHaveOrders = m_aPayments.SupportsOrder(OutboxOrderType.SetupStandingOrder);
+      bool fHaveOrders = m_aPayments.SupportsOrder(OutboxOrderType.SepaSetupStandingOrder);
 
       if (fHaveOrders)
       {
         this._AddMenuItem(PaymtMenuItemType.SETUPSTANDINGORDER);
 
-        if (!ModelOEM.NoDirDeb && m_aPayments.SupportsOrder(OutboxOrderType.SetupStandingDirDeb))
+        if (!ModelOEM.NoDirDeb && m_aPayments.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb))
         {
           this._AddMenuItem(PaymtMenuItemType.SETUPSTANDINGDIRDEB);
         }
@@ -416,8 +416,8 @@ namespace Galvira.BankingForms
     {
       Model aModel = m_aPayments.Model;
 
-      bool fHavePaymtAccts = !ModelOEM.NoAcctPaymts && aModel.HaveAccts(AcctTypes.Banking);
-      bool fHaveStoAccts   = !ModelOEM.NoAcctStos   && aModel.HaveAccts(AcctTypes.Banking);
+      bool fHavePaymtAccts = !ModelOEM.NoAcctPaymts && aModel.HaveAccts(AcctTypes.Paymts);
+      bool fHaveStoAccts   = !ModelOEM.NoAcctStos   && aModel.HaveAccts(AcctTypes.Paymts);
 
       if (fHavePaymtAccts) 
       {
@@ -444,7 +444,7 @@ namespace Galvira.BankingForms
 
       // Breaking a batch is offered only for a single selected item that carries the Batch state
       // flag.
-      if (m_vSelectedPaymts.Count == 1 && (aAcctPaymt.State & PaymtState.Batch) != 0) 
+      if (m_vSelectedPaymts.Count == 1 && (aAcctPaymt.State & AcctPaymtState.BatchMaster) != 0) 
       {
         this._AddMenuItem(PaymtMenuItemType.BREAKBATCH);
       }
@@ -453,13 +453,13 @@ namespace Galvira.BankingForms
       //
       OutboxOrderType nOrderType = BatchOrders.CanObtainBatchOrder(m_vSelectedPaymts);
 
-      if (nOrderType != OutboxOrderType.Undefined) 
+      if (nOrderType != OutboxOrderType.None) 
       {
         PaymtMenuItem aSendBatchMenuItem = new PaymtMenuItem(this, PaymtMenuItemType.SENDBATCH);
 
         // The send item is named after the batch order type found, replacing the generic default
         // name.
-        aSendBatchMenuItem.Name = OutboxOrderTypeConverter.GetOrderTypeText(nOrderType);
+        aSendBatchMenuItem.Name = OutboxOrder.GetOrderTypeText(nOrderType);
 
         this._AddMenuItem(aSendBatchMenuItem);
       }
@@ -543,16 +543,16 @@ namespace Galvira.BankingForms
         case PaymtMenuItemType.STOEXPENSE:        m_sName = Txt.Get("PaymtMenu_StoExpense" );      m_sIconName = "Paymt";     break;
         case PaymtMenuItemType.STOINCOME:         m_sName = Txt.Get("PaymtMenu_StoIncome"  );      m_sIconName = "Paymt";     break;
 
-        case PaymtMenuItemType.SEPAREMITT:        m_sName = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.SepaRemitt        );  m_sIconName = "Remitt";      m_chKeyChar = 'U'; break; 
-        case PaymtMenuItemType.SETUPSTANDINGORDER:  m_sName = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.SetupStandingOrder);  m_sIconName = "RemittSto";  m_chKeyChar = 'D'; break;
+        case PaymtMenuItemType.SEPAREMITT:        m_sName = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSingRemitt        );  m_sIconName = "Remitt";      m_chKeyChar = 'U'; break; 
+        case PaymtMenuItemType.SETUPSTANDINGORDER:  m_sName = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingOrder);  m_sIconName = "RemittSto";  m_chKeyChar = 'D'; break;
 
-        case PaymtMenuItemType.SEPADIRDEB:                 m_sName = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.SepaDirDeb);                    m_sIconName = "DirDeb";         m_chKeyChar = 'L'; break;
-        case PaymtMenuItemType.SETUPSTANDINGDIRDEB:        m_sName = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.SetupStandingDirDeb);           m_sIconName = "DirDebSto";    break;
+        case PaymtMenuItemType.SEPADIRDEB:                 m_sName = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSingDirDeb);                    m_sIconName = "DirDeb";         m_chKeyChar = 'L'; break;
+        case PaymtMenuItemType.SETUPSTANDINGDIRDEB:        m_sName = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingDirDeb);           m_sIconName = "DirDebSto";    break;
         
-        case PaymtMenuItemType.INTREMITT:         m_sName = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.IntRemitt         );  m_sIconName = "IntRemitt"; break; 
+        case PaymtMenuItemType.INTREMITT:         m_sName = OutboxOrder.GetOrderTypeText(OutboxOrderType.IntRemitt         );  m_sIconName = "IntRemitt"; break; 
 
         case PaymtMenuItemType.BREAKBATCH:        m_sName = Txt.Get("PaymtMenu_BreakBatch");                   break;
-        case PaymtMenuItemType.SENDBATCH:         m_sName = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.Banking);     break;
+        case PaymtMenuItemType.SENDBATCH:         m_sName = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaMultRemitt);     break;
         case PaymtMenuItemType.BULKSUBMIT:        m_sName = Txt.Get("PaymtMenu_BulkSubmit");                   break;
 
         case PaymtMenuItemType.DIVIDER:  break;

@@ -80,7 +80,7 @@ namespace Galvira.BankingForms;
 
             AddPaymtExtraFields();
 
-            if(OrderType == OutboxOrderType.Nonorder)
+            if(OrderType == OutboxOrderType.None)
             {
                 AddCategoryToolbar();
 

@@ -319,7 +319,7 @@ namespace Galvira.BankingForms
                             // The core-debit sequence set is used when either the payment type
                             // flag or the order type says core debit.
                             bool bCore = (m_nPaymtType & PaymtType.SepaCoreDebit) != 0
-                                || m_nOrderType == OutboxOrderType.SepaCoreDebit;
+                                || m_nOrderType == OutboxOrderType.SepaSingDirDeb;
                             m_aSequenceTypeSelectorComp.SetItems(
                                 SepaSequenceTypeConverter.GetAllDescriptions(bCore),
                                 SepaSequenceTypeConverter.GetAllCodes(bCore)
@@ -552,7 +552,7 @@ namespace Galvira.BankingForms
                 //----------------------------
                 // Payment may have incomplete Acct, Currency etc. -> fill in missing data...
 
-                FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(m_nOrderType);
+                FormTitle = OutboxOrder.GetOrderTypeText(m_nOrderType);
 
                 if (aPaymt.Acct == null)
                 {
@@ -623,14 +623,14 @@ namespace Galvira.BankingForms
                 m_aPayeeComp.Payees = aPaymt.Model.Payees;
                 switch (m_nOrderType)
                 {
-                    case OutboxOrderType.SepaB2BDebit:
-                    case OutboxOrderType.SepaCoreDebit:
+                    case OutboxOrderType.SepaSetupStandingDirDeb:
+                    case OutboxOrderType.SepaSingDirDeb:
                         m_aPayeeComp.PayeeTypes = PayeeTypes.Internal;
                         break;
 
-                    case OutboxOrderType.SepaTransfer:
-                    case OutboxOrderType.PaymentList:
-                    case OutboxOrderType.FeepayTransfer:
+                    case OutboxOrderType.SepaSingRemitt:
+                    case OutboxOrderType.SepaSetupStandingOrder:
+                    case OutboxOrderType.IntRemitt:
                         m_aPayeeComp.PayeeTypes = PayeeTypes.External | PayeeTypes.Internal | PayeeTypes.Furtune;
                         break;
 
@@ -740,7 +740,7 @@ namespace Galvira.BankingForms
 
                 // For this order type the amount label carries the currency instead of a symbol,
                 // as OnFormReadOut reads it back from Label.
-                if (m_nOrderType != OutboxOrderType.TargetTransferCorporate)
+                if (m_nOrderType != OutboxOrderType.SepaModifyStandingOrder)
                 {
                     m_aAmountCalcPadComp.CurrencySymbol = ModelRegionInfo.GetCurrencySymbol(aPaymt.CurrencyCode);
                 }
@@ -1256,7 +1256,7 @@ namespace Galvira.BankingForms
                             }
                             break;
 
-                        case OutboxOrderType.TargetTransferCorporate:
+                        case OutboxOrderType.SepaModifyStandingOrder:
                             aPaymt.CurrencyCode = m_aAmountCalcPadComp.Label;
                             break;
                     }
@@ -1442,14 +1442,14 @@ namespace Galvira.BankingForms
 
                 switch (m_nOrderType)
                 {
-                    case OutboxOrderType.SepaTransfer:
-                    case OutboxOrderType.PaymentList:
-                    case OutboxOrderType.FeepayTransfer:
+                    case OutboxOrderType.SepaSingRemitt:
+                    case OutboxOrderType.SepaSetupStandingOrder:
+                    case OutboxOrderType.IntRemitt:
                         nPayeeType = PayeeTypes.External;
                         break;
 
-                    case OutboxOrderType.SepaB2BDebit:
-                    case OutboxOrderType.SepaCoreDebit:
+                    case OutboxOrderType.SepaSetupStandingDirDeb:
+                    case OutboxOrderType.SepaSingDirDeb:
                         nPayeeType = PayeeTypes.Internal;
                         break;
                 }
@@ -1818,12 +1818,12 @@ namespace Galvira.BankingForms
             {
                 switch (m_nOrderType)
                 {
-                    case OutboxOrderType.SepaTransfer:
-                    case OutboxOrderType.CashMgmtPlanTransfer:
-                    case OutboxOrderType.TargetTransferCorporate:
-                    case OutboxOrderType.FeepayTransfer:
-                    case OutboxOrderType.TargetTransfer:
-                    case OutboxOrderType.SepaInstantTransfer:
+                    case OutboxOrderType.SepaSingRemitt:
+                    case OutboxOrderType.SepaSetupStandingOrder:
+                    case OutboxOrderType.SepaModifyStandingOrder:
+                    case OutboxOrderType.IntRemitt:
+                    case OutboxOrderType.SwissCH01:
+                    case OutboxOrderType.InstPaymt:
                         {
                             Paymt aPaymt = (Paymt) FormObject;
 

@@ -204,7 +204,7 @@ namespace Galvira.BankingForms
 
             bool fExistingItem = aItem.State.HasFlag(AcctPortfItemState.IsUptodate);
             m_aAcctSelectorComp.Enabled = fExistingItem;
-            Acct[] aAccts = Model.Accts.GetAccts(AcctTypes.Portf, !fExistingItem, fExistingItem);
+            Acct[] aAccts = Model.Accts.GetAccts(AcctTypes.Portfolio, !fExistingItem, fExistingItem);
             Acct aParentAcct = aItem.Acct;
             // If the item's account is filtered out of the list, it is placed at index 0 so that
             // SelectedAcct can still select it.

@@ -17,7 +17,7 @@ namespace Galvira.BankingForms
 		public ReclassPanel(Model aModel)
 			: base(aModel)
 		{
-			OutboxOrderType eOrderType = OutboxOrderType.Reclass;
+			OutboxOrderType eOrderType = OutboxOrderType.SepaReclassification;
 			// No source account is known yet, so the limits are built without one for the plain
 			// reclass type.
 			m_aLimits = new PaymtLimits(null, eOrderType);
@@ -40,7 +40,7 @@ namespace Galvira.BankingForms
 		protected override void OnFormCreate()
 		{
 			// Create the standard form header.
-			FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.Reclass);
+			FormTitle = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaReclassification);
 
 			// Add source account.
 			AddHeader(Txt.Get("ReclassPanel_SourceAcctHeader"));
@@ -200,7 +200,7 @@ namespace Galvira.BankingForms
 			OutboxOrderType eType = OrderReclass.GetRealOrderType(m_aAcctSelectorComp.SelectedAcct, m_aDestAcctSelectorComp.SelectedAcct);
 
 			if (eType == OutboxOrderType.None)
-				m_aLimits = new PaymtLimits(null, OutboxOrderType.Reclass);
+				m_aLimits = new PaymtLimits(null, OutboxOrderType.SepaReclassification);
 			else
 				m_aLimits = new PaymtLimits(m_aAcctSelectorComp.SelectedAcct, eType);
 		}

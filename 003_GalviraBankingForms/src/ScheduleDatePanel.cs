@@ -103,7 +103,7 @@ namespace Galvira.BankingForms
 			m_fDirDeb = fDirDeb;
 			// Limits depend on the payment type chosen here, so the date range in OnFormFillIn
 			// differs between transfers and direct debits.
-			m_aLimits = new PaymtLimits(fDirDeb ? PaymtType.DirDeb : PaymtType.Transfer, PaymtClass.Mesg);
+			m_aLimits = new PaymtLimits(fDirDeb ? PaymtType.Income : PaymtType.Expense, PaymtClass.SEPA);
 		}
 
 		// Called by framework when panel is initially created

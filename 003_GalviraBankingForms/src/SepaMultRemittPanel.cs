@@ -57,7 +57,7 @@ namespace Galvira.BankingForms {
         /// <summary> Create the controls </summary>
         ///
         protected override void OnFormCreate() {
-            FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(m_nOrderType);
+            FormTitle = OutboxOrder.GetOrderTypeText(m_nOrderType);
 
             //
             // Account selector
@@ -90,7 +90,7 @@ namespace Galvira.BankingForms {
             m_aScheduleDate = AddDatePickerComponent(Txt.Get("SepaMultRemittPanel_ScheduleLabel"));
             // A schedule date is required only for direct debits; credit transfers may leave it
             // empty.
-            m_aScheduleDate.Mandatory = (m_nOrderType == OutboxOrderType.SepaDirDeb);
+            m_aScheduleDate.Mandatory = (m_nOrderType == OutboxOrderType.SepaSingDirDeb);
 
             m_aInitiatorNameText = AddTextComponent(Txt.Get("SepaMultRemittPanel_InitiatorNameLabel"), FormTextInputMode.Text, FormAccessory.None);
 
@@ -104,7 +104,7 @@ namespace Galvira.BankingForms {
 
             // Creditor fields exist only for direct debits. For credit transfers they stay null,
             // and validation and fill-in rely on that null check.
-            if (m_nOrderType == OutboxOrderType.SepaDirDeb) {
+            if (m_nOrderType == OutboxOrderType.SepaSingDirDeb) {
                 AddHeader(Txt.Get("SepaMultRemittPanel_DirDebHeader"));
 
                 m_aCreditorIdTextCtrl = AddTextComponent(Txt.Get("SepaMultRemittPanel_CreditorIDLabel"), FormTextInputMode.Text, FormAccessory.None);
@@ -163,7 +163,7 @@ namespace Galvira.BankingForms {
 
             m_aPmtInfIdTextCtrl.Text = aSingleOrBatch.PmtInfId;
 
-            if (m_nOrderType == OutboxOrderType.SepaDirDeb) {
+            if (m_nOrderType == OutboxOrderType.SepaSingDirDeb) {
                 // A creditor ID stored on the batch wins over the one on the account.
                 string sCreditorId = aSingleOrBatch.CreditorId ?? aSingleOrBatch.Acct?.CreditorID;
                 m_aCreditorIdTextCtrl.Text = SepaCreditorID.Format(sCreditorId);
@@ -225,7 +225,7 @@ namespace Galvira.BankingForms {
             aSingleOrBatch.PmtInfId = Model.Trim(m_aPmtInfIdTextCtrl.Text);
             aSingleOrBatch.ScheduledDate = new SwiftDate(m_aScheduleDate.Date);
 
-            if (m_nOrderType == OutboxOrderType.SepaDirDeb) {
+            if (m_nOrderType == OutboxOrderType.SepaSingDirDeb) {
                 string sCapturedCreditorId = SepaCreditorID.Capture(m_aCreditorIdTextCtrl.Text);
                 // The captured creditor ID is written to the account as well, so it becomes the
                 // default for later direct debits from that account.

@@ -82,7 +82,7 @@ namespace Galvira.BankingForms
         {
             OrderShinyRemitt aShinyRemitt = (OrderShinyRemitt)aObject;
 
-            Acct aAcct = Model.Accts.ChooseDefaultOrderAcct(OutboxOrderType.ShinyRemitt, aShinyRemitt.OrderingCustAcct);
+            Acct aAcct = Model.Accts.ChooseDefaultOrderAcct(OutboxOrderType.SepaSingRemitt, aShinyRemitt.OrderingCustAcct);
             m_aAcctSelectorComp.SelectedAcct = aAcct;
 
             m_aPayeeComp.Text = aShinyRemitt.PayeeName;
@@ -250,11 +250,11 @@ namespace Galvira.BankingForms
                 aDestAcct = Model.Accts.FindAcct(sDestIBAN, null, null, AcctTypes.Internal | AcctTypes.CashBalance);
             }
 
-            if (aAcct.SupportsOrder(OutboxOrderType.ShinyRemitt))
+            if (aAcct.SupportsOrder(OutboxOrderType.SepaSingRemitt))
             {
                 // Limits are rebuilt on every IBAN edit and account change, so validation and
                 // purpose formatting always use the payer and destination as they currently stand.
-                m_aLimits = new PaymtLimits(aAcct, OutboxOrderType.ShinyRemitt);
+                m_aLimits = new PaymtLimits(aAcct, OutboxOrderType.SepaSingRemitt);
             }
             else
             {
@@ -267,9 +267,9 @@ namespace Galvira.BankingForms
                     // instant-transfer limits, and the instant-transfer type is used only when no
                     // such type results.
                     OutboxOrderType eReclassOrderType = OrderReclass.GetRealOrderType(m_aAcctSelectorComp.SelectedAcct, aDestAcct);
-                    if (eReclassOrderType == OutboxOrderType.Unknown)
+                    if (eReclassOrderType == OutboxOrderType.None)
                     {
-                        m_aLimits = new PaymtLimits(aAcct, OutboxOrderType.ShinyRemitt);
+                        m_aLimits = new PaymtLimits(aAcct, OutboxOrderType.SepaSingRemitt);
                     }
                     else
                     {
@@ -280,7 +280,7 @@ namespace Galvira.BankingForms
                 {
                     // With no payer account that supports the order and no known internal
                     // destination, limits are built without an account.
-                    m_aLimits = new PaymtLimits(null, OutboxOrderType.ShinyRemitt);
+                    m_aLimits = new PaymtLimits(null, OutboxOrderType.SepaSingRemitt);
                 }
             }
         }

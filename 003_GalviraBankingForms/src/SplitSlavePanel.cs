@@ -40,7 +40,7 @@ namespace Galvira.BankingForms
 			{
 			AcctStmtEntrySplitSlave aSlave = (AcctStmtEntrySplitSlave)aObject;
 			m_aCategoryComp.Text = aSlave.UserCategory;
-			m_aCategoryComp.Categories = Model.Categories?.GetCategories(PseudoCategories.NoPseudo, null, false);
+			m_aCategoryComp.Categories = Model.Categories?.GetCategories(PseudoCategories.None, null, false);
 
 			m_aAmountCalcPadComp.Debit = aSlave.Debit;
 			m_aAmountCalcPadComp.Amount = aSlave.Amount;

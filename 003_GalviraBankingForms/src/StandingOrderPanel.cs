@@ -52,7 +52,7 @@ namespace Galvira.BankingForms {
 			// A modify order keeps the existing schedule, so the schedule fields are shown
 			// read-only. Only new or plain standing orders auto-derive the execution day from the
 			// first date.
-			if (OrderType == OutboxOrderType.Modify) {
+			if (OrderType == OutboxOrderType.SepaModifyStandingOrder) {
 				m_aFreqSelectorComp.Enabled = false;
 				m_aNextDateDateComp.Enabled = false;
 				m_aExecDaySelectorComp.Enabled = false;
@@ -65,7 +65,7 @@ namespace Galvira.BankingForms {
 
 			// The toolbar appears only for an ordinary standing order (OrderType Undefined), not
 			// when the panel edits an outgoing order.
-			if (OrderType == OutboxOrderType.Undefined) {
+			if (OrderType == OutboxOrderType.None) {
 				AddCategoryToolbar();
 				if (!ModelOEM.NoAcctAlarms) {
 					m_aAlarmToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
@@ -80,7 +80,7 @@ namespace Galvira.BankingForms {
 					if (Payments.SupportsRemitt()) {
 						m_aRemittToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aRemittToolbarComponent.ImageName = "Remitt";
-						m_aRemittToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.Creditor);
+						m_aRemittToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSingRemitt);
 						m_aRemittToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolRemittHelpText");
 						// Buttons start hidden. OnFormFillIn decides visibility per object, based
 						// on direction, locality and account support.
@@ -88,35 +88,35 @@ namespace Galvira.BankingForms {
 						m_aRemittToolbarComponent.Click += RemittToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.RemittSto)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaSetupStandingOrder)) {
 						m_aRemittStoToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aRemittStoToolbarComponent.ImageName = "RemittSto";
-						m_aRemittStoToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.RemittSto);
+						m_aRemittStoToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingOrder);
 						m_aRemittStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolRemittStoHelpText");
 						m_aRemittStoToolbarComponent.Visible = false;
 						m_aRemittStoToolbarComponent.Click += RemittStoToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.DirDebCore)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb)) {
 						m_aDirDebToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aDirDebToolbarComponent.ImageName = "DirDeb";
-						m_aDirDebToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.DirDebCore);
+						m_aDirDebToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingDirDeb);
 						m_aDirDebToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolDirDebHelpText");
 						m_aDirDebToolbarComponent.Visible = false;
 						m_aDirDebToolbarComponent.Click += DirDebToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.DirDebCoreSto)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb)) {
 						m_aDirDebStoToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aDirDebStoToolbarComponent.ImageName = "DirDebSto";
-						m_aDirDebStoToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.DirDebCoreSto);
+						m_aDirDebStoToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingDirDeb);
 						m_aDirDebStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolDirDebStoHelpText");
 						m_aDirDebStoToolbarComponent.Visible = false;
 						m_aDirDebStoToolbarComponent.Click += DirDebStoToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.Modify) ||
-						Payments.SupportsOrder(OutboxOrderType.ModifySepaDirDebCore)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaModifyStandingOrder) ||
+						Payments.SupportsOrder(OutboxOrderType.SepaModifyStandingDirDeb)) {
 						m_aModifyStoToolbarComponent = AddToolbarComponent(FormButtonKind.SquarePlain);
 						m_aModifyStoToolbarComponent.Caption = Txt.Get("StandingOrderPanel_ToolOrderModifySto");
 						m_aModifyStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolOrderModifyStoHelpText");
@@ -124,8 +124,8 @@ namespace Galvira.BankingForms {
 						m_aModifyStoToolbarComponent.Click += ModifyStoToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.Cancel) ||
-						Payments.SupportsOrder(OutboxOrderType.CancelSepaDirDebCore)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaCancelStandingOrder) ||
+						Payments.SupportsOrder(OutboxOrderType.SepaCancelStandingDirDeb)) {
 						m_aCancelStoToolbarComponent = AddToolbarComponent(FormButtonKind.SquarePlain);
 						m_aCancelStoToolbarComponent.Caption = Txt.Get("StandingOrderPanel_ToolOrderCancelSto");
 						m_aCancelStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolOrderCancelStoHelpText");
@@ -186,7 +186,7 @@ namespace Galvira.BankingForms {
 				Acct aAcct = aSto.Acct;
 				// Follow-up orders are offered only for online accounts and standard payment
 				// class. In every other case the buttons keep their hidden start state.
-				if (OrderType == OutboxOrderType.Undefined && aAcct != null && aAcct.IsOnlineAccount && aSto.Class == PaymtClass.Standard) {
+				if (OrderType == OutboxOrderType.None && aAcct != null && aAcct.IsOnlineAccount && aSto.Class == PaymtClass.SEPA) {
 					bool bDebit = aSto.Debit;
 					bool bLocal = aSto.IsLocal;
 					bool bBank = aSto.IsBank;
@@ -198,24 +198,24 @@ namespace Galvira.BankingForms {
 						m_aRemittToolbarComponent.Visible = (bLocal && bDebit);
 					}
 					if (m_aRemittStoToolbarComponent != null) {
-						m_aRemittStoToolbarComponent.Visible = (bLocal && bDebit && aAcct.SupportsOrder(OutboxOrderType.RemittSto));
+						m_aRemittStoToolbarComponent.Visible = (bLocal && bDebit && aAcct.SupportsOrder(OutboxOrderType.SepaSetupStandingOrder));
 					}
 
 					if (m_aDirDebToolbarComponent != null) {
 						m_aDirDebToolbarComponent.Visible = (bLocal && !bDebit);
 					}
 					if (m_aDirDebStoToolbarComponent != null) {
-						m_aDirDebStoToolbarComponent.Visible = (bLocal && !bDebit && aAcct.SupportsOrder(OutboxOrderType.DirDebCoreSto));
+						m_aDirDebStoToolbarComponent.Visible = (bLocal && !bDebit && aAcct.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb));
 					}
 
 					if (m_aModifyStoToolbarComponent != null) {
 						// Modify and cancel are shown only for bank-held orders (IsBank) whose
 						// derived order type is defined and supported by this account.
-						m_aModifyStoToolbarComponent.Visible = (bBank && eModifyStoType != OutboxOrderType.Undefined && aAcct.SupportsOrder(eModifyStoType));
+						m_aModifyStoToolbarComponent.Visible = (bBank && eModifyStoType != OutboxOrderType.None && aAcct.SupportsOrder(eModifyStoType));
 					}
 
 					if (m_aCancelStoToolbarComponent != null) {
-						m_aCancelStoToolbarComponent.Visible = (bBank && eCancelStoType != OutboxOrderType.Undefined && aAcct.SupportsOrder(eCancelStoType));
+						m_aCancelStoToolbarComponent.Visible = (bBank && eCancelStoType != OutboxOrderType.None && aAcct.SupportsOrder(eCancelStoType));
 					}
 				}
 			}

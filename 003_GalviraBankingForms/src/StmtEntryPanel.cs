@@ -15,9 +15,9 @@ namespace Galvira.BankingForms {
 		public StmtEntryPanel(AcctStmtEntry aEntry, Payments aCreatorPayments) :
 			base(
 				aEntry.Model,
-				aEntry.Model.PaymtSchemas.GetStmtEntrySchema(aEntry.Paymt.Acct.AcctType, aEntry.Paymt.Acct.IsOnlineAccount),
-				aEntry.Model.Accts.GetPaymtAccts(PaymtType.StmtEntry),
-				PaymtType.StmtEntry) {
+				aEntry.Model.PaymtSchemas.GetStmtEntrySchema(aEntry.Acct.AcctType, aEntry.Acct.IsOnlineAccount),
+				aEntry.Model.Accts.GetPaymtAccts(PaymtType.StatementEntry),
+				PaymtType.StatementEntry) {
 
 			m_aCreatorPayments = aCreatorPayments;
 		}
@@ -84,7 +84,7 @@ namespace Galvira.BankingForms {
 			AcctStmtEntry aEntry = (AcctStmtEntry)aObject;
 			// The payee or payer label must be set before base fill-in, which presumably uses it
 			// when it populates the fields.
-			if (aEntry.Paymt.Acct.IsOnlineAccount) {
+			if (aEntry.Acct.IsOnlineAccount) {
 				SetPayeePayerNameLabel(aEntry.Debit ? Txt.Get("StmtEntryPanel_PayeeLabel") : Txt.Get("StmtEntryPanel_PayerLabel"));
 			}
 			base.OnFormFillIn(aObject);
@@ -95,7 +95,7 @@ namespace Galvira.BankingForms {
 		protected override void OnFormAddObject(object aObject) {
 			AcctStmtEntry aEntry = (AcctStmtEntry)aObject;
 			if (aEntry.Parent == null) {
-				aEntry.Paymt.Acct.Stmt.Add(aEntry);
+				aEntry.Acct.Stmt.Add(aEntry);
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Galvira.BankingForms {
 		}
 
 		private void CheckToolbarComponent_Click(object sender, EventArgs e) {
-			FlagSelectorComponent.SelectedFlag = AcctStmtEntryFlag.Checked;
+			FlagSelectorComponent.SelectedFlag = AcctStmtEntryFlag.OK;
 		}
 
 		private void FlagToolbarComponent_Click(object sender, EventArgs e) {
@@ -146,7 +146,7 @@ namespace Galvira.BankingForms {
 				// The master button is for split headings and parts. The split button is only for
 				// entries that are not yet split, so the two exclude each other.
 				m_aMasterToolbarComponent.Enabled = m_aMasterToolbarComponent.Visible =
-					((aEntry.Split & (AcctStmtEntrySplit.Heading | AcctStmtEntrySplit.Part)) != 0);
+					((aEntry.Split & (AcctStmtEntrySplit.SplitMaster | AcctStmtEntrySplit.SplitSlave)) != 0);
 			}
 
 			if (m_aSplitToolbarComponent != null) {
@@ -154,7 +154,7 @@ namespace Galvira.BankingForms {
 			}
 			if (m_aFlagOKToolbarComponent != null) {
 				// Marking as checked is disabled once the entry is already checked.
-				m_aFlagOKToolbarComponent.Enabled = (aEntry.Flag != AcctStmtEntryFlag.Checked);
+				m_aFlagOKToolbarComponent.Enabled = (aEntry.Flag != AcctStmtEntryFlag.OK);
 			}
 		}
 

@@ -131,6 +131,26 @@ namespace Galvira.FinModel
         }
 
         /// <summary>
+        /// True for a file of the bank whose data was downloaded; it can be fetched again.
+        /// </summary>
+        public bool CanDiscardDownload
+        {
+            get { return this.m_nStatus == AcctFileStatus.Contained && this.m_nFileType != AcctFileType.User; }
+        }
+
+        /// <summary>
+        /// Drops the downloaded data; the file stays listed as downloadable.
+        /// </summary>
+        public void DiscardDownload()
+        {
+            if (!this.CanDiscardDownload)
+                return;
+            this.Files.DiscardData(this);
+            this.m_nStatus = AcctFileStatus.Downloadable;
+            this.SetDirty(false);
+        }
+
+        /// <summary>
         /// Called when file has completed downloading.
         /// </summary>
         public void DownloadCompleted()
@@ -811,6 +831,11 @@ namespace Galvira.FinModel
         /// <param name="aObject">
         /// AcctFile object to be removed.
         /// </param>
+        internal void DiscardData(AcctFile aFile)
+        {
+            this.Model.DeleteFile(this._GetFilePath(aFile));
+        }
+
         public override void Remove(ModelObject aObject)
         {
             AcctFile aFile = (AcctFile)aObject;

@@ -689,6 +689,24 @@ namespace Galvira.FinModel
             m_vMasterEntries.EndUpdate();
         }
 
+        /// <summary>
+        /// True if the entries hold some but not all slaves of a split; nSplit gets the split
+        /// kinds that occur among them, or-ed.
+        /// </summary>
+        public static bool ContainsPartialSplits(ModelObjectList vStmtEntries, out AcctStmtEntrySplit nSplit)
+        {
+            nSplit = AcctStmtEntrySplit.None;
+            bool fPartial = false;
+            foreach (AcctStmtEntry aEntry in vStmtEntries) {
+                nSplit |= aEntry.Split;
+                if (aEntry.Split == AcctStmtEntrySplit.SplitSlave && !fPartial)
+                    foreach (AcctStmtEntry aSlave in aEntry.Stmt.FindSplitSlaves(aEntry.SplitOID))
+                        if (!vStmtEntries.Contains(aSlave))
+                            fPartial = true;
+            }
+            return fPartial;
+        }
+
         public AcctStmtEntry FindSplitMaster(int nSplitOID)
         {
             return m_vMasterEntries.Find(nSplitOID);

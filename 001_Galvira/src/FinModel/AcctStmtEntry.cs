@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Galvira.Swift;
 using Galvira.Util;
 
@@ -962,9 +963,52 @@ namespace Galvira.FinModel
     }
     //////////////////////////////////////////////////////////////////////////////
 
+    // a flag and its text, as the flag pickers list them
+    public sealed class AcctStmtEntryFlagItem
+    {
+        public AcctStmtEntryFlagItem(AcctStmtEntryFlag nFlag, string sDescription)
+        {
+            Flag = nFlag;
+            Description = sDescription;
+        }
+
+        public AcctStmtEntryFlag Flag { get; }
+        public string Description { get; }
+    }
+
     // hosts helper functions for translation etc. of AcctStmtEntryFlag 
     public static class AcctStmtEntryFlagConverter
     {
+        // the wallet's own text of a flag, stored in its settings; the default text without one
+        public static string GetDescription(Model aModel, AcctStmtEntryFlag nFlag)
+        {
+            return aModel.Settings.GetValue("AcctStmtEntryFlag_" + nFlag.ToString()) ?? GetDescription(nFlag);
+        }
+
+        // null or an empty text goes back to the default text
+        public static void SetDescription(Model aModel, AcctStmtEntryFlag nFlag, string sDescription)
+        {
+            if (String.IsNullOrEmpty(sDescription))
+                sDescription = null;
+            aModel.Settings.SetValue("AcctStmtEntryFlag_" + nFlag.ToString(), sDescription);
+        }
+
+        public static string GetDefaultDescription(AcctStmtEntryFlag nFlag)
+        {
+            return GetDescription(nFlag);
+        }
+
+        // all flags with the wallet's texts; a choice text puts a "no flag" item (_Undefined) first
+        public static AcctStmtEntryFlagItem[] GetAllFlagItems(Model aModel, string sNoFlagChoice)
+        {
+            List<AcctStmtEntryFlagItem> vItems = new List<AcctStmtEntryFlagItem>();
+            if (sNoFlagChoice != null)
+                vItems.Add(new AcctStmtEntryFlagItem(AcctStmtEntryFlag._Undefined, sNoFlagChoice));
+            foreach (AcctStmtEntryFlag nFlag in GetAllValues())
+                vItems.Add(new AcctStmtEntryFlagItem(nFlag, GetDescription(aModel, nFlag)));
+            return vItems.ToArray();
+        }
+
         // full text
         public static string GetDescription(AcctStmtEntryFlag nFlag)
         {

@@ -331,6 +331,21 @@ namespace Galvira.FinModel {
             }
 
 
+        public bool CanDeleteFilter(string sFilterName) {
+            return FindFilter(sFilterName) != null;
+            }
+
+        /// <summary>
+        /// Removes the filter of that name; false if there is none.
+        /// </summary>
+        public bool DeleteFilter(string sFilterName) {
+            AcctStmtFilter aFilter = FindFilter(sFilterName);
+            if (aFilter == null)
+                return false;
+            Remove(aFilter);
+            return true;
+            }
+
         public AcctStmtFilter FindFilter(string sFilterName) {
             foreach (AcctStmtFilter aFilter in this) {
                 if (aFilter.FilterName == sFilterName) {

@@ -59,6 +59,11 @@ namespace Galvira.FinModel
         public override string Caption => ToString();
 
         /// <summary>
+        /// True for the fixed euro rates of the former currencies, which are not stored.
+        /// </summary>
+        public bool Fixed { get; internal set; }
+
+        /// <summary>
         /// Get or set the base currency code.
         /// </summary>
         public string BaseCurrencyCode {

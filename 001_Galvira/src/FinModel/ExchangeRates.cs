@@ -235,6 +235,7 @@ namespace Galvira.FinModel {
 				aExchangeRate.BaseCurrencyCode = "EUR";
 				aExchangeRate.TermCurrencyCode = sTermCurrencyCode;
 				aExchangeRate.QuoteRate = dRate;
+				aExchangeRate.Fixed = true;
 				LoadObject(aExchangeRate);
 			}
 		}

@@ -90,6 +90,17 @@ namespace Galvira.FinModel
         SepaCancelStandingDirDeb = 30,
 
         /// <summary>
+        /// Orders of the forms that no contact sends yet: instant and Swiss payments, and the
+        /// signature or rejection of an order that waits for approval (AcctPayCheck).
+        /// </summary>
+        InstPaymt = 31,
+        SwissCH01 = 32,
+        SwissCH02 = 33,
+        SwissCH03 = 34,
+        PaymentSignature = 35,
+        PaymentCancelation = 36,
+
+        /// <summary>
         /// The classical (DTAUS) orders are the unsupported ones of the same number.
         /// </summary>
         ClassicalRemitt = _UNSUPPORTED_SingRemitt,
@@ -200,11 +211,42 @@ namespace Galvira.FinModel
         Paymt = 1, Remitt = 2, Book = 3,
         MultPaymt = 4, MultRemitt = 5, MultBook = 6,
         OutboxCollective = Remitt, MultOutboxCollective = MultRemitt,
-        OverlayWarn = 0x100, OverlaySync = 0x200, OverlaySuccess = 0x400,
+        OverlayWarn = 0x100, OverlaySync = 0x200, OverlaySuccess = 0x400, OverlayCancel = 0x800,
         /// <summary>
         /// A value holds one base icon in the low byte and OR-ed overlays in the high byte.
         /// </summary>
         BaseMask = 0x00FF, OverlayMask = 0xFF00
+    }
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.PaymtIconName
+
+    /// <summary>
+    /// Icon names and help texts of the payment icons; the overlay bits are ignored.
+    /// </summary>
+    public static class PaymtIconName
+    {
+        public static string GetPaymtBaseIconName(PaymtIcon nIcon)
+        {
+            switch (nIcon & PaymtIcon.BaseMask)
+            {
+                case PaymtIcon.Paymt:       return "Paymt";
+                case PaymtIcon.Remitt:      return "Remitt";
+                case PaymtIcon.Book:        return "Book";
+                case PaymtIcon.MultPaymt:   return "MultPaymt";
+                case PaymtIcon.MultRemitt:  return "MultRemitt";
+                case PaymtIcon.MultBook:    return "MultBook";
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The text that explains an icon in a view, e.g. "PaymtIconName_ViewPayments_Remitt".
+        /// </summary>
+        public static string GetPaymtIconHelpText(ViewID nViewID, PaymtIcon nIcon)
+        {
+            return Txt.Get("PaymtIconName_" + ViewName.GetViewName(nViewID) + "_" + GetPaymtBaseIconName(nIcon));
+        }
     }
 
     /////////////////////////////////////////////////////////////////////////

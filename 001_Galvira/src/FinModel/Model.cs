@@ -58,6 +58,8 @@ namespace Galvira.FinModel {
 			m_aContacts = null;
 			m_vTraces = null;
 			m_aPayees = null;
+			m_aInvoices = null;
+			m_aMandates = null;
 			m_aCategories = null;
 			m_aGroups = null;
 			m_aNotifications = null;
@@ -271,6 +273,34 @@ namespace Galvira.FinModel {
 					m_aPayees.Load("Payees");
 				}
 				return m_aPayees;
+			}
+		}
+
+		public ModelAvatars Avatars {
+			get {
+				if( m_aAvatars == null )
+					m_aAvatars = new ModelAvatars(this);
+				return m_aAvatars;
+			}
+		}
+
+		public Invoices Invoices {
+			get {
+				if( m_aInvoices == null ) {
+					m_aInvoices = new Invoices(this);
+					m_aInvoices.Load("Invoices");
+				}
+				return m_aInvoices;
+			}
+		}
+
+		public Mandates Mandates {
+			get {
+				if( m_aMandates == null ) {
+					m_aMandates = new Mandates(this);
+					m_aMandates.Load("Mandates");
+				}
+				return m_aMandates;
 			}
 		}
 
@@ -1660,6 +1690,9 @@ namespace Galvira.FinModel {
 		private OnlineContacts			m_aContacts;
 		private OnlineTraces			m_vTraces;
 		private Payees					m_aPayees;
+		private Invoices				m_aInvoices;
+		private ModelAvatars			m_aAvatars;
+		private Mandates				m_aMandates;
 		private Categories				m_aCategories;
 		private AcctGroups				m_aGroups;
 		private ModelNotifications		m_aNotifications;

@@ -92,7 +92,7 @@ namespace Galvira.FinModel
 			RemoveObject(aObject);
 		}
 
-		public void RemoveList(ModelObjectList vObjects)
+		public void RemoveList(IEnumerable vObjects)
 		{
 			BeginUpdate();
 			foreach (ModelObject aObject in vObjects)

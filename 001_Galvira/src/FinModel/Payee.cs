@@ -94,6 +94,14 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
+		/// A payee of the given type with the counterparty of a payment or grabbed payment.
+		/// </summary>
+		public Payee(Model aModel, IPaymtTemplate aTemplate, PayeeTypes nPayeeType) : this(aTemplate)
+		{
+			m_nPayeeType = nPayeeType;
+		}
+
+		/// <summary>
 		/// Fields are read in the order WriteBin writes them.
 		/// </summary>
 		internal Payee(Model aModel, PersistBinData aBinData) : base(aModel, aBinData)
@@ -306,6 +314,19 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// The up to two initials of the name, e.g. "JD" for "John Doe".
 		/// </summary>
+		/// <summary>
+		/// The wallet's own account of an Internal payee, found by its IBAN; null if none.
+		/// </summary>
+		public AcctChoice PayeeAcct
+		{
+			get { return (m_sIBAN == null) ? null : Model.Accts.FindAcct(m_sIBAN, null, null, AcctTypes.All); }
+		}
+
+		/// <summary>
+		/// The platform's picture of the avatar, kept by the user interface; not stored.
+		/// </summary>
+		public object AvatarBitmapCache { get; set; }
+
 		public string Initials
 		{
 			get { return GetInitals(m_sName); }

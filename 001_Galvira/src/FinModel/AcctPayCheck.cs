@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+
+using Galvira.Swift;
+using Galvira.Util;
+
+namespace Galvira.FinModel
+{
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.AcctPayCheckState
+
+	public enum AcctPayCheckState
+	{
+		Created = 0     // waiting for the signature of the account's users
+	}
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.AcctPayCheckSplit
+
+	/// <summary>
+	/// One payment of an order that waits for approval.
+	/// </summary>
+	public class AcctPayCheckSplit
+	{
+		public string Name { get; set; }
+		public string IBAN { get; set; }
+		public decimal Amount { get; set; }
+		public string CurrencyCode { get; set; }
+
+		public string ListPrimaryText { get { return Name; } }
+		public string ListSecondaryText { get { return IBAN; } }
+		public string AmountDisplayString { get { return ModelAmount.FormatCurrency(Amount, CurrencyCode); } }
+	}
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.AcctPayCheck
+
+	/// <summary>
+	/// An order of the account that the bank holds until enough of its users approve it; signing
+	/// or rejecting it is an order of its own.
+	/// </summary>
+	public class AcctPayCheck : ModelObject, ISubmitOrder
+	{
+		private List<AcctPayCheckSplit> m_vSplits = new List<AcctPayCheckSplit>();
+
+		public AcctPayCheck(Acct aAcct) : base(aAcct.Model)
+		{
+			Acct = aAcct;
+			CurrencyCode = aAcct.CurrencyCode;
+			ScheduledDate = SwiftDate.NullDate;
+		}
+
+		public Acct Acct { get; }
+		public AcctPayCheckState State { get; set; }
+		public string OrderID { get; set; }
+		public string OrderTypeText { get; set; }
+		public string OrderPartyInfo { get; set; }
+		public decimal Amount { get; set; }
+		public string CurrencyCode { get; set; }
+		public int OrderCount { get; set; }
+		public SwiftDate ScheduledDate { get; set; }
+		public string OrderBatchReference { get; set; }
+		public string OriginatorName { get; set; }
+		public string OriginatorUserID { get; set; }
+		public DateTime OriginatorTimestamp { get; set; }
+		public string DisplayFile { get; set; }
+		public string HashText { get; set; }
+
+		public string OriginatorTimestampString
+		{
+			get { return OriginatorTimestamp.ToShortDateString() + " " + OriginatorTimestamp.ToShortTimeString(); }
+		}
+
+		public decimal DecValueInCurrency(string sCurrencyCode)
+		{
+			return Model.ExchangeRates.Convert(CurrencyCode, sCurrencyCode, Amount);
+		}
+
+		public AcctPayCheckSplit[] GetPayCheckSplits()
+		{
+			return m_vSplits.ToArray();
+		}
+
+		public override string Caption
+		{
+			get { return OrderTypeText ?? OrderID ?? String.Empty; }
+		}
+
+		public override int CompareTo(object aObject)
+		{
+			AcctPayCheck aOther = (AcctPayCheck)aObject;
+			int nResult = OriginatorTimestamp.CompareTo(aOther.OriginatorTimestamp);
+			return (nResult != 0) ? nResult : OID.CompareTo(aOther.OID);
+		}
+
+		#region ISubmitOrder: the signature or the rejection
+
+		public string ValidateOrder(OutboxOrderType nOrderType)
+		{
+			return null;
+		}
+
+		public bool CanSaveOrder(OutboxOrderType nOrderType)
+		{
+			return false;
+		}
+
+		public void SaveOrder(OutboxOrderType nOrderType)
+		{
+		}
+
+		public bool CanSubmitOrder(OutboxOrderType nOrderType)
+		{
+			return State == AcctPayCheckState.Created && Acct.SupportsOrder(nOrderType);
+		}
+
+		/// <summary>
+		/// Posts the signature or rejection of the held order, named by its order ID.
+		/// </summary>
+		public OutboxOrder SubmitOrder(Outbox aOutbox, OutboxOrderType nOrderType)
+		{
+			XmlDocument xmlOrder = new XmlDocument();
+			XmlElement xmlData = xmlOrder.CreateElement("PayCheck");
+			xmlData.SetAttribute("OrderID", OrderID ?? String.Empty);
+			xmlOrder.AppendChild(xmlData);
+
+			OutboxOrder aOrder = new OutboxOrder(Model);
+			aOrder.OrderType = nOrderType;
+			aOrder.OrderAcctOID = Acct.OID;
+			aOrder.OrderAmount = Amount;
+			aOrder.OrderText = Caption;
+			aOrder.OrderData = xmlData;
+			aOutbox.PostOrder(aOrder);
+			return aOrder;
+		}
+
+		#endregion
+	}
+}
