@@ -43,7 +43,12 @@ namespace Galvira.FinModel
         Currency        = Bank | Cash | CreditCard | Portfolio | Asset | PayPal,
         Country         = Bank | CreditCard | Portfolio | Asset,
         AcctHolder      = Bank | CreditCard | Portfolio | Asset,
-        SummaryContent  = Portfolio | Asset
+        SummaryContent  = Portfolio | Asset,
+
+        // The names the account wizards use: no type filter, a bank account, a crypto wallet.
+        Unspecified     = None,
+        OnlineBank      = Bank,
+        Crypto          = Bitcoin
     }
 
 
@@ -254,7 +259,11 @@ namespace Galvira.FinModel
 
     public enum CategoryTotalsRange : byte
     {
-        Day, Week, Month, Quarter, Year, All, MonthRange
+        Day, Week, Month, Quarter, Year, All, MonthRange,
+        /// <summary>
+        /// No range (a category without a budget).
+        /// </summary>
+        Unknown = 0xFF
     }
 
 
@@ -410,7 +419,11 @@ namespace Galvira.FinModel
         Success = 4,
         Info = 5,
         Error = 6,
-        Fatal = 7
+        Fatal = 7,
+
+        // The status icons' names for the two.
+        Warn = Error,
+        Fail = Fatal
     }
 
 
