@@ -6,7 +6,7 @@ using Galvira.Swift;
 using Galvira.Forms;
 
 using Galvira.FinModel;
-using static Galvira.FinModel.FinModelConvert;
+
 
 using Galvira.AppBase;
 

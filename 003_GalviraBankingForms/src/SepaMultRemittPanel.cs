@@ -7,7 +7,6 @@ using Galvira.Forms;
 using Galvira.Swift;
 using Galvira.Sepa;
 using Galvira.FinBanks;
-using Galvira.EBICS.Core;
 
 namespace Galvira.BankingForms {
 

@@ -1,6 +1,6 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
-
 using Galvira.Util;
 
 namespace Galvira.FinModel
@@ -10,9 +10,10 @@ namespace Galvira.FinModel
 
 	public enum InvoiceType
 	{
-		Invoice = 0,        // an invoice to pay
-		Receivable = 1      // a sales invoice the customer pays; may be dunned
+		Invoice = 0,			// an invoice to pay
+		Receivable = 1			// an invoice the user sent, to be paid to him (with dunning)
 	}
+
 
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.InvoiceState
@@ -25,11 +26,12 @@ namespace Galvira.FinModel
 		Paid
 	}
 
+
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.InvoiceDunningLevel
 
 	/// <summary>
-	/// The levels rise in this order; a level below First charges no fee or interest.
+	/// The levels in their order; charges and interest apply from First on.
 	/// </summary>
 	public enum InvoiceDunningLevel
 	{
@@ -41,8 +43,9 @@ namespace Galvira.FinModel
 		Final
 	}
 
+
 	/////////////////////////////////////////////////////////////////////////
-	// Converters: the codes are the upper-case names; Unknown has no code.
+	// FinModel.InvoiceTypeConverter
 
 	public static class InvoiceTypeConverter
 	{
@@ -52,6 +55,13 @@ namespace Galvira.FinModel
 		}
 	}
 
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.InvoiceStateConverter
+
+	/// <summary>
+	/// The codes stored in the invoices: OPEN, OVERDUE, PAID; Unknown has none.
+	/// </summary>
 	public static class InvoiceStateConverter
 	{
 		public static string ToCode(InvoiceState nState)
@@ -61,9 +71,9 @@ namespace Galvira.FinModel
 
 		public static InvoiceState FromCode(string sCode)
 		{
-			foreach (InvoiceState nState in Enum.GetValues(typeof(InvoiceState)))
-				if (sCode != null && sCode == ToCode(nState))
-					return nState;
+			InvoiceState nState;
+			if (sCode != null && Enum.TryParse(sCode, true, out nState))
+				return nState;
 			return InvoiceState.Unknown;
 		}
 
@@ -73,6 +83,13 @@ namespace Galvira.FinModel
 		}
 	}
 
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.InvoiceDunningLevelConverter
+
+	/// <summary>
+	/// The codes stored in the invoices: GENTLE, FIRST, SECOND, THIRD, FINAL; Unknown has none.
+	/// </summary>
 	public static class InvoiceDunningLevelConverter
 	{
 		public static string ToCode(InvoiceDunningLevel nLevel)
@@ -82,9 +99,9 @@ namespace Galvira.FinModel
 
 		public static InvoiceDunningLevel FromCode(string sCode)
 		{
-			foreach (InvoiceDunningLevel nLevel in Enum.GetValues(typeof(InvoiceDunningLevel)))
-				if (sCode != null && sCode == ToCode(nLevel))
-					return nLevel;
+			InvoiceDunningLevel nLevel;
+			if (sCode != null && Enum.TryParse(sCode, true, out nLevel))
+				return nLevel;
 			return InvoiceDunningLevel.Unknown;
 		}
 
@@ -94,11 +111,13 @@ namespace Galvira.FinModel
 		}
 	}
 
+
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.Invoice
 
 	/// <summary>
-	/// An invoice or a receivable: numbers, dates, amounts, state and dunning.
+	/// An invoice to pay or a receivable: party, numbers, dates, amount and amount paid, state,
+	/// and for receivables the dunning (level, date, charge and default interest).
 	/// </summary>
 	public class Invoice : ModelObject
 	{
@@ -118,6 +137,9 @@ namespace Galvira.FinModel
 		private decimal m_dDunningInterestPercent;
 		private string m_sUserCategory;
 
+		/// <summary>
+		/// A new open invoice of today; it is stored once it is added to Model.Invoices.
+		/// </summary>
 		public Invoice(Model aModel, InvoiceType nInvoiceType) : base(aModel)
 		{
 			m_nInvoiceType = nInvoiceType;
@@ -138,7 +160,7 @@ namespace Galvira.FinModel
 			m_sInvoiceNumber = aBinData.ReadString();
 			m_tInvoiceDate = aBinData.ReadDateTime();
 			m_tDueDate = aBinData.ReadDateTime();
-			m_sCurrencyCode = aBinData.ReadString();
+			m_sCurrencyCode = aBinData.ReadCode(3);
 			m_dAmount = aBinData.ReadDecimal();
 			m_dAmountPaid = aBinData.ReadDecimal();
 			m_tDunningDate = aBinData.ReadDateTime();
@@ -158,7 +180,7 @@ namespace Galvira.FinModel
 			aBinData.WriteString(m_sInvoiceNumber);
 			aBinData.WriteDateTime(m_tInvoiceDate);
 			aBinData.WriteDateTime(m_tDueDate);
-			aBinData.WriteString(m_sCurrencyCode);
+			aBinData.WriteCode(m_sCurrencyCode, 3);
 			aBinData.WriteDecimal(m_dAmount);
 			aBinData.WriteDecimal(m_dAmountPaid);
 			aBinData.WriteDateTime(m_tDunningDate);
@@ -170,110 +192,156 @@ namespace Galvira.FinModel
 
 		#region Properties
 
-		public InvoiceType InvoiceType { get { return m_nInvoiceType; } }
+		public InvoiceType InvoiceType
+		{
+			get { return m_nInvoiceType; }
+		}
 
 		public string InvoiceStateCode
 		{
 			get { return m_sInvoiceStateCode; }
-			set { m_sInvoiceStateCode = value; SetDirty(); }
+			set { _Set(ref m_sInvoiceStateCode, value, false); }
 		}
 
-		public InvoiceState InvoiceState { get { return InvoiceStateConverter.FromCode(m_sInvoiceStateCode); } }
+		public InvoiceState InvoiceState
+		{
+			get { return InvoiceStateConverter.FromCode(m_sInvoiceStateCode); }
+		}
 
 		public string Name
 		{
 			get { return m_sName; }
-			set { m_sName = Model.Trim(value); SetDirty(true); }
+			set { _Set(ref m_sName, Model.Trim(value), true); }
 		}
 
 		public string CustomerNumber
 		{
 			get { return m_sCustomerNumber; }
-			set { m_sCustomerNumber = Model.Trim(value); SetDirty(); }
+			set { _Set(ref m_sCustomerNumber, Model.Trim(value), false); }
 		}
 
 		public string InvoiceNumber
 		{
 			get { return m_sInvoiceNumber; }
-			set { m_sInvoiceNumber = Model.Trim(value); SetDirty(); }
+			set { _Set(ref m_sInvoiceNumber, Model.Trim(value), true); }
 		}
 
 		public DateTime InvoiceDate
 		{
 			get { return m_tInvoiceDate; }
-			set { m_tInvoiceDate = value; SetDirty(true); }
+			set { if (value != m_tInvoiceDate) { m_tInvoiceDate = value; SetDirty(true); } }
 		}
 
 		public DateTime DueDate
 		{
 			get { return m_tDueDate; }
-			set { m_tDueDate = value; SetDirty(); }
+			set { if (value != m_tDueDate) { m_tDueDate = value; SetDirty(); } }
 		}
 
-		public string CurrencyCode
+		public override string CurrencyCode
 		{
 			get { return m_sCurrencyCode; }
-			set { m_sCurrencyCode = value; SetDirty(); }
+			set { string s = Model.Trim(value)?.ToUpper(); if (s != m_sCurrencyCode) { m_sCurrencyCode = s; SetDirty(); } }
 		}
 
 		public decimal Amount
 		{
 			get { return m_dAmount; }
-			set { m_dAmount = value; SetDirty(); }
+			set { if (value != m_dAmount) { m_dAmount = value; SetDirty(); } }
 		}
 
 		public decimal AmountPaid
 		{
 			get { return m_dAmountPaid; }
-			set { m_dAmountPaid = value; SetDirty(); }
+			set { if (value != m_dAmountPaid) { m_dAmountPaid = value; SetDirty(); } }
 		}
 
 		public DateTime DunningDate
 		{
 			get { return m_tDunningDate; }
-			set { m_tDunningDate = value; SetDirty(); }
+			set { if (value != m_tDunningDate) { m_tDunningDate = value; SetDirty(); } }
 		}
 
 		public string DunningLevelCode
 		{
 			get { return m_sDunningLevelCode; }
-			set { m_sDunningLevelCode = value; SetDirty(); }
+			set { _Set(ref m_sDunningLevelCode, value, false); }
 		}
 
-		public InvoiceDunningLevel DunningLevel { get { return InvoiceDunningLevelConverter.FromCode(m_sDunningLevelCode); } }
+		public InvoiceDunningLevel DunningLevel
+		{
+			get { return InvoiceDunningLevelConverter.FromCode(m_sDunningLevelCode); }
+		}
 
 		public decimal DunningCharge
 		{
 			get { return m_dDunningCharge; }
-			set { m_dDunningCharge = value; SetDirty(); }
+			set { if (value != m_dDunningCharge) { m_dDunningCharge = value; SetDirty(); } }
 		}
 
 		public decimal DunningInterestPercent
 		{
 			get { return m_dDunningInterestPercent; }
-			set { m_dDunningInterestPercent = value; SetDirty(); }
+			set { if (value != m_dDunningInterestPercent) { m_dDunningInterestPercent = value; SetDirty(); } }
 		}
 
 		public string UserCategory
 		{
 			get { return m_sUserCategory; }
-			set { m_sUserCategory = Model.Trim(value); SetDirty(); }
+			set { if (value != m_sUserCategory) { m_sUserCategory = value; SetDirty(); Model.Categories.AutoAddCategory(value); } }
 		}
 
 		/// <summary>
-		/// What is still to be paid: amount plus, from the first dunning level on, charge and
-		/// interest up to the dunning date, less the amount paid (negative when overpaid).
+		/// The amount due (with dunning charge and default interest of a receivable from the
+		/// First level on) less the amount paid; 0 when nothing is due.
 		/// </summary>
 		public decimal AmountOpen
 		{
-			get
-			{
-				decimal dDue = m_dAmount;
-				if (DunningLevel >= InvoiceDunningLevel.First)
-					dDue += m_dDunningCharge + ComputeInterestAmount(DetermineInDefaultDate(m_tInvoiceDate, m_tDueDate),
-						m_tDunningDate, m_dAmount, m_dDunningInterestPercent, ModelRegionInfo.GetCurrencyDecimals(m_sCurrencyCode));
-				return dDue - m_dAmountPaid;
+			get {
+				decimal dAmountDue = m_dAmount;
+				if (m_nInvoiceType == InvoiceType.Receivable && DunningLevel >= InvoiceDunningLevel.First) {
+					dAmountDue += m_dDunningCharge;
+					dAmountDue += ComputeInterestAmount(DetermineInDefaultDate(m_tInvoiceDate, m_tDueDate), m_tDunningDate,
+						m_dAmount, m_dDunningInterestPercent, CurrencyDecimals);
+				}
+				return (dAmountDue > 0.00m) ? dAmountDue - m_dAmountPaid : 0.00m;
 			}
+		}
+
+		#endregion
+		#region Dunning
+
+		/// <summary>
+		/// The day the debtor is in default: the day after the due date, else 30 days after the
+		/// invoice date; MinValue without either.
+		/// </summary>
+		public static DateTime DetermineInDefaultDate(DateTime tInvoiceDate, DateTime tDueDate)
+		{
+			if (tDueDate != DateTime.MinValue)
+				return tDueDate.Date.AddDays(1);
+			if (tInvoiceDate != DateTime.MinValue)
+				return tInvoiceDate.Date.AddDays(30);
+			return DateTime.MinValue;
+		}
+
+		/// <summary>
+		/// Simple interest of dPercent a year on dAmount from tFrom up to tTo (365 days a year),
+		/// rounded to nDecimals; 0 without both dates or for no days.
+		/// </summary>
+		public static decimal ComputeInterestAmount(DateTime tFrom, DateTime tTo, decimal dAmount, decimal dPercent, int nDecimals)
+		{
+			if (tFrom == DateTime.MinValue || tTo == DateTime.MinValue || tTo <= tFrom)
+				return 0.00m;
+			int nDays = (tTo.Date - tFrom.Date).Days;
+			return decimal.Round(dAmount * dPercent / 100.00m * nDays / 365.00m, nDecimals, MidpointRounding.AwayFromZero);
+		}
+
+		#endregion
+		#region ModelObject
+
+		public override int CurrencyDecimals
+		{
+			get { return ModelRegionInfo.GetCurrencyDecimals(m_sCurrencyCode); }
 		}
 
 		public override string Caption
@@ -281,56 +349,66 @@ namespace Galvira.FinModel
 			get { return m_sName ?? m_sInvoiceNumber ?? String.Empty; }
 		}
 
+		public override string ListSecondaryText
+		{
+			get {
+				string sDate = (m_tInvoiceDate != DateTime.MinValue) ? Model.FormatDate(m_tInvoiceDate) : null;
+				return (m_sInvoiceNumber != null && sDate != null) ? m_sInvoiceNumber + ", " + sDate : m_sInvoiceNumber ?? sDate;
+			}
+		}
+
+		public override bool IsGhost
+		{
+			get { return InvoiceState == InvoiceState.Paid; }
+		}
+
+		public override bool IsEmphasized
+		{
+			get { return InvoiceState == InvoiceState.Overdue; }
+		}
+
+		public override bool HasValue
+		{
+			get { return true; }
+		}
+
+		public override decimal DecValue
+		{
+			get { return AmountOpen; }
+		}
+
 		/// <summary>
-		/// Invoices are ordered by invoice date, then by OID.
+		/// The newest invoices first.
 		/// </summary>
 		public override int CompareTo(object aObject)
 		{
-			Invoice aOther = (Invoice)aObject;
-			int nResult = m_tInvoiceDate.CompareTo(aOther.m_tInvoiceDate);
-			return (nResult != 0) ? nResult : OID.CompareTo(aOther.OID);
+			Invoice aInvoice = (Invoice)aObject;
+			int nDiff = aInvoice.m_tInvoiceDate.CompareTo(m_tInvoiceDate);
+			if (nDiff == 0)
+				nDiff = String.Compare(m_sInvoiceNumber, aInvoice.m_sInvoiceNumber, StringComparison.CurrentCultureIgnoreCase);
+			return (nDiff != 0) ? nDiff : OID.CompareTo(aInvoice.OID);
 		}
 
 		#endregion
-		#region Dunning
 
-		/// <summary>
-		/// The day the customer is in default: the day after the due date, or 30 days after the
-		/// invoice date when there is no due date.
-		/// </summary>
-		public static DateTime DetermineInDefaultDate(DateTime tInvoiceDate, DateTime tDueDate)
+		private void _Set(ref string sField, string sValue, bool fNeedSort)
 		{
-			if (tDueDate != DateTime.MinValue)
-				return tDueDate.AddDays(1);
-			return tInvoiceDate.AddDays(30);
+			if (sValue != sField) {
+				sField = sValue;
+				SetDirty(fNeedSort);
+			}
 		}
-
-		/// <summary>
-		/// Simple interest of a yearly percent rate from the default date to the dunning date,
-		/// counted in days of a 365-day year; none without a dunning date or before default.
-		/// </summary>
-		public static decimal ComputeInterestAmount(DateTime tInDefaultDate, DateTime tDunningDate, decimal dAmount,
-			decimal dInterestPercent, int nDecimals)
-		{
-			if (tDunningDate == DateTime.MinValue || tDunningDate <= tInDefaultDate)
-				return 0.0m;
-			int nDays = (tDunningDate.Date - tInDefaultDate.Date).Days;
-			return Math.Round(dAmount * dInterestPercent / 100.0m * nDays / 365.0m, nDecimals);
-		}
-
-		#endregion
 	}
+
 
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.Invoices
 
-	/// <summary>
-	/// The invoices of the model.
-	/// </summary>
 	public sealed class Invoices : ModelCollection
 	{
-		internal Invoices(Model aModel) : base(aModel, 16, PersistFormat.Bin)
+		internal Invoices(Model aModel) : base(aModel, 42, PersistFormat.Bin)
 		{
+			Load("Invoices");
 		}
 
 		public Invoice[] GetInvoices()
@@ -343,9 +421,13 @@ namespace Galvira.FinModel
 
 		public override int Add(ModelObject aObject)
 		{
-			Invoice aInvoice = (Invoice)aObject;
-			Model.Categories.AutoAddCategory(aInvoice.UserCategory);
-			return InsertObject(aInvoice);
+			Model.Categories.AutoAddCategory(((Invoice)aObject).UserCategory);
+			return InsertObject(aObject);
+		}
+
+		public void RemoveList(IList vInvoices)
+		{
+			RemoveObjects(vInvoices);
 		}
 
 		protected override bool OnReadBin(PersistBinData aBinData)

@@ -3,8 +3,22 @@ using System.IO;
 
 namespace Galvira.FinModel
 {
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.IStockInfoService
+
 	/// <summary>
-	/// The avatar images of the payees, one file in the wallet per payee.
+	/// A service for the prices of securities (Model.GetStockInfoService).
+	/// </summary>
+	public interface IStockInfoService
+	{
+	}
+
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.ModelAvatars
+
+	/// <summary>
+	/// The pictures of the payees, one encrypted file per payee in the wallet.
 	/// </summary>
 	public sealed class ModelAvatars
 	{
@@ -16,39 +30,37 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// The image data of the payee's avatar, or null if it has none.
+		/// The picture of the payee; null if it has none.
 		/// </summary>
 		public byte[] LoadImageData(Payee aPayee)
 		{
-			using (Stream aStream = m_aModel.OpenFile(_GetFileName(aPayee))) {
-				if (aStream == null)
-					return null;
-				MemoryStream aData = new MemoryStream();
+			string sFileName = _GetFileName(aPayee);
+			if (!m_aModel.ExistsFile(sFileName))
+				return null;
+			using (Stream aStream = m_aModel.OpenFile(sFileName))
+			using (MemoryStream aData = new MemoryStream()) {
 				aStream.CopyTo(aData);
 				return aData.ToArray();
 			}
 		}
 
 		/// <summary>
-		/// Stores the image data as the payee's avatar; null removes the avatar.
+		/// Stores the picture of the payee; null or no bytes remove it.
 		/// </summary>
 		public void SaveImageData(Payee aPayee, byte[] vbImageData)
 		{
 			string sFileName = _GetFileName(aPayee);
-			if (vbImageData == null) {
-				if (m_aModel.ExistsFile(sFileName))
-					m_aModel.DeleteFile(sFileName);
+			if (vbImageData == null || vbImageData.Length == 0) {
+				m_aModel.DeleteFile(sFileName);
+				return;
 			}
-			else {
-				using (Stream aStream = m_aModel.CreateFile(sFileName, true))
-					aStream.Write(vbImageData, 0, vbImageData.Length);
-			}
-			aPayee.AvatarBitmapCache = null;
+			using (Stream aStream = m_aModel.CreateFile(sFileName, true))
+				aStream.Write(vbImageData, 0, vbImageData.Length);
 		}
 
 		private static string _GetFileName(Payee aPayee)
 		{
-			return "Avatar" + aPayee.OID.ToString();
+			return "Avatars" + Path.DirectorySeparatorChar + aPayee.OID.ToString();
 		}
 	}
 }

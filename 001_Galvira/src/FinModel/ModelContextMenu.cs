@@ -7,168 +7,142 @@ namespace Galvira.FinModel
 	// FinModel.ObjectContextMenuItemKey
 
 	/// <summary>
-	/// The key that chooses a context menu item without the menu.
+	/// The key that also picks an item of a context menu.
 	/// </summary>
 	public enum ObjectContextMenuItemKey
 	{
-		None, Plus, Minus
+		None = 0,
+		Plus,
+		Minus
 	}
+
 
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.BaseContextMenuItem
 
 	/// <summary>
-	/// An entry of a context menu: an item or a separator.
+	/// An item of a context menu: a command with ID, name and icon, or a separator.
 	/// </summary>
 	public abstract class BaseContextMenuItem
 	{
 		public enum ItemType
 		{
-			Item, Separator
+			Item,
+			Separator
 		}
 
-		private ItemType m_nMenuItemType;
-
-		protected BaseContextMenuItem(ItemType nMenuItemType)
+		protected BaseContextMenuItem(string sID, ItemType nMenuItemType)
 		{
-			m_nMenuItemType = nMenuItemType;
+			ID = sID;
+			MenuItemType = nMenuItemType;
 		}
 
-		public ItemType MenuItemType
-		{
-			get { return m_nMenuItemType; }
-		}
+		public string ID { get; private set; }
+		public ItemType MenuItemType { get; private set; }
+		public string Name { get; protected set; }
+		public string IconName { get; protected set; }
+
+		/// <summary>
+		/// Set by the item for the selection of the last RefreshEnabledStates.
+		/// </summary>
+		public bool Enabled { get; protected set; }
 	}
+
 
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.ModelContextMenuItem
 
 	/// <summary>
-	/// An item of a context menu over the selected model objects. Before the menu shows,
-	/// EndEnabledIteration sets Enabled from the selection; choosing it calls OnActivated.
+	/// An item of a context menu on model objects. RefreshEnabledStates lets each item decide in
+	/// EndEnabledIteration whether it applies to the selection; Execute runs OnActivated, whose
+	/// base raises the menu's Activated event.
 	/// </summary>
 	public class ModelContextMenuItem : BaseContextMenuItem
 	{
-		private string m_sID;
-		private string m_sName;
-		private string m_sIconName;
-		private bool m_fEnabled;
-		private bool m_fOpensDialog;
-		private ObjectContextMenuItemKey m_nShortCutKeys;
-		internal ModelContextMenu m_aMenu;
+		private ModelContextMenu m_aMenu;
 
-		protected ModelContextMenuItem(string sID) : base(ItemType.Item)
-		{
-			m_sID = sID;
-		}
-
-		internal ModelContextMenuItem() : base(ItemType.Separator)
+		protected ModelContextMenuItem(string sID) : base(sID, ItemType.Item)
 		{
 		}
 
-		public string ID
+		protected ModelContextMenuItem(string sID, ItemType nMenuItemType) : base(sID, nMenuItemType)
 		{
-			get { return m_sID; }
-		}
-
-		public string Name
-		{
-			get { return m_sName; }
-			set { m_sName = value; }
-		}
-
-		public string IconName
-		{
-			get { return m_sIconName; }
-			set { m_sIconName = value; }
-		}
-
-		public bool Enabled
-		{
-			get { return m_fEnabled; }
-			set { m_fEnabled = value; }
 		}
 
 		/// <summary>
-		/// The item opens a dialog (a menu shows it with an ellipsis).
+		/// The item opens a dialog (the menu shows it with an ellipsis).
 		/// </summary>
-		public bool OpensDialog
+		public bool OpensDialog { get; protected set; }
+
+		public ObjectContextMenuItemKey ShortCutKeys { get; protected set; }
+
+		internal ModelContextMenu Menu
 		{
-			get { return m_fOpensDialog; }
-			set { m_fOpensDialog = value; }
+			get { return m_aMenu; }
+			set { m_aMenu = value; }
 		}
 
-		public ObjectContextMenuItemKey ShortCutKeys
-		{
-			get { return m_nShortCutKeys; }
-			set { m_nShortCutKeys = value; }
-		}
-
-		/// <summary>
-		/// Called once the selection is known; a subclass sets Enabled after calling the base.
-		/// </summary>
 		public virtual void EndEnabledIteration(ModelObjectList vSelectedItems)
 		{
-			m_fEnabled = false;
 		}
 
-		/// <summary>
-		/// The base tells the menu's Activated handlers which item was chosen.
-		/// </summary>
 		public virtual void OnActivated(ModelObjectList vSelectedItems)
 		{
 			if (m_aMenu != null)
-				m_aMenu.OnActivated(this, vSelectedItems);
+				m_aMenu.RaiseActivated(this, vSelectedItems);
 		}
 
 		public void Execute(ModelObjectList vSelectedItems)
 		{
-			if (m_fEnabled)
+			if (Enabled)
 				OnActivated(vSelectedItems);
 		}
 	}
+
 
 	/////////////////////////////////////////////////////////////////////////
 	// FinModel.ModelContextMenu
 
 	/// <summary>
-	/// The items of a context menu in the order added, with separators between sections.
+	/// A context menu on model objects: its items in the order added, with separators.
 	/// </summary>
 	public class ModelContextMenu
 	{
 		public class ActivatedArgs : EventArgs
 		{
-			private ModelContextMenuItem m_aMenuItem;
-			private ModelObjectList m_vSelectedItems;
-
 			public ActivatedArgs(ModelContextMenuItem aMenuItem, ModelObjectList vSelectedItems)
 			{
-				m_aMenuItem = aMenuItem;
-				m_vSelectedItems = vSelectedItems;
+				MenuItem = aMenuItem;
+				SelectedItems = vSelectedItems;
 			}
 
-			public ModelContextMenuItem MenuItem
-			{
-				get { return m_aMenuItem; }
-			}
+			public ModelContextMenuItem MenuItem { get; private set; }
+			public ModelObjectList SelectedItems { get; private set; }
+		}
 
-			public ModelObjectList SelectedItems
+		private sealed class Divider : ModelContextMenuItem
+		{
+			public Divider() : base(null, ItemType.Separator)
 			{
-				get { return m_vSelectedItems; }
 			}
 		}
 
-		private List<ModelContextMenuItem> m_vItems = new List<ModelContextMenuItem>();
-		private string m_sName;
-		private string m_sIconName;
+		private List<ModelContextMenuItem> m_vItems;
+		private InvokeUI m_fnInvokeUI;
+
+		/// <summary>
+		/// fnInvokeUI raises Activated on the screen's thread; null raises it on the caller's.
+		/// </summary>
+		protected ModelContextMenu(string sName, InvokeUI fnInvokeUI)
+		{
+			Name = sName;
+			m_fnInvokeUI = fnInvokeUI;
+			m_vItems = new List<ModelContextMenuItem>();
+		}
 
 		public event EventHandler<ActivatedArgs> Activated;
 
-		protected ModelContextMenu(string sName, string sIconName)
-		{
-			m_sName = sName;
-			m_sIconName = sIconName;
-		}
+		public string Name { get; private set; }
 
 		public IEnumerable<ModelContextMenuItem> Items
 		{
@@ -177,31 +151,36 @@ namespace Galvira.FinModel
 
 		protected void AddMenuItem(ModelContextMenuItem aMenuItem)
 		{
-			aMenuItem.m_aMenu = this;
+			aMenuItem.Menu = this;
 			m_vItems.Add(aMenuItem);
 		}
 
 		protected void AddDivider()
 		{
-			m_vItems.Add(new ModelContextMenuItem());
+			m_vItems.Add(new Divider());
 		}
 
 		/// <summary>
-		/// Sets each item's Enabled state for the given selection.
+		/// Lets every item set its enabled state for the selected objects.
 		/// </summary>
 		public void RefreshEnabledStates(ModelObjectList vSelectedItems)
 		{
-			foreach (ModelContextMenuItem aMenuItem in m_vItems)
-			{
+			foreach (ModelContextMenuItem aMenuItem in m_vItems) {
 				if (aMenuItem.MenuItemType == BaseContextMenuItem.ItemType.Item)
 					aMenuItem.EndEnabledIteration(vSelectedItems);
 			}
 		}
 
-		internal void OnActivated(ModelContextMenuItem aMenuItem, ModelObjectList vSelectedItems)
+		internal void RaiseActivated(ModelContextMenuItem aMenuItem, ModelObjectList vSelectedItems)
 		{
-			if (Activated != null)
-				Activated(this, new ActivatedArgs(aMenuItem, vSelectedItems));
+			EventHandler<ActivatedArgs> fnActivated = Activated;
+			if (fnActivated == null)
+				return;
+			ActivatedArgs aArgs = new ActivatedArgs(aMenuItem, vSelectedItems);
+			if (m_fnInvokeUI != null)
+				m_fnInvokeUI(() => fnActivated(this, aArgs));
+			else
+				fnActivated(this, aArgs);
 		}
 	}
 }

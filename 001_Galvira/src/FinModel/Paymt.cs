@@ -66,10 +66,12 @@ namespace Galvira.FinModel {
     	private string m_sCreditorId;					// debit and credit, SEPA Creditor Identifier
 		private string m_sLclInstrmCd;				// debit only, Local instrument code
 		private string m_sSqTp;						// debit only, Sequence type of SEPA direct debit
+		private string m_sUltimateName;				// the ultimate creditor of a debit, the ultimate debtor of a credit
 
 		// DTAZV extensions
 		private IntRemittCostBearer m_nCostBearer;
 		private string m_sPaymtMethod;
+		private string m_sIntRemittInstruction;
 
 		// File import
 		private string m_sPayeeBankName;
@@ -129,6 +131,8 @@ namespace Galvira.FinModel {
 			m_tMandateDateOfSignature = aPaymt.m_tMandateDateOfSignature;
 			m_nCostBearer = aPaymt.m_nCostBearer;
 			m_sPaymtMethod = aPaymt.m_sPaymtMethod;
+			m_sIntRemittInstruction = aPaymt.m_sIntRemittInstruction;
+			m_sUltimateName = aPaymt.m_sUltimateName;
 			m_sPayeeBankName = aPaymt.m_sPayeeBankName;
 			m_sPayeeBankAddressStreet = aPaymt.m_sPayeeBankAddressStreet;
 			m_sPayeeBankAddressCity = aPaymt.m_sPayeeBankAddressCity;
@@ -216,6 +220,7 @@ namespace Galvira.FinModel {
 				if (nClass == PaymtClass.DTAZV) {
 					m_nCostBearer = aPaymt.m_nCostBearer;
 					m_sPaymtMethod = aPaymt.m_sPaymtMethod;
+					m_sIntRemittInstruction = aPaymt.m_sIntRemittInstruction;
 				}
 			}
 		}
@@ -470,7 +475,7 @@ namespace Galvira.FinModel {
 		/// <summary>
 		/// Read/write the ISO 4217 currency code.
 		/// </summary>
-		public string CurrencyCode {
+		public override string CurrencyCode {
 			get {
 				return m_sCurrencyCode;
 			}
@@ -943,6 +948,40 @@ namespace Galvira.FinModel {
 
 
 		/// <summary>
+		/// Read/write the DTAZV instruction to the bank, as text
+		/// </summary>
+		public string IntRemittInstruction {
+			get {
+				return m_sIntRemittInstruction;
+			}
+			set {
+				string sInstruction = Model.Trim(value);
+				if (sInstruction != m_sIntRemittInstruction) {
+					m_sIntRemittInstruction = sInstruction;
+					SetDirty();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Read/write the party the payment is finally for (a debit) or from (a credit), when it
+		/// is another than the payee or payer (SEPA ultimate creditor or debtor)
+		/// </summary>
+		public string UltimatePayeePayerName {
+			get {
+				return m_sUltimateName;
+			}
+			set {
+				string sName = Model.Trim(value);
+				if (sName != m_sUltimateName) {
+					m_sUltimateName = sName;
+					SetDirty();
+				}
+			}
+		}
+
+
+		/// <summary>
 		/// Read/write the DTAZV cost bearer
 		/// </summary>
 		public IntRemittCostBearer CostBearer {
@@ -1093,6 +1132,22 @@ namespace Galvira.FinModel {
 			}
 		}
 
+		/// <summary>
+		/// The icons of the category the payment counts for and of its user category; null
+		/// without category or icon.
+		/// </summary>
+		public string AutoCategoryIconName {
+			get { return _GetCategoryIconName(AutoCategory); }
+		}
+
+		public string UserCategoryIconName {
+			get { return _GetCategoryIconName(m_sUserCategory); }
+		}
+
+		private string _GetCategoryIconName(string sCategory) {
+			return String.IsNullOrEmpty(sCategory) ? null : Model.Categories.FindCategory(sCategory)?.EffectiveIconName;
+		}
+
 		public string SuggestedCategory {
 			get {
 				// The cached suggestion holds only while the categorizer version is unchanged. -1
@@ -1163,6 +1218,18 @@ namespace Galvira.FinModel {
 		}
 
 		/// <summary>
+		/// The list shows the headline of GetPaymtText (the caption) above its subline.
+		/// </summary>
+		public override string ListSecondaryText {
+			get {
+				string sHeadline;
+				string sSubline;
+				GetPaymtText(out sHeadline, out sSubline);
+				return sSubline;
+			}
+		}
+
+		/// <summary>
 		/// Get the default text describing the object.
 		/// </summary>
 		public string PaymtText {
@@ -1173,7 +1240,7 @@ namespace Galvira.FinModel {
 
 
 		public abstract PaymtType Type { get; }
-		public abstract PaymtIcon Icon { get; }
+		public abstract override PaymtIcon Icon { get; }
 		public abstract string TypeCaption { get; }
 
 		protected abstract string OnGetDefaultPaymtText();
@@ -1215,7 +1282,7 @@ namespace Galvira.FinModel {
 		/// <summary>
 		/// Read only value for whether to display the payment in italics.
 		/// </summary>
-		public virtual bool IsEmphasized {
+		public override bool IsEmphasized {
 			get {
 				return false;
 			}
@@ -1224,7 +1291,7 @@ namespace Galvira.FinModel {
 		/// <summary>
 		/// Read only value for whether to display the payment in ghost style.
 		/// </summary>
-		public virtual bool IsGhost {
+		public override bool IsGhost {
 			get {
 				return false;
 			}
@@ -2729,6 +2796,13 @@ namespace Galvira.FinModel {
 						case "PTMT":
 							m_sPaymtMethod = sValue;
 							break;
+						case "PTIN":
+							m_sIntRemittInstruction = sValue;
+							break;
+						case "ABWA":
+						case "ABWE":
+							m_sUltimateName = sValue;
+							break;
 						case "PURP":
 							// the first four chars are the purpose code
 							if (sValue.Length > 4) {
@@ -2815,6 +2889,9 @@ namespace Galvira.FinModel {
 			if (m_sSqTp != null) {
 				vPaymtPurpose.AddLine("SQTP+" + m_sSqTp);
 			}
+			if (m_sUltimateName != null) {
+				vPaymtPurpose.AddLine((m_fDebit ? "ABWE+" : "ABWA+") + m_sUltimateName);
+			}
 
 			if (!String.IsNullOrEmpty(m_sPayeeAddressStreet) || !String.IsNullOrEmpty(m_sPayeeAddressCity)) {
 				string sAddressInfo = "PADR+";
@@ -2846,6 +2923,9 @@ namespace Galvira.FinModel {
 				}
 				if (m_sPaymtMethod != null) {
 					vPaymtPurpose.AddLine("PTMT+" + m_sPaymtMethod);
+				}
+				if (m_sIntRemittInstruction != null) {
+					vPaymtPurpose.AddLine("PTIN+" + m_sIntRemittInstruction);
 				}
 			}
 
