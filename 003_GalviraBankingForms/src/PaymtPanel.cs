@@ -6,7 +6,7 @@ using Galvira.Swift;
 using Galvira.Forms;
 
 using Galvira.FinModel;
-using static Galvira.FinModel.FinModelConvert;
+
 
 using Galvira.AppBase;
 
@@ -80,7 +80,7 @@ namespace Galvira.BankingForms;
 
             AddPaymtExtraFields();
 
-            if(OrderType == OutboxOrderType.Nonorder)
+            if(OrderType == OutboxOrderType.None)
             {
                 AddCategoryToolbar();
 
