@@ -261,7 +261,7 @@ internal abstract class ContactPanel : BankingPanelImpl
             {
                 // A closed contact cannot be synced, but it can still be initialised, because the
                 // init tool is enabled unconditionally.
-                m_aSyncTool.Enabled = (rContact.Status != OnlineStatus.Closed);
+                m_aSyncTool.Enabled = (rContact.Status != OnlineContactStatus.Closed);
             }
 
             if (m_aChangePasswordTool != null)
@@ -288,7 +288,7 @@ internal abstract class ContactPanel : BankingPanelImpl
         case OnlineContactSecurityMediaType.RDHAuto:
             if (m_aSyncTool != null)
             {
-                m_aSyncTool.Enabled = (rContact.Status != OnlineStatus.Closed);
+                m_aSyncTool.Enabled = (rContact.Status != OnlineContactStatus.Closed);
             }
             
             if (m_aInitTool != null)

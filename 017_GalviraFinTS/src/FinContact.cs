@@ -1768,7 +1768,7 @@ namespace Galvira.FinTS
 		/// <param name="nCommService">The service type used to communicate with the bank.</param>
 		/// <param name="sCommAddress">The communication address for the bank.</param>
 		/// <param name="sCommAddressSuffix">The service-specific address suffix. Not used.</param>
-		public void SetCommService (FinCommService nCommService, String sCommAddress, String sCommAddressSuffix)
+		public void SetCommService (FinCommService nCommService, String sCommAddress, String sCommAddressSuffix = null)
 		{
 			// An unchanged service and address return early, so setting them again does not reset
 			// the contact and lose its BPD, UPD or customer system ID.

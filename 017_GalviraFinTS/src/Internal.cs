@@ -124,7 +124,10 @@ namespace Galvira.FinTS
 		Null              = 0,
 		BtxFif           = 1,
 		TcpIp            = 2,
-		Https            = 3
+		Https            = 3,
+		// The names the FinTS wizard uses.
+		HTTPS            = Https,
+		TCP              = TcpIp
 	} // enum
 
 	public enum FinCommServiceExceptionCode

@@ -71,7 +71,11 @@ namespace Galvira.FinModel
         /// <summary>
         /// IncludeBoth is IncludeCredit | IncludeDebit.
         /// </summary>
-        IncludeCredit = 0x0001, IncludeDebit = 0x0002, IncludeBoth = 0x0003
+        IncludeCredit = 0x0001, IncludeDebit = 0x0002, IncludeBoth = 0x0003,
+        /// <summary>
+        /// The filter form's names: every amount, or those between the minimum and maximum.
+        /// </summary>
+        All = IgnoreAmount, Custom = IncludeBoth
     }
 
 
@@ -83,7 +87,11 @@ namespace Galvira.FinModel
     {
         Active = 0x0001, Historic = 0x0002, PreciousMetal = 0x0004,
         Virtual = 0x0008,
-        All = 0xFFFF
+        All = 0xFFFF,
+        /// <summary>
+        /// The forms' names: every currency, the currencies payments are made in.
+        /// </summary>
+        AllMask = All, Payment = Active
     }
 
 

@@ -15,7 +15,12 @@ namespace Galvira.FinModel
 		ConnectAll,
 		EditAccts,
 		Market,
-		MarketSet
+		MarketSet,
+		/// <summary>
+		/// The choice lists' rows that are no account: a warning, and "new account".
+		/// </summary>
+		Unsafe,
+		NewAccount
 	}
 
 

@@ -9,6 +9,32 @@ using Galvira.Swift;
 using Galvira.Util;
 
 namespace Galvira.FinModel {
+// AcctStmtFilterAmount  . . . . . . . . . . . . . . . . . . . . . .
+
+    public static class AcctStmtFilterAmountConverter {
+
+        /// <summary>
+        /// The order of the amount list shown to the user.
+        /// </summary>
+        public static AcctStmtFilterAmount[] GetAllValues() {
+            return new AcctStmtFilterAmount[] {
+                AcctStmtFilterAmount.IgnoreAmount, AcctStmtFilterAmount.IncludeCredit,
+                AcctStmtFilterAmount.IncludeDebit, AcctStmtFilterAmount.IncludeBoth };
+            }
+
+        public static string GetDescription(AcctStmtFilterAmount nAmount) {
+            return Txt.Get("AcctStmtFilterAmount_" + nAmount.ToString());
+            }
+
+        public static string[] GetAllDescriptions() {
+            AcctStmtFilterAmount[] vAmountValues = GetAllValues();
+            string[] vsDescriptions = new string[vAmountValues.Length];
+            for (int i = 0; i < vAmountValues.Length; i++)
+                vsDescriptions[i] = GetDescription(vAmountValues[i]);
+            return vsDescriptions;
+            }
+        }
+
 // AcctStmtFilterPeriod  . . . . . . . . . . . . . . . . . . . . . . 
 
     public static class AcctStmtFilterPeriodConverter {
@@ -330,6 +356,14 @@ namespace Galvira.FinModel {
             return nRet;
             }
 
+
+        /// <summary>
+        /// Stores a filter under its name (replacing one of the same name) and saves the list.
+        /// </summary>
+        public void SaveFilter(AcctStmtFilter aFilter) {
+            Add(aFilter);
+            Save();
+            }
 
         public bool CanDeleteFilter(string sFilterName) {
             return FindFilter(sFilterName) != null;

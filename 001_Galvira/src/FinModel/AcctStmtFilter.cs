@@ -422,6 +422,19 @@ namespace Galvira.FinModel
 			}
 		}
 
+		/// <summary>
+		/// Filters the category and the categories below it.
+		/// </summary>
+		public void SetCategoryBranch(string sCategoryFullName)
+		{
+			List<string> vsCategories = new List<string>();
+			vsCategories.Add(sCategoryFullName);
+			foreach (Category aCategory in Model.Categories)
+				if (aCategory.FullName != sCategoryFullName && Category.BelongsTo(aCategory.FullName, sCategoryFullName))
+					vsCategories.Add(aCategory.FullName);
+			Categories = vsCategories.ToArray();
+		}
+
 		public AcctStmtEntryTranCode TransactionType
 		{
 			get

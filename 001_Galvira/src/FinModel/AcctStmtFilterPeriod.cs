@@ -14,6 +14,10 @@ namespace Galvira.FinModel
         CurrentQuarter, PreviousQuarter,
         LastMonth, LastYear, LastQuarter,
         /// <summary>
+        /// The filter form's names: no period, or the dates given.
+        /// </summary>
+        All = Null, CustomDate = Specified,
+        /// <summary>
         /// _Count must stay last so it counts the periods.
         /// </summary>
         _Count

@@ -694,6 +694,16 @@ namespace Galvira.FinModel
 			return vList;
 		}
 
+		/// <summary>
+		/// Adds the app's own categories (the reclass category) that the wallet does not hold yet,
+		/// so a list offers them before FillCategories adds the wallet's.
+		/// </summary>
+		public void FillStockCategories(CategoryList vList)
+		{
+			if (FindCategory(ReclassCategoryFullName) == null)
+				vList.Add(new Category(Model, ReclassCategoryFullName));
+		}
+
 		public void FillCategories(CategoryList vList)
 		{
 			foreach (Category aCategory in this)

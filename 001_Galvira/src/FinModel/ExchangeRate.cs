@@ -94,6 +94,27 @@ namespace Galvira.FinModel
         }
 
         /// <summary>
+        /// The currency one euro (the base) is quoted in.
+        /// </summary>
+        public string TargetCurrencyCode {
+            get { return TermCurrencyCode; }
+            set { TermCurrencyCode = value; }
+        }
+
+        /// <summary>
+        /// The rate as the rate form shows it: for a precious metal the price of one ounce in
+        /// euro (the inverse of the quote), else the quote.
+        /// </summary>
+        public decimal QuoteDisplayPrice {
+            get {
+                AcctCurrencyInfo aCurrency = ModelRegionInfo.FindCurrency(m_sTermCurrencyCode);
+                if (aCurrency != null && aCurrency.CurrencyType == AcctCurrencyTypes.PreciousMetal && m_dQuoteRate != 0)
+                    return decimal.One / m_dQuoteRate;
+                return m_dQuoteRate;
+            }
+        }
+
+        /// <summary>
         /// Get or set the date and time when the exchange rate was quoted.
         /// </summary>
         public DateTime QuoteDateTime {

@@ -132,6 +132,14 @@ namespace Galvira.FinModel {
 			return null;
 		}
 
+		/// <summary>
+		/// Adds a rate the person entered, in place of the rate of its pair, and saves the rates.
+		/// </summary>
+		public void InsertRate(ExchangeRate aExchangeRate) {
+			_UpdateRate(aExchangeRate);
+			Save();
+		}
+
 		public ExchangeRate FindExchangeRate(string sBaseCurrencyCode, string sTermCurrencyCode) {
 			foreach (ExchangeRate xRate in this) {
 				if (xRate.BaseCurrencyCode == sBaseCurrencyCode && xRate.TermCurrencyCode == sTermCurrencyCode) {

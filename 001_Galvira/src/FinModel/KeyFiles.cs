@@ -19,6 +19,14 @@ public static class KeyFiles
     }
 
     /// <summary>
+    /// The suffix a key file the app writes gets (with the dot).
+    /// </summary>
+    public static string DefaultKeyFileSuffix
+    {
+        get { return "." + KeyFileSuffixes[0]; }
+    }
+
+    /// <summary>
     /// Tries "base" + suffix first, then "base_2", "base_3" and so on until no file exists in the
     /// documents path. The suffix is added as given, so it must already include the dot. The name
     /// is free only when checked, so another writer could still take it first.

@@ -404,6 +404,10 @@ namespace Galvira.FinModel
         Warning = 3,
         Failure = 4,
         /// <summary>
+        /// The bank closed the access; it is not synchronised any more.
+        /// </summary>
+        Closed = 5,
+        /// <summary>
         /// Not a state: asks for the contacts that are set up (Pending and Success).
         /// </summary>
         ActiveInit = 0x100

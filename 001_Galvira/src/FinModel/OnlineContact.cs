@@ -208,6 +208,29 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
+		/// Writes the keys (opened with sPassword) to a key file of the same password, which the
+		/// contact does not adopt.
+		/// </summary>
+		public string ExportKeyFile(string sFilePath, string sPassword)
+		{
+			return ExternalizeKeyFile(sFilePath, sPassword, sPassword, false);
+		}
+
+		/// <summary>
+		/// The password of the contact's keys can be changed here (ChangePassword).
+		/// </summary>
+		public virtual bool CanChangePassword							{ get { return false; } }
+
+		/// <summary>
+		/// Gives the contact's keys a new password; sMessage tells why not.
+		/// </summary>
+		public virtual bool ChangePassword(string sOldPassword, string sNewPassword, out string sMessage)
+		{
+			sMessage = Txt.Get("OnlineContact_KeyFileNotSupported");
+			return false;
+		}
+
+		/// <summary>
 		/// The contact has keys whose INI letter can be printed (OnlineBanking.ShowIniLetter).
 		/// </summary>
 		public virtual bool CanCreateIniLetter						{ get { return false; } }
@@ -432,6 +455,22 @@ namespace Galvira.FinModel
 		protected abstract bool OnConnect(IList<Acct> vAcctList);
 		protected abstract void OnDisconnect(bool fAbort);
 		protected abstract void OnDelete();
+
+		/// <summary>
+		/// Writes the contact's data; a new contact gets its place in the wallet. Each kind of
+		/// contact keeps its data its own way (OnSave).
+		/// </summary>
+		public void Save()
+		{
+			OnSave();
+		}
+
+		/// <summary>
+		/// Contacts that depend on another keep no data of their own.
+		/// </summary>
+		protected virtual void OnSave()
+		{
+		}
 
 		/// <summary>
 		/// A kind of contact without key management says so in the docket.

@@ -36,9 +36,9 @@ namespace Galvira.FinModel
 				Txt.Get("OnlineContactEbicsContainerType_Srz") };
 		}
 
-		public static OnlineContactEbicsContainerType[] GetAllObjects()
+		public static object[] GetAllObjects()
 		{
-			return new OnlineContactEbicsContainerType[] { OnlineContactEbicsContainerType.None, OnlineContactEbicsContainerType.Srz };
+			return new object[] { OnlineContactEbicsContainerType.None, OnlineContactEbicsContainerType.Srz };
 		}
 	}
 
@@ -84,7 +84,7 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// Writes the contact data (a new contact gets its file).
 		/// </summary>
-		public void Save()
+		public new void Save()
 		{
 			m_aContactData.SetAttribute(EBICSCONTACTKEY, m_aEbicsContact.Save());
 			if (String.IsNullOrEmpty(m_aContactData.Filename))
@@ -340,6 +340,11 @@ namespace Galvira.FinModel
 		protected override void OnDisconnect(bool fAbort)
 		{
 			_CloseClient();
+		}
+
+		protected override void OnSave()
+		{
+			Save();
 		}
 
 		protected override void OnDelete()

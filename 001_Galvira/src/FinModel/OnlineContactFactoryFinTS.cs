@@ -6,6 +6,7 @@ using Galvira.FinTS.Online;
 using Galvira.FinBanks;
 using FinBanksRdhVersionSet = Galvira.FinBanks.FinBanksRdhVersionSet;
 using Galvira.Printing;
+using Galvira.Sepa;
 using Galvira.Util;
 
 
@@ -85,6 +86,107 @@ namespace Galvira.FinModel
 			FinContact aFinContact = new FinContact();
 			OnlineContactFinTS aContact = new OnlineContactFinTS(m_aModel, m_aContactFolder, aFinContact);
 			return aContact;
+			}
+
+
+		/// <summary>
+		/// The wallet's contact for a FinTS contact the wizard set up, named after its bank.
+		/// </summary>
+		public OnlineContactFinTS NewContact(FinContact aFinContact)
+			{
+			OnlineContactFinTS aContact = new OnlineContactFinTS(m_aModel, m_aContactFolder, aFinContact);
+			aContact.ContactName = m_vContacts.GetUniqueContactName(_GetBankName(aFinContact.BankCode));
+			return aContact;
+			}
+
+
+		/// <summary>
+		/// A PIN/TAN contact for the bank of sBankCode, at the bank's HTTPS server if its bank info
+		/// names one.
+		/// </summary>
+		public FinContact CreateFinContact(string sBankCode, SepaBankInfo aBankInfo)
+			{
+			FinContact aFinContact = new FinContact();
+			if (!String.IsNullOrEmpty(sBankCode))
+				aFinContact.BankCode = sBankCode;
+			aFinContact.FinTSVersion = FinContact.DEFAULTFINTSVERSION;
+			string sCommAddress = (aBankInfo != null) ? aBankInfo.GetAttribute("FinCommAddressHTTP") : null;
+			if (!String.IsNullOrEmpty(sCommAddress))
+				{
+				aFinContact.SetCommService(FinCommService.Https, sCommAddress);
+				aFinContact.SetFilterFunction("MIM");
+				}
+			return aFinContact;
+			}
+
+
+		/// <summary>
+		/// Sets up a contact with new keys (RDH) for the bank of the bank info: its bank code, the
+		/// bank's TCP server and the RDH version the keys allow.
+		/// </summary>
+		public void FixupContact(FinContact aFinContact, SepaBankInfo aBankInfo, IFinSecurityMedia aSecMedia)
+			{
+			if (aBankInfo != null)
+				aFinContact.BankCode = aBankInfo.BankCode;
+			_SetupNewFinContact(aFinContact, aSecMedia);
+			string sCommAddress = (aBankInfo != null) ? aBankInfo.GetAttribute("FinCommAddressTCP") : null;
+			if (!String.IsNullOrEmpty(sCommAddress))
+				{
+				aFinContact.SetCommService(FinCommService.TcpIp, sCommAddress);
+				aFinContact.SetFilterFunction(null);
+				}
+			}
+
+
+		/// <summary>
+		/// The contact of a key file at sFilePath (opened with sPin): with fInternalize its keys
+		/// are taken into the wallet, else the contact keeps using the file. Null with sErrorText
+		/// when the file can't be read.
+		/// </summary>
+		public FinContact GetContactFromKeyFile(SepaBankInfo aBankInfo, string sFilePath, string sPin, FinSecurityMediaType nMediaType, bool fInternalize, ref string sErrorText)
+			{
+			if (fInternalize)
+				{
+				OnlineContactFinTS aContact = GetContactFromKeyFile(sFilePath, sPin, 0, out sErrorText);
+				return (aContact != null) ? aContact.FinContact : null;
+				}
+
+			IFinSecurityMedia aKeyFile = FinSecurityMediaKeyFile.SelectKeyFile(sFilePath);
+			if (aKeyFile == null)
+				{
+				sErrorText = Txt.Get("OnlineContactFactoryFinTS_NoKeyFile");
+				return null;
+				}
+			try
+				{
+				FinAuthenticateResult aResult = aKeyFile.Authenticate(null, sPin);
+				if (aResult != FinAuthenticateResult.Success)
+					{
+					sErrorText = FinUtil.GetAuthenticateResultMessage(aResult, nMediaType);
+					return null;
+					}
+				FinContact aFinContact = aKeyFile.ObtainContact(0);
+				if (aFinContact == null)
+					{
+					sErrorText = Txt.Get("OnlineContactFactoryFinTS_EmptyKeyFile");
+					return null;
+					}
+				_SetupNewFinContact(aFinContact, aKeyFile);
+				sErrorText = null;
+				return aFinContact;
+				}
+			finally
+				{
+				aKeyFile.Release();
+				}
+			}
+
+
+		private string _GetBankName(string sBankCode)
+			{
+			FinBanksFile aBanksFile = m_aModel.BanksFile;
+			FinBanksInfo aBankInfo = (aBanksFile != null && sBankCode != null) ? aBanksFile.FindBank(sBankCode) : null;
+			return (aBankInfo != null) ? aBankInfo.BankName : sBankCode;
 			}
 
 

@@ -112,6 +112,15 @@ namespace Galvira.FinModel
 				  m_aFinContact["_PreferMT940"] = sValue; }
 		}
 
+		/// <summary>
+		/// Orders go to the bank as distributed orders (signed by several persons).
+		/// </summary>
+		public bool HvbDistOrder
+		{
+			get { return m_aFinContact["_HvbDistOrder"] == "true"; }
+			set { m_aFinContact["_HvbDistOrder"] = value ? "true" : "false"; }
+		}
+
 		public bool PreferHKEKA 
 		{
 			get { string sValue = m_aFinContact["_PreferHKEKA"];
@@ -379,6 +388,40 @@ namespace Galvira.FinModel
 		    return null;
 		}
 
+		/// <summary>
+		/// Keys kept in the wallet or in a key file have a password of their own.
+		/// </summary>
+		public override bool CanChangePassword
+		{
+			get {
+				if (m_aFinContact.IsPinTan)
+					return false;
+				IFinSecurityMedia aSecurityMedium = null;
+				try { aSecurityMedium = m_aFinContact.SecurityMedia; } catch {}
+				return aSecurityMedium != null && m_aFinContact.SecurityMediaType != FinSecurityMediaType.SmartCard &&
+					(aSecurityMedium.PassphraseFlags & FinSecurityMediaPassphraseFlags.CanChange) != 0;
+			}
+		}
+
+		public override bool ChangePassword(string sOldPassword, string sNewPassword, out string sMessage)
+		{
+			IFinSecurityMedia aSecurityMedium = m_aFinContact.SecurityMedia;
+			FinAuthenticateResult nResult = FinAuthenticateResult.Success;
+			if (aSecurityMedium.State == FinSecurityMediaState.None || aSecurityMedium.State == FinSecurityMediaState.Error)
+				nResult = aSecurityMedium.Select(m_aFinContact.SecurityMediaID);
+			if (nResult == FinAuthenticateResult.Success)
+				nResult = aSecurityMedium.ChangePassphrase(m_aFinContact["UserName"], sOldPassword, sNewPassword);
+			m_aFinContact.Release();
+			if (nResult != FinAuthenticateResult.Success)
+			{
+				sMessage = FinUtil.GetAuthenticateResultMessage(nResult, m_aFinContact.SecurityMediaType);
+				return false;
+			}
+			m_aFinContactFolder.Update(m_aFinContact);
+			sMessage = null;
+			return true;
+		}
+
 		public override string PinChangeText
 		{
 			get	{
@@ -411,6 +454,14 @@ namespace Galvira.FinModel
 				return sPinChangeText; }
 		}
 		
+		protected override void OnSave()
+		{
+			if (m_aFinContact.ContactFolder == null)
+				m_aFinContactFolder.Add(m_aFinContact);
+			else
+				m_aFinContactFolder.Update(m_aFinContact);
+		}
+
 		protected override void OnDelete()
 		{
 			m_aFinContactFolder.Remove(m_aFinContact);

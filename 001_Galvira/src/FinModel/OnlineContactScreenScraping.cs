@@ -70,7 +70,7 @@ public abstract class OnlineContactScreenScraping: OnlineContact {
 
     // Public methods
 
-    public bool Save()
+    public new bool Save()
         {
         string sFileName= m_aContactData.Filename;
         // An empty file name means the contact has never been saved; it gets a new GUID-named
@@ -272,6 +272,11 @@ public abstract class OnlineContactScreenScraping: OnlineContact {
     // --------
 
     // Overrides
+
+    protected override void OnSave()
+        {
+        Save();
+        }
 
     protected override void OnDelete()
         // Delete self from persistent store.

@@ -30,7 +30,7 @@ namespace Galvira.FinModel
 			m_aContactData = aContactData;
 		}
 
-		public void Save()
+		public new void Save()
 		{
 			if (String.IsNullOrEmpty(m_aContactData.Filename))
 				m_aContactData.SaveAs(OnlineContactEbics.CONTACTSFOLDERNAME + Path.DirectorySeparatorChar + Util.GenerateGuid().ToString());
@@ -120,6 +120,11 @@ namespace Galvira.FinModel
 
 		protected override void OnDisconnect(bool fAbort)
 		{
+		}
+
+		protected override void OnSave()
+		{
+			Save();
 		}
 
 		protected override void OnDelete()

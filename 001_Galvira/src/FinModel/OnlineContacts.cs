@@ -15,6 +15,11 @@ namespace Galvira.FinModel
     /// </summary>
     public class OnlineContacts : IEnumerable
     {
+        /// <summary>
+        /// Raised when a form changed a contact (FireChanged).
+        /// </summary>
+        public event EventHandler Changed;
+
         private Model                   m_aModel;
         private ArrayList               m_vContacts;
         private OnlineContactFactoryFinTS   m_aFactoryFinTS;
@@ -173,6 +178,12 @@ namespace Galvira.FinModel
 
             // And delete the persistent files
             aContact.Delete();
+        }
+
+        public void FireChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
         }
 
         /// <summary>

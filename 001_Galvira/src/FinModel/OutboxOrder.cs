@@ -736,6 +736,26 @@ namespace Galvira.FinModel
 
     // =========================================================================
 
+    public static class OutboxOrderTypeConverter
+    {
+        /// <summary>
+        /// Every order type the app can send (not None and not the unsupported ones).
+        /// </summary>
+        public static OutboxOrderType[] GetAllOrderTypes()
+        {
+            List<OutboxOrderType> vTypes = new List<OutboxOrderType>();
+            foreach (OutboxOrderType nType in Enum.GetValues(typeof(OutboxOrderType)))
+                if (nType != OutboxOrderType.None && !nType.ToString().StartsWith("_") && !vTypes.Contains(nType))
+                    vTypes.Add(nType);
+            return vTypes.ToArray();
+        }
+
+        public static string GetOrderTypeText(OutboxOrderType nOrderType)
+        {
+            return OutboxOrder.GetOrderTypeText(nOrderType);
+        }
+    }
+
     public class OutboxOrderDateComparer : IComparer<OutboxOrder>, System.Collections.IComparer
     {
         private bool m_fDescending = false;
