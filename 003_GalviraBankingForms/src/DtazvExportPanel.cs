@@ -92,10 +92,10 @@ namespace Galvira.BankingForms
 			// Only a batch master has slaves to update; a single payment only takes the new date.
 			if ((vMasterPaymt.State & AcctPaymtState.STTypeBatchMaster) != 0)
 			{
-				// The slaves are updated first because the length they return sizes the master's
-				// combined purpose.
-				int vPurposeLength = vMasterPaymt.UpdateBatchSlaves();
-				vMasterPaymt.UpdateBatchPaymtPurpose(vPurposeLength);
+				// The slaves are updated first; their number goes into the master's combined
+				// purpose.
+				vMasterPaymt.UpdateBatchSlaves();
+				vMasterPaymt.UpdateBatchPaymtPurpose(vMasterPaymt.BatchSlaveCount);
 			}
 
 			vMasterPaymt.EndUpdate();

@@ -243,7 +243,7 @@ namespace Galvira.BankingForms
 
 					List<AcctStmtEntry> vEntries = new List<AcctStmtEntry>();
 					// fetch slected entries (and SWIFt balance objects)
-					SwiftBalance vStartBalance = vAcct.Stmt.Export(vEntries, vDateFrom, vDateTo, AcctStmtEntrySplit.Week, vDateTo.IsNull);
+					SwiftBalance vStartBalance = vAcct.Stmt.Export(vDateFrom, vDateTo, false, vEntries);
 					// A null start balance means no entries in the period; the user is told, and
 					// nothing is written.
 					if (vStartBalance == null)
@@ -269,7 +269,7 @@ namespace Galvira.BankingForms
 				case ImportExportSupports.AcctPaymt:
 					// Only queued payments are exported, with batch slaves passed as the second
 					// filter.
-					eExportResult = vImportExport.ExportPaymts(sFilePath, vAcct.Paymts.GetPaymts(AcctPaymtState.STQueuedMask, AcctPaymtState.STBatchSlave));
+					eExportResult = vImportExport.ExportPaymts(sFilePath, vAcct, vAcct.Paymts.GetPaymts(AcctPaymtState.STQueuedMask, AcctPaymtState.STBatchSlave));
 					break;
 
 				case ImportExportSupports.AcctPortf:
@@ -296,12 +296,12 @@ namespace Galvira.BankingForms
 				App.Singleton.Logging.Exception(e, "Export");
 				// An exception becomes a failure result, so the user still sees the result text
 				// below.
-				eExportResult = new ImportExportResult(e);
+				eExportResult = ImportExportResult.Failure;
 			}
 
 			// inform
 			string sFileName = Path.GetFileName(sFilePath);
-			string sInfo = eExportResult.GetExportResultText(sFileName);
+			string sInfo = eExportResult.GetExportResultText(sFileName, vImportExport.ErrorText);
 			if (sInfo != null)
 			{
 				ShowInfo(sFileName, sInfo, null);

@@ -179,7 +179,7 @@ namespace Galvira.BankingForms
     protected override void OnFormReadOut( object aObject )
     {
       // Die Eingaben sind in diesem Programmstadium schon überprüft worden
-      var _sel = m_aAcctSelectorComp.SelectedItem;
+      var _sel = (IFormSelectorItem) m_aAcctSelectorComp.SelectedItem;
       AcctChoice _choice = (AcctChoice) _sel.Object;
 
       ImportExport _exp = m_aFileFormatSelectorComp.SelectedObject as ImportExport;
@@ -287,11 +287,10 @@ namespace Galvira.BankingForms
       List<AcctStmtEntry> _entries = new List<AcctStmtEntry>();
       // Only booked entries with an entry date pass. In update mode, entries already marked
       // ExportedToBooks are left out as well.
-      SwiftBalance aInitialBalance = aAcct.Stmt.Export( _entries, tFromDate, tToDate,
-                                                        AcctStmtEntrySplit.BookingStatus | AcctStmtEntrySplit.Index,
-                                                        aEntry => aEntry.BookingStatus == AcctStmtEntryStatus.Booked &&
-                                                                  !aEntry.EntryDate.IsNull &&
-                                                                  ( !fExportUpdate || !aEntry.ExportedToBooks ) );
+      SwiftBalance aInitialBalance = aAcct.Stmt.Export( tFromDate, tToDate, false, _entries );
+      _entries.RemoveAll( aEntry => !( aEntry.BookingStatus == AcctStmtEntryStatus.Booked &&
+                                       !aEntry.EntryDate.IsNull &&
+                                       ( !fExportUpdate || !aEntry.ExportedToBooks ) ) );
       int nCount = _entries.Count;
 
       if( nCount > 0 )

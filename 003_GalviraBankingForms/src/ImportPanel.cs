@@ -208,7 +208,7 @@ public class ImportPanel : BankingPanelImpl
 		}
 		// The import result is shown even on failure, titled with the file name.
 		string sSubject = Path.GetFileName(filePath);
-		string importResultText = importExportResult.GetImportResultText(sSubject);
+		string importResultText = importExportResult.GetImportResultText(sSubject, importExport.ErrorText);
 		if (importResultText != null)
 		{
 			ShowInfo(sSubject, importResultText, null);

@@ -61,7 +61,7 @@ namespace Galvira.BankingForms
 			// After the wizard closes, the new contact is synced. The account takes the contact's
 			// opening date so that the two start on the same day.
 			aWizard.PostAction = NewWizardPostAction.SyncNewContact;
-			aWizard.NewAcct.OpeningDate = aContact.OpeningDate;
+			aWizard.NewAcct.OpeningDate = aContact.OpeningDate.ToDateTime();
 		}
 
 

@@ -70,7 +70,7 @@ namespace Galvira.BankingForms
             aWiz.NewContact = aNewContact;
             // Uses the contact's opening date so the account and its sync contact start from the
             // same day; setting it after the contact is filled keeps the two values equal.
-            aWiz.NewAcct.OpeningDate = aNewContact.OpeningDate;
+            aWiz.NewAcct.OpeningDate = aNewContact.OpeningDate.ToDateTime();
         }
     }
 }

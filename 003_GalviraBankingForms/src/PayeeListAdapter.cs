@@ -299,9 +299,9 @@ namespace Galvira.BankingForms
 				{
 					switch (aPayee.PayeeType)
 					{
-						case PayeeTypes.Account:
-						case PayeeTypes.RemittNew:
-						case PayeeTypes.RemittNom:
+						case PayeeTypes.Payee:
+						case PayeeTypes.Payer:
+						case PayeeTypes.Both:
 							aAvatar.AvatarStyle = BotAvatarView.Style.Normal;
 							aAvatar.Visibility = ViewStates.Visible;
 							aAvatar.AvatarBitmap = aPayee.GetAvatarBitmap(aAvatar.Context);

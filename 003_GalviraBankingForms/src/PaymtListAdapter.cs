@@ -206,7 +206,7 @@ namespace Galvira.BankingForms
 			// again each time.
 			if (!m_vPaymtIconCache.TryGetValue(nIcon, out aDrawable))
 			{
-				Drawable aIcon = m_aPaymtIconSource.GetPaymtIcon(nIcon & PaymtIcon.MainMask);
+				Drawable aIcon = m_aPaymtIconSource.GetPaymtIcon(aContext, nIcon & PaymtIcon.MainMask);
 				switch (nIcon & PaymtIcon.OverlayMask)
 				{
 					case PaymtIcon.Warn:

@@ -65,7 +65,7 @@ public sealed class ViewAcctFilesListAdapter : ModelObjectListAdapter {
 		Drawable  aRetDrawable = null;
 
 		// The low bits select the base icon; the status bits choose an overlay drawn on top of it.
-		Drawable aBaseDrawable = m_aPaymtIconSource.GetPaymtIcon(nIcon & PaymtIcon.Mask);
+		Drawable aBaseDrawable = m_aPaymtIconSource.GetPaymtIcon(aContext, nIcon & PaymtIcon.Mask);
 		
 		switch (nIcon & PaymtIcon.StatusMask) {
 		case PaymtIcon.StatusWarning:	aRetDrawable = BotStatusIcon.CreateOverlayWarnDrawable(aContext, aBaseDrawable); break;

@@ -56,7 +56,8 @@ namespace Galvira.FinModel
         _Undefined = -1,
         None = 0,               // must be 0
         OK, Red, Blue, Yellow, Green, Gray, Purple,
-        _Count
+        _Count,
+        Checked = OK                // the lists' name of the check mark
     };
 
 

@@ -11,7 +11,8 @@ namespace Galvira.FinModel
         /// <summary>
         /// Unknown is zero, so an unset type reads as Unknown.
         /// </summary>
-        StmtMT940, StmtISO8583, StmtPDF, User
+        StmtMT940, StmtISO8583, StmtPDF, User,
+        Upload = User               // the file form's name of a file the person added
     }
 
 
@@ -26,6 +27,14 @@ namespace Galvira.FinModel
         Contained = 0,
         Downloadable,
         DownloadRequested,
-        DownloadFailed
+        DownloadFailed,
+        /// <summary>
+        /// States of the file form that this model sets for no file: new before it is stored,
+        /// and data dropped.
+        /// </summary>
+        New,
+        Discarded,
+        // The file form's names of the states above.
+        Ready = Contained, Download = Downloadable, Pending = DownloadRequested, Error = DownloadFailed
     }
 }

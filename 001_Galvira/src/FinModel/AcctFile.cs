@@ -130,6 +130,19 @@ namespace Galvira.FinModel
             this.SetDirty(false);
         }
 
+        public void RequestDownload()
+        {
+            DownloadRequest();
+        }
+
+        /// <summary>
+        /// A file the bank offers, or whose download failed, can be requested.
+        /// </summary>
+        public bool CanRequestDownload
+        {
+            get { return this.m_nStatus == AcctFileStatus.Downloadable || this.m_nStatus == AcctFileStatus.DownloadFailed; }
+        }
+
         /// <summary>
         /// True for a file of the bank whose data was downloaded; it can be fetched again.
         /// </summary>
@@ -326,6 +339,22 @@ namespace Galvira.FinModel
         /// <summary>
         /// File name used when exporting.
         /// </summary>
+        /// <summary>
+        /// The title and file name were given (else the defaults apply).
+        /// </summary>
+        public bool HasFileTitle            { get { return this.m_sFileTitle != null; } }
+        public string DefaultFileTitle      { get { return Txt.Get("AcctFile_DefaultFileTitle"); } }
+        public bool HasFileName             { get { return this.m_sFileName != null; } }
+        public string DefaultFileName       { get { return this._MakeFileName(this.FileTitle + "." + GetFileNameSuffix(this.m_nFileType)); } }
+
+        /// <summary>
+        /// A statement of the bank (MT940, ISO 8583 or PDF).
+        /// </summary>
+        public bool IsStatement
+        {
+            get { return this.m_nFileType == AcctFileType.StmtMT940 || this.m_nFileType == AcctFileType.StmtISO8583 || this.m_nFileType == AcctFileType.StmtPDF; }
+        }
+
         public string FileName
         {
             get

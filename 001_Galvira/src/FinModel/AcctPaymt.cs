@@ -628,6 +628,14 @@ namespace Galvira.FinModel
 		}
 	}
 
+	/// <summary>
+	/// The number of payments in the batch this payment is master of.
+	/// </summary>
+	public int BatchSlaveCount
+	{
+		get { return (Paymts != null) ? Paymts.GetBatch(this).Count : 0; }
+	}
+
 	public void UpdateBatchPaymtPurpose(int nCount)
 	{
 		this.PaymtPurpose = CreateBatchPaymtPurpose(nCount);

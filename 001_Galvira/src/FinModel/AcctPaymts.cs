@@ -76,6 +76,18 @@ namespace Galvira.FinModel
         /// <summary>
         /// The slaves of a batch master, in the collection's order.
         /// </summary>
+        /// <summary>
+        /// The payments with any of the states nStates and none of the flags nExcludeFlags.
+        /// </summary>
+        public AcctPaymt[] GetPaymts(AcctPaymtState nStates, AcctPaymtState nExcludeFlags)
+        {
+            List<AcctPaymt> vPaymts = new List<AcctPaymt>(Count);
+            foreach (AcctPaymt aPaymt in this)
+                if ((aPaymt.State & nStates) != 0 && (aPaymt.State & nExcludeFlags) == 0)
+                    vPaymts.Add(aPaymt);
+            return vPaymts.ToArray();
+        }
+
         public ModelObjectList GetBatch(AcctPaymt aMasterPaymt)
         {
             ModelObjectList vBatch = new ModelObjectList();

@@ -581,6 +581,15 @@ namespace Galvira.FinModel
         }
 
         // purge transactions which are prior to the purge date
+        /// <summary>
+        /// Adds the payees of the statement's debits to the payees (as downloads do).
+        /// </summary>
+        public void AutoAddPayees()
+        {
+            foreach (AcctStmtEntry aEntry in this)
+                Model.Payees.AddPayeeFromStmtEntry(aEntry);
+        }
+
         public bool Purge()
         {
             return _InternalPurge();

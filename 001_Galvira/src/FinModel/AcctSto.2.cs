@@ -28,6 +28,10 @@ namespace Galvira.FinModel
         OutboxSetupSto  = 0x0002,   OutboxModifySto = 0x0004,
         OutboxCancelSto = 0x0008,
         Bank            = 0x0010,   _QuatetecFuzzy  = 0x0020,
+        /// <summary>
+        /// Found in the statement (Ai), not set up by the person or the bank.
+        /// </summary>
+        Incomplete      = _QuatetecFuzzy,
         Warning         = 0x10000,
         /// <summary>
         /// The low 16 bits hold states; Warning is a flag above them.

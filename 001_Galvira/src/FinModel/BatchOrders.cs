@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Galvira.Swift;
+using Galvira.Util;
 
 namespace Galvira.FinModel
 {
@@ -128,6 +129,61 @@ namespace Galvira.FinModel
 					vOrders.Add(aPaymt.SubmitOrder(aModel.Outbox, nOrderType));
 			}
 			return vOrders.ToArray();
+		}
+	}
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.AcctPaymtsNotification, AcctStosNotification
+
+	/// <summary>
+	/// The home screen's note on the local payments due within the notice days
+	/// (ViewSettings.NotifyAdvanceDays); it goes when none is due.
+	/// </summary>
+	public static class AcctPaymtsNotification
+	{
+		private const string NOTIFICATIONKEY = "AcctPaymtsNotification";
+
+		public static void ProduceNotifications(Model aModel)
+		{
+			SwiftDate tDue = new SwiftDate(DateTime.Today.AddDays(ViewSettings.NotifyAdvanceDays));
+			int nCount = 0;
+			foreach (Acct aAcct in aModel.Accts)
+				if (aAcct.Paymts != null)
+					foreach (AcctPaymt aPaymt in aAcct.Paymts)
+						if (aPaymt.IsDue(tDue))
+							nCount++;
+			_Produce(aModel, NOTIFICATIONKEY, nCount, "AcctPaymtsNotification_Due", ViewID.Payments);
+		}
+
+		internal static void _Produce(Model aModel, string sKey, int nCount, string sTextKey, ViewID nViewID)
+		{
+			aModel.Notifications.RemoveByKey(sKey);
+			if (nCount > 0)
+			{
+				ModelNotification aNotification = new ModelNotification(sKey, ModelNotificationSeverity.Warning, Txt.Format(sTextKey, nCount), ModelNotificationAction.ShowView);
+				aNotification.ActionContext = nViewID;
+				aModel.Notifications.Add(aNotification);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The home screen's note on the standing orders due within the notice days.
+	/// </summary>
+	public static class AcctStosNotification
+	{
+		private const string NOTIFICATIONKEY = "AcctStosNotification";
+
+		public static void ProduceNotifications(Model aModel)
+		{
+			SwiftDate tDue = new SwiftDate(DateTime.Today.AddDays(ViewSettings.NotifyAdvanceDays));
+			int nCount = 0;
+			foreach (Acct aAcct in aModel.Accts)
+				if (aAcct.Stos != null)
+					foreach (AcctSto aSto in aAcct.Stos)
+						if (aSto.IsDue(tDue) && AcctStos.CanMakePaymts(new AcctSto[] { aSto }))
+							nCount++;
+			AcctPaymtsNotification._Produce(aModel, NOTIFICATIONKEY, nCount, "AcctStosNotification_Due", ViewID.StandingOrders);
 		}
 	}
 

@@ -362,6 +362,19 @@ namespace Galvira.FinModel
 			return ImportExportResult.BadFile;
 		}
 
+		/// <summary>
+		///  Writes the securities of a portfolio account, or invoices; no format writes them yet.
+		/// </summary>
+		public virtual ImportExportResult ExportPortfItems(string sFilename, Acct aAcct, AcctPortfItem[] vItems)
+		{
+			return ImportExportResult.BadFile;
+		}
+
+		public virtual ImportExportResult ExportInvoices(string sFilename, IEnumerable vInvoices)
+		{
+			return ImportExportResult.BadFile;
+		}
+
 		public virtual ImportExportResult ImportCategories(string sFilename, Categories vCategories)
 		{
 			return ImportExportResult.BadFile;

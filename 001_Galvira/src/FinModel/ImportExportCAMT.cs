@@ -31,6 +31,25 @@ namespace Galvira.FinModel
 			FilterWildcards = "*.xml;*.c52;*.c53";
 		}
 
+		/// <summary>
+		///  How the bank delivers the statements the exported file stands for: each booking day's
+		///  entries in a closing statement, or all entries in one message.
+		/// </summary>
+		public enum FilterProvision
+		{
+			Getrennte_Buchungsposten_Abschlussnachricht,
+			Saemtliche_Buchungsposten_Einzelnachricht
+		}
+
+		/// <summary>
+		///  A format for the statement export, named after its provision; both write a camt.053
+		///  statement of the entries.
+		/// </summary>
+		public ImportExportCAMT(FilterProvision nProvision) : this()
+		{
+			FilterName += " (" + Txt.Get("ImportExportCAMT_" + nProvision.ToString()) + ")";
+		}
+
 		#endregion
 
 		#region Import

@@ -34,6 +34,19 @@ namespace Galvira.FinModel
 			this.FilterSuffix = "supa";			// Suffix, do not include '.'
 		}
 
+		/// <summary>
+		/// The variant for bookkeeping writes only the categories the person chose, not the
+		/// proposed ones.
+		/// </summary>
+		public ImportExportSupa(bool fUserCategoriesOnly) : this()
+		{
+			m_fUserCategoriesOnly = fUserCategoriesOnly;
+			if (fUserCategoriesOnly)
+				this.FilterName += " (" + Txt.Get("ImportExportSupa_UserCategoriesOnly") + ")";
+		}
+
+		private bool m_fUserCategoriesOnly;
+
 
 		//
 		// IAcctStmtRepository implementation (overrides)
@@ -205,9 +218,10 @@ namespace Galvira.FinModel
 			aCsv[ (int) CsvStmtIndex.RmtdAcctBIC		   ] = (bIsBankBIC ? aStmtEntry.PayeePayerBankCode : null);
 			aCsv[ (int) CsvStmtIndex.RmtdAcctBankCode	   ] = (bIsBankBIC ? null                          : aStmtEntry.PayeePayerBankCode);
 
-			// The Category column is filled from AutoCategory on export, while CsvToStmtEntry
-			// stores that same column into UserCategory on import.
-			aCsv[ (int) CsvStmtIndex.Category    		   ] = aStmtEntry.AutoCategory;     // Proposed category is exported!
+			// The Category column is filled from AutoCategory on export (the bookkeeping variant:
+			// UserCategory), while CsvToStmtEntry stores that same column into UserCategory on
+			// import.
+			aCsv[ (int) CsvStmtIndex.Category    		   ] = m_fUserCategoriesOnly ? aStmtEntry.UserCategory : aStmtEntry.AutoCategory;     // Proposed category is exported!
 			aCsv[ (int) CsvStmtIndex.Notes    			   ] = aStmtEntry.Notes;
 			aCsv[ (int) CsvStmtIndex.BookgSts  			   ] = aStmtEntry.BookingStatusCode;
 

@@ -173,7 +173,13 @@ namespace Galvira.FinModel
         /// <summary>
         /// BatchFlags is BatchSlave | BatchMaster.
         /// </summary>
-        BatchFlags =    0x000C0000
+        BatchFlags =    0x000C0000,
+        /// <summary>
+        /// The export forms' names: payments waiting to be sent, batch parts, the type bits, and
+        /// payments written to a file (sent).
+        /// </summary>
+        STQueuedMask = Local,       STBatchSlave = BatchSlave,  STTypeBatchMaster = BatchMaster,
+        STTypeMask = Flags,         STSentWriteDown = OutboxRemittSent
     }
 
 
@@ -230,7 +236,13 @@ namespace Galvira.FinModel
         /// <summary>
         /// A value holds one base icon in the low byte and OR-ed overlays in the high byte.
         /// </summary>
-        BaseMask = 0x00FF, OverlayMask = 0xFF00
+        BaseMask = 0x00FF, OverlayMask = 0xFF00,
+        /// <summary>
+        /// The list adapters' names of the masks and overlays.
+        /// </summary>
+        MainMask = BaseMask, Mask = BaseMask, StatusMask = OverlayMask,
+        Warn = OverlayWarn, Sync = OverlaySync, Success = OverlaySuccess, Cancel = OverlayCancel,
+        StatusWarning = OverlayWarn, StatusSync = OverlaySync, StatusSuccess = OverlaySuccess, StatusFailed = OverlayCancel
     }
 
     /////////////////////////////////////////////////////////////////////////

@@ -149,6 +149,31 @@ namespace Galvira.FinModel
 			return true;
 		}
 
+		/// <summary>
+		/// The transfer tools the edition offers, in the menus' order: those the parameter
+		/// "OEM_RemittTools" names (separated by ';'), else all.
+		/// </summary>
+		public static RemittTool[] RemittTools
+		{
+			get {
+				List<RemittTool> vTools = new List<RemittTool>();
+				string s = _GetParameter("OEM_RemittTools");
+				if (String.IsNullOrEmpty(s)) {
+					foreach (RemittTool nTool in Enum.GetValues(typeof(RemittTool)))
+						if (nTool != RemittTool.None)
+							vTools.Add(nTool);
+				}
+				else {
+					foreach (string sTool in s.Split(';')) {
+						RemittTool nTool;
+						if (Enum.TryParse(sTool.Trim(), out nTool) && nTool != RemittTool.None)
+							vTools.Add(nTool);
+					}
+				}
+				return vTools.ToArray();
+			}
+		}
+
 		public static string DefaultToolbarHiddenTools	{ get { return _GetParameter("OEM_ToolbarHiddenTools") ?? String.Empty; } }
 		public static string DefaultToolbarHiddenViews	{ get { return _GetParameter("OEM_ToolbarHiddenViews") ?? String.Empty; } }
 

@@ -126,6 +126,28 @@ namespace Galvira.FinModel
 			SetValue(sValueName, System.Xml.XmlConvert.ToString(nValue));
 			}
 
+		/// <summary>
+		/// Accounts, payees and standing orders found in downloads are not added by themselves
+		/// (the first two are the model's settings).
+		/// </summary>
+		public bool DoNotAutoAddAccts
+		{
+			get { return Model.DoNotAutoAddAccts; }
+			set { Model.DoNotAutoAddAccts = value; }
+			}
+
+		public bool DoNotAutoAddPayees
+		{
+			get { return Model.DoNotAutoAddPayees; }
+			set { Model.DoNotAutoAddPayees = value; }
+			}
+
+		public bool DoNotAutoAddStos
+		{
+			get { return GetBoolValue("DoNotAutoAddStos"); }
+			set { SetBoolValue("DoNotAutoAddStos", value); }
+			}
+
 		public bool OutboxSendImmediately
 		{
 			// Sending immediately is on unless stored otherwise.

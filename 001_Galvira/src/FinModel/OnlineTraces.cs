@@ -83,6 +83,15 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>Delete all existing online traces from list and from file.</summary>
+		/// <summary>
+		/// Deletes the oldest traces beyond nMaxCount (the list is newest first).
+		/// </summary>
+		public void DeleteTraces(int nMaxCount)
+		{
+			while (m_vTraces.Count > Math.Max(nMaxCount, 0))
+				DeleteAt(m_vTraces.Count - 1);
+		}
+
 		public void DeleteAllTraces()
 		{
 			// Files are deleted first, then the list is emptied in one step so the enumeration is

@@ -22,7 +22,11 @@ namespace Galvira.FinModel
 		External = 0x0008,
 		Own = Internal,
 		Other = External,
-		All = 0x00FF
+		All = 0x00FF,
+		// The lists' and export's names: own accounts, payers, payees, both.
+		Account_Self = Internal,
+		Creditor = Payer,
+		DebtorAndCreditor = Both
 	}
 
 

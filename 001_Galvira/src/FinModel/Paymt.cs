@@ -1140,6 +1140,13 @@ namespace Galvira.FinModel {
 			get { return _GetCategoryIconName(AutoCategory); }
 		}
 
+		/// <summary>
+		/// The colour of that icon; categories keep none, so the theme's colour applies (null).
+		/// </summary>
+		public string AutoCategoryIconColor {
+			get { return null; }
+		}
+
 		public string UserCategoryIconName {
 			get { return _GetCategoryIconName(m_sUserCategory); }
 		}
