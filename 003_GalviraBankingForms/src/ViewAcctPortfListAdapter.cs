@@ -12,6 +12,7 @@ using Android.Widget;
 
 using Galvira.BotUtil;
 using Galvira.FinModel;
+using AcctPortfViewListFlags = Galvira.BankingViews.AcctPortfViewListFlags;
 using Galvira.Charting;
 using Galvira.Crypto;
 

@@ -9,6 +9,7 @@ using Android.Widget;
 using Galvira.BotUtil;
 using Galvira.Charting;
 using Galvira.FinModel;
+using AcctStmtViewListFlags = Galvira.BankingViews.AcctStmtViewListFlags;
 
 namespace Galvira.BankingForms
 {

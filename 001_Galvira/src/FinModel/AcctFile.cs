@@ -1617,6 +1617,20 @@ namespace Galvira.FinModel
     /// <summary>
     /// Supports ordering account objects by account name.
     /// </summary>
+    /// <summary>
+    /// Orders accounts by their numbers (IBAN where there is no number).
+    /// </summary>
+    public class AcctNumberComparer : System.Collections.IComparer
+    {
+        public int Compare(object x, object y)
+        {
+            Acct aAcctX = x as Acct, aAcctY = y as Acct;
+            string sX = (aAcctX == null) ? null : (aAcctX.AcctNo ?? aAcctX.IBAN);
+            string sY = (aAcctY == null) ? null : (aAcctY.AcctNo ?? aAcctY.IBAN);
+            return String.Compare(sX, sY, StringComparison.Ordinal);
+        }
+    }
+
     public class AcctNameComparer : System.Collections.IComparer
     {
         #region IComparer Members

@@ -230,6 +230,41 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
+		/// Puts the accounts into groups named by fnGroupName (null: no group). With fKeepOthers
+		/// only the named accounts move and the other groups stay; else all groups are replaced.
+		/// </summary>
+		public void GroupBy(Func<Acct, string> fnGroupName, bool fKeepOthers)
+		{
+			BeginUpdate();
+			Accts aAccts = Model.Accts;
+			aAccts.BeginUpdate();
+			if (!fKeepOthers) {
+				foreach (Acct aAcct in aAccts)
+					aAcct.GroupOID = Model.INVALIDOID;
+				RemoveObjects(ToArray());
+			}
+			Dictionary<string, AcctGroup> vByName = new Dictionary<string, AcctGroup>();
+			foreach (AcctGroup aGroup in this)
+				vByName[aGroup.Name ?? ""] = aGroup;
+			foreach (Acct aAcct in aAccts) {
+				string sName = fnGroupName(aAcct);
+				if (String.IsNullOrEmpty(sName))
+					continue;
+				AcctGroup aGroup;
+				if (!vByName.TryGetValue(sName, out aGroup)) {
+					aGroup = new AcctGroup(Model);
+					aGroup.Name = sName;
+					aGroup.ShowFirstAcctIcon = true;
+					Add(aGroup);
+					vByName[sName] = aGroup;
+				}
+				aAcct.GroupOID = aGroup.OID;
+			}
+			aAccts.EndUpdate();
+			EndUpdate();
+		}
+
+		/// <summary>
 		/// Fills the list with each group followed by its accounts, then the accounts of no group.
 		/// </summary>
 		public void AddGroupedAcctChoices(List<AcctChoice> vChoices, bool fIncludeHiddenAccts, bool fIncludeEmptyGroups, bool fIncludeCollapsedAccts)
