@@ -96,7 +96,7 @@ namespace Galvira.BankingForms
                 FormTitle = OutboxOrder.GetOrderTypeText(m_nOrderType);
             }
 
-            m_aAcctSelectorComponent.Accts = Model.Accts.GetAccts(AcctTypes.Bank, true, true, AcctFlags.Unlocked);
+            m_aAcctSelectorComponent.Accts = Model.Accts.GetAccts(AcctTypes.Bank, true, true);
             // If the approval's account is not in the filtered list, the selector drops the
             // selection and shows none.
             m_aAcctSelectorComponent.SelectedAcct = aAcctPayCheck.Acct;

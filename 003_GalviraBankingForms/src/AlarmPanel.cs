@@ -4,7 +4,7 @@ using System.Linq;
 using Galvira.AppBase;
 using Galvira.Forms;
 using Galvira.FinModel;
-using Galvira.BankingServices;
+using Galvira.BankingReplenish;
 
 namespace Galvira.BankingForms
 {
@@ -148,7 +148,7 @@ namespace Galvira.BankingForms
             if (m_aAlarmEnabledCheckBox.Checked)
             {
                 // Notification permission is requested only when an alarm is being turned on.
-                NotificationService.Singleton.EnsurePermissionsGranted();
+                NotificationService.Singleton.EnsurePermissionsGiven();
 
                 aAlarm.IsEnabled = true;
                 aAlarm.AlarmDateTime = _GetAlarmDateTime();

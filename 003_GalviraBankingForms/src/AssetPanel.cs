@@ -68,8 +68,7 @@ namespace Galvira.BankingForms
 			if (aAsset.Parent == null)
 			{
 				m_aAcctSelectorComp.Accts = Model.Accts.GetAccts(
-					AcctTypes.Asset, false, true,
-					AcctFlags.NoExpenseAccts
+					AcctTypes.Asset, false, true
 				);
 			}
 

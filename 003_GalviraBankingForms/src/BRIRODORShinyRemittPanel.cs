@@ -39,7 +39,7 @@ namespace Galvira.BankingForms {
             m_aPayeeComp = AddPayeeComponent(Txt.Get("BRIRODORShinyRemittPanel_Payee"));
             m_aPayeeComp.Payees = Model.Payees;
             // Only payees of the KnownLeasing type are offered for selection.
-            m_aPayeeComp.PayeeTypes = PayeeTypes.KnownLeasing;
+            m_aPayeeComp.PayeeTypes = PayeeTypes.Payee;
             m_aPayeeComp.Mandatory = true;
             m_aPayeeComp.MaxLength = 70;
             m_aPayeeComp.PayeeSelected += PayeeComp_PayeeSelected;
@@ -194,7 +194,7 @@ namespace Galvira.BankingForms {
             Acct aRecipientAcct = null;
             if( !String.IsNullOrEmpty( m_aIbanComp.Text ) ) {
                 // A recipient account is looked up only when there is IBAN text to match against.
-                aRecipientAcct = Model.Accts.FindAcct( m_aIbanComp.Text, null, null, AcctTypes.PaymtInect );
+                aRecipientAcct = Model.Accts.FindAcct( m_aIbanComp.Text, null, null, AcctTypes.Bank );
             }
             // If the account supports this order type directly, that type's limits win over any
             // reclassification.

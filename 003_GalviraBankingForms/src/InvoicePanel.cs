@@ -40,7 +40,7 @@ namespace Galvira.BankingForms {
 			m_aPayerSelector = AddPayeeComponent(Txt.Get("InvoicePanel_PayerName"));
 			m_aPayerSelector.Mandatory = true;
 			m_aPayerSelector.Payees = Model.Payees;
-			m_aPayerSelector.PayeeTypes = PayeeTypes.Person | PayeeTypes.Institution;
+			m_aPayerSelector.PayeeTypes = PayeeTypes.Payer | PayeeTypes.Payee;
 			m_aPayerSelector.PayeeSelected += new EventHandler<PayeeEventArgs>(PayerSelector_PayeeSelected);
 
 			m_aCustomerNumberTextBox = AddTextComponent(Txt.Get("InvoicePanel_CustomerNumber"), FormTextInputMode.String);
@@ -55,7 +55,7 @@ namespace Galvira.BankingForms {
 			m_aInvoiceAmountCalcPad = AddCalcPadComponent(Txt.Get("InvoicePanel_InvoiceAmount"));
 			m_aInvoiceAmountCalcPad.Mandatory = true;
 			m_aInvoiceAmountCalcPad.NonZero = true;
-			m_aInvoiceAmountCalcPad.PrefixChoices = ModelRegionInfo.GetCurrencyCodes(AcctCurrencyTypes.ISO4217);
+			m_aInvoiceAmountCalcPad.PrefixChoices = ModelRegionInfo.GetCurrencyCodes(AcctCurrencyTypes.Active);
 			m_aInvoiceAmountCalcPad.AmountChanged += new EventHandler(InvoiceAmountCalcPad_AmountChanged);
 			m_aInvoiceAmountCalcPad.PrefixChoiceChanged += new EventHandler(InvoiceAmountCalcPad_PrefixChoiceChanged);
 

@@ -46,7 +46,7 @@ namespace Galvira.BankingForms {
 
 			m_aAcctSelector.SelectedAcct = aMultIntRemitt.Acct;
 
-			m_vBatchSlaves = aMultIntRemitt.GetBatchSlaves();
+			m_vBatchSlaves = aMultIntRemitt.Paymts.GetBatch(aMultIntRemitt);
 
 			// Summary section
 			//

@@ -148,7 +148,7 @@ namespace Galvira.BankingForms
             {
                 m_aCredentialLabelTextView.Visibility= ViewStates.Gone;
             }
-            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.SecretNotNeeded))
+            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.PromptOnly))
             {
                 m_aCredentialEditText.Visibility= ViewStates.Gone;
                 m_aCredentialAlphaButton.Visibility= ViewStates.Gone;
@@ -163,8 +163,8 @@ namespace Galvira.BankingForms
                     // A max length of 0 or less means no limit, so no filter is set.
                     m_aCredentialEditText.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(g_aCredential.SecretMaxLength) });
                 }
-                bool    bIsNumeric= (g_aCredential.Flags & OnlineCredentialFlags.SecretIsNumeric) != 0;
-                if ((g_aCredential.Flags & OnlineCredentialFlags.SecretIsVisible) != 0)
+                bool    bIsNumeric= (g_aCredential.Flags & OnlineCredentialFlags.NumericInput) != 0;
+                if ((g_aCredential.Flags & OnlineCredentialFlags.VisibleInput) != 0)
                 {
                     m_aCredentialEditText.InputType= bIsNumeric ? InputTypes.ClassNumber|InputTypes.NumberVariationNormal : InputTypes.ClassText|InputTypes.TextVariationVisiblePassword;
                 }
@@ -535,7 +535,7 @@ namespace Galvira.BankingForms
             {
                 g_aCredential.UserNameValue= m_aUserNameEditText.Text;
             }
-            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.SecretNotNeeded) == false)
+            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.PromptOnly) == false)
             {
                 g_aCredential.SecretValue= m_aCredentialEditText.Text;
             }
@@ -556,7 +556,7 @@ namespace Galvira.BankingForms
         /// </summary>
         private void _UpdateCredentialActionButton()
         {
-            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.SecretNotNeeded))
+            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.PromptOnly))
             {
                 m_aActionButton.ContentDescription= this.GetString(Android.Resource.String.Ok);
                 m_aActionButton.SetImageResource(Resource.Drawable.form_ok);
@@ -581,7 +581,7 @@ namespace Galvira.BankingForms
 
         private void CredentialAlphaButton_Click(object sender, EventArgs e)
         {
-            m_aCredentialEditText.InputType= (g_aCredential.Flags & OnlineCredentialFlags.SecretIsVisible) != 0 ? InputTypes.ClassText|InputTypes.TextVariationVisiblePassword : InputTypes.ClassText|InputTypes.TextVariationPassword;
+            m_aCredentialEditText.InputType= (g_aCredential.Flags & OnlineCredentialFlags.VisibleInput) != 0 ? InputTypes.ClassText|InputTypes.TextVariationVisiblePassword : InputTypes.ClassText|InputTypes.TextVariationPassword;
             m_aCredentialAlphaButton.Visibility= ViewStates.Gone;
         }
         
@@ -610,7 +610,7 @@ namespace Galvira.BankingForms
         /// </summary>
         private void ActionButton_Click(object aSender, EventArgs e)
         {
-            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.SecretNotNeeded))
+            if (g_aCredential.Flags.HasFlag(OnlineCredentialFlags.PromptOnly))
             {
                 _FinishOK();
             }
@@ -638,7 +638,7 @@ namespace Galvira.BankingForms
         {
             _ReadCredential();
             DismissAllowingStateLoss();
-            OnlineBankingImpl.CurrentScript.GetCredentialFinished(OnlineContactResult.OK);
+            OnlineBankingImpl.CurrentScript.GetCredentialFinished(true);
         }
 
         /// <summary>
@@ -651,7 +651,7 @@ namespace Galvira.BankingForms
                 g_aHHD.AbortHHDUC();
             }
             DismissAllowingStateLoss();
-            OnlineBankingImpl.CurrentScript.GetCredentialFinished(OnlineContactResult.Cancel);
+            OnlineBankingImpl.CurrentScript.GetCredentialFinished(false);
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace Galvira.BankingForms
 
 		public override void OnCancel(IDialogInterface aDialog)
 		{
-			OnlineBankingImpl.CurrentScript.SelectObjectFinished(OnlineContactResult.Cancel, null);
+			OnlineBankingImpl.CurrentScript.SelectObjectFinished(null);
 			_Clean();
 
 			base.OnCancel(aDialog);
@@ -91,7 +91,7 @@ namespace Galvira.BankingForms
 
 			// Dismissing does not call OnCancel, so the Ok result is reported exactly once here.
 			DismissAllowingStateLoss();
-			OnlineBankingImpl.CurrentScript.SelectObjectFinished(OnlineContactResult.Ok, aObject);
+			OnlineBankingImpl.CurrentScript.SelectObjectFinished(aObject);
 			_Clean();
 		}
 

@@ -134,7 +134,7 @@ namespace Galvira.BankingForms
     protected override string OnFormValidate(object aObject)
     {
       string sMessage = null;
-      sMessage = m_aLimits.ValidateSepaScheduleDate(m_aScheduleDate.Date);
+      sMessage = m_aLimits.ValidateSepaScheduleDate(m_aScheduleDate.Date, ((OrderMultPayerDirDeb)aObject).LocalInstrumentCode, null);
       if (null == sMessage)
       {
         // Capture strips display formatting before validation, the same as in OnFormReadOut.

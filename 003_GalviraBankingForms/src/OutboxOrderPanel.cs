@@ -251,7 +251,7 @@ namespace Galvira.BankingForms
                     // format gives a sortable ISO 8601 timestamp, and the state is left out when
                     // its text is empty.
                     aSB.Append(aEntry.TimeStamp.ToString("s"));
-                    String sState = FinModel.OutboxOrderStateConverter.GetOrderStateText(aEntry.Status);
+                    String sState = FinModel.OutboxOrder.GetOrderStateText(aEntry.Status);
                     if (!String.IsNullOrEmpty(sState))
                     {
                         aSB.Append(" ");
@@ -279,7 +279,7 @@ namespace Galvira.BankingForms
 
             // The send button is both shown and enabled only for orders still in the Initialized
             // state.
-            m_aSendToolbarComponent.Enabled = m_aSendToolbarComponent.Visible = aOrder.State == FinModel.OutboxOrderState.Initialized;
+            m_aSendToolbarComponent.Enabled = m_aSendToolbarComponent.Visible = aOrder.State == FinModel.OutboxOrderState.Active;
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace Galvira.BankingForms
             FinModel.OutboxOrder aOrder = (FinModel.OutboxOrder)FormObject;
             // The state is checked again at click time because the order may have changed since
             // the form was filled in.
-            if (aOrder.State == FinModel.OutboxOrderState.Initialized)
+            if (aOrder.State == FinModel.OutboxOrderState.Active)
             {
                 // The form is closed before sending, so the panel no longer shows the order while
                 // the parent banking object processes it.

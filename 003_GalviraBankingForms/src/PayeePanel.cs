@@ -112,7 +112,7 @@ namespace Galvira.BankingForms
             m_aAmountCalcPadComp = AddCalcPadComponent(Txt.Get("PayeePanel_AmountLabel"));
             // A zero amount is rejected by the calc pad.
             m_aAmountCalcPadComp.NonZero = true;
-            m_aAmountCalcPadComp.PrefixChoices = ModelRegionInfo.GetCurrencyCodes(AcctCurrencyTypes.Normal);
+            m_aAmountCalcPadComp.PrefixChoices = ModelRegionInfo.GetCurrencyCodes(AcctCurrencyTypes.Active);
 
             // Bank details
 

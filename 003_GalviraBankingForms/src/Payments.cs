@@ -1027,7 +1027,7 @@ namespace Galvira.BankingForms
 
 		public bool NewStmtEntry(IPaymtTemplate aTemplate)
 		{
-			AcctStmtEntry aStmtEntry = new AcctStmtEntry(m_aModel, aTemplate);
+			AcctStmtEntry aStmtEntry = new AcctStmtEntry(aTemplate, aTemplate.Acct);
 			return NewPaymt(aStmtEntry);
 		}
 		

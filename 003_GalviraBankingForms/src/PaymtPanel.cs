@@ -135,8 +135,8 @@ namespace Galvira.BankingForms;
                 // Cancel only applies to a remittance still waiting in the outbox; it is hidden
                 // for every other state or class.
                 m_aCancelToolbarComponent.Visible =
-                    ( aPaymt.State == AcctPaymtState.Outbox &&
-                    aPaymt.Class == PaymtClass.Remit );
+                    ( aPaymt.State == AcctPaymtState.PostdatedRemitt &&
+                    aPaymt.Class == PaymtClass.SEPA );
             }
         }
 

@@ -316,13 +316,9 @@ namespace Galvira.BankingForms
 
                         case "SeqTp":
                             m_aSequenceTypeSelectorComp = _AddSelectorComponent(aField);
-                            // The core-debit sequence set is used when either the payment type
-                            // flag or the order type says core debit.
-                            bool bCore = (m_nPaymtType & PaymtType.SepaCoreDebit) != 0
-                                || m_nOrderType == OutboxOrderType.SepaSingDirDeb;
                             m_aSequenceTypeSelectorComp.SetItems(
-                                SepaSequenceTypeConverter.GetAllDescriptions(bCore),
-                                SepaSequenceTypeConverter.GetAllCodes(bCore)
+                                SepaSequenceTypeConverter.GetAllDescriptions(),
+                                SepaSequenceTypeConverter.GetAllCodes()
                                 );
                             aComp = m_aSequenceTypeSelectorComp;
                             break;
@@ -358,7 +354,7 @@ namespace Galvira.BankingForms
                         case "CurrencyCode":
                             m_aCurrencySelectorComp = _AddSelectorComponent(aField);
                             m_aCurrencySelectorComp.SetItems(
-                                GetCurrencyItems(AcctCurrencyTypes.Major));
+                                GetCurrencyItems(AcctCurrencyTypes.Active));
                             m_aCurrencySelectorComp.ItemSelected += Currency_ItemSelected;
                             aComp = m_aCurrencySelectorComp;
                             break;
@@ -466,7 +462,7 @@ namespace Galvira.BankingForms
             }
 
             // Nostro entries start on the amount when it is editable, else on the notes.
-            if (m_nPaymtType == PaymtType.Nostro)
+            if (m_nPaymtType == PaymtType.StatementEntry)
             {
                 // Nostro intrabank transactions should involve at least an amount and a comment
 
@@ -599,14 +595,14 @@ namespace Galvira.BankingForms
                         m_aAcctSelectorComp.Enabled = aPaymt.IsLocal;
                         break;
 
-                    case OutboxOrderType.SepaStandingOrderCreate:
-                    case OutboxOrderType.SepaStandingOrderModify:
-                    case OutboxOrderType.SepaStandingOrderDelete:
-                    case OutboxOrderType.SepaStandingOrderSuspend:
-                    case OutboxOrderType.SepaScheduledTransferCreate:
-                    case OutboxOrderType.SepaScheduledTransferModify:
-                    case OutboxOrderType.SepaScheduledTransferDelete:
-                    case OutboxOrderType.SepaScheduledTransferRevoke:
+                    case OutboxOrderType.CancelStandingOrder:
+                    case OutboxOrderType.SepaModifyStandingOrder:
+                    case OutboxOrderType.SepaCancelStandingOrder:
+                    case OutboxOrderType.SepaModifyStandingDirDeb:
+                    case OutboxOrderType.CancelPostdatedSingRemitt:
+                    case OutboxOrderType.SepaCancelStandingDirDeb:
+                    case OutboxOrderType.SepaCancelPostdatedSingRemitt:
+                    case OutboxOrderType.SepaCancelPostdatedSingDirDeb:
                         m_aAcctSelectorComp.Enabled = false;
                         break;
 
@@ -625,17 +621,17 @@ namespace Galvira.BankingForms
                 {
                     case OutboxOrderType.SepaSetupStandingDirDeb:
                     case OutboxOrderType.SepaSingDirDeb:
-                        m_aPayeeComp.PayeeTypes = PayeeTypes.Internal;
+                        m_aPayeeComp.PayeeTypes = PayeeTypes.Payer;
                         break;
 
                     case OutboxOrderType.SepaSingRemitt:
                     case OutboxOrderType.SepaSetupStandingOrder:
                     case OutboxOrderType.IntRemitt:
-                        m_aPayeeComp.PayeeTypes = PayeeTypes.External | PayeeTypes.Internal | PayeeTypes.Furtune;
+                        m_aPayeeComp.PayeeTypes = PayeeTypes.Payee | PayeeTypes.Internal;
                         break;
 
                     default:
-                        m_aPayeeComp.PayeeTypes = PayeeTypes.External | PayeeTypes.Internal | PayeeTypes.Furtune;
+                        m_aPayeeComp.PayeeTypes = PayeeTypes.Payee | PayeeTypes.Internal;
                         break;
                 }
 
@@ -818,7 +814,7 @@ namespace Galvira.BankingForms
 				string sCategoryHint = null;
 
 				// Always show EasyCash, to cover pseudocategory redirection
-				PseudoCategories nPseudoCategories = PseudoCategories.EasyCash;
+				PseudoCategories nPseudoCategories = PseudoCategories.Omit;
 
 				if (aEntry != null)
 				{
@@ -826,7 +822,7 @@ namespace Galvira.BankingForms
                         
 					if (sCategoryHint != null)
 					{
-						nPseudoCategories |= PseudoCategories.SuggestedToSelf;
+						nPseudoCategories |= PseudoCategories.Auto;
 					}
 				}
 
@@ -842,7 +838,7 @@ namespace Galvira.BankingForms
                 {
                     m_aCreditorIDTextComp.Text = aPaymt.CreditorId;
                 }
-                else if (m_aCreditorIDTextComp.Enabled && aPaymt.Type != PaymtType.Nostro && aPaymt.Acct != null)
+                else if (m_aCreditorIDTextComp.Enabled && aPaymt.Type != PaymtType.StatementEntry && aPaymt.Acct != null)
                 {
                     // Creditor ID is required in order to send out SCT, so fill it in
 
@@ -1116,7 +1112,7 @@ namespace Galvira.BankingForms
                 // checked.
                 if (dScheduledDate > DateTime.MinValue)
                 {
-                    sError = m_aLimits.ValidateSepaScheduleDate(dScheduledDate);
+                    sError = m_aLimits.ValidateSepaScheduleDate(dScheduledDate, (string)m_aLocalInstrumentSelectorComp?.SelectedObject, (string)m_aSequenceTypeSelectorComp?.SelectedObject);
 
                     if (sError != null)
                     {
@@ -1445,12 +1441,12 @@ namespace Galvira.BankingForms
                     case OutboxOrderType.SepaSingRemitt:
                     case OutboxOrderType.SepaSetupStandingOrder:
                     case OutboxOrderType.IntRemitt:
-                        nPayeeType = PayeeTypes.External;
+                        nPayeeType = PayeeTypes.Payee;
                         break;
 
                     case OutboxOrderType.SepaSetupStandingDirDeb:
                     case OutboxOrderType.SepaSingDirDeb:
-                        nPayeeType = PayeeTypes.Internal;
+                        nPayeeType = PayeeTypes.Payer;
                         break;
                 }
 
@@ -1531,15 +1527,15 @@ namespace Galvira.BankingForms
             {
                 switch (aField.Case)
                 {
-                    case PaymtSchemaFieldCase.Lower:
+                    case PaymtSchemaFieldCase.LowerCase:
                         nMode = FormTextInputMode.LowerCase;
                         break;
 
-                    case PaymtSchemaFieldCase.Upper:
+                    case PaymtSchemaFieldCase.UpperCase:
                         nMode = FormTextInputMode.UpperCase;
                         break;
 
-                    case PaymtSchemaFieldCase.Any:
+                    case PaymtSchemaFieldCase.Normal:
                         nMode = FormTextInputMode.AnyCase;
                         break;
                 }
@@ -1589,7 +1585,7 @@ namespace Galvira.BankingForms
 
             // Changing the account overwrites the creditor ID with the new account's ID, even if
             // the user typed one; this reads aAcct without a null check.
-            if (m_aCreditorIDTextComp != null && m_aCreditorIDTextComp.Enabled && m_nPaymtType != PaymtType.Nostro)
+            if (m_aCreditorIDTextComp != null && m_aCreditorIDTextComp.Enabled && m_nPaymtType != PaymtType.StatementEntry)
             {
                 m_aCreditorIDTextComp.Text = aAcct.CreditorID;
             }
@@ -1977,7 +1973,7 @@ namespace Galvira.BankingForms
 
             if (m_aEndToEndTextComp != null && m_aEndToEndTextComp.Enabled)
             {
-                if (string.IsNullOrEmpty(m_aEndToEndTextComp.Text) || m_aEndToEndTextComp.Text == m_aPayeeSelected.EndToEndId)
+                if (string.IsNullOrEmpty(m_aEndToEndTextComp.Text) || m_aEndToEndTextComp.Text == ((Paymt)m_aPayeeSelected).EndToEndId)
                 {
                     m_aEndToEndTextComp.Text = aPayee.CustomerNumber;
                 }

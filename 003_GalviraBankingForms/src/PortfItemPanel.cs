@@ -23,7 +23,7 @@ namespace Galvira.BankingForms
         FormSelectorComponent         m_aQuantityCurrencySelectorComp;
         FormCalcPadComponent          m_aQuantityDecimalComp;
         FormCalcPadComponent          m_aPriceCurrentDecimalComp;
-        FormSelectorComponent         m_aPriceCurrentCurrencySelectorComp;
+        FormSelectorComponent         m_aPriceCurrencySelectorComp;
         FormTextComponent             m_aPriceCurrentExchangeRateTextComp;
         FormCalcPadComponent          m_aPriceInvestDecimalComp;
         FormSelectorComponent         m_aPriceInvestCurrencySelectorComp;
@@ -84,7 +84,7 @@ namespace Galvira.BankingForms
                 };
 
                 m_aQuantityCurrencySelectorComp = AddSelectorComponent(Txt.Get("PortfItemPanel_QuantityCurrencyLabel"));
-                m_aQuantityCurrencySelectorComp.SetItems(GetCurrencyItems(AcctCurrencyTypes.FAMT));
+                m_aQuantityCurrencySelectorComp.SetItems(GetCurrencyItems(AcctCurrencyTypes.Active));
                 m_aQuantityCurrencySelectorComp.Mandatory = true;
                 m_aQuantityCurrencySelectorComp.ItemSelected += delegate(object a, EventArgs e)
                 {
@@ -114,10 +114,10 @@ namespace Galvira.BankingForms
                 _UpdateHeader();
             };
 
-            m_aPriceCurrentCurrencySelectorComp = AddSelectorComponent(Txt.Get("PortfItemPanel_PriceCurrentCurrencyLabel"));
-            m_aPriceCurrentCurrencySelectorComp.SetItems(GetCurrencyItems(AcctCurrencyTypes.CashFinImmediate));
-            m_aPriceCurrentCurrencySelectorComp.Mandatory = true;
-            m_aPriceCurrentCurrencySelectorComp.ItemSelected += delegate(object a, EventArgs e)
+            m_aPriceCurrencySelectorComp = AddSelectorComponent(Txt.Get("PortfItemPanel_PriceCurrencyLabel"));
+            m_aPriceCurrencySelectorComp.SetItems(GetCurrencyItems(AcctCurrencyTypes.Active));
+            m_aPriceCurrencySelectorComp.Mandatory = true;
+            m_aPriceCurrencySelectorComp.ItemSelected += delegate(object a, EventArgs e)
             {
                 _UpdatePriceComponents();
                 _UpdateHeader();
@@ -142,7 +142,7 @@ namespace Galvira.BankingForms
             };
 
             m_aPriceInvestCurrencySelectorComp = AddSelectorComponent(Txt.Get("PortfItemPanel_PriceInvestCurrencyLabel"));
-            m_aPriceInvestCurrencySelectorComp.SetItems(GetCurrencyItems(AcctCurrencyTypes.CashFinImmediate));
+            m_aPriceInvestCurrencySelectorComp.SetItems(GetCurrencyItems(AcctCurrencyTypes.Active));
             m_aPriceInvestCurrencySelectorComp.Mandatory = true;
             m_aPriceInvestCurrencySelectorComp.ItemSelected += delegate(object a, EventArgs e)
             {
@@ -202,7 +202,7 @@ namespace Galvira.BankingForms
             AcctPortfItem aItem = (AcctPortfItem) aObject;
             FormTitle = aItem.Caption;
 
-            bool fExistingItem = aItem.State.HasFlag(AcctPortfItemState.IsUptodate);
+            bool fExistingItem = aItem.State.HasFlag(AcctPortfItemState.Local);
             m_aAcctSelectorComp.Enabled = fExistingItem;
             Acct[] aAccts = Model.Accts.GetAccts(AcctTypes.Portfolio, !fExistingItem, fExistingItem);
             Acct aParentAcct = aItem.Acct;
@@ -254,7 +254,7 @@ namespace Galvira.BankingForms
                 m_aPriceCurrentDecimalComp.Label = Txt.Format("PortfItemPanel_PriceCurrentLabelWithDate", aItem.PriceCurrentDateTime);
             }
             m_aPriceCurrentDecimalComp.Amount = aItem.PriceCurrent;
-            _SetCurrencyCode(m_aPriceCurrentCurrencySelectorComp, aItem.PriceCurrentCurrency);
+            _SetCurrencyCode(m_aPriceCurrencySelectorComp, aItem.PriceCurrency);
 
             m_aPriceInvestDecimalComp.Amount = aItem.PriceInvest;
             _SetCurrencyCode(m_aPriceInvestCurrencySelectorComp, aItem.PriceInvestCurrency);
@@ -336,7 +336,7 @@ namespace Galvira.BankingForms
             aPortfItem.PriceCurrent = m_aPriceCurrentDecimalComp.Amount;
             // Returns null while the selector is hidden (FAMT), so percentage-priced items store
             // no price currency.
-            aPortfItem.PriceCurrentCurrency = _GetCurrencyCode(m_aPriceCurrentCurrencySelectorComp);
+            aPortfItem.PriceCurrency = _GetCurrencyCode(m_aPriceCurrencySelectorComp);
             if(fPriceChanged)
             {
                 DateTime dtCurrent = DateTime.Now;
@@ -432,7 +432,7 @@ namespace Galvira.BankingForms
                     _UpdateQuantityCurrency();
                 }
 
-                m_aPriceCurrentCurrencySelectorComp.Visible = false;
+                m_aPriceCurrencySelectorComp.Visible = false;
                 m_aPriceCurrentDecimalComp.MinDecimals = PERCENTDECIMALS;
                 m_aPriceCurrentDecimalComp.CurrencySymbol = "%";
 
@@ -454,7 +454,7 @@ namespace Galvira.BankingForms
                     m_aQuantityDecimalComp.CurrencySymbol = null;
                 }
 
-                m_aPriceCurrentCurrencySelectorComp.Visible = true;
+                m_aPriceCurrencySelectorComp.Visible = true;
                 m_aPriceInvestCurrencySelectorComp.Visible = true;
 
                 _UpdatePriceComponents();
@@ -494,7 +494,7 @@ namespace Galvira.BankingForms
             aItem.PriceInvest = m_aPriceInvestDecimalComp.Amount;
             aItem.PriceInvestCurrency = _GetPriceInvestCurrency();
             aItem.PriceCurrent = m_aPriceCurrentDecimalComp.Amount;
-            aItem.PriceCurrentCurrency = _GetPriceCurrentCurrency();
+            aItem.PriceCurrency = _GetPriceCurrency();
 
             _FillHeader(aItem);
         }
@@ -503,7 +503,7 @@ namespace Galvira.BankingForms
         {
             m_aCurrentValueHeader.StockName = aPortfolioItem.NameString;
             m_aCurrentValueHeader.StockQuantity = aPortfolioItem.QuantityString;
-            m_aCurrentValueHeader.StockPerformance = aPortfolioItem.TotalSuccessString;
+            m_aCurrentValueHeader.StockPerformance = aPortfolioItem.RevenueString;
             m_aCurrentValueHeader.StockValue = aPortfolioItem.ValueCurrentString;
             // A negative PriceChange marks the value as a loss in the header.
             m_aCurrentValueHeader.StockValueLoss = aPortfolioItem.PriceChange < 0.0m;
@@ -582,18 +582,18 @@ namespace Galvira.BankingForms
             return _GetCurrencyCode(m_aPriceInvestCurrencySelectorComp);
         }
 
-        string _GetPriceCurrentCurrency()
+        string _GetPriceCurrency()
         {
-            return _GetCurrencyCode(m_aPriceCurrentCurrencySelectorComp);
+            return _GetCurrencyCode(m_aPriceCurrencySelectorComp);
         }
 
         void _UpdatePriceComponents()
         {
-            AcctCurrencyInfo aPriceCurrentCurrency = (AcctCurrencyInfo) m_aPriceCurrentCurrencySelectorComp.SelectedObject;
-            if(aPriceCurrentCurrency != null)
+            AcctCurrencyInfo aPriceCurrency = (AcctCurrencyInfo) m_aPriceCurrencySelectorComp.SelectedObject;
+            if(aPriceCurrency != null)
             {
-                m_aPriceCurrentDecimalComp.MinDecimals = aPriceCurrentCurrency.Decimals;
-                m_aPriceCurrentDecimalComp.CurrencySymbol = aPriceCurrentCurrency.SymbolOrCode;
+                m_aPriceCurrentDecimalComp.MinDecimals = aPriceCurrency.Decimals;
+                m_aPriceCurrentDecimalComp.CurrencySymbol = aPriceCurrency.SymbolOrCode;
             }
 
             AcctCurrencyInfo aPriceInvestCurrency = (AcctCurrencyInfo) m_aPriceInvestCurrencySelectorComp.SelectedObject;
@@ -606,14 +606,14 @@ namespace Galvira.BankingForms
             // A rate is looked up only when both currencies are chosen and they differ. If no rate
             // exists, the rate line stays hidden.
             ExchangeRate aExchangeRateModel = null;
-            if(aPriceCurrentCurrency != null && aPriceInvestCurrency != null && aPriceInvestCurrency.Code != aPriceCurrentCurrency.Code)
+            if(aPriceCurrency != null && aPriceInvestCurrency != null && aPriceInvestCurrency.Code != aPriceCurrency.Code)
             {
-                aExchangeRateModel = Model.ExchangeRates.GetExchangeRate(aPriceCurrentCurrency.Code, aPriceInvestCurrency.Code);
+                aExchangeRateModel = Model.ExchangeRates.GetExchangeRate(aPriceCurrency.Code, aPriceInvestCurrency.Code);
             }
 
             if(aExchangeRateModel != null)
             {
-                m_aPriceCurrentExchangeRateTextComp.Text = aExchangeRateModel.QuoteDisplayString;
+                m_aPriceCurrentExchangeRateTextComp.Text = aExchangeRateModel.Caption;
                 m_aPriceCurrentExchangeRateTextComp.Visible = true;
             }
             else

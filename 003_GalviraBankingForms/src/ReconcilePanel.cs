@@ -29,7 +29,7 @@ namespace Galvira.BankingForms
 			// states, and no date bounds.
 			return AcctPaymts.FindMatches(aEntry, vPaymts, 
 				1, 
-				AcctPaymtState.ScHiSeOrPe | AcctPaymtState.Credit, 
+				AcctPaymtState.Local | AcctPaymtState.PostdatedRemitt | AcctPaymtState.OutboxRemittSent | AcctPaymtState.AdvisedPaymt, 
 				default(SwiftDate), 
 				default(SwiftDate));
 		}
@@ -96,7 +96,7 @@ namespace Galvira.BankingForms
 					sCaption += " " + aPaymt.ScheduledDate.ToDateTime().ToShortDateString();
 
                 // Batch payments get the count of payments in their batch added to the caption.
-                if ((aPaymt.State & AcctPaymtState.Batch) != 0)
+                if ((aPaymt.State & AcctPaymtState.BatchMaster) != 0)
                 {
                     int nBatchCount = aPaymt.Paymts.GetBatchCount(aPaymt);
                     sCaption += " " + Txt.Format("ReconcilePanel_Count", nBatchCount);

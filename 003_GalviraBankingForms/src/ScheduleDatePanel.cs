@@ -76,7 +76,7 @@ namespace Galvira.BankingForms
 				aPaymt.ScheduledDate = aSchedDate;
 
 				// Update all payments in the batch
-				if (aPaymt.State.HasFlag(AcctPaymtState.Batch))
+				if (aPaymt.State.HasFlag(AcctPaymtState.BatchMaster))
 					aPaymt.UpdateBatchSlaves();
 
 				aPaymt.EndUpdate();
@@ -170,8 +170,8 @@ namespace Galvira.BankingForms
 				m_aSequenceTypeSelector = AddSelectorComponent(Txt.Get("SepaExportPanel_SequenceTypeLabel"));
 				m_aSequenceTypeSelector.Mandatory = true;
 
-				string[] aCodes2 = SepaSequenceTypeConverter.GetAllCodes(false); 
-				string[] aNames2 = SepaSequenceTypeConverter.GetAllDescriptions(false);
+				string[] aCodes2 = SepaSequenceTypeConverter.GetAllCodes(); 
+				string[] aNames2 = SepaSequenceTypeConverter.GetAllDescriptions();
 
 				m_aSequenceTypeSelector.SetItems(aNames2, aCodes2);
 
@@ -287,7 +287,7 @@ namespace Galvira.BankingForms
 			}
 
 			// Update the payment purpose on all payments in the batch
-			if (aMasterPaymt.State.HasFlag(AcctPaymtState.Batch))
+			if (aMasterPaymt.State.HasFlag(AcctPaymtState.BatchMaster))
 			{
 				// Slaves are updated first; the index it returns feeds the purpose update on the
 				// next line.
@@ -382,7 +382,7 @@ namespace Galvira.BankingForms
 				{
 					// Keeps only the Batch and Clear bits of the old state and adds Issued; every
 					// other state flag is cleared.
-					aMasterPaymt.State = aMasterPaymt.State & (AcctPaymtState.Batch | AcctPaymtState.Clear) | AcctPaymtState.Issued;
+					aMasterPaymt.State = aMasterPaymt.State & (AcctPaymtState.BatchFlags) | AcctPaymtState.OutboxRemittSent;
 				}
 			}
 			else

@@ -123,7 +123,7 @@ namespace Galvira.BankingForms {
                     m_aSequenceTypeSpinnerCtrl = AddSelectorComponent(Txt.Get("SepaMultRemittPanel_SequenceTypeLabel"));
                     // Items are descriptions with their codes attached, so SelectedObject yields
                     // the code string, for example "OOFF".
-                    m_aSequenceTypeSpinnerCtrl.SetItems(SepaSequenceTypeConverter.GetAllDescriptions(false), SepaSequenceTypeConverter.GetAllCodes(false));
+                    m_aSequenceTypeSpinnerCtrl.SetItems(SepaSequenceTypeConverter.GetAllDescriptions(), SepaSequenceTypeConverter.GetAllCodes());
                     m_aSequenceTypeSpinnerCtrl.Mandatory = true;
                 }
             }
@@ -137,7 +137,7 @@ namespace Galvira.BankingForms {
         ///
         protected override void OnFormFillIn(object aObject) {
             AcctPaymt aSingleOrBatch = (AcctPaymt)aObject;
-            m_vBatchSlaves = aSingleOrBatch.GetBatchSlaves();
+            m_vBatchSlaves = aSingleOrBatch.Paymts.GetBatch(aSingleOrBatch);
             int nBatchSlavesCount = m_vBatchSlaves.Count;
 
             m_aAcctSelectorComp.SelectedAcct = aSingleOrBatch.Acct;
@@ -203,7 +203,7 @@ namespace Galvira.BankingForms {
             }
             else {
                 // Schedule date (only if not something was already wrong)
-                sErrorMessage = m_aLimits.ValidateSepaScheduleDate(m_aScheduleDate.Date);
+                sErrorMessage = m_aLimits.ValidateSepaScheduleDate(m_aScheduleDate.Date, (string)m_aLocalInstrumentSpinnerCtrl?.SelectedObject, (string)m_aSequenceTypeSpinnerCtrl?.SelectedObject);
             }
 
             return sErrorMessage;

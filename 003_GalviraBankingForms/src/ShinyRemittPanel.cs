@@ -247,7 +247,7 @@ namespace Galvira.BankingForms
             // matches an internal account.
             if (SepaIBAN.IsValid(sDestIBAN))
             {
-                aDestAcct = Model.Accts.FindAcct(sDestIBAN, null, null, AcctTypes.Internal | AcctTypes.CashBalance);
+                aDestAcct = Model.Accts.FindAcct(sDestIBAN, null, null, AcctTypes.Bank | AcctTypes.Cash);
             }
 
             if (aAcct.SupportsOrder(OutboxOrderType.SepaSingRemitt))
@@ -303,13 +303,13 @@ namespace Galvira.BankingForms
 
             // For a reclassed payee, the amount of the most recent transfer between the two
             // accounts replaces the payee's stored amount, if one is found.
-            if (aPayee.PayeeType == PayeeTypes.Reclassed)
+            if (aPayee.PayeeType == PayeeTypes.Internal)
             {
                 Acct aSrcAcct = m_aAcctSelectorComp.SelectedAcct;
                 Acct aDestAcct = null;
                 if (!String.IsNullOrEmpty(m_aIbanComp.Text))
                 {
-                    aDestAcct = Model.Accts.FindAcct(m_aIbanComp.Text, null, null, AcctTypes.Internal | AcctTypes.CashBalance);
+                    aDestAcct = Model.Accts.FindAcct(m_aIbanComp.Text, null, null, AcctTypes.Bank | AcctTypes.Cash);
                 }
 
                 AcctStmtEntry aLatestEntry = _FindMostRecentReclass(aSrcAcct, aDestAcct);

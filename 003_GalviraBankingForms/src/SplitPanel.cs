@@ -181,7 +181,7 @@ namespace Galvira.BankingForms
 				var aSlave = m_vSplits[i];
 				FormSelectorItem aItem = new FormSelectorItem(
 					aSlave,
-					aSlave.UserCategory ?? string.Empty, aSlave.Notes, null, aSlave.AmountDisplayString,
+					aSlave.UserCategory ?? string.Empty, aSlave.Purpose, null, aSlave.AmountDisplayString,
                     FormSelectorItemFlags.Selectable | FormSelectorItemFlags.Removable);
 				vItems[i] = aItem;
 				}

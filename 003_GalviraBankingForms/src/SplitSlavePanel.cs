@@ -44,7 +44,7 @@ namespace Galvira.BankingForms
 
 			m_aAmountCalcPadComp.Debit = aSlave.Debit;
 			m_aAmountCalcPadComp.Amount = aSlave.Amount;
-			m_aNotesTextComp.Text = aSlave.Notes;
+			m_aNotesTextComp.Text = aSlave.Purpose;
 			// The delete button appears only for splits already in the list, so it stays hidden
 			// for a new, unsaved split.
 			m_aDeleteButton.Visible = aSlave.Parent != null && aSlave.Parent.Contains(aSlave);
@@ -57,7 +57,7 @@ namespace Galvira.BankingForms
 			aSlave.UserCategory = Model.Trim(m_aCategoryComp.Text);
 			aSlave.Debit = m_aAmountCalcPadComp.Debit;
 			aSlave.Amount = m_aAmountCalcPadComp.Amount;
-			aSlave.Notes = m_aNotesTextComp.Text;
+			aSlave.Purpose = m_aNotesTextComp.Text;
 			}
 
 		private void DeleteButton_Click(object sender, EventArgs e)

@@ -262,13 +262,11 @@ namespace Galvira.BankingForms {
 			}
 
 			if (m_aExecDaySelectorComp.Enabled) {
-				// Limits.MonthDays holds two-digit day codes back to back, so selector index i
-				// maps to characters 2*i and 2*i+1. For example, index 2 over "010215" reads
-				// '1','5' and gives (1*10)+5 = 15. This only holds while the selector strings are
-				// built from the same Limits.MonthDays string.
-				int nPos = m_aExecDaySelectorComp.SelectedIndex * 2;
-				string sExecDays = Limits.MonthDays;
-				aSto.ExecDay = ((sExecDays[nPos] - '0') * 10) + (sExecDays[nPos + 1] - '0');
+				// Limits.MonthDays holds the days as "DD.", so selector index i maps to the day of
+				// entry i. This only holds while the selector strings are built from the same
+				// Limits.MonthDays.
+				string sExecDay = Limits.MonthDays[m_aExecDaySelectorComp.SelectedIndex];
+				aSto.ExecDay = ((sExecDay[0] - '0') * 10) + (sExecDay[1] - '0');
 			}
 			if (m_aLastDateDateComp.Enabled) {
 				aSto.LastScheduledDate = new SwiftDate(m_aLastDateDateComp.Date);
@@ -276,15 +274,15 @@ namespace Galvira.BankingForms {
 
 			// reset error state on every save attempt, to give the database a chance to recover from the error state
 			// this way the customer can save affected sto again and they will be sent to the bank at the next appropriate time
-			if ((aSto.State & AcctStoState.OrderError) != 0) {
-				aSto.State = AcctStoState.Modified;
+			if ((aSto.State & AcctStoState.Warning) != 0) {
+				aSto.State = AcctStoState.Local;
 			}
 
 			aSto.EndUpdate();
 		}
 
 		protected override string OnFormValidate(object aObject) {
-			if (m_aNextDateDateComp.Enabled && !Limits.ValidateScheduleDate(m_aNextDateDateComp.Date)) {
+			if (m_aNextDateDateComp.Enabled && !Limits.ValidateScheduleDate(m_aNextDateDateComp.Date, false)) {
 				return Limits.ErrorText;
 			}
 			return base.OnFormValidate(aObject);
@@ -295,7 +293,7 @@ namespace Galvira.BankingForms {
 			// Only orders without a parent are added to the account's order list. Orders that
 			// already belong to a list are not added twice.
 			if (aSto.Parent == null) {
-				aSto.Paymt.Acct.Stos.Add(aSto);
+				aSto.Acct.Stos.Add(aSto);
 			}
 		}
 
@@ -335,9 +333,9 @@ namespace Galvira.BankingForms {
 			AcctSto aSto = (AcctSto)FormObject;
 			// The alarm is linked through OutlookOID. A new alarm stores its OID on the order so
 			// that the next click finds the same alarm instead of creating another.
-			AcctAlarm aAlarm = aSto.Paymt.Acct.Alarms.FindAlarm(aSto.OutlookOID);
+			AcctAlarm aAlarm = aSto.Acct.Alarms.FindAlarm(aSto.OutlookOID);
 			if (aAlarm == null) {
-				aAlarm = new AcctAlarm(aSto.Paymt);
+				aAlarm = new AcctAlarm(aSto);
 				aSto.OutlookOID = aAlarm.OID;
 			}
 			ShowForm(new AlarmPanel(Model), aAlarm, FormMode.Editing);
@@ -345,7 +343,7 @@ namespace Galvira.BankingForms {
 
 		private void RemittToolbarComponent_Click(object sender, EventArgs e) {
 			AcctSto aSto = (AcctSto)FormObject;
-			AcctPaymt aPaymt = aSto.CreatePaymt(true);
+			AcctPaymt aPaymt = aSto.CreatePaymt(PaymtClass.SEPA, aSto.Debit);
 
 			// The payment direction is checked again because the created payment, not the button
 			// state, decides whether a remittance is valid.
@@ -364,7 +362,7 @@ namespace Galvira.BankingForms {
 
 		private void DirDebToolbarComponent_Click(object sender, EventArgs e) {
 			AcctSto aSto = (AcctSto)FormObject;
-			AcctPaymt aPaymt = aSto.CreatePaymt(true);
+			AcctPaymt aPaymt = aSto.CreatePaymt(PaymtClass.SEPA, aSto.Debit);
 
 			if (!aPaymt.Debit) {
 				Payments.NewSepaDirDeb(aPaymt, OrderFormMode.ConfirmOrder);
@@ -400,12 +398,11 @@ namespace Galvira.BankingForms {
 		/// "0131" gives the texts for days 1 and 31. The length is assumed to be even; an odd
 		/// length would index past the end on the last pair.
 		/// </summary>
-		private static string[] _BuildExecDaysStrings(string sMonthDays) {
+		private static string[] _BuildExecDaysStrings(string[] vsMonthDays) {
 			List<string> aAllExecDays = new List<string>(35);
-			for (int i = 0; i < sMonthDays.Length; i += 2) {
-				// Character arithmetic: '3' - '0' is 3, so "31" gives 3*10 + 1 = 31. A "99" pair
-				// gives 99, the last-day-of-month value.
-				int nDay = ((sMonthDays[i] - '0') * 10) + (sMonthDays[i + 1] - '0');
+			foreach (string sMonthDay in vsMonthDays) {
+				// Character arithmetic on "DD.": '3' - '0' is 3, so "30." gives 3*10 + 0 = 30.
+				int nDay = ((sMonthDay[0] - '0') * 10) + (sMonthDay[1] - '0');
 				aAllExecDays.Add(AcctSto.GetExecDayString(AcctStoTimeUnit.Month, nDay));
 			}
 			return aAllExecDays.ToArray();

@@ -633,7 +633,10 @@ namespace Galvira.FinModel
 		this.PaymtPurpose = CreateBatchPaymtPurpose(nCount);
 	}
 
-	public void UpdateBatchSlaves()
+	/// <summary>
+	/// Copies the batch settings to the slaves and returns how many there are.
+	/// </summary>
+	public int UpdateBatchSlaves()
 	{
 		// This assumes the payment has a parent list and that GetBatch returns a non-null list.
 		ModelObjectList aBatch = Paymts.GetBatch(this);
@@ -654,6 +657,7 @@ namespace Galvira.FinModel
 				aSlave.SequenceType = SequenceType;
 			}
 		}
+		return aBatch.Count;
 	}
 
 	// ISubmitOrder interface

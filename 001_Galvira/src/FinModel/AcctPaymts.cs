@@ -312,6 +312,29 @@ namespace Galvira.FinModel
         }
 
         /// <summary>
+        /// All payments of the list in the given states, scheduled within the dates given (a
+        /// null date does not limit), that match the archetype with at least the minimum score,
+        /// best first.
+        /// </summary>
+        public static PaymtMatch[] FindMatches(Paymt aArchetypePaymt, AcctPaymts vPaymts, int nMinScore, AcctPaymtState nStates, SwiftDate tMinDate, SwiftDate tMaxDate)
+        {
+            List<PaymtMatch> vMatches = new List<PaymtMatch>();
+            foreach (AcctPaymt aPaymt in vPaymts) {
+                if ((aPaymt.State & nStates) == 0 || (aPaymt.State & AcctPaymtState.BatchSlave) != 0)
+                    continue;
+                if (!tMinDate.IsNull && aPaymt.ScheduledDate < tMinDate)
+                    continue;
+                if (!tMaxDate.IsNull && aPaymt.ScheduledDate > tMaxDate)
+                    continue;
+                int nScore = aPaymt.Match(aArchetypePaymt);
+                if (nScore >= nMinScore)
+                    vMatches.Add(new PaymtMatch(aPaymt, nScore));
+            }
+            vMatches.Sort((a, b) => b.Score.CompareTo(a.Score));
+            return vMatches.ToArray();
+        }
+
+        /// <summary>
         /// Finds the batch master in the given states that matches a statement entry booking the
         /// whole batch.
         /// </summary>
@@ -377,5 +400,20 @@ namespace Galvira.FinModel
         {
             m_aCollection.Add(aPaymt);
         }
+    }
+
+    /// <summary>
+    /// A payment that matches another, with the score of the match.
+    /// </summary>
+    public sealed class PaymtMatch
+    {
+        public PaymtMatch(Paymt aPaymt, int nScore)
+        {
+            Paymt = aPaymt;
+            Score = nScore;
+        }
+
+        public Paymt Paymt { get; }
+        public int Score { get; }
     }
 }

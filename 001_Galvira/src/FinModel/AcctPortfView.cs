@@ -19,7 +19,35 @@ public AcctPortfItem(Model aModel) : base(aModel) {
   m_sQuantityCurrency = null;
   m_nPriceType = SwiftPriceType.DEAL;
   m_sPriceCurrency = "EUR";
+  m_tBlockedUntilDate = SwiftDate.NullDate;
+  m_aAdditionalInfo = new SwiftTextLines();
   return;
+}
+
+/// <summary>
+/// A copy of an item that belongs to no list, e.g. to preview changed values.
+/// </summary>
+public AcctPortfItem(AcctPortfItem aItem) : this(aItem.Model) {
+  m_aAcct = aItem.m_aAcct;
+  m_nState = aItem.m_nState;
+  m_sISIN = aItem.m_sISIN;
+  m_aName = aItem.m_aName.Clone();
+  m_tMaturityDate = aItem.m_tMaturityDate;
+  m_dInterestRate = aItem.m_dInterestRate;
+  m_sPortfolioKey = aItem.m_sPortfolioKey;
+  m_dQuantity = aItem.m_dQuantity;
+  m_nQuantityType = aItem.m_nQuantityType;
+  m_sQuantityCurrency = aItem.m_sQuantityCurrency;
+  m_nPriceType = aItem.m_nPriceType;
+  m_sPriceCurrency = aItem.m_sPriceCurrency;
+  m_sPriceInvestCurrency = aItem.m_sPriceInvestCurrency;
+  m_dPriceInvest = aItem.m_dPriceInvest;
+  m_tPriceInvestDate = aItem.m_tPriceInvestDate;
+  m_dPriceCurrent = aItem.m_dPriceCurrent;
+  m_tPriceCurrentDate = aItem.m_tPriceCurrentDate;
+  m_tPriceCurrentTime = aItem.m_tPriceCurrentTime;
+  m_tBlockedUntilDate = aItem.m_tBlockedUntilDate;
+  m_aAdditionalInfo = aItem.m_aAdditionalInfo;
 }
 
 public AcctPortfItem(Acct aAcct) : this(aAcct.Model) {
@@ -54,6 +82,9 @@ internal AcctPortfItem(Model aModel, Acct aAcct, PersistBinData aBinData) :
   m_dPriceCurrent = _SaveReadDecimal(aBinData);
   m_tPriceCurrentDate = aBinData.ReadSwiftDate();
   m_tPriceCurrentTime = aBinData.ReadSwiftTime();
+  m_sPriceInvestCurrency = aBinData.ReadCode(3);
+  m_tBlockedUntilDate = aBinData.ReadSwiftDate();
+  m_aAdditionalInfo = new SwiftTextLines(aBinData.ReadString(), "\n");
   return;
 }
 
@@ -82,6 +113,9 @@ internal override void WriteBin(PersistBinData aBinData) {
   aBinData.WriteDecimal(m_dPriceCurrent);
   aBinData.WriteSwiftDate(m_tPriceCurrentDate);
   aBinData.WriteSwiftTime(m_tPriceCurrentTime);
+  aBinData.WriteCode(m_sPriceInvestCurrency, 3);
+  aBinData.WriteSwiftDate(m_tBlockedUntilDate);
+  aBinData.WriteString(m_aAdditionalInfo.Join("\n"));
   return;
 }
 
@@ -340,6 +374,46 @@ public string PriceCurrency {
       m_sPriceCurrency = sNewValue;
       SetDirty(false);
     }
+  }
+}
+
+/// <summary>
+/// The currency of the buying price; the price currency unless one of its own was given.
+/// </summary>
+public string PriceInvestCurrency {
+  get {
+    return m_sPriceInvestCurrency ?? m_sPriceCurrency;
+  }
+  set {
+    string sNewValue = Model.Trim(value);
+    if (sNewValue != m_sPriceInvestCurrency) {
+      m_sPriceInvestCurrency = sNewValue;
+      SetDirty(false);
+    }
+  }
+}
+
+/// <summary>
+/// The day up to which the item may not be sold (null date: not blocked).
+/// </summary>
+public SwiftDate BlockedUntilDate {
+  get {
+    return m_tBlockedUntilDate;
+  }
+  set {
+    if (value != m_tBlockedUntilDate) {
+      m_tBlockedUntilDate = value;
+      SetDirty(false);
+    }
+  }
+}
+
+/// <summary>
+/// Further information on the item from the bank.
+/// </summary>
+public SwiftTextLines AdditionalInfo {
+  get {
+    return m_aAdditionalInfo;
   }
 }
 
@@ -935,6 +1009,9 @@ private SwiftDate m_tPriceInvestDate;
 private decimal m_dPriceCurrent;
 private SwiftDate m_tPriceCurrentDate;
 private SwiftTime m_tPriceCurrentTime;
+private string m_sPriceInvestCurrency;
+private SwiftDate m_tBlockedUntilDate;
+private SwiftTextLines m_aAdditionalInfo;
 
 //##############################################################################
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Galvira.Sepa;
 using Galvira.Swift;
 using Galvira.Util;
 
@@ -279,6 +280,50 @@ namespace Galvira.FinModel
                         }
                     }
                 }
+            }
+        }
+
+        //--------------------------------------------------------------------------
+        /// <summary>
+        /// The wallet's other account that this booking transferred to or from, found by the
+        /// counterparty's IBAN; null for other bookings.
+        /// </summary>
+        public Acct CrossAcct
+        {
+            get
+            {
+                string sIBAN = SepaIBAN.Capture(PayeePayerAcctNo);
+                Acct aAcct = (sIBAN == null) ? null : Model.Accts.FindAcct(sIBAN, null, null, AcctTypes.Stmt);
+                return (aAcct == Acct) ? null : aAcct;
+            }
+        }
+
+        /// <summary>
+        /// A booking between two of the wallet's own accounts.
+        /// </summary>
+        public bool CrossEntry
+        {
+            get { return CrossAcct != null; }
+        }
+
+        /// <summary>
+        /// The OID of the opposite booking of the same amount in the other account's statement,
+        /// the one nearest in date; 0 if there is none.
+        /// </summary>
+        public int CrossEntryOID
+        {
+            get
+            {
+                Acct aCrossAcct = CrossAcct;
+                if (aCrossAcct == null || aCrossAcct.Stmt == null || Acct == null)
+                    return 0;
+                AcctStmtEntry aCrossEntry = null;
+                foreach (AcctStmtEntry aEntry in aCrossAcct.Stmt)
+                    if (aEntry.Debit != Debit && aEntry.Amount == Amount && aEntry.CrossAcct == Acct
+                        && (aCrossEntry == null || Math.Abs((aEntry.EntryDate.ToDateTime() - EntryDate.ToDateTime()).Days)
+                            < Math.Abs((aCrossEntry.EntryDate.ToDateTime() - EntryDate.ToDateTime()).Days)))
+                        aCrossEntry = aEntry;
+                return (aCrossEntry == null) ? 0 : aCrossEntry.OID;
             }
         }
 

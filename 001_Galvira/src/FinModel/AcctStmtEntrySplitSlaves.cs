@@ -40,6 +40,16 @@ namespace Galvira.FinModel
 
         public AcctStmt Stmt { get { return m_aStmt; } }
         public AcctStmtEntry Master { get { return m_aMasterEntry; } }
+
+        /// <summary>
+        /// The split list the part was made for; it is in the list once added.
+        /// </summary>
+        public AcctStmtEntrySplitSlaves Parent { get; internal set; }
+
+        public string AmountDisplayString
+        {
+            get { return m_aStmt.Model.FormatCurrency(DecValue, m_aMasterEntry.CurrencyCode); }
+        }
         public AcctStmtEntry Original { get { return m_aStmtEntry; } }
 
         public string Purpose
@@ -153,6 +163,31 @@ namespace Galvira.FinModel
         public AcctStmt Stmt { get { return m_aStmt; } }
         public AcctStmtEntry MasterEntry { get { return m_aMasterEntry; } }
 
+        /// <summary>
+        /// Raised when parts are added, removed or replaced.
+        /// </summary>
+        public event EventHandler Changed;
+
+        protected override void InsertItem(int nIndex, AcctStmtEntrySplitSlave aSlave)
+        {
+            aSlave.Parent = this;
+            base.InsertItem(nIndex, aSlave);
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void SetItem(int nIndex, AcctStmtEntrySplitSlave aSlave)
+        {
+            aSlave.Parent = this;
+            base.SetItem(nIndex, aSlave);
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void RemoveItem(int nIndex)
+        {
+            base.RemoveItem(nIndex);
+            Changed?.Invoke(this, EventArgs.Empty);
+        }
+
         public bool Acceptable
         {
             get
@@ -180,6 +215,7 @@ namespace Galvira.FinModel
         public AcctStmtEntrySplitSlave NewSplit()
         {
             var aSplit = new AcctStmtEntrySplitSlave(m_aStmt, m_aMasterEntry);
+            aSplit.Parent = this;
 
             decimal nRemainder = this.Remainder;
             // A negative remainder becomes a debit for its absolute amount; for example -40 gives

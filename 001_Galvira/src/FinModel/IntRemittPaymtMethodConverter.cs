@@ -39,4 +39,30 @@ public static class IntRemittPaymtMethodConverter
 		return asDescriptions;
 	}
 }
+
+/// <summary>
+/// Functions for describing the instruction codes (DTAZV "Weisungsschlüssel") of
+/// international remittances.
+/// </summary>
+public static class IntRemittInstructionCodeConverter
+{
+	public static string GetDescription(string sCode)
+	{
+		return Txt.Get("IntRemittInstructionCode_" + (sCode ?? "00"));
+	}
+
+	public static string[] GetAllCodes()
+	{
+		return new string[] { "00", "02", "04", "09", "10", "11", "12", "13" };
+	}
+
+	public static string[] GetAllDescriptions()
+	{
+		string[] vsCodes = GetAllCodes();
+		string[] vsDescriptions = new string[vsCodes.Length];
+		for (int i = 0; i < vsCodes.Length; i++)
+			vsDescriptions[i] = GetDescription(vsCodes[i]);
+		return vsDescriptions;
+	}
+}
 }

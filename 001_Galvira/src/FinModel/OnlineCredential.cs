@@ -15,6 +15,7 @@ namespace Galvira.FinModel
                                         // as opposed to secure entry mode like for ATM PIN
         NumericInput     = 0x04,          // allow only numeric input
         SaveOption       = 0x08,          // offer user the option to save the secret
+        UserNameEditable = 0x10,          // the user name may be edited
     }
 
     /// <summary>
@@ -35,6 +36,12 @@ namespace Galvira.FinModel
         /// <summary>Non-editable context description, prompt (optional)</summary>
         public string               Prompt;
 
+        /// <summary>Label of the user name, or null to show no user name.</summary>
+        public string               UserNameLabel;
+
+        /// <summary>The user name; read back only with Flags.UserNameEditable.</summary>
+        public string               UserNameValue;
+
         /// <summary>Mandatory: Label for the editing control for the secret.</summary>
         public string               SecretLabel;
 
@@ -43,6 +50,9 @@ namespace Galvira.FinModel
         /// to storing the secret. Only used if flag FinCredentialFlags.SaveOption is set.
         /// </summary>
         public string               SaveOption;
+
+        /// <summary>What saving the secret means for the user (optional).</summary>
+        public string               SaveOptionDisclaimer;
 
         /// <summary>Mandatory: The secret to edit.</summary>
         public string               SecretValue;

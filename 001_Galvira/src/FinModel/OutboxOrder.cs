@@ -340,9 +340,12 @@ namespace Galvira.FinModel
 
         public string StateText
         {
-            get
-            {
-                switch (m_nState)
+            get { return GetOrderStateText(m_nState); }
+        }
+
+        public static string GetOrderStateText(OutboxOrderState nState)
+        {
+                switch (nState)
                 {
                     case OutboxOrderState.None:             return null;
                     case OutboxOrderState.Active:           return Txt.Get("OrderState_Active");
@@ -353,7 +356,6 @@ namespace Galvira.FinModel
                     case OutboxOrderState.Sending:          return Txt.Get("OrderState_Sending");
                     default:                                return null;
                 }
-            }
         }
 
         /// <summary>

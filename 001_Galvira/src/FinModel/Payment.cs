@@ -6,6 +6,14 @@ namespace Galvira.FinModel
     /// PaymtSchemaField capitalization option.
     /// </summary>
     [Serializable]
+    public enum PaymtSchemaFieldTrim
+    {
+        NoTrim = 0,
+        Squeeze,
+        NonZero,
+    }
+
+    [Serializable]
     public enum PaymtSchemaFieldCase
     {
         /// <summary>

@@ -72,6 +72,30 @@ namespace Galvira.FinModel {
 
 
         /// <summary>
+        /// How the entry is trimmed: squeezed, or (an amount) not zero; NoTrim leaves inner
+        /// white-space alone. Set by "Trim"; "Squeeze" sets it to Squeeze.
+        /// </summary>
+        public PaymtSchemaFieldTrim FieldTrim;
+
+        /// <summary>
+        /// Whether the field is shown only with all fields.
+        /// </summary>
+        public bool Advanced;
+
+        /// <summary>
+        /// The field's name for the form, if it differs from the label.
+        /// </summary>
+        public string Name;
+
+        /// <summary>
+        /// Whether this field is a line of help text rather than an entry.
+        /// </summary>
+        public bool IsText {
+
+            get { return Tag.EndsWith("HelpText"); }
+        }
+
+        /// <summary>
         /// Whether this field is a subheader.
         /// </summary>
         public bool IsSubHeader {
@@ -164,6 +188,20 @@ namespace Galvira.FinModel {
 
                     case "Squeeze":
                         Squeeze = XmlConvert.ToBoolean(sValue);
+                        FieldTrim = Squeeze ? PaymtSchemaFieldTrim.Squeeze : PaymtSchemaFieldTrim.NoTrim;
+                        break;
+
+                    case "Trim":
+                        FieldTrim = (PaymtSchemaFieldTrim)Enum.Parse(typeof(PaymtSchemaFieldTrim), sValue);
+                        Squeeze = (FieldTrim == PaymtSchemaFieldTrim.Squeeze);
+                        break;
+
+                    case "Advanced":
+                        Advanced = XmlConvert.ToBoolean(sValue);
+                        break;
+
+                    case "Name":
+                        Name = sValue;
                         break;
 
                     case "ReadOnly":

@@ -8,6 +8,17 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// Any value not listed, including out-of-range casts, shows the "unknown" text.
 		/// </summary>
+		/// <summary>
+		/// The texts of Default, True and False, indexed by their values.
+		/// </summary>
+		public static string[] GetAllDescriptions()
+		{
+			return new string[] {
+				GetDescription(SepaTriState.Default),
+				GetDescription(SepaTriState.True),
+				GetDescription(SepaTriState.False) };
+		}
+
 		public static string GetDescription(SepaTriState nBtchBookg)
 		{
 			switch (nBtchBookg)
