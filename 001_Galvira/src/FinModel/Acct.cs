@@ -71,7 +71,11 @@ namespace Galvira.FinModel
         /// <summary>
         /// IncludeBoth is IncludeCredit | IncludeDebit.
         /// </summary>
-        IncludeCredit = 0x0001, IncludeDebit = 0x0002, IncludeBoth = 0x0003
+        IncludeCredit = 0x0001, IncludeDebit = 0x0002, IncludeBoth = 0x0003,
+        /// <summary>
+        /// The filter form's names: every amount, or those between the minimum and maximum.
+        /// </summary>
+        All = IgnoreAmount, Custom = IncludeBoth
     }
 
 
@@ -83,7 +87,11 @@ namespace Galvira.FinModel
     {
         Active = 0x0001, Historic = 0x0002, PreciousMetal = 0x0004,
         Virtual = 0x0008,
-        All = 0xFFFF
+        All = 0xFFFF,
+        /// <summary>
+        /// The forms' names: every currency, the currencies payments are made in.
+        /// </summary>
+        AllMask = All, Payment = Active
     }
 
 
@@ -111,7 +119,28 @@ namespace Galvira.FinModel
         StatementScheduleMonthly    = 0x00000200,
         ShowSummaryItems            = 0x00000800,
         IsReplenishAcct             = 0x00001000,   // fetched in the background (Replenish)
-        _QuatetecAlertActive        = 0x01000000
+        /// <summary>
+        /// Downloaded files are not acknowledged to the bank.
+        /// </summary>
+        SendRecvFilesNoAck          = 0x00002000,
+        /// <summary>
+        /// The holder's name is the account's default description.
+        /// </summary>
+        NameWithAcctDescr           = 0x00004000,
+        _QuatetecAlertActive        = 0x01000000,
+
+        // The names the account settings use.
+        HideAcct                    = Hide,
+        Hidden                      = Hide,
+        ExcludeBal                  = ExcludeFromTotals,
+        IncludeContent              = ShowSummaryItems,
+        NoSync                      = ExcludeFromGeneralSendRecv,
+        NoSepaDirectDebitOrb        = NaggingContact,
+        NoOrderContactOrb           = NaggingOrderContact,
+        SendRecvFilesMask           = StatementScheduleMask,
+        SendRecvFilesAlways         = StatementScheduleAlways,
+        SendRecvFilesWeekly         = StatementScheduleWeekly,
+        SendRecvFilesMonthly        = StatementScheduleMonthly
     }
 
 
@@ -712,6 +741,7 @@ namespace Galvira.FinModel
         {
             get { return IsOnlineAccount; }
         }
+
 
         public string ContactName
         {

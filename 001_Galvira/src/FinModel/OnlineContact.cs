@@ -7,28 +7,6 @@ using Galvira.Util;
 namespace Galvira.FinModel
 {
 	/////////////////////////////////////////////////////////////////////////
-	// FinModel.OnlineContactIcon
-
-	/// <summary>
-	/// The security media a contact's icon shows.
-	/// </summary>
-	public enum OnlineContactIcon
-	{
-		Password, TanList, MobileTan, ChipTan, KeyFile, SmartCard, Usb, PayPal
-	}
-
-	public static class OnlineContactIconName
-	{
-		/// <summary>
-		/// The icon's name in the security image library, e.g. "SecurityMobileTan".
-		/// </summary>
-		public static string GetIconName(OnlineContactIcon nIcon)
-		{
-			return "Security" + nIcon.ToString();
-		}
-	}
-
-	/////////////////////////////////////////////////////////////////////////
 	// FinModel.OnlineContact
 
 	/// <summary>
@@ -139,32 +117,6 @@ namespace Galvira.FinModel
 			return OnlineContactTanProcType.Default;
 		}
 
-		/// <summary>
-		/// The icon of the contact's security medium; for PIN/TAN the kind of TAN procedure.
-		/// </summary>
-		public virtual OnlineContactIcon SecurityMediaIcon
-		{
-			get {
-				if (Protocol == OnlineContactProtocol.PayPal)
-					return OnlineContactIcon.PayPal;
-				switch (SecurityMediaType) {
-				case OnlineContactSecurityMediaType.KeyFile:
-					return OnlineContactIcon.KeyFile;
-				case OnlineContactSecurityMediaType.SmartCard:
-					return OnlineContactIcon.SmartCard;
-				case OnlineContactSecurityMediaType.TanList:
-					switch (GetTanProcType(TanProcedure, null)) {
-					case OnlineContactTanProcType.MobileTan:
-						return OnlineContactIcon.MobileTan;
-					case OnlineContactTanProcType.ChipTan:
-						return OnlineContactIcon.ChipTan;
-					}
-					return OnlineContactIcon.TanList;
-				}
-				return OnlineContactIcon.Password;
-			}
-		}
-
 		#endregion
 		#region Capabilities
 
@@ -191,6 +143,46 @@ namespace Galvira.FinModel
 		public virtual bool NeedInitialisation						{ get { return false; } }
 
 		/// <summary>
+		/// Set up (Success), waiting for its bank (Pending), or still to be set up (New).
+		/// </summary>
+		public virtual OnlineContactStatus Status
+		{
+			get {
+				if (NeedInitialisation)
+					return OnlineContactStatus.New;
+				return NeedSynchronisation ? OnlineContactStatus.Pending : OnlineContactStatus.Success;
+			}
+		}
+
+		/// <summary>
+		/// The icon of the contact's security medium (for a PIN/TAN contact, of its TAN procedure).
+		/// </summary>
+		public virtual OnlineContactIcon SecurityMediaIcon
+		{
+			get {
+				switch (SecurityMediaType) {
+					case OnlineContactSecurityMediaType.KeyFile:	return OnlineContactIcon.KeyFile;
+					case OnlineContactSecurityMediaType.SmartCard:	return OnlineContactIcon.SmartCard;
+					case OnlineContactSecurityMediaType.TanList:
+						switch (GetTanProcType(TanProcedure, null)) {
+							case OnlineContactTanProcType.MobileTan:	return OnlineContactIcon.MobileTan;
+							case OnlineContactTanProcType.ChipTan:		return OnlineContactIcon.ChipTan;
+						}
+						return OnlineContactIcon.TanList;
+				}
+				return (Protocol == OnlineContactProtocol.PayPal) ? OnlineContactIcon.PayPal : OnlineContactIcon.Default;
+			}
+		}
+
+		/// <summary>
+		/// The name of SecurityMediaIcon in the security image library ("SecurityKeyFile" …).
+		/// </summary>
+		public string SecurityMediaIconName
+		{
+			get { return OnlineContactIconName.GetIconName(SecurityMediaIcon); }
+		}
+
+		/// <summary>
 		/// The contact's keys can be written to a key file (ExternalizeKeyFile), or taken into
 		/// the wallet from its key file (InternalizeKeyFile).
 		/// </summary>
@@ -213,6 +205,29 @@ namespace Galvira.FinModel
 		public virtual string InternalizeKeyFile(string sPassword)
 		{
 			return Txt.Get("OnlineContact_KeyFileNotSupported");
+		}
+
+		/// <summary>
+		/// Writes the keys (opened with sPassword) to a key file of the same password, which the
+		/// contact does not adopt.
+		/// </summary>
+		public string ExportKeyFile(string sFilePath, string sPassword)
+		{
+			return ExternalizeKeyFile(sFilePath, sPassword, sPassword, false);
+		}
+
+		/// <summary>
+		/// The password of the contact's keys can be changed here (ChangePassword).
+		/// </summary>
+		public virtual bool CanChangePassword							{ get { return false; } }
+
+		/// <summary>
+		/// Gives the contact's keys a new password; sMessage tells why not.
+		/// </summary>
+		public virtual bool ChangePassword(string sOldPassword, string sNewPassword, out string sMessage)
+		{
+			sMessage = Txt.Get("OnlineContact_KeyFileNotSupported");
+			return false;
 		}
 
 		/// <summary>
@@ -440,6 +455,22 @@ namespace Galvira.FinModel
 		protected abstract bool OnConnect(IList<Acct> vAcctList);
 		protected abstract void OnDisconnect(bool fAbort);
 		protected abstract void OnDelete();
+
+		/// <summary>
+		/// Writes the contact's data; a new contact gets its place in the wallet. Each kind of
+		/// contact keeps its data its own way (OnSave).
+		/// </summary>
+		public void Save()
+		{
+			OnSave();
+		}
+
+		/// <summary>
+		/// Contacts that depend on another keep no data of their own.
+		/// </summary>
+		protected virtual void OnSave()
+		{
+		}
 
 		/// <summary>
 		/// A kind of contact without key management says so in the docket.

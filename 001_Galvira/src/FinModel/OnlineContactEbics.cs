@@ -36,9 +36,9 @@ namespace Galvira.FinModel
 				Txt.Get("OnlineContactEbicsContainerType_Srz") };
 		}
 
-		public static OnlineContactEbicsContainerType[] GetAllObjects()
+		public static object[] GetAllObjects()
 		{
-			return new OnlineContactEbicsContainerType[] { OnlineContactEbicsContainerType.None, OnlineContactEbicsContainerType.Srz };
+			return new object[] { OnlineContactEbicsContainerType.None, OnlineContactEbicsContainerType.Srz };
 		}
 	}
 
@@ -84,7 +84,7 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// Writes the contact data (a new contact gets its file).
 		/// </summary>
-		public void Save()
+		public new void Save()
 		{
 			m_aContactData.SetAttribute(EBICSCONTACTKEY, m_aEbicsContact.Save());
 			if (String.IsNullOrEmpty(m_aContactData.Filename))
@@ -160,7 +160,7 @@ namespace Galvira.FinModel
 			set { m_aContactData.SetAttribute("PinState", ((int)value).ToString()); }
 		}
 
-		public OnlineContactStatus Status
+		public override OnlineContactStatus Status
 		{
 			get {
 				if (!m_aEbicsContact.UserKeysSent)
@@ -300,13 +300,17 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// Fetches the host's keys (HPB) and the accounts of the partner (HTD).
+		/// Fetches the host's keys (HPB) and the accounts of the partner (HTD); a contact that got
+		/// them is added to the wallet.
 		/// </summary>
 		protected override bool OnSynchronise(IList<Acct> vAcctList, IList<string> vTanMediaList)
 		{
 			if (!OnConnect(vAcctList))
 				return false;
 			OnDisconnect(false);
+			if (Model.Contacts.FindContact(ContactName) == null)
+				Model.Contacts.AddContact(this);
+			Save();
 			return true;
 		}
 
@@ -336,6 +340,11 @@ namespace Galvira.FinModel
 		protected override void OnDisconnect(bool fAbort)
 		{
 			_CloseClient();
+		}
+
+		protected override void OnSave()
+		{
+			Save();
 		}
 
 		protected override void OnDelete()
@@ -482,8 +491,8 @@ namespace Galvira.FinModel
 		#region Private
 
 		/// <summary>
-		/// Opens the user's keys with the contact's PIN (asked in the docket when unknown); a wrong
-		/// PIN is dropped.
+		/// Opens the user's keys with the contact's PIN (asked in the docket when unknown); keys
+		/// made without a password open without one. A wrong PIN is dropped.
 		/// </summary>
 		private bool _OpenClient()
 		{
@@ -491,20 +500,30 @@ namespace Galvira.FinModel
 				Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_NoKeys"));
 				return false;
 			}
-			string sPassword = GetPinForContact(0);
-			if (sPassword == null) {
-				DocketCancel();
-				return false;
+			if (GetPin() == null) {
+				try {
+					m_aKeys = m_aEbicsContact.OpenUserKeys(String.Empty);
+				}
+				catch (CryptographicException) {
+					m_aKeys = null;
+				}
 			}
-			try {
-				m_aKeys = m_aEbicsContact.OpenUserKeys(sPassword);
+			if (m_aKeys == null) {
+				string sPassword = GetPinForContact(0);
+				if (sPassword == null) {
+					DocketCancel();
+					return false;
+				}
+				try {
+					m_aKeys = m_aEbicsContact.OpenUserKeys(sPassword);
+				}
+				catch (CryptographicException) {
+					Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_WrongPassword"));
+					DisputePin();
+					return false;
+				}
+				ApprovePin();
 			}
-			catch (CryptographicException) {
-				Docket.Append(OnlineDocketIcon.Error, Txt.Get("OnlineContactEbics_WrongPassword"));
-				DisputePin();
-				return false;
-			}
-			ApprovePin();
 			m_aClient = new EbicsClient(m_aEbicsContact, m_aKeys);
 			m_aClient.Product = App.Singleton.Manifest.AppProductID;
 			m_aClient.Trace = sText => Docket.TraceAppendLine(sText);

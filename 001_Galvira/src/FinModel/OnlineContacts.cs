@@ -15,6 +15,11 @@ namespace Galvira.FinModel
     /// </summary>
     public class OnlineContacts : IEnumerable
     {
+        /// <summary>
+        /// Raised when a form changed a contact (FireChanged).
+        /// </summary>
+        public event EventHandler Changed;
+
         private Model                   m_aModel;
         private ArrayList               m_vContacts;
         private OnlineContactFactoryFinTS   m_aFactoryFinTS;
@@ -175,6 +180,12 @@ namespace Galvira.FinModel
             aContact.Delete();
         }
 
+        public void FireChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
+        }
+
         /// <summary>
         /// Dependent contacts can only be assigned once all contacts and accounts are loaded, so
         /// this order must stay.
@@ -206,6 +217,39 @@ namespace Galvira.FinModel
                     OnlineContactPostbank.AssignContact(this.Model, aAcct);
                 }
             }
+        }
+
+        /// <summary>
+        /// The contacts shown in the contact list: those that depend on no other contact.
+        /// </summary>
+        public OnlineContact[] GetVisibleContacts()
+        {
+            List<OnlineContact> vContacts = new List<OnlineContact>();
+            foreach (OnlineContact aContact in m_vContacts)
+            {
+                if (aContact.ParentContact == null)
+                {
+                    vContacts.Add(aContact);
+                }
+            }
+            return vContacts.ToArray();
+        }
+
+        /// <summary>
+        /// The contacts of a status; ActiveInit gives those that are set up (not New).
+        /// </summary>
+        public OnlineContact[] GetContacts(OnlineContactStatus nStatus)
+        {
+            List<OnlineContact> vContacts = new List<OnlineContact>();
+            foreach (OnlineContact aContact in m_vContacts)
+            {
+                OnlineContactStatus nContactStatus = aContact.Status;
+                if (nStatus == OnlineContactStatus.ActiveInit ? nContactStatus != OnlineContactStatus.New : nContactStatus == nStatus)
+                {
+                    vContacts.Add(aContact);
+                }
+            }
+            return vContacts.ToArray();
         }
 
         public string[] GetAllContactNames()
