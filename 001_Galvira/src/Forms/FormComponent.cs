@@ -340,7 +340,7 @@ namespace Galvira.Forms
             if (m_fMandatory)
             {
                 string
-                    sText = GetText();
+                    sText = Text;
                 // Only null or "" fails; whitespace-only text passes the mandatory check.
                 if ((sText == null) || (sText == ""))
                 {
