@@ -4,81 +4,54 @@ using System.Globalization;
 
 namespace Galvira.FinModel
 {
-	/////////////////////////////////////////////////////////////////////////
-	// FinModel.Ai
-
 	/// <summary>
-	/// Finds what the statements show without being told.
+	/// Finds what the user did not enter from the statement of an account.
 	/// </summary>
 	public static class Ai
 	{
-		private const int MINMONTHS = 3;
+		private const int MINCOUNT = 3;			// bookings before a run counts as a standing order
+		private const int MINDAYS = 25;			// days between two monthly bookings
+		private const int MAXDAYS = 36;
 
 		/// <summary>
-		/// Adds, as standing orders in the state Incomplete, the debits the account's statement
-		/// shows month after month (the same payee account and amount in at least three months
-		/// running), unless the account has a standing order for them.
+		/// (Re)builds the automatic standing orders of the account: debits to the same party of
+		/// the same amount, booked about monthly at least three times, that no standing order of
+		/// the account stands for yet. They replace the automatic ones made before.
 		/// </summary>
 		public static void ProduceStandingOrders(Acct aAcct)
 		{
-			AcctStmt vStmt = aAcct.Stmt;
-			AcctStos vStos = aAcct.Stos;
-			if (vStmt == null || vStos == null)
+			if (aAcct.Stmt == null || aAcct.Stos == null)
 				return;
 
-			Dictionary<string, List<AcctStmtEntry>> vGroups = new Dictionary<string, List<AcctStmtEntry>>();
-			foreach (AcctStmtEntry aEntry in vStmt)
-			{
-				if (!aEntry.Debit || String.IsNullOrEmpty(aEntry.PayeePayerAcctNo) || aEntry.EntryDate.IsNull)
+			Dictionary<string, List<AcctStmtEntry>> vRuns = new Dictionary<string, List<AcctStmtEntry>>();
+			foreach (AcctStmtEntry aEntry in aAcct.Stmt) {
+				if (!aEntry.Debit || String.IsNullOrEmpty(aEntry.PayeePayerName))
 					continue;
-				string sKey = aEntry.PayeePayerAcctNo + "|" + aEntry.Amount.ToString(CultureInfo.InvariantCulture);
-				List<AcctStmtEntry> vEntries;
-				if (!vGroups.TryGetValue(sKey, out vEntries))
-					vGroups[sKey] = vEntries = new List<AcctStmtEntry>();
-				vEntries.Add(aEntry);
+				string sKey = aEntry.PayeePayerName.ToLowerInvariant() + "|" + aEntry.PayeePayerAcctNo + "|"
+					+ aEntry.Amount.ToString(CultureInfo.InvariantCulture);
+				if (!vRuns.TryGetValue(sKey, out List<AcctStmtEntry> vRun))
+					vRuns[sKey] = vRun = new List<AcctStmtEntry>();
+				vRun.Add(aEntry);
 			}
 
-			vStos.BeginUpdate();
-			foreach (List<AcctStmtEntry> vEntries in vGroups.Values)
-			{
-				vEntries.Sort((a, b) => a.EntryDate.ToDateTime().CompareTo(b.EntryDate.ToDateTime()));
-				AcctStmtEntry aLast = vEntries[vEntries.Count - 1];
-				if (_CountMonthsRunning(vEntries) >= MINMONTHS && !_HasSto(vStos, aLast))
-				{
-					AcctSto aSto = new AcctSto(aLast);
-					aSto.State = AcctStoState.Incomplete;
-					vStos.Add(aSto);
+			List<AcctSto> vStos = new List<AcctSto>();
+			foreach (List<AcctStmtEntry> vRun in vRuns.Values) {
+				if (vRun.Count < MINCOUNT)
+					continue;
+				vRun.Sort((a, b) => a.EntryDate.ToDateTime().CompareTo(b.EntryDate.ToDateTime()));
+				bool fMonthly = true;
+				for (int i = 1; i < vRun.Count && fMonthly; i++) {
+					int nDays = (vRun[i].EntryDate.ToDateTime() - vRun[i - 1].EntryDate.ToDateTime()).Days;
+					fMonthly = (nDays >= MINDAYS && nDays <= MAXDAYS);
 				}
-			}
-			vStos.EndUpdate();
-		}
-
-		// The months running up to the last entry that each have an entry.
-		private static int _CountMonthsRunning(List<AcctStmtEntry> vEntries)
-		{
-			int nCount = 1;
-			DateTime tMonth = vEntries[vEntries.Count - 1].EntryDate.ToDateTime();
-			tMonth = new DateTime(tMonth.Year, tMonth.Month, 1);
-			for (int i = vEntries.Count - 2; i >= 0; i--)
-			{
-				DateTime tDate = vEntries[i].EntryDate.ToDateTime();
-				DateTime tEntryMonth = new DateTime(tDate.Year, tDate.Month, 1);
-				if (tEntryMonth == tMonth)
+				AcctStmtEntry aLast = vRun[vRun.Count - 1];
+				if (!fMonthly || aAcct.Stos.FindBestMatch(aLast, AcctStoState.All & ~AcctStoState._QuatetecFuzzy, 1) != null)
 					continue;
-				if (tEntryMonth != tMonth.AddMonths(-1))
-					break;
-				tMonth = tEntryMonth;
-				nCount++;
+				AcctSto aSto = new AcctSto(aLast);
+				aSto.State = AcctStoState._QuatetecFuzzy;
+				vStos.Add(aSto);
 			}
-			return nCount;
-		}
-
-		private static bool _HasSto(AcctStos vStos, AcctStmtEntry aEntry)
-		{
-			foreach (AcctSto aSto in vStos)
-				if (aSto.PayeePayerAcctNo == aEntry.PayeePayerAcctNo && aSto.Amount == aEntry.Amount)
-					return true;
-			return false;
+			aAcct.Stos.Replace(AcctStoState._QuatetecFuzzy, vStos.ToArray());
 		}
 	}
 }

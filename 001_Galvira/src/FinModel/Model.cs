@@ -49,6 +49,24 @@ namespace Galvira.FinModel {
 			ModelDisclosures.ApplyMarksAsRead(this);
 		}
 
+		// Create this Model from a wallet file whose biometric key has the given name.
+		public Model(SubFile aSubFile, string sTouchKeyName) : this(aSubFile)
+		{
+			m_sTouchKeyName = sTouchKeyName;
+		}
+
+		// Create this Model for a user (fInteractive), or for a run with nobody there to answer
+		// (the background refresh).
+		public Model(SubFile aSubFile, string sTouchKeyName, bool fInteractive) : this(aSubFile, sTouchKeyName)
+		{
+			m_fUnattended = !fInteractive;
+		}
+
+		// The name of the wallet's biometric key.
+		public string TouchKeyName {
+			get { return m_sTouchKeyName; }
+		}
+
 		// Close this wallet (i.e. model).
 		public void Close(bool fExpunge)
 		{
@@ -1717,6 +1735,7 @@ namespace Galvira.FinModel {
 		private OnlineTraces			m_vTraces;
 		private Payees					m_aPayees;
 		private Categories				m_aCategories;
+		private string					m_sTouchKeyName;
 		private AcctGroups				m_aGroups;
 		private ModelNotifications		m_aNotifications;
 		private Invoices				m_aInvoices;
