@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Text;
+using Galvira.AppBase;
+using Galvira.BankingForms;
+using Galvira.FinModel;
+using Galvira.Forms;
+using Galvira.SubFileSystem;
+using Xunit;
+
+namespace Galvira.Tests.BankingForms
+{
+	// The category and import forms, shown by Payments over a screen of the app.
+	[Collection("Device")]
+	public class CategoryImportTests : IDisposable
+	{
+		private string m_sDir;
+		private SubFile m_aSubFile;
+		private Model m_aModel;
+		private AndroidHost.Host m_aHost;
+		private Payments m_aPayments;
+
+		public CategoryImportTests()
+		{
+			m_sDir = Path.Combine(Path.GetTempPath(), "galvira-catimport-" + Guid.NewGuid().ToString("N"));
+			m_aHost = new AndroidHost.Host(typeof(CategoryImportTests).Assembly, Path.Combine(m_sDir, "data"), Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(AppContext.BaseDirectory, "Assets"), typeof(Galvira.Resource));
+			App.SetAppSingleton(new AppImpl(), typeof(App).Assembly);
+			Assert.True(m_aHost.Start(typeof(FormHostActivity)));
+			m_aSubFile = new SubFile();
+			Assert.Equal(SubFileResult.SUCCESS, m_aSubFile.Create(Path.Combine(m_sDir, "Test.wallet"), 4096, "secret", 1000,
+				Guid.NewGuid(), SubFileSecurityFlags.NONE, SubFileCipher.AES_CTR_HMAC));
+			m_aModel = new Model(m_aSubFile);
+			ModelSession.Create(m_aModel);
+			m_aPayments = new PaymentsImpl(m_aModel, m_aHost.Activity);
+		}
+
+		public void Dispose()
+		{
+			ModelSession.Singleton.Dispose();
+			m_aModel.Close(false);
+			m_aSubFile.Close();
+			Directory.Delete(m_sDir, true);
+		}
+
+		[Fact]
+		public void CategoryEnteredInTheCategoryFormIsCreated()
+		{
+			// as the categories view adds one: a new category, shown for change
+			m_aPayments.ShowCategory(new Category(m_aModel, "Kategorie"), FormMode.Change);
+			m_aHost.Pump();
+			FormPanelImpl aForm = _Form();
+			_Field(aForm, "CategoryPanel_NameLabel").Text = "Miete";
+			_Field(aForm, "CategoryPanel_ParentLabel").Text = "Wohnen";
+			m_aHost.Execute("tap action_submit");
+
+			Category aCategory = m_aModel.Categories.FindCategory("Wohnen:Miete");
+			Assert.NotNull(aCategory);
+			Assert.Equal("Miete", aCategory.Name);
+			Assert.NotNull(m_aModel.Categories.FindCategory("Wohnen"));
+		}
+
+		[Fact]
+		public void Mt940FileImportedThroughTheImportFormFillsTheStatement()
+		{
+			Acct aAcct = new Acct(m_aModel, AcctTypes.Bank);
+			aAcct.AcctName = "Giro";
+			aAcct.Currency = "EUR";
+			m_aModel.Accts.AddAcct(aAcct);
+			// the file picker lists the downloads folder
+			string sFolder = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).Path;
+			Directory.CreateDirectory(sFolder);
+			string sFile = Path.Combine(sFolder, "umsaetze.sta");
+			File.WriteAllText(sFile,
+				":20:STARTUMS\r\n:25:10020030/1234567890\r\n:28C:0\r\n:60F:C140101EUR1000,00\r\n" +
+				":61:1401020102DR12,50NMSCNONREF\r\n:86:005?00LASTSCHRIFT?20Miete?32Vermieter GmbH\r\n" +
+				":61:1401030103CR100,00NMSCNONREF\r\n:86:051?00GUTSCHRIFT?20Gehalt?32Arbeitgeber AG\r\n" +
+				":62F:C140103EUR1087,50\r\n-\r\n", Encoding.ASCII);
+
+			m_aPayments.ShowImport(aAcct);
+			m_aHost.Pump();
+			FormPanelImpl aForm = _Form();
+			_Field(aForm, "ImportPanel_FileFormatLabel").Text = new ImportExportMT940().FilterName;
+			((FormFilePickerComponent)_Field(aForm, "ImportPanel_FilePickerLabel")).FilePath = sFile;
+			m_aHost.Execute("tap ImportPanel_ImportButton");
+
+			Assert.Equal(2, aAcct.Stmt.Count);
+			Assert.Contains(aAcct.Stmt.ToArray(), o => ((AcctStmtEntry)o).PayeePayerName == "Vermieter GmbH" && ((AcctStmtEntry)o).Amount == 12.50m);
+		}
+
+		// The form of the form screen on top, as the program shows it.
+		private FormPanelImpl _Form()
+		{
+			FormActivity aActivity = (FormActivity)m_aHost.Activity;
+			return (FormPanelImpl)typeof(FormActivity).GetField("m_aForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(aActivity);
+		}
+
+		private static FormComponent _Field(FormPanelImpl aForm, string sLabel)
+		{
+			return Array.Find(aForm.FormComponents, c => c.Label == sLabel);
+		}
+	}
+}
