@@ -87,6 +87,39 @@ namespace Galvira.Tests.BankingForms
 			Assert.Contains(aAcct.Stmt.ToArray(), o => ((AcctStmtEntry)o).PayeePayerName == "Vermieter GmbH" && ((AcctStmtEntry)o).Amount == 12.50m);
 		}
 
+		[Fact]
+		public void RenamedCategoryTakesItsSubcategoriesAndEntriesAlong()
+		{
+			Acct aAcct = new Acct(m_aModel, AcctTypes.Cash);
+			aAcct.AcctName = "Kasse";
+			m_aModel.Accts.AddAcct(aAcct);
+			m_aModel.Categories.AutoAddCategory("Auto:Sprit");
+			AcctStmtEntry aEntry = new AcctStmtEntry(aAcct, true);
+			aEntry.Amount = 50m;
+			aEntry.UserCategory = "Auto:Sprit";
+			aAcct.Stmt.Add(aEntry);
+
+			m_aPayments.ShowCategory(m_aModel.Categories.FindCategory("Auto"), FormMode.Change);
+			m_aHost.Pump();
+			_Field(_Form(), "CategoryPanel_NameLabel").Text = "Fahrzeug";
+			m_aHost.Execute("tap action_submit");
+
+			Assert.Null(m_aModel.Categories.FindCategory("Auto:Sprit"));
+			Assert.NotNull(m_aModel.Categories.FindCategory("Fahrzeug:Sprit"));
+			Assert.Equal("Fahrzeug:Sprit", aEntry.UserCategory);
+		}
+
+		[Fact]
+		public void FormatThatDoesNotReadTheSubjectRefusesWithItsReason()
+		{
+			string sFile = Path.Combine(m_sDir, "kategorien.sta");
+			File.WriteAllText(sFile, ":20:STARTUMS\r\n-\r\n");
+			ImportExport aFormat = new ImportExportMT940();
+			Assert.Equal(ImportExportResult.BadFile, aFormat.Import(ImportExportSupports.Category, sFile, m_aModel, null));
+			Assert.False(ImportExportResult.BadFile.IsSuccess);
+			Assert.Contains(aFormat.FilterName, ImportExportResult.BadFile.GetImportResultText("kategorien.sta", aFormat.ErrorText));
+		}
+
 		// The form of the form screen on top, as the program shows it.
 		private FormPanelImpl _Form()
 		{
