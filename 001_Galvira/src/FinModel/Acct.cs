@@ -15,7 +15,10 @@ namespace Galvira.FinModel
     public enum AcctStmtEntrySplit
     {
         None = 0,
-        SplitMaster, SplitSlave
+        SplitMaster, SplitSlave,
+        // The statement view's names; SplitTop and SplitDown mark the first and last part of a
+        // split as drawn, SplitJoint a kind of part this model does not make.
+        Single = None, Master = SplitMaster, SplitEntry = SplitSlave, SplitJoint = 4, SplitTop = 8, SplitDown = 16
     }
 
 

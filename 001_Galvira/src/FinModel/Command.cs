@@ -25,6 +25,13 @@ namespace Galvira.FinModel
             m_sIconName      = sIconName;
 		}
 
+		/// <summary>
+		/// A command of a view: EnabledChanged is raised on the thread that changes Enabled.
+		/// </summary>
+		protected Command (String sName, String sDescription, String sIconName = null) : this (fnAction => fnAction (), sName, sDescription, sIconName)
+		{
+		}
+
 		// destructor
         ~Command()
         {
@@ -81,6 +88,6 @@ namespace Galvira.FinModel
 
 		// abstract methods for derived classes
         protected abstract Boolean OnExecute ();
-        protected abstract void Dispose (Boolean fDisposing);
+        protected virtual void Dispose (Boolean fDisposing) { }
 	}
 }

@@ -25,6 +25,13 @@ namespace Galvira.FinModel
         Bitcoin = 0x40,     All = 0x7F,
 
         /// <summary>
+        /// The types of the view models' generation: assets and investments by this list's names,
+        /// savings, loans, debit and credit cards and "other" as no type of this list.
+        /// </summary>
+        Assets = Asset,     Investment = Asset, INVESTMENT = Portfolio, PaymentAccts = Stmt,
+        Saving = None,      Loan = None,        Other = None,   Debit = None,   Credit = None,
+
+        /// <summary>
         /// Balance and Stmt hold the same set of types.
         /// </summary>
         Balance = Bank | Cash | CreditCard              | PayPal | Bitcoin,
@@ -198,6 +205,13 @@ namespace Galvira.FinModel
     {
         Null = 0,
         None = Null,
+        /// <summary>
+        /// The base icons the views' icon legends list (GetPossiblePaymtIcons).
+        /// </summary>
+        Order = 7, Transfer = 8, Standing = 9, Payee = 10, OrderPartner = 11, OrderTransfer = 12,
+        DateReceived = 13, DateSent = 14, DateProcessed = 15, DirDebPartner = 16, DirDebTransfer = 17,
+        DirDebReceived = 18, BatchOrderPartner = 19, BatchOrderTransfer = 20,
+        BatchIncomingpayPartner = 21, BatchIncomingpayTransfer = 22,
         Paymt = 1, Remitt = 2, Book = 3,
         MultPaymt = 4, MultRemitt = 5, MultBook = 6,
         OutboxCollective = Remitt, MultOutboxCollective = MultRemitt,
@@ -444,9 +458,19 @@ namespace Galvira.FinModel
         Assets              = 0x0040,
         Files               = 0x0080,
         AcctInfo            = 0x0100,
+        PayChecks           = 0x0200,
         /// <summary>
         /// All sets every bit of the low 16 bits.
         /// </summary>
-        All                 = 0xFFFF
+        All                 = 0xFFFF,
+
+        /// <summary>
+        /// The names of the view models: what the send/receive of each view fetches (the NO_ names
+        /// fetch without sending orders).
+        /// </summary>
+        Balance = Balances, Statement = Statements, SendAndReceiveAllowed = Balances | Statements,
+        ReceiveStos = StandingOrders, GetAssets = Assets, GetFiles = Files, NO_SECURITIES = Portfolio,
+        NO_ACCT_PAYCHECKS = PayChecks, NO_ORDERS_DIRDEB = Balances | Statements | PostdatedRemitts,
+        NO_ORDERS = Balances | Statements | StandingOrders | PostdatedRemitts
     }
 }

@@ -15,7 +15,8 @@ namespace Galvira.FinModel
         Ascending,
         Descending,
         // Other names of None, as the views use them.
-        Unordered = None, Unspecified = None, Auto = None
+        Unordered = None, Unspecified = None, Auto = None,
+        Default = None, NONE = None, Undefined = None, UP = Ascending
     }
 
     #region TableColumn
@@ -209,7 +210,9 @@ namespace Galvira.FinModel
         /// </summary>
         None,
         Top,
-        Bottom
+        Bottom,
+        // The view models' names: the top, and no end (MIDDLE, Newest) where the table keeps its place.
+        TOP = Top, MIDDLE = None, Newest = None
     }
 
     #endregion TableViewData

@@ -38,5 +38,28 @@ namespace Galvira.FinModel
         /// A mask of every account-related view; test membership with (id &amp; AllAcctViews) != 0.
         /// </summary>
         AllAcctViews = Acct | Payments | StandingOrders | Portfolio | Assets,
+
+        /// <summary>
+        /// The views of the view models (BankingViews) and their fragments that this list has not:
+        /// each its own bit, from 65536 on.
+        /// </summary>
+        Outlook = 65536, Accts = 131072, Groups = 262144, PayChecks = 524288, ExchangeRates = 1048576,
+        Invoices = 2097152, Mandates = 4194304, Payers = 8388608, TaxVoucherView = 16777216,
+        ContractView = 33554432, ViewNotifications = 67108864, Inbox = 134217728,
+
+        /// <summary>
+        /// The names the view models and their fragments give the views of this list.
+        /// </summary>
+        HomeView = Home, ViewHome = Home, AcctStmt = Acct, AcctStmtView = Acct, Paymts = Payments,
+        AcctPaymtsView = Payments, AcctStos = StandingOrders, AcctStosView = StandingOrders,
+        AcctStandingOrders = StandingOrders, Portf = Portfolio, AcctPortf = Portfolio,
+        AcctPortfView = Portfolio, AcctFilesView = Files, AcctAssets = Assets, AcctAssetsView = Assets,
+        PayeesView = Payees, ViewPayees = Payees, CategoriesView = Categories, ViewCategories = Categories,
+        OnlineContactsView = Contacts, ViewContacts = Contacts, OutboxView = Outbox, ViewOutbox = Outbox,
+        SearchView = SearchResult, ViewSearch = SearchResult, Search = SearchResult,
+        CategoryTotals = Totals, CategoryTotalsView = Totals, TotalsView = Totals, ViewTotals = Totals,
+        OnlineTracesView = Traces, ViewTraces = Traces, AcctOutlook = Outlook, AcctsView = Accts,
+        AcctGroupsView = Groups, AcctPayChecksView = PayChecks, ExchangeRatesView = ExchangeRates,
+        InvoicesView = Invoices, MandatesView = Mandates, PayersView = Payers, AcctInfoViews = AllAcctViews,
     }
 }
