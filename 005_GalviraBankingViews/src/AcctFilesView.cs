@@ -57,19 +57,19 @@ namespace Galvira.BankingViews
 			}
 			
 			Acct aAcct = vAccts[0];
-			AcctFile aFile = new AcctFile(aAcct, AcctFileType.UserInfo);
+			AcctFile aFile = new AcctFile(aAcct) { FileType = AcctFileType.User };
 
 			aFile.FileTitle = aFile.FileName = sFileName;
 			// Files added by the user count as already read so they do not raise the unread badge.
 			aFile.ReadStatus = true;
 
-			aFile.PrimeData(vbFileData);
+			aFile.PrimeData(vbFileData, 0, vbFileData.Length, null);
 
 			return aFile;
 		}
 
 		/// <summary>
-		/// Only accounts whose contact offers file requests are returned; accounts without a
+		/// Only accounts whose contact offers files are returned; accounts without a
 		/// contact are skipped.
 		/// </summary>
 		public Acct[] SupportsFileRequest()
@@ -80,7 +80,7 @@ namespace Galvira.BankingViews
 			{
 				OnlineContact aContact = aAcct.Contact;
 
-				if (aContact != null && (aContact.SupportsFiles(aAcct) & OnlineContactAcctFileSupport.Request) != 0)
+				if (aContact != null && aContact.SupportsFiles(aAcct))
 				{
 					vResult.Add(aAcct);
 				}
@@ -100,10 +100,10 @@ namespace Galvira.BankingViews
 
 			Acct aAcct = vAccts[0];
 
-			// A new request is marked Received and read so it stays out of the unread count.
-			return new AcctFile(aAcct, AcctFileType.Request)
+			// A new request is marked requested and read so it stays out of the unread count.
+			return new AcctFile(aAcct)
 			{
-				Status = AcctFileStatus.Received,
+				Status = AcctFileStatus.DownloadRequested,
 				ReadStatus = true
 			};
 		}
@@ -172,12 +172,7 @@ namespace Galvira.BankingViews
 				return false;
 			}
 
-			OnlineContactAcctFileSupport nSupports = aContact.SupportsFiles(aAcct);
-
-			const OnlineContactAcctFileSupport FLAGS = OnlineContactAcctFileSupport.Receive | OnlineContactAcctFileSupport.Send;
-
-			// Either receive or send support is enough for send/receive to apply.
-			return (nSupports & FLAGS) != 0;
+			return aContact.SupportsFiles(aAcct);
 		}
 
 		protected override void OnGetStatus(ICollection<AcctFile> vObjects, string sCurrency, out string sStatusLabel, out decimal nStatusValue)

@@ -53,9 +53,9 @@ namespace Galvira.BankingViews
             {
                 if (aAcct.Paymts != null)
                 {
-                    // Only payments still pending or rejected on send are upcoming; sent and
-                    // reconciled ones are left out.
-                    foreach (AcctPaymt aPaymt in aAcct.Paymts.GetPaymts(AcctPaymtState.STATUSPENDING, AcctPaymtState.SENDERROR))
+                    // The payments an account holds are upcoming: a payment is removed once it is
+                    // reconciled with its statement entry.
+                    foreach (AcctPaymt aPaymt in aAcct.Paymts.GetPaymts())
                     {
                         if (OnFilterObject(aPaymt))
                         {
@@ -68,7 +68,7 @@ namespace Galvira.BankingViews
                     // BeginUpdate and EndUpdate bracket the read of the standing orders; EndUpdate
                     // is skipped if enumeration or filtering throws.
                     aAcct.Stos.BeginUpdate();
-                    foreach (AcctSto aSto in aAcct.Stos.GetStos(AcctStoState.ALL))
+                    foreach (AcctSto aSto in aAcct.Stos)
                     {
                         if (OnFilterObject(aSto))
                         {
@@ -81,7 +81,7 @@ namespace Galvira.BankingViews
                 {
                     // Statement entries come last so they can be checked against the payments and
                     // orders already gathered.
-                    foreach (AcctStmtEntry aEntry in aAcct.Stmt.GetEntries())
+                    foreach (AcctStmtEntry aEntry in aAcct.Stmt)
                     {
                         if (aEntry.BookingStatus == AcctStmtEntryStatus.NEW)
                         {

@@ -91,7 +91,7 @@ namespace Galvira.BankingViews
                 {
                     // Gain percent is gain over invest times 100, e.g. 150 on 1000 invested gives
                     // 15 %, shown before the amount.
-                    sValue = AcctPortf.FormatPercent(m_nTotalRevenueValue / m_nTotalInvestValue * 100, AcctPortfPercentFormat.UPDOWN) + " | " + AcctPortf.FormatCurrency(m_nTotalRevenueValue, StatusCurrency, true);
+                    sValue = AcctPortf.FormatPercent(m_nTotalRevenueValue / m_nTotalInvestValue * 100, true) + " | " + AcctPortf.FormatCurrency(m_nTotalRevenueValue, StatusCurrency, true);
                 }
                 return sValue;
             }

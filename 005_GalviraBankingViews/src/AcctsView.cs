@@ -56,16 +56,15 @@ namespace Galvira.BankingViews
 
 		public ICommand GetSendReceiveCommand(OnlineBanking aOnlineBanking)
 		{
-			return new CommandRundruf(this.Model, aOnlineBanking);
+			return new CommandRundruf(this.Model, fnAction => fnAction(), aOnlineBanking);
 		}
 
 		// ModelObjectView implementation:
 
 		protected override void OnProvideObjects(List<Acct> vObjects)
 		{
-			// Every account type is listed, with the two true flags and the CreditCardsBilled flag
-			// passed to GetAccts.
-			vObjects.AddRange(m_vAccts.GetAccts(ModelSession.AllAcctTypes, true, true, AcctFlags.CreditCardsBilled));
+			// Every account type is listed, online and offline accounts alike.
+			vObjects.AddRange(m_vAccts.GetAccts(ModelSession.AllAcctTypes, true, true));
 		}
 
 		protected override void OnProvideStatus(ICollection<Acct> vObjects, out string sStatusLabel, out decimal nStatusValue, out string sStatusCurrency)

@@ -30,7 +30,7 @@ namespace Galvira.BankingViews
             m_sCurrency = ModelRegionInfo.DefaultCurrencyCode;
             // The range is persisted; m_nMonths is derived from it here and normalised again in
             // _SelectRange.
-            m_nRange = CategoryTotalsHelper.LoadRange();
+            m_nRange = aModel.TotalsSettings.Range;
             m_nMonths = CategoryTotalsHelper.GetMonths(m_nRange, 0);
 
             m_vMonthlyCategoryTotals = new List<CategoryTotals>();
@@ -70,11 +70,11 @@ namespace Galvira.BankingViews
             // An existing selection keeps its start date across the recalculation; without one,
             // the start follows the saved range from today. It is read before _ResetTotals clears
             // the selection.
-            DateTime tDate = m_aSelection != null ? m_aSelection.StartDate : CategoryTotalsHelper.GetStartDate(m_nRange, DateTime.Today);
+            DateTime tDate = m_aSelection != null ? m_aSelection.StartDate : new CategoryTotalsHelper(m_aModel, m_aModel.TotalsSettings).GetStartDate(m_nRange, DateTime.Today);
             _ResetTotals();
             DateTime tToday = DateTime.Today;
             AcctStmt aStmt;
-            Acct[] vPaymentAccts = m_aModel.Accts.GetAccts(AcctTypes.PaymentAccts, true, true, AcctFlags.CategoryTotals);
+            Acct[] vPaymentAccts = CategoryTotalsSettings.GetAccts(m_aModel).ToArray();
             foreach (Acct aAcct in vPaymentAccts)
             {
                 aStmt = aAcct.Stmt;
@@ -423,22 +423,22 @@ namespace Galvira.BankingViews
         {
             // The start is first aligned to the range by the helper, before the month count is
             // fixed.
-            tStartDate = CategoryTotalsHelper.GetStartDate(nRange, tStartDate);
+            tStartDate = new CategoryTotalsHelper(m_aModel, m_aModel.TotalsSettings).GetStartDate(nRange, tStartDate);
             switch (nRange)
             {
-                case CategoryTotalsRange.Month1:
+                case CategoryTotalsRange.Month:
                     m_nMonths = 1;
                     break;
 
-                case CategoryTotalsRange.Months3:
+                case CategoryTotalsRange.Quarter:
                     m_nMonths = 3;
                     break;
 
-                case CategoryTotalsRange.Month12:
+                case CategoryTotalsRange.Year:
                     m_nMonths = 12;
                     break;
 
-                case CategoryTotalsRange.Custom:
+                case CategoryTotalsRange.MonthRange:
                     m_nMonths = nMonths > 0 ? nMonths : 1;
                     // A custom length can match a predefined range; the detected range is then the
                     // one stored and saved.
@@ -457,7 +457,7 @@ namespace Galvira.BankingViews
             if (nRange != m_nRange)
             {
                 m_nRange = nRange;
-                CategoryTotalsHelper.SaveRange(nRange);
+                m_aModel.TotalsSettings.Range = nRange;
             }
             m_aSelection = new CategoryTotalsSelection(m_aModel, m_sCurrency, GetMonthlyTotals(m_nRange, tStartDate, m_nMonths), m_nRange, tStartDate, m_nMonths);
         }
@@ -469,7 +469,7 @@ namespace Galvira.BankingViews
             CategoryTotalsItem[] vItems;
             // Smart devices print only summaries, zero rows included; other platforms print
             // summary and details.
-            if ((App.Singleton.Platform & PlatformType.AllSmartDevices) != 0)
+            if ((App.Singleton.Platform & AppPlatform.AllSmartDevices) != 0)
             {
                 vItems = m_aSelection.GetTableItems(CategoryTotalsTableFlags.SummaryOnly | CategoryTotalsTableFlags.ZeroVisible);
             }

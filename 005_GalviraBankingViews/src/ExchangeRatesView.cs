@@ -117,9 +117,8 @@ namespace Galvira.BankingViews
         /// </summary>
         public ExchangeRate NewExchangeRate()
         {
-            // A new rate always starts with EUR as its currency code and null as its second
-            // argument.
-            return new ExchangeRate(Model, "EUR", null);
+            // A new rate always starts with EUR as its currency code.
+            return new ExchangeRate(Model);
         }
 
 
@@ -148,7 +147,7 @@ namespace Galvira.BankingViews
         /// </remarks>
         protected override void OnProvideObjects(List<ExchangeRate> vObjects)
         {
-            vObjects.AddRange(m_vExchangeRates.GetExchangeRates());
+            foreach (ExchangeRate aRate in m_vExchangeRates) vObjects.Add(aRate);
         }
 
 

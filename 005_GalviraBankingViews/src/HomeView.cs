@@ -194,9 +194,8 @@ namespace Galvira.BankingViews
             {
                 aGroupedAccts.AddRange(m_vAccts.GetAccts(
                     AcctTypes.All,                  // nAcctTypes
-                    true,                           // fNotClosed
-                    true,                           // fNotHidden
-                    AcctFlags.IncludeKey));         // nIncludeAcctFlags
+                    true,                           // fOnline
+                    true));                         // fOffline
             }
             else
             {

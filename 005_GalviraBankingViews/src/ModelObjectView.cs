@@ -696,7 +696,7 @@ namespace Galvira.BankingViews
                 if (typeof(TModelObject) == typeof(AcctStmtEntry))
                 {
                     if (sSortColumn == "EntryDate")
-                        return (IComparer<TModelObject>)(object)(new AcctStmtEntryDateComparer(fReversed));
+                        return (IComparer<TModelObject>)(object)(new PaymtDateComparer<AcctStmtEntry>(fReversed));
 
                     if (sSortColumn == "ValueDate")
                         return (IComparer<TModelObject>)(object)(new AcctStmtValueDateComparer(fReversed));

@@ -122,7 +122,7 @@ namespace Galvira.BankingViews
 
 		public ICommand GetSendOrdersCommand (OnlineBanking aOnlineBanking)
 		{
-			return (new CommandSendOrders (Model, aOnlineBanking));
+			return (new CommandSendOrders (Model, fnAction => fnAction (), aOnlineBanking));
 		}
 
 		//---------------------------------------------------------------------------

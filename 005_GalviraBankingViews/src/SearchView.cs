@@ -179,7 +179,7 @@ namespace Galvira.BankingViews
 		{
 			ModelObjectList		aObjectList = new ModelObjectList ();
 
-			Model.Search (m_nPaymtTypes, m_sSearchTerm, aObjectList);
+			Model.Search (m_sSearchTerm, aObjectList);
 
 			// The timestamp is shown in the result text built below.
 			m_tLastSearchTimeStamp = DateTime.Now;

@@ -31,7 +31,8 @@ namespace Galvira.FinModel
         /// Zero is the default value of the enum, so an entry with no status counts as booked.
         /// </summary>
         Booked = 0,             // must be 0
-        Pending, Information
+        Pending, Information,
+        NEW = Pending           // the outlook's name: booked by the bank later
     }
 
 

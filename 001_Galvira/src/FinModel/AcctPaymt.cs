@@ -400,6 +400,14 @@ namespace Galvira.FinModel
 		get { return (AcctPaymts)this.Parent; }
 	}
 
+	/// <summary>
+	/// Listed on its own: the members of a batch are listed with their batch.
+	/// </summary>
+	public bool IsVisible
+	{
+		get { return (m_nState & AcctPaymtState.BatchSlave) == 0; }
+	}
+
 	public AcctPaymtState State
 	{
 		get { return m_nState; }

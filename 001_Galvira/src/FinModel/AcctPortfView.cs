@@ -636,6 +636,15 @@ public bool CanCalculateRevenue() {
   return CanCalculateValueCurrent() && CanCalculateValueInvest();
 }
 
+public decimal RevenueInCurrency(string sCurrency) {
+  // 0 when the revenue cannot be computed, as ValueInvestInCurrency does.
+  decimal nValue = 0;
+  if (CanCalculateRevenue()) {
+    nValue = Model.ExchangeRates.Convert(ValueCurrency, sCurrency, Revenue);
+  }
+  return nValue;
+}
+
 public decimal Yield {
   // Rendite
   get {

@@ -102,7 +102,7 @@ namespace Galvira.FinModel
         // STMT ENTRIES ----------------------------------------------
 
         // unread items
-        public int UnreadCount {
+        public override int UnreadCount {
             get
             {
                 int nCount = 0;
@@ -129,7 +129,7 @@ namespace Galvira.FinModel
             }
         }
 
-        public void CheckAll()
+        public override void CheckAll()
         {
             BeginUpdate();
             m_vMasterEntries.BeginUpdate();
@@ -143,7 +143,7 @@ namespace Galvira.FinModel
             EndUpdate();
         }
 
-        public bool EnableCheckAll
+        public override bool EnableCheckAll
         {
             get {
                 foreach (AcctStmtEntry aEntry in this) {

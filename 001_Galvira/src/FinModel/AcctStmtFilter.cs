@@ -8,6 +8,10 @@ namespace Galvira.FinModel
 	public class AcctStmtFilter : ModelObject
 	{
 		public event EventHandler Changed;
+		/// <summary>
+		/// Raised with Changed, naming the property that changed.
+		/// </summary>
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 	
 		#region Constructors and Clone
 		public AcctStmtFilter(Model aModel)
@@ -455,6 +459,22 @@ namespace Galvira.FinModel
 			}
 		}
 
+		/// <summary>
+		/// Nothing restricts the entries: the filter passes every one.
+		/// </summary>
+		public bool IsNullFilter
+		{
+			get { return m_nPeriod == AcctStmtFilterPeriod.Null && CompletePeriod; }
+		}
+
+		/// <summary>
+		/// Only one of the named periods (this month, last year …) restricts the entries.
+		/// </summary>
+		public bool IsPresetFilter
+		{
+			get { return m_nPeriod > AcctStmtFilterPeriod.Specified && CompletePeriod; }
+		}
+
 		#endregion
 		#region Public methods
 		public bool PassesFilter(AcctStmtEntry aEntry)
@@ -547,11 +567,15 @@ namespace Galvira.FinModel
 		#endregion
 		#region protected
 
-		protected virtual void OnChanged(EventArgs aArgs)
+		protected virtual void OnChanged(EventArgs aArgs, [System.Runtime.CompilerServices.CallerMemberName] string sProperty = null)
 		{
 			if (Changed != null)
 			{
 				Changed(this, aArgs);
+			}
+			if (PropertyChanged != null)
+			{
+				PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(sProperty));
 			}
 		}
 

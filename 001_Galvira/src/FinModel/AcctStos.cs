@@ -267,6 +267,21 @@ namespace Galvira.FinModel
             }
         }
 
+        /// <summary>
+        /// Gets the number of standing orders of this account that the list emphasizes.
+        /// </summary>
+        public int TotalCountEmphasized
+        {
+            get
+            {
+                int nResult = 0;
+                foreach (AcctSto aSto in this)
+                    if (aSto.IsEmphasized)
+                        nResult++;
+                return nResult;
+            }
+        }
+
         // ==================================================================================================
         // Match support
 

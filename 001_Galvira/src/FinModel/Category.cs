@@ -553,6 +553,11 @@ namespace Galvira.FinModel
 		{
 		}
 
+		/// <summary>
+		/// The categories the totals lists show expanded.
+		/// </summary>
+		public CategoryExpansion Expansion { get; } = new CategoryExpansion();
+
 		#region Pseudo categories
 
 		/// <summary>

@@ -20,6 +20,34 @@ namespace Galvira.FinModel
         }
 
         /// <summary>
+        /// The number of months of a range (nMonths for a MonthRange); 0 for All, which spans the
+        /// data, and for the ranges shorter than a month.
+        /// </summary>
+        public static int GetMonths(CategoryTotalsRange nRange, int nMonths)
+        {
+            switch (nRange) {
+                case CategoryTotalsRange.Month:         return 1;
+                case CategoryTotalsRange.Quarter:       return 3;
+                case CategoryTotalsRange.Year:          return 12;
+                case CategoryTotalsRange.MonthRange:    return Math.Max(nMonths, 1);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The range nMonths months make: a month, a quarter or a year, else a MonthRange.
+        /// </summary>
+        public static CategoryTotalsRange DetectRange(DateTime tStartDate, int nMonths)
+        {
+            switch (nMonths) {
+                case 1:     return CategoryTotalsRange.Month;
+                case 3:     return CategoryTotalsRange.Quarter;
+                case 12:    return CategoryTotalsRange.Year;
+            }
+            return CategoryTotalsRange.MonthRange;
+        }
+
+        /// <summary>
         /// Compute the start date of a period based on a reference date.
         /// </summary>
         /// <param name="nRange">Range type. If nRange is

@@ -28,7 +28,7 @@ namespace Galvira.FinModel
         /// The types of the view models' generation: assets and investments by this list's names,
         /// savings, loans, debit and credit cards and "other" as no type of this list.
         /// </summary>
-        Assets = Asset,     Investment = Asset, INVESTMENT = Portfolio, PaymentAccts = Stmt,
+        Assets = Asset,     Investment = Asset, INVESTMENT = Portfolio,
         Saving = None,      Loan = None,        Other = None,   Debit = None,   Credit = None,
 
         /// <summary>
@@ -155,7 +155,12 @@ namespace Galvira.FinModel
         /// <summary>
         /// BatchFlags is BatchSlave | BatchMaster.
         /// </summary>
-        BatchFlags =    0x000C0000
+        BatchFlags =    0x000C0000,
+        /// <summary>
+        /// The payments view's names: the state bits, and the reconciled state that no payment is
+        /// in, as a payment is removed once reconciled.
+        /// </summary>
+        STATEMASK =     All,        RECONCILED =    0x8000
     }
 
 

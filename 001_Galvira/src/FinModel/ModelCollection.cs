@@ -79,6 +79,14 @@ namespace Galvira.FinModel
 			return m_vObjects.ToArray();
 		}
 
+		/// <summary>
+		/// The objects not yet read, and marking them all read: the statement's entries have them,
+		/// the other collections none.
+		/// </summary>
+		public virtual int UnreadCount { get { return 0; } }
+		public virtual void CheckAll() { }
+		public virtual bool EnableCheckAll { get { return false; } }
+
 		#endregion
 		#region Public changes
 

@@ -36,6 +36,8 @@ namespace Galvira.FinModel {
     public int OID { get { if (m_nOID == -1) m_nOID = this.Model.GenerateOID();  return m_nOID; } }
     public int UpdateStamp { get { if (m_nUpdateStamp == -1) m_nUpdateStamp = Model.GetUpdateStamp(); return m_nUpdateStamp; } }
     public ModelCollection Parent { get { return m_aParent; } }
+    /// <summary>The object's index in the last snapshot a model view took of its list.</summary>
+    public int RowNumber { get; set; }
 
     public void Remove() {
       if (m_aParent != null) {

@@ -17,7 +17,7 @@ namespace Galvira.FinModel
 	/// start until its docket is closed (OnDocketClosed). Each job gives back the script started, or
 	/// null when none was (another job in progress, or nothing to do).
 	/// </summary>
-	public abstract class OnlineBanking
+	public abstract class OnlineBanking : IOnlineBanking
 	{
 		protected OnlineBanking()
 		{
@@ -74,6 +74,12 @@ namespace Galvira.FinModel
 		{
 			return RunScript(new OnlineSendReceiveScript(aModel, nFlags));
 		}
+
+		// The jobs as the model's commands start them (CommandRundruf, CommandSendOrders, the views'
+		// send/receive); the general send/receive is the session model's.
+		void IOnlineBanking.SendReceiveAll(string sAction) { SendReceiveAll(ModelSession.Singleton.Model, OnlineSendReceiveFlags.Rundruf); }
+		void IOnlineBanking.SendReceive(Acct[] vAccts, OnlineSendReceiveFlags nFlags, string sAction) { SendReceive(vAccts, nFlags); }
+		void IOnlineBanking.SendOrders(OutboxOrder[] vOrders, string sAction) { SendOrders(vOrders); }
 
 		public OnlineScript SendReceive(Acct[] vAccts, OnlineSendReceiveFlags nFlags)
 		{

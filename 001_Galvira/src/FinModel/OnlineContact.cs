@@ -16,7 +16,7 @@ namespace Galvira.FinModel
 	/// user is Tentative until the bank accepted it (ApprovePin) and is dropped if the bank
 	/// refused it (DisputePin).
 	/// </summary>
-	public abstract class OnlineContact
+	public abstract class OnlineContact : ModelObject
 	{
 		private Model m_aModel;
 		private IOnlineDocket m_aDocket;
@@ -25,7 +25,7 @@ namespace Galvira.FinModel
 		// A PIN the user entered without saving it lives only for the session.
 		private string m_sSessionPin;
 
-		protected OnlineContact(Model aModel)
+		protected OnlineContact(Model aModel) : base(aModel)
 		{
 			m_aModel = aModel;
 		}
@@ -69,9 +69,26 @@ namespace Galvira.FinModel
 			set { }
 		}
 
-		public string Caption
+		public override string Caption
 		{
 			get { return ContactName; }
+		}
+
+		/// <summary>
+		/// How far the contact is set up; a contact of a protocol without keys to exchange (all but
+		/// EBICS) is ready once made.
+		/// </summary>
+		public virtual OnlineContactStatus Status
+		{
+			get { return OnlineContactStatus.Success; }
+		}
+
+		/// <summary>
+		/// Contacts are listed by name.
+		/// </summary>
+		public override int CompareTo(object aObject)
+		{
+			return String.Compare(ContactName, (aObject as OnlineContact)?.ContactName, StringComparison.CurrentCulture);
 		}
 
 		/// <summary>

@@ -160,7 +160,7 @@ namespace Galvira.FinModel
 			set { m_aContactData.SetAttribute("PinState", ((int)value).ToString()); }
 		}
 
-		public OnlineContactStatus Status
+		public override OnlineContactStatus Status
 		{
 			get {
 				if (!m_aEbicsContact.UserKeysSent)

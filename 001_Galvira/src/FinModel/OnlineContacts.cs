@@ -29,6 +29,11 @@ namespace Galvira.FinModel
 
         }
 
+        /// <summary>
+        /// Raised when a contact comes into the list or leaves it, and when the list is read again.
+        /// </summary>
+        public event EventHandler Changed;
+
         public OnlineContactFactoryFinTS FactoryFinTS
         {
             get { return m_aFactoryFinTS; }
@@ -151,6 +156,7 @@ namespace Galvira.FinModel
             }
 
             m_vContacts.Insert(nInsertAt, aContact);
+            _OnChanged();
 
             return true;
         }
@@ -173,6 +179,7 @@ namespace Galvira.FinModel
 
             // And delete the persistent files
             aContact.Delete();
+            _OnChanged();
         }
 
         /// <summary>
@@ -186,6 +193,37 @@ namespace Galvira.FinModel
 		    _LoadAllContacts();
 
 		    RefreshDependentContacts();
+            _OnChanged();
+        }
+
+        /// <summary>
+        /// The contacts listed on their own: the ones no other contact is the parent of.
+        /// </summary>
+        public OnlineContact[] GetVisibleContacts()
+        {
+            return GetContactsByParentContact(null);
+        }
+
+        /// <summary>
+        /// The contacts in a state; ActiveInit gives the ones set up (Pending and Success).
+        /// </summary>
+        public OnlineContact[] GetContacts(OnlineContactStatus nStatus)
+        {
+            List<OnlineContact> vContacts = new List<OnlineContact>();
+            foreach (OnlineContact aContact in m_vContacts)
+            {
+                OnlineContactStatus nContactStatus = aContact.Status;
+                if (nContactStatus == nStatus || (nStatus == OnlineContactStatus.ActiveInit
+                    && (nContactStatus == OnlineContactStatus.Pending || nContactStatus == OnlineContactStatus.Success)))
+                    vContacts.Add(aContact);
+            }
+            return vContacts.ToArray();
+        }
+
+        private void _OnChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
         }
 
         internal void RefreshDependentContacts()

@@ -10,7 +10,7 @@ using Galvira.Swift;
 namespace Galvira.FinModel
 {
 	/// <summary>Object that contains a single online trace, persisted as a separate file per trace.</summary>
-	public class OnlineTrace : IComparable
+	public class OnlineTrace : ModelObject
 	{
 		#region Internal constructor
 
@@ -21,7 +21,7 @@ namespace Galvira.FinModel
 		/// <param name="aModel">Current <see cref="Model" /> instance.</param>
 		/// <param name="tTimeStamp">Timestamp of the online trace.</param>
 		/// <param name="sTitle">Title of the online trace.</param>
-		internal OnlineTrace(Model aModel, DateTime tTimeStamp, string sTitle)
+		internal OnlineTrace(Model aModel, DateTime tTimeStamp, string sTitle) : base(aModel)
 		{
 			m_aModel = aModel;
 			m_tTimeStamp = tTimeStamp;
@@ -32,7 +32,7 @@ namespace Galvira.FinModel
 		/// <summary>Construct existing online trace.</summary>
 		/// <param name="aModel">Current <see cref="Model" /> instance.</param>
 		/// <param name="sTraceName">Name of the trace file, without directory.</param>
-		internal OnlineTrace(Model aModel, string sTraceName)
+		internal OnlineTrace(Model aModel, string sTraceName) : base(aModel)
 		{
 			m_aModel = aModel;
 			try
@@ -66,6 +66,12 @@ namespace Galvira.FinModel
 		public DateTime TimeStamp
 		{
 			get { return m_tTimeStamp; }
+		}
+
+		/// <summary>A trace is listed by its title.</summary>
+		public override string Caption
+		{
+			get { return Title; }
 		}
 
 		/// <summary>Title of the online trace (a read-only property).</summary>
@@ -200,7 +206,7 @@ namespace Galvira.FinModel
 		/// <summary>Compare two online traces.</summary>
 		/// <param name="aObject">The online trace to compare to.</param>
 		/// <returns>Values below 0 indicate that this object is newer and should be displayed higher in the list.</returns>
-		public int CompareTo(object aObject)
+		public override int CompareTo(object aObject)
 		{
 			OnlineTrace aTrace = aObject as OnlineTrace;
 			if (aTrace == null)

@@ -46,6 +46,9 @@ namespace Galvira.FinModel
 		/// <param name="sTitle">Online trace title.</param>
 		/// <param name="sTrace">Online trace contents.</param>
 		/// <returns>The trace saved.</returns>
+		/// <summary>Raised when a trace comes into the list or leaves it.</summary>
+		public event EventHandler Changed;
+
 		public OnlineTrace SaveTrace(DateTime tTimeStamp, string sTitle, string sTrace)
 		{
 			// Make sure we do not exceed MAXTRACEFILES
@@ -79,6 +82,7 @@ namespace Galvira.FinModel
 				nIndex = ~nIndex;
 			// Insertion order keeps the descending sort that the trimming in SaveTrace relies on.
 			m_vTraces.Insert(nIndex, aTrace);
+			_OnChanged();
 			return nIndex;
 		}
 
@@ -90,6 +94,13 @@ namespace Galvira.FinModel
 			foreach (OnlineTrace aTrace in m_vTraces)
 				aTrace.Delete();
 			m_vTraces.Clear();
+			_OnChanged();
+		}
+
+		private void _OnChanged()
+		{
+			if (Changed != null)
+				Changed(this, EventArgs.Empty);
 		}
 		#endregion
 
@@ -114,6 +125,7 @@ namespace Galvira.FinModel
 			// The file is deleted even if the trace was not in the list.
 			m_vTraces.Remove(aTrace);
 			aTrace.Delete();
+			_OnChanged();
 		}
 
 		/// <summary>Delete the online trace file at the specified index and remove it from the list.</summary>
@@ -123,6 +135,7 @@ namespace Galvira.FinModel
 			OnlineTrace aTrace = (OnlineTrace)m_vTraces[nIndex];
 			m_vTraces.RemoveAt(nIndex);
 			aTrace.Delete();
+			_OnChanged();
 		}
 
 		/// <summary>Remove an existing online trace from the list, without touching its file.</summary>
@@ -130,6 +143,7 @@ namespace Galvira.FinModel
 		public void Remove(OnlineTrace aTrace)
 		{
 			m_vTraces.Remove(aTrace);
+			_OnChanged();
 		}
 
 		/// <summary>Remove an existing online trace from the list, without touching its file.</summary>
@@ -137,6 +151,7 @@ namespace Galvira.FinModel
 		public void RemoveAt(int nIndex)
 		{
 			m_vTraces.RemoveAt(nIndex);
+			_OnChanged();
 		}
 		#endregion
 		#region (implements IEnumerable) GetEnumerator (method) - Provide enumerator for iteration

@@ -21,6 +21,8 @@ namespace Galvira.FinModel
 		Internal = 0x0004,			// one of the wallet's own accounts
 		External = 0x0008,
 		Own = Internal,
+		Payment = Payee,			// the payees view's names: payees, and advices, a kind this model has not
+		Advice = None,
 		Other = External,
 		All = 0x00FF
 	}

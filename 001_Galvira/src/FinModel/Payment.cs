@@ -51,5 +51,7 @@ namespace Galvira.FinModel
         StandingExpense,
         StandingIncome,
         StatementEntry,
+        // What the searches ask for: every kind of payment.
+        Transaction = None, Standard = None, Search = None,
     }
 }

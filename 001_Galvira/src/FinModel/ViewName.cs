@@ -63,6 +63,15 @@ namespace Galvira.FinModel
 			return sName;
 		}
 
+		/// <summary>
+		/// The help text of a view, under its internal name plus "_HelpText".
+		/// </summary>
+		public static string GetViewHelpText(ViewID nViewID)
+		{
+			string sName = GetViewName(nViewID);
+			return (sName == null) ? null : Txt.Get(sName + "_HelpText");
+		}
+
 		public static string GetViewDisplayName(ViewID nViewID)
 		{
 			string sName = null;

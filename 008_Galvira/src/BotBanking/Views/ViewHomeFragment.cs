@@ -117,7 +117,7 @@ namespace Galvira.BotBanking.Views
 
 			// The check-all command drives the floating button; it is disposed in
 			// OnBankingDestroyView after its handler is removed.
-			m_aCheckAllCommand = new CommandCheckAll(m_aModelView.Model);
+			m_aCheckAllCommand = new CommandCheckAll(m_aModelView.Model, Activity.RunOnUiThread);
 			m_aCheckAllCommand.EnabledChanged += CheckAllCommand_EnabledChanged;
 
 			// Create list adapter
