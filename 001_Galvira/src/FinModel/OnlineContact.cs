@@ -75,15 +75,6 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// How far the contact is set up; a contact of a protocol without keys to exchange (all but
-		/// EBICS) is ready once made.
-		/// </summary>
-		public virtual OnlineContactStatus Status
-		{
-			get { return OnlineContactStatus.Success; }
-		}
-
-		/// <summary>
 		/// Contacts are listed by name.
 		/// </summary>
 		public override int CompareTo(object aObject)

@@ -196,30 +196,6 @@ namespace Galvira.FinModel
             _OnChanged();
         }
 
-        /// <summary>
-        /// The contacts listed on their own: the ones no other contact is the parent of.
-        /// </summary>
-        public OnlineContact[] GetVisibleContacts()
-        {
-            return GetContactsByParentContact(null);
-        }
-
-        /// <summary>
-        /// The contacts in a state; ActiveInit gives the ones set up (Pending and Success).
-        /// </summary>
-        public OnlineContact[] GetContacts(OnlineContactStatus nStatus)
-        {
-            List<OnlineContact> vContacts = new List<OnlineContact>();
-            foreach (OnlineContact aContact in m_vContacts)
-            {
-                OnlineContactStatus nContactStatus = aContact.Status;
-                if (nContactStatus == nStatus || (nStatus == OnlineContactStatus.ActiveInit
-                    && (nContactStatus == OnlineContactStatus.Pending || nContactStatus == OnlineContactStatus.Success)))
-                    vContacts.Add(aContact);
-            }
-            return vContacts.ToArray();
-        }
-
         private void _OnChanged()
         {
             if (Changed != null)
