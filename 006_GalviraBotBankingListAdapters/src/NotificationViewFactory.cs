@@ -85,7 +85,7 @@ namespace Galvira.BotBanking.ListAdapters
 
 			if (aIconView != null)
 			{
-				Drawable aIconDrawable = m_aNotificationIconSource.GetIcon(ModelNotificationIconName.GetIconName(aNotification.Icon));
+				Drawable aIconDrawable = m_aNotificationIconSource.GetIcon(ModelNotificationIconName.GetIconName(aNotification.Severity));
 
 				if (aIconDrawable != null)
 				{

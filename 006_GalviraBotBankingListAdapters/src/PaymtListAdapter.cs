@@ -617,7 +617,7 @@ namespace Galvira.BotBanking.ListAdapters
 			// None gets no marker and returns null; any other flag is built once and cached.
 			if (nFlag != AcctStmtEntryFlag.None && !m_vFlagDrawables.TryGetValue(nFlag, out aDrawable))
 			{
-				if (nFlag == AcctStmtEntryFlag.Checked)
+				if (nFlag == AcctStmtEntryFlag.OK)
 				{
 					aDrawable = BotTheme.CreateIconDrawable(aContext, Resource.Drawable.ic_tinycheck);
 				}

@@ -130,7 +130,7 @@ namespace Galvira.BotBanking.ListAdapters
         /// </para>
         /// </param>
         public ViewAcctStmtListAdapter(AcctStmtView aModelView, CategoryIconSource aCategoryIconSource, Action<View, AcctStmtEntry> fnOnCategoryIconClicked, int nItemResID, AcctStmtViewListFlags nFlags)
-            : base(aModelView, aCategoryIconSource, nItemResID, (nFlags & AcctStmtViewListFlags.GroupByMonths) != 0, true)
+            : base(aModelView, aCategoryIconSource, nItemResID, (nFlags & AcctStmtViewListFlags.WithStatusItem) != 0, true)
         {
             // Filter set-up has to come after the base constructor, because GetPrefixTypes and
             // every close button read m_aFilter.
@@ -192,7 +192,7 @@ namespace Galvira.BotBanking.ListAdapters
 
             // A filter chip is added only when that filter is set. If nothing is filtered, no chip
             // rows appear.
-            if (m_aFilter.Period != AcctStmtFilterPeriod.None)
+            if (m_aFilter.Period != AcctStmtFilterPeriod.Null)
             {
                 aList.Add(PREFIX_FILTERPERIOD);
             }
@@ -210,14 +210,14 @@ namespace Galvira.BotBanking.ListAdapters
             {
                 aList.Add(PREFIX_FILTERFLAG);
             }
-            if (m_aFilter.TransactionType != AcctStmtEntryTranCode.None)
+            if (m_aFilter.TransactionType != AcctStmtEntryTranCode.Other)
             {
                 aList.Add(PREFIX_FILTERTRANSACTIONTYPE);
             }
 
             // The chart appears only when the flag is set and no filter is active. A filtered list
             // would not match a chart of total balances.
-            if (((m_aModelView.ListFlags & AcctStmtViewListFlags.BalanceChart) != 0)
+            if (((m_aModelView.ListFlags & AcctStmtViewListFlags.WithChartItem) != 0)
                 && m_aFilter.IsNullFilter)
             {
                 aList.Add(PREFIX_BALANCECHART);
@@ -492,7 +492,7 @@ namespace Galvira.BotBanking.ListAdapters
                 aDisableFilterButton.Click += delegate
                 {
                     // Zero is taken as meaning no period. GetPrefixTypes drops this chip only if 0
-                    // equals AcctStmtFilterPeriod.None.
+                    // equals AcctStmtFilterPeriod.Null.
                     m_aFilter.Period = 0;
                 };
             }
@@ -592,7 +592,7 @@ namespace Galvira.BotBanking.ListAdapters
 
             // Each row appears only when the account reports that value. The flags tell an
             // unreported amount apart from a zero amount.
-            if ((aAcct.BalanceFlags & AcctBalanceFlags.AvailableFunds) != 0)
+            if ((aAcct.BalanceFlags & AcctBalanceFlags.LineOfCredit) != 0)
             {
                 // Zero available funds count as a plus amount. The overdraft limit below is never
                 // colored.
@@ -606,7 +606,7 @@ namespace Galvira.BotBanking.ListAdapters
                 aRow.Visibility = ViewStates.Gone;
             }
 
-            if ((aAcct.BalanceFlags & AcctBalanceFlags.OverdraftLimit) != 0)
+            if ((aAcct.BalanceFlags & AcctBalanceFlags.LineOfCredit) != 0)
             {
                 aValue2.Text = ModelAmount.FormatCurrency(aAcct.OverdraftLimit, aAcct.CurrencyCode);
                 aRow2.Visibility = ViewStates.Visible;

@@ -410,7 +410,7 @@ namespace Galvira.BotBanking.ListAdapters
 					Color aForegroundColor = BotTheme.GetColor(aItemView.Context, Resource.Attribute.shinyColorTextPrimary);
 
 					int nAccentPad = 0;
-					if ((aSummaryItem.Flags & SummaryItemFlags.Accent) != 0)
+					if ((aSummaryItem.Flags & AcctSummaryFlags.Important) != 0)
 					{
 						aBackgroundColor = BotTheme.GetColor(aItemView.Context, Resource.Attribute.shinyColorBranding);
 						aForegroundColor = BotTheme.GetColor(aItemView.Context, Resource.Attribute.shinyColorBrandingText);

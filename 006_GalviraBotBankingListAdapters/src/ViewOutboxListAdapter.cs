@@ -227,20 +227,19 @@ namespace Galvira.BotBanking.ListAdapters
 			if (m_aIconSource == null)
 				m_aIconSource = new StatusIconSource(aContext);
 
-			// Any state not listed, including future ones, falls back to the fail icon. Pending
-			// builds a new drawable on each call, while the others share the icon source's
-			// instances.
+			// Any state not listed, including future ones, falls back to the fail icon. An active
+			// order (still to be sent) builds a new drawable on each call, while the others share
+			// the icon source's instances.
 			switch (aOrder.State)
 			{
-				case OutboxOrderState.Pending:
+				case OutboxOrderState.Active:
 					return BotTheme.CreateIconDrawable(aContext, Resource.Drawable.ic_menu_refresh);
 
-				case OutboxOrderState.Executed:
-				case OutboxOrderState.ExecutedWithCorrections:
+				case OutboxOrderState.Succeeded:
+				case OutboxOrderState.SucceededInfo:
 					return m_aIconSource.SuccessIcon;
 
-				case OutboxOrderState.FM_Rejected:
-				case OutboxOrderState.NotExecuted:
+				case OutboxOrderState.SucceededWarning:
 					return m_aIconSource.WarnIcon;
 
 				default:

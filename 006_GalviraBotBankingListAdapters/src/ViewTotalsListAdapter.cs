@@ -95,9 +95,8 @@ namespace Galvira.BotBanking.ListAdapters
                     return _GetItemView(aConvertView, aParentView, Resource.Layout.viewtotals_listheading, aItem);
                 case CategoryTotalsItemType.SubheadingItem:
                     return _GetSubheadingView(aConvertView, aParentView, aItem.Label);
-                case CategoryTotalsItemType.CategoryToggleItem:
+                case CategoryTotalsItemType.CategoryToggleItem:     // the model's BudgetBarItem too
                 case CategoryTotalsItemType.SummaryBarItem:
-                case CategoryTotalsItemType.BudgetBarItem:
                     return _GetItemView(aConvertView, aParentView, Resource.Layout.viewtotals_listgaugeitem, aItem);
             }
 

@@ -189,6 +189,11 @@ public decimal InterestRate {
   }
 }
 
+public string MaturityDateString {
+  // Null without a maturity date.
+  get { return m_tMaturityDate.IsNull ? null : m_tMaturityDate.ToDateTime().ToShortDateString(); }
+}
+
 public string InterestRateString {
   get {
     string sValue = null;
@@ -673,6 +678,11 @@ public decimal Yield {
         2, MidpointRounding.AwayFromZero);
     return nYield;
   }
+}
+
+public string RevenuePercentString {
+  // The revenue as a percent of the buy value, e.g. 100 on 1000 gives "+10.00 %".
+  get { return CanCalculateRevenue() ? _FormatPercent(Revenue / ValueInvest * 100, true) : null; }
 }
 
 public string YieldString {

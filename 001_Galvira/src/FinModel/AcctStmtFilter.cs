@@ -190,6 +190,38 @@ namespace Galvira.FinModel
 			}
 		}
 
+		/// <summary>
+		/// The amount criterion as a filter chip shows it: the kind of entries and the range, e.g.
+		/// "Debits 10.00 – 50.00" (no upper end when the maximum is 0).
+		/// </summary>
+		public string AmountText
+		{
+			get
+			{
+				string sKind = Txt.Get(m_nAmountFilter == AcctStmtFilterAmount.IncludeDebit ? "AcctStmtFilter_AmountDebit" :
+					m_nAmountFilter == AcctStmtFilterAmount.IncludeCredit ? "AcctStmtFilter_AmountCredit" : "AcctStmtFilter_AmountBoth");
+				return sKind + " " + ModelAmount.FormatAmount(m_nMinAmount, 2) + " – " + (m_nMaxAmount != 0 ? ModelAmount.FormatAmount(m_nMaxAmount, 2) : "");
+			}
+		}
+
+		/// <summary>
+		/// The categories, the flags and the transaction type of the filter as the chips show them.
+		/// </summary>
+		public string CategoriesText
+		{
+			get { return (m_vsCategories == null) ? null : String.Join(", ", m_vsCategories); }
+		}
+
+		public string FlagText
+		{
+			get { return (Flags == null) ? null : String.Join(", ", Array.ConvertAll(Flags, AcctStmtEntryFlagConverter.GetDescription)); }
+		}
+
+		public string TransactionTypeText
+		{
+			get { return AcctStmtEntryHelper.GetTransactionText(m_nTranCode); }
+		}
+
 		public DateTime MinDate
 		{
 			get

@@ -11,7 +11,8 @@ namespace Galvira.FinModel
 		Success,
 		Warning,
 		Error,
-		Marketing
+		Marketing,
+		Unknown				// a severity the notification screens show plain
 	}
 
 	public enum ModelNotificationAction

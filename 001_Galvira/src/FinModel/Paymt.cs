@@ -1148,6 +1148,14 @@ namespace Galvira.FinModel {
 			return String.IsNullOrEmpty(sCategory) ? null : Model.Categories.FindCategory(sCategory)?.EffectiveIconName;
 		}
 
+		/// <summary>
+		/// The colour of the user category's icon: null, as the categories give their icons no
+		/// colour of their own.
+		/// </summary>
+		public string UserCategoryIconColor {
+			get { return null; }
+		}
+
 		public string SuggestedCategory {
 			get {
 				// The cached suggestion holds only while the categorizer version is unchanged. -1

@@ -217,7 +217,7 @@ namespace Galvira.BotBanking.Views
 			{
 				// One order that is already submitted disables send for the whole selection, so
 				// orders are never sent twice from here.
-				if (aOrder.State != OutboxOrderState.NotSubmitted)
+				if (aOrder.State != OutboxOrderState.Active)
 				{
 					m_aSendMenuItem.SetEnabled(false);
 					return;
