@@ -17,5 +17,7 @@ namespace Galvira.FinModel
         Need = 2,
         Auto = 4,
         Omit = 8,
+        // The category pickers' names for the automatic (suggested) category.
+        Suggested = Auto, Categorizer = Auto, AutoIndustry = Auto,
     }
 }

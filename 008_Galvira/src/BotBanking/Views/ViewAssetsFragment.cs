@@ -37,7 +37,7 @@ namespace Galvira.BotBanking.Views
 
 			// Setup our list adapter.
 			m_aAssetsAdapter = new ViewAcctAssetsListAdapter(m_aAssetsView,
-				ViewAcctAssetsListAdapterFlags.ShowCount);
+				ViewAcctAssetsListAdapterFlags.WithStatusItem);
 			ListView.Adapter = m_aAssetsAdapter;
 			// Fills the list once now, because Changed only fires on later changes.
 			_UpdateAdapter();

@@ -200,7 +200,7 @@ namespace Galvira.BotBanking.Views
 		{
 			// Children are checked depth first, so grandchildren are handled before their own
 			// parent row is checked.
-			IList<Category> aChildList = m_aAdapter.GetChildCategories(aCategory);
+			CategoryList aChildList = m_aAdapter.GetChildCategories(aCategory);
 			if (aChildList != null)
 			{
 				foreach (Category aChild in aChildList)

@@ -197,7 +197,7 @@ namespace Galvira.BotBanking.Views
 				// If buying a view monitor, go directly to notifications
 				if (ModelOEM.HasOEMOption("VIEWMONITOR"))
 				{
-					NavigateTo(ViewID.ViewNotifications);
+					NavigateTo(ViewID.ViewNotifications, true);
 					return;
 				}
 				#endregion

@@ -78,18 +78,18 @@ namespace Galvira.BotBanking.Views {
 
 			if(aPayee == null) {
 				switch(m_aAdapter.GetActionAt(nPosition)) {
-					case PayeeListAdapterFlags.GrabPayset:
+					case PayeeListAdapterFlags.Camera:
 						Payments.StartGrabPayeePhoto();
 						break;
 
-					case PayeeListAdapterFlags.GrabQR:
+					case PayeeListAdapterFlags.QRScan:
 						Payments.StartGrabPayeeQR();
 						break;
 
 					case PayeeListAdapterFlags.Add: {
 						// The Add row opens a new, unsaved own payee in the same form as an
 						// existing one.
-						aPayee = new Payee(m_aModelView.Model, PayeeTypes.Own);
+						aPayee = new Payee(m_aModelView.Model) { PayeeType = PayeeTypes.Own };
 						break;
 						}
 
@@ -104,7 +104,7 @@ namespace Galvira.BotBanking.Views {
 			}
 
 		protected override void OnBankingFABClick() {
-			Payee aPayee = new Payee(m_aModelView.Model, PayeeTypes.Own);
+			Payee aPayee = new Payee(m_aModelView.Model) { PayeeType = PayeeTypes.Own };
 	 
 			Payments?.ShowPayeeAsPayee(aPayee, FormMode.View);
 			}

@@ -187,8 +187,7 @@ namespace Galvira.BotBanking.Views
                     break;
                 }
 
-                case CategoryTotalsItemType.IncomeCategory:
-                case CategoryTotalsItemType.ExpenseCategory:
+                case CategoryTotalsItemType.IncomeCategory:     // the model's ExpenseCategory too
                 {
                     // A null category means the row cannot be drilled into, so the list stays as
                     // it is.
