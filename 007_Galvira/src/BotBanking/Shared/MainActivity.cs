@@ -19,11 +19,11 @@ namespace Galvira.BotBanking.Shared
     using Galvira.AppBase;
     using Galvira.AuthUI;
     using Galvira.BankingForms;
-    using Galvira.BankingForms.GrabPaymt;
+    using Galvira.BankingReplenish;
+    using static Galvira.BankingForms.GrabPaymt;
     using Galvira.BotBanking.Views;
     using Galvira.BotUtil;
     using Galvira.Cloud;
-    using Galvira.Cloud.CloudGlue;
     using Galvira.EBICS;
     using Galvira.Forms;
     using Galvira.InAppPurchase;
@@ -290,11 +290,23 @@ namespace Galvira.BotBanking.Shared
 
                 if(m_aModelSession != null)
                 {
+                    Model aModelForCloud = m_aModelSession.Model;
                     m_aModelSession.Dispose();
                     m_aModelSession = null;
+
+                    // If this is a Replenished app, resume background periodic services
+                    if(!ModelOEM.NoReplenish)
+                    {
+                        ReplenishServices.StartBackgroundServices(aModelForCloud);
+                    }
                 }
 
                 CloudGlue.Starter.CloseMainActivity();
+
+                if(!ModelOEM.NoReplenish)
+                {
+                    ReplenishService.StartService();
+                }
             }
         }
 
