@@ -175,6 +175,19 @@ namespace Galvira.Tests.BankingViews
 			aView.Dispose();
 		}
 
+		[Fact]
+		public void IconSourcesReadTheirIconsFromTheImageArchives()
+		{
+			var aNotificationIcons = new Galvira.BotBanking.ListAdapters.NotificationIconSource(Android.App.Application.Context);
+			Assert.NotNull(aNotificationIcons.GetIcon(ModelNotificationIconName.GetIconName(ModelNotificationSeverity.Warning)));
+			Assert.Null(aNotificationIcons.GetIcon("NoSuchIcon"));
+
+			// The security icons fall back to the default icon.
+			var aSecurityIcons = new Galvira.BotBanking.ListAdapters.SecurityIconSource(Android.App.Application.Context);
+			Assert.NotNull(aSecurityIcons.GetIcon(OnlineContactIcon.ChipTan));
+			Assert.NotNull(aSecurityIcons.GetIcon("NoSuchIcon"));
+		}
+
 		private static decimal _GetValue(CategoryTotalsItem[] vItems, string sCategory)
 		{
 			foreach (CategoryTotalsItem aItem in vItems)
