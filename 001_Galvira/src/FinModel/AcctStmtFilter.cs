@@ -8,6 +8,10 @@ namespace Galvira.FinModel
 	public class AcctStmtFilter : ModelObject
 	{
 		public event EventHandler Changed;
+		/// <summary>
+		/// Raised with Changed, naming the property that changed.
+		/// </summary>
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 	
 		#region Constructors and Clone
 		public AcctStmtFilter(Model aModel)
@@ -184,6 +188,38 @@ namespace Galvira.FinModel
 				
 				return s;
 			}
+		}
+
+		/// <summary>
+		/// The amount criterion as a filter chip shows it: the kind of entries and the range, e.g.
+		/// "Debits 10.00 – 50.00" (no upper end when the maximum is 0).
+		/// </summary>
+		public string AmountText
+		{
+			get
+			{
+				string sKind = Txt.Get(m_nAmountFilter == AcctStmtFilterAmount.IncludeDebit ? "AcctStmtFilter_AmountDebit" :
+					m_nAmountFilter == AcctStmtFilterAmount.IncludeCredit ? "AcctStmtFilter_AmountCredit" : "AcctStmtFilter_AmountBoth");
+				return sKind + " " + ModelAmount.FormatAmount(m_nMinAmount, 2) + " – " + (m_nMaxAmount != 0 ? ModelAmount.FormatAmount(m_nMaxAmount, 2) : "");
+			}
+		}
+
+		/// <summary>
+		/// The categories, the flags and the transaction type of the filter as the chips show them.
+		/// </summary>
+		public string CategoriesText
+		{
+			get { return (m_vsCategories == null) ? null : String.Join(", ", m_vsCategories); }
+		}
+
+		public string FlagText
+		{
+			get { return (Flags == null) ? null : String.Join(", ", Array.ConvertAll(Flags, AcctStmtEntryFlagConverter.GetDescription)); }
+		}
+
+		public string TransactionTypeText
+		{
+			get { return AcctStmtEntryHelper.GetTransactionText(m_nTranCode); }
 		}
 
 		public DateTime MinDate
@@ -468,6 +504,22 @@ namespace Galvira.FinModel
 			}
 		}
 
+		/// <summary>
+		/// Nothing restricts the entries: the filter passes every one.
+		/// </summary>
+		public bool IsNullFilter
+		{
+			get { return m_nPeriod == AcctStmtFilterPeriod.Null && CompletePeriod; }
+		}
+
+		/// <summary>
+		/// Only one of the named periods (this month, last year …) restricts the entries.
+		/// </summary>
+		public bool IsPresetFilter
+		{
+			get { return m_nPeriod > AcctStmtFilterPeriod.Specified && CompletePeriod; }
+		}
+
 		#endregion
 		#region Public methods
 		public bool PassesFilter(AcctStmtEntry aEntry)
@@ -560,11 +612,15 @@ namespace Galvira.FinModel
 		#endregion
 		#region protected
 
-		protected virtual void OnChanged(EventArgs aArgs)
+		protected virtual void OnChanged(EventArgs aArgs, [System.Runtime.CompilerServices.CallerMemberName] string sProperty = null)
 		{
 			if (Changed != null)
 			{
 				Changed(this, aArgs);
+			}
+			if (PropertyChanged != null)
+			{
+				PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(sProperty));
 			}
 		}
 

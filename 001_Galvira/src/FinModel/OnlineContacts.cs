@@ -16,7 +16,8 @@ namespace Galvira.FinModel
     public class OnlineContacts : IEnumerable
     {
         /// <summary>
-        /// Raised when a form changed a contact (FireChanged).
+        /// Raised when a form changed a contact (FireChanged), when a contact comes into the list
+        /// or leaves it, and when the list is read again.
         /// </summary>
         public event EventHandler Changed;
 
@@ -156,6 +157,7 @@ namespace Galvira.FinModel
             }
 
             m_vContacts.Insert(nInsertAt, aContact);
+            _OnChanged();
 
             return true;
         }
@@ -178,6 +180,7 @@ namespace Galvira.FinModel
 
             // And delete the persistent files
             aContact.Delete();
+            _OnChanged();
         }
 
         public void FireChanged()
@@ -197,6 +200,13 @@ namespace Galvira.FinModel
 		    _LoadAllContacts();
 
 		    RefreshDependentContacts();
+            _OnChanged();
+        }
+
+        private void _OnChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
         }
 
         internal void RefreshDependentContacts()
