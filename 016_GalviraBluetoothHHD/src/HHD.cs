@@ -47,6 +47,15 @@ public sealed class HHD : IDisposable
 	}
 
 	//----------------------------------------------------------------------------------------------
+	// HHD:BluetoothPresent
+	// Whether the terminal has Bluetooth LE at all.
+
+	public bool BluetoothPresent
+	{
+		get { return m_aHost.State != HHDHostState.NotPresent; }
+	}
+
+	//----------------------------------------------------------------------------------------------
 	// HHD:BluetoothStateText
 	// Tells the user what the exchange is doing.
 

@@ -9,6 +9,7 @@ public enum HHDError
 	/// </summary>
 	Success = 0,       // No error occurred
 	Cancelled,         // The user cancelled the operation
+	Canceled = Cancelled,
 	SwitchedOff,       // The Adapter has been switched off
 	Failure,           // The HHD reported a failure
 	BondingNeeded,     // The device requires bonding with the terminal
@@ -45,6 +46,7 @@ public enum HHDHostState
 	IsTransmitting   = Connected,     // The HHD device has the challenge; its TAN is awaited
 	Idle             = Disconnected,
 	HHD_Disabled     = Off,
+	Disabled         = Off,
 	HHD_Scanning     = Connecting,
 	HHD_Transmitting = Connected,
 	HHD_Done         = Disconnected,

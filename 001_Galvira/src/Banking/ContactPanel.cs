@@ -23,7 +23,6 @@ using Galvira.AppBase;
 using Galvira.FinModel;
 using Galvira.FinTS;
 using Galvira.Forms;
-using Galvira.Banking.StyleKit;
 
 namespace Galvira.Banking
 { 

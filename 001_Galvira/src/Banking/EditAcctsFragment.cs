@@ -3,6 +3,7 @@ using Android.Views;
 using Android.Widget;
 using Galvira.BotUtil;
 using Galvira.FinModel;
+using Bank3AcctType = Galvira.FinModel.AcctTypes;
 using Galvira.Forms;
 using System;
 using System.Collections.Generic;

@@ -252,7 +252,7 @@ namespace Galvira.Banking
 
 					if (this.Online)
 					{
-						aAcct.OpeningDate = new SwiftDate(this.OpeningDate);
+						aAcct.OpeningDate = this.OpeningDate;
 					}
 
 					aAcct.AcctDescription = GetCreditCardName(this.AcctNo);
@@ -271,7 +271,7 @@ namespace Galvira.Banking
 
 					if (this.Online)
 					{
-						aAcct.OpeningDate = new SwiftDate(this.OpeningDate);
+						aAcct.OpeningDate = this.OpeningDate;
 					}
 
 					break;

@@ -24,10 +24,8 @@ using Galvira.BluetoothHHD;
 using Galvira.FinTS;
 using Galvira.FinModel;
 using Galvira.Crypto;
-using Galvira.SubFS;
 using Galvira.Swift;
 using Galvira.BotUtil;
-using ZXing.Mobile;
 
 namespace Galvira.Banking
 {

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Text;
 using Android.Content;
+using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
 using Android.App;
@@ -16,12 +17,9 @@ using Android.Widget;
 using Galvira.AppBase;
 using Galvira.Util;
 using Galvira.BotUtil;
-using Galvira.Locking;
-using Galvira.Geometry;
 using Galvira.Printing;
 using Galvira.FinModel;
 using Galvira.FinTS;
-using Galvira.Drawing;
 using Galvira.BluetoothHHD;
 //
 namespace Galvira.Banking
@@ -842,7 +840,7 @@ namespace Galvira.Banking
         //
         private void _CreateHHD()
         {
-            HHDHost aHost = new HHDHost(this);
+            HHDHost aHost = new HHDHost();
             m_aHHD = new HHD(aHost);
             m_aHHD.BluetoothStateChanged += HHD_BluetoothStateChanged;
             m_aHHD.ReceiveTAN += HHD_ReceiveTAN;
@@ -875,9 +873,6 @@ namespace Galvira.Banking
                     // A connected generator takes over from the optical tab, whatever the user had
                     // picked.
                     _SelectTanTab(TanTab.Bluetooth);    // Always switch to Bluetooth when connected.
-                    break;
-                //
-                case HHDHostState.Nearby:
                     break;
                 //
                 case HHDHostState.Disconnecting:

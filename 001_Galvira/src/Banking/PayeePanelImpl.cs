@@ -63,7 +63,7 @@ namespace Galvira.Banking
 			m_aIbanHelperObject = aIbanHelperObject;
 
 			FormActivity.ShowForm(Activity,
-				(int)ActivityRequestID.IbanHelper,
+				MainActivity.REQUESTCODE_IBANHELPERACTIVITY,
 				new IbanHelperPanel(m_aModel),
 				aIbanHelperObject, /*PayeePanelImpl_IbanHelperTitle*/Txt.Get("PayeePanelImpl_IbanHelperTitle"),
 				FormMode.OkCancel,
@@ -89,7 +89,7 @@ namespace Galvira.Banking
 			switch (nRequestCode)
 			{
 			// Only the IBAN helper request is handled; other request codes are ignored.
-			case (int)ActivityRequestID.IbanHelper:
+			case MainActivity.REQUESTCODE_IBANHELPERACTIVITY:
 				if (nResultCode == Android.App.Result.Ok)
 				{
 					if (m_aIbanHelperObject != null)

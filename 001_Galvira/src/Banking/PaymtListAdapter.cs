@@ -7,12 +7,8 @@ using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using Galvira.BotUtil;
-using Galvira.SubFS;
 using Galvira.Swift;
 using Galvira.FinModel;
-using Galvira.FinModel.Symbols;
-using Galvira.FinModel.Business;
-using BaseObject = Galvira.SubFS.BaseObject;
 
 namespace Galvira.Banking
 {

@@ -42,8 +42,30 @@ namespace Galvira.Banking
         /// <summary>
         /// Alternate marks rows drawn in the alternate style.
         /// </summary>
-        None = 0, Alternate = 1
+        None = 0, Alternate = 1,
+        BackGroundGray = Alternate
     };
+
+
+    ////////////////////////////////////////////////////////////////////////
+    // Banking.PaymtListItem
+
+    /// <summary>
+    /// A row of a payment list: a payment, or the date separator above the payments of its date.
+    /// </summary>
+    sealed class PaymtListItem
+    {
+        public PaymtListItemType ItemType;
+        public Paymt Paymt;
+        public PaymtListItemFlags Flags;
+
+        public PaymtListItem(PaymtListItemType nItemType, Paymt aPaymt, PaymtListItemFlags nFlags)
+        {
+            ItemType = nItemType;
+            Paymt = aPaymt;
+            Flags = nFlags;
+        }
+    }
 
 
     ////////////////////////////////////////////////////////////////////////

@@ -14,6 +14,7 @@ using Galvira.FinModel.Business;
 using Galvira.BotUtil;
 using ZXing;
 using Camera = Android.Hardware.Camera;
+using Result = Android.App.Result;
 
 namespace Galvira.Banking
 {

@@ -158,7 +158,7 @@ namespace Galvira.Banking
                 // The amount is checked only once a destination exists, because the limits depend
                 // on the account pair.
                 bool bValidateAmount = m_aLimits.ValidateAmount(
-                        nAmount, OutboxOrder.AmountFlags.NonZero);
+                        nAmount, 2);
                 if (! bValidateAmount)
                 {
                     aErrorMessage = m_aLimits.ErrorText;

@@ -4,11 +4,8 @@ using Android.Content;
 using Android.Hardware;
 using Android.Widget;
 using Galvira.FinModel;
-using Galvira.FinModel.Symbols;
-using Galvira.FinModel.Business;
 using Galvira.Forms;
 using Galvira.BotUtil;
-using Galvira.SubFS;
 using Galvira.Swift;
 
 namespace Galvira.Banking

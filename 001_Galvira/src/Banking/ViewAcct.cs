@@ -482,7 +482,7 @@ namespace Galvira.Banking
 				EnableAddButton(true);
 				
 				m_vViewModelCollection = aAcct.Stos;
-				m_aAdapter = new ViewAcctStosListAdapter(this, aAcct.Stos);
+				m_aAdapter = new ViewAcctStosListAdapter(this, aAcct.Stos.ToArray());
 				break;
 			}
 			case ViewID.Files: {

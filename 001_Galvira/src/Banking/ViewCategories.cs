@@ -150,7 +150,7 @@ namespace Galvira.Banking
 		private void _AddCategory()
 		{
 			// Creare category.
-			Category vCategory = new Category(m_vCategories.Model);
+			Category vCategory = new Category(m_vCategories.Model, (string)null);
 			
 			CategoryPanel aPanel = new CategoryPanelImpl(m_vCategories);
 			MainActivity.ShowForm(5, aPanel,

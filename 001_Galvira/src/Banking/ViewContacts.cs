@@ -11,7 +11,6 @@ using Android.OS;
 using Galvira.AppBase;
 using Galvira.BotUtil;
 using Galvira.FinModel;
-using Galvira.FinModel.Utils;
 
 namespace Galvira.Banking
 {

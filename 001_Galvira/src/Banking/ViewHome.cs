@@ -13,7 +13,6 @@ using Galvira.BotUtil;
 using Galvira.Crypto;
 using Galvira.Forms;
 using Galvira.FinModel;
-using Galvira.FinModel.Utils;
 using Net = Android.Net;
 
 namespace Galvira.Banking

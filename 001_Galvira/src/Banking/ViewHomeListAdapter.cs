@@ -12,6 +12,7 @@ using Android.Widget;
 
 using Galvira.BotUtil;
 using Galvira.FinModel;
+using TableLayout = Android.Widget.TableLayout;
 
 #endregion
 
@@ -130,7 +131,7 @@ namespace Galvira.Banking
 			Acct aAcct = GetAcctAt (nPosition);
 			// Past the warning row check, the position is expected to map to an account; a
 			// position outside the list gives a null account here.
-			Galvira.Swift.SwiftBalance aBalance = aAcct.GetSummaryBalance();
+			Galvira.Swift.SwiftBalance aBalance = new Galvira.Swift.SwiftBalance(aAcct.BalanceValue, aAcct.Currency, aAcct.BalanceDate);
 			Galvira.Swift.SwiftDate aDate = aBalance.Date;
 			string sDate = (aDate.IsNull ? "" : aDate.ToDateTime().ToShortDateString());
 

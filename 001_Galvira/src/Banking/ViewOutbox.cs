@@ -10,7 +10,6 @@ using System.Linq;
 
 using Galvira.BotUtil;
 using Galvira.Forms;
-using Galvira.Xml;
 using Galvira.Swift;
 using Galvira.FinModel;
 

@@ -12,7 +12,6 @@ using System.Text;
 using Galvira.BotUtil;
 using Galvira.FinModel;
 using Galvira.Swift;
-using Galvira.TanBank;
 
 namespace Galvira.Banking
 {

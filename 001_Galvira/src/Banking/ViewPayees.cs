@@ -9,7 +9,6 @@ using Java.Lang;
 
 using Galvira.BotUtil;
 using Galvira.Forms;
-using Galvira.Xml;
 using Galvira.FinModel;
 using Android.Content.PM;
 
@@ -262,9 +261,9 @@ namespace Galvira.Banking
 			int cChecked = GetCheckedItemCount();
 
 			// Delete, print and SEPA are all enabled together as soon as one payee is checked.
-			EnableToolbarButton(m_aDeleteImageButton, cChecked > 0, fAnimate: true);
-			EnableToolbarButton(m_aPrintImageButton, cChecked > 0, fAnimate: true);
-			EnableToolbarButton(m_aSepaButton, cChecked > 0, fAnimate: true);
+			EnableToolbarButton(m_aDeleteImageButton, cChecked > 0, true);
+			EnableToolbarButton(m_aPrintImageButton, cChecked > 0, true);
+			EnableToolbarButton(m_aSepaButton, cChecked > 0, true);
 		}
 
 	}

@@ -15,10 +15,6 @@ using Galvira.BotUtil;
 using Galvira.FinModel;
 using Galvira.FinTS;
 using Galvira.Forms;
-using Galvira.Xml;
-using Galvira.FinTable;
-using Galvira.TanBank;
-using Galvira.Splash;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Galvira.Banking
@@ -273,8 +269,8 @@ namespace Galvira.Banking
 			ModelObjectList vList = GetCheckedObjects();
 			int cChecked = vList != null ? vList.Count : 0;
 
-			EnableToolbarButton(m_aDeleteImageButton, cChecked > 0, fAnimate: true);
-			EnableToolbarButton(m_aPrintImageButton, cChecked > 0, fAnimate: true);
+			EnableToolbarButton(m_aDeleteImageButton, cChecked > 0, true);
+			EnableToolbarButton(m_aPrintImageButton, cChecked > 0, true);
 		}
 
 		// ----------------------------------------------------------------------------

@@ -149,7 +149,7 @@ namespace Galvira.Banking {
 
 			TanList aTanList = new TanList(MainActivity.Model);
 			TanListFragment aForm = new TanListFragment(MainActivity, aTanList, true);
-			MainActivity.ShowForm(ViewID.TAN_LIST_NEW,
+			MainActivity.ShowForm(MainActivity.REQUESTCODE_TANLISTACTIVITY,
 				aForm, aTanList, GetString(Resource.String.tanList_new), FormMode.New,
 				Resource.Layout.form_okcancel);
 		}
@@ -169,7 +169,7 @@ namespace Galvira.Banking {
 		private void _EditTanList(TanList aTanList)
 		{
 			TanListFragment aForm = new TanListFragment(MainActivity, aTanList, false);
-			MainActivity.ShowForm(ViewID.TAN_LIST_EDIT,
+			MainActivity.ShowForm(MainActivity.REQUESTCODE_TANLISTACTIVITY,
 				aForm, aTanList, GetString(Resource.String.tanList_edit), FormMode.OkCancel,
 				Resource.Layout.form_okcancel);
 		}
@@ -177,7 +177,7 @@ namespace Galvira.Banking {
 		private void _EditTanNumbers(TanList aTanList)
 		{
 			TanListNumberFragment aForm = new TanListNumberFragment(MainActivity, aTanList);
-			MainActivity.ShowForm(ViewID.TAN_LIST_NUMBERS,
+			MainActivity.ShowForm(MainActivity.REQUESTCODE_TANLISTACTIVITY,
 				aForm, aTanList, GetString(Resource.String.tanList_numbers), FormMode.Done,
 				Resource.Layout.form_done);
 		}

@@ -12,11 +12,8 @@ using Android.OS;
 using Android.Telephony;
 
 using Galvira.BotUtil;
-using Galvira.Fin;
 using Galvira.FinModel;
-using Galvira.FinUI;
 using Galvira.Forms;
-using Galvira.SubFS;
 using Thread = System.Threading.Thread;
 
 namespace Galvira.Banking {

@@ -27,6 +27,7 @@ namespace Galvira.Banking {
 		public const int ViewType_Expense	= 4;
 		public const int ViewType_Profit	= 5;
 		public const int ViewType__Count	= 6;
+		protected enum ViewType { Heading = ViewType_Heading, Income = ViewType_Income }
 
 		public abstract Category GetCategory(int nPosition);
 

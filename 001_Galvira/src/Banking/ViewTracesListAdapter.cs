@@ -10,11 +10,8 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 
-using com.galvira.crypto;
 using Galvira.BotUtil;
-using Galvira.Fin;
 using Galvira.FinModel;
-using Galvira.SubFS;
 
 namespace Galvira.Banking {
    /// <summary>

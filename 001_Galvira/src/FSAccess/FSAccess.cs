@@ -1,4 +1,3 @@
-using Galvira.SubFS;
 
 namespace Galvira.FSAccess
 {

@@ -322,7 +322,7 @@ namespace Galvira.FinModel {
         /// <returns>aCurrentAcct if it is valid for the given payment type, else a different account
         ///for the payment type, or null if no account is valid for the given payment type.
         ///</returns>
-        public Acct ChooseDefaultPaymtAcct(PaymtType nType, Acct aCurrentAcct)
+        public Acct ChooseDefaultPaymtAcct(PaymtType nType, Acct aCurrentAcct = null)
             {
             var avAccts = GetPaymtAccts(nType);
 
@@ -348,7 +348,7 @@ namespace Galvira.FinModel {
         /// <returns>aCurrentAcct if it supports the given order type, else a different account
         ///for the order type, or null if no account supports the given order type.
         ///</returns>
-        public Acct ChooseDefaultOrderAcct(OutboxOrderType nOrderType, Acct aCurrentAcct)
+        public Acct ChooseDefaultOrderAcct(OutboxOrderType nOrderType, Acct aCurrentAcct = null)
             {
             // Only online bank accounts that support the order type are candidates. Offline
             // accounts are never chosen.

@@ -668,6 +668,23 @@ namespace Galvira.FinModel
 			return vList;
 		}
 
+		/// <summary>
+		/// The budgets for the period of the totals; a budget below a category with a budget counts
+		/// in that one.
+		/// </summary>
+		public decimal GetTotalBudgetAmount(CategoryTotals aTotals)
+		{
+			decimal dTotal = 0.00m;
+			foreach (Category aCategory in this) {
+				Category aParent = aCategory.GetParentCategory();
+				while (aParent != null && aParent.BudgetAmount == 0.00m)
+					aParent = aParent.GetParentCategory();
+				if (aParent == null)
+					dTotal += aCategory.GetBudgetAmount(aTotals);
+			}
+			return dTotal;
+		}
+
 		public void FillCategories(CategoryList vList)
 		{
 			foreach (Category aCategory in this)

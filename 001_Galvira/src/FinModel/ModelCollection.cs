@@ -42,6 +42,15 @@ namespace Galvira.FinModel
 			get { return m_vObjects.Count == 0; }
 		}
 
+		/// <summary>
+		/// Whether an object changed that the collection has not yet saved and told of, as within
+		/// BeginUpdate and EndUpdate.
+		/// </summary>
+		public bool IsDirty
+		{
+			get { return m_fChanged; }
+		}
+
 		public ModelObject ObjectAt(int nIndex)
 		{
 			if (nIndex < 0 || nIndex >= m_vObjects.Count)

@@ -24,5 +24,6 @@ namespace Galvira.FinModel
         /// </summary>
         Available = 0,
         Used,
+        Unused = Available,
     }
 }

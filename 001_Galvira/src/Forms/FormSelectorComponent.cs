@@ -263,7 +263,7 @@ namespace Galvira.Forms
         /// Sets the list of selector items and their text.
         /// </summary>
         /// <param name="vItems">List of selector items.</param>
-        public void SetItems(Object[] vItems)
+        public void SetItems(params Object[] vItems)
         {
             // Texts come from each item's ToString; a null array or a null item throws here.
             String[] vTexts = new String[vItems.Length];
