@@ -15,7 +15,10 @@ namespace Galvira.FinModel
     public enum AcctStmtEntrySplit
     {
         None = 0,
-        SplitMaster, SplitSlave
+        SplitMaster, SplitSlave,
+        // The statement view's names; SplitTop and SplitDown mark the first and last part of a
+        // split as drawn, SplitJoint a kind of part this model does not make.
+        Single = None, Master = SplitMaster, SplitEntry = SplitSlave, SplitJoint = 4, SplitTop = 8, SplitDown = 16
     }
 
 
@@ -28,7 +31,8 @@ namespace Galvira.FinModel
         /// Zero is the default value of the enum, so an entry with no status counts as booked.
         /// </summary>
         Booked = 0,             // must be 0
-        Pending, Information
+        Pending, Information,
+        NEW = Pending           // the outlook's name: booked by the bank later
     }
 
 

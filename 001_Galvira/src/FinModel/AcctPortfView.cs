@@ -223,6 +223,11 @@ public decimal InterestRate {
   }
 }
 
+public string MaturityDateString {
+  // Null without a maturity date.
+  get { return m_tMaturityDate.IsNull ? null : m_tMaturityDate.ToDateTime().ToShortDateString(); }
+}
+
 public string InterestRateString {
   get {
     string sValue = null;
@@ -745,6 +750,15 @@ public bool CanCalculateRevenue() {
   return CanCalculateValueCurrent() && CanCalculateValueInvest();
 }
 
+public decimal RevenueInCurrency(string sCurrency) {
+  // 0 when the revenue cannot be computed, as ValueInvestInCurrency does.
+  decimal nValue = 0;
+  if (CanCalculateRevenue()) {
+    nValue = Model.ExchangeRates.Convert(ValueCurrency, sCurrency, Revenue);
+  }
+  return nValue;
+}
+
 public decimal Yield {
   // Rendite
   get {
@@ -773,6 +787,11 @@ public decimal Yield {
         2, MidpointRounding.AwayFromZero);
     return nYield;
   }
+}
+
+public string RevenuePercentString {
+  // The revenue as a percent of the buy value, e.g. 100 on 1000 gives "+10.00 %".
+  get { return CanCalculateRevenue() ? _FormatPercent(Revenue / ValueInvest * 100, true) : null; }
 }
 
 public string YieldString {

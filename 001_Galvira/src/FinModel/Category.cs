@@ -579,6 +579,11 @@ namespace Galvira.FinModel
 		{
 		}
 
+		/// <summary>
+		/// The categories the totals lists show expanded.
+		/// </summary>
+		public CategoryExpansion Expansion { get; } = new CategoryExpansion();
+
 		#region Pseudo categories
 
 		/// <summary>
@@ -702,6 +707,23 @@ namespace Galvira.FinModel
 		{
 			if (FindCategory(ReclassCategoryFullName) == null)
 				vList.Add(new Category(Model, ReclassCategoryFullName));
+		}
+
+		/// <summary>
+		/// The budgets for the period of the totals; a budget below a category with a budget counts
+		/// in that one.
+		/// </summary>
+		public decimal GetTotalBudgetAmount(CategoryTotals aTotals)
+		{
+			decimal dTotal = 0.00m;
+			foreach (Category aCategory in this) {
+				Category aParent = aCategory.GetParentCategory();
+				while (aParent != null && aParent.BudgetAmount == 0.00m)
+					aParent = aParent.GetParentCategory();
+				if (aParent == null)
+					dTotal += aCategory.GetBudgetAmount(aTotals);
+			}
+			return dTotal;
 		}
 
 		public void FillCategories(CategoryList vList)

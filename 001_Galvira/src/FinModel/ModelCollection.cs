@@ -42,6 +42,15 @@ namespace Galvira.FinModel
 			get { return m_vObjects.Count == 0; }
 		}
 
+		/// <summary>
+		/// Whether an object changed that the collection has not yet saved and told of, as within
+		/// BeginUpdate and EndUpdate.
+		/// </summary>
+		public bool IsDirty
+		{
+			get { return m_fChanged; }
+		}
+
 		public ModelObject ObjectAt(int nIndex)
 		{
 			if (nIndex < 0 || nIndex >= m_vObjects.Count)
@@ -78,6 +87,14 @@ namespace Galvira.FinModel
 		{
 			return m_vObjects.ToArray();
 		}
+
+		/// <summary>
+		/// The objects not yet read, and marking them all read: the statement's entries have them,
+		/// the other collections none.
+		/// </summary>
+		public virtual int UnreadCount { get { return 0; } }
+		public virtual void CheckAll() { }
+		public virtual bool EnableCheckAll { get { return false; } }
 
 		#endregion
 		#region Public changes

@@ -22,5 +22,7 @@ namespace Galvira.FinModel
         /// The person's categories with the root, as a parent is chosen.
         /// </summary>
         UserCategoriesMask = Root,
+        // The category pickers' names for the automatic (suggested) category.
+        Suggested = Auto, Categorizer = Auto, AutoIndustry = Auto,
     }
 }

@@ -59,5 +59,29 @@ namespace Galvira.FinModel
         /// A mask of every account-related view; test membership with (id &amp; AllAcctViews) != 0.
         /// </summary>
         AllAcctViews = Acct | Payments | StandingOrders | Portfolio | Assets,
+
+        /// <summary>
+        /// The views of the view models (BankingViews) and their fragments that this list has not:
+        /// each its own bit after News; the two views that have no screen (TaxVoucherView,
+        /// ContractView) take the sign bit, kept apart by the Home bit.
+        /// </summary>
+        Outlook = 33554432, Accts = 67108864, Groups = 134217728, PayChecks = 268435456,
+        ViewNotifications = 536870912, Inbox = 1073741824, ExchangeRates = Rates,
+        TaxVoucherView = int.MinValue, ContractView = int.MinValue | Home,
+
+        /// <summary>
+        /// The names the view models and their fragments give the views of this list.
+        /// </summary>
+        HomeView = Home, ViewHome = Home, AcctStmt = Acct, AcctStmtView = Acct, Paymts = Payments,
+        AcctPaymtsView = Payments, AcctStos = StandingOrders, AcctStosView = StandingOrders,
+        AcctStandingOrders = StandingOrders, Portf = Portfolio, AcctPortf = Portfolio,
+        AcctPortfView = Portfolio, AcctFilesView = Files, AcctAssets = Assets, AcctAssetsView = Assets,
+        PayeesView = Payees, ViewPayees = Payees, CategoriesView = Categories, ViewCategories = Categories,
+        OnlineContactsView = Contacts, ViewContacts = Contacts, OutboxView = Outbox, ViewOutbox = Outbox,
+        SearchView = SearchResult, ViewSearch = SearchResult, Search = SearchResult,
+        CategoryTotals = Totals, CategoryTotalsView = Totals, TotalsView = Totals, ViewTotals = Totals,
+        OnlineTracesView = Traces, ViewTraces = Traces, AcctOutlook = Outlook, AcctsView = Accts,
+        AcctGroupsView = Groups, AcctPayChecksView = PayChecks, ExchangeRatesView = ExchangeRates,
+        InvoicesView = Invoices, MandatesView = Mandates, PayersView = Payers, AcctInfoViews = AllAcctViews,
     }
 }
