@@ -20,7 +20,7 @@ namespace Galvira.BankingForms {
 
 		protected override void OnFormCreate() {
 
-			FormTitle = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.MultIntRemitt);
+			FormTitle = OutboxOrder.GetOrderTypeText(OutboxOrderType.MultIntRemitt);
 
 			m_aAcctSelector = AddAcctSelectorComponent(null);
 			m_aAcctSelector.Mandatory = true;
@@ -46,7 +46,7 @@ namespace Galvira.BankingForms {
 
 			m_aAcctSelector.SelectedAcct = aMultIntRemitt.Acct;
 
-			m_vBatchSlaves = aMultIntRemitt.GetBatchSlaves();
+			m_vBatchSlaves = aMultIntRemitt.Paymts.GetBatch(aMultIntRemitt);
 
 			// Summary section
 			//

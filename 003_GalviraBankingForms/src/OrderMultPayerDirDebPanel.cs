@@ -34,7 +34,7 @@ namespace Galvira.BankingForms
       m_vOrderAccts = vOrderAccts;
       // Limits are built without an account and are used only for the schedule date range and
       // check.
-      m_aLimits = new PaymtLimits(null, OutboxOrderType.MultPayerDirDebOrder);
+      m_aLimits = new PaymtLimits(null, OutboxOrderType.SepaMultDirDeb);
     }
 
     protected override void OnFormCreate()
@@ -134,7 +134,7 @@ namespace Galvira.BankingForms
     protected override string OnFormValidate(object aObject)
     {
       string sMessage = null;
-      sMessage = m_aLimits.ValidateSepaScheduleDate(m_aScheduleDate.Date);
+      sMessage = m_aLimits.ValidateSepaScheduleDate(m_aScheduleDate.Date, ((OrderMultPayerDirDeb)aObject).LocalInstrumentCode, null);
       if (null == sMessage)
       {
         // Capture strips display formatting before validation, the same as in OnFormReadOut.

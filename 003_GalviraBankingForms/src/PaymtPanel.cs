@@ -6,7 +6,7 @@ using Galvira.Swift;
 using Galvira.Forms;
 
 using Galvira.FinModel;
-using static Galvira.FinModel.FinModelConvert;
+
 
 using Galvira.AppBase;
 
@@ -80,7 +80,7 @@ namespace Galvira.BankingForms;
 
             AddPaymtExtraFields();
 
-            if(OrderType == OutboxOrderType.Nonorder)
+            if(OrderType == OutboxOrderType.None)
             {
                 AddCategoryToolbar();
 
@@ -135,8 +135,8 @@ namespace Galvira.BankingForms;
                 // Cancel only applies to a remittance still waiting in the outbox; it is hidden
                 // for every other state or class.
                 m_aCancelToolbarComponent.Visible =
-                    ( aPaymt.State == AcctPaymtState.Outbox &&
-                    aPaymt.Class == PaymtClass.Remit );
+                    ( aPaymt.State == AcctPaymtState.PostdatedRemitt &&
+                    aPaymt.Class == PaymtClass.SEPA );
             }
         }
 

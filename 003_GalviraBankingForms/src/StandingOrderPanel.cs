@@ -52,7 +52,7 @@ namespace Galvira.BankingForms {
 			// A modify order keeps the existing schedule, so the schedule fields are shown
 			// read-only. Only new or plain standing orders auto-derive the execution day from the
 			// first date.
-			if (OrderType == OutboxOrderType.Modify) {
+			if (OrderType == OutboxOrderType.SepaModifyStandingOrder) {
 				m_aFreqSelectorComp.Enabled = false;
 				m_aNextDateDateComp.Enabled = false;
 				m_aExecDaySelectorComp.Enabled = false;
@@ -65,7 +65,7 @@ namespace Galvira.BankingForms {
 
 			// The toolbar appears only for an ordinary standing order (OrderType Undefined), not
 			// when the panel edits an outgoing order.
-			if (OrderType == OutboxOrderType.Undefined) {
+			if (OrderType == OutboxOrderType.None) {
 				AddCategoryToolbar();
 				if (!ModelOEM.NoAcctAlarms) {
 					m_aAlarmToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
@@ -80,7 +80,7 @@ namespace Galvira.BankingForms {
 					if (Payments.SupportsRemitt()) {
 						m_aRemittToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aRemittToolbarComponent.ImageName = "Remitt";
-						m_aRemittToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.Creditor);
+						m_aRemittToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSingRemitt);
 						m_aRemittToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolRemittHelpText");
 						// Buttons start hidden. OnFormFillIn decides visibility per object, based
 						// on direction, locality and account support.
@@ -88,35 +88,35 @@ namespace Galvira.BankingForms {
 						m_aRemittToolbarComponent.Click += RemittToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.RemittSto)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaSetupStandingOrder)) {
 						m_aRemittStoToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aRemittStoToolbarComponent.ImageName = "RemittSto";
-						m_aRemittStoToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.RemittSto);
+						m_aRemittStoToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingOrder);
 						m_aRemittStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolRemittStoHelpText");
 						m_aRemittStoToolbarComponent.Visible = false;
 						m_aRemittStoToolbarComponent.Click += RemittStoToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.DirDebCore)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb)) {
 						m_aDirDebToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aDirDebToolbarComponent.ImageName = "DirDeb";
-						m_aDirDebToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.DirDebCore);
+						m_aDirDebToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingDirDeb);
 						m_aDirDebToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolDirDebHelpText");
 						m_aDirDebToolbarComponent.Visible = false;
 						m_aDirDebToolbarComponent.Click += DirDebToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.DirDebCoreSto)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb)) {
 						m_aDirDebStoToolbarComponent = AddToolbarComponent(FormButtonKind.RoundPlain);
 						m_aDirDebStoToolbarComponent.ImageName = "DirDebSto";
-						m_aDirDebStoToolbarComponent.Caption = OutboxOrderTypeConverter.GetOrderTypeText(OutboxOrderType.DirDebCoreSto);
+						m_aDirDebStoToolbarComponent.Caption = OutboxOrder.GetOrderTypeText(OutboxOrderType.SepaSetupStandingDirDeb);
 						m_aDirDebStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolDirDebStoHelpText");
 						m_aDirDebStoToolbarComponent.Visible = false;
 						m_aDirDebStoToolbarComponent.Click += DirDebStoToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.Modify) ||
-						Payments.SupportsOrder(OutboxOrderType.ModifySepaDirDebCore)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaModifyStandingOrder) ||
+						Payments.SupportsOrder(OutboxOrderType.SepaModifyStandingDirDeb)) {
 						m_aModifyStoToolbarComponent = AddToolbarComponent(FormButtonKind.SquarePlain);
 						m_aModifyStoToolbarComponent.Caption = Txt.Get("StandingOrderPanel_ToolOrderModifySto");
 						m_aModifyStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolOrderModifyStoHelpText");
@@ -124,8 +124,8 @@ namespace Galvira.BankingForms {
 						m_aModifyStoToolbarComponent.Click += ModifyStoToolbarComponent_Click;
 					}
 
-					if (Payments.SupportsOrder(OutboxOrderType.Cancel) ||
-						Payments.SupportsOrder(OutboxOrderType.CancelSepaDirDebCore)) {
+					if (Payments.SupportsOrder(OutboxOrderType.SepaCancelStandingOrder) ||
+						Payments.SupportsOrder(OutboxOrderType.SepaCancelStandingDirDeb)) {
 						m_aCancelStoToolbarComponent = AddToolbarComponent(FormButtonKind.SquarePlain);
 						m_aCancelStoToolbarComponent.Caption = Txt.Get("StandingOrderPanel_ToolOrderCancelSto");
 						m_aCancelStoToolbarComponent.HelpText = Txt.Get("StandingOrderPanel_ToolOrderCancelStoHelpText");
@@ -186,7 +186,7 @@ namespace Galvira.BankingForms {
 				Acct aAcct = aSto.Acct;
 				// Follow-up orders are offered only for online accounts and standard payment
 				// class. In every other case the buttons keep their hidden start state.
-				if (OrderType == OutboxOrderType.Undefined && aAcct != null && aAcct.IsOnlineAccount && aSto.Class == PaymtClass.Standard) {
+				if (OrderType == OutboxOrderType.None && aAcct != null && aAcct.IsOnlineAccount && aSto.Class == PaymtClass.SEPA) {
 					bool bDebit = aSto.Debit;
 					bool bLocal = aSto.IsLocal;
 					bool bBank = aSto.IsBank;
@@ -198,24 +198,24 @@ namespace Galvira.BankingForms {
 						m_aRemittToolbarComponent.Visible = (bLocal && bDebit);
 					}
 					if (m_aRemittStoToolbarComponent != null) {
-						m_aRemittStoToolbarComponent.Visible = (bLocal && bDebit && aAcct.SupportsOrder(OutboxOrderType.RemittSto));
+						m_aRemittStoToolbarComponent.Visible = (bLocal && bDebit && aAcct.SupportsOrder(OutboxOrderType.SepaSetupStandingOrder));
 					}
 
 					if (m_aDirDebToolbarComponent != null) {
 						m_aDirDebToolbarComponent.Visible = (bLocal && !bDebit);
 					}
 					if (m_aDirDebStoToolbarComponent != null) {
-						m_aDirDebStoToolbarComponent.Visible = (bLocal && !bDebit && aAcct.SupportsOrder(OutboxOrderType.DirDebCoreSto));
+						m_aDirDebStoToolbarComponent.Visible = (bLocal && !bDebit && aAcct.SupportsOrder(OutboxOrderType.SepaSetupStandingDirDeb));
 					}
 
 					if (m_aModifyStoToolbarComponent != null) {
 						// Modify and cancel are shown only for bank-held orders (IsBank) whose
 						// derived order type is defined and supported by this account.
-						m_aModifyStoToolbarComponent.Visible = (bBank && eModifyStoType != OutboxOrderType.Undefined && aAcct.SupportsOrder(eModifyStoType));
+						m_aModifyStoToolbarComponent.Visible = (bBank && eModifyStoType != OutboxOrderType.None && aAcct.SupportsOrder(eModifyStoType));
 					}
 
 					if (m_aCancelStoToolbarComponent != null) {
-						m_aCancelStoToolbarComponent.Visible = (bBank && eCancelStoType != OutboxOrderType.Undefined && aAcct.SupportsOrder(eCancelStoType));
+						m_aCancelStoToolbarComponent.Visible = (bBank && eCancelStoType != OutboxOrderType.None && aAcct.SupportsOrder(eCancelStoType));
 					}
 				}
 			}
@@ -262,13 +262,11 @@ namespace Galvira.BankingForms {
 			}
 
 			if (m_aExecDaySelectorComp.Enabled) {
-				// Limits.MonthDays holds two-digit day codes back to back, so selector index i
-				// maps to characters 2*i and 2*i+1. For example, index 2 over "010215" reads
-				// '1','5' and gives (1*10)+5 = 15. This only holds while the selector strings are
-				// built from the same Limits.MonthDays string.
-				int nPos = m_aExecDaySelectorComp.SelectedIndex * 2;
-				string sExecDays = Limits.MonthDays;
-				aSto.ExecDay = ((sExecDays[nPos] - '0') * 10) + (sExecDays[nPos + 1] - '0');
+				// Limits.MonthDays holds the days as "DD.", so selector index i maps to the day of
+				// entry i. This only holds while the selector strings are built from the same
+				// Limits.MonthDays.
+				string sExecDay = Limits.MonthDays[m_aExecDaySelectorComp.SelectedIndex];
+				aSto.ExecDay = ((sExecDay[0] - '0') * 10) + (sExecDay[1] - '0');
 			}
 			if (m_aLastDateDateComp.Enabled) {
 				aSto.LastScheduledDate = new SwiftDate(m_aLastDateDateComp.Date);
@@ -276,15 +274,15 @@ namespace Galvira.BankingForms {
 
 			// reset error state on every save attempt, to give the database a chance to recover from the error state
 			// this way the customer can save affected sto again and they will be sent to the bank at the next appropriate time
-			if ((aSto.State & AcctStoState.OrderError) != 0) {
-				aSto.State = AcctStoState.Modified;
+			if ((aSto.State & AcctStoState.Warning) != 0) {
+				aSto.State = AcctStoState.Local;
 			}
 
 			aSto.EndUpdate();
 		}
 
 		protected override string OnFormValidate(object aObject) {
-			if (m_aNextDateDateComp.Enabled && !Limits.ValidateScheduleDate(m_aNextDateDateComp.Date)) {
+			if (m_aNextDateDateComp.Enabled && !Limits.ValidateScheduleDate(m_aNextDateDateComp.Date, false)) {
 				return Limits.ErrorText;
 			}
 			return base.OnFormValidate(aObject);
@@ -295,7 +293,7 @@ namespace Galvira.BankingForms {
 			// Only orders without a parent are added to the account's order list. Orders that
 			// already belong to a list are not added twice.
 			if (aSto.Parent == null) {
-				aSto.Paymt.Acct.Stos.Add(aSto);
+				aSto.Acct.Stos.Add(aSto);
 			}
 		}
 
@@ -335,9 +333,9 @@ namespace Galvira.BankingForms {
 			AcctSto aSto = (AcctSto)FormObject;
 			// The alarm is linked through OutlookOID. A new alarm stores its OID on the order so
 			// that the next click finds the same alarm instead of creating another.
-			AcctAlarm aAlarm = aSto.Paymt.Acct.Alarms.FindAlarm(aSto.OutlookOID);
+			AcctAlarm aAlarm = aSto.Acct.Alarms.FindAlarm(aSto.OutlookOID);
 			if (aAlarm == null) {
-				aAlarm = new AcctAlarm(aSto.Paymt);
+				aAlarm = new AcctAlarm(aSto);
 				aSto.OutlookOID = aAlarm.OID;
 			}
 			ShowForm(new AlarmPanel(Model), aAlarm, FormMode.Editing);
@@ -345,7 +343,7 @@ namespace Galvira.BankingForms {
 
 		private void RemittToolbarComponent_Click(object sender, EventArgs e) {
 			AcctSto aSto = (AcctSto)FormObject;
-			AcctPaymt aPaymt = aSto.CreatePaymt(true);
+			AcctPaymt aPaymt = aSto.CreatePaymt(PaymtClass.SEPA, aSto.Debit);
 
 			// The payment direction is checked again because the created payment, not the button
 			// state, decides whether a remittance is valid.
@@ -364,7 +362,7 @@ namespace Galvira.BankingForms {
 
 		private void DirDebToolbarComponent_Click(object sender, EventArgs e) {
 			AcctSto aSto = (AcctSto)FormObject;
-			AcctPaymt aPaymt = aSto.CreatePaymt(true);
+			AcctPaymt aPaymt = aSto.CreatePaymt(PaymtClass.SEPA, aSto.Debit);
 
 			if (!aPaymt.Debit) {
 				Payments.NewSepaDirDeb(aPaymt, OrderFormMode.ConfirmOrder);
@@ -400,12 +398,11 @@ namespace Galvira.BankingForms {
 		/// "0131" gives the texts for days 1 and 31. The length is assumed to be even; an odd
 		/// length would index past the end on the last pair.
 		/// </summary>
-		private static string[] _BuildExecDaysStrings(string sMonthDays) {
+		private static string[] _BuildExecDaysStrings(string[] vsMonthDays) {
 			List<string> aAllExecDays = new List<string>(35);
-			for (int i = 0; i < sMonthDays.Length; i += 2) {
-				// Character arithmetic: '3' - '0' is 3, so "31" gives 3*10 + 1 = 31. A "99" pair
-				// gives 99, the last-day-of-month value.
-				int nDay = ((sMonthDays[i] - '0') * 10) + (sMonthDays[i + 1] - '0');
+			foreach (string sMonthDay in vsMonthDays) {
+				// Character arithmetic on "DD.": '3' - '0' is 3, so "30." gives 3*10 + 0 = 30.
+				int nDay = ((sMonthDay[0] - '0') * 10) + (sMonthDay[1] - '0');
 				aAllExecDays.Add(AcctSto.GetExecDayString(AcctStoTimeUnit.Month, nDay));
 			}
 			return aAllExecDays.ToArray();

@@ -124,7 +124,10 @@ namespace Galvira.FinTS
 		Null              = 0,
 		BtxFif           = 1,
 		TcpIp            = 2,
-		Https            = 3
+		Https            = 3,
+		// The names the FinTS wizard uses.
+		HTTPS            = Https,
+		TCP              = TcpIp
 	} // enum
 
 	public enum FinCommServiceExceptionCode
@@ -377,7 +380,19 @@ namespace Galvira.FinTS
 		None           = 0,
 		KeyFile        = 1,
 		SmartCard      = 2,
-		Void           = 4
+		Void           = 4,
+		/// <summary>No medium chosen yet (the account wizard's start).</summary>
+		Disabled       = -1,
+
+		// The names the account wizards use: PIN/TAN, a key file (RDH), keys kept in the
+		// wallet, a chip card (DDV).
+		TanProcedure   = None,
+		PinTan         = None,
+		RDH            = KeyFile,
+		File           = KeyFile,
+		KeyFileInt     = Void,
+		DDV            = SmartCard,
+		Chipcard       = SmartCard
 	} // enum
 
 

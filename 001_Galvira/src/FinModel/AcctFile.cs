@@ -130,6 +130,39 @@ namespace Galvira.FinModel
             this.SetDirty(false);
         }
 
+        public void RequestDownload()
+        {
+            DownloadRequest();
+        }
+
+        /// <summary>
+        /// A file the bank offers, or whose download failed, can be requested.
+        /// </summary>
+        public bool CanRequestDownload
+        {
+            get { return this.m_nStatus == AcctFileStatus.Downloadable || this.m_nStatus == AcctFileStatus.DownloadFailed; }
+        }
+
+        /// <summary>
+        /// True for a file of the bank whose data was downloaded; it can be fetched again.
+        /// </summary>
+        public bool CanDiscardDownload
+        {
+            get { return this.m_nStatus == AcctFileStatus.Contained && this.m_nFileType != AcctFileType.User; }
+        }
+
+        /// <summary>
+        /// Drops the downloaded data; the file stays listed as downloadable.
+        /// </summary>
+        public void DiscardDownload()
+        {
+            if (!this.CanDiscardDownload)
+                return;
+            this.Files.DiscardData(this);
+            this.m_nStatus = AcctFileStatus.Downloadable;
+            this.SetDirty(false);
+        }
+
         /// <summary>
         /// Called when file has completed downloading.
         /// </summary>
@@ -306,6 +339,22 @@ namespace Galvira.FinModel
         /// <summary>
         /// File name used when exporting.
         /// </summary>
+        /// <summary>
+        /// The title and file name were given (else the defaults apply).
+        /// </summary>
+        public bool HasFileTitle            { get { return this.m_sFileTitle != null; } }
+        public string DefaultFileTitle      { get { return Txt.Get("AcctFile_DefaultFileTitle"); } }
+        public bool HasFileName             { get { return this.m_sFileName != null; } }
+        public string DefaultFileName       { get { return this._MakeFileName(this.FileTitle + "." + GetFileNameSuffix(this.m_nFileType)); } }
+
+        /// <summary>
+        /// A statement of the bank (MT940, ISO 8583 or PDF).
+        /// </summary>
+        public bool IsStatement
+        {
+            get { return this.m_nFileType == AcctFileType.StmtMT940 || this.m_nFileType == AcctFileType.StmtISO8583 || this.m_nFileType == AcctFileType.StmtPDF; }
+        }
+
         public string FileName
         {
             get
@@ -811,6 +860,11 @@ namespace Galvira.FinModel
         /// <param name="aObject">
         /// AcctFile object to be removed.
         /// </param>
+        internal void DiscardData(AcctFile aFile)
+        {
+            this.Model.DeleteFile(this._GetFilePath(aFile));
+        }
+
         public override void Remove(ModelObject aObject)
         {
             AcctFile aFile = (AcctFile)aObject;
@@ -1563,6 +1617,20 @@ namespace Galvira.FinModel
     /// <summary>
     /// Supports ordering account objects by account name.
     /// </summary>
+    /// <summary>
+    /// Orders accounts by their numbers (IBAN where there is no number).
+    /// </summary>
+    public class AcctNumberComparer : System.Collections.IComparer
+    {
+        public int Compare(object x, object y)
+        {
+            Acct aAcctX = x as Acct, aAcctY = y as Acct;
+            string sX = (aAcctX == null) ? null : (aAcctX.AcctNo ?? aAcctX.IBAN);
+            string sY = (aAcctY == null) ? null : (aAcctY.AcctNo ?? aAcctY.IBAN);
+            return String.Compare(sX, sY, StringComparison.Ordinal);
+        }
+    }
+
     public class AcctNameComparer : System.Collections.IComparer
     {
         #region IComparer Members

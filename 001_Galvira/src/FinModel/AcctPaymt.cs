@@ -400,6 +400,14 @@ namespace Galvira.FinModel
 		get { return (AcctPaymts)this.Parent; }
 	}
 
+	/// <summary>
+	/// Listed on its own: the members of a batch are listed with their batch.
+	/// </summary>
+	public bool IsVisible
+	{
+		get { return (m_nState & AcctPaymtState.BatchSlave) == 0; }
+	}
+
 	public AcctPaymtState State
 	{
 		get { return m_nState; }
@@ -628,12 +636,23 @@ namespace Galvira.FinModel
 		}
 	}
 
+	/// <summary>
+	/// The number of payments in the batch this payment is master of.
+	/// </summary>
+	public int BatchSlaveCount
+	{
+		get { return (Paymts != null) ? Paymts.GetBatch(this).Count : 0; }
+	}
+
 	public void UpdateBatchPaymtPurpose(int nCount)
 	{
 		this.PaymtPurpose = CreateBatchPaymtPurpose(nCount);
 	}
 
-	public void UpdateBatchSlaves()
+	/// <summary>
+	/// Copies the batch settings to the slaves and returns how many there are.
+	/// </summary>
+	public int UpdateBatchSlaves()
 	{
 		// This assumes the payment has a parent list and that GetBatch returns a non-null list.
 		ModelObjectList aBatch = Paymts.GetBatch(this);
@@ -654,6 +673,7 @@ namespace Galvira.FinModel
 				aSlave.SequenceType = SequenceType;
 			}
 		}
+		return aBatch.Count;
 	}
 
 	// ISubmitOrder interface

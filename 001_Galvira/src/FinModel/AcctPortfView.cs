@@ -19,7 +19,35 @@ public AcctPortfItem(Model aModel) : base(aModel) {
   m_sQuantityCurrency = null;
   m_nPriceType = SwiftPriceType.DEAL;
   m_sPriceCurrency = "EUR";
+  m_tBlockedUntilDate = SwiftDate.NullDate;
+  m_aAdditionalInfo = new SwiftTextLines();
   return;
+}
+
+/// <summary>
+/// A copy of an item that belongs to no list, e.g. to preview changed values.
+/// </summary>
+public AcctPortfItem(AcctPortfItem aItem) : this(aItem.Model) {
+  m_aAcct = aItem.m_aAcct;
+  m_nState = aItem.m_nState;
+  m_sISIN = aItem.m_sISIN;
+  m_aName = aItem.m_aName.Clone();
+  m_tMaturityDate = aItem.m_tMaturityDate;
+  m_dInterestRate = aItem.m_dInterestRate;
+  m_sPortfolioKey = aItem.m_sPortfolioKey;
+  m_dQuantity = aItem.m_dQuantity;
+  m_nQuantityType = aItem.m_nQuantityType;
+  m_sQuantityCurrency = aItem.m_sQuantityCurrency;
+  m_nPriceType = aItem.m_nPriceType;
+  m_sPriceCurrency = aItem.m_sPriceCurrency;
+  m_sPriceInvestCurrency = aItem.m_sPriceInvestCurrency;
+  m_dPriceInvest = aItem.m_dPriceInvest;
+  m_tPriceInvestDate = aItem.m_tPriceInvestDate;
+  m_dPriceCurrent = aItem.m_dPriceCurrent;
+  m_tPriceCurrentDate = aItem.m_tPriceCurrentDate;
+  m_tPriceCurrentTime = aItem.m_tPriceCurrentTime;
+  m_tBlockedUntilDate = aItem.m_tBlockedUntilDate;
+  m_aAdditionalInfo = aItem.m_aAdditionalInfo;
 }
 
 public AcctPortfItem(Acct aAcct) : this(aAcct.Model) {
@@ -54,6 +82,9 @@ internal AcctPortfItem(Model aModel, Acct aAcct, PersistBinData aBinData) :
   m_dPriceCurrent = _SaveReadDecimal(aBinData);
   m_tPriceCurrentDate = aBinData.ReadSwiftDate();
   m_tPriceCurrentTime = aBinData.ReadSwiftTime();
+  m_sPriceInvestCurrency = aBinData.ReadCode(3);
+  m_tBlockedUntilDate = aBinData.ReadSwiftDate();
+  m_aAdditionalInfo = new SwiftTextLines(aBinData.ReadString(), "\n");
   return;
 }
 
@@ -82,6 +113,9 @@ internal override void WriteBin(PersistBinData aBinData) {
   aBinData.WriteDecimal(m_dPriceCurrent);
   aBinData.WriteSwiftDate(m_tPriceCurrentDate);
   aBinData.WriteSwiftTime(m_tPriceCurrentTime);
+  aBinData.WriteCode(m_sPriceInvestCurrency, 3);
+  aBinData.WriteSwiftDate(m_tBlockedUntilDate);
+  aBinData.WriteString(m_aAdditionalInfo.Join("\n"));
   return;
 }
 
@@ -187,6 +221,11 @@ public decimal InterestRate {
       SetDirty(false);
     }
   }
+}
+
+public string MaturityDateString {
+  // Null without a maturity date.
+  get { return m_tMaturityDate.IsNull ? null : m_tMaturityDate.ToDateTime().ToShortDateString(); }
 }
 
 public string InterestRateString {
@@ -340,6 +379,46 @@ public string PriceCurrency {
       m_sPriceCurrency = sNewValue;
       SetDirty(false);
     }
+  }
+}
+
+/// <summary>
+/// The currency of the buying price; the price currency unless one of its own was given.
+/// </summary>
+public string PriceInvestCurrency {
+  get {
+    return m_sPriceInvestCurrency ?? m_sPriceCurrency;
+  }
+  set {
+    string sNewValue = Model.Trim(value);
+    if (sNewValue != m_sPriceInvestCurrency) {
+      m_sPriceInvestCurrency = sNewValue;
+      SetDirty(false);
+    }
+  }
+}
+
+/// <summary>
+/// The day up to which the item may not be sold (null date: not blocked).
+/// </summary>
+public SwiftDate BlockedUntilDate {
+  get {
+    return m_tBlockedUntilDate;
+  }
+  set {
+    if (value != m_tBlockedUntilDate) {
+      m_tBlockedUntilDate = value;
+      SetDirty(false);
+    }
+  }
+}
+
+/// <summary>
+/// Further information on the item from the bank.
+/// </summary>
+public SwiftTextLines AdditionalInfo {
+  get {
+    return m_aAdditionalInfo;
   }
 }
 
@@ -550,6 +629,41 @@ public bool CanCalculateValueCurrent() {
   return m_dQuantity != 0 && m_dPriceCurrent != 0;
 }
 
+/// <summary>
+/// The value at the given price, computed as ValueCurrent is.
+/// </summary>
+public decimal ComputeValue(decimal dPrice) {
+  decimal nValue;
+  switch (m_nPriceType) {
+    default:
+    case SwiftPriceType.DEAL:
+      nValue = dPrice * m_dQuantity;
+      break;
+    case SwiftPriceType.FCUR:
+      nValue = dPrice * m_dQuantity / 100;
+      break;
+    case SwiftPriceType.FUNT:
+      nValue = m_dQuantity + dPrice * m_dQuantity / 100;
+      break;
+  }
+  return decimal.Round(nValue, 2, MidpointRounding.AwayFromZero);
+}
+
+/// <summary>
+/// The security with the prices the item knows: the buying price and the current price, each on
+/// its date. Null if the item knows no dated price (and fCreate is false).
+/// </summary>
+public StockInstrument GetStockInstrument(bool fCreate) {
+  StockInstrument aStock = new StockInstrument(m_sISIN);
+  if (m_dPriceInvest != 0 && !m_tPriceInvestDate.IsNull) {
+    aStock.Prices.AddPrice(m_tPriceInvestDate.ToDateTime(), m_dPriceInvest);
+  }
+  if (m_dPriceCurrent != 0 && !m_tPriceCurrentDate.IsNull) {
+    aStock.Prices.AddPrice(m_tPriceCurrentDate.ToDateTime(), m_dPriceCurrent);
+  }
+  return (aStock.Prices.Count > 0 || fCreate) ? aStock : null;
+}
+
 public string ValueCurrency {
   get {
     // The price currency wins. The quantity currency is used only when the price currency is null
@@ -636,6 +750,15 @@ public bool CanCalculateRevenue() {
   return CanCalculateValueCurrent() && CanCalculateValueInvest();
 }
 
+public decimal RevenueInCurrency(string sCurrency) {
+  // 0 when the revenue cannot be computed, as ValueInvestInCurrency does.
+  decimal nValue = 0;
+  if (CanCalculateRevenue()) {
+    nValue = Model.ExchangeRates.Convert(ValueCurrency, sCurrency, Revenue);
+  }
+  return nValue;
+}
+
 public decimal Yield {
   // Rendite
   get {
@@ -664,6 +787,11 @@ public decimal Yield {
         2, MidpointRounding.AwayFromZero);
     return nYield;
   }
+}
+
+public string RevenuePercentString {
+  // The revenue as a percent of the buy value, e.g. 100 on 1000 gives "+10.00 %".
+  get { return CanCalculateRevenue() ? _FormatPercent(Revenue / ValueInvest * 100, true) : null; }
 }
 
 public string YieldString {
@@ -900,6 +1028,9 @@ private SwiftDate m_tPriceInvestDate;
 private decimal m_dPriceCurrent;
 private SwiftDate m_tPriceCurrentDate;
 private SwiftTime m_tPriceCurrentTime;
+private string m_sPriceInvestCurrency;
+private SwiftDate m_tBlockedUntilDate;
+private SwiftTextLines m_aAdditionalInfo;
 
 //##############################################################################
 

@@ -102,7 +102,7 @@ namespace Galvira.FinModel
         // STMT ENTRIES ----------------------------------------------
 
         // unread items
-        public int UnreadCount {
+        public override int UnreadCount {
             get
             {
                 int nCount = 0;
@@ -129,7 +129,7 @@ namespace Galvira.FinModel
             }
         }
 
-        public void CheckAll()
+        public override void CheckAll()
         {
             BeginUpdate();
             m_vMasterEntries.BeginUpdate();
@@ -143,7 +143,7 @@ namespace Galvira.FinModel
             EndUpdate();
         }
 
-        public bool EnableCheckAll
+        public override bool EnableCheckAll
         {
             get {
                 foreach (AcctStmtEntry aEntry in this) {
@@ -581,6 +581,15 @@ namespace Galvira.FinModel
         }
 
         // purge transactions which are prior to the purge date
+        /// <summary>
+        /// Adds the payees of the statement's debits to the payees (as downloads do).
+        /// </summary>
+        public void AutoAddPayees()
+        {
+            foreach (AcctStmtEntry aEntry in this)
+                Model.Payees.AddPayeeFromStmtEntry(aEntry);
+        }
+
         public bool Purge()
         {
             return _InternalPurge();
@@ -687,6 +696,24 @@ namespace Galvira.FinModel
 
             EndUpdate();
             m_vMasterEntries.EndUpdate();
+        }
+
+        /// <summary>
+        /// True if the entries hold some but not all slaves of a split; nSplit gets the split
+        /// kinds that occur among them, or-ed.
+        /// </summary>
+        public static bool ContainsPartialSplits(ModelObjectList vStmtEntries, out AcctStmtEntrySplit nSplit)
+        {
+            nSplit = AcctStmtEntrySplit.None;
+            bool fPartial = false;
+            foreach (AcctStmtEntry aEntry in vStmtEntries) {
+                nSplit |= aEntry.Split;
+                if (aEntry.Split == AcctStmtEntrySplit.SplitSlave && !fPartial)
+                    foreach (AcctStmtEntry aSlave in aEntry.Stmt.FindSplitSlaves(aEntry.SplitOID))
+                        if (!vStmtEntries.Contains(aSlave))
+                            fPartial = true;
+            }
+            return fPartial;
         }
 
         public AcctStmtEntry FindSplitMaster(int nSplitOID)

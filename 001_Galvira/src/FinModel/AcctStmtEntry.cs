@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Galvira.Sepa;
 using Galvira.Swift;
 using Galvira.Util;
 
@@ -278,6 +280,50 @@ namespace Galvira.FinModel
                         }
                     }
                 }
+            }
+        }
+
+        //--------------------------------------------------------------------------
+        /// <summary>
+        /// The wallet's other account that this booking transferred to or from, found by the
+        /// counterparty's IBAN; null for other bookings.
+        /// </summary>
+        public Acct CrossAcct
+        {
+            get
+            {
+                string sIBAN = SepaIBAN.Capture(PayeePayerAcctNo);
+                Acct aAcct = (sIBAN == null) ? null : Model.Accts.FindAcct(sIBAN, null, null, AcctTypes.Stmt);
+                return (aAcct == Acct) ? null : aAcct;
+            }
+        }
+
+        /// <summary>
+        /// A booking between two of the wallet's own accounts.
+        /// </summary>
+        public bool CrossEntry
+        {
+            get { return CrossAcct != null; }
+        }
+
+        /// <summary>
+        /// The OID of the opposite booking of the same amount in the other account's statement,
+        /// the one nearest in date; 0 if there is none.
+        /// </summary>
+        public int CrossEntryOID
+        {
+            get
+            {
+                Acct aCrossAcct = CrossAcct;
+                if (aCrossAcct == null || aCrossAcct.Stmt == null || Acct == null)
+                    return 0;
+                AcctStmtEntry aCrossEntry = null;
+                foreach (AcctStmtEntry aEntry in aCrossAcct.Stmt)
+                    if (aEntry.Debit != Debit && aEntry.Amount == Amount && aEntry.CrossAcct == Acct
+                        && (aCrossEntry == null || Math.Abs((aEntry.EntryDate.ToDateTime() - EntryDate.ToDateTime()).Days)
+                            < Math.Abs((aCrossEntry.EntryDate.ToDateTime() - EntryDate.ToDateTime()).Days)))
+                        aCrossEntry = aEntry;
+                return (aCrossEntry == null) ? 0 : aCrossEntry.OID;
             }
         }
 
@@ -1071,9 +1117,52 @@ namespace Galvira.FinModel
     }
     //////////////////////////////////////////////////////////////////////////////
 
+    // a flag and its text, as the flag pickers list them
+    public sealed class AcctStmtEntryFlagItem
+    {
+        public AcctStmtEntryFlagItem(AcctStmtEntryFlag nFlag, string sDescription)
+        {
+            Flag = nFlag;
+            Description = sDescription;
+        }
+
+        public AcctStmtEntryFlag Flag { get; }
+        public string Description { get; }
+    }
+
     // hosts helper functions for translation etc. of AcctStmtEntryFlag 
     public static class AcctStmtEntryFlagConverter
     {
+        // the wallet's own text of a flag, stored in its settings; the default text without one
+        public static string GetDescription(Model aModel, AcctStmtEntryFlag nFlag)
+        {
+            return aModel.Settings.GetValue("AcctStmtEntryFlag_" + nFlag.ToString()) ?? GetDescription(nFlag);
+        }
+
+        // null or an empty text goes back to the default text
+        public static void SetDescription(Model aModel, AcctStmtEntryFlag nFlag, string sDescription)
+        {
+            if (String.IsNullOrEmpty(sDescription))
+                sDescription = null;
+            aModel.Settings.SetValue("AcctStmtEntryFlag_" + nFlag.ToString(), sDescription);
+        }
+
+        public static string GetDefaultDescription(AcctStmtEntryFlag nFlag)
+        {
+            return GetDescription(nFlag);
+        }
+
+        // all flags with the wallet's texts; a choice text puts a "no flag" item (_Undefined) first
+        public static AcctStmtEntryFlagItem[] GetAllFlagItems(Model aModel, string sNoFlagChoice)
+        {
+            List<AcctStmtEntryFlagItem> vItems = new List<AcctStmtEntryFlagItem>();
+            if (sNoFlagChoice != null)
+                vItems.Add(new AcctStmtEntryFlagItem(AcctStmtEntryFlag._Undefined, sNoFlagChoice));
+            foreach (AcctStmtEntryFlag nFlag in GetAllValues())
+                vItems.Add(new AcctStmtEntryFlagItem(nFlag, GetDescription(aModel, nFlag)));
+            return vItems.ToArray();
+        }
+
         // full text
         public static string GetDescription(AcctStmtEntryFlag nFlag)
         {

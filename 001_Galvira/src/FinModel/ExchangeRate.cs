@@ -59,6 +59,11 @@ namespace Galvira.FinModel
         public override string Caption => ToString();
 
         /// <summary>
+        /// True for the fixed euro rates of the former currencies, which are not stored.
+        /// </summary>
+        public bool Fixed { get; internal set; }
+
+        /// <summary>
         /// Get or set the base currency code.
         /// </summary>
         public string BaseCurrencyCode {
@@ -85,6 +90,27 @@ namespace Galvira.FinModel
                     m_sTermCurrencyCode = sCode;
                     SetDirty(false);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The currency one euro (the base) is quoted in.
+        /// </summary>
+        public string TargetCurrencyCode {
+            get { return TermCurrencyCode; }
+            set { TermCurrencyCode = value; }
+        }
+
+        /// <summary>
+        /// The rate as the rate form shows it: for a precious metal the price of one ounce in
+        /// euro (the inverse of the quote), else the quote.
+        /// </summary>
+        public decimal QuoteDisplayPrice {
+            get {
+                AcctCurrencyInfo aCurrency = ModelRegionInfo.FindCurrency(m_sTermCurrencyCode);
+                if (aCurrency != null && aCurrency.CurrencyType == AcctCurrencyTypes.PreciousMetal && m_dQuoteRate != 0)
+                    return decimal.One / m_dQuoteRate;
+                return m_dQuoteRate;
             }
         }
 

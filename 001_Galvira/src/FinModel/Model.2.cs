@@ -25,6 +25,13 @@ namespace Galvira.FinModel
         Bitcoin = 0x40,     All = 0x7F,
 
         /// <summary>
+        /// The types of the view models' generation: assets and investments by this list's names,
+        /// savings, loans, debit and credit cards and "other" as no type of this list.
+        /// </summary>
+        Assets = Asset,     Investment = Asset, INVESTMENT = Portfolio,
+        Saving = None,      Loan = None,        Other = None,   Debit = None,   Credit = None,
+
+        /// <summary>
         /// Balance and Stmt hold the same set of types.
         /// </summary>
         Balance = Bank | Cash | CreditCard              | PayPal | Bitcoin,
@@ -43,7 +50,21 @@ namespace Galvira.FinModel
         Currency        = Bank | Cash | CreditCard | Portfolio | Asset | PayPal,
         Country         = Bank | CreditCard | Portfolio | Asset,
         AcctHolder      = Bank | CreditCard | Portfolio | Asset,
-        SummaryContent  = Portfolio | Asset
+        SummaryContent  = Portfolio | Asset,
+
+        // The names the forms use: no type filter, a bank (current) account, a crypto wallet
+        // and the groups they test.
+        Unspecified     = None,
+        OnlineBank      = Bank,
+        Crypto          = Bitcoin,
+        Giro            = Bank,     CurrentAcct     = Bank,     Checking        = Bank,
+        BankAcct        = Bank,     Account         = Bank,
+        CreditCardAcct  = CreditCard,                           PayPalAcct      = PayPal,
+        SecuritiesAcct  = Portfolio,PortfolioAcct   = Portfolio,Brokerage       = Portfolio,
+        Deposit         = Asset,
+        AnyPaymentAcct  = Paymts,   CanDebit        = Paymts,   WithIban        = Sepa,
+        ANY_Bal         = Balance,  AccountBalance  = Balance,  BankingAccess   = OnlineBanking,
+        CurrentPlusCard = Bank | CreditCard
     }
 
 
@@ -88,6 +109,17 @@ namespace Galvira.FinModel
         SepaSetupStandingDirDeb = 28,
         SepaModifyStandingDirDeb = 29,
         SepaCancelStandingDirDeb = 30,
+
+        /// <summary>
+        /// Orders of the forms that no contact sends yet: instant and Swiss payments, and the
+        /// signature or rejection of an order that waits for approval (AcctPayCheck).
+        /// </summary>
+        InstPaymt = 31,
+        SwissCH01 = 32,
+        SwissCH02 = 33,
+        SwissCH03 = 34,
+        PaymentSignature = 35,
+        PaymentCancelation = 36,
 
         /// <summary>
         /// The classical (DTAUS) orders are the unsupported ones of the same number.
@@ -148,7 +180,18 @@ namespace Galvira.FinModel
         /// <summary>
         /// BatchFlags is BatchSlave | BatchMaster.
         /// </summary>
-        BatchFlags =    0x000C0000
+        BatchFlags =    0x000C0000,
+        /// <summary>
+        /// The export forms' names: payments waiting to be sent, batch parts, the type bits, and
+        /// payments written to a file (sent).
+        /// </summary>
+        STQueuedMask = Local,       STBatchSlave = BatchSlave,  STTypeBatchMaster = BatchMaster,
+        STTypeMask = Flags,         STSentWriteDown = OutboxRemittSent,
+        /// <summary>
+        /// The payments view's names: the state bits, and the reconciled state that no payment is
+        /// in, as a payment is removed once reconciled.
+        /// </summary>
+        STATEMASK =     All,        RECONCILED =    0x8000
     }
 
 
@@ -198,14 +241,58 @@ namespace Galvira.FinModel
     {
         Null = 0,
         None = Null,
+        /// <summary>
+        /// The base icons the views' icon legends list (GetPossiblePaymtIcons).
+        /// </summary>
+        Order = 7, Transfer = 8, Standing = 9, Payee = 10, OrderPartner = 11, OrderTransfer = 12,
+        DateReceived = 13, DateSent = 14, DateProcessed = 15, DirDebPartner = 16, DirDebTransfer = 17,
+        DirDebReceived = 18, BatchOrderPartner = 19, BatchOrderTransfer = 20,
+        BatchIncomingpayPartner = 21, BatchIncomingpayTransfer = 22,
         Paymt = 1, Remitt = 2, Book = 3,
         MultPaymt = 4, MultRemitt = 5, MultBook = 6,
         OutboxCollective = Remitt, MultOutboxCollective = MultRemitt,
-        OverlayWarn = 0x100, OverlaySync = 0x200, OverlaySuccess = 0x400,
+        OverlayWarn = 0x100, OverlaySync = 0x200, OverlaySuccess = 0x400, OverlayCancel = 0x800,
         /// <summary>
         /// A value holds one base icon in the low byte and OR-ed overlays in the high byte.
         /// </summary>
-        BaseMask = 0x00FF, OverlayMask = 0xFF00
+        BaseMask = 0x00FF, OverlayMask = 0xFF00,
+        /// <summary>
+        /// The list adapters' names of the masks and overlays.
+        /// </summary>
+        MainMask = BaseMask, Mask = BaseMask, StatusMask = OverlayMask,
+        Warn = OverlayWarn, Sync = OverlaySync, Success = OverlaySuccess, Cancel = OverlayCancel,
+        StatusWarning = OverlayWarn, StatusSync = OverlaySync, StatusSuccess = OverlaySuccess, StatusFailed = OverlayCancel
+    }
+
+    /////////////////////////////////////////////////////////////////////////
+    // FinModel.PaymtIconName
+
+    /// <summary>
+    /// Icon names and help texts of the payment icons; the overlay bits are ignored.
+    /// </summary>
+    public static class PaymtIconName
+    {
+        public static string GetPaymtBaseIconName(PaymtIcon nIcon)
+        {
+            switch (nIcon & PaymtIcon.BaseMask)
+            {
+                case PaymtIcon.Paymt:       return "Paymt";
+                case PaymtIcon.Remitt:      return "Remitt";
+                case PaymtIcon.Book:        return "Book";
+                case PaymtIcon.MultPaymt:   return "MultPaymt";
+                case PaymtIcon.MultRemitt:  return "MultRemitt";
+                case PaymtIcon.MultBook:    return "MultBook";
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The text that explains an icon in a view, e.g. "PaymtIconName_ViewPayments_Remitt".
+        /// </summary>
+        public static string GetPaymtIconHelpText(ViewID nViewID, PaymtIcon nIcon)
+        {
+            return Txt.Get("PaymtIconName_" + ViewName.GetViewName(nViewID) + "_" + GetPaymtBaseIconName(nIcon));
+        }
     }
 
     /////////////////////////////////////////////////////////////////////////
@@ -213,7 +300,11 @@ namespace Galvira.FinModel
 
     public enum CategoryTotalsRange : byte
     {
-        Day, Week, Month, Quarter, Year, All, MonthRange
+        Day, Week, Month, Quarter, Year, All, MonthRange,
+        /// <summary>
+        /// No range (a category without a budget).
+        /// </summary>
+        Unknown = 0xFF
     }
 
 
@@ -344,6 +435,10 @@ namespace Galvira.FinModel
         Warning = 3,
         Failure = 4,
         /// <summary>
+        /// The bank closed the access; it is not synchronised any more.
+        /// </summary>
+        Closed = 5,
+        /// <summary>
         /// Not a state: asks for the contacts that are set up (Pending and Success).
         /// </summary>
         ActiveInit = 0x100
@@ -370,7 +465,18 @@ namespace Galvira.FinModel
         TanList = 0,
         KeyFile = 1,
         SmartCard = 2,
-        None = 4
+        None = 4,
+
+        /// <summary>
+        /// A contact without any security; no kind of contact has it.
+        /// </summary>
+        Unsecure = 3,
+
+        // The names the contact forms use: PIN/TAN, a key file, a chip card, keys made and kept
+        // in the wallet (which FinTS contacts report as None, with their INI letter).
+        PinTan = TanList,       Basic = TanList,
+        RDH = KeyFile,          ChipKarte = SmartCard,
+        IniLetter = None,       RDHAuto = None
     }
 
 
@@ -474,9 +580,27 @@ namespace Galvira.FinModel
         Assets              = 0x0040,
         Files               = 0x0080,
         AcctInfo            = 0x0100,
+        Payees              = 0x0200,
+        PayCheck            = 0x0400,
+        // The names the account settings use.
+        Balance             = Balances,
+        Statement           = Statements,
+        Stos                = StandingOrders,
+        Outbox              = PostdatedRemitts,
+        FileFolder          = Files,
+        PayChecks           = PayCheck,
         /// <summary>
         /// All sets every bit of the low 16 bits.
         /// </summary>
-        All                 = 0xFFFF
+        All                 = 0xFFFF,
+
+        /// <summary>
+        /// The names of the view models: what the send/receive of each view fetches (the NO_ names
+        /// fetch without sending orders).
+        /// </summary>
+        SendAndReceiveAllowed = Balances | Statements,
+        ReceiveStos = StandingOrders, GetAssets = Assets, GetFiles = Files, NO_SECURITIES = Portfolio,
+        NO_ACCT_PAYCHECKS = PayChecks, NO_ORDERS_DIRDEB = Balances | Statements | PostdatedRemitts,
+        NO_ORDERS = Balances | Statements | StandingOrders | PostdatedRemitts
     }
 }

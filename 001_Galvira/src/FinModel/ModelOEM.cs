@@ -119,6 +119,18 @@ namespace Galvira.FinModel
 			get { return NoOffline ? AcctTypes.OnlineBanking : AcctTypes.All; }
 		}
 
+		/// <summary>
+		/// The banking methods a new account may use.
+		/// </summary>
+		public static BankingMethods NewAcctBankingMethods
+		{
+			get {
+				return BankingMethods.Local | BankingMethods.Scraper | BankingMethods.PayPalAPI | BankingMethods.RDHDigiKeys |
+					BankingMethods.FinKeyDB | BankingMethods.FinKeyFile | BankingMethods.FinSmartCard |
+					BankingMethods.EBICSKeyDB | BankingMethods.EBICSKeyFile | BankingMethods.EBICSSmartCard;
+			}
+		}
+
 		public static OnlineSendReceiveFlags SupportedSendReceiveFlags
 		{
 			get { return OnlineSendReceiveFlags.All; }
@@ -135,6 +147,31 @@ namespace Galvira.FinModel
 				(nOrderType == OutboxOrderType.SepaSingDirDeb || nOrderType == OutboxOrderType.SepaMultDirDeb))
 				return false;
 			return true;
+		}
+
+		/// <summary>
+		/// The transfer tools the edition offers, in the menus' order: those the parameter
+		/// "OEM_RemittTools" names (separated by ';'), else all.
+		/// </summary>
+		public static RemittTool[] RemittTools
+		{
+			get {
+				List<RemittTool> vTools = new List<RemittTool>();
+				string s = _GetParameter("OEM_RemittTools");
+				if (String.IsNullOrEmpty(s)) {
+					foreach (RemittTool nTool in Enum.GetValues(typeof(RemittTool)))
+						if (nTool != RemittTool.None)
+							vTools.Add(nTool);
+				}
+				else {
+					foreach (string sTool in s.Split(';')) {
+						RemittTool nTool;
+						if (Enum.TryParse(sTool.Trim(), out nTool) && nTool != RemittTool.None)
+							vTools.Add(nTool);
+					}
+				}
+				return vTools.ToArray();
+			}
 		}
 
 		public static string DefaultToolbarHiddenTools	{ get { return _GetParameter("OEM_ToolbarHiddenTools") ?? String.Empty; } }

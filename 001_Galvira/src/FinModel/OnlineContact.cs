@@ -16,7 +16,7 @@ namespace Galvira.FinModel
 	/// user is Tentative until the bank accepted it (ApprovePin) and is dropped if the bank
 	/// refused it (DisputePin).
 	/// </summary>
-	public abstract class OnlineContact
+	public abstract class OnlineContact : ModelObject
 	{
 		private Model m_aModel;
 		private IOnlineDocket m_aDocket;
@@ -25,7 +25,7 @@ namespace Galvira.FinModel
 		// A PIN the user entered without saving it lives only for the session.
 		private string m_sSessionPin;
 
-		protected OnlineContact(Model aModel)
+		protected OnlineContact(Model aModel) : base(aModel)
 		{
 			m_aModel = aModel;
 		}
@@ -69,9 +69,17 @@ namespace Galvira.FinModel
 			set { }
 		}
 
-		public string Caption
+		public override string Caption
 		{
 			get { return ContactName; }
+		}
+
+		/// <summary>
+		/// Contacts are listed by name.
+		/// </summary>
+		public override int CompareTo(object aObject)
+		{
+			return String.Compare(ContactName, (aObject as OnlineContact)?.ContactName, StringComparison.CurrentCulture);
 		}
 
 		/// <summary>
@@ -205,6 +213,29 @@ namespace Galvira.FinModel
 		public virtual string InternalizeKeyFile(string sPassword)
 		{
 			return Txt.Get("OnlineContact_KeyFileNotSupported");
+		}
+
+		/// <summary>
+		/// Writes the keys (opened with sPassword) to a key file of the same password, which the
+		/// contact does not adopt.
+		/// </summary>
+		public string ExportKeyFile(string sFilePath, string sPassword)
+		{
+			return ExternalizeKeyFile(sFilePath, sPassword, sPassword, false);
+		}
+
+		/// <summary>
+		/// The password of the contact's keys can be changed here (ChangePassword).
+		/// </summary>
+		public virtual bool CanChangePassword							{ get { return false; } }
+
+		/// <summary>
+		/// Gives the contact's keys a new password; sMessage tells why not.
+		/// </summary>
+		public virtual bool ChangePassword(string sOldPassword, string sNewPassword, out string sMessage)
+		{
+			sMessage = Txt.Get("OnlineContact_KeyFileNotSupported");
+			return false;
 		}
 
 		/// <summary>
@@ -432,6 +463,22 @@ namespace Galvira.FinModel
 		protected abstract bool OnConnect(IList<Acct> vAcctList);
 		protected abstract void OnDisconnect(bool fAbort);
 		protected abstract void OnDelete();
+
+		/// <summary>
+		/// Writes the contact's data; a new contact gets its place in the wallet. Each kind of
+		/// contact keeps its data its own way (OnSave).
+		/// </summary>
+		public void Save()
+		{
+			OnSave();
+		}
+
+		/// <summary>
+		/// Contacts that depend on another keep no data of their own.
+		/// </summary>
+		protected virtual void OnSave()
+		{
+		}
 
 		/// <summary>
 		/// A kind of contact without key management says so in the docket.

@@ -15,6 +15,12 @@ namespace Galvira.FinModel
     /// </summary>
     public class OnlineContacts : IEnumerable
     {
+        /// <summary>
+        /// Raised when a form changed a contact (FireChanged), when a contact comes into the list
+        /// or leaves it, and when the list is read again.
+        /// </summary>
+        public event EventHandler Changed;
+
         private Model                   m_aModel;
         private ArrayList               m_vContacts;
         private OnlineContactFactoryFinTS   m_aFactoryFinTS;
@@ -151,6 +157,7 @@ namespace Galvira.FinModel
             }
 
             m_vContacts.Insert(nInsertAt, aContact);
+            _OnChanged();
 
             return true;
         }
@@ -173,6 +180,13 @@ namespace Galvira.FinModel
 
             // And delete the persistent files
             aContact.Delete();
+            _OnChanged();
+        }
+
+        public void FireChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -186,6 +200,13 @@ namespace Galvira.FinModel
 		    _LoadAllContacts();
 
 		    RefreshDependentContacts();
+            _OnChanged();
+        }
+
+        private void _OnChanged()
+        {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
         }
 
         internal void RefreshDependentContacts()

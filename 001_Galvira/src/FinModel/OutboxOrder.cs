@@ -340,9 +340,12 @@ namespace Galvira.FinModel
 
         public string StateText
         {
-            get
-            {
-                switch (m_nState)
+            get { return GetOrderStateText(m_nState); }
+        }
+
+        public static string GetOrderStateText(OutboxOrderState nState)
+        {
+                switch (nState)
                 {
                     case OutboxOrderState.None:             return null;
                     case OutboxOrderState.Active:           return Txt.Get("OrderState_Active");
@@ -353,7 +356,6 @@ namespace Galvira.FinModel
                     case OutboxOrderState.Sending:          return Txt.Get("OrderState_Sending");
                     default:                                return null;
                 }
-            }
         }
 
         /// <summary>
@@ -361,6 +363,13 @@ namespace Galvira.FinModel
         /// entries that have not been looked at yet.
         /// </summary>
         public override bool IsEmphasized { get { return m_nState == OutboxOrderState.Active || m_fNewProtocolEntries; } }
+
+        /// <summary>
+        /// The order's line in lists: its caption over the ordering account's name.
+        /// </summary>
+        public string ListPrimaryText { get { return Caption; } }
+        public string ListSecondaryText { get { Acct aAcct = OrderAcct; return (aAcct != null) ? aAcct.AcctName : null; } }
+        public string CurrencyCode { get { return OrderCurrency; } }
 
         public OutboxOrderType OrderType
         {
@@ -728,6 +737,26 @@ namespace Galvira.FinModel
     }
 
     // =========================================================================
+
+    public static class OutboxOrderTypeConverter
+    {
+        /// <summary>
+        /// Every order type the app can send (not None and not the unsupported ones).
+        /// </summary>
+        public static OutboxOrderType[] GetAllOrderTypes()
+        {
+            List<OutboxOrderType> vTypes = new List<OutboxOrderType>();
+            foreach (OutboxOrderType nType in Enum.GetValues(typeof(OutboxOrderType)))
+                if (nType != OutboxOrderType.None && !nType.ToString().StartsWith("_") && !vTypes.Contains(nType))
+                    vTypes.Add(nType);
+            return vTypes.ToArray();
+        }
+
+        public static string GetOrderTypeText(OutboxOrderType nOrderType)
+        {
+            return OutboxOrder.GetOrderTypeText(nOrderType);
+        }
+    }
 
     public class OutboxOrderDateComparer : IComparer<OutboxOrder>, System.Collections.IComparer
     {

@@ -21,8 +21,14 @@ namespace Galvira.FinModel
 		Internal = 0x0004,			// one of the wallet's own accounts
 		External = 0x0008,
 		Own = Internal,
+		Payment = Payee,			// the payees view's names: payees, and advices, a kind this model has not
+		Advice = None,
 		Other = External,
-		All = 0x00FF
+		All = 0x00FF,
+		// The lists' and export's names: own accounts, payers, payees, both.
+		Account_Self = Internal,
+		Creditor = Payer,
+		DebtorAndCreditor = Both
 	}
 
 
@@ -91,6 +97,14 @@ namespace Galvira.FinModel
 			m_tMandateDateOfSignature = aTemplate.MandateDateOfSignature;
 			if (m_sMandateId != null)
 				m_nPayeeType = PayeeTypes.Payer;
+		}
+
+		/// <summary>
+		/// A payee of the given type with the counterparty of a payment or grabbed payment.
+		/// </summary>
+		public Payee(Model aModel, IPaymtTemplate aTemplate, PayeeTypes nPayeeType) : this(aTemplate)
+		{
+			m_nPayeeType = nPayeeType;
 		}
 
 		/// <summary>
@@ -306,6 +320,19 @@ namespace Galvira.FinModel
 		/// <summary>
 		/// The up to two initials of the name, e.g. "JD" for "John Doe".
 		/// </summary>
+		/// <summary>
+		/// The wallet's own account of an Internal payee, found by its IBAN; null if none.
+		/// </summary>
+		public AcctChoice PayeeAcct
+		{
+			get { return (m_sIBAN == null) ? null : Model.Accts.FindAcct(m_sIBAN, null, null, AcctTypes.All); }
+		}
+
+		/// <summary>
+		/// The platform's picture of the avatar, kept by the user interface; not stored.
+		/// </summary>
+		public object AvatarBitmapCache { get; set; }
+
 		public string Initials
 		{
 			get { return GetInitals(m_sName); }

@@ -6,6 +6,14 @@ namespace Galvira.FinModel
     /// PaymtSchemaField capitalization option.
     /// </summary>
     [Serializable]
+    public enum PaymtSchemaFieldTrim
+    {
+        NoTrim = 0,
+        Squeeze,
+        NonZero,
+    }
+
+    [Serializable]
     public enum PaymtSchemaFieldCase
     {
         /// <summary>
@@ -51,5 +59,7 @@ namespace Galvira.FinModel
         StandingExpense,
         StandingIncome,
         StatementEntry,
+        // What the searches ask for: every kind of payment.
+        Transaction = None, Standard = None, Search = None,
     }
 }

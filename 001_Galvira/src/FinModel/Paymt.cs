@@ -1140,12 +1140,27 @@ namespace Galvira.FinModel {
 			get { return _GetCategoryIconName(AutoCategory); }
 		}
 
+		/// <summary>
+		/// The colour of that icon; categories keep none, so the theme's colour applies (null).
+		/// </summary>
+		public string AutoCategoryIconColor {
+			get { return null; }
+		}
+
 		public string UserCategoryIconName {
 			get { return _GetCategoryIconName(m_sUserCategory); }
 		}
 
 		private string _GetCategoryIconName(string sCategory) {
 			return String.IsNullOrEmpty(sCategory) ? null : Model.Categories.FindCategory(sCategory)?.EffectiveIconName;
+		}
+
+		/// <summary>
+		/// The colour of the user category's icon: null, as the categories give their icons no
+		/// colour of their own.
+		/// </summary>
+		public string UserCategoryIconColor {
+			get { return null; }
 		}
 
 		public string SuggestedCategory {

@@ -17,5 +17,12 @@ namespace Galvira.FinModel
         Need = 2,
         Auto = 4,
         Omit = 8,
+
+        /// <summary>
+        /// The person's categories with the root, as a parent is chosen.
+        /// </summary>
+        UserCategoriesMask = Root,
+        // The category pickers' names for the automatic (suggested) category.
+        Suggested = Auto, Categorizer = Auto, AutoIndustry = Auto,
     }
 }

@@ -34,9 +34,54 @@ namespace Galvira.FinModel
         Traces = 8192,
         Welcome = 16384,
         Assets = 32768,
+        Payers = 65536,
+        Mandates = 131072,
+        Rates = 262144,
+        Map = 524288,
+        Invoices = 1048576,
+        /// <summary>
+        /// Views the toolbar settings list that no screen shows.
+        /// </summary>
+        Monitor = 2097152,
+        Transactions = 4194304,
+        Datev = 8388608,
+        News = 16777216,
+
+        // The names the toolbar and settings menus use.
+        ToolMonitor = Monitor,          ToolTransactions = Transactions,    ToolATMSearch = Map,
+        ToolDatev = Datev,              ToolCategories = Categories,        ToolPayees = Payees,
+        ToolPayers = Payers,            ToolMandates = Mandates,            ToolInvoices = Invoices,
+        ToolAccounts = Home,            ToolPortfolio = Portfolio,          ToolNews = News,
+        ToolOrders = Outbox,
+        View_AssistData = Contacts,     View_Category = Categories,         View_Order = Payees,
+        View_ExchangeRate = Rates,
         /// <summary>
         /// A mask of every account-related view; test membership with (id &amp; AllAcctViews) != 0.
         /// </summary>
         AllAcctViews = Acct | Payments | StandingOrders | Portfolio | Assets,
+
+        /// <summary>
+        /// The views of the view models (BankingViews) and their fragments that this list has not:
+        /// each its own bit after News; the two views that have no screen (TaxVoucherView,
+        /// ContractView) take the sign bit, kept apart by the Home bit.
+        /// </summary>
+        Outlook = 33554432, Accts = 67108864, Groups = 134217728, PayChecks = 268435456,
+        ViewNotifications = 536870912, Inbox = 1073741824, ExchangeRates = Rates,
+        TaxVoucherView = int.MinValue, ContractView = int.MinValue | Home,
+
+        /// <summary>
+        /// The names the view models and their fragments give the views of this list.
+        /// </summary>
+        HomeView = Home, ViewHome = Home, AcctStmt = Acct, AcctStmtView = Acct, Paymts = Payments,
+        AcctPaymtsView = Payments, AcctStos = StandingOrders, AcctStosView = StandingOrders,
+        AcctStandingOrders = StandingOrders, Portf = Portfolio, AcctPortf = Portfolio,
+        AcctPortfView = Portfolio, AcctFilesView = Files, AcctAssets = Assets, AcctAssetsView = Assets,
+        PayeesView = Payees, ViewPayees = Payees, CategoriesView = Categories, ViewCategories = Categories,
+        OnlineContactsView = Contacts, ViewContacts = Contacts, OutboxView = Outbox, ViewOutbox = Outbox,
+        SearchView = SearchResult, ViewSearch = SearchResult, Search = SearchResult,
+        CategoryTotals = Totals, CategoryTotalsView = Totals, TotalsView = Totals, ViewTotals = Totals,
+        OnlineTracesView = Traces, ViewTraces = Traces, AcctOutlook = Outlook, AcctsView = Accts,
+        AcctGroupsView = Groups, AcctPayChecksView = PayChecks, ExchangeRatesView = ExchangeRates,
+        InvoicesView = Invoices, MandatesView = Mandates, PayersView = Payers, AcctInfoViews = AllAcctViews,
     }
 }
