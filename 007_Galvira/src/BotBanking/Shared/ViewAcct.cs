@@ -16,6 +16,7 @@ using Galvira.Forms;
 using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.Util;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 
 namespace Galvira.BotBanking.Shared

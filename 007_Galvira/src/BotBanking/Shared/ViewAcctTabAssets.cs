@@ -15,6 +15,8 @@ using Galvira.FinModel;
 using Galvira.BotUtil;
 using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
+using AcctAssetsView = Galvira.BankingViews.AcctAssetsView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

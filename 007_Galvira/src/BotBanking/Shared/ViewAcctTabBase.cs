@@ -21,6 +21,7 @@ using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.BankingForms;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

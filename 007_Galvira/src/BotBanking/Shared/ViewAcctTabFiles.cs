@@ -20,6 +20,8 @@ using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.BankingForms;
+using AcctFilesView = Galvira.BankingViews.AcctFilesView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

@@ -5,6 +5,7 @@ using Android.Widget;
 using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

@@ -11,6 +11,7 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

@@ -10,6 +10,8 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
+using AcctPortfView = Galvira.BankingViews.AcctPortfView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

@@ -13,6 +13,8 @@ using Galvira.BankingForms;
 using Galvira.BotUtil;
 using Galvira.Forms;
 using Galvira.BotBanking.ListAdapters;
+using AcctStmtView = Galvira.BankingViews.AcctStmtView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

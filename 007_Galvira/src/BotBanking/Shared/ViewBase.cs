@@ -21,6 +21,7 @@ using Galvira.Printing;
 using Galvira.FinModel;
 using Galvira.Forms;
 using Google.Android.Material.FloatingActionButton;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using SearchView = AndroidX.AppCompat.Widget.SearchView;

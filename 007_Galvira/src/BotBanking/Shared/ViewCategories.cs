@@ -5,6 +5,7 @@ using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

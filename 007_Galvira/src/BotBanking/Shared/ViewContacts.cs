@@ -7,6 +7,7 @@ using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotBanking.ListAdapters;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {

@@ -8,6 +8,8 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using IViewHomeListAdapterCallback = Galvira.BotBanking.ListAdapters.IViewHomeListAdapterCallback;
 
 namespace Galvira.BotBanking.Shared
 {

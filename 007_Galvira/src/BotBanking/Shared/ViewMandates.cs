@@ -1,6 +1,7 @@
 using Galvira.BotBanking.ListAdapters;
 using Galvira.BankingViews;
 using Galvira.FinModel;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
     {

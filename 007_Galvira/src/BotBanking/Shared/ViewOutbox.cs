@@ -7,6 +7,8 @@ using Galvira.BankingViews;
 using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using OutboxView = Galvira.BankingViews.OutboxView;
 
 namespace Galvira.BotBanking.Shared
     {

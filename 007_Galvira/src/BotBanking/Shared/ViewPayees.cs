@@ -11,6 +11,7 @@ using Galvira.BotUtil;
 using Galvira.BotBanking.Shared;
 using Galvira.FinModel;
 using Galvira.Forms;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
     {

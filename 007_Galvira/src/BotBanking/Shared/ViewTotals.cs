@@ -17,6 +17,8 @@ using Galvira.BotBanking.ListAdapters;
 using Galvira.BotUtil;
 using Galvira.Charting;
 using Galvira.FinModel;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewTotalsMode = Galvira.BotBanking.ListAdapters.ViewTotalsMode;
 using AndroidColor = Android.Graphics.Color;
 using Path = System.IO.Path;
 

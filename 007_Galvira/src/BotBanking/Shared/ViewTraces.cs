@@ -6,6 +6,7 @@ using Java.Lang;
 using Galvira.BankingViews;
 using Galvira.BotBanking.ListAdapters;
 using Galvira.FinModel;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {
