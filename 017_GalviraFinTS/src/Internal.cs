@@ -391,6 +391,7 @@ namespace Galvira.FinTS
 		RDH            = KeyFile,
 		File           = KeyFile,
 		KeyFileInt     = Void,
+		ExistingPassword = Void,
 		DDV            = SmartCard,
 		Chipcard       = SmartCard
 	} // enum

@@ -203,7 +203,7 @@ namespace Galvira.Banking
 		private void _RefreshFlag()
 		{
 			AcctStmtEntryFlag nFlag = m_aEntry.Flag;
-			m_aFlagColorView.SetBackgroundColor(AcctFlagsListAdapter.GetColor(Activity, nFlag));
+			m_aFlagColorView.SetBackgroundColor(BankingForms.AcctFlagsListAdapter.GetColor(Activity, nFlag));
 
 			// Only the OK flag has an icon; the colour strip alone tells the other flags apart.
 			switch(nFlag)

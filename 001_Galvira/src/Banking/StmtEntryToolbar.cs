@@ -86,7 +86,7 @@ namespace Galvira.Banking
         private void FlagImageButton_Click (object sender, System.EventArgs e)
         {
             AcctStmtEntry  aEntry = (AcctStmtEntry) m_aForm.FormObject;
-            BotDialogs.Choose (m_aForm.Activity, Resource.String.prompt_selectflag, new AcctFlagsListAdapter (m_aForm.Activity.LayoutInflater),
+            BotDialogs.Choose (m_aForm.Activity, Resource.String.prompt_selectflag, new BankingForms.AcctFlagsListAdapter { FlagItems = AcctStmtEntryFlagConverter.GetAllFlagItems (aEntry.Model, null) },
                                 (aSender,aClick) => {
                                                         // The chosen row index is cast straight to the flag,
                                                         // so the order of AcctFlagsListAdapter's rows must

@@ -316,7 +316,7 @@ namespace Galvira.Banking
 
 		private void FlagImageButton_Click(object sender, EventArgs e)
 		{
-			BotDialogs.Choose(MainActivity, Resource.String.FlagMenuHeader, new AcctFlagsListAdapter(MainActivity.LayoutInflater),
+			BotDialogs.Choose(MainActivity, Resource.String.FlagMenuHeader, new BankingForms.AcctFlagsListAdapter { FlagItems = AcctStmtEntryFlagConverter.GetAllFlagItems(MainActivity.Model, null) },
 				delegate(object aSender, DialogClickEventArgs aClick) { _SetFlag((AcctStmtEntryFlag)aClick.Which); }
 				);
 		}
@@ -998,7 +998,7 @@ namespace Galvira.Banking
 		{
 			// The refresh runs in the callback, so nothing changes if the user declines.
 			BotDialogs.Confirm(MainActivity, Resource.String.BatchBulkSubmitConfirm,
-				delegate { BulkOrders.BulkSubmitOrder(vPaymts); MainActivity.Refresh(MainActivity.RefreshReason.ModelCollectionChanged); } );
+				delegate { BulkOrders.BulkSubmitOrder(MainActivity.Model, vPaymts); MainActivity.Refresh(MainActivity.RefreshReason.ModelCollectionChanged); } );
 		}
 	}
 }

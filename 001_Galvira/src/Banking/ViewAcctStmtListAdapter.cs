@@ -21,7 +21,7 @@ namespace Galvira.Banking
 		protected override Color GetFlagColor(Paymt aPaymt)
 		{
 			AcctStmtEntry aEntry = (AcctStmtEntry)aPaymt;
-			return AcctFlagsListAdapter.GetColor(MainActivity, aEntry.Flag);
+			return BankingForms.AcctFlagsListAdapter.GetColor(MainActivity, aEntry.Flag);
 		}
 
 		protected override decimal GetSeparatorValue(Paymt aPaymt)

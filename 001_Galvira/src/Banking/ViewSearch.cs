@@ -184,7 +184,7 @@ namespace Galvira.Banking
 
 		private void FlagImageButton_Click(object sender, EventArgs e)
 		{
-			BotDialogs.Choose(MainActivity, Resource.String.mySelection_ChooseFlag, new AcctFlagsListAdapter(MainActivity.LayoutInflater), 
+			BotDialogs.Choose(MainActivity, Resource.String.mySelection_ChooseFlag, new BankingForms.AcctFlagsListAdapter { FlagItems = AcctStmtEntryFlagConverter.GetAllFlagItems(MainActivity.Model, null) }, 
 				delegate (object aSender, DialogClickEventArgs aClick) 
 				{
 					_SetFlag((AcctStmtEntryFlag) aClick.Which);

@@ -64,7 +64,12 @@ namespace Galvira.FinModel
         Deposit         = Asset,
         AnyPaymentAcct  = Paymts,   CanDebit        = Paymts,   WithIban        = Sepa,
         ANY_Bal         = Balance,  AccountBalance  = Balance,  BankingAccess   = OnlineBanking,
-        CurrentPlusCard = Bank | CreditCard
+        CurrentPlusCard = Bank | CreditCard,
+
+        // The older main screen's names: savings, card, offline (internal) and share accounts, the
+        // types with a statement, and the types whose details have bank, currency and IBAN fields.
+        Savings = Saving,   Visa = CreditCard,  InternalOffline = Cash, Share = Portfolio,
+        MainAcctTypes = Stmt,   SepaMasks = BankCode,   MoneyMasks = Currency,  IBanMasks = Sepa
     }
 
 
@@ -128,6 +133,15 @@ namespace Galvira.FinModel
         ClassicalDirDeb = _UNSUPPORTED_SingDirDeb,
         MultClassicalRemitt = _UNSUPPORTED_MultRemitt,
         MultClassicalDirDeb = _UNSUPPORTED_MultDirDeb,
+
+        /// <summary>
+        /// The older payment screens' names: the classical standing order's cancellation, the
+        /// cancellation of a SEPA payment (a postdated one) and the foreign remittance (DTAZV).
+        /// </summary>
+        _UNSUPPORTED_CancelStandingOrder = CancelStandingOrder,
+        SepaCancelSingRemitt = SepaCancelPostdatedSingRemitt,
+        SepaCancelSingDirDeb = SepaCancelPostdatedSingDirDeb,
+        DtazvDtazv = IntRemitt,
     }
 
 
@@ -168,7 +182,7 @@ namespace Galvira.FinModel
         /// The low 16 bits hold states covered by All, and the high bits hold flags covered by
         /// Flags.
         /// </summary>
-        Null =          0x0000,
+        Null =          0x0000, None = Null,
         Local =         0x0001,
         OutboxRemitt =  0x0002, _NOTIMPLEMENTED_OutboxPostdatedRemitt = 0x0004,
         OutboxCancelPostdatedRemitt = 0x0008, AdvisedPaymt =            0x0010,
@@ -248,6 +262,11 @@ namespace Galvira.FinModel
         DateReceived = 13, DateSent = 14, DateProcessed = 15, DirDebPartner = 16, DirDebTransfer = 17,
         DirDebReceived = 18, BatchOrderPartner = 19, BatchOrderTransfer = 20,
         BatchIncomingpayPartner = 21, BatchIncomingpayTransfer = 22,
+        /// <summary>
+        /// The older payment list's icons of card payments; no payment of this model has them.
+        /// </summary>
+        CardHolder = 23, CardHolderFee = 24, CardHolderFeeRefund = 25, SecurityDeposit = 26,
+        MultCardHolder = 27, MultCardHolderFee = 28, MultCardHolderFeeRefund = 29, MultSecurityDeposit = 30,
         Paymt = 1, Remitt = 2, Book = 3,
         MultPaymt = 4, MultRemitt = 5, MultBook = 6,
         OutboxCollective = Remitt, MultOutboxCollective = MultRemitt,
@@ -313,7 +332,11 @@ namespace Galvira.FinModel
 
     public enum CategoryTotalsBucket : byte
     {
-        Auto, Exclude, Income, Expense
+        Auto, Exclude, Income, Expense,
+        /// <summary>
+        /// The older category form's name of the bucket that is not chosen: Auto.
+        /// </summary>
+        None = Auto
     }
 
 
