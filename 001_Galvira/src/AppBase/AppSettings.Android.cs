@@ -22,6 +22,15 @@ namespace Galvira.AppBase
 			set { App.Singleton.Settings.SetBoolValue("ScreenShotEnabled", value); }
 		}
 
+		/// <summary>
+		/// A back press leaves the main screen only when pressed twice.
+		/// </summary>
+		public static bool ConfirmExit
+		{
+			get { return App.Singleton.Settings.GetBoolValue("ConfirmExit", true); }
+			set { App.Singleton.Settings.SetBoolValue("ConfirmExit", value); }
+		}
+
 		public AppSettingsAndroid(Context aContext, string sName = "App")
 		{
 			m_vPreferences = aContext.GetSharedPreferences(sName, FileCreationMode.Private);

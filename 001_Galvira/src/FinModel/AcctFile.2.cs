@@ -35,6 +35,8 @@ namespace Galvira.FinModel
         New,
         Discarded,
         // The file form's names of the states above.
-        Ready = Contained, Download = Downloadable, Pending = DownloadRequested, Error = DownloadFailed
+        Ready = Contained, Download = Downloadable, Pending = DownloadRequested, Error = DownloadFailed,
+        // The main screen's name of a file that is in the wallet.
+        Transferred = Contained
     }
 }

@@ -10,7 +10,7 @@ namespace Galvira.FinModel
     /// A "file" associated with an account.  This can be an automatically downloaded
     /// bank statement, a user-selected file (such as a mail attachment), etc.
     /// </summary>
-    public class AcctFile : ModelObject
+    public class AcctFile : ModelObject, IReadableObject
     {
         public AcctFile(Acct aAcct) : base(aAcct.Model)
         {

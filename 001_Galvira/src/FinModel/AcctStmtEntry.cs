@@ -11,7 +11,7 @@ namespace Galvira.FinModel
         \brief Kontoauszugsbuchung.
     */
     public class AcctStmtEntry
-        : Paymt
+        : Paymt, IReadableObject
     {
         public const int MAXENTRYTEXTLENGTH = 35;
         public const int MAXPRIMANOTALENGTH = 10;

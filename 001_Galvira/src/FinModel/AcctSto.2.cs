@@ -32,6 +32,11 @@ namespace Galvira.FinModel
         /// Found in the statement (Ai), not set up by the person or the bank.
         /// </summary>
         Incomplete      = _QuatetecFuzzy,
+        /// <summary>
+        /// The main screen's names: found in the statement, and no state.
+        /// </summary>
+        AutoCreated     = _QuatetecFuzzy,
+        None            = Null,
         Warning         = 0x10000,
         /// <summary>
         /// The low 16 bits hold states; Warning is a flag above them.

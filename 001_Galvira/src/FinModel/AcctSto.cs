@@ -372,6 +372,22 @@ namespace Galvira.FinModel
         }
 
         /// <summary>
+        /// Takes a standing order found in the statement as one of the person's own.
+        /// </summary>
+        public void AcceptAutoSto()
+        {
+            State = (State & ~AcctStoState.AutoCreated) | AcctStoState.Local;
+        }
+
+        /// <summary>
+        /// Drops a standing order found in the statement.
+        /// </summary>
+        public void RejectAutoSto()
+        {
+            Remove();
+        }
+
+        /// <summary>
         /// If the standing order has been submitted to the outbox and not suspended, gets the
         /// object ID of the outbox order associated with it.
         /// </summary>

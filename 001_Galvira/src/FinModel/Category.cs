@@ -673,10 +673,11 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// The categories under sParentFullName (null: all), with the pseudo categories asked for
-		/// in front; fRecursive includes the deeper levels.
+		/// The categories with the pseudo categories asked for in front, then the suggested
+		/// category (its callers pass the entry's suggestion, or null); fRecursive includes the
+		/// deeper levels.
 		/// </summary>
-		public CategoryList GetCategories(PseudoCategories nPseudo, string sParentFullName, bool fRecursive)
+		public CategoryList GetCategories(PseudoCategories nPseudo, string sSuggestedFullName, bool fRecursive = false)
 		{
 			CategoryList vList = new CategoryList();
 			if ((nPseudo & PseudoCategories.Auto) != 0)
@@ -687,14 +688,12 @@ namespace Galvira.FinModel
 				vList.Add(new Category(Model, NeedCategoryFullName));
 			if ((nPseudo & PseudoCategories.Root) != 0)
 				vList.Add(new Category(Model, RootCategoryFullName));
+			Category aSuggested = FindCategory(sSuggestedFullName);
+			if (aSuggested != null)
+				vList.Add(aSuggested);
 			foreach (Category aCategory in this) {
-				if (sParentFullName == null) {
-					if (fRecursive || aCategory.ParentCount == 0)
-						vList.Add(aCategory);
-				} else if (fRecursive ? Category.BelongsTo(aCategory.FullName, sParentFullName) && aCategory.FullName != sParentFullName
-						: aCategory.ParentFullName == sParentFullName) {
+				if (aCategory != aSuggested && (fRecursive || aCategory.ParentCount == 0))
 					vList.Add(aCategory);
-				}
 			}
 			return vList;
 		}

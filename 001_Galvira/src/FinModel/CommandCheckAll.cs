@@ -20,6 +20,11 @@ namespace Galvira.FinModel
             Enabled = m_aAccts.EnableCheckAll;
         }
 
+        public CommandCheckAll(Model aModel)
+             : this(aModel, fnAction => fnAction())
+        {
+        }
+
         protected override void Dispose(bool fDisposing)
         {
             if (fDisposing) {

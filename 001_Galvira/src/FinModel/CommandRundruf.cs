@@ -20,6 +20,11 @@ namespace Galvira.FinModel
             Enabled = _DetermineEnabled();
         }
 
+        public CommandRundruf(Model aModel,IOnlineBanking aOnlineBanking)
+             : this(aModel, fnAction => fnAction(), aOnlineBanking)
+        {
+        }
+
         protected override void Dispose(bool fDisposing)
         {
             if (fDisposing) {

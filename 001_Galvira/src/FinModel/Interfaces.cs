@@ -143,6 +143,14 @@ namespace Galvira.FinModel
     ////////////////////////////////////////////////////////////////////////
     // ICategorizableObject
 
+    /// <summary>
+    /// An object the person marks read or unread (statement entries, files).
+    /// </summary>
+    public interface IReadableObject
+    {
+        bool ReadStatus { get; set; }
+    }
+
     public interface ICategorizableObject
     {
         string UserCategory

@@ -59,6 +59,8 @@ namespace Galvira.FinModel
         Crypto          = Bitcoin,
         Giro            = Bank,     CurrentAcct     = Bank,     Checking        = Bank,
         BankAcct        = Bank,     Account         = Bank,
+        // The main screen's name for the accounts FinTS serves.
+        FinAccount      = AllFinTS,
         CreditCardAcct  = CreditCard,                           PayPalAcct      = PayPal,
         SecuritiesAcct  = Portfolio,PortfolioAcct   = Portfolio,Brokerage       = Portfolio,
         Deposit         = Asset,
@@ -161,7 +163,11 @@ namespace Galvira.FinModel
         SucceededInfo = 3,
         SucceededWarning = 4,
         Failed = 5,
-        Deleted = 6
+        Deleted = 6,
+
+        // The main screen's names for an order waiting to be sent.
+        Pending = Active,
+        PaymentReady = Active
     }
 
 

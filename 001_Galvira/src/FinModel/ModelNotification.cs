@@ -23,7 +23,10 @@ namespace Galvira.FinModel
 		ShowView,
 		ShowPortfItem,
 		SendOutbox,
-		ShowNewAcctWizard
+		ShowNewAcctWizard,
+		// The main screen's names: show a view, show the store's licence page.
+		NavigateTo = ShowView,
+		ShowLicensePage = OpenStore
 	}
 
 

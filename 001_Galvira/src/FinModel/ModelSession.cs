@@ -130,6 +130,30 @@ namespace Galvira.FinModel
 			return vChoices.ToArray();
 		}
 
+		/// <summary>
+		/// The position of the selected choice in GetChoices.
+		/// </summary>
+		public int GetChoicesIndex()
+		{
+			return Array.IndexOf(GetChoices(), m_aChoice);
+		}
+
+		/// <summary>
+		/// Numbers the screens keep for the session (e.g. where a list was scrolled to); 0 until set.
+		/// </summary>
+		public int GetSessionStateInt(string sKey)
+		{
+			int nValue;
+			return m_vSessionState.TryGetValue(sKey, out nValue) ? nValue : 0;
+		}
+
+		public void SetSessionStateInt(string sKey, int nValue)
+		{
+			m_vSessionState[sKey] = nValue;
+		}
+
+		private Dictionary<string, int> m_vSessionState = new Dictionary<string, int>();
+
 		public Acct[] SelectedAccts
 		{
 			get { return m_aChoice.GetAccts(); }

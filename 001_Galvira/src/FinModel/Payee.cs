@@ -24,6 +24,8 @@ namespace Galvira.FinModel
 		Payment = Payee,			// the payees view's names: payees, and advices, a kind this model has not
 		Advice = None,
 		Other = External,
+		// The payee and payer screens' names of the two kinds.
+		Party = Payee, Debtor = Payer,
 		All = 0x00FF,
 		// The lists' and export's names: own accounts, payers, payees, both.
 		Account_Self = Internal,
@@ -72,6 +74,14 @@ namespace Galvira.FinModel
 			m_aPaymtPurpose = new SwiftTextLines();
 			m_tMandateDateOfSignature = SwiftDate.NullDate;
 			m_tMandateDateOfRevocation = SwiftDate.NullDate;
+		}
+
+		/// <summary>
+		/// A new payee of the given type (a payee, or a payer).
+		/// </summary>
+		public Payee(Model aModel, PayeeTypes nPayeeType) : this(aModel)
+		{
+			m_nPayeeType = nPayeeType;
 		}
 
 		/// <summary>

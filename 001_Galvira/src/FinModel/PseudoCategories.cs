@@ -24,5 +24,7 @@ namespace Galvira.FinModel
         UserCategoriesMask = Root,
         // The category pickers' names for the automatic (suggested) category.
         Suggested = Auto, Categorizer = Auto, AutoIndustry = Auto,
+        // The main screen's names for the "not assigned" (left out) category.
+        NotAssigned = Omit, External = Omit,
     }
 }

@@ -34,6 +34,40 @@ namespace Galvira.FinModel
 			return null;
 		}
 
+		/// <summary>
+		/// Marks the objects read or unread.
+		/// </summary>
+		public static void SetReadStatus(System.Collections.IEnumerable vObjects, bool fRead)
+		{
+			foreach (object aObject in vObjects)
+				if (aObject is IReadableObject aReadable)
+					aReadable.ReadStatus = fRead;
+		}
+
+		/// <summary>
+		/// Gives the statement entries the flag.
+		/// </summary>
+		public static void SetFlag(System.Collections.IEnumerable vObjects, AcctStmtEntryFlag nFlag)
+		{
+			foreach (object aObject in vObjects)
+				if (aObject is AcctStmtEntry aEntry)
+					aEntry.Flag = nFlag;
+		}
+
+		/// <summary>
+		/// Gives the objects the picked category (a pseudo category included).
+		/// </summary>
+		public static void SelectCategory(System.Collections.IEnumerable vObjects, Category aCategory)
+		{
+			foreach (object aObject in vObjects)
+			{
+				if (aObject is AcctStmtEntry aEntry)
+					aEntry.SelectCategory(aCategory);
+				else if (aObject is ICategorizableObject aCategorizable)
+					aCategorizable.UserCategory = aCategory?.FullName;
+			}
+		}
+
 		public static bool IsUpper(string s)
 		{
 			int nLen = s.Length;

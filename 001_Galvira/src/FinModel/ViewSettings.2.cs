@@ -83,5 +83,13 @@ namespace Galvira.FinModel
         OnlineTracesView = Traces, ViewTraces = Traces, AcctOutlook = Outlook, AcctsView = Accts,
         AcctGroupsView = Groups, AcctPayChecksView = PayChecks, ExchangeRatesView = ExchangeRates,
         InvoicesView = Invoices, MandatesView = Mandates, PayersView = Payers, AcctInfoViews = AllAcctViews,
+
+        /// <summary>
+        /// The names the BotBanking main screen gives its views: the account view's tabs, and the
+        /// account-type views that it shows as tabs of the account view.
+        /// </summary>
+        Stmt = Acct, Sto = StandingOrders, StandingOrdersSend = StandingOrders, Asset = Assets, File = Files,
+        PayCheck = PayChecks, AccountSummary = Home,
+        BankAcctTypes = Acct | Payments | StandingOrders | Portfolio | Assets | Files | PayChecks,
     }
 }

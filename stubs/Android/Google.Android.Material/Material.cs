@@ -157,7 +157,7 @@ namespace Google.Android.Material.Navigation
 		protected NavigationView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public IMenu Menu => m_aMenu ?? (m_aMenu = new global::Android.Views.Menu(Context) { OnItemPicked = RaiseItemSelected });
-		public IMenuItem CheckedItem { get; private set; }
+		public IMenuItem CheckedItem { get; set; }
 		public void SetCheckedItem(int nId) => CheckedItem = Menu.FindItem(nId);
 		public void SetCheckedItem(IMenuItem aItem) => CheckedItem = aItem;
 		public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;

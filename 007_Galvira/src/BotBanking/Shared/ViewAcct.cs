@@ -443,7 +443,7 @@ namespace Galvira.BotBanking.Shared
 			AcctChoice aChoice = m_aAcctListAdapter.GetAcctChoice(e.Position);
 			// Select the account choice only when it changed, so a spinner event for the current
 			// choice does not trigger another session change.
-			if (aChoice != ModelSession.Singleton.SelectedAcctChoice)
+			if (aChoice != ModelSession.Singleton.AcctChoice)
 			{
 				ModelSession.Singleton.SelectAcctChoice(aChoice);
 			}
@@ -473,7 +473,7 @@ namespace Galvira.BotBanking.Shared
 			// icon is updated for the next press, then the selection is cleared.
 			if (nViewMode == ViewID.Acct || nViewMode == ViewID.Files)
 			{
-				Util.SetReadStatus(vMobs, m_fToolRead);
+				FinModel.Util.SetReadStatus(vMobs, m_fToolRead);
 				_UpdateToolRead(vMobs);
 				// Clear the selection once the action has been applied.
 				CheckAll(false);
@@ -503,7 +503,7 @@ namespace Galvira.BotBanking.Shared
 				return;
 			}
 
-			Util.SetFlag(vModelObjects, AcctStmtEntryFlag.OK);
+			FinModel.Util.SetFlag(vModelObjects, AcctStmtEntryFlag.OK);
 			CheckAll(false);
 		}
 
@@ -522,7 +522,7 @@ namespace Galvira.BotBanking.Shared
 			{
 				// The chosen list position is cast straight to a flag value, so the adapter items
 				// must be in the same order as the AcctStmtEntryFlag values.
-				Util.SetFlag(vModelObjects, (AcctStmtEntryFlag)aClick.Which);
+				FinModel.Util.SetFlag(vModelObjects, (AcctStmtEntryFlag)aClick.Which);
 				CheckAll(false);
 			});
 		}
@@ -552,7 +552,7 @@ namespace Galvira.BotBanking.Shared
 
 			// When the selection can be batched, creating a batch takes precedence over breaking
 			// one.
-			if (BatchOrders.CanCreateBatchOrder(vMobs) != OutboxOrderType.None)
+			if (BatchOrders.CanObtainBatchOrder(vMobs) != OutboxOrderType.None)
 			{
 				MainActivity.Payments.SendBatch(vMobs);
 			}
@@ -843,7 +843,7 @@ namespace Galvira.BotBanking.Shared
 					EnableToolbarButton(m_aFlagOKImageButton, false, false);
 					EnableToolbarButton(m_aFlagImageButton, false, false);
 					EnableToolbarButton(m_aCategoryImageButton, nSelectionCount > 0, true);
-					bool fCanCreateBatch = BatchOrders.CanCreateBatchOrder(vMobs) != OutboxOrderType.None;
+					bool fCanCreateBatch = BatchOrders.CanObtainBatchOrder(vMobs) != OutboxOrderType.None;
 					bool fCanBreakBatch = BatchOrders.CanBreakBatch(vMobs);
 					EnableToolbarButton(m_aBatchImageButton, fCanCreateBatch || fCanBreakBatch, true);
 					bool fCanSendBatch = Galvira.FinModel.BulkOrders.CanBulkSubmitOrder(vMobs);
@@ -971,7 +971,7 @@ namespace Galvira.BotBanking.Shared
 		{
 			// Show the batch icon unless the selection can only be broken. If the selection can be
 			// neither batched nor broken, the batch icon is still shown.
-			bool fIsCreate = BatchOrders.CanCreateBatchOrder(vMobs) != OutboxOrderType.None ||
+			bool fIsCreate = BatchOrders.CanObtainBatchOrder(vMobs) != OutboxOrderType.None ||
 				!BatchOrders.CanBreakBatch(vMobs);
 
 			// These are created from the batch button's context the first time the payments
@@ -1020,7 +1020,7 @@ namespace Galvira.BotBanking.Shared
 				nCategoryOptions, sDefaultCategory, false),
 				CategoryIconSource, sCurCategory, (sender, e) =>
 				{
-					Util.SelectCategory(vMobs, e.Category);
+					FinModel.Util.SelectCategory(vMobs, e.Category);
 				});
 		}
 

@@ -22,6 +22,7 @@ using Galvira.BotBanking.ListAdapters;
 using Galvira.BankingForms;
 using AcctFilesView = Galvira.BankingViews.AcctFilesView;
 using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewAcctFilesListAdapter = Galvira.BotBanking.ListAdapters.ViewAcctFilesListAdapter;
 
 namespace Galvira.BotBanking.Shared
 {
@@ -209,7 +210,7 @@ namespace Galvira.BotBanking.Shared
                 vUriList.Add(aUri);
             }
 
-            Activity.Share(null, vUriList.ToArray());
+            Bot.Share(Activity, null, vUriList.ToArray());
         }
 
         public override void SendReceive()
@@ -286,10 +287,10 @@ namespace Galvira.BotBanking.Shared
             {
                 // Writes into the shared "temp" area and returns its provider URI. Any failure is
                 // logged and yields null.
-                Android.Net.Uri aUri = Activity.PrepareProvideFile("temp", aFile.FileName, out string sPath);
+                Android.Net.Uri aUri = Bot.PrepareProvideFile(Activity, "temp", aFile.FileName, out string sPath);
 
                 using (FileStream aFileStream = File.Create(sPath))
-                    AcctFiles.ExportFile(aFile, aFileStream, false);
+                    aFile.Files.ExportFile(aFile, aFileStream, false);
 
                 return aUri;
             }

@@ -8,6 +8,7 @@ using Google.Android.Material.FloatingActionButton;
 using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BankingForms;
+using Galvira.Forms;
 using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
 using AcctPortfView = Galvira.BankingViews.AcctPortfView;

@@ -278,7 +278,7 @@ namespace Galvira.BotBanking.Shared
         public override bool SearchTextChange(string sSearchText)
         {
             // Returning true marks the search text as handled.
-            m_aModelView.StartSearch(sSearchText);
+            m_aModelView.StartSearch(sSearchText, false);
             return true;
         }
     

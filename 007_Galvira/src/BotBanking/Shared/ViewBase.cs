@@ -539,7 +539,7 @@ namespace Galvira.BotBanking.Shared
             m_aActionBar.Subtitle = sText;
         }
 
-        public IMenuItem AddMenuItem(string sTitle, int nItemId, int nIconResID)
+        public IMenuItem AddMenuItem(string sTitle, int nItemId, int nIconResID = 0)
         {
             // and add our own menu item
             IMenuItem aMenuItem = m_aActionBar.Menu.Add(0, nItemId, nItemId, sTitle);

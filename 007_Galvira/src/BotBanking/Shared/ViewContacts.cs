@@ -6,8 +6,10 @@ using Android.Widget;
 using Galvira.FinModel;
 using Galvira.BankingViews;
 using Galvira.BankingForms;
+using Galvira.Forms;
 using Galvira.BotBanking.ListAdapters;
 using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewContactsListAdapter = Galvira.BotBanking.ListAdapters.ViewContactsListAdapter;
 
 namespace Galvira.BotBanking.Shared
 {
@@ -63,7 +65,7 @@ namespace Galvira.BotBanking.Shared
 			_UpdateAdapter();
 
 			// Delete is shown but starts inactive, since nothing is checked right after setup.
-			EnableDeleteButton(enabled:true, deletestate:false);
+			EnableDeleteButton(true, false);
 			this.EnablePrint(true);
 		}
 

@@ -107,7 +107,7 @@ namespace Galvira.BotBanking.Shared
 			}
 
 			// The button stays visible in every case; only its delete state follows the selection.
-			EnableDeleteButton(enabled:true, deletestate:bDeleteEnabled);
+			EnableDeleteButton(true, bDeleteEnabled);
 		}
 
 		//-----------------------------------------------------------------------

@@ -54,7 +54,7 @@ namespace Galvira.BotBanking.Shared
 			m_aShowAllMenuItem.SetCheckable(true);
 			m_aShowAllMenuItem.SetChecked(m_aModelView.ShowAll);
 
-			EnableDeleteButton(enabled:true, deletestate:false);
+			EnableDeleteButton(true, false);
 			this.EnablePrint(true);
 		}
 

@@ -290,7 +290,7 @@ namespace Galvira.BotBanking.Shared
 			// The picker works in UTC milliseconds, so the date is rebuilt as UTC midnight; a
 			// local time could land on the day before or after.
 			DateTime aTodayAtMidnight = new DateTime(aDate.Year, aDate.Month, aDate.Day, 0, 0, 0, DateTimeKind.Utc);
-			long timeInMillisUtc = aTodayAtMidnight.ToUnixEpoch();
+			long timeInMillisUtc = BotUtil.Bot.ToUnixEpoch(aTodayAtMidnight);
 
 			var constraintsBuilder = new CalendarConstraints.Builder();
 			constraintsBuilder.SetOpenAt(timeInMillisUtc);
@@ -328,7 +328,7 @@ namespace Galvira.BotBanking.Shared
 		{
 			CategoryAcctSelectionPanel aAcctSelectionPanel = new CategoryAcctSelectionPanel(m_aModel);
 
-			MainActivity.Payments.ShowForm(aAcctSelectionPanel);
+			MainActivity.Payments.ShowForm(aAcctSelectionPanel, null, Galvira.Forms.FormMode.OkCancel);
 		}
 
 
@@ -418,30 +418,30 @@ namespace Galvira.BotBanking.Shared
 
 				case ViewTotalsMode.Budget:
 					m_aChartScrollView.Visibility = ViewStates.Gone;
-					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView: m_aTotalsView,
-						aTotalsList: aCatRange.GetBudgetListItems(aParentCategoryPath),
-						aIconSource: CategoryIconSource,
-						nMode: m_nMode);
+					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView,
+						aCatRange.GetBudgetListItems(aParentCategoryPath),
+						CategoryIconSource,
+						m_nMode);
 
 					SetTitle(GetString(Resource.String.viewtotals_titlebudget));
 					break;
 
 				case ViewTotalsMode.Income:
 					m_aChartScrollView.Visibility = ViewStates.Gone;
-					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView: m_aTotalsView,
-						aTotalsList: aCatRange.GetIncomeListItems(aParentCategoryPath),
-						aIconSource: CategoryIconSource,
-						nMode: m_nMode);
+					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView,
+						aCatRange.GetIncomeListItems(aParentCategoryPath),
+						CategoryIconSource,
+						m_nMode);
 
 					SetTitle(GetString(Resource.String.viewtotals_titleincome));
 					break;
 
 				case ViewTotalsMode.Expense:
 					m_aChartScrollView.Visibility = ViewStates.Gone;
-					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView: m_aTotalsView,
-						aTotalsList: aCatRange.GetExpenseListItems(aParentCategoryPath),
-						aIconSource: CategoryIconSource,
-						nMode: m_nMode);
+					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView,
+						aCatRange.GetExpenseListItems(aParentCategoryPath),
+						CategoryIconSource,
+						m_nMode);
 
 					SetTitle(GetString(Resource.String.viewtotals_titleexpense));
 					break;

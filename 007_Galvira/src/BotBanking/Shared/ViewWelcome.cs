@@ -28,7 +28,7 @@ namespace Galvira.BotBanking.Shared
 
 			// Branding is inflated into the content frame at runtime instead of being placed in
 			// the welcome layout.
-			var view = aViewContent.Inflate(Resource.Layout.viewwelcome_branding);
+			var view = Bot.Inflate(aViewContent, Resource.Layout.viewwelcome_branding);
 			aViewContent.AddView(view);
 		}
 
