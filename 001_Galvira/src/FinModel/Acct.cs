@@ -205,6 +205,7 @@ namespace Galvira.FinModel
         // Collections, read on first use
         private AcctStmt m_aStmt;
         private AcctPaymts m_aPaymts;
+        private AcctPayChecks m_aPayChecks;
         private AcctStos m_aStos;
         private AcctFiles m_aFiles;
         private AcctPortf m_aPortf;
@@ -1087,6 +1088,18 @@ namespace Galvira.FinModel
                 if (m_aStmt == null && (m_nAcctType & AcctTypes.Stmt) != 0)
                     m_aStmt = new AcctStmt(Model, this);
                 return m_aStmt;
+            }
+        }
+
+        /// <summary>
+        /// The account's orders that wait for approval (AcctPayChecks).
+        /// </summary>
+        public AcctPayChecks PayChecks
+        {
+            get {
+                if (m_aPayChecks == null && (m_nAcctType & AcctTypes.Paymts) != 0)
+                    m_aPayChecks = new AcctPayChecks(Model);
+                return m_aPayChecks;
             }
         }
 

@@ -137,4 +137,18 @@ namespace Galvira.FinModel
 
 		#endregion
 	}
+
+	/////////////////////////////////////////////////////////////////////////
+	// FinModel.AcctPayChecks
+
+	/// <summary>
+	/// The orders of an account that wait for approval, as the bank reports them; they are kept
+	/// while the wallet is open, not stored.
+	/// </summary>
+	public sealed class AcctPayChecks : ModelCollection
+	{
+		internal AcctPayChecks(Model aModel) : base(aModel, 8, PersistFormat.Bin)
+		{
+		}
+	}
 }
