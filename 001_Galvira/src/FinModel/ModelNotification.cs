@@ -23,7 +23,14 @@ namespace Galvira.FinModel
 		ShowView,
 		ShowPortfItem,
 		SendOutbox,
-		ShowNewAcctWizard
+		ShowNewAcctWizard,
+		// The main screens' other actions: send a bulk order, open the FinTS, EBICS or onboarding
+		// wizard, open a URL request (e.g. for a TAN generator).
+		ExecuteBulkOrder,
+		ShowNewFinWizard,
+		ShowNewEbicsWizard,
+		ShowOnboardingWizard,
+		NavigateUrlRequest
 	}
 
 

@@ -210,7 +210,7 @@ namespace Galvira.BotBanking.Views
 		private void _ShowFilterPanel()
 		{
 			FilterPanel aPanel = new FilterPanel(
-				m_aStmtView.Model, FilterPanelFeatures.None);
+				m_aStmtView.Model, FilterPanelFeatures.Default);
 			// The form edits the view's filter object in place.
 			FormActivity.ShowForm(Activity, 0,
 				aPanel, m_aStmtView.Filter, FormMode.Add);

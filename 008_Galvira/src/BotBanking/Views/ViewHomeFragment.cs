@@ -234,7 +234,7 @@ namespace Galvira.BotBanking.Views
 				switch (aNote.Action)
 				{
 					#region ResendOrders
-					case ModelNotificationAction.ResendOrders:
+					case ModelNotificationAction.SendOutbox:
 						{
 							if (!ModelOEM.NoOrders)
 							{
@@ -278,7 +278,7 @@ namespace Galvira.BotBanking.Views
 						}
 					#endregion
 					#region SendBulkPayment
-					case ModelNotificationAction.SendBulkPayment:
+					case ModelNotificationAction.ExecuteBulkOrder:
 						{
 							// Bulk payments are sent only when orders are allowed and PayCheck is
 							// off; otherwise the click does nothing.
@@ -293,7 +293,7 @@ namespace Galvira.BotBanking.Views
 						}
 					#endregion
 					#region AddAcct
-				case ModelNotificationAction.AddAcct:
+				case ModelNotificationAction.ShowNewAcctWizard:
 					{
 						// Start an activity for adding a new asset
 						MainActivity?.ShowNewAcct();
@@ -301,7 +301,7 @@ namespace Galvira.BotBanking.Views
 					}
 					#endregion
 					#region AddSecAcct
-					case ModelNotificationAction.AddHBCI:
+					case ModelNotificationAction.ShowNewFinWizard:
 						{
 							// Start an activity for adding a new securities account
 							MainActivity?.ShowNewFinWizard();
@@ -309,7 +309,7 @@ namespace Galvira.BotBanking.Views
 						}
 					#endregion
 					#region AddEBICS
-					case ModelNotificationAction.AddEBICS:
+					case ModelNotificationAction.ShowNewEbicsWizard:
 						{
 							// Start an activity for adding a new EBICS account
 							MainActivity?.ShowNewEbicsWizard();
@@ -317,7 +317,7 @@ namespace Galvira.BotBanking.Views
 						}
 					#endregion
 					#region AddOnboarding
-					case ModelNotificationAction.AddOnboarding:
+					case ModelNotificationAction.ShowOnboardingWizard:
 						{
 							// Start an activity for onboarding a new securities account
 							MainActivity?.ShowOnboarding();
@@ -325,7 +325,7 @@ namespace Galvira.BotBanking.Views
 						}
 					#endregion
 					#region Add TAN Generator
-					case ModelNotificationAction.AddTanGenerator:
+					case ModelNotificationAction.NavigateUrlRequest:
 						{
 							// Show the URL request for adding a TAN generator
 							SupaUrlRequest aUrlRequest = (SupaUrlRequest)aNote.ActionContext;

@@ -470,7 +470,7 @@ namespace Galvira.BotBanking.Views
         {
             //  Create the popup UI.
             var aPanel = new CategoryAcctSelectionPanel(m_aTotalsView.Model);
-            MainActivity.Payments.ShowForm(aPanel);
+            MainActivity.Payments.ShowForm(aPanel, null, FormMode.OkCancel);
         }
     }
 }
