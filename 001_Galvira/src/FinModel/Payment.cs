@@ -60,6 +60,6 @@ namespace Galvira.FinModel
         StandingIncome,
         StatementEntry,
         // What the searches ask for: every kind of payment.
-        Transaction = None, Standard = None, Search = None,
+        Transaction = None, Standard = None,
     }
 }
