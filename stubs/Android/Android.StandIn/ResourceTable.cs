@@ -24,6 +24,7 @@ namespace Android.StandIn
 		static int s_nNextId = 0x7f0f0000;
 
 		internal static readonly Dictionary<string, string> s_vValues = new Dictionary<string, string>();          // "string/x", "color/x", "dimen/x", "integer/x", "bool/x"
+		static readonly Dictionary<string, string> s_vAliases = new Dictionary<string, string>();                   // "layout/x" -> the name it stands for
 		internal static readonly Dictionary<string, string[]> s_vArrays = new Dictionary<string, string[]>();
 		internal static readonly Dictionary<string, Dictionary<string, string>> s_vPlurals = new Dictionary<string, Dictionary<string, string>>();
 		internal static readonly Dictionary<string, Style> s_vStyles = new Dictionary<string, Style>();
@@ -85,6 +86,7 @@ namespace Android.StandIn
 			s_vIds.Clear();
 			s_vNames.Clear();
 			s_vValues.Clear();
+			s_vAliases.Clear();
 			s_vArrays.Clear();
 			s_vPlurals.Clear();
 			s_vStyles.Clear();
@@ -172,7 +174,7 @@ namespace Android.StandIn
 			foreach (string sDir in Directory.Exists(ResourcesDir) ? Directory.GetDirectories(ResourcesDir, sKind + "*").OrderBy(s => s.Length) : Enumerable.Empty<string>())
 				foreach (string sFile in Directory.GetFiles(sDir, sName + ".*"))
 					return sFile;
-			return null;
+			return s_vAliases.TryGetValue(sKind + "/" + sName, out string sAlias) ? FileOf(sKind, IdOf(sKind, sAlias)) : null;
 		}
 
 		//---------------------------------------------------------------------
@@ -194,6 +196,9 @@ namespace Android.StandIn
 					string sTag = aElement.Name.LocalName;
 					if (sTag == "item")
 						sTag = (string)aElement.Attribute("type") ?? "item";
+					// An alias such as <item type="layout" name="a">@layout/b</item> names another resource's file.
+					if (aElement.Name.LocalName == "item" && aElement.Value.Trim().StartsWith("@" + sTag + "/"))
+						s_vAliases[sTag + "/" + sName] = aElement.Value.Trim().Substring(sTag.Length + 2);
 					switch (sTag)
 					{
 						case "string":

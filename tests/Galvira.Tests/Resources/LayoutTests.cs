@@ -32,7 +32,11 @@ namespace Galvira.Tests.Resources
 			var aParent = new FrameLayout(aContext);
 			LayoutInflater.From(aContext).Inflate(nLayout, aParent, true);
 
-			var aXml = XDocument.Load(Path.Combine(sDir, "layout", sLayout + ".xml"));
+			string sFile = Path.Combine(sDir, "layout", sLayout + ".xml");
+			if (!File.Exists(sFile)) // a layout alias of values/layouts.xml
+				sFile = Path.Combine(sDir, "layout", XDocument.Load(Path.Combine(sDir, "values", "layouts.xml")).Root.Elements()
+					.Single(e => (string)e.Attribute("name") == sLayout).Value.Substring("@layout/".Length) + ".xml");
+			var aXml = XDocument.Load(sFile);
 			foreach (var aId in aXml.Descendants().Attributes(ANDROID + "id").Where(a => a.Value.StartsWith("@+id/"))) {
 				var aField = typeof(Galvira.Resource.Id).GetField(aId.Value.Substring(5));
 				Assert.NotNull(aParent.FindViewById((int)aField.GetValue(null)));
