@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Android.StandIn;
 using Galvira.AppBase;
 using Galvira.BankingViews;
@@ -141,6 +142,34 @@ namespace Galvira.Tests.BankingViews
 				aView.SetSortOrder(null, TableSortOrder.None);
 				aView.Dispose();
 			}
+		}
+
+		[Fact]
+		public void StatementListShowsTheChartOrAChipPerFilterThenTheStatusAndADateRowBeforeEachNewDate()
+		{
+			Acct aGiro = _AddAcct("Giro", 1140m);
+			AcctStmtEntry aRent = _Book(aGiro, new DateTime(2024, 3, 1), -800m, "Landlord", null);
+			AcctStmtEntry aFuel = _Book(aGiro, new DateTime(2024, 3, 5), -60m, "ARAL", null);
+			AcctStmtEntry aSalary = _Book(aGiro, new DateTime(2024, 3, 5), 2000m, "Employer", null);
+			ViewSettings.SortOrderDescending = true;
+			ViewSettings.BalanceChartEnabled = true;
+			AcctStmtView aView = new AcctStmtView(m_aModel);
+			var aAdapter = new Galvira.BotBanking.ListAdapters.ViewAcctStmtListAdapter(aView, null, null, 0, aView.ListFlags);
+
+			// The balance chart, the status, 5 March with its two entries, 1 March with one.
+			aAdapter.SetItems(aView.GetObjects());
+			Assert.Equal(Galvira.BotBanking.ListAdapters.ViewAcctStmtListAdapter.PREFIX_BALANCECHART, aAdapter.GetPrefixTypeAt(0));
+			Assert.Equal(new Paymt[] { null, null, null, aSalary, aFuel, null, aRent },
+				Enumerable.Range(0, aAdapter.Count).Select(aAdapter.GetPaymtAt).ToArray());
+
+			// A filtered list has no chart but a chip for the amount filter.
+			aView.Filter.AmountFilter = AcctStmtFilterAmount.IncludeDebit;
+			aView.Filter.FilterName = "Debits";
+			aAdapter.SetItems(aView.GetObjects());
+			Assert.Equal(Galvira.BotBanking.ListAdapters.ViewAcctStmtListAdapter.PREFIX_FILTERAMOUNT, aAdapter.GetPrefixTypeAt(0));
+			Assert.Equal(new Paymt[] { null, null, null, aFuel, null, aRent },
+				Enumerable.Range(0, aAdapter.Count).Select(aAdapter.GetPaymtAt).ToArray());
+			aView.Dispose();
 		}
 
 		[Fact]
