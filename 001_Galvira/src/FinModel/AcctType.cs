@@ -13,7 +13,7 @@ namespace Galvira.FinModel
 	public static class AcctType
 	{
 		/// <summary>
-		/// The display name of a type, from the texts "AcctType_Bank", "AcctType_Cash" and so on.
+		/// The display name of a type, from the texts "AcctType_GIROKTO", "AcctType_CASH" and so on.
 		/// </summary>
 		public static string GetName(AcctTypes nAcctType)
 		{
@@ -21,29 +21,29 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// The key of a single type ("Bank", "CreditCard" …); null for None or a set of types.
+		/// The key of a single type, as payment schemas name it ("GIROKTO", "CREDITCARD" …); null
+		/// for None or a set of types. Written out, as the enum has several names per value.
 		/// </summary>
 		public static string AcctTypeToString(AcctTypes nAcctType)
 		{
 			switch (nAcctType) {
-			case AcctTypes.Bank:
-			case AcctTypes.Cash:
-			case AcctTypes.CreditCard:
-			case AcctTypes.Portfolio:
-			case AcctTypes.Asset:
-			case AcctTypes.PayPal:
-			case AcctTypes.Bitcoin:
-				return nAcctType.ToString();
+			case AcctTypes.Bank:		return "GIROKTO";
+			case AcctTypes.Cash:		return "CASH";
+			case AcctTypes.CreditCard:	return "CREDITCARD";
+			case AcctTypes.Portfolio:	return "PORTFOLIO";
+			case AcctTypes.Asset:		return "ASSET";
+			case AcctTypes.PayPal:		return "PAYPAL";
+			case AcctTypes.Bitcoin:		return "BITCOIN";
 			}
 			return null;
 		}
 
 		public static AcctTypes AcctTypeFromString(string sAcctType)
 		{
-			AcctTypes nAcctType;
-			if (sAcctType == null || !Enum.TryParse(sAcctType, out nAcctType) || AcctTypeToString(nAcctType) == null)
-				return AcctTypes.None;
-			return nAcctType;
+			foreach (AcctTypes nAcctType in new[] { AcctTypes.Bank, AcctTypes.Cash, AcctTypes.CreditCard, AcctTypes.Portfolio, AcctTypes.Asset, AcctTypes.PayPal, AcctTypes.Bitcoin })
+				if (AcctTypeToString(nAcctType) == sAcctType)
+					return nAcctType;
+			return AcctTypes.None;
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace Galvira.FinModel
 		public static string GetAcctTypeIconName(AcctTypes nAcctType)
 		{
 			string sAcctType = AcctType.AcctTypeToString(nAcctType);
-			return (sAcctType == null) ? "AcctTypeBank" : "AcctType" + sAcctType;
+			return "AcctType" + (sAcctType ?? AcctType.AcctTypeToString(AcctTypes.Bank));
 		}
 
 		/// <summary>

@@ -741,14 +741,23 @@ namespace Galvira.FinModel
     public static class OutboxOrderTypeConverter
     {
         /// <summary>
-        /// Every order type the app can send (not None and not the unsupported ones).
+        /// Every order type the app can send (not None and not the unsupported ones). A type is
+        /// unsupported when its first name, in the enum's order, is marked _UNSUPPORTED_; the later
+        /// names of a value are other versions' names for it.
         /// </summary>
         public static OutboxOrderType[] GetAllOrderTypes()
         {
             List<OutboxOrderType> vTypes = new List<OutboxOrderType>();
-            foreach (OutboxOrderType nType in Enum.GetValues(typeof(OutboxOrderType)))
-                if (nType != OutboxOrderType.None && !nType.ToString().StartsWith("_") && !vTypes.Contains(nType))
+            List<OutboxOrderType> vSeen = new List<OutboxOrderType>();
+            foreach (System.Reflection.FieldInfo aField in typeof(OutboxOrderType).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            {
+                OutboxOrderType nType = (OutboxOrderType)aField.GetValue(null);
+                if (vSeen.Contains(nType))
+                    continue;
+                vSeen.Add(nType);
+                if (nType != OutboxOrderType.None && !aField.Name.StartsWith("_"))
                     vTypes.Add(nType);
+            }
             return vTypes.ToArray();
         }
 
