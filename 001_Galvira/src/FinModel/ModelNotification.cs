@@ -24,6 +24,13 @@ namespace Galvira.FinModel
 		ShowPortfItem,
 		SendOutbox,
 		ShowNewAcctWizard,
+		// The main screens' other actions: send a bulk order, open the FinTS, EBICS or onboarding
+		// wizard, open a URL request (e.g. for a TAN generator).
+		ExecuteBulkOrder,
+		ShowNewFinWizard,
+		ShowNewEbicsWizard,
+		ShowOnboardingWizard,
+		NavigateUrlRequest,
 		// The main screen's names: show a view, show the store's licence page.
 		NavigateTo = ShowView,
 		ShowLicensePage = OpenStore
