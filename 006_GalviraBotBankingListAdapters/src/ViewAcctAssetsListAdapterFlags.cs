@@ -23,5 +23,9 @@ namespace Galvira.BotBanking.ListAdapters
         /// Adds a status row to the account assets list.
         /// </summary>
         WithStatusItem = 0x01,
+        /// <summary>
+        /// The items include the assets of portfolio accounts (the list shows the items it is given).
+        /// </summary>
+        IncludePortfolioAssets = 0x02,
     }
 }

@@ -474,6 +474,9 @@ namespace AndroidHost
 			bool fShown = IdName(aView) != null || !(aView is ViewGroup) || aView is AdapterView || TextOf(aView) != null || aView is ICheckable;
 			if (fShown)
 				aText.Append(new string(' ', nDepth * 2)).AppendLine(Line(aView));
+			// a toolbar's or drawer's menu items
+			foreach (var aMenu in StandInPick.MenusOf(aView).Where(m => m != null && m.Size() > 0))
+				aText.Append(new string(' ', nDepth * 2 + 2)).AppendLine("menu: " + MenuLine(aMenu));
 			if (aView is AdapterView aList)
 			{
 				for (int i = 0; i < aList.ChildCount; i++)

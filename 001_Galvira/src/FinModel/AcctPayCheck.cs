@@ -38,9 +38,10 @@ namespace Galvira.FinModel
 
 	/// <summary>
 	/// An order of the account that the bank holds until enough of its users approve it; signing
-	/// or rejecting it is an order of its own.
+	/// or rejecting it is an order of its own. It is a payment of the account (the list of
+	/// payments shows it), whose amount, currency and date are the held order's.
 	/// </summary>
-	public class AcctPayCheck : ModelObject, ISubmitOrder
+	public class AcctPayCheck : Paymt, ISubmitOrder
 	{
 		private List<AcctPayCheckSplit> m_vSplits = new List<AcctPayCheckSplit>();
 
@@ -51,15 +52,11 @@ namespace Galvira.FinModel
 			ScheduledDate = SwiftDate.NullDate;
 		}
 
-		public Acct Acct { get; }
 		public AcctPayCheckState State { get; set; }
 		public string OrderID { get; set; }
 		public string OrderTypeText { get; set; }
 		public string OrderPartyInfo { get; set; }
-		public decimal Amount { get; set; }
-		public string CurrencyCode { get; set; }
 		public int OrderCount { get; set; }
-		public SwiftDate ScheduledDate { get; set; }
 		public string OrderBatchReference { get; set; }
 		public string OriginatorName { get; set; }
 		public string OriginatorUserID { get; set; }
@@ -72,11 +69,6 @@ namespace Galvira.FinModel
 			get { return OriginatorTimestamp.ToShortDateString() + " " + OriginatorTimestamp.ToShortTimeString(); }
 		}
 
-		public decimal DecValueInCurrency(string sCurrencyCode)
-		{
-			return Model.ExchangeRates.Convert(CurrencyCode, sCurrencyCode, Amount);
-		}
-
 		public AcctPayCheckSplit[] GetPayCheckSplits()
 		{
 			return m_vSplits.ToArray();
@@ -85,6 +77,26 @@ namespace Galvira.FinModel
 		public override string Caption
 		{
 			get { return OrderTypeText ?? OrderID ?? String.Empty; }
+		}
+
+		public override PaymtType Type
+		{
+			get { return PaymtType.Expense; }
+		}
+
+		public override PaymtIcon Icon
+		{
+			get { return PaymtIcon.Order; }
+		}
+
+		public override string TypeCaption
+		{
+			get { return OrderTypeText; }
+		}
+
+		protected override string OnGetDefaultPaymtText()
+		{
+			return OrderPartyInfo;
 		}
 
 		public override int CompareTo(object aObject)

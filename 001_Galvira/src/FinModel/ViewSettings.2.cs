@@ -40,18 +40,20 @@ namespace Galvira.FinModel
         Map = 524288,
         Invoices = 1048576,
         /// <summary>
-        /// Views the toolbar settings list that no screen shows.
+        /// View names that have no screen of their own (the Tool names below stand for the screens).
         /// </summary>
         Monitor = 2097152,
         Transactions = 4194304,
         Datev = 8388608,
         News = 16777216,
 
-        // The names the toolbar and settings menus use.
-        ToolMonitor = Monitor,          ToolTransactions = Transactions,    ToolATMSearch = Map,
-        ToolDatev = Datev,              ToolCategories = Categories,        ToolPayees = Payees,
+        // The names the toolbar and settings menus use; the main screen shows the account
+        // transactions (or their monitor) in the account view, the DATEV figures in the category
+        // totals and the news on the home view.
+        ToolMonitor = Acct,             ToolTransactions = Acct,            ToolATMSearch = Map,
+        ToolDatev = Totals,             ToolCategories = Categories,        ToolPayees = Payees,
         ToolPayers = Payers,            ToolMandates = Mandates,            ToolInvoices = Invoices,
-        ToolAccounts = Home,            ToolPortfolio = Portfolio,          ToolNews = News,
+        ToolAccounts = Home,            ToolPortfolio = Portfolio,          ToolNews = Home,
         ToolOrders = Outbox,
         View_AssistData = Contacts,     View_Category = Categories,         View_Order = Payees,
         View_ExchangeRate = Rates,

@@ -5,24 +5,19 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
-using Android.App;
-using Android.OS;
 using Galvira.AppBase;
+using Galvira.BotBanking.Shared;
 using Galvira.Cloud;
 using Xunit;
 
 namespace Galvira.Tests.Start
 {
-	// The launcher as a user works it through the host: create a wallet, open it, lock, reopen.
+	// The program as a user starts and works it through the host: create a wallet, open it, lock, reopen.
 	[Collection("Device")]
 	public class StartTests : IDisposable
 	{
 		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-start-" + Guid.NewGuid().ToString("N"));
 		AndroidHost.Host m_aHost;
-
-		// Until the main activity builds, the opened wallet goes to this screen; like it, it closes the wallet when it finishes.
-		[Activity] public class OpenedActivity : Activity { protected override void OnDestroy() { base.OnDestroy(); CloudGlue.Starter.CloseMainActivity(); } }
-		class Glue : CloudGlue { public Glue() : base(typeof(OpenedActivity)) { } }
 
 		public StartTests()
 		{
@@ -32,8 +27,6 @@ namespace Galvira.Tests.Start
 		void StartDevice(string sDataDir)
 		{
 			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, sDataDir);
-			App.SetAppSingleton(new AppImpl(), typeof(App).Assembly);
-			CloudGlue.Starter = new Glue();
 			// a new process: the wallet manager of an earlier one is gone
 			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Assert.True(m_aHost.Start());
@@ -55,28 +48,27 @@ namespace Galvira.Tests.Start
 		}
 
 		[Fact]
-		public void NewWalletOpensAndAfterLockReopensWithItsPassword()
+		public void NewWalletOpensTheMainScreenAndAfterLockReopensWithItsPassword()
 		{
 			CreateWallet("Secret-Pass-42");
-			Assert.IsType<OpenedActivity>(m_aHost.Activity);
-			Assert.True(CloudGlue.IsNewWallet);
-			Assert.True(File.Exists(CloudGlue.Wallet.FilePath));
+			Assert.IsType<MainActivity>(m_aHost.Activity);
+			Assert.Contains("mainactivity_mainmenu NavigationView", m_aHost.Screen);
 
-			string sScreen = Run("back");
+			string sScreen = Run("tap mainactivity_lockbutton");
 			Assert.Contains("0: Konten", sScreen);
 			Assert.Null(CloudGlue.Wallet);
 
 			Run("type PasswordEditText Secret-Pass-42", "tap OKButton");
-			Assert.IsType<OpenedActivity>(m_aHost.Activity);
-			Assert.False(CloudGlue.IsNewWallet);
-			Assert.Equal("Konten", CloudGlue.Wallet.WalletName);
+			Assert.IsType<MainActivity>(m_aHost.Activity);
+			// the new wallet got the standard categories, and kept them when it was locked
+			Assert.Contains("Household", Run("menu ViewCategories"));
 		}
 
 		[Fact]
 		public void WalletIsRenamedGetsANewPasswordAndIsDeleted()
 		{
 			CreateWallet("Secret-Pass-42");
-			Run("back", "tap ContextButton", "pick List 0", "type Konten Privat", "tap action_submit");
+			Run("tap mainactivity_lockbutton", "tap ContextButton", "pick List 0", "type Konten Privat", "tap action_submit");
 			Assert.True(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Privat.sub")));
 
 			string sScreen = Run("tap ContextButton", "pick List 1", "type Password_old Secret-Pass-42",
@@ -85,7 +77,7 @@ namespace Galvira.Tests.Start
 			Run("tap OK", "type PasswordEditText Other-Pass-43", "tap OKButton");
 			Assert.Equal("Privat", CloudGlue.Wallet.WalletName);
 
-			sScreen = Run("back", "tap ContextButton", "pick List 2", "tap OK");
+			sScreen = Run("tap mainactivity_lockbutton", "tap ContextButton", "pick List 2", "tap OK");
 			Assert.Contains("startactivity_list ListView (0 items)", sScreen);
 			Assert.False(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Privat.sub")));
 		}
@@ -157,7 +149,7 @@ namespace Galvira.Tests.Start
 		{
 			using var aServer = new WebDAVServer();
 			CreateWallet("Secret-Pass-42");
-			Run("back");
+			Run("tap mainactivity_lockbutton");
 			Sync("menu startactivity_cloud", "type Web_davserver_URL " + aServer.Url, "tap action_submit");
 			Sync("tap Icon2");
 			Assert.True(aServer.Files.ContainsKey("Konten.sub"));
@@ -176,7 +168,7 @@ namespace Galvira.Tests.Start
 		public void WrongPasswordIsRefused()
 		{
 			CreateWallet("Secret-Pass-42");
-			Run("back");
+			Run("tap mainactivity_lockbutton");
 
 			string sScreen = Run("type PasswordEditText Secret-Pass-41", "tap OKButton");
 			Assert.Contains("WalletManager_SubFileErrorWrongPassword", sScreen);
