@@ -49,8 +49,9 @@ namespace Galvira.FinModel
 			CountryCode = aGrab.CountryCode;
 		}
 
-		// A grabbed payment knows only the payee's account and the payment itself.
-		public Model Model { get { return null; } }
+		// A grabbed payment knows only the payee's account and the payment itself; it is grabbed
+		// for the wallet that is open.
+		public Model Model { get { return ModelSession.Singleton?.Model; } }
 		public Acct Acct { get { return null; } }
 		public string DomesticAcctNo { get { return null; } }
 		public string DomesticBankCode { get { return null; } }

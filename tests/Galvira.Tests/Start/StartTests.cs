@@ -8,6 +8,7 @@ using System.Text;
 using Galvira.AppBase;
 using Galvira.BotBanking.Shared;
 using Galvira.Cloud;
+using Galvira.FinModel;
 using Xunit;
 
 namespace Galvira.Tests.Start
@@ -162,6 +163,59 @@ namespace Galvira.Tests.Start
 			Sync("tap Icon2");
 			Run("tap text1", "type PasswordEditText Secret-Pass-42", "tap OKButton");
 			Assert.Equal("Konten", CloudGlue.Wallet?.WalletName);
+		}
+
+		// A bank account whose orders go to a spooler folder (test data in the open wallet).
+		void AddOrderAcct()
+		{
+			Model aModel = ModelSession.Singleton.Model;
+			var aContact = new OnlineContactSpoolerFolder(aModel) { ContactName = "Spooler", SpoolerFolderPath = m_sDir, HostID = "HOST1", CustomerID = "PARTNER1" };
+			aModel.Contacts.AddContact(aContact);
+			var aAcct = new Acct(aModel, AcctTypes.Bank) { AcctName = "Giro", CountryCode = "DE", IBAN = "DE02120300000000202051", BIC = "BYLADEM1001", Currency = "EUR", ContactName = "Spooler" };
+			aModel.Accts.AddAcct(aAcct);
+		}
+
+		[Fact]
+		public void QRCodeOfATransferFillsTheTransferForm()
+		{
+			string sPicture = Path.Combine(m_sDir, "qr.png");
+			var aWriter = new ZXing.Android.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 400, Margin = 4 } };
+			using (var aFile = File.Create(sPicture))
+				aWriter.Write("BCD\n002\n1\nSCT\nCOBADEFFXXX\nMax Muster\nDE89370400440532013000\nEUR12.34\n\n\nRechnung 4711").Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, aFile);
+			CreateWallet("Secret-Pass-42");
+			AddOrderAcct();
+
+			string sScreen = Run("menu Remittmenuitem", "tap RemittTool_QR", "camera " + sPicture);
+			Assert.Contains("\"Max Muster\"", sScreen);
+			Assert.Contains("\"DE89 3704 0044 0532 0130 00\"", sScreen);
+			Assert.Contains("\"Rechnung 4711\"", sScreen);
+		}
+
+		[Fact]
+		public void PhotoOfAnInvoiceFillsTheTransferForm()
+		{
+			string sPicture = Path.Combine(m_sDir, "invoice.png");
+			using (var aFile = File.Create(sPicture))
+				Android.Graphics.Bitmap.CreateBitmap(new int[64 * 48], 64, 48, Android.Graphics.Bitmap.Config.Argb8888).Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, aFile);
+			CreateWallet("Secret-Pass-42");
+			AddOrderAcct();
+
+			string sScreen = Run("menu Remittmenuitem", "tap RemittTool_Photo", "text Max Muster\\nIBAN DE89 3704 0044 0532 0130 00\\nBetrag 12,34 EUR",
+				"camera " + sPicture, "tap grabactivity_triggerbutton");
+			Assert.Contains("grabactivity_amountchip BotChipTextView \"12,34\"", sScreen);
+			sScreen = Run("tap grabactivity_nextbutton");
+			Assert.Contains("\"Max Muster\"", sScreen);
+			Assert.Contains("\"DE89 3704 0044 0532 0130 00\"", sScreen);
+		}
+
+		[Fact]
+		public void MapListsTheBranchesOrTheCashMachines()
+		{
+			CreateWallet("Secret-Pass-42");
+			((MainActivity)m_aHost.Activity).NavigateTo(ViewID.Map);
+			m_aHost.Pump();
+			Assert.Contains("0: Cash machine", m_aHost.Screen);
+			Assert.Contains("0: Bank branch", Run("tap viewmap_filter_banks"));
 		}
 
 		[Fact]

@@ -1192,7 +1192,7 @@ namespace Galvira.BotBanking.Shared
                     case 9002:  // HELP
                         HelpMenuImpl aHelpImpl = new HelpMenuImpl(m_aPayments);
                         BotMenu aHelpMenu = aHelpImpl.CreateMenu(NavigateTo);
-                        aHelpMenu.Choose(null);
+                        aHelpMenu.Choose();
                         break;
                 }
             }

@@ -186,7 +186,7 @@ namespace Galvira.BotBanking.Shared
 
             BotMenu aBotMenu = BankingPanelImpl.CreatePaymtMenu(Activity, aPaymtMenu);
             // A null choice lets the menu show all of its options.
-            aBotMenu.Choose(null);
+            aBotMenu.Choose();
         }
 
         //----------------------------------------------

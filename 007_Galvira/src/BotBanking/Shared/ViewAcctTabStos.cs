@@ -116,7 +116,7 @@ namespace Galvira.BotBanking.Shared
             PaymtMenu aMenu = PaymtMenu.CreateStandingOrdersNewMenu(MainActivity.Payments);
             BotUtil.BotMenu aBotMenu = BankingPanelImpl.CreatePaymtMenu(Activity, aMenu);
             // Opens the new-standing-order menu with no preselected item.
-            aBotMenu.Choose(null);
+            aBotMenu.Choose();
         }
 
         public override void SendReceive()

@@ -980,7 +980,7 @@ namespace Galvira.BotBanking.Shared
                     BotMenu aBotMenu = BankingPanelImpl.CreatePaymtMenu((Activity)this.Activity, aPaymtMenu);
 
                     // show the menu
-                    aBotMenu.Choose(null);
+                    aBotMenu.Choose();
                 }
                 break;
 
