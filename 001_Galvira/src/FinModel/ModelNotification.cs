@@ -30,7 +30,10 @@ namespace Galvira.FinModel
 		ShowNewFinWizard,
 		ShowNewEbicsWizard,
 		ShowOnboardingWizard,
-		NavigateUrlRequest
+		NavigateUrlRequest,
+		// The main screen's names: show a view, show the store's licence page.
+		NavigateTo = ShowView,
+		ShowLicensePage = OpenStore
 	}
 
 

@@ -5,24 +5,20 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
-using Android.App;
-using Android.OS;
 using Galvira.AppBase;
+using Galvira.BotBanking.Shared;
 using Galvira.Cloud;
+using Galvira.FinModel;
 using Xunit;
 
 namespace Galvira.Tests.Start
 {
-	// The launcher as a user works it through the host: create a wallet, open it, lock, reopen.
+	// The program as a user starts and works it through the host: create a wallet, open it, lock, reopen.
 	[Collection("Device")]
 	public class StartTests : IDisposable
 	{
 		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-start-" + Guid.NewGuid().ToString("N"));
 		AndroidHost.Host m_aHost;
-
-		// Until the main activity builds, the opened wallet goes to this screen; like it, it closes the wallet when it finishes.
-		[Activity] public class OpenedActivity : Activity { protected override void OnDestroy() { base.OnDestroy(); CloudGlue.Starter.CloseMainActivity(); } }
-		class Glue : CloudGlue { public Glue() : base(typeof(OpenedActivity)) { } }
 
 		public StartTests()
 		{
@@ -32,8 +28,6 @@ namespace Galvira.Tests.Start
 		void StartDevice(string sDataDir)
 		{
 			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, sDataDir);
-			App.SetAppSingleton(new AppImpl(), typeof(App).Assembly);
-			CloudGlue.Starter = new Glue();
 			// a new process: the wallet manager of an earlier one is gone
 			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Assert.True(m_aHost.Start());
@@ -55,28 +49,27 @@ namespace Galvira.Tests.Start
 		}
 
 		[Fact]
-		public void NewWalletOpensAndAfterLockReopensWithItsPassword()
+		public void NewWalletOpensTheMainScreenAndAfterLockReopensWithItsPassword()
 		{
 			CreateWallet("Secret-Pass-42");
-			Assert.IsType<OpenedActivity>(m_aHost.Activity);
-			Assert.True(CloudGlue.IsNewWallet);
-			Assert.True(File.Exists(CloudGlue.Wallet.FilePath));
+			Assert.IsType<MainActivity>(m_aHost.Activity);
+			Assert.Contains("mainactivity_mainmenu NavigationView", m_aHost.Screen);
 
-			string sScreen = Run("back");
+			string sScreen = Run("tap mainactivity_lockbutton");
 			Assert.Contains("0: Konten", sScreen);
 			Assert.Null(CloudGlue.Wallet);
 
 			Run("type PasswordEditText Secret-Pass-42", "tap OKButton");
-			Assert.IsType<OpenedActivity>(m_aHost.Activity);
-			Assert.False(CloudGlue.IsNewWallet);
-			Assert.Equal("Konten", CloudGlue.Wallet.WalletName);
+			Assert.IsType<MainActivity>(m_aHost.Activity);
+			// the new wallet got the standard categories, and kept them when it was locked
+			Assert.Contains("Household", Run("menu ViewCategories"));
 		}
 
 		[Fact]
 		public void WalletIsRenamedGetsANewPasswordAndIsDeleted()
 		{
 			CreateWallet("Secret-Pass-42");
-			Run("back", "tap ContextButton", "pick List 0", "type Konten Privat", "tap action_submit");
+			Run("tap mainactivity_lockbutton", "tap ContextButton", "pick List 0", "type Konten Privat", "tap action_submit");
 			Assert.True(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Privat.sub")));
 
 			string sScreen = Run("tap ContextButton", "pick List 1", "type Password_old Secret-Pass-42",
@@ -85,7 +78,7 @@ namespace Galvira.Tests.Start
 			Run("tap OK", "type PasswordEditText Other-Pass-43", "tap OKButton");
 			Assert.Equal("Privat", CloudGlue.Wallet.WalletName);
 
-			sScreen = Run("back", "tap ContextButton", "pick List 2", "tap OK");
+			sScreen = Run("tap mainactivity_lockbutton", "tap ContextButton", "pick List 2", "tap OK");
 			Assert.Contains("startactivity_list ListView (0 items)", sScreen);
 			Assert.False(File.Exists(Path.Combine(App.Singleton.MyDocumentsPath, "Privat.sub")));
 		}
@@ -157,7 +150,7 @@ namespace Galvira.Tests.Start
 		{
 			using var aServer = new WebDAVServer();
 			CreateWallet("Secret-Pass-42");
-			Run("back");
+			Run("tap mainactivity_lockbutton");
 			Sync("menu startactivity_cloud", "type Web_davserver_URL " + aServer.Url, "tap action_submit");
 			Sync("tap Icon2");
 			Assert.True(aServer.Files.ContainsKey("Konten.sub"));
@@ -172,11 +165,64 @@ namespace Galvira.Tests.Start
 			Assert.Equal("Konten", CloudGlue.Wallet?.WalletName);
 		}
 
+		// A bank account whose orders go to a spooler folder (test data in the open wallet).
+		void AddOrderAcct()
+		{
+			Model aModel = ModelSession.Singleton.Model;
+			var aContact = new OnlineContactSpoolerFolder(aModel) { ContactName = "Spooler", SpoolerFolderPath = m_sDir, HostID = "HOST1", CustomerID = "PARTNER1" };
+			aModel.Contacts.AddContact(aContact);
+			var aAcct = new Acct(aModel, AcctTypes.Bank) { AcctName = "Giro", CountryCode = "DE", IBAN = "DE02120300000000202051", BIC = "BYLADEM1001", Currency = "EUR", ContactName = "Spooler" };
+			aModel.Accts.AddAcct(aAcct);
+		}
+
+		[Fact]
+		public void QRCodeOfATransferFillsTheTransferForm()
+		{
+			string sPicture = Path.Combine(m_sDir, "qr.png");
+			var aWriter = new ZXing.Android.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 400, Margin = 4 } };
+			using (var aFile = File.Create(sPicture))
+				aWriter.Write("BCD\n002\n1\nSCT\nCOBADEFFXXX\nMax Muster\nDE89370400440532013000\nEUR12.34\n\n\nRechnung 4711").Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, aFile);
+			CreateWallet("Secret-Pass-42");
+			AddOrderAcct();
+
+			string sScreen = Run("menu Remittmenuitem", "tap RemittTool_QR", "camera " + sPicture);
+			Assert.Contains("\"Max Muster\"", sScreen);
+			Assert.Contains("\"DE89 3704 0044 0532 0130 00\"", sScreen);
+			Assert.Contains("\"Rechnung 4711\"", sScreen);
+		}
+
+		[Fact]
+		public void PhotoOfAnInvoiceFillsTheTransferForm()
+		{
+			string sPicture = Path.Combine(m_sDir, "invoice.png");
+			using (var aFile = File.Create(sPicture))
+				Android.Graphics.Bitmap.CreateBitmap(new int[64 * 48], 64, 48, Android.Graphics.Bitmap.Config.Argb8888).Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, aFile);
+			CreateWallet("Secret-Pass-42");
+			AddOrderAcct();
+
+			string sScreen = Run("menu Remittmenuitem", "tap RemittTool_Photo", "text Max Muster\\nIBAN DE89 3704 0044 0532 0130 00\\nBetrag 12,34 EUR",
+				"camera " + sPicture, "tap grabactivity_triggerbutton");
+			Assert.Contains("grabactivity_amountchip BotChipTextView \"12,34\"", sScreen);
+			sScreen = Run("tap grabactivity_nextbutton");
+			Assert.Contains("\"Max Muster\"", sScreen);
+			Assert.Contains("\"DE89 3704 0044 0532 0130 00\"", sScreen);
+		}
+
+		[Fact]
+		public void MapListsTheBranchesOrTheCashMachines()
+		{
+			CreateWallet("Secret-Pass-42");
+			((MainActivity)m_aHost.Activity).NavigateTo(ViewID.Map);
+			m_aHost.Pump();
+			Assert.Contains("0: Cash machine", m_aHost.Screen);
+			Assert.Contains("0: Bank branch", Run("tap viewmap_filter_banks"));
+		}
+
 		[Fact]
 		public void WrongPasswordIsRefused()
 		{
 			CreateWallet("Secret-Pass-42");
-			Run("back");
+			Run("tap mainactivity_lockbutton");
 
 			string sScreen = Run("type PasswordEditText Secret-Pass-41", "tap OKButton");
 			Assert.Contains("WalletManager_SubFileErrorWrongPassword", sScreen);

@@ -11,6 +11,7 @@ using Galvira.BankingViews;
 using Galvira.BankingForms;
 using Galvira.BotUtil;
 using Galvira.BotBanking.ListAdapters;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {
@@ -185,7 +186,7 @@ namespace Galvira.BotBanking.Shared
 
             BotMenu aBotMenu = BankingPanelImpl.CreatePaymtMenu(Activity, aPaymtMenu);
             // A null choice lets the menu show all of its options.
-            aBotMenu.Choose(null);
+            aBotMenu.Choose();
         }
 
         //----------------------------------------------

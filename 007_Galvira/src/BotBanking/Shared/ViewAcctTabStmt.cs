@@ -13,6 +13,8 @@ using Galvira.BankingForms;
 using Galvira.BotUtil;
 using Galvira.Forms;
 using Galvira.BotBanking.ListAdapters;
+using AcctStmtView = Galvira.BankingViews.AcctStmtView;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {
@@ -276,7 +278,7 @@ namespace Galvira.BotBanking.Shared
         public override bool SearchTextChange(string sSearchText)
         {
             // Returning true marks the search text as handled.
-            m_aModelView.StartSearch(sSearchText);
+            m_aModelView.StartSearch(sSearchText, false);
             return true;
         }
     

@@ -21,6 +21,7 @@ using Galvira.Printing;
 using Galvira.FinModel;
 using Galvira.Forms;
 using Google.Android.Material.FloatingActionButton;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 using SearchView = AndroidX.AppCompat.Widget.SearchView;
@@ -538,7 +539,7 @@ namespace Galvira.BotBanking.Shared
             m_aActionBar.Subtitle = sText;
         }
 
-        public IMenuItem AddMenuItem(string sTitle, int nItemId, int nIconResID)
+        public IMenuItem AddMenuItem(string sTitle, int nItemId, int nIconResID = 0)
         {
             // and add our own menu item
             IMenuItem aMenuItem = m_aActionBar.Menu.Add(0, nItemId, nItemId, sTitle);
@@ -979,7 +980,7 @@ namespace Galvira.BotBanking.Shared
                     BotMenu aBotMenu = BankingPanelImpl.CreatePaymtMenu((Activity)this.Activity, aPaymtMenu);
 
                     // show the menu
-                    aBotMenu.Choose(null);
+                    aBotMenu.Choose();
                 }
                 break;
 

@@ -5,6 +5,7 @@ using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {
@@ -106,7 +107,7 @@ namespace Galvira.BotBanking.Shared
 			}
 
 			// The button stays visible in every case; only its delete state follows the selection.
-			EnableDeleteButton(enabled:true, deletestate:bDeleteEnabled);
+			EnableDeleteButton(true, bDeleteEnabled);
 		}
 
 		//-----------------------------------------------------------------------

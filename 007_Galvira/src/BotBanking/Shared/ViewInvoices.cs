@@ -6,6 +6,7 @@ using Galvira.FinModel;
 using Galvira.Forms;
 using Galvira.BankingForms;
 using Galvira.BankingViews;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
 
 namespace Galvira.BotBanking.Shared
 {
@@ -53,7 +54,7 @@ namespace Galvira.BotBanking.Shared
 			m_aShowAllMenuItem.SetCheckable(true);
 			m_aShowAllMenuItem.SetChecked(m_aModelView.ShowAll);
 
-			EnableDeleteButton(enabled:true, deletestate:false);
+			EnableDeleteButton(true, false);
 			this.EnablePrint(true);
 		}
 

@@ -17,6 +17,8 @@ using Galvira.BotBanking.ListAdapters;
 using Galvira.BotUtil;
 using Galvira.Charting;
 using Galvira.FinModel;
+using IModelObjectView = Galvira.BankingViews.IModelObjectView;
+using ViewTotalsMode = Galvira.BotBanking.ListAdapters.ViewTotalsMode;
 using AndroidColor = Android.Graphics.Color;
 using Path = System.IO.Path;
 
@@ -288,7 +290,7 @@ namespace Galvira.BotBanking.Shared
 			// The picker works in UTC milliseconds, so the date is rebuilt as UTC midnight; a
 			// local time could land on the day before or after.
 			DateTime aTodayAtMidnight = new DateTime(aDate.Year, aDate.Month, aDate.Day, 0, 0, 0, DateTimeKind.Utc);
-			long timeInMillisUtc = aTodayAtMidnight.ToUnixEpoch();
+			long timeInMillisUtc = BotUtil.Bot.ToUnixEpoch(aTodayAtMidnight);
 
 			var constraintsBuilder = new CalendarConstraints.Builder();
 			constraintsBuilder.SetOpenAt(timeInMillisUtc);
@@ -326,7 +328,7 @@ namespace Galvira.BotBanking.Shared
 		{
 			CategoryAcctSelectionPanel aAcctSelectionPanel = new CategoryAcctSelectionPanel(m_aModel);
 
-			MainActivity.Payments.ShowForm(aAcctSelectionPanel);
+			MainActivity.Payments.ShowForm(aAcctSelectionPanel, null, Galvira.Forms.FormMode.OkCancel);
 		}
 
 
@@ -416,30 +418,30 @@ namespace Galvira.BotBanking.Shared
 
 				case ViewTotalsMode.Budget:
 					m_aChartScrollView.Visibility = ViewStates.Gone;
-					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView: m_aTotalsView,
-						aTotalsList: aCatRange.GetBudgetListItems(aParentCategoryPath),
-						aIconSource: CategoryIconSource,
-						nMode: m_nMode);
+					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView,
+						aCatRange.GetBudgetListItems(aParentCategoryPath),
+						CategoryIconSource,
+						m_nMode);
 
 					SetTitle(GetString(Resource.String.viewtotals_titlebudget));
 					break;
 
 				case ViewTotalsMode.Income:
 					m_aChartScrollView.Visibility = ViewStates.Gone;
-					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView: m_aTotalsView,
-						aTotalsList: aCatRange.GetIncomeListItems(aParentCategoryPath),
-						aIconSource: CategoryIconSource,
-						nMode: m_nMode);
+					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView,
+						aCatRange.GetIncomeListItems(aParentCategoryPath),
+						CategoryIconSource,
+						m_nMode);
 
 					SetTitle(GetString(Resource.String.viewtotals_titleincome));
 					break;
 
 				case ViewTotalsMode.Expense:
 					m_aChartScrollView.Visibility = ViewStates.Gone;
-					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView: m_aTotalsView,
-						aTotalsList: aCatRange.GetExpenseListItems(aParentCategoryPath),
-						aIconSource: CategoryIconSource,
-						nMode: m_nMode);
+					m_aListAdapter = new ViewTotalsListAdapter(m_aTotalsView,
+						aCatRange.GetExpenseListItems(aParentCategoryPath),
+						CategoryIconSource,
+						m_nMode);
 
 					SetTitle(GetString(Resource.String.viewtotals_titleexpense));
 					break;
