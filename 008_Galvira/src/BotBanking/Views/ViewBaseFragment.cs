@@ -681,7 +681,7 @@ namespace Galvira.BotBanking.Views
 		public void ShowPaymtMenu(PaymtMenu aMenu)
 		{
 			BotMenu aBotMenu = BankingPanelImpl.CreatePaymtMenu(Activity, aMenu);
-			aBotMenu.Choose(null);
+			aBotMenu.Choose();
 		}
 
 		//----------------------------------------------------------------------
