@@ -1,3 +1,4 @@
+// Stand-in for the Google Play licence server (which can't be had here): every licence check answers NotLicensed.
 using System;
 
 namespace Galvira.FinModelClient

@@ -1,3 +1,4 @@
+// Stand-in for the maker's FinModel server (which can't be had here): it offers none of its services.
 using System;
 
 namespace Galvira.FinModelClient
