@@ -225,7 +225,7 @@ namespace Galvira.Tests.Start
 			Run("tap mainactivity_lockbutton");
 
 			string sScreen = Run("type PasswordEditText Secret-Pass-41", "tap OKButton");
-			Assert.Contains("WalletManager_SubFileErrorWrongPassword", sScreen);
+			Assert.Contains("Wrong password.", sScreen);
 			Assert.IsType<StartActivity>(m_aHost.Activity);
 			Assert.Null(CloudGlue.Wallet);
 		}
