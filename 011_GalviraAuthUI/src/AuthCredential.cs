@@ -7,7 +7,6 @@ namespace Galvira.AuthUI {
 /// </summary>
 [Flags]
 public enum AuthCredentialFlags {
-	None			= 0x00,
 	SecretNA		= 0x01,		// no secret is asked for, the dialog only confirms
 	Password		= 0x02,		// the secret is a PIN or password
 	Numeric			= 0x04,		// the secret is entered with the number keys
