@@ -507,23 +507,6 @@ namespace Galvira.Scraper
             return akSepaAccts;
         }
 
-        FinAcctInfo _FindAcctInfo(string sIBAN, string sCurrency)
-        {
-            // The account of the user parameter data with this IBAN and, where both have one,
-            // this currency.
-            if (m_aFinContact.UPD != null)
-            {
-                foreach (FinAcctInfo aAcctInfo in m_aFinContact.UPD)
-                {
-                    if (aAcctInfo.IBAN == sIBAN && (sCurrency == null || aAcctInfo.AcctCcy == null || aAcctInfo.AcctCcy == sCurrency))
-                    {
-                        return aAcctInfo;
-                    }
-                }
-            }
-            return null;
-        }
-
         FinAcct _ProduceAcct(SepaAccount aAcct)
         {
             // Produce a FinTS account reference to pass to one of the order routines...
@@ -533,7 +516,7 @@ namespace Galvira.Scraper
             // number. Returns null when there is no UPD or no match.
             if (! aAcct.IBAN.IsNull)
             {
-                acctInfo = _FindAcctInfo(aAcct.IBAN.IBAN, aAcct.Currency);
+                acctInfo = m_aFinContact.UPD?.FindAccount(aAcct.IBAN, aAcct.Currency);
             }
             else
             {

@@ -151,6 +151,19 @@ public sealed class FinUserParamData: IEnumerable {
         return null;
     }
 
+    /// <summary>Finds the account with the given IBAN and, where both
+    /// name one, the given currency.</summary>
+    ///
+    public FinAcctInfo FindAccount(SepaIBAN aIBAN, string sCurrency) {
+        foreach (FinAcctInfo aAcctInfo in m_vAcctInfos) {
+            if (aAcctInfo.IBAN == aIBAN.IBAN &&
+                (sCurrency == null || aAcctInfo.AcctCcy == null || aAcctInfo.AcctCcy == sCurrency)) {
+                return aAcctInfo;
+            }
+        }
+        return null;
+    }
+
     /// <summary>Finds a matching portfolio or giro account in the user parameter data
     /// structure. The search is a simple wildcardless text
     /// comparison.</summary>
