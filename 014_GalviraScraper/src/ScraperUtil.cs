@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using Galvira.FinTS;
 
 namespace Galvira.Scraper
 {
@@ -36,13 +37,7 @@ namespace Galvira.Scraper
 		/// </summary>
 		public static string Squeeze(string sText)
 		{
-			if (sText == null) return null;
-			StringBuilder sb = new StringBuilder(sText.Length);
-			foreach (char ch in sText)
-			{
-				if (!Char.IsWhiteSpace(ch)) sb.Append(ch);
-			}
-			return sb.ToString();
+			return FinUtil.TrimBankCode(sText);
 		}
 
 		/// <summary>
@@ -213,7 +208,7 @@ namespace Galvira.Scraper
 		/// </summary>
 		public static bool IsValidCreditCardNo(string sCardNo)
 		{
-			if (String.IsNullOrEmpty(sCardNo) || sCardNo.Length < 13 || sCardNo.Length > 19 || !_IsDigits(sCardNo)) return false;
+			if (String.IsNullOrEmpty(sCardNo) || sCardNo.Length < 13 || sCardNo.Length > 19 || !FinUtil.IsDigits(sCardNo)) return false;
 			int nSum = 0;
 			for (int i = 0; i < sCardNo.Length; i++)
 			{
@@ -233,7 +228,7 @@ namespace Galvira.Scraper
 		/// </summary>
 		public static bool IsValidGermanBankCode(string sBankCode)
 		{
-			return sBankCode != null && sBankCode.Length == 8 && _IsDigits(sBankCode) && sBankCode[0] != '0';
+			return sBankCode != null && sBankCode.Length == 8 && FinUtil.IsDigits(sBankCode) && sBankCode[0] != '0';
 		}
 
 		/// <summary>
@@ -241,16 +236,7 @@ namespace Galvira.Scraper
 		/// </summary>
 		public static bool IsValidGermanAcctNo(string sAcctNo)
 		{
-			return !String.IsNullOrEmpty(sAcctNo) && sAcctNo.Length <= 10 && _IsDigits(sAcctNo);
-		}
-
-		private static bool _IsDigits(string s)
-		{
-			foreach (char ch in s)
-			{
-				if (ch < '0' || ch > '9') return false;
-			}
-			return true;
+			return !String.IsNullOrEmpty(sAcctNo) && sAcctNo.Length <= 10 && FinUtil.IsDigits(sAcctNo);
 		}
 	}
 }
