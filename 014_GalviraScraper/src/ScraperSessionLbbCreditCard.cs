@@ -31,8 +31,8 @@ namespace Galvira.Scraper
         public override void OnLoad(JsonObject js)
             {
             m_sSessionUrl = js.GetIfNotEmpty("m_sSessionUrl");
-            m_aBookedBalance = _LoadBalance(js, "m_aBookedBalance");
-            m_aExpectedBalance = _LoadBalance(js, "m_aExpectedBalance");
+            m_aBookedBalance = Supa.SupaConverter.ProduceBalance(js["m_aBookedBalance"] as JsonObject);
+            m_aExpectedBalance = Supa.SupaConverter.ProduceBalance(js["m_aExpectedBalance"] as JsonObject);
             m_vsStmtIDs = null;
             m_vtStmtDates = null;
             JsonArray jsStmtIDs = js["m_vsStmtIDs"] as JsonArray;
@@ -47,18 +47,13 @@ namespace Galvira.Scraper
         public override void OnSave(JsonObject js)
             {
             js.SetIfNotEmpty("m_sSessionUrl", m_sSessionUrl);
-            if (m_aBookedBalance != null) js["m_aBookedBalance"] = Supa.SupaConverter.ProduceJson(m_aBookedBalance);
-            if (m_aExpectedBalance != null) js["m_aExpectedBalance"] = Supa.SupaConverter.ProduceJson(m_aExpectedBalance);
+            js.SetIfNotEmpty("m_aBookedBalance", Supa.SupaConverter.ProduceJson(m_aBookedBalance));
+            js.SetIfNotEmpty("m_aExpectedBalance", Supa.SupaConverter.ProduceJson(m_aExpectedBalance));
             if (m_vsStmtIDs != null)
                 {
                 js["m_vsStmtIDs"] = new JsonArray(m_vsStmtIDs);
                 js["m_vtStmtDates"] = new JsonArray(Array.ConvertAll(m_vtStmtDates, t => t.ToString("yyyy-MM-dd")));
                 }
-            }
-
-        private static SepaBalance _LoadBalance(JsonObject js, string sName)
-            {
-            return js.HasOwnProperty(sName) ? Supa.SupaConverter.ProduceBalance((JsonObject)js[sName]) : null;
             }
 
         ///////////////////////////////////////////////////////////////////////
