@@ -28,14 +28,7 @@ namespace Galvira.Scraper
 
         public override IScraperContact OnCreateScraperContact(SepaAccount aAcct)
         {
-            if (aAcct == null)
-            {
-                return null;
-            }
-            return new ScraperContactMoneyou()
-            {
-                BankCode = aAcct.GermanBankCode,
-            };
+            return new ScraperContactMoneyou();
         }
     }
 }
