@@ -70,52 +70,52 @@ namespace Galvira.FinTS
 			int nVersion = SegmentVersion;
 
 			// positions of the elements, which move with the version
-			int SEGTYPE = 3, ACCT = 4, HASH = 5, REF = 6, FURTHER = 8, CCLASS = 0, CPARAM = 0, MEDIA = 0;
+			int nSegTypeDEG = 3, nAcctDEG = 4, nHashDEG = 5, nRefDEG = 6, nFurtherDEG = 8, nClassDEG = 0, nParamDEG = 0, nMediaDEG = 0;
 			switch (nVersion)
 			{
-				case 1:  SEGTYPE = 0; ACCT = 0; HASH = 3; REF = 4; FURTHER = 6; break;
-				case 2:  CCLASS = 9;  CPARAM = 10; break;
-				case 3:  CCLASS = 10; CPARAM = 11; break;
-				case 4:  CCLASS = 10; CPARAM = 11; MEDIA = 12; break;
-				case 5:  CCLASS = 11; CPARAM = 12; MEDIA = 13; break;
-				default: FURTHER = 7; CCLASS = 10; CPARAM = 11; MEDIA = 12; break;
+				case 1:  nSegTypeDEG = 0; nAcctDEG = 0; nHashDEG = 3; nRefDEG = 4; nFurtherDEG = 6; break;
+				case 2:  nClassDEG = 9;  nParamDEG = 10; break;
+				case 3:  nClassDEG = 10; nParamDEG = 11; break;
+				case 4:  nClassDEG = 10; nParamDEG = 11; nMediaDEG = 12; break;
+				case 5:  nClassDEG = 11; nParamDEG = 12; nMediaDEG = 13; break;
+				default: nFurtherDEG = 7; nClassDEG = 10; nParamDEG = 11; nMediaDEG = 12; break;
 			}
 
 			aHKTAN.SetIntegerElement(2, 1, nTanProcess);
 			if (nTanProcess == 2)
 			{
-				aHKTAN.SetStringElement(REF, 1, (aTanInfo != null) ? aTanInfo.OrderRef : null);
-				aHKTAN.SetBoolElement(FURTHER, 1, fFurtherTanFollows);
+				aHKTAN.SetStringElement(nRefDEG, 1, (aTanInfo != null) ? aTanInfo.OrderRef : null);
+				aHKTAN.SetBoolElement(nFurtherDEG, 1, fFurtherTanFollows);
 			}
 			else
 			{
 				if (aOrder != null)
 				{
-					if (SEGTYPE > 0)
-						aHKTAN.SetStringElement(SEGTYPE, 1, aOrder.OrderType);
-					if (ACCT > 0 && aTanProc != null && aTanProc.PrincipalAcctReqd)
+					if (nSegTypeDEG > 0)
+						aHKTAN.SetStringElement(nSegTypeDEG, 1, aOrder.OrderType);
+					if (nAcctDEG > 0 && aTanProc != null && aTanProc.PrincipalAcctReqd)
 					{
 						if (nVersion >= 5)
-							aHKTAN.SetIntlAccount(ACCT, 1, aOrder.OrderAcct, SepaDomesticAcctAllowed);
+							aHKTAN.SetIntlAccount(nAcctDEG, 1, aOrder.OrderAcct, SepaDomesticAcctAllowed);
 						else
-							aHKTAN.SetAccount(ACCT, true, aOrder.OrderAcct);
+							aHKTAN.SetAccount(nAcctDEG, true, aOrder.OrderAcct);
 					}
 					if (nTanProcess == 1)
-						aHKTAN.SetBinaryElement(HASH, 1, _HashOrder(aOrder));
-					if (CCLASS > 0 && aTanProc != null && aTanProc.ChallengeClassReqd && aOrder.OrderVisualizationClass != 0)
+						aHKTAN.SetBinaryElement(nHashDEG, 1, _HashOrder(aOrder));
+					if (nClassDEG > 0 && aTanProc != null && aTanProc.ChallengeClassReqd && aOrder.OrderVisualizationClass != 0)
 					{
-						aHKTAN.SetIntegerElement(CCLASS, 1, aOrder.OrderVisualizationClass);
-						int g = 1;
+						aHKTAN.SetIntegerElement(nClassDEG, 1, aOrder.OrderVisualizationClass);
+						int nGD = 1;
 						foreach (FinDataElement aParameter in aOrder.OrderVisualizationParameters)
 						{
 							if (aParameter != null)
-								aHKTAN.SetStringElement(CPARAM, g, aParameter.Text);
-							g++;
+								aHKTAN.SetStringElement(nParamDEG, nGD, aParameter.Text);
+							nGD++;
 						}
 					}
 				}
-				if (MEDIA > 0 && aTanInfo != null)
-					aHKTAN.SetStringElement(MEDIA, 1, aTanInfo.TanMediaName);
+				if (nMediaDEG > 0 && aTanInfo != null)
+					aHKTAN.SetStringElement(nMediaDEG, 1, aTanInfo.TanMediaName);
 			}
 
 			return new FinTan(aHKTAN, aTanInfo);
