@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using Galvira.Json;
-using Galvira.Util;
 
 namespace Galvira.AuthUI {
 
@@ -18,7 +17,7 @@ public class AuthActiveTan {
 
 	public static void WriteActiveTan(AuthCredential aCredential, String sFilePath) {
 		JsonObject aJson = new JsonObject();
-		aJson.Add("challenge", new JsonValue(JsonType.String, Convert.ToBase64String(aCredential.ChallengeMatrixCode)));
+		aJson["challenge"] = Convert.ToBase64String(aCredential.ChallengeMatrixCode);
 		File.WriteAllText(sFilePath, aJson.ToString());
 		}
 
