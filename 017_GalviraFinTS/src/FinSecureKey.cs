@@ -214,9 +214,9 @@ namespace Galvira.FinTS
 				switch (nOpMode)
 				{
 					case FinOperationMode.ISO9796_1:
-						return _Equal(_Process(new ISO9796d1Encoding(new RsaEngine()), false, false, vbSignature), vbHash);
+						return CryUtil.CompareBytes(_Process(new ISO9796d1Encoding(new RsaEngine()), false, false, vbSignature), vbHash);
 					case FinOperationMode.PKCS1:
-						return _Equal(_Process(new Pkcs1Encoding(new RsaEngine()), false, false, vbSignature), _DigestInfo(nHash, vbHash));
+						return CryUtil.CompareBytes(_Process(new Pkcs1Encoding(new RsaEngine()), false, false, vbSignature), _DigestInfo(nHash, vbHash));
 					case FinOperationMode.PSS:
 					{
 						ISigner aSigner = PssSigner.CreateRawSigner(new RsaEngine(), new Sha256Digest());
@@ -428,11 +428,6 @@ namespace Galvira.FinTS
 			byte[] vbPadded = new byte[nLength];
 			Buffer.BlockCopy(vb, 0, vbPadded, nLength - vb.Length, vb.Length);
 			return vbPadded;
-		}
-
-		private static bool _Equal(byte[] vb1, byte[] vb2)
-		{
-			return vb1 != null && vb2 != null && CryptographicOperations.FixedTimeEquals(vb1, vb2);
 		}
 
 		private RsaKeyParameters _KeyParameters(bool fPrivate)
