@@ -119,9 +119,6 @@ namespace Galvira.Forms
 			}
 
 		/// <summary>
-		///  Shows the given wizard in a wizard activity.
-		///  </summary>
-		/// <summary>
 		/// Shows a form fragment in its own activity; its result comes back under nRequestCode.
 		/// (fShowAsDialog: over a form activity, where a tablet shows it as a dialog.)
 		/// </summary>
@@ -155,6 +152,9 @@ namespace Galvira.Forms
 			aMenu.Choose();
 			}
 
+		/// <summary>
+		///  Shows the given wizard in a wizard activity.
+		///  </summary>
 		public static void ShowWizard(FormWizard aWizard, Activity aParentActivity, int nRequestCode = 0)
 			{
 			FormWizardActivity.ShowWizard(aParentActivity, aWizard, nRequestCode);

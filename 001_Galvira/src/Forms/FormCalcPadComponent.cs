@@ -113,9 +113,6 @@ namespace Galvira.Forms {
 			}
 		}
 
-		/// <summary>
-		/// A null string gives -1 so callers can tell "no input" from a real zero.
-		/// </summary>
 		private int m_nMaxDecimals;
 		private string[] m_vsPrefixChoices;
 		private string m_sPrefixChoice;
@@ -203,6 +200,9 @@ namespace Galvira.Forms {
 			}
 		}
 
+		/// <summary>
+		/// A null string gives -1 so callers can tell "no input" from a real zero.
+		/// </summary>
 		internal decimal ParseAmount(string sAmount) {
 			if (sAmount == null)
 				return -1;

@@ -30,6 +30,8 @@ namespace Galvira.Forms
             m_sErrorText;
         private FormComponentEnable
             m_nEnabledWhen;
+        private FormComponentEnable
+            m_nAccessoryButtonEnabledWhen;
 
         /// <summary>
         /// Occurs when the Mandatory flag has changed
@@ -263,9 +265,38 @@ namespace Galvira.Forms
         }
 
         /// <summary>
+        /// When the accessory button can be used, also while the component itself is disabled.
+        /// </summary>
+        public FormComponentEnable AccessoryButtonEnabledWhen
+        {
+            get { return m_nAccessoryButtonEnabledWhen; }
+            set
+            {
+                if (value != m_nAccessoryButtonEnabledWhen)
+                {
+                    m_nAccessoryButtonEnabledWhen = value;
+                    OnEnabledChanged(EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the accessory button can be used now.
+        /// </summary>
+        public virtual bool AccessoryButtonEnabled
+        {
+            get
+            {
+                if (m_nAccessoryButtonEnabledWhen == FormComponentEnable.FormEnabled)
+                    return EffectiveEnabled;
+                return IsEnabledWhen(m_nAccessoryButtonEnabledWhen);
+            }
+        }
+
+        /// <summary>
         /// Whether the form's state allows what nEnabledWhen asks for.
         /// </summary>
-        protected bool IsEnabledWhen(FormComponentEnable nEnabledWhen)
+        private bool IsEnabledWhen(FormComponentEnable nEnabledWhen)
         {
             switch (nEnabledWhen)
             {

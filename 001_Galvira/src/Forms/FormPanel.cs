@@ -378,8 +378,69 @@ namespace Galvira.Forms
         /// </summary>
         public void FormSubmit(bool fAddObject)
         {
+            FormComponent aComponentToSelect;
+            String sError = FormValidate(out aComponentToSelect);
+            if (sError != null)
+            {
+                if (aComponentToSelect != null)
+                {
+                    aComponentToSelect.Select();
+                }
+
+                // Needs the controller set by FormCreated; this path does not check m_fAcceptable.
+                m_aController.FormShowMessage(sError, null);
+            }
+            else
+            {
+                // Read-out and FormSubmitted happen only when the override invokes the callback,
+                // so an override can defer submission or drop it.
+                OnFormSubmit(m_aObject, fAddObject, delegate
+                {
+                    FormReadOut(fAddObject);
+                    m_aController.FormSubmitted();
+                });
+            }
+        }
+
+        /// <summary>
+        ///     Submits the form without adding its object (as a wizard page does).
+        /// </summary>
+        public void FormSubmit()
+        {
+            FormSubmit(false);
+        }
+
+        /// <summary>
+        ///     Called to cancel the filled-in form.
+        /// </summary>
+        public void FormCancel()
+        {
+            m_aController.FormCancelled();
+        }
+
+        /// <summary>
+        ///     Suspends revalidation while the form's components are filled in outside
+        ///     OnFormFillIn; FormEndFillingIn revalidates once.
+        /// </summary>
+        protected void FormBeginFillingIn()
+        {
+            m_fFillingIn = true;
+        }
+
+        protected void FormEndFillingIn()
+        {
+            m_fFillingIn = false;
+            FormRevalidateComponents();
+        }
+
+        /// <summary>
+        ///     Validates the form as FormSubmit does, without submitting it: returns the error
+        ///     text (null when the form is valid) and the first failing component.
+        /// </summary>
+        protected string FormValidate(out FormComponent aComponentToSelect)
+        {
             StringBuilder aError = new StringBuilder();
-            FormComponent aComponentToSelect = null;
+            aComponentToSelect = null;
             foreach (FormComponent aComponent in m_vFormComponents)
             {
                 if (aComponent.Enabled && aComponent.Visible)
@@ -410,91 +471,6 @@ namespace Galvira.Forms
                 aError.AppendLine(sValidateError);
             }
 
-            if (aError.Length > 0)
-            {
-                if (aComponentToSelect != null)
-                {
-                    aComponentToSelect.Select();
-                }
-
-                String sError = aError.ToString();
-                // Needs the controller set by FormCreated; this path does not check m_fAcceptable.
-                m_aController.FormShowMessage(sError, null);
-            }
-            else
-            {
-                // Read-out and FormSubmitted happen only when the override invokes the callback,
-                // so an override can defer submission or drop it.
-                OnFormSubmit(m_aObject, fAddObject, delegate
-                {
-                    FormReadOut(fAddObject);
-                    m_aController.FormSubmitted();
-                });
-            }
-        }
-
-        /// <summary>
-        ///     Called to cancel the filled-in form.
-        /// </summary>
-        /// <summary>
-        ///     Submits the form without adding its object (as a wizard page does).
-        /// </summary>
-        public void FormSubmit()
-        {
-            FormSubmit(false);
-        }
-
-        public void FormCancel()
-        {
-            m_aController.FormCancelled();
-        }
-
-        /// <summary>
-        ///     Finda a component by its tag.
-        /// </summary>
-        /// <summary>
-        ///     Suspends revalidation while the form's components are filled in outside
-        ///     OnFormFillIn; FormEndFillingIn revalidates once.
-        /// </summary>
-        protected void FormBeginFillingIn()
-        {
-            m_fFillingIn = true;
-        }
-
-        protected void FormEndFillingIn()
-        {
-            m_fFillingIn = false;
-            FormRevalidateComponents();
-        }
-
-        /// <summary>
-        ///     Validates the form as FormSubmit does, without submitting it: returns the error
-        ///     text (null when the form is valid) and the first failing component.
-        /// </summary>
-        protected string FormValidate(out FormComponent aComponentToSelect)
-        {
-            StringBuilder aError = new StringBuilder();
-            aComponentToSelect = null;
-            foreach (FormComponent aComponent in m_vFormComponents)
-            {
-                if (aComponent.Enabled && aComponent.Visible && !aComponent.Validate())
-                {
-                    if (!String.IsNullOrEmpty(aComponent.Name))
-                    {
-                        aError.Append(aComponent.Name + ": ");
-                    }
-                    aError.AppendLine(aComponent.ErrorText);
-                    if (aComponentToSelect == null)
-                    {
-                        aComponentToSelect = aComponent;
-                    }
-                }
-            }
-            String sValidateError = OnFormValidate(m_aObject);
-            if (sValidateError != null)
-            {
-                aError.AppendLine(sValidateError);
-            }
             return (aError.Length > 0) ? aError.ToString() : null;
         }
 
@@ -506,6 +482,9 @@ namespace Galvira.Forms
             OnFormDestroy();
         }
 
+        /// <summary>
+        ///     Finda a component by its tag.
+        /// </summary>
         public FormComponent FormComponentFindByTag(object aTag)
         {
             if (aTag == null) return null;
@@ -697,15 +676,15 @@ namespace Galvira.Forms
         }
 
         /// <summary>
-        ///     Returns a flag whether the form can currently be submitted (accepted).
-        /// </summary>
-        /// <summary>
         ///     FormAcceptable changed, e.g. to enable a panel's own submit button.
         /// </summary>
         protected virtual void OnFormAcceptableChanged(EventArgs e)
         {
         }
 
+        /// <summary>
+        ///     Returns a flag whether the form can currently be submitted (accepted).
+        /// </summary>
         protected virtual bool OnFormAcceptable()
         {
             return true;

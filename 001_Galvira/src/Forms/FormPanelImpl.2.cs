@@ -81,14 +81,14 @@ namespace Galvira.Forms
 			}
 	
 		/// <summary>
-		/// Buttons have no text value and always pass validation, and subclasses cannot change
-		/// that.
-		/// </summary>
-		/// <summary>
 		/// The button's look; a DefaultButton is the one that submits the form.
 		/// </summary>
 		public FormButtonKind Kind { get; set; }
 
+		/// <summary>
+		/// Buttons have no text value and always pass validation, and subclasses cannot change
+		/// that.
+		/// </summary>
 		protected sealed override string GetText() { return null; }
 		protected sealed override void SetText(string sText) {}
 		public sealed override bool Validate() { return true; }

@@ -880,11 +880,18 @@ namespace Galvira.Forms {
 		}
 
 		protected FormFileSaveComponent AddFileSaveComponent(string sLabel) {
+			return _AddEditTextComponent(sLabel, aTextBox => new FormFileSaveComponent(this, aTextBox));
+		}
+
+		/// <summary>
+		/// A labelled text box whose component fnCreate makes.
+		/// </summary>
+		private T _AddEditTextComponent<T>(string sLabel, Func<EditText, T> fnCreate) where T : FormComponentImpl {
 			TextView aLabel = FormAddLabel(sLabel);
 			EditText aTextBox = new EditText(Activity);
 			aTextBox.LayoutParameters = FormCreateLayoutParams();
 			FormAddView(aTextBox);
-			FormFileSaveComponent aComponent = new FormFileSaveComponent(this, aTextBox);
+			T aComponent = fnCreate(aTextBox);
 			aComponent.SetLabelTextView(aLabel, sLabel);
 			aComponent.SetComponentView(aTextBox);
 			AddComponent(aComponent);
@@ -1023,15 +1030,7 @@ namespace Galvira.Forms {
 		}
 
 		protected FormFolderPickerComponent AddFolderPickerComponent(string sLabel) {
-			TextView aLabel = FormAddLabel(sLabel);
-			EditText aTextBox = new EditText(Activity);
-			aTextBox.LayoutParameters = FormCreateLayoutParams();
-			FormAddView(aTextBox);
-			FormFolderPickerComponent aComponent = new FormFolderPickerComponent(this, aTextBox);
-			aComponent.SetLabelTextView(aLabel, sLabel);
-			aComponent.SetComponentView(aTextBox);
-			AddComponent(aComponent);
-			return aComponent;
+			return _AddEditTextComponent(sLabel, aTextBox => new FormFolderPickerComponent(this, aTextBox));
 		}
 
 		/// <summary>

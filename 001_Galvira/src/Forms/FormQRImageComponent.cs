@@ -19,7 +19,6 @@ namespace Galvira.Forms
 		private ImageView m_aImageView;
 		private ImageButton m_aAccessoryImageButton;
 		private string m_sQRCode;
-		private FormComponentEnable m_nAccessoryButtonEnabledWhen;
 
 		public event EventHandler AccessoryClick;
 
@@ -49,16 +48,6 @@ namespace Galvira.Forms
 			}
 		}
 
-		public FormComponentEnable AccessoryButtonEnabledWhen
-		{
-			get { return m_nAccessoryButtonEnabledWhen; }
-			set
-			{
-				m_nAccessoryButtonEnabledWhen = value;
-				OnEnabledChanged(EventArgs.Empty);
-			}
-		}
-
 		/// <summary>
 		/// Copies the code to the clipboard; false when there is none.
 		/// </summary>
@@ -75,7 +64,7 @@ namespace Galvira.Forms
 		protected override void OnEnabledChanged(EventArgs e)
 		{
 			if (m_aAccessoryImageButton != null)
-				m_aAccessoryImageButton.Enabled = m_nAccessoryButtonEnabledWhen == FormComponentEnable.FormEnabled ? EffectiveEnabled : IsEnabledWhen(m_nAccessoryButtonEnabledWhen);
+				m_aAccessoryImageButton.Enabled = AccessoryButtonEnabled;
 			base.OnEnabledChanged(e);
 		}
 

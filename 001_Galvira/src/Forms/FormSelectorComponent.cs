@@ -88,10 +88,6 @@ namespace Galvira.Forms
         }
         
         /// <summary>
-        /// Gets the text of the selected item.
-        /// </summary>
-        /// <returns>The selected item. Null if none is selected.</returns>
-        /// <summary>
         /// The object of the selected item: for an IFormSelectorItem the object it stands for,
         /// else the item itself; null when nothing (or the null choice) is selected.
         /// </summary>
@@ -170,6 +166,10 @@ namespace Galvira.Forms
             SetItems(vTexts.ToArray(), vItems.ToArray());
         }
 
+        /// <summary>
+        /// Gets the text of the selected item.
+        /// </summary>
+        /// <returns>The selected item. Null if none is selected.</returns>
         protected sealed override String GetText()
         {
             if (m_vTexts == null)

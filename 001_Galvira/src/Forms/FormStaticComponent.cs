@@ -53,9 +53,6 @@ namespace Galvira.Forms
         }
 
 
-        /// <summary>
-        /// Occurs when text size changes.
-        /// </summary>
         private FormTextAlignment m_nTextAlignment;
 
         /// <summary>
@@ -74,6 +71,9 @@ namespace Galvira.Forms
             }
         }
 
+        /// <summary>
+        /// Occurs when text size changes.
+        /// </summary>
         public event EventHandler TextSizeChanged;
 
         /// <summary>

@@ -36,10 +36,6 @@ namespace Galvira.Forms
             m_aTextView.Text = sText;
         }
 
-        /// <summary>
-        /// Raises the <see cref="IconNameChanged"/> event.
-        /// </summary>
-        /// <param name="e">Event arguments.</param>
         protected override void OnTextSizeChanged(EventArgs e)
         {
             m_aTextView.TextSize = TextSize == FormTextSize.Small ? FormPanelImpl.TEXTSIZE_SMALL :
@@ -49,6 +45,10 @@ namespace Galvira.Forms
             base.OnTextSizeChanged(e);
         }
 
+        /// <summary>
+        /// Raises the <see cref="IconNameChanged"/> event.
+        /// </summary>
+        /// <param name="e">Event arguments.</param>
         protected sealed override void OnIconNameChanged(EventArgs e)
         {
             // A result of 0 means no resource was found, including for a null name, so the image

@@ -204,12 +204,7 @@ namespace Galvira.Forms
         }
 
        
-        /// <summary>
-        /// Validates the "Text" property.
-        /// </summary>
-        /// <returns><c>true</c> if the value is valid; otherwise, <c>false</c> and the "ErrorText" property will indicate why.</returns>
         private Int32 m_nMaxMultipleLines;
-        private FormComponentEnable m_nAccessoryButtonEnabledWhen;
         private FormTextSize m_nTextSize;
 
         /// <summary>
@@ -229,34 +224,11 @@ namespace Galvira.Forms
         }
 
         /// <summary>
-        /// When the accessory button can be used, also while the text itself is disabled.
-        /// </summary>
-        public FormComponentEnable AccessoryButtonEnabledWhen
-        {
-            get { return m_nAccessoryButtonEnabledWhen; }
-            set
-            {
-                if (value != m_nAccessoryButtonEnabledWhen)
-                {
-                    m_nAccessoryButtonEnabledWhen = value;
-                    OnEnabledChanged(EventArgs.Empty);
-                }
-            }
-        }
-
-        /// <summary>
         /// Whether the accessory button can be used now.
         /// </summary>
-        public Boolean AccessoryButtonEnabled
+        public override Boolean AccessoryButtonEnabled
         {
-            get
-            {
-                if (m_fAccessoryButtonIsAlwaysEnabled)
-                    return true;
-                if (m_nAccessoryButtonEnabledWhen == FormComponentEnable.FormEnabled)
-                    return EffectiveEnabled;
-                return IsEnabledWhen(m_nAccessoryButtonEnabledWhen);
-            }
+            get { return m_fAccessoryButtonIsAlwaysEnabled || base.AccessoryButtonEnabled; }
         }
 
         /// <summary>
@@ -282,6 +254,10 @@ namespace Galvira.Forms
             }
         }
 
+        /// <summary>
+        /// Validates the "Text" property.
+        /// </summary>
+        /// <returns><c>true</c> if the value is valid; otherwise, <c>false</c> and the "ErrorText" property will indicate why.</returns>
         public override Boolean Validate()
         {
             if (!base.Validate())
