@@ -24,19 +24,6 @@ namespace Galvira.BankingForms
 		}
 
 		/// <summary>
-		/// Gives each object that takes a category the one picked: its full name, null for none.
-		/// </summary>
-		public static void SelectCategory(ModelObjectList vObjects, Category aCategory)
-		{
-			foreach (ModelObject aObject in vObjects)
-			{
-				ICategorizableObject aCategorizable = aObject as ICategorizableObject;
-				if (aCategorizable != null)
-					aCategorizable.UserCategory = aCategory?.FullName;
-			}
-		}
-
-		/// <summary>
 		/// Removes each object from the collection it belongs to.
 		/// </summary>
 		public static void RemoveList(IEnumerable vObjects)

@@ -87,8 +87,8 @@ namespace Galvira.BotBanking.Views {
 					}
 				}
 
-			CategoryPickerDialog.Show(Activity, ModelSession.Singleton.Model.Categories.GetCategories(nPseudos, null, false), CategoryIconSource, sCategory, (ssender, e) => {
-				BankingForms.Util.SelectCategory(vMobs, e.Category);
+			CategoryPickerDialog.Show(Activity, ModelSession.Singleton.Model.Categories.GetCategories(nPseudos, sCategorizerSuggest, false), CategoryIconSource, sCategory, (ssender, e) => {
+				FinModel.Util.SelectCategory(vMobs, e.Category);
 				FinishActionMode();
 				});
 			}
