@@ -31,22 +31,14 @@ namespace Galvira.Forms
         #region Form Content
 
         /// <summary>
-        ///     Called when the form has been created; a form without components of its own adds
-        ///     nothing.
+        ///     Called when the form has been created.
         /// </summary>
-        protected virtual void OnFormCreate()
-        {
-            // nop
-        }
+        protected abstract void OnFormCreate();
 
         /// <summary>
-        ///     Called to fill in the form from the given object; a form that shows no object fills
-        ///     in nothing.
+        ///     Called to fill in the form from the given object.
         /// </summary>
-        protected virtual void OnFormFillIn(object aObject)
-        {
-            // nop
-        }
+        protected abstract void OnFormFillIn(object aObject);
 
         /// <summary>
         ///     Add a text-only component.

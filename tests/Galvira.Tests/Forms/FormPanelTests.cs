@@ -28,6 +28,10 @@ namespace Galvira.Tests.Forms
 				KindComp.SetItems(new[] { new FormSelectorItem("P", "Payee"), new FormSelectorItem("D", "Debtor") });
 				KindComp.ItemSelected += (s, e) => nSelections++;
 			}
+
+			protected override void OnFormFillIn(object aObject)
+			{
+			}
 		}
 
 		// The form in a FormActivity over a screen of the app, as Payments shows its forms.
