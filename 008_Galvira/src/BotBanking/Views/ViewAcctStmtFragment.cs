@@ -221,7 +221,7 @@ namespace Galvira.BotBanking.Views
 			CategoryPickerDialog.Show(aIconView.Context,
 				FinModel.ModelSession.Singleton.Model.Categories.GetCategories(
 				FinModel.PseudoCategories.AutoIndustry,
-				null, false), CategoryIconSource,
+				aStmtEntry.SuggestCategory(), false), CategoryIconSource,
 				aStmtEntry.UserCategory,
 				(object sender, CategorySelectedEventArgs e) => {
 					aStmtEntry.SelectCategory(e.Category);
