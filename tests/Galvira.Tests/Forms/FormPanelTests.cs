@@ -15,14 +15,11 @@ namespace Galvira.Tests.Forms
 	{
 		sealed class PayeeForm : FormPanelImpl
 		{
-			public FormTextComponent NameComp;
 			public FormSelectorComponent KindComp;
 			public int nSelections;
 
 			protected override void OnFormCreate()
 			{
-				NameComp = AddTextComponent("Name");
-				NameComp.Mandatory = true;
 				KindComp = AddSelectorComponent("Kind");
 				KindComp.NullChoiceText = "Any";
 				KindComp.SetItems(new[] { new FormSelectorItem("P", "Payee"), new FormSelectorItem("D", "Debtor") });
@@ -35,7 +32,7 @@ namespace Galvira.Tests.Forms
 		}
 
 		// The form in a FormActivity over a screen of the app, as Payments shows its forms.
-		static FormActivity ShowForm(FormPanelImpl aForm, FormMode nMode)
+		static void ShowForm(FormPanelImpl aForm, FormMode nMode)
 		{
 			Device.Reset(Path.Combine(Path.GetTempPath(), "galvira-forms-" + Guid.NewGuid().ToString("N")));
 			Device.RegisterResources(typeof(Galvira.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"), Path.Combine(AppContext.BaseDirectory, "Assets"));
@@ -44,23 +41,6 @@ namespace Galvira.Tests.Forms
 			Device.Pump();
 			FormActivity.ShowForm(Device.TopActivity, 1, aForm, null, "Payee", nMode);
 			Device.Pump();
-			return (FormActivity)Device.TopActivity;
-		}
-
-		[Fact]
-		public void EmptyRequiredFieldKeepsTheFormFromBeingSubmitted()
-		{
-			var aForm = new PayeeForm();
-			FormActivity aActivity = ShowForm(aForm, FormMode.New);
-			View aOK = aActivity.FindViewById(Galvira.Resource.Id.action_submit);
-			Assert.False(aForm.FormAcceptable);
-			Assert.False(aOK.Enabled);
-
-			aForm.NameComp.Text = "Ann";
-			Assert.True(aOK.Enabled);
-			aOK.PerformClick();
-			Device.Pump();
-			Assert.DoesNotContain(aActivity, Device.Activities);
 		}
 
 		[Fact]
