@@ -21,12 +21,10 @@ namespace Galvira.Crypto
 	/// </summary>
 	public class CryMDC2 : CryDigest
 	{
-		private CryHashPadType m_nPadType;
 		private MemoryStream m_aData = new MemoryStream();
 
 		public CryMDC2(CryHashPadType nPadType)
 		{
-			m_nPadType = nPadType;
 		}
 
 		public override void Initialize()

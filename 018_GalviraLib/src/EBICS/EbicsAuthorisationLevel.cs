@@ -19,31 +19,27 @@ namespace Galvira.EBICS
 	}
 
 	/// <summary>
-	/// An authorisation level with its signature class and description, for selection lists.
+	/// An authorisation level with its description, for selection lists.
 	/// </summary>
 	public sealed class EbicsAuthorisationLevelInfo
 	{
-		private EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel nLevel, string sSignatureClass, string sDescription)
+		private EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel nLevel, string sDescription)
 		{
 			AuthorisationLevel = nLevel;
-			SignatureClass = sSignatureClass;
 			Description = sDescription;
 		}
 
 		public EbicsAuthorisationLevel AuthorisationLevel { get; }
-
-		/// <summary>E, A, B or T; null for Blank.</summary>
-		public string SignatureClass { get; }
 
 		public string Description { get; }
 
 		public static EbicsAuthorisationLevelInfo[] GetAll()
 		{
 			return new EbicsAuthorisationLevelInfo[] {
-				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Verfueger, "E", "Einzelunterschrift (E)"),
-				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Autorisationsmanager, "A", "Erstunterschrift (A)"),
-				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Serviceleister, "B", "Zweitunterschrift (B)"),
-				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Einreicher_Verweigert, "T", "Transportunterschrift (T)")
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Verfueger, "Einzelunterschrift (E)"),
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Autorisationsmanager, "Erstunterschrift (A)"),
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Serviceleister, "Zweitunterschrift (B)"),
+				new EbicsAuthorisationLevelInfo(EbicsAuthorisationLevel.Einreicher_Verweigert, "Transportunterschrift (T)")
 			};
 		}
 

@@ -24,7 +24,6 @@ namespace Galvira.EBICS
 		private const string SHA256URI = "http://www.w3.org/2001/04/xmlenc#sha256";
 		private const string C14NURI = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315";
 		private const string RSASHA256URI = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
-		private const string NOPUBKEYDATA = "090005";
 		private const int SEGMENTSIZE = 1024 * 1024;
 
 		public EbicsClient(EbicsContact aContact, EbicsUserKeys aKeys)

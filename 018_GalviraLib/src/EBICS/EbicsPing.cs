@@ -48,7 +48,7 @@ namespace Galvira.EBICS
 			foreach (XmlElement xVersion in aAnswer.SelectNodes("/h:ebicsHEVResponse/h:VersionNumber", aNamespaces)) {
 				EbicsVersion nVersion = EbicsVersionConverter.FromString(xVersion.GetAttribute("ProtocolVersion"));
 				if (nVersion != EbicsVersion.Undefined)
-					vVersions.Add(new EbicsVersionInfo(nVersion, xVersion.InnerText));
+					vVersions.Add(new EbicsVersionInfo(nVersion));
 			}
 			Versions = vVersions.ToArray();
 		}

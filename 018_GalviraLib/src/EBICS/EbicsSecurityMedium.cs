@@ -8,13 +8,6 @@ namespace Galvira.EBICS
 	/// </summary>
 	public abstract class EbicsSecurityMedium
 	{
-		protected EbicsSecurityMedium(EbicsContact aContact)
-		{
-			Contact = aContact;
-		}
-
-		public EbicsContact Contact { get; }
-
 		public abstract EbicsSecurityMediumType MediumType { get; }
 
 		/// <summary>
@@ -37,7 +30,7 @@ namespace Galvira.EBICS
 	/// </summary>
 	public sealed class EbicsSecurityMediumVoid : EbicsSecurityMedium
 	{
-		public EbicsSecurityMediumVoid(EbicsContact aContact) : base(aContact)
+		public EbicsSecurityMediumVoid(EbicsContact aContact)
 		{
 		}
 

@@ -12,9 +12,7 @@ namespace Galvira.EBICS
 		H003 = 3,
 		H004 = 4,
 		H005 = 5,
-		V24 = H003,
-		V25 = H004,
-		V30 = H005
+		V25 = H004
 	}
 
 	/// <summary>
@@ -56,18 +54,16 @@ namespace Galvira.EBICS
 	}
 
 	/// <summary>
-	/// A version a host offers (HEV): the schema and the version number ("02.50").
+	/// A version a host offers (HEV), by its schema.
 	/// </summary>
 	public sealed class EbicsVersionInfo : IComparable
 	{
-		public EbicsVersionInfo(EbicsVersion nProtocolVersion, string sVersionNumber)
+		public EbicsVersionInfo(EbicsVersion nProtocolVersion)
 		{
 			ProtocolVersion = nProtocolVersion;
-			VersionNumber = sVersionNumber;
 		}
 
 		public EbicsVersion ProtocolVersion { get; }
-		public string VersionNumber { get; }
 
 		public int CompareTo(object aOther)
 		{

@@ -20,8 +20,6 @@ namespace Galvira.Sepa
 			get { return m_sTagName; }
 		}
 
-		internal abstract SepaMessageType MessageType { get; }
-
 		/// <summary>Message identification (GrpHdr/MsgId).</summary>
 		public string MessageIdentification { get; set; }
 
@@ -85,11 +83,6 @@ namespace Galvira.Sepa
 		{
 		}
 
-		internal override SepaMessageType MessageType
-		{
-			get { return SepaMessageType.CreditTransfer; }
-		}
-
 		public override SepaPaymentInformation NewPaymentInformation()
 		{
 			return new SepaCreditTransferPaymentInformation();
@@ -101,11 +94,6 @@ namespace Galvira.Sepa
 		public SepaDirectDebitPaymentInitiation()
 			: base("CstmrDrctDbtInitn")
 		{
-		}
-
-		internal override SepaMessageType MessageType
-		{
-			get { return SepaMessageType.DirectDebit; }
 		}
 
 		public override SepaPaymentInformation NewPaymentInformation()
@@ -166,33 +154,18 @@ namespace Galvira.Sepa
 
 		public DateTime RequestedExecutionDate { get; set; }
 
-		public SepaPartyIdentification Debtor
-		{
-			get { return m_aDebtor; }
-		}
+		public SepaPartyIdentification Debtor { get; } = new SepaPartyIdentification();
 
-		public SepaIBAN DebtorAccountIBAN
-		{
-			get { return m_aDebtorAccountIBAN; }
-			set { m_aDebtorAccountIBAN = value ?? SepaIBAN.NullIBAN; }
-		}
+		public SepaIBAN DebtorAccountIBAN { get; set; } = SepaIBAN.NullIBAN;
 
 		public string DebtorAccountCurrency { get; set; }
 
-		public SepaBIC DebtorAgentBIC
-		{
-			get { return m_aDebtorAgentBIC; }
-			set { m_aDebtorAgentBIC = value ?? SepaBIC.NullBIC; }
-		}
+		public SepaBIC DebtorAgentBIC { get; set; } = SepaBIC.NullBIC;
 
 		public override SepaTransactionInformation NewTransactionInformation()
 		{
 			return new SepaCreditTransferTransactionInformation();
 		}
-
-		private readonly SepaPartyIdentification m_aDebtor = new SepaPartyIdentification();
-		private SepaIBAN m_aDebtorAccountIBAN = SepaIBAN.NullIBAN;
-		private SepaBIC m_aDebtorAgentBIC = SepaBIC.NullBIC;
 	}
 
 	/// <summary>
@@ -208,24 +181,13 @@ namespace Galvira.Sepa
 
 		public DateTime RequestedCollectionDate { get; set; }
 
-		public SepaPartyIdentification Creditor
-		{
-			get { return m_aCreditor; }
-		}
+		public SepaPartyIdentification Creditor { get; } = new SepaPartyIdentification();
 
-		public SepaIBAN CreditorAccountIBAN
-		{
-			get { return m_aCreditorAccountIBAN; }
-			set { m_aCreditorAccountIBAN = value ?? SepaIBAN.NullIBAN; }
-		}
+		public SepaIBAN CreditorAccountIBAN { get; set; } = SepaIBAN.NullIBAN;
 
 		public string CreditorAccountCurrency { get; set; }
 
-		public SepaBIC CreditorAgentBIC
-		{
-			get { return m_aCreditorAgentBIC; }
-			set { m_aCreditorAgentBIC = value ?? SepaBIC.NullBIC; }
-		}
+		public SepaBIC CreditorAgentBIC { get; set; } = SepaBIC.NullBIC;
 
 		public string CreditorSchemeIdentification { get; set; }
 
@@ -237,10 +199,6 @@ namespace Galvira.Sepa
 		{
 			return new SepaDirectDebitTransactionInformation();
 		}
-
-		private readonly SepaPartyIdentification m_aCreditor = new SepaPartyIdentification();
-		private SepaIBAN m_aCreditorAccountIBAN = SepaIBAN.NullIBAN;
-		private SepaBIC m_aCreditorAgentBIC = SepaBIC.NullBIC;
 	}
 
 	/// <summary>
@@ -264,26 +222,11 @@ namespace Galvira.Sepa
 	/// </summary>
 	public class SepaCreditTransferTransactionInformation : SepaTransactionInformation
 	{
-		public SepaPartyIdentification Creditor
-		{
-			get { return m_aCreditor; }
-		}
+		public SepaPartyIdentification Creditor { get; } = new SepaPartyIdentification();
 
-		public SepaIBAN CreditorAccountIBAN
-		{
-			get { return m_aCreditorAccountIBAN; }
-			set { m_aCreditorAccountIBAN = value ?? SepaIBAN.NullIBAN; }
-		}
+		public SepaIBAN CreditorAccountIBAN { get; set; } = SepaIBAN.NullIBAN;
 
-		public SepaBIC CreditorAgentBIC
-		{
-			get { return m_aCreditorAgentBIC; }
-			set { m_aCreditorAgentBIC = value ?? SepaBIC.NullBIC; }
-		}
-
-		private readonly SepaPartyIdentification m_aCreditor = new SepaPartyIdentification();
-		private SepaIBAN m_aCreditorAccountIBAN = SepaIBAN.NullIBAN;
-		private SepaBIC m_aCreditorAgentBIC = SepaBIC.NullBIC;
+		public SepaBIC CreditorAgentBIC { get; set; } = SepaBIC.NullBIC;
 	}
 
 	/// <summary>
@@ -291,32 +234,17 @@ namespace Galvira.Sepa
 	/// </summary>
 	public class SepaDirectDebitTransactionInformation : SepaTransactionInformation
 	{
-		public SepaPartyIdentification Debtor
-		{
-			get { return m_aDebtor; }
-		}
+		public SepaPartyIdentification Debtor { get; } = new SepaPartyIdentification();
 
-		public SepaIBAN DebtorAccountIBAN
-		{
-			get { return m_aDebtorAccountIBAN; }
-			set { m_aDebtorAccountIBAN = value ?? SepaIBAN.NullIBAN; }
-		}
+		public SepaIBAN DebtorAccountIBAN { get; set; } = SepaIBAN.NullIBAN;
 
-		public SepaBIC DebtorAgentBIC
-		{
-			get { return m_aDebtorAgentBIC; }
-			set { m_aDebtorAgentBIC = value ?? SepaBIC.NullBIC; }
-		}
+		public SepaBIC DebtorAgentBIC { get; set; } = SepaBIC.NullBIC;
 
 		public string MandateIdentification { get; set; }
 
 		public DateTime MandateDateOfSignature { get; set; }
 
 		public string CreditorSchemeIdentification { get; set; }
-
-		private readonly SepaPartyIdentification m_aDebtor = new SepaPartyIdentification();
-		private SepaIBAN m_aDebtorAccountIBAN = SepaIBAN.NullIBAN;
-		private SepaBIC m_aDebtorAgentBIC = SepaBIC.NullBIC;
 	}
 
 	// ----------------------------------------------------------------------------------------
@@ -361,11 +289,6 @@ namespace Galvira.Sepa
 			: base(sTagName, "Rpt")
 		{
 		}
-
-		internal override SepaMessageType MessageType
-		{
-			get { return SepaMessageType.Camt052; }
-		}
 	}
 
 	/// <summary>camt.053: statements (Stmt) of booked entries.</summary>
@@ -374,11 +297,6 @@ namespace Galvira.Sepa
 		public SepaBankToCustomerStatement(string sTagName)
 			: base(sTagName, "Stmt")
 		{
-		}
-
-		internal override SepaMessageType MessageType
-		{
-			get { return SepaMessageType.Camt053; }
 		}
 	}
 }
