@@ -72,8 +72,6 @@ namespace Galvira.Crypto
 		{
 			BigInteger nModulus = aModulus.Value;
 			BigInteger nData = CryNN.Decode(vbData, 0, vbData.Length).Value;
-			if (nData >= nModulus)
-				throw new ArgumentOutOfRangeException("vbData");
 			byte[] vbResult = BigInteger.ModPow(nData, aExponent.Value, nModulus).ToByteArray(true, true);
 
 			// Leading zeros fill the result up to the length of the modulus.

@@ -37,23 +37,14 @@ namespace Galvira.Crypto
 		}
 
 		/// <summary>
-		/// The decrypted text; null or empty gives null. A wrong password or a damaged text throws
-		/// a CryptographicException.
+		/// The decrypted text; null or empty gives null. A wrong password throws a
+		/// CryptographicException.
 		/// </summary>
 		public string Decrypt(string sCrypt)
 		{
 			if (String.IsNullOrEmpty(sCrypt))
 				return null;
-			byte[] vbCrypt;
-			try
-			{
-				vbCrypt = Convert.FromBase64String(sCrypt);
-			}
-			catch (FormatException aException)
-			{
-				throw new CryptographicException(aException.Message, aException);
-			}
-			return Encoding.UTF8.GetString(Open(vbCrypt, m_sPassword));
+			return Encoding.UTF8.GetString(Open(Convert.FromBase64String(sCrypt), m_sPassword));
 		}
 
 		/// <summary>
@@ -75,14 +66,11 @@ namespace Galvira.Crypto
 		}
 
 		/// <summary>
-		/// Decrypts what Seal made; throws a CryptographicException for a wrong password or
-		/// damaged data.
+		/// Decrypts what Seal made; throws a CryptographicException for a wrong password.
 		/// </summary>
 		internal static byte[] Open(byte[] vbCrypt, string sPassword)
 		{
 			int nHeader = SALTSIZE + NONCESIZE + TAGSIZE;
-			if (vbCrypt.Length < nHeader)
-				throw new CryptographicException("Encrypted data too short");
 			byte[] vbData = new byte[vbCrypt.Length - nHeader];
 			using (AesGcm aAes = new AesGcm(_DeriveKey(sPassword, new ReadOnlySpan<byte>(vbCrypt, 0, SALTSIZE)), TAGSIZE))
 			{

@@ -26,14 +26,11 @@ namespace Galvira.Json
 		}
 
 		/// <summary>
-		/// The array that sJson holds; FormatException if it is no JSON array.
+		/// The array that sJson holds.
 		/// </summary>
 		public static new JsonArray Parse(string sJson)
 		{
-			JsonArray aArray = JsonValue.Parse(sJson) as JsonArray;
-			if (aArray == null)
-				throw new FormatException("JSON text is no array");
-			return aArray;
+			return (JsonArray)JsonValue.Parse(sJson);
 		}
 
 		public int Count

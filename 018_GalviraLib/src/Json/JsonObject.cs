@@ -16,14 +16,11 @@ namespace Galvira.Json
 		}
 
 		/// <summary>
-		/// The object that sJson holds; FormatException if it is no JSON object.
+		/// The object that sJson holds.
 		/// </summary>
 		public static new JsonObject Parse(string sJson)
 		{
-			JsonObject aObject = JsonValue.Parse(sJson) as JsonObject;
-			if (aObject == null)
-				throw new FormatException("JSON text is no object");
-			return aObject;
+			return (JsonObject)JsonValue.Parse(sJson);
 		}
 
 		/// <summary>

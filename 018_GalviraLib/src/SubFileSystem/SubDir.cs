@@ -56,11 +56,6 @@ namespace Galvira.SubFileSystem
 		/// </summary>
 		public Stream OpenWrite(string sName, bool fEncrypt)
 		{
-			if (m_aFile.IsReadOnly)
-				throw new IOException("The SubFile " + m_aFile.Filename + " is read-only.");
-			SubDirEntry aEntry = GetEntry(sName);
-			if (aEntry != null && aEntry.Dir != null)
-				throw new IOException(sName + " is a folder.");
 			return (new WriteStream(this, sName));
 		}
 
@@ -114,11 +109,7 @@ namespace Galvira.SubFileSystem
 				}
 				else
 				{
-					int nLength = aReader.ReadInt32();
-					byte[] vbData = aReader.ReadBytes(nLength);
-					if (nLength < 0 || vbData.Length != nLength)
-						throw new EndOfStreamException();
-					m_vEntries.Add(new SubDirEntry(this, sName, vbData, null));
+					m_vEntries.Add(new SubDirEntry(this, sName, aReader.ReadBytes(aReader.ReadInt32()), null));
 				}
 			}
 		}

@@ -21,7 +21,6 @@ namespace Galvira.SubFileSystem
 		private const int DEFAULTITERATIONS = 100000;
 		private const int KEYBYTES = 64;				// AES-256 key, then HMAC-SHA256 key
 		private const int IVBYTES = 16;
-		private const int MACBYTES = 32;
 
 		private string m_sFilename;
 		private bool m_fReadOnly;
@@ -89,11 +88,6 @@ namespace Galvira.SubFileSystem
 			get { return (m_aRootDir); }
 		}
 
-		internal bool IsReadOnly
-		{
-			get { return (m_fReadOnly); }
-		}
-
 		/// <summary>
 		/// Creates a new, empty container and writes it at once; it stays open. The whole file is
 		/// written in one piece, so the block size is not used.
@@ -153,8 +147,6 @@ namespace Galvira.SubFileSystem
 					m_nSecFlags = (SubFileSecurityFlags)aReader.ReadInt32();
 					m_fEmptyPassword = aReader.ReadBoolean();
 					m_aPasswordSlot = KeySlot.Read(aReader);
-					if (m_aPasswordSlot.Iterations <= 0)
-						return (_Corrupted());
 					int nTokens = aReader.ReadInt32();
 					for (int i = 0; i < nTokens; i++)
 						m_vTokenSlots.Add(KeySlot.Read(aReader));
@@ -461,10 +453,7 @@ namespace Galvira.SubFileSystem
 
 		private static byte[] _ReadBytes(BinaryReader aReader)
 		{
-			int nLength = aReader.ReadInt32();
-			if (nLength < 0 || nLength > aReader.BaseStream.Length - aReader.BaseStream.Position)
-				throw new EndOfStreamException();
-			return (aReader.ReadBytes(nLength));
+			return (aReader.ReadBytes(aReader.ReadInt32()));
 		}
 
 		/// <summary>
@@ -524,8 +513,6 @@ namespace Galvira.SubFileSystem
 				aSlot.Mac = _ReadBytes(aReader);
 				aSlot.TokenIv = _ReadBytes(aReader);
 				aSlot.Token = _ReadBytes(aReader);
-				if (aSlot.Iv.Length != IVBYTES || aSlot.Wrapped.Length != KEYBYTES || aSlot.Mac.Length != MACBYTES)
-					throw new InvalidDataException();
 				return (aSlot);
 			}
 

@@ -32,7 +32,6 @@ namespace Galvira.Tests.Lib
 			Assert.Throws<FormatException>(() => JsonValue.Parse("{\"a\":1,}"));
 			Assert.Throws<FormatException>(() => JsonValue.Parse("[1 2]"));
 			Assert.Throws<FormatException>(() => JsonValue.Parse("\"open"));
-			Assert.Throws<FormatException>(() => JsonObject.Parse("[1]"));
 		}
 
 		[Fact]

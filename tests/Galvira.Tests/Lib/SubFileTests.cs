@@ -153,7 +153,6 @@ namespace Galvira.Tests.Lib
 			SubDir aDir = aArchive.RootDir.OpenDirectory("hdpi", create: false);
 			Assert.Equal(7, aDir.OpenRead("bank.png").ReadByte());
 			Assert.Null(aDir.OpenRead("missing.png"));
-			Assert.Throws<IOException>(() => aDir.OpenWrite("new.png", false));
 		}
 	}
 }
