@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Galvira.Sepa
@@ -88,12 +87,7 @@ namespace Galvira.Sepa
 		/// <summary>The text without blanks and in upper case; null for empty text.</summary>
 		public static string Capture(string sBIC)
 		{
-			if (sBIC == null) return null;
-			StringBuilder aBIC = new StringBuilder(sBIC.Length);
-			foreach (char c in sBIC) {
-				if (!Char.IsWhiteSpace(c)) aBIC.Append(Char.ToUpperInvariant(c));
-			}
-			return (aBIC.Length == 0) ? null : aBIC.ToString();
+			return SepaIBAN.Capture(sBIC);
 		}
 
 		/// <summary>

@@ -19,7 +19,6 @@ namespace Galvira.Sepa
 
 		public SepaDocument(SepaMessageInfo aMessageInfo, SepaMessage aMessage)
 		{
-			if (aMessageInfo == null || aMessage == null) throw new ArgumentNullException();
 			m_aMessageInfo = aMessageInfo;
 			m_aMessage = aMessage;
 			m_ns = aMessageInfo.Namespace;
@@ -279,7 +278,7 @@ namespace Galvira.Sepa
 				aTx.Amount = _ParseDecimal(eAmount.Value);
 				aTx.AmountCurrency = (string)eAmount.Attribute("Ccy");
 			}
-			// the writer's stand-in for a missing reference reads back as none
+			// NOTPROVIDED, which the writer puts for a missing reference, reads back as none
 			string sEndToEndId = _Value(eTx, "PmtId", "EndToEndId");
 			aTx.EndToEndId = (sEndToEndId == NOTPROVIDED) ? null : sEndToEndId;
 			aTx.PurposeCode = _Value(eTx, "Purp", "Cd");

@@ -26,30 +26,15 @@ namespace Galvira.Sepa
 
 		public static SepaBalance ProduceBalance(DateTime tDate, SepaBalanceType nType, string sCurrency)
 		{
-			return new SepaBalance(OPENINGBALANCE + _Sum(tDate.Date.AddDays(-MAXDAYS), tDate.Date), sCurrency, tDate, nType);
+			return new SepaBalance(OPENINGBALANCE + Sum(g_vBookings, tDate.Date.AddDays(-MAXDAYS), tDate.Date), sCurrency, tDate, nType);
 		}
 
 		/// <summary>The bookings of the period with the opening and closing balance.</summary>
 		public static SepaStatement ProduceStatement(SepaAccount aAcct, DateTime tFromDate, DateTime tToDate, SepaMessageType nMsgType)
 		{
 			SepaStatement aStmt = ProduceStatementFrame(aAcct, tFromDate, tToDate, nMsgType);
-			for (DateTime tDay = tFromDate.Date; tDay <= tToDate.Date; tDay = tDay.AddDays(1)) {
-				foreach (Booking aBooking in g_vBookings) {
-					if (tDay.Day != aBooking.nDay) continue;
-					SepaTransactionDetails aTx = new SepaTransactionDetails();
-					SepaStatementEntry aEntry = SepaStatementEntry.CreateEntry(aTx);
-					aEntry.BookingDate = aEntry.ValueDate = tDay;
-					aEntry.Amount.SetValue(aBooking.dAmount);
-					aEntry.Amount.Currency = aAcct.Currency;
-					aEntry.AdditionalEntryInformation = aBooking.sText;
-					SepaPartyIdentification aParty = (aBooking.dAmount < 0) ? aTx.Creditor : aTx.Debtor;
-					aParty.Name = aBooking.sParty;
-					aTx.RemittanceInformation = aBooking.sPurpose + " " + tDay.ToString("MM/yyyy");
-					aTx.TransactionDateTime = tDay;
-					aStmt.Entries.InsertEntry(aEntry);
-				}
-			}
-			AddBalances(aStmt, OPENINGBALANCE + _Sum(tFromDate.Date.AddDays(-MAXDAYS), tFromDate.Date.AddDays(-1)));
+			AddBookings(aStmt, g_vBookings, tDay => " " + tDay.ToString("MM/yyyy"));
+			AddBalances(aStmt, OPENINGBALANCE + Sum(g_vBookings, tFromDate.Date.AddDays(-MAXDAYS), tFromDate.Date.AddDays(-1)));
 			return aStmt;
 		}
 
@@ -62,6 +47,30 @@ namespace Galvira.Sepa
 			return aStmt;
 		}
 
+		/// <summary>
+		/// Adds the bookings that fall on the days of the statement; each purpose ends with what
+		/// fnPurposeEnd gives for its day.
+		/// </summary>
+		internal static void AddBookings(SepaStatement aStmt, Booking[] vBookings, Func<DateTime, string> fnPurposeEnd)
+		{
+			for (DateTime tDay = aStmt.FromDateTime; tDay <= aStmt.ToDateTime; tDay = tDay.AddDays(1)) {
+				foreach (Booking aBooking in vBookings) {
+					if (tDay.Day != aBooking.nDay) continue;
+					SepaTransactionDetails aTx = new SepaTransactionDetails();
+					SepaStatementEntry aEntry = SepaStatementEntry.CreateEntry(aTx);
+					aEntry.BookingDate = aEntry.ValueDate = tDay;
+					aEntry.Amount.SetValue(aBooking.dAmount);
+					aEntry.Amount.Currency = aStmt.Account.Currency;
+					aEntry.AdditionalEntryInformation = aBooking.sText;
+					SepaPartyIdentification aParty = (aBooking.dAmount < 0) ? aTx.Creditor : aTx.Debtor;
+					aParty.Name = aBooking.sParty;
+					aTx.RemittanceInformation = aBooking.sPurpose + fnPurposeEnd(tDay);
+					aTx.TransactionDateTime = tDay;
+					aStmt.Entries.InsertEntry(aEntry);
+				}
+			}
+		}
+
 		/// <summary>Adds the opening balance and the closing balance after all entries.</summary>
 		internal static void AddBalances(SepaStatement aStmt, decimal dOpening)
 		{
@@ -72,11 +81,12 @@ namespace Galvira.Sepa
 			aStmt.Balances.Add(new SepaBalance(dClosing, sCurrency, aStmt.ToDateTime, SepaBalanceType.ClosingBooked));
 		}
 
-		private static decimal _Sum(DateTime tFromDate, DateTime tToDate)
+		/// <summary>The sum of the bookings that fall on the days from tFromDate to tToDate.</summary>
+		internal static decimal Sum(Booking[] vBookings, DateTime tFromDate, DateTime tToDate)
 		{
 			decimal dSum = 0;
 			for (DateTime tDay = tFromDate; tDay <= tToDate; tDay = tDay.AddDays(1)) {
-				foreach (Booking aBooking in g_vBookings) {
+				foreach (Booking aBooking in vBookings) {
 					if (tDay.Day == aBooking.nDay) dSum += aBooking.dAmount;
 				}
 			}
@@ -132,7 +142,7 @@ namespace Galvira.Sepa
 
 		public static SepaBalance ProduceBalance(DateTime tDate, SepaBalanceType nType, string sCurrency)
 		{
-			SepaBalance aBalance = new SepaBalance(_Sum(new DateTime(tDate.Year, tDate.Month, 1), tDate.Date), sCurrency, tDate, nType);
+			SepaBalance aBalance = new SepaBalance(SepaDummyData.Sum(g_vBookings, new DateTime(tDate.Year, tDate.Month, 1), tDate.Date), sCurrency, tDate, nType);
 			aBalance.CreditLineAmount.Amount = CREDITLINE;
 			aBalance.CreditLineAmount.Currency = sCurrency;
 			return aBalance;
@@ -143,34 +153,9 @@ namespace Galvira.Sepa
 													SepaMessageType nMsgType, string sCardNo)
 		{
 			SepaStatement aStmt = SepaDummyData.ProduceStatementFrame(aAcct, tFromDate, tToDate, nMsgType);
-			for (DateTime tDay = tFromDate.Date; tDay <= tToDate.Date; tDay = tDay.AddDays(1)) {
-				foreach (SepaDummyData.Booking aBooking in g_vBookings) {
-					if (tDay.Day != aBooking.nDay) continue;
-					SepaTransactionDetails aTx = new SepaTransactionDetails();
-					SepaStatementEntry aEntry = SepaStatementEntry.CreateEntry(aTx);
-					aEntry.BookingDate = aEntry.ValueDate = tDay;
-					aEntry.Amount.SetValue(aBooking.dAmount);
-					aEntry.Amount.Currency = aAcct.Currency;
-					aEntry.AdditionalEntryInformation = aBooking.sText;
-					aTx.Creditor.Name = aBooking.sParty;
-					aTx.RemittanceInformation = aBooking.sPurpose + (sCardNo == null ? "" : " " + sCardNo);
-					aTx.TransactionDateTime = tDay;
-					aStmt.Entries.InsertEntry(aEntry);
-				}
-			}
-			SepaDummyData.AddBalances(aStmt, _Sum(new DateTime(tFromDate.Year, tFromDate.Month, 1), tFromDate.Date.AddDays(-1)));
+			SepaDummyData.AddBookings(aStmt, g_vBookings, tDay => (sCardNo == null) ? "" : " " + sCardNo);
+			SepaDummyData.AddBalances(aStmt, SepaDummyData.Sum(g_vBookings, new DateTime(tFromDate.Year, tFromDate.Month, 1), tFromDate.Date.AddDays(-1)));
 			return aStmt;
-		}
-
-		private static decimal _Sum(DateTime tFromDate, DateTime tToDate)
-		{
-			decimal dSum = 0;
-			for (DateTime tDay = tFromDate; tDay <= tToDate; tDay = tDay.AddDays(1)) {
-				foreach (SepaDummyData.Booking aBooking in g_vBookings) {
-					if (tDay.Day == aBooking.nDay) dSum += aBooking.dAmount;
-				}
-			}
-			return dSum;
 		}
 
 		private const decimal CREDITLINE = 2500m;

@@ -127,7 +127,7 @@ namespace Galvira.Sepa
 
 		/// <summary>
 		/// Checks the form (country code, two check digits, up to 30 letters or digits), the
-		/// length of the country and the mod-97 check digits. Blanks are ignored.
+		/// length of a SEPA country and the mod-97 check digits. Blanks are ignored.
 		/// </summary>
 		public static bool IsValid(string sIBAN)
 		{
@@ -136,8 +136,8 @@ namespace Galvira.Sepa
 			if (!_IsLetter(sIBAN[0]) || !_IsLetter(sIBAN[1]) || !Char.IsDigit(sIBAN[2]) || !Char.IsDigit(sIBAN[3])) {
 				return false;
 			}
-			int nLength;
-			if (g_vLengths.TryGetValue(sIBAN.Substring(0, 2), out nLength) && nLength != sIBAN.Length) {
+			SepaIBANSpec aSpec = SepaIBANSpec.Find(sIBAN.Substring(0, 2));
+			if (aSpec != null && aSpec.Length != sIBAN.Length) {
 				return false;
 			}
 			foreach (char c in sIBAN) {
@@ -198,26 +198,6 @@ namespace Galvira.Sepa
 		private static bool _IsLetter(char c)
 		{
 			return c >= 'A' && c <= 'Z';
-		}
-
-		// IBAN lengths of countries outside the SEPA table, for the length check
-		private static readonly Dictionary<string, int> g_vLengths = _BuildLengths();
-
-		private static Dictionary<string, int> _BuildLengths()
-		{
-			Dictionary<string, int> vLengths = new Dictionary<string, int> {
-				{ "AE", 23 }, { "AL", 28 }, { "AZ", 28 }, { "BA", 20 }, { "BH", 22 }, { "BR", 29 },
-				{ "BY", 28 }, { "CR", 22 }, { "DO", 28 }, { "EG", 29 }, { "FO", 18 }, { "GE", 22 },
-				{ "GL", 18 }, { "GT", 28 }, { "IL", 23 }, { "IQ", 23 }, { "JO", 30 }, { "KW", 30 },
-				{ "KZ", 20 }, { "LB", 28 }, { "LC", 32 }, { "MD", 24 }, { "ME", 22 }, { "MK", 19 },
-				{ "MR", 27 }, { "MU", 30 }, { "PK", 24 }, { "PS", 29 }, { "QA", 29 }, { "RS", 22 },
-				{ "SA", 24 }, { "SC", 31 }, { "ST", 25 }, { "SV", 28 }, { "TL", 23 }, { "TN", 24 },
-				{ "TR", 26 }, { "UA", 29 }, { "VG", 24 }, { "XK", 20 }
-			};
-			foreach (SepaIBANSpec aSpec in SepaIBANSpec.Specs) {
-				vLengths[aSpec.CountryCode] = aSpec.Length;
-			}
-			return vLengths;
 		}
 
 		private string m_sIBAN;

@@ -53,9 +53,6 @@ namespace Galvira.Swift
 		/// </summary>
 		public static decimal Parse(string sValue)
 		{
-			if (sValue == null) {
-				throw new SwiftException("Missing amount");
-			}
 			string s = sValue.Trim().Replace(" ", "").Replace("\u00a0", "");
 			int nComma = s.LastIndexOf(',');
 			int nPoint = s.LastIndexOf('.');
@@ -70,8 +67,7 @@ namespace Galvira.Swift
 				s = s.Substring(0, s.Length - 1);
 			}
 			decimal dValue;
-			if (s.Length == 0 || s.IndexOf('.') != s.LastIndexOf('.')
-				|| !Decimal.TryParse(s, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
+			if (!Decimal.TryParse(s, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
 									CultureInfo.InvariantCulture, out dValue)) {
 				throw new SwiftException("Invalid amount: " + sValue);
 			}

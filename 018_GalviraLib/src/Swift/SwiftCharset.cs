@@ -1,4 +1,5 @@
 using System;
+using Galvira.Sepa;
 
 namespace Galvira.Swift
 {
@@ -15,7 +16,7 @@ namespace Galvira.Swift
 
 		public static bool IsNumeric(string s)
 		{
-			return _All(s, c => c >= '0' && c <= '9');
+			return SepaUtil.IsNumeric(s);
 		}
 
 		public static bool IsAlphaNumeric(string s)
@@ -41,8 +42,7 @@ namespace Galvira.Swift
 		/// <summary>The country code, characters 5 and 6 of the BIC, or null.</summary>
 		public static string GetCountryCode(string sBIC)
 		{
-			if (sBIC == null || sBIC.Length < 6) return null;
-			return sBIC.Substring(4, 2).ToUpperInvariant();
+			return SepaBIC.GetCountryCode(sBIC);
 		}
 	}
 }
