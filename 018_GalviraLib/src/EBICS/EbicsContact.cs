@@ -152,10 +152,7 @@ namespace Galvira.EBICS
 		/// </summary>
 		public EbicsUserKeys OpenUserKeys(string sPassword)
 		{
-			string sKeys = _GetProtectedKeys();
-			if (sKeys == null)
-				throw new CryptographicException("No keys.");
-			return EbicsUserKeys.Unprotect(sKeys, sPassword);
+			return EbicsUserKeys.Unprotect(_GetProtectedKeys(), sPassword);
 		}
 
 		/// <summary>

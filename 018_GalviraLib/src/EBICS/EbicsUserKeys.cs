@@ -58,8 +58,6 @@ namespace Galvira.EBICS
 			XmlDocument aDoc = new XmlDocument();
 			aDoc.LoadXml(sProtected);
 			XmlElement xRoot = aDoc.DocumentElement;
-			if (xRoot.Name != "EbicsUserKeys")
-				throw new CryptographicException("No EBICS keys.");
 			DateTime tCreated = DateTime.Parse(xRoot.GetAttribute("Created"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 			return new EbicsUserKeys(_ReadKey(xRoot, "A006", sPassword), _ReadKey(xRoot, "X002", sPassword),
 				_ReadKey(xRoot, "E002", sPassword), tCreated);
@@ -98,8 +96,6 @@ namespace Galvira.EBICS
 		private static RSA _ReadKey(XmlElement xRoot, string sVersion, string sPassword)
 		{
 			XmlElement xKey = (XmlElement)xRoot.SelectSingleNode("Key[@Version='" + sVersion + "']");
-			if (xKey == null)
-				throw new CryptographicException("No " + sVersion + " key.");
 			RSA aKey = RSA.Create();
 			int nRead;
 			aKey.ImportEncryptedPkcs8PrivateKey(sPassword ?? "", Convert.FromBase64String(xKey.InnerText), out nRead);

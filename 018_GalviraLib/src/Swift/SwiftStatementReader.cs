@@ -26,7 +26,6 @@ namespace Galvira.Swift
 		/// <param name="nMsgType">940, 942, or 0 for statements of either kind; both are read alike</param>
 		public SwiftStatementReader(SwiftReader aReader, int nMsgType)
 		{
-			if (aReader == null) throw new ArgumentNullException();
 			m_aReader = aReader;
 		}
 

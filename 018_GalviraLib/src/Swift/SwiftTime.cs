@@ -24,9 +24,6 @@ namespace Galvira.Swift
 
 		public SwiftTime(int nHour, int nMinute, int nSecond)
 		{
-			if (nHour < 0 || nHour > 23 || nMinute < 0 || nMinute > 59 || nSecond < 0 || nSecond > 59) {
-				throw new ArgumentOutOfRangeException();
-			}
 			m_nSeconds = nHour * 3600 + nMinute * 60 + nSecond + 1;
 		}
 
