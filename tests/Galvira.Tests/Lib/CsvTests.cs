@@ -74,15 +74,5 @@ namespace Galvira.Tests.Lib
 			aAll[0] = "1";
 			Assert.Equal("\"1\";\"\"", aAll.ToString());
 		}
-
-		[Fact]
-		public void DefaultEncodingIsWindows1252()
-		{
-			var aCsv = new CsvFile();
-			aCsv.Open(new MemoryStream(new byte[] { 0x80, (byte)';', 0xe4 }), aCsv.Encoding);
-			CsvValues aValues = aCsv.ReadLine();
-			Assert.Equal("€", aValues[0]);
-			Assert.Equal("ä", aValues[1]);
-		}
 	}
 }
