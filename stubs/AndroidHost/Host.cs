@@ -198,9 +198,44 @@ namespace AndroidHost
 				throw new HostException("Which view?");
 			var vAll = Roots.SelectMany(Walk).ToList();
 			var aFound = vAll.Where(v => IdName(v) == sName).OrderBy(v => v.IsShown ? 0 : 1).FirstOrDefault()
-				?? vAll.Where(v => v.IsShown && (string.Equals(TextOf(v)?.Replace(' ', '_'), sName, StringComparison.OrdinalIgnoreCase) || string.Equals(v.ContentDescription, sName, StringComparison.OrdinalIgnoreCase))).FirstOrDefault()
-				?? vAll.Where(v => v.IsShown && v is TextView t && string.Equals(t.Hint?.Replace(' ', '_'), sName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+				?? vAll.Where(v => v.IsShown && IsNamed(v, sName)).FirstOrDefault();
 			return aFound ?? throw new HostException("No view '" + sName + "' on this screen.");
+		}
+
+		// A view's text, description or a field's hint names it; spaces and line breaks are written as _.
+		static bool IsNamed(View aView, string sName)
+		{
+			string Plain(string s) => s?.Replace("\\n", "_").Replace('\n', '_').Replace(' ', '_');
+			return string.Equals(Plain(TextOf(aView)), Plain(sName), StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(aView.ContentDescription, sName, StringComparison.OrdinalIgnoreCase)
+				|| aView is TextView t && string.Equals(Plain(t.Hint), Plain(sName), StringComparison.OrdinalIgnoreCase);
+		}
+
+		// A form field's label: the first view after it (alone or in the component's row) that is what the
+		// command needs.
+		static View Beside(View aLabel, Func<View, bool> fnWanted)
+		{
+			if (!(aLabel is TextView) || aLabel.Parent is not ViewGroup aGroup)
+				return null;
+			int nLabel = aGroup.IndexOfChild(aLabel);
+			return Enumerable.Range(nLabel + 1, aGroup.ChildCount - nLabel - 1).Select(aGroup.GetChildAt).SelectMany(Walk).FirstOrDefault(v => v.IsShown && fnWanted(v));
+		}
+
+		// The view named in row N of a list on the top window (a row's button), or null.
+		View InRow(string sName, string sPosition)
+		{
+			if (!int.TryParse(sPosition, NumberStyles.Integer, CultureInfo.InvariantCulture, out int nRow))
+				return null;
+			foreach (var aList in Roots.SelectMany(Walk).OfType<AdapterView>().Where(a => a.IsShown))
+			{
+				int nChild = nRow - aList.FirstVisiblePosition;
+				if (nChild < 0 || nChild >= aList.ChildCount)
+					continue;
+				var aView = Walk(aList.GetChildAt(nChild)).FirstOrDefault(v => v.IsShown && (IdName(v) == sName || IsNamed(v, sName)));
+				if (aView != null)
+					return aView;
+			}
+			return null;
 		}
 
 		View FindUsable(string sName)
@@ -215,12 +250,15 @@ namespace AndroidHost
 
 		void Tap(string sName, string sPosition)
 		{
-			if (sPosition != null)
+			// tap ID N: the view ID in row N of a list, else item N of the list ID
+			var aView = sPosition == null ? FindUsable(sName) : InRow(sName, sPosition);
+			if (aView == null)
 			{
 				Pick(sName, sPosition);
 				return;
 			}
-			var aView = FindUsable(sName);
+			if (!aView.Enabled)
+				throw new HostException("'" + sName + "' is disabled.");
 			Activity?.OnUserInteraction();
 			// a tap lands on the innermost clickable view: the view itself or the first parent that takes clicks
 			for (var v = aView; v != null; v = v.Parent as View)
@@ -267,8 +305,8 @@ namespace AndroidHost
 					break;
 				case TextView t:
 					// a form field's label: the field after it
-					if (!t.Editable && t.Parent is ViewGroup aGroup)
-						t = Enumerable.Range(aGroup.IndexOfChild(t) + 1, Math.Max(0, aGroup.ChildCount - aGroup.IndexOfChild(t) - 1)).Select(aGroup.GetChildAt).FirstOrDefault(v => v.IsShown && v is TextView f && f.Editable) as TextView ?? t;
+					if (!t.Editable)
+						t = Beside(t, v => v is TextView f && f.Editable) as TextView ?? t;
 					if (!t.Editable)
 						throw new HostException("'" + sName + "' is not an input field.");
 					t.SetFocus(true);
@@ -315,10 +353,14 @@ namespace AndroidHost
 		void Pick(string sName, string sPosition)
 		{
 			var aView = FindUsable(sName);
+			// a form field's label: the selector after it
+			if (aView is TextView && !(aView is AutoCompleteTextView))
+				aView = Beside(aView, v => v is AdapterView || v is SeekBar || v is AndroidX.RecyclerView.Widget.RecyclerView || v is AndroidX.ViewPager.Widget.ViewPager) ?? aView;
 			Activity?.OnUserInteraction();
 			switch (aView)
 			{
 				case AbsSpinner s: s.SetSelection(Position(s.Count, sPosition)); break;
+				case SeekBar b: b.Slide(Position(b.Max + 1, sPosition)); break;
 				case AdapterView a:
 					int n = Position(a.Count, sPosition);
 					a.PerformItemClick(a.RowView(n), n, a.GetItemIdAtPosition(n));

@@ -285,6 +285,12 @@ namespace Android.Views
 		{
 			if (!IsAttachedToWindow) return;
 			IsAttachedToWindow = false;
+			// a closed window's view gives up the focus without telling
+			if (FocusedView == this)
+			{
+				FocusedView = null;
+				IsFocused = false;
+			}
 			OnDetachedFromWindow();
 		}
 

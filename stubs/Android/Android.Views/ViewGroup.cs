@@ -82,6 +82,9 @@ namespace Android.Views
 
 		void Detach(View aChild)
 		{
+			// a removed view that holds the focus loses it (and says so), as on Android
+			for (var v = FocusedView; v != null; v = v.Parent as View)
+				if (v == aChild) { FocusedView.SetFocus(false); break; }
 			aChild.Parent = null;
 			aChild.DispatchDetachedFromWindow();
 			OnViewRemoved(aChild);

@@ -111,6 +111,9 @@ namespace Android.Widget
 			foreach (var w in m_vWatchers.ToArray()) w.BeforeTextChanged(aOld, 0, sOld.Length, sText.Length);
 			BeforeTextChanged?.Invoke(this, new BeforeTextChangedEventArgs(sOld, 0, sOld.Length, sText.Length));
 			m_sText = sText;
+			// the selection stays within the text
+			SelectionStart = Math.Min(SelectionStart, sText.Length);
+			SelectionEnd = Math.Min(SelectionEnd, sText.Length);
 			var aNew = new Java.Lang.String(sText);
 			OnTextChanged(aNew, 0, sOld.Length, sText.Length);
 			foreach (var w in m_vWatchers.ToArray()) w.OnTextChanged(aNew, 0, sOld.Length, sText.Length);
