@@ -89,7 +89,7 @@ namespace Galvira.BankingForms {
             }
             // Under the SEPA restriction the country must have a known spec and the exact length
             // from that spec.
-            if( OnlySEPA ) {
+            if( OnlySEPA && !String.IsNullOrEmpty( sText ) ) {
                 SepaIBANSpec aSpec = SepaIBANSpec.Find( SepaIBAN.GetCountryCode( sText ) );
                 if( aSpec == null ) {
                     ErrorText = Txt.Get( "IbanComponent_InvalidCountryCode" );

@@ -191,7 +191,7 @@ namespace AndroidHost
 			}
 		}
 
-		/// <summary>The view named by an id name (or its text, description or a field's hint, spaces written as _) on the top window.</summary>
+		/// <summary>The view named by an id name (or its text, description or a field's hint) on the top window.</summary>
 		public View Find(string sName)
 		{
 			if (string.IsNullOrEmpty(sName))
@@ -259,7 +259,17 @@ namespace AndroidHost
 			}
 			if (!aView.Enabled)
 				throw new HostException("'" + sName + "' is disabled.");
+			// a selector's label: its selector
+			if (aView is TextView && !aView.HasOnClickListeners && Beside(aView, v => v is AbsSpinner) is AbsSpinner aSelector)
+				aView = aSelector;
 			Activity?.OnUserInteraction();
+			// a spinner's tap opens its choices: the host lists them (pick ID N sets one)
+			if (aView is AbsSpinner aSpinner)
+			{
+				Messages.Add("choices: " + string.Join(", ", Enumerable.Range(0, aSpinner.Count).Select(i => i + " \"" + string.Join(" | ", Walk(aSpinner.Adapter.GetDropDownView(i, null, aSpinner)).Select(TextOf).Where(t => !string.IsNullOrEmpty(t))) + "\"")));
+				aView.PerformClick();
+				return;
+			}
 			// a tap lands on the innermost clickable view: the view itself or the first parent that takes clicks
 			for (var v = aView; v != null; v = v.Parent as View)
 			{
@@ -526,7 +536,7 @@ namespace AndroidHost
 					var aRow = aList.GetChildAt(i);
 					string sRow = string.Join(" | ", Walk(aRow).Where(v => v.IsShown || !v.IsAttachedToWindow).Select(TextOf).Where(s => !string.IsNullOrEmpty(s)));
 					string sChecked = aRow is ICheckable rc ? (rc.Checked ? "[x] " : "[ ] ") : aRow.Activated ? "[x] " : "";
-					aText.Append(new string(' ', nDepth * 2 + 2)).Append(i).Append(": ").Append(sChecked).AppendLine(sRow);
+					aText.Append(new string(' ', nDepth * 2 + 2)).Append(aList is AbsSpinner s ? s.SelectedItemPosition : i + aList.FirstVisiblePosition).Append(": ").Append(sChecked).AppendLine(sRow);
 				}
 				return;
 			}

@@ -1,6 +1,7 @@
 // Stand-in for the Android platform: the camera. It sees the picture the host hands in (Camera.HandIn, the host's
 // "camera PATH"): a preview frame (NV21: the picture's luminance at the preview size) goes to the preview
-// callback once per picture, and TakePicture returns the picture file's bytes as the JPEG.
+// callback once per picture, and TakePicture returns the picture file's bytes as the JPEG. A picture answers the
+// capture that sees it: once that camera is released, the next one waits for a new picture.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,6 +60,7 @@ namespace Android.Hardware
 				var aCallback = m_aWaitingJpeg;
 				m_aWaitingJpeg = null;
 				m_fPreviewing = false;
+				m_sSeenPicture = sPicture;
 				aCallback.OnPictureTaken(File.ReadAllBytes(sPicture), this);
 				return;
 			}
@@ -125,6 +127,9 @@ namespace Android.Hardware
 		{
 			m_fPreviewing = false;
 			s_vOpen.Remove(this);
+			// the picture answered this capture: a later one waits for the next picture
+			if (m_sSeenPicture != null && m_sSeenPicture == Device.CameraPicture)
+				Device.CameraPicture = null;
 		}
 
 		public void Unlock() { }

@@ -48,10 +48,7 @@ namespace Galvira.Tests.BankingForms
 			// as the categories view adds one: a new category, shown for change
 			m_aPayments.ShowCategory(new Category(m_aModel, "Kategorie"), FormMode.Change);
 			m_aHost.Pump();
-			FormPanelImpl aForm = _Form();
-			_Field(aForm, "CategoryPanel_NameLabel").Text = "Miete";
-			_Field(aForm, "CategoryPanel_ParentLabel").Text = "Wohnen";
-			m_aHost.Execute("tap action_submit");
+			_Run("type CategoryPanel_NameLabel Miete", "type CategoryPanel_ParentLabel Wohnen", "tap action_submit");
 
 			Category aCategory = m_aModel.Categories.FindCategory("Wohnen:Miete");
 			Assert.NotNull(aCategory);
@@ -78,10 +75,8 @@ namespace Galvira.Tests.BankingForms
 
 			m_aPayments.ShowImport(aAcct);
 			m_aHost.Pump();
-			FormPanelImpl aForm = _Form();
-			_Field(aForm, "ImportPanel_FileFormatLabel").Text = new ImportExportMT940().FilterName;
-			((FormFilePickerComponent)_Field(aForm, "ImportPanel_FilePickerLabel")).FilePath = sFile;
-			m_aHost.Execute("tap ImportPanel_ImportButton");
+			// the format's choices list MT940 first, the file picker the file in the downloads folder
+			_Run("pick ImportPanel_FileFormatLabel 0", "pick ImportPanel_FilePickerLabel 0", "tap ImportPanel_ImportButton");
 
 			Assert.Equal(2, aAcct.Stmt.Count);
 			Assert.Contains(aAcct.Stmt.ToArray(), o => ((AcctStmtEntry)o).PayeePayerName == "Vermieter GmbH" && ((AcctStmtEntry)o).Amount == 12.50m);
@@ -101,8 +96,7 @@ namespace Galvira.Tests.BankingForms
 
 			m_aPayments.ShowCategory(m_aModel.Categories.FindCategory("Auto"), FormMode.Change);
 			m_aHost.Pump();
-			_Field(_Form(), "CategoryPanel_NameLabel").Text = "Fahrzeug";
-			m_aHost.Execute("tap action_submit");
+			_Run("type CategoryPanel_NameLabel Fahrzeug", "tap action_submit");
 
 			Assert.Null(m_aModel.Categories.FindCategory("Auto:Sprit"));
 			Assert.NotNull(m_aModel.Categories.FindCategory("Fahrzeug:Sprit"));
@@ -120,16 +114,11 @@ namespace Galvira.Tests.BankingForms
 			Assert.Contains(aFormat.FilterName, ImportExportResult.BadFile.GetImportResultText("kategorien.sta", aFormat.ErrorText));
 		}
 
-		// The form of the form screen on top, as the program shows it.
-		private FormPanelImpl _Form()
+		// The user's commands on the screen on top.
+		private void _Run(params string[] vsCommands)
 		{
-			FormActivity aActivity = (FormActivity)m_aHost.Activity;
-			return (FormPanelImpl)typeof(FormActivity).GetField("m_aForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(aActivity);
-		}
-
-		private static FormComponent _Field(FormPanelImpl aForm, string sLabel)
-		{
-			return Array.Find(aForm.FormComponents, c => c.Label == sLabel);
+			foreach (string sCommand in vsCommands)
+				m_aHost.Execute(sCommand);
 		}
 	}
 }

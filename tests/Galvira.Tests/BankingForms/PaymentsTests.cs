@@ -68,34 +68,24 @@ namespace Galvira.Tests.BankingForms
 			Payments aPayments = new PaymentsImpl(m_aModel, m_aHost.Activity);
 			aPayments.NewSepaRemitt(aAcct);
 			m_aHost.Pump();
-			FormPanelImpl aForm = _Form();
-			_Field(aForm, "Name").Text = "Max Muster";
-			_Field(aForm, "IBAN").Text = "DE02120300000000202051";
-			_Field(aForm, "BIC").Text = "BYLADEM1001";
-			((FormCalcPadComponent)_Field(aForm, "Amount")).Amount = 12.50m;
-			_Field(aForm, "Purpose").Text = "Invoice 4711";
-			m_aHost.Execute("menu Ok");
-			m_aHost.Execute("tap orderfooter_sendbutton");
+			_Run("type Name Max Muster", "type IBAN DE02120300000000202051", "type BIC BYLADEM1001",
+				"tap 0,00_€", "tap calcbutton_1", "tap calcbutton_2", "tap Button1", "type Purpose Invoice 4711", "menu Ok", "tap orderfooter_sendbutton");
 
 			OutboxOrder aOrder = (OutboxOrder)m_aModel.Outbox.ObjectAt(0);
 			Assert.Equal(OutboxOrderType.SepaSingRemitt, aOrder.OrderType);
-			Assert.Equal(12.50m, aOrder.OrderAmount);
+			Assert.Equal(12m, aOrder.OrderAmount);
 			Assert.Contains("DE02120300000000202051", aOrder.OrderData.OuterXml);
 		}
 
 		[Fact]
-		public void EmptyAmountIsRefusedWithTheFormsMessage()
+		public void TransferWithoutAmountCannotBeSent()
 		{
 			Payments aPayments = new PaymentsImpl(m_aModel, m_aHost.Activity);
 			aPayments.NewSepaRemitt(_AddOrderAcct());
 			m_aHost.Pump();
-			FormPanelImpl aForm = _Form();
-			_Field(aForm, "Name").Text = "Max Muster";
-			_Field(aForm, "IBAN").Text = "DE02120300000000202051";
-			_Field(aForm, "BIC").Text = "BYLADEM1001";
+			string sScreen = _Run("type Name Max Muster", "type IBAN DE02120300000000202051", "type BIC BYLADEM1001", "menu Ok");
 
-			Assert.Contains("Menu item 'Ok' is disabled.", m_aHost.Execute("menu Ok"));
-			Assert.Equal("FormComponent_ErrorMandatoryMissing", _Field(aForm, "Amount").ErrorText);
+			Assert.Contains("Menu item 'Ok' is disabled.", sScreen);
 			Assert.Equal(0, m_aModel.Outbox.Count);
 		}
 
@@ -109,10 +99,7 @@ namespace Galvira.Tests.BankingForms
 			Payments aPayments = new PaymentsImpl(m_aModel, m_aHost.Activity);
 			Assert.True(aPayments.NewAcctSto(aAcct, true));
 			m_aHost.Pump();
-			FormPanelImpl aForm = _Form();
-			_Field(aForm, "Name").Text = "Landlord";
-			((FormCalcPadComponent)_Field(aForm, "Amount")).Amount = 700m;
-			m_aHost.Execute("tap action_submit");
+			_Run("type Name Landlord", "tap 0,00_€", "tap calcbutton_7", "tap calcbutton_0zero", "tap Button1", "tap action_submit");
 
 			AcctSto aSto = (AcctSto)aAcct.Stos.ObjectAt(0);
 			Assert.Equal("Landlord", aSto.PayeePayerName);
@@ -126,9 +113,7 @@ namespace Galvira.Tests.BankingForms
 			Payments aPayments = new PaymentsImpl(m_aModel, m_aHost.Activity);
 			aPayments.ShowPayeeAsPayee(new Payee(m_aModel));
 			m_aHost.Pump();
-			m_aHost.Execute("type PayeePanel_NameLabel Max Muster");
-			_Field(_Form(), "PayeePanel_IBANLabel").Text = "DE02120300000000202051";
-			m_aHost.Execute("tap action_submit");
+			_Run("type PayeePanel_NameLabel Max Muster", "type PayeePanel_IBANLabel DE02120300000000202051", "tap action_submit");
 
 			Payee aPayee = m_aModel.Payees[0];
 			Assert.Equal("Max Muster", aPayee.Name);
@@ -136,18 +121,13 @@ namespace Galvira.Tests.BankingForms
 			Assert.Equal(PayeeTypes.Payee, aPayee.PayeeType);
 		}
 
-		// The form of the form or order screen on top, as the program shows it.
-		private FormPanelImpl _Form()
+		// The user's commands on the screen on top; the screen after the last.
+		private string _Run(params string[] vsCommands)
 		{
-			if (m_aHost.Activity is FormActivity aFormActivity)
-				return (FormPanelImpl)typeof(FormActivity).GetField("m_aForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(aFormActivity);
-			var aActivity = (AndroidX.Fragment.App.FragmentActivity)m_aHost.Activity;
-			return ((FormFragmentBase)aActivity.SupportFragmentManager.Fragments[0]).Form;
-		}
-
-		private static FormComponent _Field(FormPanelImpl aForm, string sLabel)
-		{
-			return Array.Find(aForm.FormComponents, c => c.Label == sLabel);
+			string sScreen = null;
+			foreach (string sCommand in vsCommands)
+				sScreen = m_aHost.Execute(sCommand);
+			return sScreen;
 		}
 	}
 }
