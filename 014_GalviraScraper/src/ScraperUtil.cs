@@ -87,8 +87,6 @@ namespace Galvira.Scraper
 		/// </summary>
 		public static decimal ParseValue(string sValue, bool fUS = false)
 		{
-			if (sValue == null) throw new ArgumentNullException();
-
 			StringBuilder sb = new StringBuilder(sValue.Length);
 			bool fNegative = false;
 			foreach (char ch in sValue)

@@ -29,8 +29,6 @@ namespace Galvira.FinTS
 		/// <param name="sPayeeAddr">Recipient at the bank, or null.</param>
 		public FinOrder Build(FinAcct aOrderAcct, string sPlainTextMsg, string sSubject, string sPayeeAddr)
 		{
-			if (sPlainTextMsg == null)
-				throw new ArgumentNullException();
 			if (MaxLen > 0 && sPlainTextMsg.Length > MaxLen)
 				throw new ArgumentException();
 			FinSegment aSegment = BuildOrderSegment(aOrderAcct);

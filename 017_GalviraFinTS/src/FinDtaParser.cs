@@ -20,11 +20,6 @@ namespace Galvira.FinTS
 		//  Reads the remittances of a DTAZV file.
 		public static FinIntRemitt[] ReadDTAZV(string sFilename)
 		{
-			if (sFilename == null)
-			{
-				throw new ArgumentNullException();
-			}
-
 			string sData = Encoding.Latin1.GetString(File.ReadAllBytes(sFilename)).Replace("\r", "").Replace("\n", "");
 			FinDtaParser aParser = new FinDtaParser();
 			List<FinIntRemitt> vRemitts = new List<FinIntRemitt>();

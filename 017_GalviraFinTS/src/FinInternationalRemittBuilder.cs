@@ -1,5 +1,3 @@
-using System;
-
 namespace Galvira.FinTS
 {
 	/// <summary>
@@ -20,8 +18,6 @@ namespace Galvira.FinTS
 		/// <param name="sPayeeAcctID">Identification of the payee account, or null.</param>
 		public FinOrder Build(FinAcct aOrderAcct, FinByteBuffer aDTAZV, string sPayeeAcctID)
 		{
-			if (aOrderAcct == null || aDTAZV == null)
-				throw new ArgumentNullException();
 			FinSegment aSegment = BuildOrderSegment(aOrderAcct);
 			aSegment.SetBinaryElement(3, 1, aDTAZV);
 			aSegment.SetStringElement(4, 1, sPayeeAcctID);

@@ -12,8 +12,6 @@ namespace Galvira.FinTS
 	{
 		protected FinOrderBuilder(FinContact aContact, FinAcctTypeClass nAcctTypeClass)
 		{
-			if (aContact == null)
-				throw new ArgumentNullException();
 			m_aContact = aContact;
 		}
 

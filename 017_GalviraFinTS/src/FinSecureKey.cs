@@ -33,8 +33,6 @@ namespace Galvira.FinTS
 
 		public FinSecureKey(CryRSA aRSA)
 		{
-			if (aRSA == null)
-				throw new ArgumentNullException();
 			m_aRSA = aRSA;
 		}
 

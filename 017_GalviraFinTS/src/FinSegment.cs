@@ -25,8 +25,6 @@ namespace Galvira.FinTS
 
 		public FinSegment(string sType, int nVersion)
 		{
-			if (sType == null)
-				throw new ArgumentNullException();
 			SetStringElement(1, 1, sType);
 			SetIntegerElement(1, 2, 0);
 			SetIntegerElement(1, 3, nVersion);
@@ -569,8 +567,6 @@ namespace Galvira.FinTS
 
 		private void _Set(int nDEG, int nGD, FinDataElement aElement)
 		{
-			if (nDEG < 1 || nGD < 1)
-				throw new ArgumentOutOfRangeException();
 			int i = _Find(nDEG, nGD);
 			if (aElement == null)
 			{

@@ -1,4 +1,3 @@
-using System;
 using System.Xml;
 
 namespace Galvira.FinTS
@@ -31,8 +30,6 @@ namespace Galvira.FinTS
 
 		public override void WriteXml(XmlWriter aXmlWriter)
 		{
-			if (aXmlWriter == null)
-				throw new ArgumentNullException();
 			// Both elements are always written, so that the enclosing element is never empty.
 			aXmlWriter.WriteElementString("TanMediaName", m_sTanMediaName ?? "");
 			aXmlWriter.WriteElementString("OrderRef", m_sOrderRef ?? "");
@@ -40,8 +37,6 @@ namespace Galvira.FinTS
 
 		public override void ReadXml(XmlReader aXmlReader)
 		{
-			if (aXmlReader == null)
-				throw new ArgumentNullException();
 			m_sTanMediaName = _NullIfEmpty(aXmlReader.ReadElementContentAsString("TanMediaName", ""));
 			m_sOrderRef = _NullIfEmpty(aXmlReader.ReadElementContentAsString("OrderRef", ""));
 		}
