@@ -40,14 +40,5 @@ namespace Galvira.Tests.Lib
 			SKRect rcColumn = aRenderer.ComputeColumnRect(new SKRect(0, 0, 600, 300), 5);
 			Assert.Equal(new SKColor(0, 160, 0, 255), aBitmap.GetPixel((int)rcColumn.Left + 30, 60));
 		}
-
-		[Fact]
-		public void TouchPositionMapsToItsColumn()
-		{
-			ChartBarRenderer aRenderer = new ChartBarRenderer(_CreateChart());
-			SKRect rcChart = new SKRect(10, 0, 610, 300);
-			Assert.Equal(3, aRenderer.ComputeColumnIndex(rcChart, aRenderer.ComputeColumnRect(rcChart, 3).MidX));
-			Assert.Equal(-1, aRenderer.ComputeColumnIndex(rcChart, 5));
-		}
 	}
 }

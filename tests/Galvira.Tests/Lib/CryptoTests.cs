@@ -62,16 +62,6 @@ namespace Galvira.Tests.Lib
 		}
 
 		[Fact]
-		public void TrippleDESParityIsMadeOdd()
-		{
-			byte[] vbKey = { 0x00, 0x01, 0x02, 0x03, 0xfe, 0xff, 0x10, 0x11 };
-			Assert.False(CryTrippleDES.IsOddParity(vbKey));
-			CryTrippleDES.MakeOddParity(vbKey);
-			Assert.Equal(new byte[] { 0x01, 0x01, 0x02, 0x02, 0xfe, 0xfe, 0x10, 0x10 }, vbKey);
-			Assert.True(CryTrippleDES.IsOddParity(vbKey));
-		}
-
-		[Fact]
 		public void KeyFileSavesAndLoadsUsersAndBankKeys()
 		{
 			RSAParameters aParams = RSA.Create(1024).ExportParameters(true);

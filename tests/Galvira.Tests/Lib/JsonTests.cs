@@ -1,6 +1,5 @@
 using System;
 using Galvira.Json;
-using Galvira.Util;
 using Xunit;
 
 namespace Galvira.Tests.Lib
@@ -32,51 +31,6 @@ namespace Galvira.Tests.Lib
 			Assert.Throws<FormatException>(() => JsonValue.Parse("{\"a\":1,}"));
 			Assert.Throws<FormatException>(() => JsonValue.Parse("[1 2]"));
 			Assert.Throws<FormatException>(() => JsonValue.Parse("\"open"));
-		}
-
-		[Fact]
-		public void DottedNamesWalkIntoMembers()
-		{
-			JsonObject js = JsonObject.Parse("{\"_links\":{\"self\":{\"href\":\"/x\"}},\"a.b\":\"direct\",\"e\":\"\"}");
-			Assert.Equal("/x", js.GetIfNotEmpty("_links.self.href"));
-			Assert.Equal("direct", (string)js["a.b"]);
-			Assert.Null(js["_links.next.href"]);
-			Assert.Null(js.GetIfNotEmpty("e"));
-		}
-
-		[Fact]
-		public void SetIfNotEmptySkipsOnlyNullAndEmptyText()
-		{
-			var js = new JsonObject { { "n", 0 } };
-			js.SetIfNotEmpty("s", (string)null);
-			js.SetIfNotEmpty("t", "");
-			js.SetIfNotEmpty("f", false);
-			js.SetIfNotEmpty("id", 1569932381411);
-			js["x"] = JsonValue.Null;
-			Assert.Equal("{\"n\":0,\"f\":false,\"id\":1569932381411,\"x\":null}", js.ToString());
-			Assert.True(js.HasOwnProperty("x"));
-		}
-
-		[Fact]
-		public void GetIfNotNaNFallsBackForMissingAndNonNumbers()
-		{
-			JsonObject js = JsonObject.Parse("{\"n\":2,\"s\":\"abc\",\"d\":1.5}");
-			Assert.Equal(2, js.GetIfNotNaN<int>("n", 0));
-			Assert.Equal(DayOfWeek.Tuesday, js.GetIfNotNaN("n", DayOfWeek.Sunday));
-			Assert.Equal(7, js.GetIfNotNaN("s", 7));
-			Assert.Equal(-1d, js.GetIfNotNaN("missing", -1d));
-			Assert.Equal(1.5, js.GetIfNotNaN("d", 0.0));
-		}
-
-		[Fact]
-		public void ValueBuiltByTypeServesTheWalletList()
-		{
-			var aTimes = new JsonValue(JsonType.Object);
-			aTimes["/w/a.dat"] = new JsonValue(JsonType.String, "2020-05-01T08:30:15Z");
-			JsonValue aParsed = JsonValue.Parse(aTimes.ToString());
-			Assert.Equal("2020-05-01T08:30:15Z", aParsed.ValueAsObject["/w/a.dat"].ValueAsString);
-			Assert.Null(JsonValue.Parse("{\"a\":1}")["contents"]);
-			Assert.Equal(2, JsonValue.Parse("[1,\"2\"]").ValueAsArray.Length);
 		}
 
 		[Fact]

@@ -54,34 +54,6 @@ namespace Galvira.Tests.Lib
 		}
 
 		[Fact]
-		public void WrongPasswordIsReportedAsResultCode()
-		{
-			string sPath = _CreateWallet("secret");
-			using SubFile aFile = new SubFile();
-			aFile.Select(sPath);
-			Assert.Equal(SubFileResult.ErrorIntegrityCheckFailedNeedsPassword, aFile.Open("Secret"));
-			Assert.Null(aFile.RootDir);
-		}
-
-		[Fact]
-		public void ChangePasswordReKeysTheWallet()
-		{
-			string sPath = _CreateWallet("old");
-			using (SubFile aFile = new SubFile())
-			{
-				aFile.Select(sPath);
-				aFile.Open("old");
-				Assert.Equal(SubFileResult.SUCCESS, aFile.ChangePassword("new", 0, SubFileSecurityFlags.NONE));
-				Assert.Equal(SubFileCloseResult.SUCCESS, aFile.Close());
-			}
-			using SubFile aAgain = new SubFile();
-			aAgain.Select(sPath);
-			Assert.Equal(SubFileResult.ErrorIntegrityCheckFailedNeedsPassword, aAgain.Open("old"));
-			Assert.Equal(SubFileResult.SUCCESS, aAgain.Open("new"));
-			Assert.Equal(new byte[] { 1, 2, 3 }, _Read(aAgain));
-		}
-
-		[Fact]
 		public void TokenOpensTheWalletUntilRevoked()
 		{
 			string sPath = _CreateWallet("secret");

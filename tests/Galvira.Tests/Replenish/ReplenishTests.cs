@@ -39,8 +39,7 @@ namespace Galvira.Tests.Replenish
 			Directory.Delete(m_sDir, true);
 		}
 
-		// A new process: the app starts (as its Application does, which doesn't build yet) and the wallet manager of an
-		// earlier one is gone; the test's licence has banking.
+		// A new process: the app starts and the wallet manager of an earlier one is gone; the test's licence has banking.
 		static void _StartProcess()
 		{
 			ActivityStack.CreateApplication(typeof(Application));
@@ -91,24 +90,18 @@ namespace Galvira.Tests.Replenish
 		}
 
 		[Fact]
-		public void AlarmReplenishesTheWalletAndPostsItsNewEntry()
+		public void AlarmReplenishesTheWalletAndPostsItsNewEntryOnce()
 		{
 			_FireReplenishAlarm();
 
 			Notification aNotification = Assert.Single(Device.Notifications.Values);
 			Assert.Equal("Hans Beispiel: -12,50 €", aNotification.Title);
 			Assert.Contains("Miete Maerz", aNotification.Text);
-		}
 
-		[Fact]
-		public void AlarmWithNothingNewPostsNothing()
-		{
-			_FireReplenishAlarm();
-			Device.Notifications.Clear();
-
+			// the next alarm finds nothing new and posts nothing
 			_StartProcess();
 			_FireReplenishAlarm();
-			Assert.Empty(Device.Notifications);
+			Assert.Same(aNotification, Assert.Single(Device.Notifications.Values));
 		}
 	}
 

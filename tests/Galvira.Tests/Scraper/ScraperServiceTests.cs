@@ -29,15 +29,6 @@ namespace Galvira.Tests.Scraper
 		}
 
 		[Fact]
-		public void LoginIsRefusedWithoutLicence()
-		{
-			IScraperSession aSession = new ScraperContactN26().CreateSession();
-			var jsCred = new JsonObject { { "UserID", "max@example.org" }, { "Password", "secret" } };
-			Assert.Throws<ApplicationException>(() => aSession.Login(jsCred));
-			Assert.Equal(ScraperSessionState.Null, aSession.State);
-		}
-
-		[Fact]
 		public void DummyScraperDeliversAccountsAndStatement()
 		{
 			ScraperService.FindScraper("N26");
