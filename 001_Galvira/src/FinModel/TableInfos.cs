@@ -600,6 +600,17 @@ namespace Galvira.FinModel
 			tblInfo.Add("Value",			DEFAULTWIDTH_AMOUNT, TableColumnDataType.Currency, TableColumnDisplayStyle.Plain, AcctTypes.All);
 			// Add the table info
 			g_vTableInfos[ViewID.SearchResult] = tblInfo;
+
+			// .. ViewID.Totals (CategoryTotals): the cells CategoryTotalsView writes into each report row
+			tblInfo = new TableInfo();
+			tblInfo.Add("Label",			DEFAULTWIDTH_CATEGORY, TableColumnDataType.Text, TableColumnDisplayStyle.Stretch, AcctTypes.All);
+			tblInfo.Add("Date",				DEFAULTWIDTH_DATE, TableColumnDataType.Date, TableColumnDisplayStyle.Plain, AcctTypes.All);
+			tblInfo.Add("Count",			DEFAULTWIDTH_INDEX, TableColumnDataType.Integer, TableColumnDisplayStyle.Plain, AcctTypes.All);
+			tblInfo.Add("DecValue",			DEFAULTWIDTH_AMOUNT, TableColumnDataType.Currency, TableColumnDisplayStyle.Plain, AcctTypes.All);
+			tblInfo.Add("Percent",			DEFAULTWIDTH_PORTFITEM_YIELD, TableColumnDataType.Text, TableColumnDisplayStyle.AlignRight, AcctTypes.All);
+			tblInfo.Add("Budget",			DEFAULTWIDTH_AMOUNT, TableColumnDataType.Currency, TableColumnDisplayStyle.Plain, AcctTypes.All);
+			tblInfo.Add("PercentBudgetUsed", DEFAULTWIDTH_PORTFITEM_YIELD, TableColumnDataType.Text, TableColumnDisplayStyle.AlignRight, AcctTypes.All);
+			g_vTableInfos[ViewID.Totals] = tblInfo;
 		}
 
 		/// <summary>
