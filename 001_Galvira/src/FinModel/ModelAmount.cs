@@ -68,7 +68,7 @@ namespace Galvira.FinModel
 
 		public string CurrencySymbolOrCode
 		{
-			get { return ModelRegionInfo.GetCurrencySymbol(m_sCurrencyCode) ?? m_sCurrencyCode; }
+			get { return ViewSettings.UseCurrencyCode ? m_sCurrencyCode : ModelRegionInfo.GetCurrencySymbol(m_sCurrencyCode) ?? m_sCurrencyCode; }
 		}
 
 		public string AmountString
