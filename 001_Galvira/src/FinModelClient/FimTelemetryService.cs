@@ -30,7 +30,7 @@ namespace Galvira.FinModelClient
 
 	/// <summary>
 	///  Uploads the report of a crash to the telemetry host; sends nothing unless a host name is
-	///  set.
+	///  set and the user has not turned telemetry off (privacy settings).
 	/// </summary>
 	public static class FimTelemetryService
 	{
@@ -48,6 +48,8 @@ namespace Galvira.FinModelClient
 		{
 			try
 			{
+				if (FinModel.LocalSettings.TelemetryDisabled)
+					return;
 				using (HttpClient aClient = new HttpClient())
 				{
 					aClient.Timeout = TimeSpan.FromSeconds(10);
