@@ -2,6 +2,7 @@ using System;
 using Android;
 using Android.Content;
 using Galvira.AppBase;
+using Galvira.BotUtil;
 using Galvira.Forms;
 
 namespace Galvira.BankingForms
@@ -75,6 +76,10 @@ namespace Galvira.BankingForms
 				nTimeout = nTimeoutMinutes * TIMEOUT_MINSECONDS * 1000;
 				}
 			App.Singleton.Settings.Timeout = nTimeout;
+
+			// The open screens lock and hide themselves as saved
+			BotSecureActivity.TimeoutMilliseconds = App.Singleton.Settings.Timeout;
+			BotSecureActivity.ScreenShotEnabled = AppSettingsAndroid.ScreenShotEnabled;
 			}
 
 		void TimeoutComponent_ValueChanged(object sender, EventArgs e)

@@ -2,6 +2,9 @@ using System;
 
 using Android.App;
 
+using Galvira.AppBase;
+using Galvira.BotUtil;
+
 namespace Galvira.Cloud
 {
 	/// <summary>
@@ -68,6 +71,10 @@ namespace Galvira.Cloud
 
 			object aContext = OnCreateModel(aWalletInfo);
 			OnPrepareModel(aContext);
+
+			// The main activity's screens lock and hide themselves as the security settings say
+			BotSecureActivity.TimeoutMilliseconds = App.Singleton.Settings.Timeout;
+			BotSecureActivity.ScreenShotEnabled = AppSettingsAndroid.ScreenShotEnabled;
 
 			aActivity.StartActivityForResult(g_tMainActivity, nRequestCode);
 		}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Android.Views;
+using Galvira.BotBanking.Shared;
+using Galvira.Cloud;
+using Xunit;
+
+namespace Galvira.Tests.Start
+{
+	// A wallet's security as the user sets it up through the host: the lock timeout of the settings, the biometric key.
+	[Collection("Device")]
+	public class WalletSecurityTests : IDisposable
+	{
+		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-security-" + Guid.NewGuid().ToString("N"));
+		readonly AndroidHost.Host m_aHost;
+
+		public WalletSecurityTests()
+		{
+			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, m_sDir);
+			// a new process: the wallet manager of an earlier one is gone
+			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			Assert.True(m_aHost.Start());
+			Run("menu startactivity_newwallet", "type Password Secret-Pass-42", "type Password_repeat Secret-Pass-42", "tap action_submit");
+		}
+
+		public void Dispose() => Directory.Delete(m_sDir, true);
+
+		string Run(params string[] vCommands)
+		{
+			string sScreen = null;
+			foreach (string sCommand in vCommands)
+				sScreen = m_aHost.Execute(sCommand);
+			return sScreen;
+		}
+
+		[Fact]
+		public void MainScreenLocksAfterTheTimeoutOfTheSettings()
+		{
+			// no screenshots unless the settings allow them
+			Assert.True(m_aHost.Activity.Window.Attributes.Flags.HasFlag(WindowManagerFlags.Secure));
+			Run("menu ToolMenuItem_Settings", "pick List 8", "check SettingsSecurityPanel_ScreenShotCheckBox",
+				"pick SettingsSecurityPanel_TimeoutBodyText 0", "tap action_submit");
+			Assert.False(m_aHost.Activity.Window.Attributes.Flags.HasFlag(WindowManagerFlags.Secure));
+
+			Run("wait 8000");
+			Assert.IsType<MainActivity>(m_aHost.Activity);
+			Run("wait 3000");
+			Assert.IsType<StartActivity>(m_aHost.Activity);
+		}
+	}
+}
