@@ -8,8 +8,10 @@ using Android.Widget;
 using Android.Runtime;
 using Android.Views;
 using Android.Graphics;
+using Galvira.Biometric;
 using Galvira.BotUtil;
 using Galvira.Cloud;
+using Galvira.Crypto;
 using Galvira.Forms;
 using Galvira.SubFileSystem;
 using Galvira.Util;
@@ -43,9 +45,10 @@ namespace Galvira
     /// <summary>
     /// The launcher: lists the wallets, creates, opens, renames, deletes them and changes their
     /// passwords. An opened wallet is handed to CloudGlue.Starter, which starts the main activity.
+    /// A wallet whose token is stored under its TouchKeyName opens through the biometric prompt.
     /// </summary>
     [Activity(MainLauncher = true, ConfigurationChanges = BotTheme.SplashConfigChanges)]
-    public class StartActivity : Activity
+    public class StartActivity : AndroidX.Fragment.App.FragmentActivity
     {
         const int REQUESTCODE_SETUP = 1;
         const int REQUESTCODE_RENAME = 2;
@@ -53,6 +56,7 @@ namespace Galvira
         const int REQUESTCODE_ABOUT = 4;
         const int REQUESTCODE_MAINACTIVITY = 5;
         const int REQUESTCODE_CLOUD = 6;
+        const string TOKENUSAGEID_TOUCHKEY = "TOUCHKEY";
 
         StartActivityState m_nState = StartActivityState.Splash;
         string m_sError;
@@ -63,6 +67,8 @@ namespace Galvira
         WalletListAdapter m_aListAdapter;
         ListView m_aListView;
         TextView m_aStatusTextView;
+        TouchKeyImplBase m_aTouchKey;
+        AndroidX.Fragment.App.Fragment m_aTouchKeyFragment;  // The parent of the biometric prompt
 
         protected override void OnCreate(Bundle aBundle)
         {
@@ -73,6 +79,10 @@ namespace Galvira
             m_aListView = FindViewById<ListView>(Resource.Id.startactivity_list);
             m_aListAdapter = new WalletListAdapter(this);
             m_aListView.Adapter = m_aListAdapter;
+
+            m_aTouchKey = TouchKeyAndroid.InstallTouchKeyImpl();
+            m_aTouchKeyFragment = new AndroidX.Fragment.App.Fragment();
+            SupportFragmentManager.BeginTransaction().Add(m_aTouchKeyFragment, "touchkey").Commit();
 
             m_aWalletManager = WalletManager.Singleton;
             m_aWalletManager.WalletListChanged += WalletManager_WalletListChanged;
@@ -251,24 +261,64 @@ namespace Galvira
         }
 
         /// <summary>
-        /// Opens the selected wallet with the password; a wrong one is reported.
+        /// Whether the wallet's token is stored under its TouchKeyName.
         /// </summary>
-        internal void Login(string sPassword)
+        internal bool HasTouchKey(WalletInfo aWalletInfo)
+        {
+            return m_aTouchKey != null && m_aTouchKey.HaveTouchKey(aWalletInfo.TouchKeyName);
+        }
+
+        /// <summary>
+        /// Opens the selected wallet with the password; a wrong one is reported. With fStoreTouchKey
+        /// the wallet's token is stored under its TouchKeyName first. Without a password, a wallet
+        /// with a stored token opens through the biometric prompt. A device without a biometric
+        /// refuses both.
+        /// </summary>
+        internal void Login(string sPassword, bool fStoreTouchKey)
         {
             WalletInfo aWalletInfo = m_aSelectedWallet;
             if (aWalletInfo == null)
                 return;
 
-            SubFileResult nResult = aWalletInfo.Open(sPassword);
-            if (nResult != SubFileResult.NoError)
+            bool fRetrieveTouchKey = String.IsNullOrEmpty(sPassword) && HasTouchKey(aWalletInfo);
+            if ((fStoreTouchKey || fRetrieveTouchKey) && TouchKey.BiometricType == BiometricType.None)
             {
-                BotDialogs.Alert(this, WalletManager.GetErrorMessage(nResult), aWalletInfo.WalletName);
+                _Opened(aWalletInfo, SubFileResult.ErrorNoFingerprintReader);
                 return;
             }
-            _StartMainActivity(aWalletInfo, false);
+            if (fRetrieveTouchKey)
+            {
+                // The prompt releases the token; a cancelled prompt leaves the password to the user
+                TouchKeyAndroid.SetTouchKeyImplParent(m_aTouchKeyFragment);
+                if (!m_aTouchKey.RetrieveTouchKey(aWalletInfo.TouchKeyName, aWalletInfo.WalletName,
+                    delegate(byte[] vbToken) { _Opened(aWalletInfo, aWalletInfo.OpenWithToken(TOKENUSAGEID_TOUCHKEY, vbToken)); },
+                    delegate(string sError) { if (sError != null) _Opened(aWalletInfo, SubFileResult.ErrorUnknownFingerprint); }))
+                    _Opened(aWalletInfo, SubFileResult.ErrorInvalidToken);
+                return;
+            }
+
+            SubFileResult nResult = SubFileResult.NoError;
+            if (fStoreTouchKey)
+            {
+                byte[] vbToken;
+                nResult = aWalletInfo.IssueToken(sPassword, TOKENUSAGEID_TOUCHKEY, out vbToken);
+                if (nResult == SubFileResult.NoError)
+                    m_aTouchKey.StoreTouchKey(aWalletInfo.TouchKeyName, vbToken);
+            }
+            if (nResult == SubFileResult.NoError)
+                nResult = aWalletInfo.Open(sPassword);
+            _Opened(aWalletInfo, nResult);
         }
 
         #endregion
+
+        void _Opened(WalletInfo aWalletInfo, SubFileResult nResult)
+        {
+            if (nResult != SubFileResult.NoError)
+                BotDialogs.Alert(this, WalletManager.GetErrorMessage(nResult), aWalletInfo.WalletName);
+            else
+                _StartMainActivity(aWalletInfo, false);
+        }
 
         void _StartMainActivity(WalletInfo aWalletInfo, bool fNewWallet)
         {

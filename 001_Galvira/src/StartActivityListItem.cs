@@ -9,6 +9,7 @@ using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 
+using Galvira.Biometric;
 using Galvira.BotUtil;
 using Galvira.Cloud;
 
@@ -42,6 +43,7 @@ namespace Galvira
 		ImageButton m_aContextButton;          // Panel with the embedded login views.
 		EditText m_aPasswordEditText;
 		ImageButton m_aOKButton;
+		Android.Graphics.Drawables.Drawable m_aOKDrawable;  // The OK button's image without a TouchKey
 
 		/// <summary>
 		/// Constructor for a list item that can contain a <c>ListView</c>'s list item view.
@@ -68,6 +70,7 @@ namespace Galvira
 			this.m_aContextButton = null;
 			this.m_aPasswordEditText = null;
 			this.m_aOKButton = null;
+			this.m_aOKDrawable = null;
 		}
 		
 		/// <summary>
@@ -107,12 +110,14 @@ namespace Galvira
 				this.m_aContextButton = (ImageButton)this.m_aView.FindViewById(Resource.Id.ContextButton);
 				this.m_aPasswordEditText = (EditText)this.m_aView.FindViewById(Resource.Id.PasswordEditText);
 				this.m_aOKButton = (ImageButton)this.m_aView.FindViewById(Resource.Id.OKButton);
+				this.m_aOKDrawable = this.m_aOKButton.Drawable;
 
 				this.m_aWalletNameTextView.Click += new System.EventHandler(this.WalletNameTextView_Click);
 				this.m_aSyncButton.Click += new System.EventHandler(this.SyncButton_Click);
 				this.m_aContextButton.Click += new System.EventHandler(this.ContextButton_Click);
 			    this.m_aPasswordEditText.EditorAction += new System.EventHandler<TextView.EditorActionEventArgs>(PasswordEditText_EditorAction);
 				this.m_aOKButton.Click += new EventHandler(this.OKButton_Click);
+				this.m_aOKButton.LongClick += new EventHandler<View.LongClickEventArgs>(this.OKButton_LongClick);
 
 			}
 			
@@ -197,6 +202,9 @@ namespace Galvira
 			
 			// Show login panel if this wallet is selected
 			this.m_aLoginPanel.Visibility = fIsSelected ? ViewStates.Visible : ViewStates.Gone;
+
+			// A wallet with a TouchKey shows the biometric icon on its OK button
+			this.m_aOKButton.SetImageDrawable(this.m_aStartActivity.HasTouchKey(this.m_aWalletInfo) ? TouchKeyAndroid.GetBiometricIcon(this.m_aStartActivity) : this.m_aOKDrawable);
 			
 			// Readjust input type of password edit box if required
 			InputTypes aInputTypes = this.m_aWalletInfo.NumericPassword ? InputTypes.ClassNumber | InputTypes.NumberVariationPassword
@@ -267,16 +275,27 @@ namespace Galvira
 		}
 
 		/// <summary>
+		/// Called when the user holds the OK button to open the wallet with the password and keep its
+		/// key for the biometric prompt.
+		/// </summary>
+
+		void OKButton_LongClick(object aSender, View.LongClickEventArgs e)
+		{
+			this._Login(true);
+			e.Handled = true;
+		}
+
+		/// <summary>
 		/// Login attempt with current password.
 		/// </summary>
 
-		void _Login()
+		void _Login(bool fStoreTouchKey = false)
 		{
 			string sPassword = this.m_aPasswordEditText.Text;
 			// The field is cleared before the login call so the password does not stay on screen
 			// whatever the outcome.
 			this.m_aPasswordEditText.Text = null;
-			this.m_aStartActivity.Login(sPassword);
+			this.m_aStartActivity.Login(sPassword, fStoreTouchKey);
 		}
 	}
 }

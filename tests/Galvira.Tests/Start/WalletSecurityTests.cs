@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Android.StandIn;
 using Android.Views;
 using Galvira.BotBanking.Shared;
 using Galvira.Cloud;
+using Galvira.Crypto;
 using Xunit;
 
 namespace Galvira.Tests.Start
@@ -18,8 +20,9 @@ namespace Galvira.Tests.Start
 		public WalletSecurityTests()
 		{
 			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, m_sDir);
-			// a new process: the wallet manager of an earlier one is gone
+			// a new process: the wallet manager and the TouchKey implementation of an earlier one are gone
 			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			TouchKey.SetTouchKeyImpl(null);
 			Assert.True(m_aHost.Start());
 			Run("menu startactivity_newwallet", "type Password Secret-Pass-42", "type Password_repeat Secret-Pass-42", "tap action_submit");
 		}
@@ -47,6 +50,19 @@ namespace Galvira.Tests.Start
 			Assert.IsType<MainActivity>(m_aHost.Activity);
 			Run("wait 3000");
 			Assert.IsType<StartActivity>(m_aHost.Activity);
+		}
+
+		[Fact]
+		public void WalletOpensThroughTheBiometricPromptOnceItsKeyIsStored()
+		{
+			// no biometric is enrolled: the key is refused
+			Assert.Contains("\"No fingerprint reader.\"", Run("tap mainactivity_lockbutton", "type PasswordEditText Secret-Pass-42", "hold OKButton"));
+
+			Device.BiometricEnrolled = true;
+			Run("tap OK", "type PasswordEditText Secret-Pass-42", "hold OKButton", "tap mainactivity_lockbutton");
+			Assert.Null(CloudGlue.Wallet);
+			Run("tap OKButton");
+			Assert.Equal("Konten", CloudGlue.Wallet?.WalletName);
 		}
 	}
 }
