@@ -234,14 +234,16 @@ namespace Galvira
         }
 
         /// <summary>
-        /// Offers rename, change password and delete for the wallet.
+        /// Offers rename, change password and delete for the wallet, and to open it with the typed
+        /// password and keep its key for the biometric prompt (fnStoreTouchKey).
         /// </summary>
-        internal void ShowContextMenu(WalletInfo aWalletInfo)
+        internal void ShowContextMenu(WalletInfo aWalletInfo, Action fnStoreTouchKey)
         {
             string[] vsItems = new string[] {
                 GetString(Resource.String.startactivity_rename),
                 GetString(Resource.String.WalletsChangePassword),
-                GetString(Resource.String.startactivity_delete)
+                GetString(Resource.String.startactivity_delete),
+                GetString(Resource.String.startactivity_touchkey)
             };
             BotDialogs.Choose(this, aWalletInfo.WalletName, vsItems, delegate(object aSender, DialogClickEventArgs e)
             {
@@ -255,6 +257,9 @@ namespace Galvira
                         break;
                     case 2:
                         _DeleteWallet(aWalletInfo);
+                        break;
+                    case 3:
+                        fnStoreTouchKey();
                         break;
                 }
             });

@@ -117,7 +117,6 @@ namespace Galvira
 				this.m_aContextButton.Click += new System.EventHandler(this.ContextButton_Click);
 			    this.m_aPasswordEditText.EditorAction += new System.EventHandler<TextView.EditorActionEventArgs>(PasswordEditText_EditorAction);
 				this.m_aOKButton.Click += new EventHandler(this.OKButton_Click);
-				this.m_aOKButton.LongClick += new EventHandler<View.LongClickEventArgs>(this.OKButton_LongClick);
 
 			}
 			
@@ -251,7 +250,7 @@ namespace Galvira
 
 		private void ContextButton_Click(object aSender, EventArgs e)
 		{
-			this.m_aStartActivity.ShowContextMenu(this.m_aWalletInfo);
+			this.m_aStartActivity.ShowContextMenu(this.m_aWalletInfo, delegate { this._Login(true); });
 		}
 
 		/// <summary>
@@ -272,17 +271,6 @@ namespace Galvira
 		void OKButton_Click(object aSender, EventArgs e)
 		{
 			this._Login();
-		}
-
-		/// <summary>
-		/// Called when the user holds the OK button to open the wallet with the password and keep its
-		/// key for the biometric prompt.
-		/// </summary>
-
-		void OKButton_LongClick(object aSender, View.LongClickEventArgs e)
-		{
-			this._Login(true);
-			e.Handled = true;
 		}
 
 		/// <summary>

@@ -56,10 +56,10 @@ namespace Galvira.Tests.Start
 		public void WalletOpensThroughTheBiometricPromptOnceItsKeyIsStored()
 		{
 			// no biometric is enrolled: the key is refused
-			Assert.Contains("\"No fingerprint reader.\"", Run("tap mainactivity_lockbutton", "type PasswordEditText Secret-Pass-42", "hold OKButton"));
+			Assert.Contains("\"No fingerprint reader.\"", Run("tap mainactivity_lockbutton", "type PasswordEditText Secret-Pass-42", "tap ContextButton", "pick List 3"));
 
 			Device.BiometricEnrolled = true;
-			Run("tap OK", "type PasswordEditText Secret-Pass-42", "hold OKButton", "tap mainactivity_lockbutton");
+			Run("tap OK", "type PasswordEditText Secret-Pass-42", "tap ContextButton", "pick List 3", "tap mainactivity_lockbutton");
 			Assert.Null(CloudGlue.Wallet);
 			Run("tap OKButton");
 			Assert.Equal("Konten", CloudGlue.Wallet?.WalletName);
