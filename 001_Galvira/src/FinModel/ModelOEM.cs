@@ -127,7 +127,9 @@ namespace Galvira.FinModel
 			get {
 				return BankingMethods.Local | BankingMethods.Scraper | BankingMethods.PayPalAPI | BankingMethods.RDHDigiKeys |
 					BankingMethods.FinKeyDB | BankingMethods.FinKeyFile | BankingMethods.FinSmartCard |
-					BankingMethods.EBICSKeyDB | BankingMethods.EBICSKeyFile | BankingMethods.EBICSSmartCard;
+					BankingMethods.EBICSKeyDB | BankingMethods.EBICSKeyFile | BankingMethods.EBICSSmartCard |
+					BankingMethods.FinTSV3 | BankingMethods.EbicsV3 | BankingMethods.OutOfBand | BankingMethods.Manual |
+					BankingMethods.Print | BankingMethods.Disabled;
 			}
 		}
 
