@@ -238,8 +238,10 @@ namespace Galvira.FinModel {
 		// Hierarchical modules.
 		public Accts Accts {
 			get {
-				if( m_aAccts == null )
+				if( m_aAccts == null ) {
 					m_aAccts = new Accts(this);
+					m_aAccts.Changed += delegate { OnChanged(EventArgs.Empty); };
+				}
 				return m_aAccts;
 			}
 		}
@@ -276,6 +278,7 @@ namespace Galvira.FinModel {
 				if( m_aContacts == null ) {
 					m_aContacts = new OnlineContacts(this);
 					m_aContacts.Refresh();
+					m_aContacts.Changed += delegate { OnChanged(EventArgs.Empty); };
 				}
 				return m_aContacts;
 			}
@@ -312,8 +315,10 @@ namespace Galvira.FinModel {
 
 		public AcctGroups Groups {
 			get {
-				if( m_aGroups == null )
+				if( m_aGroups == null ) {
 					m_aGroups = new AcctGroups(this);
+					m_aGroups.Changed += delegate { OnChanged(EventArgs.Empty); };
+				}
 				return m_aGroups;
 			}
 		}
@@ -377,7 +382,7 @@ namespace Galvira.FinModel {
 		// The client of the maker's server, set by the application at start.
 		public static FimService FinModelServer { get; set; }
 
-		// Raised when the notifications of the model change.
+		// Raised when the accounts, groups, contacts or notifications of the model change.
 		public event EventHandler Changed;
 
 		protected virtual void OnChanged(EventArgs aArgs)
