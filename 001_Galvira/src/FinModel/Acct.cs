@@ -429,6 +429,8 @@ namespace Galvira.FinModel
                 if (Stos != null) nViews |= ViewID.StandingOrders;
                 if (Portf != null) nViews |= ViewID.Portfolio;
                 if (Assets != null) nViews |= ViewID.Assets;
+                // Files when there are some or the contact can fetch them (as the older ViewAcct).
+                if (Files != null && (Files.Count > 0 || (Contact != null && Contact.SupportsFiles(this)))) nViews |= ViewID.Files;
                 return nViews;
             }
         }
