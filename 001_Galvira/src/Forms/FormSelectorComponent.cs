@@ -149,9 +149,12 @@ namespace Galvira.Forms
             SetItems(vsTexts, vsTexts);
         }
 
+        /// <summary>
+        /// Sets objects, each wrapped in a selector item showing its own text; null sets an empty list.
+        /// </summary>
         public void SetObjects(Object[] vItems)
         {
-            SetItems(vItems);
+            SetItems(Array.ConvertAll(vItems ?? new Object[0], aItem => (Object)new FormSelectorItem(aItem)));
         }
 
         /// <summary>
