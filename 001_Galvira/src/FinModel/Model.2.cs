@@ -527,12 +527,9 @@ namespace Galvira.FinModel
     public enum OnlineDocketIcon
     {
         /// <summary>
-        /// Lines of their own kind (a bank's alert or a TAN challenge kept in the docket, the
-        /// licence's notes) rank below None, so they never are a run's worst line.
+        /// Lines of their own kind (a bank's alert or a TAN challenge kept in the docket) rank
+        /// below None, so they never are a run's worst line.
         /// </summary>
-        Payday = -7,
-        ShoppingCart = -6,
-        Checkmark = -5,
         ChallengeHistorized = -4,
         AlertHistorized = -3,
         None = -2,
@@ -543,11 +540,17 @@ namespace Galvira.FinModel
         Success = 4,
         Info = 5,
         /// <summary>
+        /// The licence's notes rank above Info: a run the licence stopped is no success.
+        /// </summary>
+        Payday = 6,
+        ShoppingCart = 7,
+        Checkmark = 8,
+        /// <summary>
         /// Ordered by severity: the docket offers the trace from Warning on.
         /// </summary>
-        Warning = 6,
-        Error = 7,
-        Fatal = 8,
+        Warning = 9,
+        Error = 10,
+        Fatal = 11,
         /// <summary>
         /// The icon names of the docket views.
         /// </summary>
