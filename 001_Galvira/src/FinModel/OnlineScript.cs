@@ -847,10 +847,10 @@ namespace Galvira.FinModel {
                     return;
                 }
                 // Online banking needs the app's licence (ModelLicense.HasBanking): without it
-                // the script only tells why in the docket.
+                // (or without any licence) the script only tells why in the docket.
                 ModelLicense aLicense = ModelLicense.Singleton;
-                if (aLicense != null && !aLicense.HasBanking) {
-                    aLicense.AppendNoBankingDocketMessages(this);
+                if (aLicense == null || !aLicense.HasBanking) {
+                    aLicense?.AppendNoBankingDocketMessages(this);
                     return;
                 }
                 Run();

@@ -41,10 +41,12 @@ namespace Galvira.Tests.FinModel
 			Assert.Equal(SubFileResult.SUCCESS, m_aSubFile.Create(Path.Combine(m_sDir, "Test.wallet"), 4096, "secret", 1000,
 				Guid.NewGuid(), SubFileSecurityFlags.NONE, SubFileCipher.AES_CTR_HMAC));
 			m_aModel = new Model(m_aSubFile);
+			ModelLicense.Singleton = new Galvira.Tests.Replenish.BankingLicense();
 		}
 
 		public void Dispose()
 		{
+			ModelLicense.Singleton = null;
 			m_aModel.Close(false);
 			m_aSubFile.Close();
 			Directory.Delete(m_sDir, true);
@@ -283,6 +285,12 @@ namespace Galvira.Tests.FinModel
 				Assert.Equal("No banking licence", aScript.CurrentDocketItem.Text);
 				Assert.Null(m_aModel.Contacts.FindContact("Spooler"));
 				Assert.False(aBanking.InProgress);
+
+				// without any licence the job does not run either
+				ModelLicense.Singleton = null;
+				aScript = aBanking.SyncContact(aContact, false, null);
+				aBanking.RunPending();
+				Assert.Null(m_aModel.Contacts.FindContact("Spooler"));
 			}
 			finally
 			{
