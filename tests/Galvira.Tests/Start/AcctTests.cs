@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using Galvira.Cloud;
+using Galvira.EBICS;
+using Galvira.FinModel;
+using Galvira.FinTS;
+using Xunit;
+
+namespace Galvira.Tests.Start
+{
+	// Accounts and bank contacts as a user makes and opens them, from the program's start in the host.
+	[Collection("Device")]
+	public class AcctTests : IDisposable
+	{
+		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-accts-" + Guid.NewGuid().ToString("N"));
+		readonly AndroidHost.Host m_aHost;
+
+		public AcctTests()
+		{
+			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, Path.Combine(m_sDir, "data"));
+			// a new process: the wallet manager of an earlier one is gone
+			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			Assert.True(m_aHost.Start());
+			Run("menu startactivity_newwallet", "type Password Secret-Pass-42", "type Password_repeat Secret-Pass-42", "tap action_submit");
+		}
+
+		public void Dispose() => Directory.Delete(m_sDir, true);
+
+		string Run(params string[] vCommands)
+		{
+			string sScreen = null;
+			foreach (string sCommand in vCommands)
+				sScreen = m_aHost.Execute(sCommand);
+			return sScreen;
+		}
+
+		[Fact]
+		public void ManualBankAccountOfTheWizardIsListedAtOnceAndInTheAccountChooser()
+		{
+			string sScreen = Run("menu ToolMenuItem_AddAcct", "tap Bank_account", "type NewAcctBankAcctPanel_IbanLabel DE02120300000000202051", "tap okButton");
+			Assert.Contains("1: DE02 1203 0000 0000 2020 51 |", sScreen);
+			Assert.Contains("0: DE02 1203 0000 0000 2020 51 | DE02", Run("menu ViewAcct", "pick acctspinner 1"));
+		}
+
+		[Fact]
+		public void BitcoinAccountIsKeptInBitcoin()
+		{
+			string sScreen = Run("menu ToolMenuItem_AddAcct", "tap NewAcctWizard_AcctTypeCrypto", "pick NewAcctAcctPanel_CurrencyLabel 0", "tap okButton");
+			Assert.Contains("1: Bitcoin | Bitcoin | 0\u00A0₿", sScreen);
+		}
+
+		[Fact]
+		public void AccountWithAFileOffersItsFilesAndTakesADocument()
+		{
+			Model aModel = ModelSession.Singleton.Model;
+			Acct aAcct = new Acct(aModel, AcctTypes.Bank) { AcctName = "Giro", Currency = "EUR" };
+			aModel.Accts.AddAcct(aAcct);
+			// a statement the bank sent earlier
+			AcctFile aFile = new AcctFile(aAcct) { FileTitle = "Statement 1" };
+			aFile.PrimeData(Encoding.ASCII.GetBytes("%PDF"), 0, 4, null);
+			aAcct.Files.Add(aFile);
+			string sDocument = Path.Combine(m_sDir, "invoice.pdf");
+			File.WriteAllBytes(sDocument, Encoding.ASCII.GetBytes("%PDF"));
+
+			string sScreen = Run("menu ViewAcct", "pick acctspinner 1", "tap ViewFiles", "tap fab", "file " + sDocument, "tap action_submit");
+			Assert.Contains("0: [ ] invoice.pdf", sScreen);
+			Assert.Equal(2, aAcct.Files.Count);
+		}
+
+		[Fact]
+		public void FinTSAndEbicsContactsOpenInTheContactsView()
+		{
+			Model aModel = ModelSession.Singleton.Model;
+			aModel.Contacts.AddContact(new OnlineContactFinTS(aModel, aModel.Contacts.FactoryFinTS.ContactFolder,
+				new FinContact("https://127.0.0.1:9/fints", 300, null, "12345678", "user1")) { ContactName = "Testbank" });
+			aModel.Contacts.AddContact(aModel.Contacts.FactoryEBICS.NewContact(
+				new EbicsContact(EbicsVersion.H004) { HostID = "HOST1", HostURL = "http://127.0.0.1:9/ebics", PartnerID = "PARTNER1", UserID = "USER1" }));
+
+			Assert.Contains("EditText \"user1\"", Run("menu ToolMenuItem_BankingSettings", "tap List 1"));
+			Assert.Contains("0: Einzelunterschrift (E)", Run("tap action_cancel", "tap action_cancel", "tap List 0"));
+		}
+
+		[Fact]
+		public void EbicsAccessWhoseIniTheLicenceStopsIsNotKept()
+		{
+			Run("menu ToolMenuItem_AddEBICS", "type NewBankPanel_SearchTextEBICSLabel Testbank", "tap okButton",
+				"type NewEbicsKeysPanel_PasswordLabel Key-Pass-77", "type NewEbicsKeysPanel_PasswordRepeatLabel Key-Pass-77", "tap okButton",
+				"type NewEbicsHostPanel_HostIDLabel HOST1", "type NewEbicsHostPanel_HostURLLabel http://127.0.0.1:9/ebics", "tap nextButton",
+				"type NewEbicsUserPanel_UserIDLabel USER1", "type NewEbicsUserPanel_PartnerIDLabel PARTNER1", "tap okButton");
+
+			Assert.Contains("1: Banking not licensed", Run("tap NewEbicsFinishPanel_IniButtonSuccess_NewEbicsFinishPanel_IniButtonStatusSuccess"));
+			Assert.Contains("NewEbicsFinishPanel_IniButtonFailed", Run("back"));
+			Assert.Equal(0, ModelSession.Singleton.Model.Contacts.Count);
+		}
+	}
+}
