@@ -41,7 +41,7 @@ namespace Galvira.Tests.Start
 		{
 			string sScreen = Run("menu ToolMenuItem_AddAcct", "tap Bank_account", "type NewAcctBankAcctPanel_IbanLabel DE02120300000000202051", "tap okButton");
 			Assert.Contains("1: DE02 1203 0000 0000 2020 51 |", sScreen);
-			Assert.Contains("0: DE02 1203 0000 0000 2020 51 | DE02", Run("menu ViewAcct", "pick acctspinner 1"));
+			Assert.Contains("1: DE02 1203 0000 0000 2020 51 | DE02", Run("menu ViewAcct", "pick acctspinner 1"));
 		}
 
 		[Fact]
