@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using Galvira.Cloud;
 using Galvira.FinModel;
 using Galvira.FinModelClient;
 using PdfSharp.Pdf;
@@ -15,34 +14,20 @@ namespace Galvira.Tests.BankingViews
 {
 	// The totals report and the amount settings as a user works them through the host, and the telemetry opt-out.
 	[Collection("Device")]
-	public class TotalsReportTests : IDisposable
+	public class TotalsReportTests : Start.AppTests
 	{
-		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-totals-" + Guid.NewGuid().ToString("N"));
-		readonly AndroidHost.Host m_aHost;
-
 		public TotalsReportTests()
 		{
-			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, m_sDir);
-			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			Assert.True(m_aHost.Start());
-			Run("menu startactivity_newwallet", "type Password Secret-Pass-42", "type Password_repeat Secret-Pass-42", "tap action_submit",
-				"menu ToolMenuItem_AddAcct", "tap NewAcctWizard_AcctTypeCash", "tap okButton");
+			CreateWallet("Secret-Pass-42");
+			Run("menu ToolMenuItem_AddAcct", "tap NewAcctWizard_AcctTypeCash", "tap okButton");
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			// the settings and the app's licence outlive the app in this process
 			ViewSettings.AmountFlags = ModelAmountFlags.None;
 			ModelLicense.Singleton = null;
-			Directory.Delete(m_sDir, true);
-		}
-
-		string Run(params string[] vCommands)
-		{
-			string sScreen = null;
-			foreach (string sCommand in vCommands)
-				sScreen = m_aHost.Execute(sCommand);
-			return sScreen;
+			base.Dispose();
 		}
 
 		[Fact]
@@ -53,7 +38,7 @@ namespace Galvira.Tests.BankingViews
 			Assert.Contains("42,00 € | Expense", Run("menu ViewTotals"));
 
 			Run("menu Reportmenuitem");
-			using PdfDocument aPdf = PdfReader.Open(Path.Combine(m_sDir, "files", "print", "print.pdf"), PdfDocumentOpenMode.Import);
+			using PdfDocument aPdf = PdfReader.Open(Path.Combine(m_sDir, "device1", "files", "print", "print.pdf"), PdfDocumentOpenMode.Import);
 			string sText = "";
 			foreach (PdfPage aPage in aPdf.Pages)
 				for (int i = 0; i < aPage.Contents.Elements.Count; i++)

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text;
-using Galvira.Cloud;
 using Galvira.EBICS;
 using Galvira.FinModel;
 using Galvira.FinTS;
@@ -12,28 +10,11 @@ namespace Galvira.Tests.Start
 {
 	// Accounts and bank contacts as a user makes and opens them, from the program's start in the host.
 	[Collection("Device")]
-	public class AcctTests : IDisposable
+	public class AcctTests : AppTests
 	{
-		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-accts-" + Guid.NewGuid().ToString("N"));
-		readonly AndroidHost.Host m_aHost;
-
 		public AcctTests()
 		{
-			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, Path.Combine(m_sDir, "data"));
-			// a new process: the wallet manager of an earlier one is gone
-			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			Assert.True(m_aHost.Start());
-			Run("menu startactivity_newwallet", "type Password Secret-Pass-42", "type Password_repeat Secret-Pass-42", "tap action_submit");
-		}
-
-		public void Dispose() => Directory.Delete(m_sDir, true);
-
-		string Run(params string[] vCommands)
-		{
-			string sScreen = null;
-			foreach (string sCommand in vCommands)
-				sScreen = m_aHost.Execute(sCommand);
-			return sScreen;
+			CreateWallet("Secret-Pass-42");
 		}
 
 		[Fact]

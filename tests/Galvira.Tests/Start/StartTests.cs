@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using Galvira.AppBase;
 using Galvira.BotBanking.Shared;
@@ -15,38 +14,8 @@ namespace Galvira.Tests.Start
 {
 	// The program as a user starts and works it through the host: create a wallet, open it, lock, reopen.
 	[Collection("Device")]
-	public class StartTests : IDisposable
+	public class StartTests : AppTests
 	{
-		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-start-" + Guid.NewGuid().ToString("N"));
-		AndroidHost.Host m_aHost;
-
-		public StartTests()
-		{
-			StartDevice(Path.Combine(m_sDir, "device1"));
-		}
-
-		void StartDevice(string sDataDir)
-		{
-			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, sDataDir);
-			// a new process: the wallet manager of an earlier one is gone
-			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			Assert.True(m_aHost.Start());
-		}
-
-		public void Dispose() => Directory.Delete(m_sDir, true);
-
-		string Run(params string[] vCommands)
-		{
-			string sScreen = null;
-			foreach (string sCommand in vCommands)
-				sScreen = m_aHost.Execute(sCommand);
-			return sScreen;
-		}
-
-		void CreateWallet(string sPassword)
-		{
-			Run("menu startactivity_newwallet", "type Password " + sPassword, "type Password_repeat " + sPassword, "tap action_submit");
-		}
 
 		[Fact]
 		public void NewWalletOpensTheMainScreenAndAfterLockReopensWithItsPassword()

@@ -1,40 +1,20 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Android.StandIn;
 using Android.Views;
 using Galvira.BotBanking.Shared;
 using Galvira.Cloud;
-using Galvira.Crypto;
 using Xunit;
 
 namespace Galvira.Tests.Start
 {
 	// A wallet's security as the user sets it up through the host: the lock timeout of the settings, the biometric key.
 	[Collection("Device")]
-	public class WalletSecurityTests : IDisposable
+	public class WalletSecurityTests : AppTests
 	{
-		readonly string m_sDir = Path.Combine(Path.GetTempPath(), "galvira-security-" + Guid.NewGuid().ToString("N"));
-		readonly AndroidHost.Host m_aHost;
-
 		public WalletSecurityTests()
 		{
-			m_aHost = new AndroidHost.Host(typeof(Galvira.Resource).Assembly, m_sDir);
-			// a new process: the wallet manager and the TouchKey implementation of an earlier one are gone
-			typeof(WalletManager).GetField("g_aSingleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			TouchKey.SetTouchKeyImpl(null);
-			Assert.True(m_aHost.Start());
-			Run("menu startactivity_newwallet", "type Password Secret-Pass-42", "type Password_repeat Secret-Pass-42", "tap action_submit");
-		}
-
-		public void Dispose() => Directory.Delete(m_sDir, true);
-
-		string Run(params string[] vCommands)
-		{
-			string sScreen = null;
-			foreach (string sCommand in vCommands)
-				sScreen = m_aHost.Execute(sCommand);
-			return sScreen;
+			CreateWallet("Secret-Pass-42");
 		}
 
 		[Fact]
