@@ -21,7 +21,6 @@ namespace Android.Views
 		public Context Context { get; }
 
 		public static LayoutInflater From(Context aContext) => new StandInLayoutInflater(aContext);
-		public virtual LayoutInflater CloneInContext(Context aContext) => new StandInLayoutInflater(aContext);
 
 		public View Inflate(int nResource, ViewGroup aRoot) => Inflate(nResource, aRoot, aRoot != null);
 

@@ -16,36 +16,22 @@ namespace Android.Views
 	{
 		IMenuItem Add(int nGroupId, int nItemId, int nOrder, int nTitleRes);
 		IMenuItem Add(int nGroupId, int nItemId, int nOrder, ICharSequence sTitle);
-		IMenuItem Add(int nTitleRes);
-		IMenuItem Add(ICharSequence sTitle);
 		ISubMenu AddSubMenu(int nGroupId, int nItemId, int nOrder, ICharSequence sTitle);
-		ISubMenu AddSubMenu(ICharSequence sTitle);
 		IMenuItem FindItem(int nId);
 		IMenuItem GetItem(int nIndex);
 		int Size();
-		bool HasVisibleItems { get; }
 		void RemoveItem(int nId);
-		void RemoveGroup(int nGroupId);
-		void Clear();
-		void Close();
 		void SetGroupCheckable(int nGroupId, bool fCheckable, bool fExclusive);
-		void SetGroupVisible(int nGroupId, bool fVisible);
-		void SetGroupEnabled(int nGroupId, bool fEnabled);
 	}
 
 	public interface ISubMenu : IMenu
 	{
 		IMenuItem Item { get; }
-		ISubMenu SetHeaderTitle(ICharSequence sTitle);
-		ISubMenu SetHeaderTitle(int nTitleRes);
 	}
 
 	public interface IContextMenu : IMenu
 	{
 		IContextMenu SetHeaderTitle(ICharSequence sTitle);
-		IContextMenu SetHeaderTitle(int nTitleRes);
-		IContextMenu SetHeaderIcon(Drawable aIcon);
-		void ClearHeader();
 	}
 
 	public interface IContextMenuContextMenuInfo : IJavaObject { }
@@ -68,10 +54,7 @@ namespace Android.Views
 		bool IsCheckable { get; }
 		View ActionView { get; }
 		bool IsActionViewExpanded { get; }
-		bool HasSubMenu { get; }
 		ISubMenu SubMenu { get; }
-		IContextMenuContextMenuInfo MenuInfo { get; }
-		Intent Intent { get; }
 		IMenuItem SetTitle(int nTitleRes);
 		IMenuItem SetTitle(ICharSequence sTitle);
 		IMenuItem SetIcon(int nIconRes);
@@ -81,21 +64,15 @@ namespace Android.Views
 		IMenuItem SetChecked(bool fChecked);
 		IMenuItem SetCheckable(bool fCheckable);
 		void SetShowAsAction(ShowAsAction nAction);
-		IMenuItem SetShowAsActionFlags(ShowAsAction nAction);
 		IMenuItem SetActionView(View aView);
 		IMenuItem SetActionView(int nLayoutRes);
 		bool CollapseActionView();
-		bool ExpandActionView();
 		IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener aListener);
-		IMenuItem SetIntent(Intent aIntent);
 	}
 
 	public static class IMenuExtensions
 	{
-		public static IMenuItem Add(this IMenu aMenu, string sTitle) => aMenu.Add(new Java.Lang.String(sTitle ?? ""));
 		public static IMenuItem Add(this IMenu aMenu, int nGroupId, int nItemId, int nOrder, string sTitle) => aMenu.Add(nGroupId, nItemId, nOrder, new Java.Lang.String(sTitle ?? ""));
-		public static ISubMenu AddSubMenu(this IMenu aMenu, string sTitle) => aMenu.AddSubMenu(new Java.Lang.String(sTitle ?? ""));
-		public static ISubMenu AddSubMenu(this IMenu aMenu, int nGroupId, int nItemId, int nOrder, string sTitle) => aMenu.AddSubMenu(nGroupId, nItemId, nOrder, new Java.Lang.String(sTitle ?? ""));
 	}
 
 	public static class IMenuItemExtensions
@@ -135,17 +112,12 @@ namespace Android.Views
 			return aItem;
 		}
 
-		public IMenuItem Add(int nTitleRes) => Add(0, 0, 0, nTitleRes);
-		public IMenuItem Add(ICharSequence sTitle) => Add(0, 0, 0, sTitle);
-
 		public ISubMenu AddSubMenu(int nGroupId, int nItemId, int nOrder, ICharSequence sTitle)
 		{
 			var aItem = (MenuItem)Add(nGroupId, nItemId, nOrder, sTitle);
 			aItem.m_aSubMenu = new Menu(m_aContext) { Item = aItem, HeaderTitle = sTitle?.ToString(), OnItemPicked = i => OnItemPicked?.Invoke(i) ?? false };
 			return aItem.m_aSubMenu;
 		}
-
-		public ISubMenu AddSubMenu(ICharSequence sTitle) => AddSubMenu(0, 0, 0, sTitle);
 
 		public IMenuItem FindItem(int nId)
 		{
@@ -162,21 +134,10 @@ namespace Android.Views
 
 		public IMenuItem GetItem(int nIndex) => m_vItems[nIndex];
 		public int Size() => m_vItems.Count;
-		public bool HasVisibleItems => m_vItems.Any(i => i.IsVisible);
 		public void RemoveItem(int nId) => m_vItems.RemoveAll(i => i.ItemId == nId);
-		public void RemoveGroup(int nGroupId) => m_vItems.RemoveAll(i => i.GroupId == nGroupId);
-		public void Clear() => m_vItems.Clear();
-		public void Close() { }
 		public void SetGroupCheckable(int nGroupId, bool fCheckable, bool fExclusive) { foreach (var i in m_vItems.Where(i => i.GroupId == nGroupId)) { i.SetCheckable(fCheckable); i.m_fExclusive = fExclusive; } }
-		public void SetGroupVisible(int nGroupId, bool fVisible) { foreach (var i in m_vItems.Where(i => i.GroupId == nGroupId)) i.SetVisible(fVisible); }
-		public void SetGroupEnabled(int nGroupId, bool fEnabled) { foreach (var i in m_vItems.Where(i => i.GroupId == nGroupId)) i.SetEnabled(fEnabled); }
 
 		public IContextMenu SetHeaderTitle(ICharSequence sTitle) { HeaderTitle = sTitle?.ToString(); return this; }
-		public IContextMenu SetHeaderTitle(int nTitleRes) { HeaderTitle = Text(nTitleRes); return this; }
-		ISubMenu ISubMenu.SetHeaderTitle(ICharSequence sTitle) { HeaderTitle = sTitle?.ToString(); return this; }
-		ISubMenu ISubMenu.SetHeaderTitle(int nTitleRes) { HeaderTitle = Text(nTitleRes); return this; }
-		public IContextMenu SetHeaderIcon(Drawable aIcon) => this;
-		public void ClearHeader() => HeaderTitle = null;
 
 		/// <summary>Pick an item as the user would: the item's own listener first, then the menu's owner.</summary>
 		public bool Perform(IMenuItem aItem)
@@ -278,10 +239,7 @@ namespace Android.Views
 		public ShowAsAction ShowAsAction { get; private set; }
 		public View ActionView { get; private set; }
 		public bool IsActionViewExpanded { get; private set; }
-		public bool HasSubMenu => m_aSubMenu != null;
 		public ISubMenu SubMenu => m_aSubMenu;
-		public IContextMenuContextMenuInfo MenuInfo => m_aMenu.MenuInfo;
-		public Intent Intent { get; private set; }
 
 		public IMenuItem SetTitle(int nTitleRes) { m_sTitle = m_aMenu.m_aContext?.GetString(nTitleRes) ?? Android.Content.Res.Resources.Device.GetString(nTitleRes); return this; }
 		public IMenuItem SetTitle(ICharSequence sTitle) { m_sTitle = sTitle?.ToString(); return this; }
@@ -290,7 +248,6 @@ namespace Android.Views
 		public IMenuItem SetEnabled(bool fEnabled) { IsEnabled = fEnabled; return this; }
 		public IMenuItem SetVisible(bool fVisible) { IsVisible = fVisible; return this; }
 		public IMenuItem SetCheckable(bool fCheckable) { IsCheckable = fCheckable; return this; }
-		public IMenuItem SetIntent(Intent aIntent) { Intent = aIntent; return this; }
 
 		public IMenuItem SetChecked(bool fChecked)
 		{
@@ -302,11 +259,9 @@ namespace Android.Views
 		}
 
 		public void SetShowAsAction(ShowAsAction nAction) => ShowAsAction = nAction;
-		public IMenuItem SetShowAsActionFlags(ShowAsAction nAction) { ShowAsAction = nAction; return this; }
 		public IMenuItem SetActionView(View aView) { ActionView = aView; return this; }
 		public IMenuItem SetActionView(int nLayoutRes) { ActionView = LayoutInflater.From(m_aMenu.m_aContext).Inflate(nLayoutRes, null); return this; }
 		public bool CollapseActionView() { bool f = IsActionViewExpanded; IsActionViewExpanded = false; return f; }
-		public bool ExpandActionView() { IsActionViewExpanded = ActionView != null; return IsActionViewExpanded; }
 		public IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener aListener) { m_aClickListener = aListener; return this; }
 		public override string ToString() => m_sTitle;
 	}
@@ -321,12 +276,7 @@ namespace Android.Views
 	public abstract class ActionMode : Java.Lang.Object
 	{
 		public string Title { get; set; }
-		public string Subtitle { get; set; }
-		public Java.Lang.Object Tag { get; set; }
-		public abstract IMenu Menu { get; }
-		public abstract MenuInflater MenuInflater { get; }
 		public abstract void Finish();
-		public virtual void Invalidate() { }
 
 		public interface ICallback : IJavaObject
 		{
@@ -342,12 +292,10 @@ namespace Android.Views
 	{
 		readonly ICallback m_aCallback;
 		readonly Menu m_aMenu;
-		readonly Context m_aContext;
 		internal Action OnFinished;
 
 		internal StandInActionMode(Context aContext, ICallback aCallback)
 		{
-			m_aContext = aContext;
 			m_aCallback = aCallback;
 			m_aMenu = new Menu(aContext) { OnItemPicked = i => m_aCallback.OnActionItemClicked(this, i) };
 		}
@@ -361,9 +309,6 @@ namespace Android.Views
 		}
 
 		internal Menu StandInMenu => m_aMenu;
-		public override IMenu Menu => m_aMenu;
-		public override MenuInflater MenuInflater => new MenuInflater(m_aContext);
-		public override void Invalidate() => m_aCallback.OnPrepareActionMode(this, m_aMenu);
 
 		public override void Finish()
 		{

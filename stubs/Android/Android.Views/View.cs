@@ -14,14 +14,12 @@ using Android.Util;
 namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-	public enum FocusSearchDirection { Backward = 1, Forward = 2, Left = 17, Up = 33, Right = 66, Down = 130 }
+	public enum FocusSearchDirection { Forward = 2, Up = 33 }
 	public enum MeasureSpecMode { Unspecified = 0, AtMost = int.MinValue, Exactly = 0x40000000 }
 
 	public interface IViewParent : IJavaObject
 	{
-		IViewParent Parent { get; }
 		void RequestLayout();
-		void RequestDisallowInterceptTouchEvent(bool fDisallow);
 	}
 
 	public interface IViewManager : IJavaObject
@@ -36,13 +34,6 @@ namespace Android.Views
 		Context m_aContext;
 		ViewStates m_nVisibility;
 		bool m_fEnabled = true;
-		IOnClickListener m_aClickListener;
-		IOnLongClickListener m_aLongClickListener;
-		IOnTouchListener m_aTouchListener;
-		IOnFocusChangeListener m_aFocusListener;
-		Dictionary<int, Java.Lang.Object> m_vKeyedTags;
-		int m_nMeasuredWidth, m_nMeasuredHeight;
-		static readonly IntPtr s_pNone = IntPtr.Zero;
 
 		public View(Context aContext) { m_aContext = aContext; }
 		public View(Context aContext, IAttributeSet aAttrs) : this(aContext, aAttrs, 0) { }
@@ -81,12 +72,9 @@ namespace Android.Views
 		// State
 
 		public Context Context => m_aContext;
-		internal void SetContext(Context aContext) => m_aContext = aContext;
 		public Resources Resources => m_aContext?.Resources ?? Resources.Device;
 		public virtual int Id { get; set; } = -1;
 		public virtual Java.Lang.Object Tag { get; set; }
-		public Java.Lang.Object GetTag(int nKey) => m_vKeyedTags != null && m_vKeyedTags.TryGetValue(nKey, out var o) ? o : null;
-		public void SetTag(int nKey, Java.Lang.Object oTag) => (m_vKeyedTags ?? (m_vKeyedTags = new Dictionary<int, Java.Lang.Object>()))[nKey] = oTag;
 
 		public virtual ViewStates Visibility
 		{
@@ -110,43 +98,25 @@ namespace Android.Views
 		public bool Clickable { get; set; }
 		public bool LongClickable { get; set; }
 		public bool Focusable { get; set; }
-		public bool FocusableInTouchMode { get; set; }
 		public virtual bool Selected { get; set; }
 		public virtual bool Activated { get; set; }
 		public virtual bool Pressed { get; set; }
 		public bool IsFocused { get; private set; }
-		public bool HasFocus => IsFocused;
 		public bool DuplicateParentStateEnabled { get; set; }
-		public bool SaveEnabled { get; set; } = true;
-		public bool SoundEffectsEnabled { get; set; } = true;
-		public bool HapticFeedbackEnabled { get; set; } = true;
 		public virtual float Alpha { get; set; } = 1f;
-		public float Elevation { get; set; }
-		public float TranslationX { get; set; }
-		public float TranslationY { get; set; }
-		public float ScaleX { get; set; } = 1f;
-		public float ScaleY { get; set; } = 1f;
-		public float Rotation { get; set; }
 		public string ContentDescription { get; set; }
-		public Java.Lang.ICharSequence ContentDescriptionFormatted { get => ContentDescription == null ? null : new Java.Lang.String(ContentDescription); set => ContentDescription = value?.ToString(); }
 		public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public IViewParent Parent { get; internal set; }
-		public View RootView { get { View v = this; while (v.Parent is View p) v = p; return v; } }
 
 		public Drawable Background { get; set; }
 		public void SetBackgroundColor(Color aColor) => Background = new ColorDrawable(aColor);
 		public void SetBackgroundResource(int nResId) => Background = nResId == 0 ? null : Resources.GetDrawable(nResId);
-		public void SetBackgroundDrawable(Drawable aDrawable) => Background = aDrawable;
-		public ColorStateList BackgroundTintList { get; set; }
 
 		public int PaddingLeft { get; private set; }
 		public int PaddingTop { get; private set; }
 		public int PaddingRight { get; private set; }
 		public int PaddingBottom { get; private set; }
-		public int PaddingStart => PaddingLeft;
-		public int PaddingEnd => PaddingRight;
 		public virtual void SetPadding(int l, int t, int r, int b) { PaddingLeft = l; PaddingTop = t; PaddingRight = r; PaddingBottom = b; }
-		public void SetPaddingRelative(int s, int t, int e, int b) => SetPadding(s, t, e, b);
 
 		public int Left { get; private set; }
 		public int Top { get; private set; }
@@ -154,8 +124,6 @@ namespace Android.Views
 		public int Bottom { get; private set; }
 		public int Width => Right - Left;
 		public int Height => Bottom - Top;
-		public int MeasuredWidth => m_nMeasuredWidth;
-		public int MeasuredHeight => m_nMeasuredHeight;
 		public int MinimumWidth { get; private set; }
 		public int MinimumHeight { get; private set; }
 		public void SetMinimumWidth(int n) => MinimumWidth = n;
@@ -165,28 +133,18 @@ namespace Android.Views
 		public int ScrollX { get; private set; }
 		public int ScrollY { get; private set; }
 		public void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
-		public void ScrollBy(int dx, int dy) { ScrollX += dx; ScrollY += dy; }
-		public void SetScrollContainer(bool f) { }
-		public bool VerticalScrollBarEnabled { get; set; }
-		public bool HorizontalScrollBarEnabled { get; set; }
-		public OverScrollMode OverScrollMode { get; set; }
-		public bool KeepScreenOn { get; set; }
 
 		public bool DrawingCacheEnabled { get; set; }
 		public Bitmap DrawingCache => Bitmap.CreateBitmap(Math.Max(1, Width), Math.Max(1, Height), Bitmap.Config.Argb8888);
-		public void BuildDrawingCache() { }
 		public void DestroyDrawingCache() { }
-		public void SetLayerType(LayerType nType, Paint aPaint) { }
 
 		//---------------------------------------------------------------------
 		// Layout and drawing are the app's own: the stand-in only calls them when the app asks.
 
-		public void Measure(int nWidthSpec, int nHeightSpec) => OnMeasure(nWidthSpec, nHeightSpec);
-
 		protected virtual void OnMeasure(int nWidthSpec, int nHeightSpec)
 			=> SetMeasuredDimension(GetDefaultSize(SuggestedMinimumWidth, nWidthSpec), GetDefaultSize(SuggestedMinimumHeight, nHeightSpec));
 
-		protected void SetMeasuredDimension(int nWidth, int nHeight) { m_nMeasuredWidth = nWidth; m_nMeasuredHeight = nHeight; }
+		protected void SetMeasuredDimension(int nWidth, int nHeight) { }
 
 		public static int GetDefaultSize(int nSize, int nSpec) => MeasureSpec.GetMode(nSpec) == MeasureSpecMode.Unspecified ? nSize : MeasureSpec.GetSize(nSpec);
 
@@ -199,8 +157,6 @@ namespace Android.Views
 				default: return nSize;
 			}
 		}
-
-		public static int ResolveSizeAndState(int nSize, int nSpec, int nChildState) => ResolveSize(nSize, nSpec);
 
 		public void Layout(int l, int t, int r, int b)
 		{
@@ -215,20 +171,13 @@ namespace Android.Views
 		protected virtual void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 		protected virtual void OnSizeChanged(int w, int h, int nOldW, int nOldH) { }
 		protected virtual void OnDraw(Canvas aCanvas) { }
-		public virtual void Draw(Canvas aCanvas) => OnDraw(aCanvas);
-		protected virtual void DispatchDraw(Canvas aCanvas) { }
 		protected virtual void OnFinishInflate() { }
 		internal void FinishInflate() => OnFinishInflate();
 		public void Invalidate() { }
-		public void Invalidate(Rect aDirty) { }
-		public void PostInvalidate() { }
 		public virtual void RequestLayout() { }
-		public void ForceLayout() { }
-		public bool IsLayoutRequested => false;
 
 		public void RefreshDrawableState() => DrawableStateChanged();
 		protected virtual void DrawableStateChanged() { }
-		public int[] GetDrawableState() => OnCreateDrawableState(0);
 
 		protected virtual int[] OnCreateDrawableState(int nExtraSpace)
 		{
@@ -249,12 +198,6 @@ namespace Android.Views
 			Array.Copy(vnAdditionalState, 0, vnBaseState, n + 1, vnAdditionalState.Length);
 			return vnBaseState;
 		}
-
-		public void GetLocationOnScreen(int[] vnLocation) { vnLocation[0] = Left; vnLocation[1] = Top; }
-		public void GetLocationInWindow(int[] vnLocation) { vnLocation[0] = Left; vnLocation[1] = Top; }
-		public void GetDrawingRect(Rect aRect) => aRect.Set(ScrollX, ScrollY, ScrollX + Width, ScrollY + Height);
-		public void GetHitRect(Rect aRect) => aRect.Set(Left, Top, Right, Bottom);
-		public bool GetGlobalVisibleRect(Rect aRect) { aRect.Set(Left, Top, Right, Bottom); return IsShown; }
 
 		//---------------------------------------------------------------------
 		// Window
@@ -298,23 +241,15 @@ namespace Android.Views
 		protected virtual void OnDetachedFromWindow() { }
 
 		public bool Post(Action fnAction) { Device.Post(fnAction, 0, this); return true; }
-		public bool Post(Java.Lang.IRunnable aRunnable) { Device.Post(aRunnable.Run, 0, this); return true; }
 		public bool PostDelayed(Action fnAction, long nDelayMillis) { Device.Post(fnAction, nDelayMillis, this); return true; }
-		public bool PostDelayed(Java.Lang.IRunnable aRunnable, long nDelayMillis) { Device.Post(aRunnable.Run, nDelayMillis, this); return true; }
-		public bool RemoveCallbacks(Action fnAction) => true;
-		public bool RemoveCallbacks(Java.Lang.IRunnable aRunnable) => true;
 
 		//---------------------------------------------------------------------
 		// Finding views
 
 		public View FindViewById(int nId) => nId == -1 ? null : FindViewTraversal(nId);
 		public T FindViewById<T>(int nId) where T : View => FindViewById(nId) as T;
-		public T RequireViewById<T>(int nId) where T : View => FindViewById<T>(nId) ?? throw new Java.Lang.IllegalArgumentException("ID does not reference a View inside this View");
 		internal virtual View FindViewTraversal(int nId) => Id == nId ? this : null;
-		public View FindViewWithTag(Java.Lang.Object oTag) => FindViewWithTagTraversal(oTag);
 		internal virtual View FindViewWithTagTraversal(Java.Lang.Object oTag) => oTag != null && oTag.Equals(Tag) ? this : null;
-
-		public static View Inflate(Context aContext, int nResource, ViewGroup aRoot) => LayoutInflater.From(aContext).Inflate(nResource, aRoot);
 
 		//---------------------------------------------------------------------
 		// Focus
@@ -327,10 +262,6 @@ namespace Android.Views
 			return true;
 		}
 
-		public bool RequestFocus(FocusSearchDirection nDirection) => RequestFocus();
-		public void ClearFocus() => SetFocus(false);
-		public View FindFocus() => IsFocused ? this : null;
-
 		internal void SetFocus(bool fFocus)
 		{
 			if (IsFocused == fFocus) return;
@@ -339,7 +270,6 @@ namespace Android.Views
 			IsFocused = fFocus;
 			FocusedView = fFocus ? this : FocusedView == this ? null : FocusedView;
 			OnFocusChanged(fFocus, FocusSearchDirection.Forward, null);
-			m_aFocusListener?.OnFocusChange(this, fFocus);
 			FocusChange?.Invoke(this, new FocusChangeEventArgs(fFocus));
 		}
 
@@ -357,31 +287,21 @@ namespace Android.Views
 		public event EventHandler<TouchEventArgs> Touch;
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
 		public event EventHandler<KeyEventArgs> KeyPress;
-		public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
-		public void SetOnClickListener(IOnClickListener aListener) { m_aClickListener = aListener; Clickable = true; }
-		public void SetOnLongClickListener(IOnLongClickListener aListener) { m_aLongClickListener = aListener; LongClickable = true; }
-		public void SetOnTouchListener(IOnTouchListener aListener) => m_aTouchListener = aListener;
-		public void SetOnFocusChangeListener(IOnFocusChangeListener aListener) => m_aFocusListener = aListener;
-		public bool HasOnClickListeners => m_aClickListener != null || Click != null;
+		public bool HasOnClickListeners => Click != null;
 
 		/// <summary>A tap: raises Click (the host's "tap").</summary>
 		public virtual bool PerformClick()
 		{
-			bool fHandled = m_aClickListener != null || Click != null;
-			m_aClickListener?.OnClick(this);
+			bool fHandled = Click != null;
 			Click?.Invoke(this, EventArgs.Empty);
 			return fHandled;
 		}
-
-		public bool CallOnClick() => PerformClick();
 
 		/// <summary>A long press: raises LongClick, else opens the view's context menu.</summary>
 		public virtual bool PerformLongClick()
 		{
 			bool fHandled = false;
-			if (m_aLongClickListener != null)
-				fHandled = m_aLongClickListener.OnLongClick(this);
 			if (LongClick != null)
 			{
 				var aArgs = new LongClickEventArgs(true);
@@ -400,8 +320,6 @@ namespace Android.Views
 		/// <summary>A touch: offered to the touch listeners, then OnTouchEvent.</summary>
 		public virtual bool DispatchTouchEvent(MotionEvent aEvent)
 		{
-			if (m_aTouchListener != null && m_aTouchListener.OnTouch(this, aEvent))
-				return true;
 			if (Touch != null)
 			{
 				var aArgs = new TouchEventArgs(true, aEvent);
@@ -428,17 +346,8 @@ namespace Android.Views
 
 		public virtual bool OnKeyDown(Keycode nKeyCode, KeyEvent aEvent) => false;
 		public virtual bool OnKeyUp(Keycode nKeyCode, KeyEvent aEvent) => false;
-		public bool PerformHapticFeedback(FeedbackConstants nFeedback) => true;
-
-		internal void RaiseLayoutChange() => LayoutChange?.Invoke(this, new LayoutChangeEventArgs());
 
 		//---------------------------------------------------------------------
-
-		public interface IOnClickListener : IJavaObject { void OnClick(View v); }
-		public interface IOnLongClickListener : IJavaObject { bool OnLongClick(View v); }
-		public interface IOnTouchListener : IJavaObject { bool OnTouch(View v, MotionEvent e); }
-		public interface IOnFocusChangeListener : IJavaObject { void OnFocusChange(View v, bool fHasFocus); }
-		public interface IOnKeyListener : IJavaObject { bool OnKey(View v, Keycode nKeyCode, KeyEvent e); }
 
 		public class LongClickEventArgs : EventArgs
 		{
@@ -467,8 +376,6 @@ namespace Android.Views
 			public KeyEvent Event { get; }
 		}
 
-		public class LayoutChangeEventArgs : EventArgs { }
-
 		public static class MeasureSpec
 		{
 			const int ModeMask = 0x3 << 30;
@@ -477,8 +384,4 @@ namespace Android.Views
 			public static int GetSize(int nSpec) => nSpec & ~ModeMask;
 		}
 	}
-
-	public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
-	public enum LayerType { None = 0, Software = 1, Hardware = 2 }
-	public enum FeedbackConstants { LongPress = 0, VirtualKey = 1, KeyboardTap = 3 }
 }

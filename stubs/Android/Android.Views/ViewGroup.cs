@@ -20,9 +20,6 @@ namespace Android.Views
 		protected ViewGroup(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr, int nDefStyleRes) : base(aContext, aAttrs, nDefStyleAttr, nDefStyleRes) { }
 		protected ViewGroup(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
-		IViewParent IViewParent.Parent => Parent;
-		public virtual void RequestDisallowInterceptTouchEvent(bool fDisallow) { }
-
 		public virtual int ChildCount => m_vChildren.Count;
 		public virtual View GetChildAt(int nIndex) => nIndex >= 0 && nIndex < ChildCount ? ChildrenForRead[nIndex] : null;
 		public int IndexOfChild(View aChild) => ChildrenForRead.IndexOf(aChild);
@@ -31,7 +28,6 @@ namespace Android.Views
 
 		public void AddView(View aChild) => AddView(aChild, -1);
 		public void AddView(View aChild, int nIndex) => AddView(aChild, nIndex, aChild.LayoutParameters ?? GenerateDefaultLayoutParams());
-		public void AddView(View aChild, int nWidth, int nHeight) => AddView(aChild, -1, new LayoutParams(nWidth, nHeight));
 		public virtual void AddView(View aChild, LayoutParams aParams) => AddView(aChild, -1, aParams);
 
 		public virtual void AddView(View aChild, int nIndex, LayoutParams aParams)
@@ -57,19 +53,6 @@ namespace Android.Views
 				Detach(aChild);
 		}
 
-		public void RemoveViewAt(int nIndex)
-		{
-			var aChild = m_vChildren[nIndex];
-			m_vChildren.RemoveAt(nIndex);
-			Detach(aChild);
-		}
-
-		public void RemoveViews(int nStart, int nCount)
-		{
-			for (int i = 0; i < nCount; i++)
-				RemoveViewAt(nStart);
-		}
-
 		public virtual void RemoveAllViews()
 		{
 			var vChildren = m_vChildren.ToArray();
@@ -77,8 +60,6 @@ namespace Android.Views
 			foreach (var aChild in vChildren)
 				Detach(aChild);
 		}
-
-		public void RemoveAllViewsInLayout() => RemoveAllViews();
 
 		void Detach(View aChild)
 		{
@@ -130,12 +111,6 @@ namespace Android.Views
 
 		public override bool DispatchTouchEvent(MotionEvent aEvent) => OnInterceptTouchEvent(aEvent) ? OnTouchEvent(aEvent) : base.DispatchTouchEvent(aEvent);
 		public virtual bool OnInterceptTouchEvent(MotionEvent aEvent) => false;
-		protected virtual void MeasureChildren(int nWidthSpec, int nHeightSpec) { foreach (var v in m_vChildren) v.Measure(nWidthSpec, nHeightSpec); }
-		protected void MeasureChild(View aChild, int nWidthSpec, int nHeightSpec) => aChild.Measure(nWidthSpec, nHeightSpec);
-		public bool ClipChildren { get; set; } = true;
-		public bool ClipToPadding { get; set; } = true;
-		public DescendantFocusability DescendantFocusability { get; set; }
-		public void SetClipChildren(bool f) => ClipChildren = f;
 
 		protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
 		public virtual LayoutParams GenerateLayoutParams(IAttributeSet aAttrs) => new LayoutParams(Context, aAttrs);
@@ -149,7 +124,6 @@ namespace Android.Views
 			public const int WrapContent = -2;
 
 			public LayoutParams(int nWidth, int nHeight) { Width = nWidth; Height = nHeight; }
-			public LayoutParams(LayoutParams aSource) { Width = aSource.Width; Height = aSource.Height; }
 			public LayoutParams(Context aContext, IAttributeSet aAttrs)
 			{
 				var aXml = aAttrs as XmlAttributeSet;
@@ -171,11 +145,6 @@ namespace Android.Views
 		public class MarginLayoutParams : LayoutParams
 		{
 			public MarginLayoutParams(int nWidth, int nHeight) : base(nWidth, nHeight) { }
-			public MarginLayoutParams(LayoutParams aSource) : base(aSource)
-			{
-				if (aSource is MarginLayoutParams m)
-					SetMargins(m.LeftMargin, m.TopMargin, m.RightMargin, m.BottomMargin);
-			}
 			public MarginLayoutParams(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs)
 			{
 				if (aAttrs is XmlAttributeSet aXml)
@@ -199,11 +168,7 @@ namespace Android.Views
 			public int TopMargin { get; set; }
 			public int RightMargin { get; set; }
 			public int BottomMargin { get; set; }
-			public int MarginStart { get => LeftMargin; set => LeftMargin = value; }
-			public int MarginEnd { get => RightMargin; set => RightMargin = value; }
 			public void SetMargins(int l, int t, int r, int b) { LeftMargin = l; TopMargin = t; RightMargin = r; BottomMargin = b; }
 		}
 	}
-
-	public enum DescendantFocusability { BeforeDescendants = 131072, AfterDescendants = 262144, BlockDescendants = 393216 }
 }
