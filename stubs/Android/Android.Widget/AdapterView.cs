@@ -3,10 +3,8 @@
 // which also sets the choice state; a spinner raises ItemSelected when its selection changes.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.Content;
 using Android.Database;
-using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.StandIn;
 using Android.Util;
@@ -20,17 +18,12 @@ namespace Android.Widget
 	{
 		public const int InvalidPosition = -1;
 		public const long InvalidRowId = long.MinValue;
-		public const long InvalidItemId = long.MinValue;
 		public const int ItemViewTypeIgnore = -1;
-		public const int ItemViewTypeHeaderOrFooter = -2;
 
 		/// <summary>How many rows a list makes at most (a tall screenful).</summary>
 		internal const int MaxRows = 200;
 
 		View m_aEmptyView;
-		IOnItemClickListener m_aClickListener;
-		IOnItemLongClickListener m_aLongClickListener;
-		IOnItemSelectedListener m_aSelectedListener;
 
 		protected AdapterView(Context aContext) : base(aContext) { }
 		protected AdapterView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
@@ -43,8 +36,6 @@ namespace Android.Widget
 		public virtual int FirstVisiblePosition => 0;
 		public virtual int LastVisiblePosition => Math.Min(Count, MaxRows) - 1;
 		public virtual int SelectedItemPosition { get; protected set; } = InvalidPosition;
-		public long SelectedItemId => SelectedItemPosition < 0 ? InvalidRowId : RawAdapter.GetItemId(SelectedItemPosition);
-		public Java.Lang.Object SelectedItem => SelectedItemPosition < 0 || SelectedItemPosition >= Count ? null : RawAdapter.GetItem(SelectedItemPosition);
 		public virtual View SelectedView => null;
 		public abstract void SetSelection(int nPosition);
 
@@ -61,31 +52,17 @@ namespace Android.Widget
 			m_aEmptyView.Visibility = fEmpty ? ViewStates.Visible : ViewStates.Gone;
 		}
 
-		public Java.Lang.Object GetItemAtPosition(int nPosition) => RawAdapter == null || nPosition < 0 || nPosition >= Count ? null : RawAdapter.GetItem(nPosition);
 		public long GetItemIdAtPosition(int nPosition) => RawAdapter == null || nPosition < 0 || nPosition >= Count ? InvalidRowId : RawAdapter.GetItemId(nPosition);
-
-		public int GetPositionForView(View aView)
-		{
-			for (View v = aView; v != null; v = v.Parent as View)
-				if (v.Parent == this)
-					return FirstVisiblePosition + IndexOfChild(v);
-			return InvalidPosition;
-		}
 
 		public event EventHandler<ItemClickEventArgs> ItemClick;
 		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 		public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 		public event EventHandler<NothingSelectedEventArgs> NothingSelected;
 
-		public IOnItemClickListener OnItemClickListener { get => m_aClickListener; set => m_aClickListener = value; }
-		public IOnItemLongClickListener OnItemLongClickListener { get => m_aLongClickListener; set => m_aLongClickListener = value; }
-		public IOnItemSelectedListener OnItemSelectedListener { get => m_aSelectedListener; set => m_aSelectedListener = value; }
-
 		/// <summary>A tap on a row (the host's "pick").</summary>
 		public virtual bool PerformItemClick(View aView, int nPosition, long nId)
 		{
-			bool fHandled = m_aClickListener != null || ItemClick != null;
-			m_aClickListener?.OnItemClick(this, aView, nPosition, nId);
+			bool fHandled = ItemClick != null;
 			ItemClick?.Invoke(this, new ItemClickEventArgs(this, aView, nPosition, nId));
 			return fHandled;
 		}
@@ -94,8 +71,6 @@ namespace Android.Widget
 		public virtual bool PerformItemLongClick(View aView, int nPosition, long nId)
 		{
 			bool fHandled = false;
-			if (m_aLongClickListener != null)
-				fHandled = m_aLongClickListener.OnItemLongClick(this, aView, nPosition, nId);
 			if (ItemLongClick != null)
 			{
 				var aArgs = new ItemLongClickEventArgs(true, this, aView, nPosition, nId);
@@ -111,13 +86,11 @@ namespace Android.Widget
 		{
 			if (nPosition < 0)
 			{
-				m_aSelectedListener?.OnNothingSelected(this);
 				NothingSelected?.Invoke(this, new NothingSelectedEventArgs(this));
 				return;
 			}
 			View aView = SelectedView;
 			long nId = GetItemIdAtPosition(nPosition);
-			m_aSelectedListener?.OnItemSelected(this, aView, nPosition, nId);
 			ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, aView, nPosition, nId));
 		}
 
@@ -128,14 +101,6 @@ namespace Android.Widget
 			if (nIndex >= 0 && nIndex < ChildCount)
 				return GetChildAt(nIndex);
 			return RawAdapter?.GetView(nPosition, null, this);
-		}
-
-		public interface IOnItemClickListener : IJavaObject { void OnItemClick(AdapterView aParent, View aView, int nPosition, long nId); }
-		public interface IOnItemLongClickListener : IJavaObject { bool OnItemLongClick(AdapterView aParent, View aView, int nPosition, long nId); }
-		public interface IOnItemSelectedListener : IJavaObject
-		{
-			void OnItemSelected(AdapterView aParent, View aView, int nPosition, long nId);
-			void OnNothingSelected(AdapterView aParent);
 		}
 
 		public class ItemClickEventArgs : EventArgs
@@ -312,15 +277,7 @@ namespace Android.Widget
 		protected virtual void LayoutChildren() => m_fRowsDirty = true;
 		public int PointToPosition(int x, int y) => InvalidPosition;
 		public void SmoothScrollBy(int nDistance, int nDuration) { }
-		public void SmoothScrollToPosition(int nPosition) { }
 		public Android.Graphics.Color CacheColorHint { get; set; }
-		public bool FastScrollEnabled { get; set; }
-		public bool TextFilterEnabled { get; set; }
-		public bool ScrollingCacheEnabled { get; set; }
-		public Drawable Selector { get; set; }
-		public void SetSelector(int nResId) { }
-		public bool StackFromBottom { get; set; }
-		public TranscriptMode TranscriptMode { get; set; }
 
 		//---------------------------------------------------------------------
 		// Choice
@@ -333,8 +290,6 @@ namespace Android.Widget
 
 		public SparseBooleanArray CheckedItemPositions => m_nChoiceMode == ChoiceMode.None ? null : m_aChecked;
 		public int CheckedItemCount { get { int n = 0; for (int i = 0; i < m_aChecked.Size(); i++) if (m_aChecked.ValueAt(i)) n++; return n; } }
-		public int CheckedItemPosition { get { if (m_nChoiceMode != ChoiceMode.Single) return InvalidPosition; for (int i = 0; i < m_aChecked.Size(); i++) if (m_aChecked.ValueAt(i)) return m_aChecked.KeyAt(i); return InvalidPosition; } }
-		public long[] GetCheckedItemIds() => Enumerable.Range(0, m_aChecked.Size()).Where(i => m_aChecked.ValueAt(i)).Select(i => GetItemIdAtPosition(m_aChecked.KeyAt(i))).ToArray();
 		public bool IsItemChecked(int nPosition) => m_aChecked.Get(nPosition);
 
 		public void SetItemChecked(int nPosition, bool fChecked)
@@ -411,37 +366,23 @@ namespace Android.Widget
 			void OnItemCheckedStateChanged(ActionMode aMode, int nPosition, long nId, bool fChecked);
 		}
 
-		public interface IOnScrollListener : IJavaObject { }
-
 		public new class LayoutParams : ViewGroup.LayoutParams
 		{
 			public LayoutParams(int w, int h) : base(w, h) { }
-			public LayoutParams(int w, int h, int nViewType) : base(w, h) { }
 			public LayoutParams(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		}
 	}
-
-	public enum TranscriptMode { Disabled = 0, Normal = 1, AlwaysScroll = 2 }
 
 	public class ListView : AbsListView
 	{
 		public ListView(Context aContext) : base(aContext) { }
 		public ListView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		public ListView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		public ListView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr, int nDefStyleRes) : base(aContext, aAttrs, nDefStyleAttr) { }
 		protected ListView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
-		public void AddHeaderView(View aView) => AddHeaderView(aView, null, true);
-		public void AddHeaderView(View aView, Java.Lang.Object oData, bool fSelectable) { m_vHeaders.Add(aView); InvalidateViews(); }
-		public void AddFooterView(View aView) => AddFooterView(aView, null, true);
 		public void AddFooterView(View aView, Java.Lang.Object oData, bool fSelectable) { m_vFooters.Add(aView); InvalidateViews(); }
-		public bool RemoveHeaderView(View aView) { bool f = m_vHeaders.Remove(aView); InvalidateViews(); return f; }
-		public bool RemoveFooterView(View aView) { bool f = m_vFooters.Remove(aView); InvalidateViews(); return f; }
-		public Drawable Divider { get; set; }
 		public int DividerHeight { get; set; } = 2;
-		public bool ItemsCanFocus { get; set; }
 		public void SetFooterDividersEnabled(bool f) { }
-		public void SetHeaderDividersEnabled(bool f) { }
 		public void SetSelectionFromTop(int nPosition, int y) => SetSelection(nPosition);
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 	}
@@ -450,8 +391,6 @@ namespace Android.Widget
 	{
 		public GridView(Context aContext) : base(aContext) { }
 		public GridView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public int NumColumns { get; set; } = 1;
-		public void SetNumColumns(int n) => NumColumns = n;
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 	}
 
@@ -472,7 +411,6 @@ namespace Android.Widget
 			if (s != null && aContext != null)
 				Adapter = new ArrayAdapter(aContext, Android.Resource.Layout.SimpleSpinnerItem, aContext.Resources.GetStringArray(ResourceTable.IdOfReference(s)));
 		}
-		protected AbsSpinner(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { m_aObserver = new RowsObserver(AdapterChanged); }
 
 		public override ISpinnerAdapter Adapter
 		{
@@ -499,7 +437,6 @@ namespace Android.Widget
 		public override int SelectedItemPosition { get => m_nSelected; protected set => Select(value); }
 		public override View SelectedView => m_aSelectedView;
 		public override void SetSelection(int nPosition) => Select(nPosition);
-		public void SetSelection(int nPosition, bool fAnimate) => Select(nPosition);
 
 		// The selection shows the adapter's view for it; ItemSelected follows on the main thread when it changed.
 		void Select(int nPosition)
@@ -528,67 +465,35 @@ namespace Android.Widget
 		}
 
 		public override int Count => m_aAdapter?.Count ?? 0;
-
-		/// <summary>The choices as the drop-down shows them.</summary>
-		public View DropDownView(int nPosition) => m_aAdapter.GetDropDownView(nPosition, null, this);
 	}
 
 	public class Spinner : AbsSpinner
 	{
 		public Spinner(Context aContext) : base(aContext) { }
 		public Spinner(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public Spinner(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		public Spinner(Context aContext, SpinnerMode nMode) : base(aContext) { }
-		protected Spinner(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
-		public string Prompt { get; set; }
-		public void SetPrompt(Java.Lang.ICharSequence sPrompt) => Prompt = sPrompt?.ToString();
-		public int DropDownWidth { get; set; }
-		public void SetPopupBackgroundDrawable(Drawable aDrawable) { }
-		public void SetPopupBackgroundResource(int nResId) { }
-		public GravityFlags Gravity { get; set; }
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 
 		// A tap on a spinner opens its choices; the host's "pick ID N" then sets one.
 		public override bool PerformClick() => base.PerformClick() || true;
 	}
 
-	public enum SpinnerMode { Dialog = 0, Dropdown = 1 }
-
 	public class SearchView : LinearLayout
 	{
-		IOnQueryTextListener m_aListener;
 		public SearchView(Context aContext) : base(aContext) { }
 		public SearchView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 
 		public string Query { get; private set; } = "";
-		public string QueryHint { get; set; }
-		public bool Iconified { get; set; } = true;
-		public bool SubmitButtonEnabled { get; set; }
-		public void SetIconifiedByDefault(bool f) => Iconified = f;
-		public void SetOnQueryTextListener(IOnQueryTextListener aListener) => m_aListener = aListener;
 		public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
 		public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
-		public event EventHandler<CloseEventArgs> Close;
 
 		/// <summary>The user types a query (and submits it).</summary>
-		public void SetQuery(Java.Lang.ICharSequence sQuery, bool fSubmit) => SetQuery(sQuery?.ToString(), fSubmit);
-
 		public void SetQuery(string sQuery, bool fSubmit)
 		{
 			Query = sQuery ?? "";
-			if (m_aListener == null || !m_aListener.OnQueryTextChange(Query))
-				QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, Query));
-			if (fSubmit && (m_aListener == null || !m_aListener.OnQueryTextSubmit(Query)))
+			QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, Query));
+			if (fSubmit)
 				QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, Query));
-		}
-
-		public void PerformClose() => Close?.Invoke(this, new CloseEventArgs(false));
-
-		public interface IOnQueryTextListener : IJavaObject
-		{
-			bool OnQueryTextChange(string sNewText);
-			bool OnQueryTextSubmit(string sQuery);
 		}
 
 		public class QueryTextChangeEventArgs : EventArgs

@@ -7,7 +7,6 @@ using System.Linq;
 using Android.Content;
 using Android.Database;
 using Android.Runtime;
-using Android.StandIn;
 using Android.Views;
 using Java.Lang;
 
@@ -41,7 +40,6 @@ namespace Android.Widget
 	public static class Adapter
 	{
 		public const int IgnoreItemViewType = -1;
-		public const int NoSelection = int.MinValue;
 	}
 
 	public interface IFilterable : IJavaObject
@@ -54,7 +52,6 @@ namespace Android.Widget
 		readonly List<DataSetObserver> m_vObservers = new List<DataSetObserver>();
 
 		protected BaseAdapter() { }
-		protected BaseAdapter(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public abstract int Count { get; }
 		public abstract Java.Lang.Object GetItem(int nPosition);
@@ -86,13 +83,9 @@ namespace Android.Widget
 		readonly int m_nResource;
 		readonly int m_nTextViewId;
 		int m_nDropDownResource;
-		bool m_fNotifyOnChange = true;
 		protected readonly List<object> m_vItems;
 
-		public ArrayAdapter(Context aContext, int nResource) : this(aContext, nResource, 0, (IList)null) { }
-		public ArrayAdapter(Context aContext, int nResource, int nTextViewResourceId) : this(aContext, nResource, nTextViewResourceId, (IList)null) { }
 		public ArrayAdapter(Context aContext, int nResource, IList vItems) : this(aContext, nResource, 0, vItems) { }
-		public ArrayAdapter(Context aContext, int nResource, Java.Lang.Object[] vItems) : this(aContext, nResource, 0, vItems) { }
 		public ArrayAdapter(Context aContext, int nResource, int nTextViewResourceId, IList vItems)
 		{
 			Context = aContext;
@@ -105,20 +98,10 @@ namespace Android.Widget
 		public override int Count => m_vItems.Count;
 		public override Java.Lang.Object GetItem(int nPosition) => ToJava(m_vItems[nPosition]);
 		public override long GetItemId(int nPosition) => nPosition;
-		public int GetPosition(Java.Lang.Object oItem) => m_vItems.FindIndex(o => Equals(ToJava(o), oItem) || Equals(o, oItem));
 		public void SetDropDownViewResource(int nResource) => m_nDropDownResource = nResource;
-		public void SetNotifyOnChange(bool f) => m_fNotifyOnChange = f;
 		public virtual Filter Filter => new ArrayFilter(this);
 
 		static Java.Lang.Object ToJava(object o) => o as Java.Lang.Object ?? (o == null ? null : new Java.Lang.String(o.ToString()));
-
-		void Changed() { if (m_fNotifyOnChange) NotifyDataSetChanged(); }
-		public void Add(Java.Lang.Object oItem) { m_vItems.Add(oItem); Changed(); }
-		public void AddAll(ICollection vItems) { m_vItems.AddRange(vItems.Cast<object>()); Changed(); }
-		public void Insert(Java.Lang.Object oItem, int nIndex) { m_vItems.Insert(nIndex, oItem); Changed(); }
-		public void Remove(Java.Lang.Object oItem) { int n = GetPosition(oItem); if (n >= 0) m_vItems.RemoveAt(n); Changed(); }
-		public void Clear() { m_vItems.Clear(); Changed(); }
-		public override void NotifyDataSetChanged() { base.NotifyDataSetChanged(); m_fNotifyOnChange = true; }
 
 		public override View GetView(int nPosition, View aConvertView, ViewGroup aParent) => MakeRow(nPosition, aConvertView, aParent, m_nResource);
 		public override View GetDropDownView(int nPosition, View aConvertView, ViewGroup aParent) => MakeRow(nPosition, aConvertView, aParent, m_nDropDownResource);
@@ -155,16 +138,7 @@ namespace Android.Widget
 
 	public class ArrayAdapter<T> : ArrayAdapter
 	{
-		public ArrayAdapter(Context aContext, int nResource) : base(aContext, nResource) { }
 		public ArrayAdapter(Context aContext, int nResource, T[] vItems) : base(aContext, nResource, 0, vItems) { }
-		public ArrayAdapter(Context aContext, int nResource, IList<T> vItems) : base(aContext, nResource, 0, vItems.ToList()) { }
-		public ArrayAdapter(Context aContext, int nResource, int nTextViewResourceId, T[] vItems) : base(aContext, nResource, nTextViewResourceId, vItems) { }
-		public ArrayAdapter(Context aContext, int nResource, int nTextViewResourceId, IList<T> vItems) : base(aContext, nResource, nTextViewResourceId, vItems.ToList()) { }
-
-		public new T GetItem(int nPosition) => (T)m_vItems[nPosition];
-		public void Add(T oItem) { m_vItems.Add(oItem); NotifyDataSetChanged(); }
-		public void Remove(T oItem) { m_vItems.Remove(oItem); NotifyDataSetChanged(); }
-		public int GetPosition(T oItem) => m_vItems.IndexOf(oItem);
 	}
 
 	public abstract class Filter : Java.Lang.Object
@@ -172,15 +146,6 @@ namespace Android.Widget
 		protected Filter() { }
 		protected abstract FilterResults PerformFiltering(ICharSequence sConstraint);
 		protected abstract void PublishResults(ICharSequence sConstraint, FilterResults aResults);
-
-		public void InvokeFilter(ICharSequence sConstraint)
-		{
-			var aResults = PerformFiltering(sConstraint);
-			Device.RunOnMain(() => PublishResults(sConstraint, aResults));
-		}
-
-		public void InvokeFilter(string sConstraint) => InvokeFilter(new Java.Lang.String(sConstraint ?? ""));
-		public virtual ICharSequence ConvertResultToStringFormatted(Java.Lang.Object oResult) => new Java.Lang.String(oResult?.ToString() ?? "");
 
 		public class FilterResults : Java.Lang.Object
 		{

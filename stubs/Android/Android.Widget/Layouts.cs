@@ -19,11 +19,8 @@ namespace Android.Widget
 		public FrameLayout(Context aContext) : base(aContext) { }
 		public FrameLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		public FrameLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		public FrameLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr, int nDefStyleRes) : base(aContext, aAttrs, nDefStyleAttr, nDefStyleRes) { }
 		protected FrameLayout(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
-		public Drawable Foreground { get; set; }
-		public bool MeasureAllChildren { get; set; }
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 		protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
 		public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet aAttrs) => new LayoutParams(Context, aAttrs);
@@ -32,7 +29,6 @@ namespace Android.Widget
 		{
 			public LayoutParams(int w, int h) : base(w, h) { }
 			public LayoutParams(int w, int h, GravityFlags nGravity) : base(w, h) { Gravity = nGravity; }
-			public LayoutParams(ViewGroup.LayoutParams aSource) : base(aSource) { }
 			public LayoutParams(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 			public GravityFlags Gravity { get; set; } = (GravityFlags)(-1);
 		}
@@ -52,13 +48,8 @@ namespace Android.Widget
 
 		public Orientation Orientation { get; set; }
 		public bool BaselineAligned { get; set; } = true;
-		public float WeightSum { get; set; }
 		public GravityFlags Gravity { get; private set; }
-		public void SetGravity(GravityFlags nGravity) => Gravity = nGravity;
 		public void SetVerticalGravity(GravityFlags nGravity) => Gravity = (Gravity & ~GravityFlags.VerticalGravityMask) | nGravity;
-		public void SetHorizontalGravity(GravityFlags nGravity) => Gravity = (Gravity & ~GravityFlags.HorizontalGravityMask) | nGravity;
-		public Drawable DividerDrawable { get; set; }
-		public ShowDividers ShowDividers { get; set; }
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 		protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => Orientation == Orientation.Horizontal ? new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent) : new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 		public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet aAttrs) => new LayoutParams(Context, aAttrs);
@@ -67,7 +58,6 @@ namespace Android.Widget
 		{
 			public LayoutParams(int w, int h) : base(w, h) { }
 			public LayoutParams(int w, int h, float fWeight) : base(w, h) { Weight = fWeight; }
-			public LayoutParams(ViewGroup.LayoutParams aSource) : base(aSource) { }
 			public LayoutParams(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs)
 			{
 				string s = (aAttrs as XmlAttributeSet)?.ValueOf("layout_weight");
@@ -78,36 +68,19 @@ namespace Android.Widget
 		}
 	}
 
-	[Flags] public enum ShowDividers { None = 0, Beginning = 1, Middle = 2, End = 4 }
-
 	public class RelativeLayout : ViewGroup
 	{
 		public RelativeLayout(Context aContext) : base(aContext) { }
 		public RelativeLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		public RelativeLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		public RelativeLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr, int nDefStyleRes) : base(aContext, aAttrs, nDefStyleAttr, nDefStyleRes) { }
 		protected RelativeLayout(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-		public void SetGravity(GravityFlags nGravity) { }
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 		public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet aAttrs) => new LayoutParams(Context, aAttrs);
 
 		public new class LayoutParams : MarginLayoutParams
 		{
-			readonly System.Collections.Generic.Dictionary<LayoutRules, int> m_vRules = new System.Collections.Generic.Dictionary<LayoutRules, int>();
-			public LayoutParams(int w, int h) : base(w, h) { }
-			public LayoutParams(ViewGroup.LayoutParams aSource) : base(aSource) { }
 			public LayoutParams(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-			public void AddRule(LayoutRules nVerb) => m_vRules[nVerb] = -1;
-			public void AddRule(LayoutRules nVerb, int nSubject) => m_vRules[nVerb] = nSubject;
-			public void RemoveRule(LayoutRules nVerb) => m_vRules.Remove(nVerb);
 		}
-	}
-
-	public enum LayoutRules
-	{
-		LeftOf = 0, RightOf = 1, Above = 2, Below = 3, AlignBaseline = 4, AlignLeft = 5, AlignTop = 6, AlignRight = 7, AlignBottom = 8,
-		AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12, CenterInParent = 13,
-		CenterHorizontal = 14, CenterVertical = 15, StartOf = 16, EndOf = 17, AlignStart = 18, AlignEnd = 19, AlignParentStart = 20, AlignParentEnd = 21
 	}
 
 	public class TableLayout : LinearLayout
@@ -116,7 +89,6 @@ namespace Android.Widget
 		public TableLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { Orientation = Orientation.Vertical; }
 		public void SetColumnStretchable(int nColumn, bool f) { }
 		public void SetColumnShrinkable(int nColumn, bool f) { }
-		public bool StretchAllColumns { get; set; }
 	}
 
 	public class TableRow : LinearLayout
@@ -129,42 +101,27 @@ namespace Android.Widget
 	{
 		public TwoLineListItem(Context aContext) : base(aContext) { }
 		public TwoLineListItem(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public TextView Text1 => FindViewById<TextView>(Android.Resource.Id.Text1);
-		public TextView Text2 => FindViewById<TextView>(Android.Resource.Id.Text2);
 	}
 
 	public class ScrollView : FrameLayout
 	{
 		public ScrollView(Context aContext) : base(aContext) { }
 		public ScrollView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public ScrollView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected ScrollView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-		public bool FillViewport { get; set; }
-		public bool FullScroll(FocusSearchDirection nDirection) => true;
-		public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
 	}
 
 	public class HorizontalScrollView : FrameLayout
 	{
 		public HorizontalScrollView(Context aContext) : base(aContext) { }
 		public HorizontalScrollView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public HorizontalScrollView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected HorizontalScrollView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-		public bool FillViewport { get; set; }
-		public bool FullScroll(FocusSearchDirection nDirection) => true;
-		public void SmoothScrollTo(int x, int y) => ScrollTo(x, y);
 	}
 
 	public class RadioGroup : LinearLayout
 	{
-		IOnCheckedChangeListener m_aListener;
 		public RadioGroup(Context aContext) : base(aContext) { Orientation = Orientation.Vertical; }
 		public RadioGroup(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		protected RadioGroup(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public int CheckedRadioButtonId { get; private set; } = -1;
 		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-		public void SetOnCheckedChangeListener(IOnCheckedChangeListener aListener) => m_aListener = aListener;
 
 		public void Check(int nId)
 		{
@@ -176,8 +133,6 @@ namespace Android.Widget
 			}
 			SetChecked(nId);
 		}
-
-		public void ClearCheck() => Check(-1);
 
 		internal void ChildChecked(RadioButton aButton)
 		{
@@ -191,7 +146,6 @@ namespace Android.Widget
 				if (aChild is RadioButton r && r.Id != nId && r.Checked)
 					r.Checked = false;
 			CheckedRadioButtonId = nId;
-			m_aListener?.OnCheckedChanged(this, nId);
 			CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, nId));
 		}
 
@@ -199,11 +153,6 @@ namespace Android.Widget
 		{
 			if (aChild is RadioButton r && r.Checked)
 				SetChecked(r.Id);
-		}
-
-		public interface IOnCheckedChangeListener : IJavaObject
-		{
-			void OnCheckedChanged(RadioGroup aGroup, int nCheckedId);
 		}
 
 		public class CheckedChangeEventArgs : EventArgs
@@ -230,33 +179,18 @@ namespace Android.Widget
 		public virtual void SetImageDrawable(Drawable aDrawable) => Drawable = aDrawable;
 		public virtual void SetImageResource(int nResId) => Drawable = nResId == 0 ? null : Resources.GetDrawable(nResId);
 		public virtual void SetImageBitmap(Bitmap aBitmap) => Drawable = aBitmap == null ? null : new BitmapDrawable(Resources, aBitmap);
-		public virtual void SetImageURI(Android.Net.Uri aUri) => Drawable = aUri == null ? null : new BitmapDrawable(Resources, BitmapFactory.DecodeFile(ContentStore.PathOf(aUri)));
-		public void SetScaleType(ScaleType aType) => m_aScaleType = aType;
-		public ScaleType GetScaleType() => m_aScaleType;
-		ScaleType m_aScaleType = ScaleType.FitCenter;
+		public void SetScaleType(ScaleType aType) { }
 		public void SetAlpha(int nAlpha) => ImageAlpha = nAlpha;
 		public int ImageAlpha { get; set; } = 255;
-		public void SetColorFilter(Color aColor) { }
-		public void SetColorFilter(Color aColor, PorterDuff.Mode aMode) { }
-		public void SetColorFilter(ColorFilter aFilter) { }
-		public void ClearColorFilter() { }
 		public ColorStateList ImageTintList { get; set; }
 		public void SetAdjustViewBounds(bool f) { }
-		public void SetMaxHeight(int n) { }
-		public void SetMaxWidth(int n) { }
 
 		public sealed class ScaleType : Java.Lang.Object
 		{
 			readonly string m_sName;
 			ScaleType(string sName) { m_sName = sName; }
 			public static ScaleType Center { get; } = new ScaleType("Center");
-			public static ScaleType CenterCrop { get; } = new ScaleType("CenterCrop");
 			public static ScaleType CenterInside { get; } = new ScaleType("CenterInside");
-			public static ScaleType FitCenter { get; } = new ScaleType("FitCenter");
-			public static ScaleType FitXy { get; } = new ScaleType("FitXy");
-			public static ScaleType FitStart { get; } = new ScaleType("FitStart");
-			public static ScaleType FitEnd { get; } = new ScaleType("FitEnd");
-			public static ScaleType Matrix { get; } = new ScaleType("Matrix");
 			public override string ToString() => m_sName;
 		}
 	}
@@ -266,8 +200,6 @@ namespace Android.Widget
 		public ImageButton(Context aContext) : base(aContext) { Clickable = true; }
 		public ImageButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { Clickable = true; }
 		public ImageButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { Clickable = true; }
-		public ImageButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr, int nDefStyleRes) : base(aContext, aAttrs, nDefStyleAttr, nDefStyleRes) { Clickable = true; }
-		protected ImageButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 	}
 
 	public class ProgressBar : View
@@ -282,15 +214,10 @@ namespace Android.Widget
 			if (int.TryParse(aXml?.ValueOf("progress"), out n)) m_nProgress = n;
 			if (aXml?.ValueOf("indeterminate") == "true") Indeterminate = true;
 		}
-		protected ProgressBar(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public int Max { get; set; } = 100;
 		public int Min { get; set; }
 		public bool Indeterminate { get; set; }
-		public int SecondaryProgress { get; set; }
-		public Drawable ProgressDrawable { get; set; }
-		public ColorStateList ProgressTintList { get; set; }
-		public ColorStateList IndeterminateTintList { get; set; }
 
 		public virtual int Progress
 		{
@@ -304,8 +231,6 @@ namespace Android.Widget
 			}
 		}
 
-		public void SetProgress(int nProgress, bool fAnimate) => Progress = nProgress;
-		public void IncrementProgressBy(int n) => Progress += n;
 		internal virtual void OnProgressChanged(int nProgress, bool fFromUser) { }
 	}
 
@@ -314,7 +239,6 @@ namespace Android.Widget
 		protected AbsSeekBar(Context aContext) : base(aContext) { }
 		protected AbsSeekBar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		public int KeyProgressIncrement { get; set; } = 1;
-		public Drawable Thumb { get; set; }
 	}
 
 	public class SeekBar : AbsSeekBar
@@ -364,20 +288,15 @@ namespace Android.Widget
 	/// <summary>A toast: when shown, its text goes to the device's list of toasts (the host prints it).</summary>
 	public class Toast : Java.Lang.Object
 	{
-		readonly Context m_aContext;
-		public Toast(Context aContext) { m_aContext = aContext; }
+		public Toast(Context aContext) { }
 
 		public string Text { get; private set; }
 		public ToastLength Duration { get; set; }
 		public View View { get; set; }
 
 		public static Toast MakeText(Context aContext, string sText, ToastLength nDuration) => new Toast(aContext) { Text = sText, Duration = nDuration };
-		public static Toast MakeText(Context aContext, Java.Lang.ICharSequence sText, ToastLength nDuration) => MakeText(aContext, sText?.ToString(), nDuration);
 		public static Toast MakeText(Context aContext, int nResId, ToastLength nDuration) => MakeText(aContext, aContext.Resources.GetString(nResId), nDuration);
 
-		public void SetText(string sText) => Text = sText;
-		public void SetText(int nResId) => Text = m_aContext.Resources.GetString(nResId);
-		public void SetGravity(GravityFlags nGravity, int x, int y) { }
 		public void Show() => Device.RunOnMain(() => Device.Toasts.Add(Text ?? (View as TextView)?.Text ?? ""));
 		public void Cancel() { }
 	}

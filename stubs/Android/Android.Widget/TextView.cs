@@ -23,7 +23,6 @@ namespace Android.Widget
 		string m_sText = "";
 		IInputFilter[] m_vFilters = new IInputFilter[0];
 		readonly List<ITextWatcher> m_vWatchers = new List<ITextWatcher>();
-		IOnEditorActionListener m_aEditorListener;
 		float m_fTextSizePx = 28f;
 
 		public TextView(Context aContext) : base(aContext) { }
@@ -89,13 +88,7 @@ namespace Android.Widget
 			set => SetTextCore(value?.ToString());
 		}
 
-		public IEditable EditableText => new Editable(m_sText);
-
 		public void SetText(string sText, BufferType aType) => SetTextCore(sText);
-		public void SetText(ICharSequence sText, BufferType aType) => SetTextCore(sText?.ToString());
-		public void SetText(int nResId) => SetTextCore(Resources.GetString(nResId));
-		public void SetText(char[] vcText, int nStart, int nLength) => SetTextCore(new string(vcText, nStart, nLength));
-		public void Append(string sText) => SetTextCore(m_sText + sText);
 		public int Length() => m_sText.Length;
 
 		void SetTextCore(string sText)
@@ -130,31 +123,19 @@ namespace Android.Widget
 		public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 		public event EventHandler<EditorActionEventArgs> EditorAction;
 
-		public void AddTextChangedListener(ITextWatcher aWatcher) => m_vWatchers.Add(aWatcher);
-		public void RemoveTextChangedListener(ITextWatcher aWatcher) => m_vWatchers.Remove(aWatcher);
-		public void SetOnEditorActionListener(IOnEditorActionListener aListener) => m_aEditorListener = aListener;
-
 		/// <summary>The keyboard's action key (Done, Next, ...): raises EditorAction.</summary>
 		public virtual void OnEditorAction(ImeAction nAction)
 		{
 			var aEvent = new KeyEvent(KeyEventActions.Down, Keycode.Enter);
-			if (m_aEditorListener != null && m_aEditorListener.OnEditorAction(this, nAction, aEvent))
-				return;
 			EditorAction?.Invoke(this, new EditorActionEventArgs(true, nAction, aEvent));
 		}
 
 		public string Hint { get; set; }
-		public ICharSequence HintFormatted { get => Hint == null ? null : new Java.Lang.String(Hint); set => Hint = value?.ToString(); }
 		public string Error { get; set; }
-		public void SetError(string sError, Drawable aIcon) => Error = sError;
 		public InputTypes InputType { get; set; } = InputTypes.ClassText;
 		public ImeAction ImeOptions { get; set; }
-		public void SetImeActionLabel(ICharSequence sLabel, ImeAction nAction) { }
 		public IKeyListener KeyListener { get; set; }
-		public LinkMovementMethod MovementMethod { get; set; }
-		public void SetRawInputType(InputTypes nType) => InputType = nType;
 		public ITransformationMethod TransformationMethod { get; set; }
-		public IInputFilter[] GetFilters() => m_vFilters;
 		public void SetFilters(IInputFilter[] vFilters) => m_vFilters = vFilters ?? new IInputFilter[0];
 		public bool IsPassword => (InputType & InputTypes.MaskVariation) == InputTypes.TextVariationPassword || (InputType & InputTypes.MaskClass) == InputTypes.ClassNumber && (InputType & InputTypes.MaskVariation) == InputTypes.NumberVariationPassword || TransformationMethod is PasswordTransformationMethod;
 
@@ -162,52 +143,25 @@ namespace Android.Widget
 		// Look (kept, not drawn)
 
 		public int CurrentTextColor { get; private set; } = unchecked((int)0xde000000);
-		public ColorStateList TextColors => ColorStateList.ValueOf(new Color(CurrentTextColor));
 		public void SetTextColor(Color aColor) => CurrentTextColor = aColor.ToArgb();
-		public void SetTextColor(ColorStateList aColors) => CurrentTextColor = aColors?.DefaultColor ?? CurrentTextColor;
-		public void SetHintTextColor(Color aColor) { }
-		public void SetHintTextColor(ColorStateList aColors) { }
-		public void SetLinkTextColor(Color aColor) { }
 		public float TextSize { get => m_fTextSizePx; set => m_fTextSizePx = value * Resources.DisplayMetrics.ScaledDensity; }
 		public void SetTextSize(ComplexUnitType nUnit, float fSize) => m_fTextSizePx = TypedValue.ApplyDimension(nUnit, fSize, Resources.DisplayMetrics);
-		public void SetTextAppearance(int nResId) { }
-		public void SetTextAppearance(Context aContext, int nResId) { }
 		public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Start;
 		public Typeface Typeface { get; set; } = Typeface.Default;
-		public void SetTypeface(Typeface aTypeface) => Typeface = aTypeface;
 		public void SetTypeface(Typeface aTypeface, TypefaceStyle nStyle) => Typeface = Typeface.Create(aTypeface, nStyle);
 		public TextUtils.TruncateAt Ellipsize { get; set; }
 		public int MaxLines { get; private set; } = int.MaxValue;
-		public int LineCount => m_sText.Split('\n').Length;
 		public void SetSingleLine() => SetSingleLine(true);
 		public void SetSingleLine(bool fSingleLine) { IsSingleLine = fSingleLine; if (fSingleLine) MaxLines = 1; }
 		public bool IsSingleLine { get; private set; }
 		public void SetMaxLines(int n) => MaxLines = n;
-		public void SetMinLines(int n) { }
-		public void SetLines(int n) => MaxLines = n;
-		public void SetMaxEms(int n) { }
-		public void SetMinEms(int n) { }
-		public void SetEms(int n) { }
-		public void SetMaxWidth(int n) { }
-		public void SetMinWidth(int n) { }
-		public void SetMaxHeight(int n) { }
-		public void SetAllCaps(bool f) { }
-		public void SetHorizontallyScrolling(bool f) { }
-		public void SetLineSpacing(float fAdd, float fMult) { }
-		public void SetShadowLayer(float fRadius, float dx, float dy, Color aColor) { }
 		public void SetSelectAllOnFocus(bool f) { }
-		public void SetTextIsSelectable(bool f) { }
-		public void SetCursorVisible(bool f) { }
 		public bool Editable { get; protected set; }
 		public TextPaint Paint { get; } = new TextPaint();
-		public PaintFlags PaintFlags { get; set; }
 		public int CompoundDrawablePadding { get; set; }
-		public Drawable[] GetCompoundDrawables() => m_vCompound;
 		Drawable[] m_vCompound = new Drawable[4];
-		public void SetCompoundDrawables(Drawable l, Drawable t, Drawable r, Drawable b) => m_vCompound = new[] { l, t, r, b };
 		public void SetCompoundDrawablesWithIntrinsicBounds(Drawable l, Drawable t, Drawable r, Drawable b) => m_vCompound = new[] { l, t, r, b };
 		public void SetCompoundDrawablesWithIntrinsicBounds(int l, int t, int r, int b) => m_vCompound = new[] { l, t, r, b }.Select(n => n == 0 ? null : Resources.GetDrawable(n)).ToArray();
-		public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int s, int t, int e, int b) => SetCompoundDrawablesWithIntrinsicBounds(s, t, e, b);
 		public int SelectionStart { get; protected set; }
 		public int SelectionEnd { get; protected set; }
 
@@ -215,13 +169,6 @@ namespace Android.Widget
 		{
 			BufferType() { }
 			public static BufferType Normal { get; } = new BufferType();
-			public static BufferType Spannable { get; } = new BufferType();
-			public static BufferType Editable { get; } = new BufferType();
-		}
-
-		public interface IOnEditorActionListener : IJavaObject
-		{
-			bool OnEditorAction(TextView v, ImeAction nActionId, KeyEvent e);
 		}
 
 		public class EditorActionEventArgs : EventArgs
@@ -237,9 +184,6 @@ namespace Android.Widget
 	{
 		public EditText(Context aContext) : base(aContext) { Editable = true; Focusable = true; }
 		public EditText(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { Editable = true; Focusable = true; }
-		public EditText(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { Editable = true; Focusable = true; }
-		public EditText(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr, int nDefStyleRes) : base(aContext, aAttrs, nDefStyleAttr, nDefStyleRes) { Editable = true; Focusable = true; }
-		protected EditText(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { Editable = true; }
 
 		public void SelectAll() => SetSelection(0, Length());
 		public void SetSelection(int nIndex) => SetSelection(nIndex, nIndex);
@@ -251,13 +195,10 @@ namespace Android.Widget
 		IListAdapter m_aAdapter;
 		public AutoCompleteTextView(Context aContext) : base(aContext) { }
 		public AutoCompleteTextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AutoCompleteTextView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected AutoCompleteTextView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public IListAdapter Adapter { get => m_aAdapter; set => m_aAdapter = value; }
 		public int Threshold { get; set; } = 2;
 		public bool IsPopupShowing { get; private set; }
-		public void ShowDropDown() => IsPopupShowing = true;
 		public void DismissDropDown() => IsPopupShowing = false;
 		public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
 		public event EventHandler<AdapterView.ItemSelectedEventArgs> ItemSelected;
@@ -278,7 +219,6 @@ namespace Android.Widget
 		public Button(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		public Button(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
 		public Button(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr, int nDefStyleRes) : base(aContext, aAttrs, nDefStyleAttr, nDefStyleRes) { }
-		protected Button(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 	}
 
 	public interface ICheckable : IJavaObject
@@ -290,7 +230,6 @@ namespace Android.Widget
 	public abstract class CompoundButton : Button, ICheckable
 	{
 		bool m_fChecked;
-		IOnCheckedChangeListener m_aListener;
 
 		protected CompoundButton(Context aContext) : base(aContext) { }
 		protected CompoundButton(Context aContext, IAttributeSet aAttrs) : this(aContext, aAttrs, 0) { }
@@ -300,7 +239,6 @@ namespace Android.Widget
 			if (aAttrs is XmlAttributeSet aXml && aXml.ValueOf("checked") == "true")
 				m_fChecked = true;
 		}
-		protected CompoundButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public virtual bool Checked
 		{
@@ -310,7 +248,6 @@ namespace Android.Widget
 				if (m_fChecked == value) return;
 				m_fChecked = value;
 				RefreshDrawableState();
-				m_aListener?.OnCheckedChanged(this, value);
 				CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
 				OnCheckedChangedInternal(value);
 			}
@@ -328,16 +265,6 @@ namespace Android.Widget
 		}
 
 		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-		public void SetOnCheckedChangeListener(IOnCheckedChangeListener aListener) => m_aListener = aListener;
-		public void SetButtonDrawable(Drawable aDrawable) => ButtonDrawable = aDrawable;
-		public void SetButtonDrawable(int nResId) { }
-		public Drawable ButtonDrawable { get; set; }
-		public ColorStateList ButtonTintList { get; set; }
-
-		public interface IOnCheckedChangeListener : IJavaObject
-		{
-			void OnCheckedChanged(CompoundButton aButton, bool fIsChecked);
-		}
 
 		public class CheckedChangeEventArgs : EventArgs
 		{
@@ -350,35 +277,12 @@ namespace Android.Widget
 	{
 		public CheckBox(Context aContext) : base(aContext) { }
 		public CheckBox(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public CheckBox(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected CheckBox(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-	}
-
-	public class Switch : CompoundButton
-	{
-		public Switch(Context aContext) : base(aContext) { }
-		public Switch(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public Switch(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected Switch(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-		public string TextOn { get; set; }
-		public string TextOff { get; set; }
-	}
-
-	public class ToggleButton : CompoundButton
-	{
-		public ToggleButton(Context aContext) : base(aContext) { }
-		public ToggleButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		protected ToggleButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-		public string TextOn { get; set; }
-		public string TextOff { get; set; }
 	}
 
 	public class RadioButton : CompoundButton
 	{
 		public RadioButton(Context aContext) : base(aContext) { }
 		public RadioButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public RadioButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected RadioButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		// A radio button can't be unchecked by a tap.
 		public override void Toggle() { if (!Checked) Checked = true; }
@@ -389,10 +293,7 @@ namespace Android.Widget
 	{
 		public CheckedTextView(Context aContext) : base(aContext) { }
 		public CheckedTextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		protected CheckedTextView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 		public virtual bool Checked { get; set; }
 		public virtual void Toggle() => Checked = !Checked;
-		public void SetCheckMarkDrawable(Drawable aDrawable) { }
-		public void SetCheckMarkDrawable(int nResId) { }
 	}
 }
