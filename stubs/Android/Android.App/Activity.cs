@@ -28,7 +28,6 @@ namespace Android.App
 		internal string m_sTheme;
 
 		public Activity() : base() { }
-		protected Activity(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		/// <summary>The open context or popup menu the host can pick from (null if none).</summary>
 		public static Menu OpenMenu { get; internal set; }
@@ -36,38 +35,26 @@ namespace Android.App
 		public static ActionMode CurrentActionMode { get; internal set; }
 
 		public Intent Intent { get; set; }
-		public Application Application => Device.Application;
 		public Window Window => m_aWindow ?? (m_aWindow = new PhoneWindow(this));
 		public IWindowManager WindowManager => (IWindowManager)GetSystemService(WindowService);
 		public LayoutInflater LayoutInflater => LayoutInflater.From(this);
 		public virtual MenuInflater MenuInflater => new MenuInflater(this);
 		public bool IsFinishing { get; internal set; }
 		public bool IsDestroyed { get; internal set; }
-		public bool IsChangingConfigurations => false;
 		internal bool IsResumed { get; set; }
 		internal bool IsStarted { get; set; }
-		public ComponentName ComponentName => new ComponentName(this, GetType());
-		public ComponentName CallingActivity => m_aCaller == null ? null : new ComponentName(m_aCaller, m_aCaller.GetType());
-		public View CurrentFocus => View.FocusedView;
-		public ScreenOrientation RequestedOrientation { get; set; }
 		internal override string ThemeName => m_sTheme;
-		public Activity Parent => null;
 
 		string m_sTitle;
 		public string Title { get => m_sTitle; set => m_sTitle = value; }
-		public Java.Lang.ICharSequence TitleFormatted { get => m_sTitle == null ? null : new Java.Lang.String(m_sTitle); set => m_sTitle = value?.ToString(); }
-		public void SetTitle(int nResId) => m_sTitle = GetString(nResId);
 
 		//---------------------------------------------------------------------
 		// Content
 
 		public virtual void SetContentView(int nLayoutResId) => ((PhoneWindow)Window).SetContentView(LayoutInflater.Inflate(nLayoutResId, ((PhoneWindow)Window).ContentParent, false));
 		public virtual void SetContentView(View aView) => ((PhoneWindow)Window).SetContentView(aView);
-		public virtual void SetContentView(View aView, ViewGroup.LayoutParams aParams) { aView.LayoutParameters = aParams; SetContentView(aView); }
-		public void AddContentView(View aView, ViewGroup.LayoutParams aParams) => ((PhoneWindow)Window).ContentParent.AddView(aView, aParams);
 		public View FindViewById(int nId) => Window.DecorView.FindViewById(nId);
 		public T FindViewById<T>(int nId) where T : View => Window.DecorView.FindViewById<T>(nId);
-		public T RequireViewById<T>(int nId) where T : View => FindViewById<T>(nId) ?? throw new Java.Lang.IllegalArgumentException("ID does not reference a View inside this Activity");
 
 		//---------------------------------------------------------------------
 		// Lifecycle (called by the activity stack)
@@ -85,15 +72,8 @@ namespace Android.App
 		protected virtual void OnRestoreInstanceState(Bundle aSavedInstanceState) { }
 		protected virtual void OnNewIntent(Intent aIntent) { }
 		protected virtual void OnActivityResult(int nRequestCode, [GeneratedEnum] Result nResultCode, Intent aData) { }
-		protected virtual void OnUserLeaveHint() { }
-		protected virtual void OnTitleChanged(Java.Lang.ICharSequence sTitle, Android.Graphics.Color aColor) { }
 		public virtual void OnConfigurationChanged(Configuration aNewConfig) { }
-		public virtual void OnLowMemory() { }
-		public virtual void OnTrimMemory(TrimMemory nLevel) { }
 		public virtual void OnUserInteraction() { }
-		public virtual void OnWindowFocusChanged(bool fHasFocus) { }
-		public virtual void OnAttachedToWindow() { }
-		public virtual void OnDetachedFromWindow() { }
 		public virtual bool OnSearchRequested() => false;
 		public virtual void OnRequestPermissionsResult(int nRequestCode, string[] vsPermissions, [GeneratedEnum] Permission[] vnGrantResults) { }
 
@@ -166,23 +146,15 @@ namespace Android.App
 		// Navigation
 
 		public virtual void StartActivityForResult(Intent aIntent, int nRequestCode) => ActivityStack.Start(this, aIntent, nRequestCode, null);
-		public virtual void StartActivityForResult(Intent aIntent, int nRequestCode, Bundle aOptions) => ActivityStack.Start(this, aIntent, nRequestCode, null);
 		public void StartActivityForResult(Type tActivity, int nRequestCode) => StartActivityForResult(new Intent(this, tActivity), nRequestCode);
 		public override void StartActivity(Intent aIntent) => ActivityStack.Start(this, aIntent, -1, null);
-		public override void StartActivity(Intent aIntent, Bundle aOptions) => ActivityStack.Start(this, aIntent, -1, null);
 
 		public void SetResult(Result nResultCode) { m_nResultCode = nResultCode; m_aResultData = null; }
 		public void SetResult(Result nResultCode, Intent aData) { m_nResultCode = nResultCode; m_aResultData = aData; }
 
 		public virtual void Finish() => ActivityStack.Finish(this);
-		public void FinishAffinity() { foreach (var a in Device.Activities) ActivityStack.Finish(a); }
-		public void FinishAndRemoveTask() => FinishAffinity();
-		public void FinishActivity(int nRequestCode) { foreach (var a in Device.Activities) if (a.m_aCaller == this && a.m_nRequestCode == nRequestCode) ActivityStack.Finish(a); }
-		public bool MoveTaskToBack(bool fNonRoot) => true;
-		public void OverridePendingTransition(int nEnterAnim, int nExitAnim) { }
 		public virtual void Recreate() => ActivityStack.Recreate(this);
 		public void RunOnUiThread(Action fnAction) => Device.RunOnMain(fnAction);
-		public void RunOnUiThread(Java.Lang.IRunnable aRunnable) => Device.RunOnMain(aRunnable.Run);
 
 		// The user grants what the app asks for.
 		public void RequestPermissions(string[] vsPermissions, int nRequestCode)
@@ -190,8 +162,6 @@ namespace Android.App
 			var vnGranted = Array.ConvertAll(vsPermissions, s => Permission.Granted);
 			Device.Post(() => OnRequestPermissionsResult(nRequestCode, vsPermissions, vnGranted));
 		}
-
-		public bool ShouldShowRequestPermissionRationale(string sPermission) => false;
 
 		//---------------------------------------------------------------------
 		// Keys and the back button
@@ -218,20 +188,12 @@ namespace Android.App
 			return aEvent.Action == KeyEventActions.Down ? OnKeyDown(aEvent.KeyCode, aEvent) : OnKeyUp(aEvent.KeyCode, aEvent);
 		}
 
-		public virtual bool DispatchTouchEvent(MotionEvent aEvent)
-		{
-			OnUserInteraction();
-			return false;
-		}
-
 		//---------------------------------------------------------------------
 		// Menus
 
 		public virtual bool OnCreateOptionsMenu(IMenu aMenu) => true;
 		public virtual bool OnPrepareOptionsMenu(IMenu aMenu) => true;
 		public virtual bool OnOptionsItemSelected(IMenuItem aItem) => false;
-		public virtual void OnOptionsMenuClosed(IMenu aMenu) { }
-		public virtual bool OnMenuOpened(int nFeatureId, IMenu aMenu) => true;
 
 		/// <summary>The options menu as the action bar shows it (null if the activity makes none).</summary>
 		public Menu OptionsMenu => m_aOptionsMenu;
@@ -245,14 +207,6 @@ namespace Android.App
 			else
 				m_aOptionsMenu = null;
 		}
-
-		public void OpenOptionsMenu()
-		{
-			if (m_aOptionsMenu != null)
-				OnPrepareOptionsMenu(m_aOptionsMenu);
-		}
-
-		public void CloseOptionsMenu() { }
 
 		internal virtual bool OnMenuItemSelectedCore(IMenuItem aItem) => OnOptionsItemSelected(aItem);
 
@@ -273,8 +227,6 @@ namespace Android.App
 				aView.ContextMenuOwner = null;
 			m_vContextMenuViews.Remove(aView);
 		}
-
-		public void OpenContextMenu(View aView) => aView.ShowContextMenu();
 
 		public void CloseContextMenu()
 		{
@@ -302,19 +254,7 @@ namespace Android.App
 		}
 
 		internal virtual bool OnContextItemSelectedCore(IMenuItem aItem) => OnContextItemSelected(aItem);
-
-		public ActionMode StartActionMode(ActionMode.ICallback aCallback)
-		{
-			var aMode = new StandInActionMode(this, aCallback);
-			if (!aMode.Start())
-				return null;
-			aMode.OnFinished = () => CurrentActionMode = null;
-			CurrentActionMode = aMode;
-			return aMode;
-		}
 	}
-
-	public enum TrimMemory { Complete = 80, Moderate = 60, Background = 40, UiHidden = 20, RunningCritical = 15, RunningLow = 10, RunningModerate = 5 }
 
 	public class Application : ContextWrapper
 	{
@@ -326,10 +266,6 @@ namespace Android.App
 		static readonly Context s_aFallback = new Application();
 
 		public virtual void OnCreate() { }
-		public virtual void OnTerminate() { }
-		public virtual void OnLowMemory() { }
-		public virtual void OnTrimMemory(TrimMemory nLevel) { }
-		public virtual void OnConfigurationChanged(Configuration aNewConfig) { }
 
 	}
 }

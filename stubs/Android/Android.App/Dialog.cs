@@ -4,7 +4,6 @@
 // the host taps like any view.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.StandIn;
@@ -20,18 +19,12 @@ namespace Android.App
 		Message m_aDismissMessage;
 		IDialogInterfaceOnDismissListener m_aDismissListener;
 		IDialogInterfaceOnCancelListener m_aCancelListener;
-		IDialogInterfaceOnShowListener m_aShowListener;
 
 		public Dialog(Context aContext) : this(aContext, 0) { }
 		public Dialog(Context aContext, int nThemeResId)
 		{
 			Context = aContext;
 			OwnerActivity = aContext as Activity;
-		}
-		protected Dialog(Context aContext, bool fCancelable, IDialogInterfaceOnCancelListener aCancelListener) : this(aContext, 0)
-		{
-			Cancelable = fCancelable;
-			m_aCancelListener = aCancelListener;
 		}
 
 		public Context Context { get; }
@@ -45,21 +38,12 @@ namespace Android.App
 		public string Title { get; private set; }
 
 		public void SetTitle(string sTitle) => Title = sTitle;
-		public void SetTitle(Java.Lang.ICharSequence sTitle) => Title = sTitle?.ToString();
-		public void SetTitle(int nResId) => Title = Context.GetString(nResId);
 		public void SetCancelable(bool f) => Cancelable = f;
 		public void SetCanceledOnTouchOutside(bool f) => CanceledOnTouchOutside = f;
 		public void SetContentView(View aView) => Window.SetContentView(aView);
-		public void SetContentView(int nLayoutResId) => Window.SetContentView(nLayoutResId);
-		public void SetContentView(View aView, ViewGroup.LayoutParams aParams) { aView.LayoutParameters = aParams; Window.SetContentView(aView); }
-		public View FindViewById(int nId) => Window.FindViewById(nId);
-		public T FindViewById<T>(int nId) where T : View => Window.FindViewById<T>(nId);
-		public View CurrentFocus => View.FocusedView;
 		public void SetDismissMessage(Message aMessage) => m_aDismissMessage = aMessage;
-		public void SetCancelMessage(Message aMessage) { }
 		public void SetOnDismissListener(IDialogInterfaceOnDismissListener aListener) => m_aDismissListener = aListener;
 		public void SetOnCancelListener(IDialogInterfaceOnCancelListener aListener) => m_aCancelListener = aListener;
-		public void SetOnShowListener(IDialogInterfaceOnShowListener aListener) => m_aShowListener = aListener;
 
 		public event EventHandler ShowEvent;
 		public event EventHandler DismissEvent;
@@ -89,7 +73,6 @@ namespace Android.App
 				Device.s_vDialogs.Add(this);
 				Window.DecorView.DispatchAttachedToWindow();
 				OnAttachedToWindow();
-				m_aShowListener?.OnShow(this);
 				ShowEvent?.Invoke(this, EventArgs.Empty);
 			});
 		}
@@ -165,7 +148,6 @@ namespace Android.App
 		public string[] vsItems;
 		public IListAdapter aAdapter;
 		public EventHandler<DialogClickEventArgs> fnItemClick;
-		public IDialogInterfaceOnClickListener aItemListener;
 		public bool[] vfChecked;
 		public int nCheckedItem = -1;
 		public bool fSingleChoice, fMultiChoice;
@@ -173,9 +155,6 @@ namespace Android.App
 		public readonly Dictionary<int, (string, EventHandler<DialogClickEventArgs>, IDialogInterfaceOnClickListener)> vButtons = new Dictionary<int, (string, EventHandler<DialogClickEventArgs>, IDialogInterfaceOnClickListener)>();
 		public bool fCancelable = true;
 		public EventHandler fnCancel, fnDismiss;
-		public IDialogInterfaceOnCancelListener aCancelListener;
-		public IDialogInterfaceOnDismissListener aDismissListener;
-		public IDialogInterfaceOnKeyListener aKeyListener;
 	}
 
 	public class AlertDialog : Dialog
@@ -186,19 +165,11 @@ namespace Android.App
 		TextView m_aMessageView;
 
 		protected AlertDialog(Context aContext) : base(aContext) { }
-		protected AlertDialog(Context aContext, int nThemeResId) : base(aContext, nThemeResId) { }
 
 		public ListView ListView => m_aListView;
-		public Button GetButton(int nWhichButton) => m_vButtons.TryGetValue(nWhichButton, out var b) ? b : null;
 		public void SetMessage(string sMessage) { m_aParams.sMessage = sMessage; if (m_aMessageView != null) m_aMessageView.Text = sMessage; }
-		public void SetMessage(Java.Lang.ICharSequence sMessage) => SetMessage(sMessage?.ToString());
-		public void SetView(View aView) => m_aParams.aView = aView;
-		public void SetIcon(int nResId) { }
-		public void SetIcon(Android.Graphics.Drawables.Drawable aIcon) { }
 		public void SetButton(int nWhich, string sText, EventHandler<DialogClickEventArgs> fnHandler) => m_aParams.vButtons[nWhich] = (sText, fnHandler, null);
-		public void SetButton(int nWhich, Java.Lang.ICharSequence sText, IDialogInterfaceOnClickListener aListener) => m_aParams.vButtons[nWhich] = (sText?.ToString(), null, aListener);
 		public void SetButton(string sText, EventHandler<DialogClickEventArgs> fnHandler) => SetButton(DialogInterface.ButtonPositive, sText, fnHandler);
-		public void SetButton2(string sText, EventHandler<DialogClickEventArgs> fnHandler) => SetButton(DialogInterface.ButtonNegative, sText, fnHandler);
 
 		internal override void BuildContent()
 		{
@@ -207,8 +178,6 @@ namespace Android.App
 			SetCancelable(p.fCancelable);
 			if (p.fnCancel != null) CancelEvent += p.fnCancel;
 			if (p.fnDismiss != null) DismissEvent += p.fnDismiss;
-			if (p.aCancelListener != null) SetOnCancelListener(p.aCancelListener);
-			if (p.aDismissListener != null) SetOnDismissListener(p.aDismissListener);
 			var aRoot = new LinearLayout(Context) { Orientation = Orientation.Vertical };
 			if (p.sTitle != null || Title != null)
 				aRoot.AddView(new TextView(Context) { Id = Android.Resource.Id.Title, Text = Title ?? p.sTitle });
@@ -242,7 +211,6 @@ namespace Android.App
 						p.fnMultiClick?.Invoke(this, new DialogMultiChoiceClickEventArgs(e.Position, fChecked));
 						return;
 					}
-					p.aItemListener?.OnClick(this, e.Position);
 					p.fnItemClick?.Invoke(this, new DialogClickEventArgs(this, e.Position));
 					if (!p.fSingleChoice)
 						Dismiss();
@@ -272,47 +240,25 @@ namespace Android.App
 			readonly AlertParams m_aParams = new AlertParams();
 
 			public Builder(Context aContext) { Context = aContext; }
-			public Builder(Context aContext, int nThemeResId) { Context = aContext; }
 
 			public Context Context { get; }
 			string Text(int nResId) => Context.GetString(nResId);
 
 			public Builder SetTitle(string s) { m_aParams.sTitle = s; return this; }
-			public Builder SetTitle(Java.Lang.ICharSequence s) => SetTitle(s?.ToString());
 			public Builder SetTitle(int nResId) => SetTitle(Text(nResId));
-			public Builder SetCustomTitle(View aView) => this;
 			public Builder SetMessage(string s) { m_aParams.sMessage = s; return this; }
-			public Builder SetMessage(Java.Lang.ICharSequence s) => SetMessage(s?.ToString());
-			public Builder SetMessage(int nResId) => SetMessage(Text(nResId));
 			public Builder SetIcon(int nResId) => this;
-			public Builder SetIcon(Android.Graphics.Drawables.Drawable aIcon) => this;
-			public Builder SetIconAttribute(int nAttr) => this;
 			public Builder SetView(View aView) { m_aParams.aView = aView; return this; }
 			public Builder SetView(int nLayoutResId) { m_aParams.nViewLayout = nLayoutResId; return this; }
-			public Builder SetCancelable(bool f) { m_aParams.fCancelable = f; return this; }
-			public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener a) { m_aParams.aCancelListener = a; return this; }
-			public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener a) { m_aParams.aDismissListener = a; return this; }
-			public Builder SetOnKeyListener(IDialogInterfaceOnKeyListener a) { m_aParams.aKeyListener = a; return this; }
 
 			Builder Button(int nWhich, string sText, EventHandler<DialogClickEventArgs> fn, IDialogInterfaceOnClickListener a) { m_aParams.vButtons[nWhich] = (sText, fn, a); return this; }
-			public Builder SetPositiveButton(string s, EventHandler<DialogClickEventArgs> fn) => Button(DialogInterface.ButtonPositive, s, fn, null);
 			public Builder SetPositiveButton(int n, EventHandler<DialogClickEventArgs> fn) => Button(DialogInterface.ButtonPositive, Text(n), fn, null);
-			public Builder SetPositiveButton(int n, IDialogInterfaceOnClickListener a) => Button(DialogInterface.ButtonPositive, Text(n), null, a);
-			public Builder SetPositiveButton(Java.Lang.ICharSequence s, IDialogInterfaceOnClickListener a) => Button(DialogInterface.ButtonPositive, s?.ToString(), null, a);
-			public Builder SetNegativeButton(string s, EventHandler<DialogClickEventArgs> fn) => Button(DialogInterface.ButtonNegative, s, fn, null);
 			public Builder SetNegativeButton(int n, EventHandler<DialogClickEventArgs> fn) => Button(DialogInterface.ButtonNegative, Text(n), fn, null);
 			public Builder SetNegativeButton(int n, IDialogInterfaceOnClickListener a) => Button(DialogInterface.ButtonNegative, Text(n), null, a);
-			public Builder SetNegativeButton(Java.Lang.ICharSequence s, IDialogInterfaceOnClickListener a) => Button(DialogInterface.ButtonNegative, s?.ToString(), null, a);
-			public Builder SetNeutralButton(string s, EventHandler<DialogClickEventArgs> fn) => Button(DialogInterface.ButtonNeutral, s, fn, null);
-			public Builder SetNeutralButton(int n, EventHandler<DialogClickEventArgs> fn) => Button(DialogInterface.ButtonNeutral, Text(n), fn, null);
 
 			public Builder SetItems(string[] vsItems, EventHandler<DialogClickEventArgs> fn) { m_aParams.vsItems = vsItems; m_aParams.fnItemClick = fn; return this; }
-			public Builder SetItems(int nArrayResId, EventHandler<DialogClickEventArgs> fn) => SetItems(Context.Resources.GetStringArray(nArrayResId), fn);
-			public Builder SetItems(Java.Lang.ICharSequence[] vsItems, IDialogInterfaceOnClickListener a) { m_aParams.vsItems = vsItems.Select(s => s?.ToString()).ToArray(); m_aParams.aItemListener = a; return this; }
 			public Builder SetAdapter(IListAdapter aAdapter, EventHandler<DialogClickEventArgs> fn) { m_aParams.aAdapter = aAdapter; m_aParams.fnItemClick = fn; return this; }
-			public Builder SetAdapter(IListAdapter aAdapter, IDialogInterfaceOnClickListener a) { m_aParams.aAdapter = aAdapter; m_aParams.aItemListener = a; return this; }
 			public Builder SetSingleChoiceItems(string[] vsItems, int nChecked, EventHandler<DialogClickEventArgs> fn) { m_aParams.vsItems = vsItems; m_aParams.nCheckedItem = nChecked; m_aParams.fSingleChoice = true; m_aParams.fnItemClick = fn; return this; }
-			public Builder SetSingleChoiceItems(IListAdapter aAdapter, int nChecked, EventHandler<DialogClickEventArgs> fn) { m_aParams.aAdapter = aAdapter; m_aParams.nCheckedItem = nChecked; m_aParams.fSingleChoice = true; m_aParams.fnItemClick = fn; return this; }
 			public Builder SetMultiChoiceItems(string[] vsItems, bool[] vfChecked, EventHandler<DialogMultiChoiceClickEventArgs> fn) { m_aParams.vsItems = vsItems; m_aParams.vfChecked = vfChecked; m_aParams.fMultiChoice = true; m_aParams.fnMultiClick = fn; return this; }
 
 			internal AlertParams Params => m_aParams;
@@ -323,20 +269,12 @@ namespace Android.App
 				aDialog.m_aParams = m_aParams;
 				return aDialog;
 			}
-
-			public AlertDialog Show()
-			{
-				var aDialog = Create();
-				aDialog.Show();
-				return aDialog;
-			}
 		}
 	}
 
 	public class DatePickerDialog : AlertDialog
 	{
 		readonly EventHandler<DateSetEventArgs> m_fnDateSet;
-		readonly IOnDateSetListener m_aListener;
 
 		public DatePickerDialog(Context aContext) : this(aContext, (EventHandler<DateSetEventArgs>)null, DateTime.Today.Year, DateTime.Today.Month - 1, DateTime.Today.Day) { }
 		public DatePickerDialog(Context aContext, EventHandler<DateSetEventArgs> fnDateSet, int nYear, int nMonthOfYear, int nDayOfMonth) : base(aContext)
@@ -348,20 +286,13 @@ namespace Android.App
 			m_aParams.vButtons[DialogInterface.ButtonPositive] = (aContext.Resources.GetString(Android.Resource.String.Ok), (s, e) => DateSet(), null);
 			m_aParams.vButtons[DialogInterface.ButtonNegative] = (aContext.Resources.GetString(Android.Resource.String.Cancel), null, null);
 		}
-		public DatePickerDialog(Context aContext, IOnDateSetListener aListener, int nYear, int nMonthOfYear, int nDayOfMonth) : this(aContext, (EventHandler<DateSetEventArgs>)null, nYear, nMonthOfYear, nDayOfMonth) { m_aListener = aListener; }
 
 		public DatePicker DatePicker { get; }
 		public void UpdateDate(int nYear, int nMonthOfYear, int nDayOfMonth) => DatePicker.UpdateDate(nYear, nMonthOfYear, nDayOfMonth);
 
 		void DateSet()
 		{
-			m_aListener?.OnDateSet(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth);
 			m_fnDateSet?.Invoke(this, new DateSetEventArgs(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
-		}
-
-		public interface IOnDateSetListener : Android.Runtime.IJavaObject
-		{
-			void OnDateSet(DatePicker aView, int nYear, int nMonth, int nDayOfMonth);
 		}
 
 		public class DateSetEventArgs : EventArgs
@@ -378,15 +309,8 @@ namespace Android.App
 	public class ProgressDialog : AlertDialog
 	{
 		public ProgressDialog(Context aContext) : base(aContext) { }
-		public ProgressDialog(Context aContext, int nTheme) : base(aContext, nTheme) { }
 		public bool Indeterminate { get; set; } = true;
-		public int Max { get; set; } = 100;
-		public int Progress { get; set; }
-		public void SetProgressStyle(ProgressDialogStyle nStyle) { }
-		public void IncrementProgressBy(int n) => Progress += n;
 
-		public static ProgressDialog Show(Context aContext, string sTitle, string sMessage) => Show(aContext, sTitle, sMessage, true, false);
-		public static ProgressDialog Show(Context aContext, Java.Lang.ICharSequence sTitle, Java.Lang.ICharSequence sMessage) => Show(aContext, sTitle?.ToString(), sMessage?.ToString());
 		public static ProgressDialog Show(Context aContext, string sTitle, string sMessage, bool fIndeterminate, bool fCancelable)
 		{
 			var aDialog = new ProgressDialog(aContext) { Indeterminate = fIndeterminate };
@@ -398,8 +322,6 @@ namespace Android.App
 			return aDialog;
 		}
 	}
-
-	public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
 }
 
 namespace Android.Widget
@@ -413,15 +335,7 @@ namespace Android.Widget
 		/// <summary>Month of the year, 0-based as on Android.</summary>
 		public int Month { get; private set; }
 		public int DayOfMonth { get; private set; }
-		public long MinDate { get; set; }
-		public long MaxDate { get; set; }
 		public DateTime DateTime => new DateTime(Year, Month + 1, DayOfMonth);
 		public void UpdateDate(int nYear, int nMonth, int nDayOfMonth) { Year = nYear; Month = nMonth; DayOfMonth = nDayOfMonth; }
-		public void Init(int nYear, int nMonth, int nDayOfMonth, IOnDateChangedListener aListener) => UpdateDate(nYear, nMonth, nDayOfMonth);
-
-		public interface IOnDateChangedListener : Android.Runtime.IJavaObject
-		{
-			void OnDateChanged(DatePicker aView, int nYear, int nMonth, int nDayOfMonth);
-		}
 	}
 }
