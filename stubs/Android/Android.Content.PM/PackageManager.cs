@@ -7,12 +7,12 @@ using Android.Content;
 
 namespace Android.Content.PM
 {
-	public enum Permission { Denied = -1, Granted = 0 }
-	public enum SignatureResult { Match = 0, NeitherSigned = 1, FirstNotSigned = -1, SecondNotSigned = -2, NoMatch = -3, UnknownPackage = -4 }
-	[Flags] public enum PackageInfoFlags { Activities = 1, MetaData = 128, Signatures = 64, MatchDefaultOnly = 65536 }
-	public enum ComponentEnabledState { Default = 0, Enabled = 1, Disabled = 2 }
+	public enum Permission { Granted = 0 }
+	public enum SignatureResult { Match = 0, UnknownPackage = -4 }
+	[Flags] public enum PackageInfoFlags { MatchDefaultOnly = 65536 }
+	public enum ComponentEnabledState { Enabled = 1, Disabled = 2 }
 	[Flags] public enum ComponentEnableOption { DontKillApp = 1 }
-	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5, SensorLandscape = 6, SensorPortrait = 7, FullSensor = 10, Locked = 14 }
+	public enum ScreenOrientation { Portrait = 1 }
 
 	[Flags]
 	public enum ConfigChanges
@@ -31,12 +31,10 @@ namespace Android.Content.PM
 
 	public class ApplicationInfo : PackageItemInfo
 	{
-		public string DataDir => StandIn.Device.DataDir;
 	}
 
 	public class ActivityInfo : PackageItemInfo
 	{
-		public ApplicationInfo ApplicationInfo { get; set; }
 	}
 
 	public class ResolveInfo : Java.Lang.Object
@@ -49,7 +47,6 @@ namespace Android.Content.PM
 		public string PackageName { get; set; }
 		public string VersionName { get; set; }
 		public int VersionCode { get; set; }
-		public long LongVersionCode => VersionCode;
 		public ApplicationInfo ApplicationInfo { get; set; }
 	}
 
@@ -66,7 +63,6 @@ namespace Android.Content.PM
 		public const string FeatureFace = "android.hardware.biometrics.face";
 		public const string FeatureIris = "android.hardware.biometrics.iris";
 		public const string FeatureLocation = "android.hardware.location";
-		public const string FeatureNfc = "android.hardware.nfc";
 
 		static readonly string[] s_vsFeatures = { FeatureCamera, FeatureCameraAny, FeatureCameraAutofocus, FeatureBluetooth, FeatureBluetoothLe, FeatureFingerprint, FeatureLocation };
 		readonly Dictionary<string, ComponentEnabledState> m_vComponentStates = new Dictionary<string, ComponentEnabledState>();
@@ -113,7 +109,6 @@ namespace Android.Content.PM
 		}
 
 		public void SetComponentEnabledSetting(ComponentName aName, ComponentEnabledState nState, ComponentEnableOption nFlags) => m_vComponentStates[aName.ClassName] = nState;
-		public ComponentEnabledState GetComponentEnabledSetting(ComponentName aName) => m_vComponentStates.TryGetValue(aName.ClassName, out var n) ? n : ComponentEnabledState.Default;
 
 		public class NameNotFoundException : Java.Lang.Exception
 		{

@@ -18,7 +18,6 @@ namespace Android.Content.Res
 
 		public Resources() { }
 
-		public static Resources System => Device;
 		public virtual DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
 		public virtual Configuration Configuration { get; } = new Configuration();
 
@@ -34,13 +33,9 @@ namespace Android.Content.Res
 		// Strings
 
 		public string GetString(int nId) => ResourceTable.Value("string", nId) ?? throw NotFound("String", nId);
-		public string GetString(int nId, params Java.Lang.Object[] vArgs) => JavaFormat.Format(GetString(nId), vArgs);
 		public string GetText(int nId) => GetString(nId);
 		public Java.Lang.ICharSequence GetTextFormatted(int nId) => new Java.Lang.String(GetString(nId));
 		public string[] GetStringArray(int nId) => ResourceTable.s_vArrays.TryGetValue(ResourceTable.ArrayName(nId) ?? "", out var vs) ? vs.Select(Resolve).ToArray() : throw NotFound("Array", nId);
-		public string[] GetTextArray(int nId) => GetStringArray(nId);
-		public int[] GetIntArray(int nId) => GetStringArray(nId).Select(s => int.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-		public TypedArray ObtainTypedArray(int nId) => new TypedArray(GetStringArray(nId));
 
 		public string GetQuantityString(int nId, int nQuantity)
 		{
@@ -68,25 +63,10 @@ namespace Android.Content.Res
 		// Values
 
 		public Color GetColor(int nId) => new Color(ParseColor(ResourceTable.Value("color", nId) ?? throw NotFound("Color", nId)));
-		public int GetColor(int nId, Theme aTheme) => GetColor(nId).ToArgb();
-		public ColorStateList GetColorStateList(int nId) => ColorStateList.ValueOf(GetColor(nId));
-		public ColorStateList GetColorStateList(int nId, Theme aTheme) => GetColorStateList(nId);
 		public float GetDimension(int nId) => ParseDimension(ResourceTable.Value("dimen", nId) ?? throw NotFound("Dimension", nId));
-		public int GetDimensionPixelSize(int nId) => (int)Math.Round(GetDimension(nId));
-		public int GetDimensionPixelOffset(int nId) => (int)GetDimension(nId);
-		public int GetInteger(int nId) => int.Parse(ResourceTable.Value("integer", nId) ?? throw NotFound("Integer", nId), CultureInfo.InvariantCulture);
-		public bool GetBoolean(int nId) => (ResourceTable.Value("bool", nId) ?? throw NotFound("Bool", nId)) == "true";
 
 		// Drawables are blank.
 		public Drawable GetDrawable(int nId) => new BitmapDrawable(this, null) { ResourceId = nId };
-		public Drawable GetDrawable(int nId, Theme aTheme) => GetDrawable(nId);
-		public Drawable GetDrawableForDensity(int nId, int nDensity) => GetDrawable(nId);
-
-		public Stream OpenRawResource(int nId)
-		{
-			string sFile = ResourceTable.FileOf("raw", nId) ?? throw NotFound("Raw", nId);
-			return File.OpenRead(sFile);
-		}
 
 		public int GetIdentifier(string sName, string sDefType, string sDefPackage)
 		{
@@ -103,23 +83,7 @@ namespace Android.Content.Res
 			return ResourceTable.IdOf(sDefType, sDefPackage == "android" ? "android:" + sName : sName);
 		}
 
-		public string GetResourceEntryName(int nId)
-		{
-			foreach (string sKind in new[] { "id", "string", "layout", "drawable", "color", "dimen", "array", "menu", "style", "attr", "raw", "plurals" })
-			{
-				string sName = ResourceTable.NameOf(sKind, nId);
-				if (sName != null)
-					return sName;
-			}
-			throw NotFound("Resource", nId);
-		}
-
-		public string GetResourceName(int nId) => StandIn.Device.PackageName + ":" + GetResourceEntryName(nId);
-
-		public Theme NewTheme() => new Theme(null);
 		internal Theme NewTheme(string sStyle) => new Theme(sStyle);
-
-		public void UpdateConfiguration(Configuration aConfig, DisplayMetrics aMetrics) { }
 
 		//---------------------------------------------------------------------
 		// Parsing
@@ -165,8 +129,6 @@ namespace Android.Content.Res
 			internal Theme(string sStyle) { Style = sStyle; }
 			internal string Style { get; private set; }
 
-			public void ApplyStyle(int nResId, bool fForce) => Style = "@style/" + ResourceTable.NameOf("style", nResId);
-
 			internal string Lookup(int nAttr)
 			{
 				string sName = AttrName(nAttr);
@@ -177,25 +139,10 @@ namespace Android.Content.Res
 
 			public TypedArray ObtainStyledAttributes(int[] vAttrs) => new TypedArray(vAttrs.Select(Lookup).ToArray());
 
-			public TypedArray ObtainStyledAttributes(int nStyle, int[] vAttrs)
-			{
-				string sStyle = ResourceTable.NameOf("style", nStyle);
-				return new TypedArray(vAttrs.Select(a => ResourceTable.StyleItem(sStyle, AttrName(a) ?? "") ?? Lookup(a)).ToArray());
-			}
-
 			public TypedArray ObtainStyledAttributes(IAttributeSet aSet, int[] vAttrs, int nDefStyleAttr, int nDefStyleRes)
 			{
 				var vsValues = vAttrs.Select(a => (aSet as XmlAttributeSet)?.ValueOf(AttrName(a)) ?? Lookup(a)).ToArray();
 				return new TypedArray(vsValues) { Theme = this };
-			}
-
-			public bool ResolveAttribute(int nAttr, TypedValue aOut, bool fResolveRefs)
-			{
-				string s = Lookup(nAttr);
-				if (s == null)
-					return false;
-				aOut.Set(s);
-				return true;
 			}
 		}
 	}
@@ -214,65 +161,39 @@ namespace Android.Content.Res
 			return s;
 		}
 
-		public int Length() => m_vsValues.Length;
 		public int IndexCount => m_vsValues.Count(s => s != null);
-		public int GetIndex(int nAt) => Enumerable.Range(0, m_vsValues.Length).Where(i => m_vsValues[i] != null).ElementAt(nAt);
-		public bool HasValue(int nIndex) => Raw(nIndex) != null;
 		public void Recycle() { }
 
 		public string GetString(int nIndex) => Resources.Resolve(Raw(nIndex));
-		public Java.Lang.ICharSequence GetText(int nIndex) => Raw(nIndex) == null ? null : new Java.Lang.String(GetString(nIndex));
-		public bool GetBoolean(int nIndex, bool fDefault) => Raw(nIndex) == null ? fDefault : GetString(nIndex) == "true";
 		public int GetInt(int nIndex, int nDefault) => int.TryParse(GetString(nIndex), NumberStyles.Integer, CultureInfo.InvariantCulture, out int n) ? n : nDefault;
 		public int GetInteger(int nIndex, int nDefault) => GetInt(nIndex, nDefault);
-		public float GetFloat(int nIndex, float fDefault) => float.TryParse(GetString(nIndex), NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : fDefault;
 		public Color GetColor(int nIndex, int nDefault) => new Color(Raw(nIndex) == null ? nDefault : Resources.ParseColor(Raw(nIndex)));
-		public ColorStateList GetColorStateList(int nIndex) => Raw(nIndex) == null ? null : ColorStateList.ValueOf(GetColor(nIndex, 0));
 		public float GetDimension(int nIndex, float fDefault) => Raw(nIndex) == null ? fDefault : Resources.ParseDimension(Raw(nIndex));
 		public int GetDimensionPixelSize(int nIndex, int nDefault) => Raw(nIndex) == null ? nDefault : (int)Math.Round(GetDimension(nIndex, 0));
-		public int GetDimensionPixelOffset(int nIndex, int nDefault) => Raw(nIndex) == null ? nDefault : (int)GetDimension(nIndex, 0);
-		public int GetLayoutDimension(int nIndex, int nDefault) => Raw(nIndex) == "match_parent" || Raw(nIndex) == "fill_parent" ? -1 : Raw(nIndex) == "wrap_content" ? -2 : GetDimensionPixelSize(nIndex, nDefault);
 		public int GetResourceId(int nIndex, int nDefault) { int n = ResourceTable.IdOfReference(Raw(nIndex)); return n == 0 ? nDefault : n; }
-		public Drawable GetDrawable(int nIndex) => Raw(nIndex) == null ? null : Resources.Device.GetDrawable(GetResourceId(nIndex, 0));
 	}
 
 	public class ColorStateList : Java.Lang.Object
 	{
-		readonly int[][] m_vnStates;
 		readonly int[] m_vnColors;
 
-		public ColorStateList(int[][] vnStates, int[] vnColors) { m_vnStates = vnStates; m_vnColors = vnColors; }
+		public ColorStateList(int[][] vnStates, int[] vnColors) { m_vnColors = vnColors; }
 
 		public static ColorStateList ValueOf(Color aColor) => new ColorStateList(new[] { new int[0] }, new[] { aColor.ToArgb() });
 		public int DefaultColor => m_vnColors.Length == 0 ? 0 : m_vnColors[m_vnColors.Length - 1];
-
-		public int GetColorForState(int[] vnState, int nDefault)
-		{
-			for (int i = 0; i < m_vnStates.Length; i++)
-				if (m_vnStates[i].All(s => s < 0 ? !vnState.Contains(-s) : vnState.Contains(s)))
-					return m_vnColors[i];
-			return nDefault;
-		}
 	}
 
 	[Flags]
-	public enum ScreenLayout { SizeUndefined = 0, SizeSmall = 1, SizeNormal = 2, SizeLarge = 3, SizeXlarge = 4, SizeMask = 15, LongNo = 16, LongYes = 32 }
-
-	[Flags]
-	public enum UiMode { NightUndefined = 0, NightNo = 16, NightYes = 32, NightMask = 48, TypeNormal = 1 }
+	public enum ScreenLayout { SizeSmall = 1, SizeNormal = 2, SizeLarge = 3, SizeXlarge = 4, SizeMask = 15, LongYes = 32 }
 
 	public class Configuration : Java.Lang.Object
 	{
 		public Configuration() { }
-		public Configuration(Configuration aOther) { if (aOther != null) { Locale = aOther.Locale; UiMode = aOther.UiMode; } }
 
 		public ScreenLayout ScreenLayout { get; set; } = ScreenLayout.SizeNormal | ScreenLayout.LongYes;
 		public int ScreenWidthDp { get; set; } = 360;
 		public int ScreenHeightDp { get; set; } = 640;
 		public int SmallestScreenWidthDp { get; set; } = 360;
-		public int DensityDpi { get; set; } = 320;
-		public float FontScale { get; set; } = 1f;
-		public UiMode UiMode { get; set; } = UiMode.NightNo | UiMode.TypeNormal;
 		public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
 		public void SetLocale(Java.Util.Locale aLocale) => Locale = aLocale;
 	}
@@ -285,13 +206,5 @@ namespace Android.Content.Res
 		static string Root => ResourceTable.AssetsDir ?? "Assets";
 
 		public Stream Open(string sName) => File.OpenRead(System.IO.Path.Combine(Root, sName));
-		public Stream Open(string sName, Access nMode) => Open(sName);
-		public string[] List(string sPath)
-		{
-			string sDir = System.IO.Path.Combine(Root, sPath);
-			return Directory.Exists(sDir) ? Directory.GetFileSystemEntries(sDir).Select(System.IO.Path.GetFileName).OrderBy(s => s).ToArray() : new string[0];
-		}
-
-		public enum Access { Unknown = 0, Random = 1, Streaming = 2, Buffer = 3 }
 	}
 }

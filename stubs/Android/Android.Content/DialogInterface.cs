@@ -21,11 +21,6 @@ namespace Android.Content
 		void OnClick(IDialogInterface aDialog, int nWhich);
 	}
 
-	public interface IDialogInterfaceOnMultiChoiceClickListener : Android.Runtime.IJavaObject
-	{
-		void OnClick(IDialogInterface aDialog, int nWhich, bool fIsChecked);
-	}
-
 	public interface IDialogInterfaceOnCancelListener : Android.Runtime.IJavaObject
 	{
 		void OnCancel(IDialogInterface aDialog);
@@ -36,19 +31,8 @@ namespace Android.Content
 		void OnDismiss(IDialogInterface aDialog);
 	}
 
-	public interface IDialogInterfaceOnShowListener : Android.Runtime.IJavaObject
-	{
-		void OnShow(IDialogInterface aDialog);
-	}
-
-	public interface IDialogInterfaceOnKeyListener : Android.Runtime.IJavaObject
-	{
-		bool OnKey(IDialogInterface aDialog, Android.Views.Keycode nKeyCode, Android.Views.KeyEvent aEvent);
-	}
-
 	public class DialogClickEventArgs : EventArgs
 	{
-		public DialogClickEventArgs(int nWhich) { Which = nWhich; }
 		public DialogClickEventArgs(IDialogInterface aDialog, int nWhich) { Dialog = aDialog; Which = nWhich; }
 		public IDialogInterface Dialog { get; }
 		public int Which { get; }

@@ -11,25 +11,16 @@ namespace Android.Content
 	public interface ISharedPreferences : Android.Runtime.IJavaObject
 	{
 		IDictionary<string, object> All { get; }
-		bool Contains(string sKey);
 		ISharedPreferencesEditor Edit();
-		bool GetBoolean(string sKey, bool fDefault);
-		float GetFloat(string sKey, float fDefault);
 		int GetInt(string sKey, int nDefault);
-		long GetLong(string sKey, long nDefault);
 		string GetString(string sKey, string sDefault);
 		ICollection<string> GetStringSet(string sKey, ICollection<string> vDefault);
 	}
 
 	public interface ISharedPreferencesEditor : Android.Runtime.IJavaObject
 	{
-		void Apply();
-		ISharedPreferencesEditor Clear();
 		bool Commit();
-		ISharedPreferencesEditor PutBoolean(string sKey, bool f);
-		ISharedPreferencesEditor PutFloat(string sKey, float f);
 		ISharedPreferencesEditor PutInt(string sKey, int n);
-		ISharedPreferencesEditor PutLong(string sKey, long n);
 		ISharedPreferencesEditor PutString(string sKey, string s);
 		ISharedPreferencesEditor PutStringSet(string sKey, ICollection<string> vs);
 		ISharedPreferencesEditor Remove(string sKey);
@@ -76,12 +67,8 @@ namespace Android.Content
 		T Get<T>(string sKey, T tDefault) { lock (m_vValues) return m_vValues.TryGetValue(sKey, out object o) && o is T t ? t : tDefault; }
 
 		public IDictionary<string, object> All { get { lock (m_vValues) return new Dictionary<string, object>(m_vValues); } }
-		public bool Contains(string sKey) { lock (m_vValues) return m_vValues.ContainsKey(sKey); }
 		public ISharedPreferencesEditor Edit() => new Editor(this);
-		public bool GetBoolean(string sKey, bool fDefault) => Get(sKey, fDefault);
-		public float GetFloat(string sKey, float fDefault) => Get(sKey, fDefault);
 		public int GetInt(string sKey, int nDefault) => Get(sKey, nDefault);
-		public long GetLong(string sKey, long nDefault) => Get(sKey, nDefault);
 		public string GetString(string sKey, string sDefault) => Get(sKey, sDefault);
 		public ICollection<string> GetStringSet(string sKey, ICollection<string> vDefault) => Get<List<string>>(sKey, null)?.ToList() ?? vDefault;
 
@@ -110,27 +97,19 @@ namespace Android.Content
 		{
 			readonly PreferenceStore m_aStore;
 			readonly Dictionary<string, object> m_vChanges = new Dictionary<string, object>();
-			bool m_fClear;
 
 			public Editor(PreferenceStore aStore) { m_aStore = aStore; }
 
 			ISharedPreferencesEditor Put(string sKey, object o) { m_vChanges[sKey] = o; return this; }
-			public ISharedPreferencesEditor PutBoolean(string sKey, bool f) => Put(sKey, f);
-			public ISharedPreferencesEditor PutFloat(string sKey, float f) => Put(sKey, f);
 			public ISharedPreferencesEditor PutInt(string sKey, int n) => Put(sKey, n);
-			public ISharedPreferencesEditor PutLong(string sKey, long n) => Put(sKey, n);
 			public ISharedPreferencesEditor PutString(string sKey, string s) => Put(sKey, s);
 			public ISharedPreferencesEditor PutStringSet(string sKey, ICollection<string> vs) => Put(sKey, vs?.ToList());
 			public ISharedPreferencesEditor Remove(string sKey) => Put(sKey, null);
-			public ISharedPreferencesEditor Clear() { m_fClear = true; return this; }
-			public void Apply() => Commit();
 
 			public bool Commit()
 			{
 				lock (m_aStore.m_vValues)
 				{
-					if (m_fClear)
-						m_aStore.m_vValues.Clear();
 					foreach (var a in m_vChanges)
 						if (a.Value == null)
 							m_aStore.m_vValues.Remove(a.Key);
