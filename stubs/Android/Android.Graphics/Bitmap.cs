@@ -19,16 +19,11 @@ namespace Android.Graphics
 
 		public int Width { get; }
 		public int Height { get; }
-		public bool IsRecycled { get; private set; }
-		public int ByteCount => Width * Height * 4;
-		public Config GetConfig() => Config.Argb8888;
 
 		public sealed class Config : Java.Lang.Object
 		{
 			Config() { }
 			public static Config Argb8888 { get; } = new Config();
-			public static Config Rgb565 { get; } = new Config();
-			public static Config Alpha8 { get; } = new Config();
 		}
 
 		public sealed class CompressFormat : Java.Lang.Object
@@ -36,8 +31,6 @@ namespace Android.Graphics
 			CompressFormat(SKEncodedImageFormat nFormat) { Format = nFormat; }
 			internal SKEncodedImageFormat Format { get; }
 			public static CompressFormat Png { get; } = new CompressFormat(SKEncodedImageFormat.Png);
-			public static CompressFormat Jpeg { get; } = new CompressFormat(SKEncodedImageFormat.Jpeg);
-			public static CompressFormat Webp { get; } = new CompressFormat(SKEncodedImageFormat.Webp);
 		}
 
 		public static Bitmap CreateBitmap(int nWidth, int nHeight, Config aConfig)
@@ -56,11 +49,7 @@ namespace Android.Graphics
 			var vnPixels = new int[nWidth * nHeight];
 			for (int r = 0; r < nHeight; r++)
 				Array.Copy(aSource.m_vnPixels, (y + r) * aSource.Width + x, vnPixels, r * nWidth, nWidth);
-			var aResult = new Bitmap(nWidth, nHeight, vnPixels);
-			int nTurns = aMatrix == null ? 0 : (((int)Math.Round(aMatrix.Rotation / 90f)) % 4 + 4) % 4;
-			for (int i = 0; i < nTurns; i++)
-				aResult = aResult.RotatedRight();
-			return aResult;
+			return new Bitmap(nWidth, nHeight, vnPixels);
 		}
 
 		public static Bitmap CreateScaledBitmap(Bitmap aSource, int nWidth, int nHeight, bool fFilter)
@@ -71,31 +60,6 @@ namespace Android.Graphics
 					vnPixels[y * nWidth + x] = aSource.m_vnPixels[(y * aSource.Height / nHeight) * aSource.Width + x * aSource.Width / nWidth];
 			return new Bitmap(nWidth, nHeight, vnPixels);
 		}
-
-		Bitmap RotatedRight()
-		{
-			var vnPixels = new int[m_vnPixels.Length];
-			for (int y = 0; y < Height; y++)
-				for (int x = 0; x < Width; x++)
-					vnPixels[x * Height + (Height - 1 - y)] = m_vnPixels[y * Width + x];
-			return new Bitmap(Height, Width, vnPixels);
-		}
-
-		public int GetPixel(int x, int y) => m_vnPixels[y * Width + x];
-		public void SetPixel(int x, int y, int nColor) => m_vnPixels[y * Width + x] = nColor;
-		public void GetPixels(int[] vnPixels, int nOffset, int nStride, int x, int y, int nWidth, int nHeight)
-		{
-			for (int r = 0; r < nHeight; r++)
-				Array.Copy(m_vnPixels, (y + r) * Width + x, vnPixels, nOffset + r * nStride, nWidth);
-		}
-		public void SetPixels(int[] vnPixels, int nOffset, int nStride, int x, int y, int nWidth, int nHeight)
-		{
-			for (int r = 0; r < nHeight; r++)
-				Array.Copy(vnPixels, nOffset + r * nStride, m_vnPixels, (y + r) * Width + x, nWidth);
-		}
-		public void EraseColor(int nColor) => Array.Fill(m_vnPixels, nColor);
-		public void Recycle() => IsRecycled = true;
-		public Bitmap Copy(Config aConfig, bool fMutable) => new Bitmap(Width, Height, (int[])m_vnPixels.Clone());
 
 		public bool Compress(CompressFormat aFormat, int nQuality, Stream aStream)
 		{
@@ -144,12 +108,7 @@ namespace Android.Graphics
 		public class Options : Java.Lang.Object
 		{
 			public bool InJustDecodeBounds;
-			public int InSampleSize;
 			public int InDensity;
-			public int InTargetDensity;
-			public bool InScaled;
-			public bool InMutable;
-			public Bitmap.Config InPreferredConfig;
 			public int OutWidth;
 			public int OutHeight;
 		}

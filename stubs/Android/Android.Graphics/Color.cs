@@ -19,11 +19,7 @@ namespace Android.Graphics
 		public int ToArgb() => m_nArgb;
 
 		public static Color Argb(int a, int r, int g, int b) => new Color(r, g, b, a);
-		public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
 		public static int GetAlphaComponent(int nColor) => (nColor >> 24) & 0xff;
-		public static int GetRedComponent(int nColor) => (nColor >> 16) & 0xff;
-		public static int GetGreenComponent(int nColor) => (nColor >> 8) & 0xff;
-		public static int GetBlueComponent(int nColor) => nColor & 0xff;
 		public static Color ParseColor(string s)
 		{
 			if (string.IsNullOrEmpty(s) || s[0] != '#' || (s.Length != 7 && s.Length != 9))
@@ -38,13 +34,7 @@ namespace Android.Graphics
 		public static Color Black => new Color(unchecked((int)0xff000000));
 		public static Color White => new Color(-1);
 		public static Color Gray => new Color(unchecked((int)0xff808080));
-		public static Color DarkGray => new Color(unchecked((int)0xffa9a9a9));
-		public static Color LightGray => new Color(unchecked((int)0xffd3d3d3));
 		public static Color Red => new Color(unchecked((int)0xffff0000));
-		public static Color Green => new Color(unchecked((int)0xff008000));
-		public static Color Blue => new Color(unchecked((int)0xff0000ff));
-		public static Color Yellow => new Color(unchecked((int)0xffffff00));
-		public static Color Orange => new Color(unchecked((int)0xffffa500));
 
 		public bool Equals(Color o) => o.m_nArgb == m_nArgb;
 		public override bool Equals(object o) => o is Color c && Equals(c);
