@@ -5,11 +5,10 @@ using System.Collections.Generic;
 
 namespace Android.Runtime
 {
-	public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2, DoNotRegister = 16 }
+	public enum JniHandleOwnership { DoNotTransfer = 0 }
 
 	public interface IJavaObject : IDisposable
 	{
-		IntPtr Handle { get; }
 	}
 
 	public static class Extensions
@@ -24,20 +23,11 @@ namespace Android.Runtime
 	public sealed class RegisterAttribute : Attribute
 	{
 		public RegisterAttribute(string sName) { Name = sName; }
-		public RegisterAttribute(string sName, string sSignature, string sConnector) { Name = sName; }
 		public string Name { get; }
-		public bool DoNotGenerateAcw { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
 	public sealed class GeneratedEnumAttribute : Attribute { }
-
-	[AttributeUsage(AttributeTargets.All)]
-	public sealed class PreserveAttribute : Attribute
-	{
-		public bool AllMembers;
-		public bool Conditional;
-	}
 
 	// A list that lives on the Java side; here a plain list of objects.
 	public class JavaList : Java.Lang.Object, IList
@@ -70,7 +60,5 @@ namespace Java.Interop
 	public sealed class ExportAttribute : Attribute
 	{
 		public ExportAttribute() { }
-		public ExportAttribute(string sName) { Name = sName; }
-		public string Name { get; set; }
 	}
 }

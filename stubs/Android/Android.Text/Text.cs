@@ -11,21 +11,19 @@ namespace Android.Text
 	[Flags]
 	public enum InputTypes
 	{
-		Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4,
+		ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4,
 		TextFlagCapCharacters = 4096, TextFlagCapWords = 8192, TextFlagCapSentences = 16384, TextFlagAutoCorrect = 32768,
-		TextFlagAutoComplete = 65536, TextFlagMultiLine = 131072, TextFlagImeMultiLine = 262144, TextFlagNoSuggestions = 524288,
-		TextVariationUri = 16, TextVariationEmailAddress = 32, TextVariationEmailSubject = 48, TextVariationPersonName = 96,
-		TextVariationPassword = 128, TextVariationVisiblePassword = 144, TextVariationWebEditText = 160, TextVariationFilter = 176,
-		TextVariationWebPassword = 224, NumberVariationNormal = 0, NumberVariationPassword = 16, NumberFlagSigned = 4096, NumberFlagDecimal = 8192,
-		MaskClass = 15, MaskVariation = 4080, MaskFlags = 16773120
+		TextFlagMultiLine = 131072, TextFlagNoSuggestions = 524288,
+		TextVariationUri = 16, TextVariationEmailAddress = 32,
+		TextVariationPassword = 128, TextVariationVisiblePassword = 144,
+		NumberVariationNormal = 0, NumberVariationPassword = 16, NumberFlagSigned = 4096, NumberFlagDecimal = 8192,
+		MaskClass = 15, MaskVariation = 4080
 	}
 
-	public enum SpanTypes { InclusiveExclusive = 17, InclusiveInclusive = 18, ExclusiveExclusive = 33, ExclusiveInclusive = 34 }
+	public enum SpanTypes { ExclusiveExclusive = 33 }
 
 	public interface IEditable : ICharSequence
 	{
-		IEditable Append(string s);
-		void Clear();
 	}
 
 	public interface ISpanned : ICharSequence { }
@@ -90,11 +88,8 @@ namespace Android.Text
 		readonly string m_s;
 		readonly List<(Java.Lang.Object, int, int)> m_vSpans = new List<(Java.Lang.Object, int, int)>();
 		public SpannableString(string s) { m_s = s ?? ""; }
-		public SpannableString(ICharSequence s) { m_s = s?.ToString() ?? ""; }
 		public void SetSpan(Java.Lang.Object oSpan, int nStart, int nEnd, SpanTypes nFlags) => m_vSpans.Add((oSpan, nStart, nEnd));
-		public char CharAt(int nIndex) => m_s[nIndex];
 		public int Length() => m_s.Length;
-		public ICharSequence SubSequenceFormatted(int nStart, int nEnd) => new SpannableString(m_s.Substring(nStart, nEnd - nStart));
 		public override string ToString() => m_s;
 	}
 
@@ -102,9 +97,6 @@ namespace Android.Text
 	{
 		string m_sText;
 		public SpannableStringBuilder() : base("") { m_sText = ""; }
-		public SpannableStringBuilder(string s) : base(s) { m_sText = s ?? ""; }
-		public IEditable Append(string s) { m_sText += s; return this; }
-		public void Clear() => m_sText = "";
 		public override string ToString() => m_sText;
 	}
 
@@ -112,21 +104,14 @@ namespace Android.Text
 	{
 		string m_s;
 		public Editable(string s) { m_s = s ?? ""; }
-		public IEditable Append(string s) { m_s += s; return this; }
-		public void Clear() => m_s = "";
-		public char CharAt(int nIndex) => m_s[nIndex];
 		public int Length() => m_s.Length;
-		public ICharSequence SubSequenceFormatted(int nStart, int nEnd) => new Java.Lang.String(m_s.Substring(nStart, nEnd - nStart));
 		public override string ToString() => m_s;
 	}
 
 	public class TextPaint : Android.Graphics.Paint
 	{
 		public TextPaint() { }
-		public TextPaint(Android.Graphics.PaintFlags nFlags) : base(nFlags) { }
 	}
-
-	public enum FromHtmlOptions { ModeLegacy = 0, ModeCompact = 63 }
 
 	public static class Html
 	{
@@ -139,23 +124,14 @@ namespace Android.Text
 		}
 
 		public static ISpanned FromHtml(string sSource) => new SpannableString(ToPlain(sSource));
-		public static ISpanned FromHtml(string sSource, FromHtmlOptions nFlags) => FromHtml(sSource);
-		public static string ToHtml(ISpanned aText) => WebUtility.HtmlEncode(aText?.ToString() ?? "");
 	}
 
 	public static class TextUtils
 	{
-		public static bool IsEmpty(string s) => string.IsNullOrEmpty(s);
-		public static bool IsEmpty(ICharSequence s) => s == null || s.Length() == 0;
-		public static string Join(string sDelimiter, IEnumerable<string> vs) => string.Join(sDelimiter, vs);
-
 		public sealed class TruncateAt : Java.Lang.Object
 		{
 			TruncateAt() { }
 			public static TruncateAt End { get; } = new TruncateAt();
-			public static TruncateAt Middle { get; } = new TruncateAt();
-			public static TruncateAt Start { get; } = new TruncateAt();
-			public static TruncateAt Marquee { get; } = new TruncateAt();
 		}
 	}
 }
@@ -164,33 +140,14 @@ namespace Android.Text.Method
 {
 	public interface ITransformationMethod : Android.Runtime.IJavaObject
 	{
-		ICharSequence GetTransformationFormatted(ICharSequence aSource, Android.Views.View aView);
 	}
 
 	public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod
 	{
 		public static PasswordTransformationMethod Instance { get; } = new PasswordTransformationMethod();
-		public ICharSequence GetTransformationFormatted(ICharSequence aSource, Android.Views.View aView) => new Java.Lang.String(new string('\u2022', aSource?.Length() ?? 0));
-	}
-
-	public class HideReturnsTransformationMethod : Java.Lang.Object, ITransformationMethod
-	{
-		public static HideReturnsTransformationMethod Instance { get; } = new HideReturnsTransformationMethod();
-		public ICharSequence GetTransformationFormatted(ICharSequence aSource, Android.Views.View aView) => aSource;
 	}
 
 	public interface IKeyListener : Android.Runtime.IJavaObject { }
-
-	public class DigitsKeyListener : Java.Lang.Object, IKeyListener
-	{
-		public static DigitsKeyListener GetInstance(string sAccepted) => new DigitsKeyListener();
-		public static DigitsKeyListener GetInstance(bool fSign, bool fDecimal) => new DigitsKeyListener();
-	}
-
-	public class LinkMovementMethod : Java.Lang.Object
-	{
-		public static LinkMovementMethod Instance { get; } = new LinkMovementMethod();
-	}
 }
 
 namespace Android.Text.Style
