@@ -12,11 +12,11 @@ namespace Android.BillingClient.Api
 {
 	public enum BillingResponseCode
 	{
-		ServiceTimeout = -3, FeatureNotSupported = -2, ServiceDisconnected = -1, Ok = 0, UserCancelled = 1, ServiceUnavailable = 2,
-		BillingUnavailable = 3, ItemUnavailable = 4, DeveloperError = 5, Error = 6, ItemAlreadyOwned = 7, ItemNotOwned = 8
+		Ok = 0,
+		BillingUnavailable = 3, ItemNotOwned = 8
 	}
 
-	public enum PurchaseState { UnspecifiedState = 0, Purchased = 1, Pending = 2 }
+	public enum PurchaseState { Purchased = 1 }
 
 	public sealed class BillingResult : Java.Lang.Object
 	{
@@ -35,14 +35,11 @@ namespace Android.BillingClient.Api
 			PurchaseToken = Guid.NewGuid().ToString("N");
 		}
 		public IList<string> Skus { get; }
-		public IList<string> Products => Skus;
 		public PurchaseState PurchaseState => PurchaseState.Purchased;
 		public long PurchaseTime { get; }
 		public string OriginalJson { get; }
 		public string PurchaseToken { get; }
 		public bool IsAcknowledged { get; internal set; }
-		public bool IsAutoRenewing => true;
-		public string OrderId => PurchaseToken;
 	}
 
 	public sealed class SkuDetails : Java.Lang.Object
@@ -58,7 +55,6 @@ namespace Android.BillingClient.Api
 		public long PriceAmountMicros { get; }
 		public string PriceCurrencyCode { get; }
 		public string SubscriptionPeriod { get; }
-		public string Price => (PriceAmountMicros / 1000000m).ToString("0.00") + " " + PriceCurrencyCode;
 	}
 
 	public interface IBillingClientStateListener : Android.Runtime.IJavaObject
@@ -71,16 +67,6 @@ namespace Android.BillingClient.Api
 	public interface IPurchasesResponseListener : Android.Runtime.IJavaObject { void OnQueryPurchasesResponse(BillingResult aResult, IList<Purchase> vPurchases); }
 	public interface ISkuDetailsResponseListener : Android.Runtime.IJavaObject { void OnSkuDetailsResponse(BillingResult aResult, IList<SkuDetails> vSkuDetails); }
 	public interface IAcknowledgePurchaseResponseListener : Android.Runtime.IJavaObject { void OnAcknowledgePurchaseResponse(BillingResult aResult); }
-
-	public sealed class PendingPurchasesParams : Java.Lang.Object
-	{
-		public static Builder NewBuilder() => new Builder();
-		public sealed class Builder : Java.Lang.Object
-		{
-			public Builder EnableOneTimeProducts() => this;
-			public PendingPurchasesParams Build() => new PendingPurchasesParams();
-		}
-	}
 
 	public sealed class AcknowledgePurchaseParams : Java.Lang.Object
 	{
@@ -121,18 +107,6 @@ namespace Android.BillingClient.Api
 		}
 	}
 
-	public sealed class QueryPurchasesParams : Java.Lang.Object
-	{
-		public string ProductType { get; private set; }
-		public static Builder NewBuilder() => new Builder();
-		public sealed class Builder : Java.Lang.Object
-		{
-			string m_sType;
-			public Builder SetProductType(string sType) { m_sType = sType; return this; }
-			public QueryPurchasesParams Build() => new QueryPurchasesParams { ProductType = m_sType };
-		}
-	}
-
 	public abstract class BillingClient : Java.Lang.Object
 	{
 		static readonly List<SkuDetails> s_vProducts = new List<SkuDetails>();
@@ -158,12 +132,6 @@ namespace Android.BillingClient.Api
 			public const string Subs = "subs";
 		}
 
-		public static class ProductType
-		{
-			public const string Inapp = "inapp";
-			public const string Subs = "subs";
-		}
-
 		public static Builder NewBuilder(Context aContext) => new Builder();
 
 		public sealed class Builder : Java.Lang.Object
@@ -171,37 +139,29 @@ namespace Android.BillingClient.Api
 			IPurchasesUpdatedListener m_aListener;
 			public Builder SetListener(IPurchasesUpdatedListener aListener) { m_aListener = aListener; return this; }
 			public Builder EnablePendingPurchases() => this;
-			public Builder EnablePendingPurchases(PendingPurchasesParams aParams) => this;
 			public BillingClient Build() => new StoreClient(m_aListener);
 		}
 
-		public abstract bool IsReady { get; }
 		public abstract void StartConnection(IBillingClientStateListener aListener);
 		public abstract void EndConnection();
 		public abstract BillingResult LaunchBillingFlow(Activity aActivity, BillingFlowParams aParams);
 		public abstract void QueryPurchasesAsync(string sSkuType, IPurchasesResponseListener aListener);
-		public abstract void QueryPurchasesAsync(QueryPurchasesParams aParams, IPurchasesResponseListener aListener);
 		public abstract void QuerySkuDetails(SkuDetailsParams aParams, ISkuDetailsResponseListener aListener);
-		public abstract void QuerySkuDetailsAsync(SkuDetailsParams aParams, ISkuDetailsResponseListener aListener);
 		public abstract void AcknowledgePurchase(AcknowledgePurchaseParams aParams, IAcknowledgePurchaseResponseListener aListener);
 
 		sealed class StoreClient : BillingClient
 		{
 			readonly IPurchasesUpdatedListener m_aListener;
-			bool m_fReady;
 			static readonly BillingResult s_aOk = new BillingResult(BillingResponseCode.Ok, "");
 
 			public StoreClient(IPurchasesUpdatedListener aListener) { m_aListener = aListener; }
 
-			public override bool IsReady => m_fReady;
-
 			public override void StartConnection(IBillingClientStateListener aListener)
 			{
-				m_fReady = true;
 				Device.Post(() => aListener.OnBillingSetupFinished(s_aOk));
 			}
 
-			public override void EndConnection() => m_fReady = false;
+			public override void EndConnection() { }
 
 			// Nothing can be paid on this device.
 			public override BillingResult LaunchBillingFlow(Activity aActivity, BillingFlowParams aParams)
@@ -213,15 +173,11 @@ namespace Android.BillingClient.Api
 				Device.Post(() => aListener.OnQueryPurchasesResponse(s_aOk, vPurchases));
 			}
 
-			public override void QueryPurchasesAsync(QueryPurchasesParams aParams, IPurchasesResponseListener aListener) => QueryPurchasesAsync(aParams.ProductType, aListener);
-
 			public override void QuerySkuDetails(SkuDetailsParams aParams, ISkuDetailsResponseListener aListener)
 			{
 				var vDetails = s_vProducts.Where(p => p.Type == aParams.SkuType && aParams.SkusList.Contains(p.Sku)).ToList();
 				Device.Post(() => aListener.OnSkuDetailsResponse(s_aOk, vDetails));
 			}
-
-			public override void QuerySkuDetailsAsync(SkuDetailsParams aParams, ISkuDetailsResponseListener aListener) => QuerySkuDetails(aParams, aListener);
 
 			public override void AcknowledgePurchase(AcknowledgePurchaseParams aParams, IAcknowledgePurchaseResponseListener aListener)
 			{

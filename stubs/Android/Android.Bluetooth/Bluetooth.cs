@@ -10,11 +10,11 @@ using Java.Util;
 
 namespace Android.Bluetooth
 {
-	public enum State { Off = 10, TurningOn = 11, On = 12, TurningOff = 13 }
+	public enum State { Off = 10, On = 12, TurningOff = 13 }
 	public enum Bond { None = 10, Bonding = 11, Bonded = 12 }
-	public enum GattStatus { Success = 0, ReadNotPermitted = 2, WriteNotPermitted = 3, InsufficientAuthentication = 5, RequestNotSupported = 6, InvalidOffset = 7, InvalidAttributeLength = 13, InsufficientEncryption = 15, ConnectionCongested = 143, Failure = 257 }
-	public enum GattWriteType { NoResponse = 1, Default = 2, Signed = 4 }
-	public enum ProfileState { Disconnected = 0, Connecting = 1, Connected = 2, Disconnecting = 3 }
+	public enum GattStatus { Success = 0, InsufficientAuthentication = 5, InsufficientEncryption = 15 }
+	public enum GattWriteType { Default = 2 }
+	public enum ProfileState { Disconnected = 0, Connected = 2 }
 
 	public class BluetoothManager : Java.Lang.Object
 	{
@@ -39,11 +39,6 @@ namespace Android.Bluetooth
 		public static void AddDevice(BluetoothDevice aDevice) => (s_aAdapter ?? (s_aAdapter = new BluetoothAdapter())).m_vDevices.Add(aDevice);
 
 		public bool IsEnabled => true;
-		public State State => State.On;
-		public string Name => "Stand-in";
-		public ICollection<BluetoothDevice> BondedDevices => m_vDevices.Where(d => d.BondState == Bond.Bonded).ToList();
-		public bool Enable() => true;
-		public bool Disable() => false;
 
 		public bool StartLeScan(ILeScanCallback aCallback)
 		{
@@ -66,7 +61,6 @@ namespace Android.Bluetooth
 		public const string ActionBondStateChanged = "android.bluetooth.device.action.BOND_STATE_CHANGED";
 		public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
 		public const string ExtraBondState = "android.bluetooth.device.extra.BOND_STATE";
-		public const string ExtraPreviousBondState = "android.bluetooth.device.extra.PREVIOUS_BOND_STATE";
 
 		internal readonly Dictionary<UUID, BluetoothGattService> m_vServices = new Dictionary<UUID, BluetoothGattService>();
 
@@ -129,7 +123,6 @@ namespace Android.Bluetooth
 		internal BluetoothGatt(BluetoothDevice aDevice, BluetoothGattCallback aCallback) { Device = aDevice; m_aCallback = aCallback; }
 
 		public BluetoothDevice Device { get; }
-		public IList<BluetoothGattService> Services => Device.m_vServices.Values.ToList();
 		public BluetoothGattService GetService(UUID aUuid) => Device.m_vServices.TryGetValue(aUuid, out var s) ? s : null;
 
 		public bool DiscoverServices()
@@ -185,7 +178,6 @@ namespace Android.Bluetooth
 		protected BluetoothGattCallback() { }
 		public virtual void OnConnectionStateChange(BluetoothGatt aGatt, GattStatus nStatus, ProfileState nNewState) { }
 		public virtual void OnServicesDiscovered(BluetoothGatt aGatt, GattStatus nStatus) { }
-		public virtual void OnCharacteristicRead(BluetoothGatt aGatt, BluetoothGattCharacteristic aChar, GattStatus nStatus) { }
 		public virtual void OnCharacteristicWrite(BluetoothGatt aGatt, BluetoothGattCharacteristic aChar, GattStatus nStatus) { }
 		public virtual void OnCharacteristicChanged(BluetoothGatt aGatt, BluetoothGattCharacteristic aChar) { }
 		public virtual void OnDescriptorWrite(BluetoothGatt aGatt, BluetoothGattDescriptor aDescriptor, GattStatus nStatus) { }
@@ -196,7 +188,6 @@ namespace Android.Bluetooth
 		internal readonly Dictionary<UUID, BluetoothGattCharacteristic> m_vCharacteristics = new Dictionary<UUID, BluetoothGattCharacteristic>();
 		internal BluetoothGattService(UUID aUuid) { Uuid = aUuid; }
 		public UUID Uuid { get; }
-		public IList<BluetoothGattCharacteristic> Characteristics => m_vCharacteristics.Values.ToList();
 		public BluetoothGattCharacteristic GetCharacteristic(UUID aUuid) => m_vCharacteristics.TryGetValue(aUuid, out var c) ? c : null;
 	}
 

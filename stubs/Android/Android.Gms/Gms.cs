@@ -12,9 +12,6 @@ namespace Android.Gms.Common
 	public class ConnectionResult : Java.Lang.Object
 	{
 		public const int Success = 0;
-		public const int ServiceMissing = 1;
-		public const int ServiceVersionUpdateRequired = 2;
-		public const int ServiceDisabled = 3;
 	}
 
 	public class GoogleApiAvailability : Java.Lang.Object
@@ -28,34 +25,28 @@ namespace Android.Gms.Tasks
 {
 	public interface IOnSuccessListener : Android.Runtime.IJavaObject { void OnSuccess(Java.Lang.Object oResult); }
 	public interface IOnFailureListener : Android.Runtime.IJavaObject { void OnFailure(Java.Lang.Exception aException); }
-	public interface IOnCompleteListener : Android.Runtime.IJavaObject { void OnComplete(Task aTask); }
 
 	/// <summary>Work done at once on the device; its listeners hear of it on the main thread.</summary>
 	public abstract class Task : Java.Lang.Object
 	{
-		public abstract bool IsComplete { get; }
 		public abstract bool IsSuccessful { get; }
 		public abstract Java.Lang.Object Result { get; }
 		public abstract Java.Lang.Exception Exception { get; }
 		public abstract Task AddOnSuccessListener(IOnSuccessListener aListener);
 		public abstract Task AddOnFailureListener(IOnFailureListener aListener);
-		public abstract Task AddOnCompleteListener(IOnCompleteListener aListener);
 
 		internal static Task FromResult(Java.Lang.Object oResult) => new DoneTask(oResult, null);
-		internal static Task FromException(Java.Lang.Exception aException) => new DoneTask(null, aException);
 
 		sealed class DoneTask : Task
 		{
 			readonly Java.Lang.Object m_oResult;
 			readonly Java.Lang.Exception m_aException;
 			public DoneTask(Java.Lang.Object oResult, Java.Lang.Exception aException) { m_oResult = oResult; m_aException = aException; }
-			public override bool IsComplete => true;
 			public override bool IsSuccessful => m_aException == null;
 			public override Java.Lang.Object Result => m_aException == null ? m_oResult : throw m_aException;
 			public override Java.Lang.Exception Exception => m_aException;
 			public override Task AddOnSuccessListener(IOnSuccessListener aListener) { if (IsSuccessful) Device.Post(() => aListener.OnSuccess(m_oResult)); return this; }
 			public override Task AddOnFailureListener(IOnFailureListener aListener) { if (!IsSuccessful) Device.Post(() => aListener.OnFailure(m_aException)); return this; }
-			public override Task AddOnCompleteListener(IOnCompleteListener aListener) { Device.Post(() => aListener.OnComplete(this)); return this; }
 		}
 	}
 }
@@ -91,8 +82,6 @@ namespace Android.Gms.Maps.Model
 	public static class BitmapDescriptorFactory
 	{
 		public static BitmapDescriptor FromResource(int nResId) => new BitmapDescriptor();
-		public static BitmapDescriptor FromBitmap(Android.Graphics.Bitmap aBitmap) => new BitmapDescriptor();
-		public static BitmapDescriptor DefaultMarker() => new BitmapDescriptor();
 	}
 
 	public class MarkerOptions : Java.Lang.Object
@@ -112,8 +101,6 @@ namespace Android.Gms.Maps.Model
 		public LatLng Position { get; set; }
 		public string Title { get; set; }
 		public string Snippet { get; set; }
-		public Java.Lang.Object Tag { get; set; }
-		public void Remove() { }
 	}
 }
 
@@ -131,7 +118,6 @@ namespace Android.Gms.Maps
 	public static class CameraUpdateFactory
 	{
 		public static CameraUpdate NewLatLngZoom(LatLng aTarget, float fZoom) => new CameraUpdate(aTarget, fZoom);
-		public static CameraUpdate NewLatLng(LatLng aTarget) => new CameraUpdate(aTarget, -1);
 	}
 
 	public class GoogleMapOptions : Java.Lang.Object
@@ -143,22 +129,14 @@ namespace Android.Gms.Maps
 	/// <summary>A map: it keeps its camera and markers; moving the camera ends with CameraIdle.</summary>
 	public class GoogleMap : Java.Lang.Object
 	{
-		public const int MapTypeNone = 0;
 		public const int MapTypeNormal = 1;
-		public const int MapTypeSatellite = 2;
-		public const int MapTypeTerrain = 3;
-		public const int MapTypeHybrid = 4;
 
 		readonly List<Marker> m_vMarkers = new List<Marker>();
 		CameraPosition m_aCamera = new CameraPosition(new LatLng(0, 0), 2, 0, 0);
 
-		public IReadOnlyList<Marker> Markers => m_vMarkers;
 		public CameraPosition CameraPosition => m_aCamera;
 		public bool MyLocationEnabled { get; set; }
-		public int MapType { get; set; } = MapTypeNormal;
 		public event EventHandler CameraIdle;
-		public event EventHandler<MarkerClickEventArgs> MarkerClick;
-		public event EventHandler<InfoWindowClickEventArgs> InfoWindowClick;
 
 		public Marker AddMarker(MarkerOptions aOptions)
 		{
@@ -179,14 +157,10 @@ namespace Android.Gms.Maps
 			Device.Post(() => CameraIdle?.Invoke(this, EventArgs.Empty));
 		}
 
-		public void PerformMarkerClick(Marker aMarker) => MarkerClick?.Invoke(this, new MarkerClickEventArgs(aMarker));
-		public void PerformInfoWindowClick(Marker aMarker) => InfoWindowClick?.Invoke(this, new InfoWindowClickEventArgs(aMarker));
-
 		public class MarkerClickEventArgs : EventArgs
 		{
 			public MarkerClickEventArgs(Marker aMarker) { Marker = aMarker; }
 			public Marker Marker { get; }
-			public bool Handled { get; set; }
 		}
 
 		public class InfoWindowClickEventArgs : EventArgs
@@ -201,7 +175,6 @@ namespace Android.Gms.Maps
 		GoogleMap m_aMap;
 		public MapView(Context aContext) : base(aContext) { }
 		public MapView(Context aContext, GoogleMapOptions aOptions) : base(aContext) { }
-		public GoogleMap Map => m_aMap;
 		public void GetMapAsync(IOnMapReadyCallback aCallback) => Device.Post(() => aCallback.OnMapReady(m_aMap ?? (m_aMap = new GoogleMap())));
 		public void OnCreate(Bundle aState) { }
 		public void OnStart() { }
@@ -246,6 +219,5 @@ namespace Android.Gms.Wearable
 	{
 		static readonly DataClient s_aClient = new DataClient();
 		public static DataClient GetDataClient(Android.App.Activity aActivity) => s_aClient;
-		public static DataClient GetDataClient(Context aContext) => s_aClient;
 	}
 }

@@ -25,8 +25,6 @@ namespace Android.Hardware
 
 		Camera() { }
 
-		public static int NumberOfCameras => 1;
-
 		public static Camera Open() => Open(0);
 
 		public static Camera Open(int nCameraId)
@@ -95,7 +93,6 @@ namespace Android.Hardware
 		public void SetParameters(Parameters aParameters) => m_aParameters = aParameters;
 		public void SetDisplayOrientation(int nDegrees) { }
 		public void SetPreviewDisplay(ISurfaceHolder aHolder) { }
-		public void SetPreviewCallback(IPreviewCallback aCallback) { m_aPreviewCallback = aCallback; m_fWithBuffer = false; }
 		public void SetPreviewCallbackWithBuffer(IPreviewCallback aCallback) { m_aPreviewCallback = aCallback; m_fWithBuffer = true; }
 
 		public void AddCallbackBuffer(byte[] vbBuffer)
@@ -114,7 +111,6 @@ namespace Android.Hardware
 		public void StopPreview() => m_fPreviewing = false;
 
 		public void AutoFocus(IAutoFocusCallback aCallback) => Device.Post(() => aCallback.OnAutoFocus(true, this));
-		public void CancelAutoFocus() { }
 
 		public void TakePicture(IShutterCallback aShutter, IPictureCallback aRaw, IPictureCallback aJpeg)
 		{
@@ -132,10 +128,7 @@ namespace Android.Hardware
 				Device.CameraPicture = null;
 		}
 
-		public void Unlock() { }
-		public void Lock() { }
-
-		public enum CameraFacing { Back = 0, Front = 1 }
+		public enum CameraFacing { Back = 0 }
 
 		public class CameraInfo : Java.Lang.Object
 		{
@@ -155,9 +148,7 @@ namespace Android.Hardware
 		public class Parameters : Java.Lang.Object
 		{
 			public const string FocusModeAuto = "auto";
-			public const string FocusModeInfinity = "infinity";
 			public const string FocusModeMacro = "macro";
-			public const string FocusModeFixed = "fixed";
 			public const string FocusModeContinuousVideo = "continuous-video";
 			public const string FocusModeContinuousPicture = "continuous-picture";
 			public const string FlashModeOff = "off";
@@ -180,9 +171,6 @@ namespace Android.Hardware
 			public IList<Size> SupportedPictureSizes => s_vSizes.ToList();
 			public void SetPreviewSize(int nWidth, int nHeight) => PreviewSize = new Size(nWidth, nHeight);
 			public void SetPictureSize(int nWidth, int nHeight) => PictureSize = new Size(nWidth, nHeight);
-			public void SetRotation(int nDegrees) { }
-			public int MaxZoom => 0;
-			public bool IsZoomSupported => false;
 		}
 
 		public interface IPreviewCallback : Android.Runtime.IJavaObject { void OnPreviewFrame(byte[] vbData, Camera aCamera); }
@@ -194,20 +182,17 @@ namespace Android.Hardware
 
 namespace Android.Views
 {
-	public enum SurfaceType { Normal = 0, Hardware = 1, Gpu = 2, PushBuffers = 3 }
+	public enum SurfaceType { PushBuffers = 3 }
 
 	public class Surface : Java.Lang.Object
 	{
-		public bool IsValid => true;
 	}
 
 	public interface ISurfaceHolder : Android.Runtime.IJavaObject
 	{
 		Surface Surface { get; }
 		void AddCallback(ISurfaceHolderCallback aCallback);
-		void RemoveCallback(ISurfaceHolderCallback aCallback);
 		void SetType(SurfaceType nType);
-		void SetFixedSize(int nWidth, int nHeight);
 	}
 
 	public interface ISurfaceHolderCallback : Android.Runtime.IJavaObject
@@ -250,9 +235,7 @@ namespace Android.Views
 			internal readonly List<ISurfaceHolderCallback> vCallbacks = new List<ISurfaceHolderCallback>();
 			public Surface Surface { get; internal set; }
 			public void AddCallback(ISurfaceHolderCallback aCallback) => vCallbacks.Add(aCallback);
-			public void RemoveCallback(ISurfaceHolderCallback aCallback) => vCallbacks.Remove(aCallback);
 			public void SetType(SurfaceType nType) { }
-			public void SetFixedSize(int nWidth, int nHeight) { }
 		}
 	}
 }

@@ -4,15 +4,13 @@ using System;
 namespace Android.Security.Keystore
 {
 	[Flags]
-	public enum KeyStorePurpose { Encrypt = 1, Decrypt = 2, Sign = 4, Verify = 8 }
+	public enum KeyStorePurpose { Decrypt = 2 }
 
 	public abstract class KeyProperties : Java.Lang.Object
 	{
 		public const string KeyAlgorithmAes = "AES";
 		public const string BlockModeCbc = "CBC";
-		public const string BlockModeEcb = "ECB";
 		public const string EncryptionPaddingNone = "NoPadding";
-		public const string EncryptionPaddingPkcs7 = "PKCS7Padding";
 	}
 
 	public sealed class KeyProtection : Java.Lang.Object, Java.Security.KeyStore.IProtectionParameter
@@ -35,6 +33,5 @@ namespace Android.Security.Keystore
 	public class KeyPermanentlyInvalidatedException : Java.Security.GeneralSecurityException
 	{
 		public KeyPermanentlyInvalidatedException() { }
-		public KeyPermanentlyInvalidatedException(string sMessage) : base(sMessage) { }
 	}
 }

@@ -17,4 +17,4 @@ namespace Java.Nio.Channels { internal static class NamespaceMarker { } }
 namespace Java.Util.Concurrent { internal static class NamespaceMarker { } }
 namespace Android.Hardware.Input { internal static class NamespaceMarker { } }
 namespace Android.Hardware.Usb { internal static class NamespaceMarker { } }
-namespace AndroidX.AppCompat.Widget { public class ToolbarWidgetWrapper : Java.Lang.Object { } }
+namespace AndroidX.AppCompat.Widget { }

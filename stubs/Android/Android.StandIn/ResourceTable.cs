@@ -13,8 +13,6 @@ namespace Android.StandIn
 {
 	public static class ResourceTable
 	{
-		internal static readonly XNamespace Android = "http://schemas.android.com/apk/res/android";
-
 		// kind ("id", "layout", "string", ...) -> name -> id, and (kind, id) -> name
 		static readonly Dictionary<string, Dictionary<string, int>> s_vIds = new Dictionary<string, Dictionary<string, int>>();
 		static readonly Dictionary<(string, int), string> s_vNames = new Dictionary<(string, int), string>();

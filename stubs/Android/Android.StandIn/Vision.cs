@@ -69,8 +69,6 @@ namespace Xamarin.Google.MLKit.Vision.Common
 		InputImage(Bitmap aBitmap, int nRotation) { Bitmap = aBitmap; Rotation = nRotation; }
 		internal Bitmap Bitmap { get; }
 		public int Rotation { get; }
-		public int Width => Bitmap?.Width ?? 0;
-		public int Height => Bitmap?.Height ?? 0;
 		public static InputImage FromBitmap(Bitmap aBitmap, int nRotationDegrees) => new InputImage(aBitmap, nRotationDegrees);
 	}
 }
@@ -140,13 +138,11 @@ namespace Xamarin.Google.MLKit.Vision.BarCode
 {
 	public class Barcode : Java.Lang.Object
 	{
-		public const int FormatAllFormats = 0;
 		public const int FormatQrCode = 256;
 		readonly Point[] m_vCorners;
 		internal Barcode(string sRaw, Point[] vCorners) { RawValue = DisplayValue = sRaw; m_vCorners = vCorners; }
 		public string RawValue { get; }
 		public string DisplayValue { get; }
-		public int Format => FormatQrCode;
 		public Point[] GetCornerPoints() => m_vCorners;
 	}
 
@@ -167,7 +163,6 @@ namespace Xamarin.Google.MLKit.Vision.BarCode
 	public static class BarcodeScanning
 	{
 		public static IBarcodeScanner GetClient(BarcodeScannerOptions aOptions) => new Scanner();
-		public static IBarcodeScanner GetClient() => new Scanner();
 
 		sealed class Scanner : Java.Lang.Object, IBarcodeScanner
 		{
@@ -189,7 +184,6 @@ namespace Firebase.ML.Vision.Common
 	{
 		FirebaseVisionImage(Bitmap aBitmap) { Bitmap = aBitmap; }
 		internal Bitmap Bitmap { get; }
-		public static FirebaseVisionImage FromBitmap(Bitmap aBitmap) => new FirebaseVisionImage(aBitmap);
 	}
 }
 
@@ -229,56 +223,21 @@ namespace Firebase.ML.Vision.Text
 			public Point[] CornerPoints { get; }
 		}
 	}
-
-	public class FirebaseVisionTextRecognizer : Java.Lang.Object
-	{
-		public Android.Gms.Tasks.Task ProcessImage(Common.FirebaseVisionImage aImage) => Android.Gms.Tasks.Task.FromResult(new FirebaseVisionText(Android.StandIn.Vision.Text()));
-	}
 }
 
 namespace Firebase.ML.Vision.Barcode
 {
 	public class FirebaseVisionBarcode : Java.Lang.Object
 	{
-		public const int FormatAllFormats = 0;
-		public const int FormatQrCode = 256;
 		internal FirebaseVisionBarcode(string sRaw, Point[] vCorners) { RawValue = DisplayValue = sRaw; CornerPoints = vCorners; }
 		public string RawValue { get; }
 		public string DisplayValue { get; }
 		public Point[] CornerPoints { get; }
 	}
-
-	public class FirebaseVisionBarcodeDetectorOptions : Java.Lang.Object
-	{
-		public class Builder : Java.Lang.Object
-		{
-			public Builder SetBarcodeFormats(int nFormat, params int[] vnMore) => this;
-			public FirebaseVisionBarcodeDetectorOptions Build() => new FirebaseVisionBarcodeDetectorOptions();
-		}
-	}
-
-	public class FirebaseVisionBarcodeDetector : Java.Lang.Object
-	{
-		public Android.Gms.Tasks.Task DetectInImage(Common.FirebaseVisionImage aImage)
-		{
-			var vFound = new Android.Runtime.JavaList();
-			var aCode = Android.StandIn.Vision.QrCode(aImage.Bitmap);
-			if (aCode != null)
-				vFound.Add(new FirebaseVisionBarcode(aCode.Value.Item1, aCode.Value.Item2));
-			return Android.Gms.Tasks.Task.FromResult(vFound);
-		}
-	}
 }
 
 namespace Firebase.ML.Vision
 {
-	public class FirebaseVision : Java.Lang.Object
-	{
-		public static FirebaseVision Instance { get; } = new FirebaseVision();
-		public bool StatsCollectionEnabled { get; set; }
-		public Text.FirebaseVisionTextRecognizer OnDeviceTextRecognizer => new Text.FirebaseVisionTextRecognizer();
-		public Barcode.FirebaseVisionBarcodeDetector GetVisionBarcodeDetector(Barcode.FirebaseVisionBarcodeDetectorOptions aOptions) => new Barcode.FirebaseVisionBarcodeDetector();
-	}
 }
 
 namespace Firebase.Messaging
@@ -288,6 +247,5 @@ namespace Firebase.Messaging
 	{
 		public static FirebaseMessaging Instance { get; } = new FirebaseMessaging();
 		public Android.Gms.Tasks.Task GetToken() => Android.Gms.Tasks.Task.FromResult(null);
-		public bool AutoInitEnabled { get; set; }
 	}
 }
