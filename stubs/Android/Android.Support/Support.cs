@@ -1,8 +1,6 @@
 // Stand-in for the Android platform: the old Support library's names (V4, V7, Design). Each is its AndroidX or
 // Material successor under the old name, so code that mixes both generations works on the same objects.
-using System;
 using Android.Content;
-using Android.Runtime;
 using Android.Util;
 
 namespace Android.Support.V4
@@ -44,7 +42,6 @@ namespace Android.Support.V4.Widget
 		public DrawerLayout(Context aContext) : base(aContext) { }
 		public DrawerLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		public DrawerLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected DrawerLayout(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 	}
 
 	public class SwipeRefreshLayout : AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout
@@ -52,22 +49,10 @@ namespace Android.Support.V4.Widget
 		public SwipeRefreshLayout(Context aContext) : base(aContext) { }
 		public SwipeRefreshLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 	}
-
-	public static class ImageViewCompat
-	{
-		public static void SetImageTintList(Android.Widget.ImageView aView, Android.Content.Res.ColorStateList aTint) => aView.ImageTintList = aTint;
-	}
 }
 
 namespace Android.Support.V7.App
 {
-	public class AppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
-	{
-		public AppCompatActivity() { }
-		protected AppCompatActivity(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-		public new Android.Support.V4.App.FragmentManager SupportFragmentManager => (Android.Support.V4.App.FragmentManager)base.SupportFragmentManager;
-	}
-
 	public class ActionBarDrawerToggle : AndroidX.AppCompat.App.ActionBarDrawerToggle
 	{
 		public ActionBarDrawerToggle(Android.App.Activity aActivity, AndroidX.DrawerLayout.Widget.DrawerLayout aDrawer, AndroidX.AppCompat.Widget.Toolbar aToolbar, int nOpenRes, int nCloseRes) : base(aActivity, aDrawer, aToolbar, nOpenRes, nCloseRes) { }
@@ -80,14 +65,12 @@ namespace Android.Support.V7.Widget
 	{
 		public AppCompatImageView(Context aContext) : base(aContext) { }
 		public AppCompatImageView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AppCompatImageView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
 	}
 
 	public class Toolbar : AndroidX.AppCompat.Widget.Toolbar
 	{
 		public Toolbar(Context aContext) : base(aContext) { }
 		public Toolbar(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public Toolbar(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
 	}
 
 	public class SearchView : AndroidX.AppCompat.Widget.SearchView
@@ -103,20 +86,17 @@ namespace Android.Support.Design.Widget
 	{
 		public FloatingActionButton(Context aContext) : base(aContext) { }
 		public FloatingActionButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public FloatingActionButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
 	}
 
 	public class NavigationView : Google.Android.Material.Navigation.NavigationView
 	{
 		public NavigationView(Context aContext) : base(aContext) { }
 		public NavigationView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public NavigationView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
 	}
 
 	public class TabLayout : Google.Android.Material.Tabs.TabLayout
 	{
 		public TabLayout(Context aContext) : base(aContext) { }
 		public TabLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public TabLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
 	}
 }

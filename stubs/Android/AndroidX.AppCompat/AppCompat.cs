@@ -15,30 +15,6 @@ namespace AndroidX.AppCompat.App
 	public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
 	{
 		public AppCompatActivity() { }
-		protected AppCompatActivity(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-
-		public AndroidX.AppCompat.Widget.Toolbar SupportActionBar { get; private set; }
-		public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar aToolbar)
-		{
-			SupportActionBar = aToolbar;
-			if (aToolbar != null)
-				aToolbar.MenuItemClick += (s, e) => e.Handled = OnMenuItemSelectedCore(e.Item);
-		}
-
-		public virtual bool OnSupportNavigateUp() => false;
-		public void SupportInvalidateOptionsMenu() => InvalidateOptionsMenu();
-		public MenuInflater SupportMenuInflater => MenuInflater;
-	}
-
-	public class AppCompatDialog : Android.App.Dialog
-	{
-		public AppCompatDialog(Context aContext) : base(aContext) { }
-		public AppCompatDialog(Context aContext, int nTheme) : base(aContext, nTheme) { }
-	}
-
-	public class AppCompatDialogFragment : AndroidX.Fragment.App.DialogFragment
-	{
-		public AppCompatDialogFragment() { }
 	}
 
 	public static class AppCompatDelegate
@@ -46,7 +22,6 @@ namespace AndroidX.AppCompat.App
 		public const int ModeNightFollowSystem = -1;
 		public const int ModeNightNo = 1;
 		public const int ModeNightYes = 2;
-		public const int ModeNightAutoBattery = 3;
 		public static int DefaultNightMode { get; set; } = ModeNightFollowSystem;
 	}
 
@@ -54,51 +29,25 @@ namespace AndroidX.AppCompat.App
 	public class AlertDialog : Android.App.AlertDialog
 	{
 		protected AlertDialog(Context aContext) : base(aContext) { }
-		protected AlertDialog(Context aContext, int nTheme) : base(aContext, nTheme) { }
 
 		public new class Builder : Android.App.AlertDialog.Builder
 		{
 			public Builder(Context aContext) : base(aContext) { }
-			public Builder(Context aContext, int nTheme) : base(aContext, nTheme) { }
 
 			Builder Self(Android.App.AlertDialog.Builder b) => this;
 			public new Builder SetTitle(string s) => Self(base.SetTitle(s));
-			public new Builder SetTitle(Java.Lang.ICharSequence s) => Self(base.SetTitle(s));
 			public new Builder SetTitle(int n) => Self(base.SetTitle(n));
 			public new Builder SetMessage(string s) => Self(base.SetMessage(s));
-			public new Builder SetMessage(Java.Lang.ICharSequence s) => Self(base.SetMessage(s));
-			public new Builder SetMessage(int n) => Self(base.SetMessage(n));
-			public new Builder SetIcon(int n) => this;
-			public new Builder SetIcon(Drawable a) => this;
-			public new Builder SetIconAttribute(int n) => this;
-			public new Builder SetView(View v) => Self(base.SetView(v));
+			public Builder SetIcon(Drawable a) => this;
+			public Builder SetIconAttribute(int n) => this;
 			public new Builder SetView(int n) => Self(base.SetView(n));
-			public new Builder SetCancelable(bool f) => Self(base.SetCancelable(f));
-			public new Builder SetOnCancelListener(IDialogInterfaceOnCancelListener a) => Self(base.SetOnCancelListener(a));
-			public new Builder SetOnDismissListener(IDialogInterfaceOnDismissListener a) => Self(base.SetOnDismissListener(a));
-			public new Builder SetPositiveButton(string s, EventHandler<DialogClickEventArgs> fn) => Self(base.SetPositiveButton(s, fn));
 			public new Builder SetPositiveButton(int n, EventHandler<DialogClickEventArgs> fn) => Self(base.SetPositiveButton(n, fn));
-			public new Builder SetPositiveButton(int n, IDialogInterfaceOnClickListener a) => Self(base.SetPositiveButton(n, a));
-			public new Builder SetNegativeButton(string s, EventHandler<DialogClickEventArgs> fn) => Self(base.SetNegativeButton(s, fn));
 			public new Builder SetNegativeButton(int n, EventHandler<DialogClickEventArgs> fn) => Self(base.SetNegativeButton(n, fn));
-			public new Builder SetNegativeButton(int n, IDialogInterfaceOnClickListener a) => Self(base.SetNegativeButton(n, a));
-			public new Builder SetNeutralButton(string s, EventHandler<DialogClickEventArgs> fn) => Self(base.SetNeutralButton(s, fn));
-			public new Builder SetNeutralButton(int n, EventHandler<DialogClickEventArgs> fn) => Self(base.SetNeutralButton(n, fn));
 			public new Builder SetItems(string[] vs, EventHandler<DialogClickEventArgs> fn) => Self(base.SetItems(vs, fn));
-			public new Builder SetItems(int n, EventHandler<DialogClickEventArgs> fn) => Self(base.SetItems(n, fn));
 			public new Builder SetAdapter(IListAdapter a, EventHandler<DialogClickEventArgs> fn) => Self(base.SetAdapter(a, fn));
-			public new Builder SetAdapter(IListAdapter a, IDialogInterfaceOnClickListener l) => Self(base.SetAdapter(a, l));
 			public new Builder SetSingleChoiceItems(string[] vs, int n, EventHandler<DialogClickEventArgs> fn) => Self(base.SetSingleChoiceItems(vs, n, fn));
-			public new Builder SetMultiChoiceItems(string[] vs, bool[] vf, EventHandler<DialogMultiChoiceClickEventArgs> fn) => Self(base.SetMultiChoiceItems(vs, vf, fn));
 
 			public override AlertDialog Create() => new AlertDialog(Context) { m_aParams = Params };
-
-			public new AlertDialog Show()
-			{
-				var aDialog = Create();
-				aDialog.Show();
-				return aDialog;
-			}
 		}
 	}
 
@@ -111,13 +60,10 @@ namespace AndroidX.AppCompat.App
 			if (aToolbar != null)
 				aToolbar.NavigationClick += (s, e) => Toggle();
 		}
-		public ActionBarDrawerToggle(Android.App.Activity aActivity, AndroidX.DrawerLayout.Widget.DrawerLayout aDrawer, int nOpenRes, int nCloseRes) { m_aDrawer = aDrawer; }
 		public bool DrawerIndicatorEnabled { get; set; } = true;
 		public void SyncState() { }
 		public virtual void OnDrawerClosed(View aDrawerView) { }
 		public virtual void OnDrawerOpened(View aDrawerView) { }
-		public virtual void OnDrawerSlide(View aDrawerView, float fSlideOffset) { }
-		public virtual void OnDrawerStateChanged(int nNewState) { }
 		public void OnConfigurationChanged(Configuration aConfig) { }
 		public bool OnOptionsItemSelected(IMenuItem aItem)
 		{
@@ -138,7 +84,6 @@ namespace AndroidX.AppCompat.Content.Res
 	public static class AppCompatResources
 	{
 		public static Drawable GetDrawable(Context aContext, int nResId) => aContext.Resources.GetDrawable(nResId);
-		public static ColorStateList GetColorStateList(Context aContext, int nResId) => aContext.Resources.GetColorStateList(nResId);
 	}
 }
 
@@ -148,8 +93,6 @@ namespace AndroidX.AppCompat.Widget
 	{
 		public AppCompatImageView(Context aContext) : base(aContext) { }
 		public AppCompatImageView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AppCompatImageView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected AppCompatImageView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 		public ColorStateList SupportImageTintList { get => ImageTintList; set => ImageTintList = value; }
 	}
 
@@ -157,53 +100,7 @@ namespace AndroidX.AppCompat.Widget
 	{
 		public AppCompatImageButton(Context aContext) : base(aContext) { }
 		public AppCompatImageButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AppCompatImageButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected AppCompatImageButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 		public ColorStateList SupportImageTintList { get => ImageTintList; set => ImageTintList = value; }
-	}
-
-	public class AppCompatTextView : TextView
-	{
-		public AppCompatTextView(Context aContext) : base(aContext) { }
-		public AppCompatTextView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AppCompatTextView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected AppCompatTextView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-	}
-
-	public class AppCompatEditText : EditText
-	{
-		public AppCompatEditText(Context aContext) : base(aContext) { }
-		public AppCompatEditText(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AppCompatEditText(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected AppCompatEditText(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-	}
-
-	public class AppCompatButton : Button
-	{
-		public AppCompatButton(Context aContext) : base(aContext) { }
-		public AppCompatButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AppCompatButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected AppCompatButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-	}
-
-	public class AppCompatSpinner : Spinner
-	{
-		public AppCompatSpinner(Context aContext) : base(aContext) { }
-		public AppCompatSpinner(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public AppCompatSpinner(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-	}
-
-	public class AppCompatCheckBox : CheckBox
-	{
-		public AppCompatCheckBox(Context aContext) : base(aContext) { }
-		public AppCompatCheckBox(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-	}
-
-	public class SwitchCompat : CompoundButton
-	{
-		public SwitchCompat(Context aContext) : base(aContext) { }
-		public SwitchCompat(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public SwitchCompat(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
 	}
 
 	/// <summary>The action menu of a toolbar: its items are picked with the host's "menu ID".</summary>
@@ -249,29 +146,16 @@ namespace AndroidX.AppCompat.Widget
 			string sMenu = aXml?.ValueOf("menu");
 			if (sMenu != null) InflateMenu(ResourceTable.IdOfReference(sMenu));
 		}
-		protected Toolbar(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public IMenu Menu => m_aMenu ?? (m_aMenu = new Menu(Context) { OnItemPicked = i => RaiseMenuItemClick(i) });
 		public string Title { get; set; }
 		public string Subtitle { get; set; }
 		public Java.Lang.ICharSequence TitleFormatted { get => Title == null ? null : new Java.Lang.String(Title); set => Title = value?.ToString(); }
-		public Java.Lang.ICharSequence SubtitleFormatted { get => Subtitle == null ? null : new Java.Lang.String(Subtitle); set => Subtitle = value?.ToString(); }
 		public void SetTitle(int nResId) => Title = Context.GetString(nResId);
-		public void SetSubtitle(int nResId) => Subtitle = Context.GetString(nResId);
 		public Drawable NavigationIcon { get; set; }
-		public void SetNavigationIcon(int nResId) => NavigationIcon = nResId == 0 ? null : Resources.GetDrawable(nResId);
 		public string NavigationContentDescription { get; set; }
 		public void SetNavigationContentDescription(int nResId) => NavigationContentDescription = nResId == 0 ? null : Context.GetString(nResId);
-		public Drawable Logo { get; set; }
-		public void SetLogo(int nResId) => Logo = Resources.GetDrawable(nResId);
-		public string LogoDescription { get; set; }
-		public Drawable OverflowIcon { get; set; }
-		public void SetTitleTextColor(Android.Graphics.Color aColor) { }
-		public void SetSubtitleTextColor(Android.Graphics.Color aColor) { }
 		public void InflateMenu(int nMenuRes) => new MenuInflater(Context).Inflate(nMenuRes, Menu);
-		public void SetContentInsetsAbsolute(int l, int r) { }
-		public bool HideOverflowMenu() => true;
-		public bool ShowOverflowMenu() => true;
 
 		public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
 		public event EventHandler<NavigationClickEventArgs> NavigationClick;
@@ -314,41 +198,20 @@ namespace AndroidX.AppCompat.Widget
 	/// <summary>AppCompat's search view: the host types a query into it and submits it.</summary>
 	public class SearchView : LinearLayout
 	{
-		IOnQueryTextListener m_aListener;
 		public SearchView(Context aContext) : base(aContext) { }
 		public SearchView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		protected SearchView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public string Query { get; private set; } = "";
-		public string QueryHint { get; set; }
 		public int InputType { get; set; }
-		public Android.Views.InputMethods.ImeAction ImeOptions { get; set; }
-		public bool Iconified { get; set; } = true;
-		public bool SubmitButtonEnabled { get; set; }
-		public int MaxWidth { get; set; }
-		public void SetIconifiedByDefault(bool f) => Iconified = f;
-		public void SetOnQueryTextListener(IOnQueryTextListener aListener) => m_aListener = aListener;
 		public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
 		public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
-		public event EventHandler<CloseEventArgs> Close;
-
-		public void SetQuery(Java.Lang.ICharSequence sQuery, bool fSubmit) => SetQuery(sQuery?.ToString(), fSubmit);
 
 		public void SetQuery(string sQuery, bool fSubmit)
 		{
 			Query = sQuery ?? "";
-			if (m_aListener == null || !m_aListener.OnQueryTextChange(Query))
-				QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, Query));
-			if (fSubmit && (m_aListener == null || !m_aListener.OnQueryTextSubmit(Query)))
+			QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, Query));
+			if (fSubmit)
 				QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, Query));
-		}
-
-		public void PerformClose() => Close?.Invoke(this, new CloseEventArgs(false));
-
-		public interface IOnQueryTextListener : IJavaObject
-		{
-			bool OnQueryTextChange(string sNewText);
-			bool OnQueryTextSubmit(string sQuery);
 		}
 
 		public class QueryTextChangeEventArgs : EventArgs
@@ -363,7 +226,6 @@ namespace AndroidX.AppCompat.Widget
 			public QueryTextSubmitEventArgs(bool fHandled, string sQuery) { Handled = fHandled; NewText = sQuery; }
 			public bool Handled { get; set; }
 			public string NewText { get; }
-			public string Query => NewText;
 		}
 
 		public class CloseEventArgs : EventArgs

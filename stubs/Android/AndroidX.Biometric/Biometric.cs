@@ -9,36 +9,23 @@ namespace AndroidX.Biometric
 	public class BiometricManager : Java.Lang.Object
 	{
 		public const int BiometricSuccess = 0;
-		public const int BiometricErrorHwUnavailable = 1;
 		public const int BiometricErrorNoneEnrolled = 11;
-		public const int BiometricErrorNoHardware = 12;
 
 		public static BiometricManager From(Android.Content.Context aContext) => new BiometricManager();
 		public int CanAuthenticate() => Device.BiometricEnrolled ? BiometricSuccess : BiometricErrorNoneEnrolled;
-		public int CanAuthenticate(int nAuthenticators) => CanAuthenticate();
 	}
 
 	public class BiometricPrompt : Java.Lang.Object
 	{
-		public const int ErrorHwUnavailable = 1;
-		public const int ErrorUnableToProcess = 2;
 		public const int ErrorTimeout = 3;
-		public const int ErrorNoSpace = 4;
 		public const int ErrorCanceled = 5;
-		public const int ErrorLockout = 7;
-		public const int ErrorVendor = 8;
-		public const int ErrorLockoutPermanent = 9;
 		public const int ErrorUserCanceled = 10;
 		public const int ErrorNoBiometrics = 11;
-		public const int ErrorHwNotPresent = 12;
 		public const int ErrorNegativeButton = 13;
 
 		readonly AuthenticationCallback m_aCallback;
 
 		public BiometricPrompt(AndroidX.Fragment.App.Fragment aFragment, AuthenticationCallback aCallback) { m_aCallback = aCallback; }
-		public BiometricPrompt(AndroidX.Fragment.App.FragmentActivity aActivity, AuthenticationCallback aCallback) { m_aCallback = aCallback; }
-
-		public void Authenticate(PromptInfo aInfo) => Authenticate(aInfo, null);
 
 		public void Authenticate(PromptInfo aInfo, CryptoObject aCrypto)
 		{
@@ -53,13 +40,10 @@ namespace AndroidX.Biometric
 			});
 		}
 
-		public void CancelAuthentication() { }
-
 		public abstract class AuthenticationCallback : Java.Lang.Object
 		{
 			protected AuthenticationCallback() { }
 			public virtual void OnAuthenticationError(int nErrorCode, Java.Lang.ICharSequence sErrString) { }
-			public virtual void OnAuthenticationFailed() { }
 			public virtual void OnAuthenticationSucceeded(AuthenticationResult aResult) { }
 		}
 
@@ -78,7 +62,6 @@ namespace AndroidX.Biometric
 		public class PromptInfo : Java.Lang.Object
 		{
 			public string Title { get; private set; }
-			public string Subtitle { get; private set; }
 			public string Description { get; private set; }
 			public string NegativeButtonText { get; private set; }
 
@@ -86,11 +69,8 @@ namespace AndroidX.Biometric
 			{
 				readonly PromptInfo m_aInfo = new PromptInfo();
 				public Builder SetTitle(string s) { m_aInfo.Title = s; return this; }
-				public Builder SetSubtitle(string s) { m_aInfo.Subtitle = s; return this; }
 				public Builder SetDescription(string s) { m_aInfo.Description = s; return this; }
 				public Builder SetNegativeButtonText(string s) { m_aInfo.NegativeButtonText = s; return this; }
-				public Builder SetConfirmationRequired(bool f) => this;
-				public Builder SetAllowedAuthenticators(int n) => this;
 				public PromptInfo Build() => m_aInfo;
 			}
 		}

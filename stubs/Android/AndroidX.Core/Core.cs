@@ -14,21 +14,12 @@ namespace AndroidX.Core.App
 	public class ActivityCompat : AndroidX.Core.Content.ContextCompat
 	{
 		public static void RequestPermissions(Android.App.Activity aActivity, string[] vsPermissions, int nRequestCode) => aActivity.RequestPermissions(vsPermissions, nRequestCode);
-		public static bool ShouldShowRequestPermissionRationale(Android.App.Activity aActivity, string sPermission) => false;
-		public static void FinishAffinity(Android.App.Activity aActivity) => aActivity.FinishAffinity();
 	}
 
 	public class NotificationCompat : Java.Lang.Object
 	{
-		public const int PriorityMin = -2;
-		public const int PriorityLow = -1;
 		public const int PriorityDefault = 0;
-		public const int PriorityHigh = 1;
-		public const int PriorityMax = 2;
-		public const int VisibilitySecret = -1;
 		public const int VisibilityPrivate = 0;
-		public const int VisibilityPublic = 1;
-		public const int DefaultAll = -1;
 
 		public interface IExtender : Android.Runtime.IJavaObject
 		{
@@ -45,7 +36,6 @@ namespace AndroidX.Core.App
 			string m_sBigText;
 			public BigTextStyle() { }
 			public BigTextStyle BigText(string sText) { m_sBigText = sText; return this; }
-			public BigTextStyle SetBigContentTitle(string sTitle) => this;
 			public BigTextStyle SetSummaryText(string sText) => this;
 			internal override void Apply(Notification aNotification) => aNotification.BigText = m_sBigText;
 		}
@@ -67,7 +57,6 @@ namespace AndroidX.Core.App
 			public Builder SetContentTitle(string s) { m_aNotification.Title = s; return this; }
 			public Builder SetContentTitle(Java.Lang.ICharSequence s) => SetContentTitle(s?.ToString());
 			public Builder SetContentText(string s) { m_aNotification.Text = s; return this; }
-			public Builder SetContentText(Java.Lang.ICharSequence s) => SetContentText(s?.ToString());
 			public Builder SetContentIntent(PendingIntent a) { m_aNotification.ContentIntent = a; return this; }
 			public Builder SetAutoCancel(bool f) { m_aNotification.AutoCancel = f; return this; }
 			public Builder SetGroup(string s) { m_aNotification.Group = s; return this; }
@@ -78,14 +67,9 @@ namespace AndroidX.Core.App
 			public Builder SetPriority(int n) => this;
 			public Builder SetVisibility(int n) => this;
 			public Builder SetShowWhen(bool f) => this;
-			public Builder SetWhen(long n) => this;
-			public Builder SetOngoing(bool f) => this;
-			public Builder SetOnlyAlertOnce(bool f) => this;
-			public Builder SetChannelId(string s) { m_aNotification.ChannelId = s; return this; }
 			public Builder SetStyle(Style a) { m_aStyle = a; return this; }
 			public Builder Extend(IExtender a) => a.Extend(this);
 			public Builder AddAction(int nIcon, string sTitle, PendingIntent a) { m_aNotification.Actions.Add((sTitle, a)); return this; }
-			public Builder AddAction(int nIcon, Java.Lang.ICharSequence sTitle, PendingIntent a) => AddAction(nIcon, sTitle?.ToString(), a);
 			public Notification Build()
 			{
 				m_aStyle?.Apply(m_aNotification);
@@ -100,11 +84,9 @@ namespace AndroidX.Core.App
 		internal NotificationManagerCompat(Context aContext) { m_aManager = (NotificationManager)aContext.GetSystemService(Context.NotificationService); }
 		public static NotificationManagerCompat From(Context aContext) => new NotificationManagerCompat(aContext);
 		public void Notify(int nId, Notification aNotification) => m_aManager.Notify(nId, aNotification);
-		public void Notify(string sTag, int nId, Notification aNotification) => m_aManager.Notify(sTag, nId, aNotification);
 		public void Cancel(int nId) => m_aManager.Cancel(nId);
 		public void CancelAll() => m_aManager.CancelAll();
 		public bool AreNotificationsEnabled() => true;
-		public void CreateNotificationChannel(NotificationChannel aChannel) => m_aManager.CreateNotificationChannel(aChannel);
 	}
 
 	/// <summary>Work queued for a background job; it runs on the device's queue.</summary>
@@ -112,7 +94,6 @@ namespace AndroidX.Core.App
 	{
 		protected JobIntentService() { }
 		protected abstract void OnHandleWork(Intent aIntent);
-		public override Android.OS.IBinder OnBind(Intent aIntent) => null;
 
 		public override StartCommandResult OnStartCommand(Intent aIntent, StartCommandFlags nFlags, int nStartId)
 		{
@@ -125,8 +106,6 @@ namespace AndroidX.Core.App
 			var aIntent = new Intent(aWork) { ComponentType = aComponent.Type };
 			aContext.StartService(aIntent);
 		}
-
-		public static void EnqueueWork(Context aContext, Java.Lang.Class aClass, int nJobId, Intent aWork) => EnqueueWork(aContext, new ComponentName(aContext, aClass), nJobId, aWork);
 	}
 }
 
@@ -137,10 +116,6 @@ namespace AndroidX.Core.Content
 		public static Permission CheckSelfPermission(Context aContext, string sPermission) => aContext.CheckSelfPermission(sPermission);
 		public static int GetColor(Context aContext, int nResId) => aContext.Resources.GetColor(nResId).ToArgb();
 		public static Drawable GetDrawable(Context aContext, int nResId) => aContext.Resources.GetDrawable(nResId);
-		public static ColorStateList GetColorStateList(Context aContext, int nResId) => aContext.Resources.GetColorStateList(nResId);
-		public static void StartActivity(Context aContext, Intent aIntent, Android.OS.Bundle aOptions) => aContext.StartActivity(aIntent);
-		public static void StartForegroundService(Context aContext, Intent aIntent) => aContext.StartForegroundService(aIntent);
-		public static Java.IO.File[] GetExternalFilesDirs(Context aContext, string sType) => aContext.GetExternalFilesDirs(sType);
 	}
 
 	/// <summary>content:// uris for the app's files, readable through the device's ContentResolver.</summary>
@@ -155,11 +130,6 @@ namespace AndroidX.Core.Graphics
 	public static class ColorUtils
 	{
 		public static int SetAlphaComponent(int nColor, int nAlpha) => (nColor & 0x00ffffff) | (nAlpha << 24);
-		public static double CalculateLuminance(int nColor)
-		{
-			double r = ((nColor >> 16) & 0xff) / 255.0, g = ((nColor >> 8) & 0xff) / 255.0, b = (nColor & 0xff) / 255.0;
-			return 0.2126 * r + 0.7152 * g + 0.0722 * b;
-		}
 	}
 }
 
@@ -168,9 +138,7 @@ namespace AndroidX.Core.Graphics.Drawable
 	public static class DrawableCompat
 	{
 		public static Android.Graphics.Drawables.Drawable Wrap(Android.Graphics.Drawables.Drawable aDrawable) => aDrawable;
-		public static Android.Graphics.Drawables.Drawable Unwrap(Android.Graphics.Drawables.Drawable aDrawable) => aDrawable;
 		public static void SetTint(Android.Graphics.Drawables.Drawable aDrawable, int nColor) => aDrawable.SetTint(nColor);
-		public static void SetTintList(Android.Graphics.Drawables.Drawable aDrawable, ColorStateList aTint) => aDrawable.SetTintList(aTint);
 	}
 }
 
@@ -178,8 +146,6 @@ namespace AndroidX.Core.Text
 {
 	public static class HtmlCompat
 	{
-		public const int FromHtmlModeLegacy = 0;
-		public const int FromHtmlModeCompact = 63;
 		public static Android.Text.ISpanned FromHtml(string sSource, int nFlags) => Android.Text.Html.FromHtml(sSource);
 	}
 }
@@ -189,12 +155,5 @@ namespace AndroidX.Core.Widget
 	public static class ImageViewCompat
 	{
 		public static void SetImageTintList(ImageView aView, ColorStateList aTint) => aView.ImageTintList = aTint;
-		public static ColorStateList GetImageTintList(ImageView aView) => aView.ImageTintList;
-	}
-
-	public class NestedScrollView : ScrollView
-	{
-		public NestedScrollView(Context aContext) : base(aContext) { }
-		public NestedScrollView(Context aContext, Android.Util.IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 	}
 }

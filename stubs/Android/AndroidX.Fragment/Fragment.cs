@@ -1,5 +1,5 @@
-// Stand-in for the Android platform: AndroidX fragments. A fragment manager belongs to a FragmentActivity (or a
-// parent fragment); transactions run on the main thread's queue and bring each fragment to its host's state
+// Stand-in for the Android platform: AndroidX fragments. A fragment manager belongs to a FragmentActivity;
+// transactions run on the main thread's queue and bring each fragment to its host's state
 // (attach, create, create view into its container, start, resume, and back down), as on a device.
 using System;
 using System.Collections.Generic;
@@ -19,11 +19,9 @@ namespace AndroidX.Fragment.App
 		internal const int Initializing = 0, Created = 1, ViewCreated = 2, Started = 3, Resumed = 4;
 		internal int m_nState;
 		internal FragmentManager m_aManager;
-		internal FragmentManager m_aChildManager;
 		internal ViewGroup m_aContainer;
 
 		public Fragment() { }
-		protected Fragment(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public FragmentActivity Activity => m_aManager?.HostActivity;
 		public Context Context => Activity;
@@ -31,32 +29,16 @@ namespace AndroidX.Fragment.App
 		public View View { get; internal set; }
 		public string Tag { get; internal set; }
 		public int Id { get; internal set; }
-		public bool IsAdded => m_aManager != null && m_nState >= Created;
 		public bool IsHidden { get; internal set; }
-		public bool IsVisible => IsAdded && !IsHidden && View != null && View.IsAttachedToWindow;
-		public bool IsResumed => m_nState == Resumed;
-		public bool IsDetached { get; internal set; }
 		public bool IsRemoving { get; internal set; }
 		public bool RetainInstance { get; set; }
 		public bool HasOptionsMenu { get; private set; }
-		public void SetHasOptionsMenu(bool f) { HasOptionsMenu = f; Activity?.InvalidateOptionsMenu(); }
-		public bool UserVisibleHint { get; set; } = true;
-		public Fragment TargetFragment { get; private set; }
-		public int TargetRequestCode { get; private set; }
-		public void SetTargetFragment(Fragment aFragment, int nRequestCode) { TargetFragment = aFragment; TargetRequestCode = nRequestCode; }
-		public Fragment ParentFragment => m_aManager?.ParentFragment;
 		public FragmentManager ParentFragmentManager => m_aManager ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not associated with a fragment manager.");
-		public FragmentManager FragmentManager => m_aManager;
-		public FragmentManager ChildFragmentManager => m_aChildManager ?? (m_aChildManager = FragmentManager.Create(Activity, this));
 		public Android.Content.Res.Resources Resources => (Context ?? throw new Java.Lang.IllegalStateException("Fragment not attached to a context.")).Resources;
-		public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
 		public FragmentActivity RequireActivity() => Activity ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " not attached to an activity.");
 		public Context RequireContext() => RequireActivity();
-		public View RequireView() => View ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " did not return a View from onCreateView()");
-		public Bundle RequireArguments() => Arguments ?? throw new Java.Lang.IllegalStateException("Fragment " + this + " does not have any arguments.");
 
 		public string GetString(int nResId) => Resources.GetString(nResId);
-		public string GetString(int nResId, params Java.Lang.Object[] vArgs) => Resources.GetString(nResId, vArgs);
 		public string GetText(int nResId) => Resources.GetText(nResId);
 
 		//---------------------------------------------------------------------
@@ -78,8 +60,6 @@ namespace AndroidX.Fragment.App
 		public virtual void OnDetach() { }
 		public virtual void OnSaveInstanceState(Bundle aOutState) { }
 		public virtual void OnLowMemory() { }
-		public virtual void OnConfigurationChanged(Android.Content.Res.Configuration aNewConfig) { }
-		public virtual void OnHiddenChanged(bool fHidden) { }
 		public virtual void OnActivityResult(int nRequestCode, int nResultCode, Intent aData) { }
 		public virtual void OnRequestPermissionsResult(int nRequestCode, string[] vsPermissions, [GeneratedEnum] Permission[] vnGrantResults) { }
 		public virtual void OnCreateOptionsMenu(IMenu aMenu, MenuInflater aInflater) { }
@@ -88,22 +68,9 @@ namespace AndroidX.Fragment.App
 		public virtual void OnCreateContextMenu(IContextMenu aMenu, View aView, IContextMenuContextMenuInfo aMenuInfo) { }
 		public virtual bool OnContextItemSelected(IMenuItem aItem) => false;
 
-		public void RegisterForContextMenu(View aView)
-		{
-			RequireActivity().RegisterForContextMenu(aView);
-			Activity.m_vContextMenuFragments[aView] = this;
-		}
-
-		public void UnregisterForContextMenu(View aView)
-		{
-			Activity?.UnregisterForContextMenu(aView);
-			Activity?.m_vContextMenuFragments.Remove(aView);
-		}
-
 		//---------------------------------------------------------------------
 		// Navigation
 
-		public void StartActivity(Intent aIntent) => RequireActivity().StartActivity(aIntent);
 		public void StartActivityForResult(Intent aIntent, int nRequestCode) => ActivityStack_Start(aIntent, nRequestCode);
 		void ActivityStack_Start(Intent aIntent, int nRequestCode) => FragmentManager.StartForFragment(this, aIntent, nRequestCode);
 
@@ -113,23 +80,17 @@ namespace AndroidX.Fragment.App
 			Device.Post(() => OnRequestPermissionsResult(nRequestCode, vsPermissions, vnGranted));
 		}
 
-		public bool ShouldShowRequestPermissionRationale(string sPermission) => false;
-
 		public override string ToString() => GetType().Name + "{" + (Tag ?? "") + "}";
 	}
 
 	public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener, IDialogInterfaceOnDismissListener
 	{
-		public const int StyleNormal = 0;
 		public const int StyleNoTitle = 1;
-		public const int StyleNoFrame = 2;
-		public const int StyleNoInput = 3;
 
 		bool m_fCancelable = true;
 		bool m_fDismissed;
 
 		public DialogFragment() { }
-		protected DialogFragment(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public Dialog Dialog { get; private set; }
 		public bool ShowsDialog { get; set; } = true;
@@ -149,18 +110,6 @@ namespace AndroidX.Fragment.App
 		{
 			m_fDismissed = false;
 			aManager.BeginTransaction().Add(this, sTag).Commit();
-		}
-
-		public int Show(FragmentTransaction aTransaction, string sTag)
-		{
-			m_fDismissed = false;
-			return aTransaction.Add(this, sTag).Commit();
-		}
-
-		public void ShowNow(FragmentManager aManager, string sTag)
-		{
-			m_fDismissed = false;
-			aManager.BeginTransaction().Add(this, sTag).CommitNow();
 		}
 
 		public virtual void Dismiss() => DismissInternal();
@@ -192,7 +141,6 @@ namespace AndroidX.Fragment.App
 		}
 
 		internal void ShowDialog() => Dialog?.Show();
-		internal void HideDialog() => Dialog?.Hide();
 		internal void DestroyDialog()
 		{
 			if (Dialog != null && Dialog.IsShowing)
@@ -209,9 +157,8 @@ namespace AndroidX.Fragment.App
 		internal readonly Dictionary<View, Fragment> m_vContextMenuFragments = new Dictionary<View, Fragment>();
 
 		public FragmentActivity() { }
-		protected FragmentActivity(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
-		public FragmentManager SupportFragmentManager => m_aFragments ?? (m_aFragments = FragmentManager.Create(this, null));
+		public FragmentManager SupportFragmentManager => m_aFragments ?? (m_aFragments = FragmentManager.Create(this));
 
 		internal override void PerformCreate(Bundle aState)
 		{
@@ -298,34 +245,22 @@ namespace AndroidX.Fragment.App
 		readonly List<Fragment> m_vFragments = new List<Fragment>();
 		int m_nState;
 
-		internal FragmentManager(FragmentActivity aHost, Fragment aParent) { HostActivity = aHost; ParentFragment = aParent; }
+		internal FragmentManager(FragmentActivity aHost) { HostActivity = aHost; }
 
 		// Every manager is also the Support library's manager: the app uses both names for the same thing.
-		internal static FragmentManager Create(FragmentActivity aHost, Fragment aParent) => new Android.Support.V4.App.FragmentManager(aHost, aParent);
+		internal static FragmentManager Create(FragmentActivity aHost) => new Android.Support.V4.App.FragmentManager(aHost);
 
 		internal FragmentActivity HostActivity { get; }
-		internal Fragment ParentFragment { get; }
 		internal IEnumerable<Fragment> ActiveFragments => m_vFragments.ToArray();
-
-		public IList<Fragment> Fragments => m_vFragments.ToList();
-		public bool IsDestroyed => m_nState == Fragment.Initializing && HostActivity != null && HostActivity.IsDestroyed;
-		public bool IsStateSaved => false;
-		public int BackStackEntryCount => 0;
 
 		public FragmentTransaction BeginTransaction() => new Android.Support.V4.App.FragmentTransaction(this);
 		public Fragment FindFragmentByTag(string sTag) => m_vFragments.LastOrDefault(f => f.Tag == sTag);
-		public Fragment FindFragmentById(int nId) => m_vFragments.LastOrDefault(f => f.Id == nId);
-		public bool ExecutePendingTransactions() => Device.Pump() > 0;
-		public void PopBackStack() { }
-		public bool PopBackStackImmediate() => false;
-
-		int HostState => ParentFragment != null ? Math.Min(ParentFragment.m_nState, ParentFragment.View != null ? Fragment.Resumed : Fragment.Created) : m_nState;
 
 		internal void DispatchState(int nState)
 		{
 			m_nState = nState;
 			foreach (var f in m_vFragments.ToArray())
-				MoveTo(f, HostState);
+				MoveTo(f, m_nState);
 		}
 
 		internal void Add(Fragment aFragment, int nContainerId, string sTag)
@@ -337,7 +272,7 @@ namespace AndroidX.Fragment.App
 			aFragment.Tag = sTag ?? aFragment.Tag;
 			aFragment.IsRemoving = false;
 			m_vFragments.Add(aFragment);
-			MoveTo(aFragment, HostState);
+			MoveTo(aFragment, m_nState);
 		}
 
 		internal void Remove(Fragment aFragment)
@@ -357,14 +292,6 @@ namespace AndroidX.Fragment.App
 			Add(aFragment, nContainerId, sTag);
 		}
 
-		internal void SetHidden(Fragment aFragment, bool fHidden)
-		{
-			if (aFragment.IsHidden == fHidden) return;
-			aFragment.IsHidden = fHidden;
-			if (aFragment.View != null) aFragment.View.Visibility = fHidden ? ViewStates.Gone : ViewStates.Visible;
-			aFragment.OnHiddenChanged(fHidden);
-		}
-
 		/// <summary>A &lt;fragment&gt; tag in a layout: the fragment's view goes into the given container now.</summary>
 		public void AddFromLayout(Fragment aFragment, ViewGroup aContainer, string sTag)
 		{
@@ -373,13 +300,12 @@ namespace AndroidX.Fragment.App
 			aFragment.Tag = sTag;
 			m_vFragments.Add(aFragment);
 			aFragment.m_aContainer = aContainer;
-			MoveTo(aFragment, Math.Max(HostState, Fragment.ViewCreated));
+			MoveTo(aFragment, Math.Max(m_nState, Fragment.ViewCreated));
 		}
 
 		View FindContainer(int nId)
 		{
 			if (nId == 0) return null;
-			if (ParentFragment != null) return ParentFragment.View?.FindViewById(nId);
 			return HostActivity?.FindViewById(nId);
 		}
 
@@ -417,18 +343,15 @@ namespace AndroidX.Fragment.App
 						if (aView != null) f.OnViewCreated(aView, null);
 						f.OnActivityCreated(null);
 						f.OnViewStateRestored(null);
-						f.m_aChildManager?.DispatchState(Fragment.ViewCreated);
 						break;
 					case Fragment.ViewCreated:
 						f.OnStart();
 						f.m_nState = Fragment.Started;
 						(f as DialogFragment)?.ShowDialog();
-						f.m_aChildManager?.DispatchState(Fragment.Started);
 						break;
 					case Fragment.Started:
 						f.OnResume();
 						f.m_nState = Fragment.Resumed;
-						f.m_aChildManager?.DispatchState(Fragment.Resumed);
 						break;
 				}
 			}
@@ -437,17 +360,14 @@ namespace AndroidX.Fragment.App
 				switch (f.m_nState)
 				{
 					case Fragment.Resumed:
-						f.m_aChildManager?.DispatchState(Fragment.Started);
 						f.OnPause();
 						f.m_nState = Fragment.Started;
 						break;
 					case Fragment.Started:
-						f.m_aChildManager?.DispatchState(Fragment.ViewCreated);
 						f.OnStop();
 						f.m_nState = Fragment.ViewCreated;
 						break;
 					case Fragment.ViewCreated:
-						f.m_aChildManager?.DispatchState(Fragment.Created);
 						f.OnDestroyView();
 						(f as DialogFragment)?.DestroyDialog();
 						if (f.View?.Parent is ViewGroup aParent)
@@ -457,7 +377,6 @@ namespace AndroidX.Fragment.App
 						f.m_nState = Fragment.Created;
 						break;
 					case Fragment.Created:
-						f.m_aChildManager?.DispatchState(Fragment.Initializing);
 						f.OnDestroy();
 						f.OnDetach();
 						f.m_nState = Fragment.Initializing;
@@ -480,25 +399,9 @@ namespace AndroidX.Fragment.App
 		FragmentTransaction Op(Action fnOp) { m_vOps.Add(fnOp); return this; }
 
 		public FragmentTransaction Add(Fragment aFragment, string sTag) => Op(() => m_aManager.Add(aFragment, 0, sTag));
-		public FragmentTransaction Add(int nContainerId, Fragment aFragment) => Op(() => m_aManager.Add(aFragment, nContainerId, null));
-		public FragmentTransaction Add(int nContainerId, Fragment aFragment, string sTag) => Op(() => m_aManager.Add(aFragment, nContainerId, sTag));
 		public FragmentTransaction Replace(int nContainerId, Fragment aFragment) => Op(() => m_aManager.Replace(nContainerId, aFragment, null));
 		public FragmentTransaction Replace(int nContainerId, Fragment aFragment, string sTag) => Op(() => m_aManager.Replace(nContainerId, aFragment, sTag));
-		public FragmentTransaction Replace(int nContainerId, Java.Lang.Class aClass, Bundle aArgs) => Replace(nContainerId, aClass, aArgs, null);
-		public FragmentTransaction Replace(int nContainerId, Java.Lang.Class aClass, Bundle aArgs, string sTag)
-		{
-			var aFragment = (Fragment)Activator.CreateInstance(aClass.Type);
-			aFragment.Arguments = aArgs;
-			return Replace(nContainerId, aFragment, sTag);
-		}
 		public FragmentTransaction Remove(Fragment aFragment) => Op(() => m_aManager.Remove(aFragment));
-		public FragmentTransaction Hide(Fragment aFragment) => Op(() => m_aManager.SetHidden(aFragment, true));
-		public FragmentTransaction Show(Fragment aFragment) => Op(() => m_aManager.SetHidden(aFragment, false));
-		public FragmentTransaction AddToBackStack(string sName) => this;
-		public FragmentTransaction SetTransition(int nTransition) => this;
-		public FragmentTransaction SetCustomAnimations(int nEnter, int nExit) => this;
-		public FragmentTransaction SetReorderingAllowed(bool f) => this;
-		public bool IsEmpty => m_vOps.Count == 0;
 
 		void Run()
 		{
@@ -517,26 +420,14 @@ namespace AndroidX.Fragment.App
 
 		public int Commit() => Schedule();
 		public int CommitAllowingStateLoss() => Schedule();
-
-		public void CommitNow()
-		{
-			if (m_fCommitted)
-				throw new Java.Lang.IllegalStateException("commit already called");
-			m_fCommitted = true;
-			Run();
-		}
-
-		public void CommitNowAllowingStateLoss() => CommitNow();
 	}
 
 	public abstract class FragmentPagerAdapter : AndroidX.ViewPager.Widget.PagerAdapter
 	{
-		public const int BehaviorResumeOnlyCurrentFragment = 1;
 		readonly FragmentManager m_aManager;
 		readonly Dictionary<int, Fragment> m_vMade = new Dictionary<int, Fragment>();
 
 		protected FragmentPagerAdapter(FragmentManager aManager) { m_aManager = aManager; }
-		protected FragmentPagerAdapter(FragmentManager aManager, int nBehavior) { m_aManager = aManager; }
 
 		public abstract Fragment GetItem(int nPosition);
 		public virtual long GetItemId(int nPosition) => nPosition;

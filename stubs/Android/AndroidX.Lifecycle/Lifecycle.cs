@@ -23,12 +23,8 @@ namespace AndroidX.Lifecycle
 		public sealed class Event : Java.Lang.Object
 		{
 			Event() { }
-			[AttributeUsage(AttributeTargets.Method)] public sealed class OnCreateAttribute : Attribute { }
 			[AttributeUsage(AttributeTargets.Method)] public sealed class OnStartAttribute : Attribute { }
-			[AttributeUsage(AttributeTargets.Method)] public sealed class OnResumeAttribute : Attribute { }
-			[AttributeUsage(AttributeTargets.Method)] public sealed class OnPauseAttribute : Attribute { }
 			[AttributeUsage(AttributeTargets.Method)] public sealed class OnStopAttribute : Attribute { }
-			[AttributeUsage(AttributeTargets.Method)] public sealed class OnDestroyAttribute : Attribute { }
 		}
 	}
 
@@ -74,7 +70,6 @@ namespace AndroidX.Lifecycle
 	public abstract class ViewModel : Java.Lang.Object
 	{
 		protected ViewModel() { }
-		protected virtual void OnCleared() { }
 	}
 
 	public class ViewModelProvider : Java.Lang.Object
@@ -95,6 +90,5 @@ namespace AndroidX.Lifecycle
 	public static class ViewModelProviders
 	{
 		public static ViewModelProvider Of(AndroidX.Fragment.App.FragmentActivity aActivity) => new ViewModelProvider(aActivity);
-		public static ViewModelProvider Of(AndroidX.Fragment.App.Fragment aFragment) => new ViewModelProvider(aFragment);
 	}
 }

@@ -14,18 +14,13 @@ namespace AndroidX.ViewPager.Widget
 	public abstract class PagerAdapter : Java.Lang.Object
 	{
 		readonly List<DataSetObserver> m_vObservers = new List<DataSetObserver>();
-		public const int PositionUnchanged = -1;
-		public const int PositionNone = -2;
 
 		protected PagerAdapter() { }
 		public abstract int Count { get; }
 		public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int nPosition) => null;
 		public string GetPageTitle(int nPosition) => GetPageTitleFormatted(nPosition)?.ToString();
 		public virtual Java.Lang.Object InstantiateItem(ViewGroup aContainer, int nPosition) => throw new Java.Lang.RuntimeException("Required method instantiateItem was not overridden");
-		public virtual void DestroyItem(ViewGroup aContainer, int nPosition, Java.Lang.Object oObject) { }
 		public virtual bool IsViewFromObject(View aView, Java.Lang.Object oObject) => aView == oObject;
-		public virtual int GetItemPosition(Java.Lang.Object oObject) => PositionUnchanged;
-		public virtual void NotifyDataSetChanged() { foreach (var o in m_vObservers.ToArray()) o.OnChanged(); }
 		public void RegisterDataSetObserver(DataSetObserver aObserver) => m_vObservers.Add(aObserver);
 		public void UnregisterDataSetObserver(DataSetObserver aObserver) => m_vObservers.Remove(aObserver);
 
@@ -52,7 +47,6 @@ namespace AndroidX.ViewPager.Widget
 
 		public ViewPager(Context aContext) : base(aContext) { m_aObserver = new RowsChangedObserver(this); }
 		public ViewPager(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { m_aObserver = new RowsChangedObserver(this); }
-		protected ViewPager(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { m_aObserver = new RowsChangedObserver(this); }
 
 		public PagerAdapter Adapter
 		{
@@ -69,13 +63,9 @@ namespace AndroidX.ViewPager.Widget
 			}
 		}
 
-		public int OffscreenPageLimit { get; set; } = 1;
 		public event EventHandler<PageSelectedEventArgs> PageSelected;
-		public event EventHandler<PageScrolledEventArgs> PageScrolled;
 		public event EventHandler AdapterChange;
 		readonly List<IOnPageChangeListener> m_vListeners = new List<IOnPageChangeListener>();
-		public void AddOnPageChangeListener(IOnPageChangeListener aListener) => m_vListeners.Add(aListener);
-		public void RemoveOnPageChangeListener(IOnPageChangeListener aListener) => m_vListeners.Remove(aListener);
 
 		public int CurrentItem
 		{
@@ -128,8 +118,6 @@ namespace AndroidX.ViewPager.Widget
 
 		public interface IOnPageChangeListener : IJavaObject
 		{
-			void OnPageScrollStateChanged(int nState);
-			void OnPageScrolled(int nPosition, float fOffset, int nOffsetPixels);
 			void OnPageSelected(int nPosition);
 		}
 

@@ -20,7 +20,6 @@ namespace AndroidX.DrawerLayout.Widget
 		public DrawerLayout(Context aContext) : base(aContext) { }
 		public DrawerLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
 		public DrawerLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected DrawerLayout(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		// The drawers are the children with a layout_gravity; the first child is the content.
 		View Drawer(int nGravity) => Children.Skip(1).FirstOrDefault();
@@ -29,9 +28,7 @@ namespace AndroidX.DrawerLayout.Widget
 		public void RemoveDrawerListener(IDrawerListener aListener) => m_vListeners.Remove(aListener);
 		public bool IsDrawerOpen(View aDrawer) => aDrawer != null && m_vOpen.Contains(aDrawer);
 		public bool IsDrawerOpen(int nGravity) => IsDrawerOpen(Drawer(nGravity));
-		public bool IsDrawerVisible(View aDrawer) => IsDrawerOpen(aDrawer);
 		public void OpenDrawer(int nGravity) => OpenDrawer(Drawer(nGravity));
-		public void CloseDrawer(int nGravity) => CloseDrawer(Drawer(nGravity));
 
 		public void OpenDrawer(View aDrawer)
 		{
@@ -48,8 +45,6 @@ namespace AndroidX.DrawerLayout.Widget
 		}
 
 		public void CloseDrawers() { foreach (var v in m_vOpen.ToArray()) CloseDrawer(v); }
-		public void SetDrawerLockMode(int nMode) { }
-		public void SetScrimColor(Android.Graphics.Color aColor) { }
 		public event EventHandler<DrawerOpenedEventArgs> DrawerOpened;
 		public event EventHandler<DrawerClosedEventArgs> DrawerClosed;
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
@@ -58,8 +53,6 @@ namespace AndroidX.DrawerLayout.Widget
 		{
 			void OnDrawerClosed(View aDrawerView);
 			void OnDrawerOpened(View aDrawerView);
-			void OnDrawerSlide(View aDrawerView, float fSlideOffset);
-			void OnDrawerStateChanged(int nNewState);
 		}
 
 		public class DrawerOpenedEventArgs : EventArgs
@@ -76,7 +69,6 @@ namespace AndroidX.DrawerLayout.Widget
 
 		public new class LayoutParams : ViewGroup.MarginLayoutParams
 		{
-			public LayoutParams(int w, int h) : base(w, h) { }
 			public LayoutParams(int w, int h, int nGravity) : base(w, h) { Gravity = nGravity; }
 			public int Gravity { get; set; }
 		}
@@ -89,12 +81,9 @@ namespace AndroidX.SwipeRefreshLayout.Widget
 	{
 		public SwipeRefreshLayout(Context aContext) : base(aContext) { }
 		public SwipeRefreshLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		protected SwipeRefreshLayout(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public bool Refreshing { get; set; }
 		public event EventHandler Refresh;
-		public void SetColorSchemeColors(params int[] vnColors) { }
-		public void SetColorSchemeResources(params int[] vnColors) { }
 
 		/// <summary>The user pulls down to refresh.</summary>
 		public void PerformRefresh()
@@ -118,18 +107,9 @@ namespace AndroidX.RecyclerView.Widget
 
 		public RecyclerView(Context aContext) : base(aContext) { m_aObserver = new RowsObserver(this); }
 		public RecyclerView(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { m_aObserver = new RowsObserver(this); }
-		public RecyclerView(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { m_aObserver = new RowsObserver(this); }
-		protected RecyclerView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { m_aObserver = new RowsObserver(this); }
 
-		public Adapter GetAdapter() => m_aAdapter;
-		public LayoutManager GetLayoutManager() => m_aLayoutManager;
-		LayoutManager m_aLayoutManager;
-		public void SetLayoutManager(LayoutManager aManager) => m_aLayoutManager = aManager;
-		public bool HasFixedSize { get; set; }
-		public void SetHasFixedSize(bool f) => HasFixedSize = f;
+		public void SetLayoutManager(LayoutManager aManager) { }
 		public void ScrollToPosition(int nPosition) { }
-		public void SmoothScrollToPosition(int nPosition) { }
-		public void AddItemDecoration(ItemDecoration aDecoration) { }
 
 		public void SetAdapter(Adapter aAdapter)
 		{
@@ -153,7 +133,6 @@ namespace AndroidX.RecyclerView.Widget
 					for (int i = 0; i < nCount; i++)
 					{
 						var aHolder = m_aAdapter.CreateViewHolder(this, m_aAdapter.GetItemViewType(i));
-						aHolder.m_aOwner = this;
 						aHolder.m_nPosition = i;
 						m_aAdapter.OnBindViewHolder(aHolder, i);
 						m_vHolders.Add(aHolder);
@@ -166,9 +145,6 @@ namespace AndroidX.RecyclerView.Widget
 		}
 
 		public override int ChildCount => ChildrenForRead.Count;
-		public ViewHolder FindViewHolderForAdapterPosition(int nPosition) { var _ = ChildrenForRead; return m_vHolders.FirstOrDefault(h => h.m_nPosition == nPosition); }
-		public ViewHolder GetChildViewHolder(View aChild) { var _ = ChildrenForRead; return m_vHolders.FirstOrDefault(h => h.ItemView == aChild); }
-		public int GetChildAdapterPosition(View aChild) => GetChildViewHolder(aChild)?.m_nPosition ?? -1;
 		internal void RowsChanged() => m_fDirty = true;
 		protected override void OnLayout(bool fChanged, int l, int t, int r, int b) { }
 
@@ -178,8 +154,6 @@ namespace AndroidX.RecyclerView.Widget
 			public RowsObserver(RecyclerView aView) { m_aView = aView; }
 			public override void OnChanged() => m_aView.RowsChanged();
 			public override void OnItemRangeChanged(int nStart, int nCount) => m_aView.RowsChanged();
-			public override void OnItemRangeInserted(int nStart, int nCount) => m_aView.RowsChanged();
-			public override void OnItemRangeRemoved(int nStart, int nCount) => m_aView.RowsChanged();
 			public override void OnItemRangeMoved(int nFrom, int nTo, int nCount) => m_aView.RowsChanged();
 		}
 
@@ -198,9 +172,6 @@ namespace AndroidX.RecyclerView.Widget
 			public void UnregisterAdapterDataObserver(AdapterDataObserver aObserver) => m_vObservers.Remove(aObserver);
 			public void NotifyDataSetChanged() { foreach (var o in m_vObservers.ToArray()) o.OnChanged(); }
 			public void NotifyItemChanged(int nPosition) { foreach (var o in m_vObservers.ToArray()) o.OnItemRangeChanged(nPosition, 1); }
-			public void NotifyItemRangeChanged(int nStart, int nCount) { foreach (var o in m_vObservers.ToArray()) o.OnItemRangeChanged(nStart, nCount); }
-			public void NotifyItemInserted(int nPosition) { foreach (var o in m_vObservers.ToArray()) o.OnItemRangeInserted(nPosition, 1); }
-			public void NotifyItemRemoved(int nPosition) { foreach (var o in m_vObservers.ToArray()) o.OnItemRangeRemoved(nPosition, 1); }
 			public void NotifyItemMoved(int nFrom, int nTo) { foreach (var o in m_vObservers.ToArray()) o.OnItemRangeMoved(nFrom, nTo, 1); }
 		}
 
@@ -209,22 +180,16 @@ namespace AndroidX.RecyclerView.Widget
 			protected AdapterDataObserver() { }
 			public virtual void OnChanged() { }
 			public virtual void OnItemRangeChanged(int nStart, int nCount) { }
-			public virtual void OnItemRangeInserted(int nStart, int nCount) { }
-			public virtual void OnItemRangeRemoved(int nStart, int nCount) { }
 			public virtual void OnItemRangeMoved(int nFrom, int nTo, int nCount) { }
 		}
 
 		public abstract class ViewHolder : Java.Lang.Object
 		{
-			internal RecyclerView m_aOwner;
 			internal int m_nPosition = -1;
 			protected ViewHolder(View aItemView) { ItemView = aItemView ?? throw new Java.Lang.IllegalArgumentException("itemView may not be null"); }
 			public View ItemView { get; }
 			public int AdapterPosition => m_nPosition;
 			public int BindingAdapterPosition => m_nPosition;
-			public int AbsoluteAdapterPosition => m_nPosition;
-			public int LayoutPosition => m_nPosition;
-			public int ItemViewType => m_aOwner?.GetAdapter()?.GetItemViewType(m_nPosition) ?? 0;
 		}
 
 		public abstract class LayoutManager : Java.Lang.Object { }
@@ -233,13 +198,8 @@ namespace AndroidX.RecyclerView.Widget
 
 	public class LinearLayoutManager : RecyclerView.LayoutManager
 	{
-		public const int Horizontal = 0;
-		public const int Vertical = 1;
 		public LinearLayoutManager(Context aContext) { }
-		public LinearLayoutManager(Context aContext, int nOrientation, bool fReverseLayout) { Orientation = nOrientation; ReverseLayout = fReverseLayout; }
-		public int Orientation { get; set; } = Vertical;
 		public bool ReverseLayout { get; set; }
-		public bool StackFromEnd { get; set; }
 	}
 
 	/// <summary>Drag and swipe on a recycler view's rows: the host moves a row with ItemTouchHelper.Move.</summary>
@@ -247,30 +207,10 @@ namespace AndroidX.RecyclerView.Widget
 	{
 		public const int Up = 1;
 		public const int Down = 2;
-		public const int Left = 4;
-		public const int Right = 8;
-		public const int Start = 16;
-		public const int End = 32;
 
-		readonly Callback m_aCallback;
-		RecyclerView m_aView;
-
-		public ItemTouchHelper(Callback aCallback) { m_aCallback = aCallback; }
-		public void AttachToRecyclerView(RecyclerView aView) => m_aView = aView;
+		public ItemTouchHelper(Callback aCallback) { }
+		public void AttachToRecyclerView(RecyclerView aView) { }
 		public void StartDrag(RecyclerView.ViewHolder aHolder) { }
-		public void StartSwipe(RecyclerView.ViewHolder aHolder) { }
-
-		/// <summary>The user drags a row over another: the callback decides and moves it.</summary>
-		public bool Move(int nFrom, int nTo)
-		{
-			var aFrom = m_aView.FindViewHolderForAdapterPosition(nFrom);
-			var aTo = m_aView.FindViewHolderForAdapterPosition(nTo);
-			if (aFrom == null || aTo == null || !m_aCallback.CanDropOver(m_aView, aFrom, aTo))
-				return false;
-			bool fMoved = m_aCallback.OnMove(m_aView, aFrom, aTo);
-			m_aCallback.ClearView(m_aView, aFrom);
-			return fMoved;
-		}
 
 		public abstract class Callback : Java.Lang.Object
 		{
@@ -280,7 +220,6 @@ namespace AndroidX.RecyclerView.Widget
 			public abstract void OnSwiped(RecyclerView.ViewHolder aHolder, int nDirection);
 			public virtual bool CanDropOver(RecyclerView aView, RecyclerView.ViewHolder aCurrent, RecyclerView.ViewHolder aTarget) => true;
 			public virtual void ClearView(RecyclerView aView, RecyclerView.ViewHolder aHolder) { }
-			public virtual void OnSelectedChanged(RecyclerView.ViewHolder aHolder, int nActionState) { }
 			public virtual bool IsLongPressDragEnabled => true;
 			public virtual bool IsItemViewSwipeEnabled => true;
 			public static int MakeMovementFlags(int nDragFlags, int nSwipeFlags) => (nSwipeFlags << 8) | (nDragFlags << 16);
