@@ -16,8 +16,6 @@ namespace Google.Android.Material.Internal
 	{
 		public VisibilityAwareImageButton(Context aContext) : base(aContext) { }
 		public VisibilityAwareImageButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public VisibilityAwareImageButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected VisibilityAwareImageButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 	}
 }
 
@@ -27,10 +25,6 @@ namespace Google.Android.Material.FloatingActionButton
 	{
 		public FloatingActionButton(Context aContext) : base(aContext) { }
 		public FloatingActionButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public FloatingActionButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected FloatingActionButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
-		public void Show() => Visibility = ViewStates.Visible;
-		public void Hide() => Visibility = ViewStates.Gone;
 	}
 }
 
@@ -40,8 +34,6 @@ namespace Google.Android.Material.Button
 	{
 		public MaterialButton(Context aContext) : base(aContext) { }
 		public MaterialButton(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public MaterialButton(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected MaterialButton(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 	}
 }
 
@@ -55,17 +47,12 @@ namespace Google.Android.Material.Tabs
 
 		public TabLayout(Context aContext) : base(aContext) { }
 		public TabLayout(Context aContext, IAttributeSet aAttrs) : base(aContext, aAttrs) { }
-		public TabLayout(Context aContext, IAttributeSet aAttrs, int nDefStyleAttr) : base(aContext, aAttrs, nDefStyleAttr) { }
-		protected TabLayout(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public int TabCount => m_vTabs.Count;
 		public int SelectedTabPosition => m_aSelected == null ? -1 : m_vTabs.IndexOf(m_aSelected);
-		public IReadOnlyList<Tab> Tabs => m_vTabs;
 		public event EventHandler<TabSelectedEventArgs> TabSelected;
 		public event EventHandler<TabUnselectedEventArgs> TabUnselected;
 		public event EventHandler<TabReselectedEventArgs> TabReselected;
-		public int TabMode { get; set; }
-		public int TabGravity { get; set; }
 
 		public Tab NewTab() => new Tab(this);
 		public Tab GetTabAt(int nIndex) => nIndex >= 0 && nIndex < m_vTabs.Count ? m_vTabs[nIndex] : null;
@@ -76,8 +63,6 @@ namespace Google.Android.Material.Tabs
 			if (fSelected) SelectTab(aTab);
 		}
 		public void RemoveAllTabs() { m_vTabs.Clear(); m_aSelected = null; }
-		public void SetTabTextColors(global::Android.Graphics.Color aNormal, global::Android.Graphics.Color aSelected) { }
-		public void SetSelectedTabIndicatorColor(global::Android.Graphics.Color aColor) { }
 
 		public void SelectTab(Tab aTab)
 		{
@@ -108,13 +93,9 @@ namespace Google.Android.Material.Tabs
 			public string Text { get; private set; }
 			public Java.Lang.Object Tag { get; private set; }
 			public int Position => m_aParent.m_vTabs.IndexOf(this);
-			public bool IsSelected => m_aParent.m_aSelected == this;
 			public Tab SetText(string sText) { Text = sText; return this; }
 			public Tab SetText(int nResId) { Text = m_aParent.Context.GetString(nResId); return this; }
-			public Tab SetText(Java.Lang.ICharSequence sText) { Text = sText?.ToString(); return this; }
 			public Tab SetTag(Java.Lang.Object oTag) { Tag = oTag; return this; }
-			public Tab SetIcon(int nResId) => this;
-			public Tab SetCustomView(View aView) => this;
 			public void Select() => m_aParent.SelectTab(this);
 		}
 
@@ -154,12 +135,9 @@ namespace Google.Android.Material.Navigation
 			s = aXml?.ValueOf("headerLayout");
 			if (s != null) InflateHeaderView(ResourceTable.IdOfReference(s));
 		}
-		protected NavigationView(IntPtr pHandle, JniHandleOwnership nTransfer) : base(pHandle, nTransfer) { }
 
 		public IMenu Menu => m_aMenu ?? (m_aMenu = new global::Android.Views.Menu(Context) { OnItemPicked = RaiseItemSelected });
 		public IMenuItem CheckedItem { get; set; }
-		public void SetCheckedItem(int nId) => CheckedItem = Menu.FindItem(nId);
-		public void SetCheckedItem(IMenuItem aItem) => CheckedItem = aItem;
 		public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 		public void InflateMenu(int nMenuRes) => new MenuInflater(Context).Inflate(nMenuRes, Menu);
 
@@ -169,9 +147,6 @@ namespace Google.Android.Material.Navigation
 			AddView(aHeader);
 			return aHeader;
 		}
-
-		public View GetHeaderView(int nIndex) => GetChildAt(nIndex);
-		public int HeaderCount => ChildCount;
 
 		bool RaiseItemSelected(IMenuItem aItem)
 		{
@@ -205,8 +180,6 @@ namespace Google.Android.Material.DatePicker
 		{
 			long m_nOpenAt;
 			public Builder SetOpenAt(long nMillis) { m_nOpenAt = nMillis; return this; }
-			public Builder SetStart(long nMillis) => this;
-			public Builder SetEnd(long nMillis) => this;
 			public CalendarConstraints Build() => new CalendarConstraints { OpenAt = m_nOpenAt };
 		}
 	}
@@ -218,7 +191,6 @@ namespace Google.Android.Material.DatePicker
 		long m_nSelection;
 
 		public bool AddOnPositiveButtonClickListener(IMaterialPickerOnPositiveButtonClickListener aListener) { m_vListeners.Add(aListener); return true; }
-		public Java.Lang.Object Selection => new Java.Lang.Long(m_nSelection);
 
 		public override global::Android.App.Dialog OnCreateDialog(global::Android.OS.Bundle aSavedInstanceState)
 		{
@@ -242,7 +214,6 @@ namespace Google.Android.Material.DatePicker
 			public static Builder DatePicker() => new Builder();
 			public Builder SetCalendarConstraints(CalendarConstraints aConstraints) => this;
 			public Builder SetSelection(Java.Lang.Object oSelection) { if (oSelection is Java.Lang.Long n) m_nSelection = n.LongValue(); return this; }
-			public Builder SetTitleText(string sTitle) => this;
 			public MaterialDatePicker Build() => new MaterialDatePicker { m_nSelection = m_nSelection };
 		}
 	}

@@ -9,9 +9,6 @@ namespace Java.Lang
 		public Object() { }
 		public Object(IntPtr pHandle, JniHandleOwnership nTransfer) { }
 
-		public IntPtr Handle => IntPtr.Zero;
-		public Class Class => Class.FromType(GetType());
-
 		public void Dispose()
 		{
 			Dispose(true);
@@ -36,7 +33,6 @@ namespace Java.Lang
 		Class(Type t) { Type = t; }
 		public Type Type { get; }
 		public string Name => Type.FullName;
-		public string SimpleName => Type.Name;
 		public static Class FromType(Type t) => new Class(t);
 		public override bool Equals(object o) => o is Class c && c.Type == Type;
 		public override int GetHashCode() => Type.GetHashCode();
@@ -44,9 +40,7 @@ namespace Java.Lang
 
 	public interface ICharSequence : IJavaObject
 	{
-		char CharAt(int nIndex);
 		int Length();
-		ICharSequence SubSequenceFormatted(int nStart, int nEnd);
 		string ToString();
 	}
 
@@ -54,13 +48,6 @@ namespace Java.Lang
 	{
 		void Run();
 	}
-
-	public interface IComparable : IJavaObject
-	{
-		int CompareTo(Object o);
-	}
-
-	public interface ICloneable : IJavaObject { }
 
 	public class Runnable : Object, IRunnable
 	{
@@ -73,9 +60,7 @@ namespace Java.Lang
 	{
 		readonly string m_s;
 		public String(string s) { m_s = s ?? ""; }
-		public char CharAt(int nIndex) => m_s[nIndex];
 		public int Length() => m_s.Length;
-		public ICharSequence SubSequenceFormatted(int nStart, int nEnd) => new String(m_s.Substring(nStart, nEnd - nStart));
 		public override string ToString() => m_s;
 		public override bool Equals(object o) => o is String s && s.m_s == m_s;
 		public override int GetHashCode() => m_s.GetHashCode();
@@ -94,7 +79,6 @@ namespace Java.Lang
 		public Integer(int n) { m_n = n; }
 		public override int IntValue() => m_n;
 		public override long LongValue() => m_n;
-		public static Integer ValueOf(int n) => new Integer(n);
 		public override string ToString() => m_n.ToString();
 		public override bool Equals(object o) => o is Integer i && i.m_n == m_n;
 		public override int GetHashCode() => m_n;
@@ -106,7 +90,6 @@ namespace Java.Lang
 		public Long(long n) { m_n = n; }
 		public override int IntValue() => (int)m_n;
 		public override long LongValue() => m_n;
-		public static Long ValueOf(long n) => new Long(n);
 		public override string ToString() => m_n.ToString();
 		public override bool Equals(object o) => o is Long l && l.m_n == m_n;
 		public override int GetHashCode() => m_n.GetHashCode();
@@ -138,17 +121,12 @@ namespace Java.Lang
 	{
 		public Throwable() { }
 		public Throwable(string sMessage) : base(sMessage) { }
-		public Throwable(string sMessage, System.Exception aInner) : base(sMessage, aInner) { }
-		public Throwable(IntPtr pHandle, JniHandleOwnership nTransfer) { }
-		public virtual string LocalizedMessage => Message;
 	}
 
 	public class Exception : Throwable
 	{
 		public Exception() { }
 		public Exception(string sMessage) : base(sMessage) { }
-		public Exception(string sMessage, System.Exception aInner) : base(sMessage, aInner) { }
-		public Exception(IntPtr pHandle, JniHandleOwnership nTransfer) { }
 	}
 
 	public class RuntimeException : Exception
@@ -167,16 +145,5 @@ namespace Java.Lang
 	{
 		public IllegalArgumentException() { }
 		public IllegalArgumentException(string sMessage) : base(sMessage) { }
-	}
-
-	public class SecurityException : RuntimeException
-	{
-		public SecurityException() { }
-		public SecurityException(string sMessage) : base(sMessage) { }
-	}
-
-	public class JavaSystem : Object
-	{
-		public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 	}
 }

@@ -22,11 +22,6 @@ namespace Java.Security
 		public GeneralSecurityException(string sMessage) : base(sMessage) { }
 	}
 
-	public class KeyStoreException : GeneralSecurityException
-	{
-		public KeyStoreException(string sMessage) : base(sMessage) { }
-	}
-
 	public class KeyStore : Java.Lang.Object
 	{
 		// The device's key store outlives the app's objects, as on a device.

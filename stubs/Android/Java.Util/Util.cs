@@ -6,7 +6,6 @@ namespace Java.Util
 {
 	public class Locale : Java.Lang.Object
 	{
-		public Locale(string sLanguage) { Language = sLanguage ?? ""; }
 		public Locale(string sLanguage, string sCountry) { Language = sLanguage ?? ""; Country = sCountry ?? ""; }
 		public string Language { get; }
 		public string Country { get; } = "";
@@ -20,8 +19,6 @@ namespace Java.Util
 				return new Locale(aCulture.TwoLetterISOLanguageName, sRegion);
 			}
 		}
-		public static Locale Germany => new Locale("de", "DE");
-		public static Locale English => new Locale("en");
 		public override string ToString() => Country == "" ? Language : Language + "_" + Country;
 	}
 
@@ -30,7 +27,6 @@ namespace Java.Util
 		readonly Guid m_aGuid;
 		UUID(Guid aGuid) { m_aGuid = aGuid; }
 		public static UUID FromString(string s) => new UUID(Guid.Parse(s));
-		public static UUID RandomUUID() => new UUID(Guid.NewGuid());
 		public override string ToString() => m_aGuid.ToString("D");
 		public override bool Equals(object o) => o is UUID u && u.m_aGuid == m_aGuid;
 		public override int GetHashCode() => m_aGuid.GetHashCode();
