@@ -1,9 +1,6 @@
 using System;
 using System.IO;
-using Android.StandIn;
-using Galvira.AppBase;
 using Galvira.FinModel;
-using Galvira.SubFileSystem;
 using Galvira.Swift;
 using Xunit;
 
@@ -11,24 +8,13 @@ namespace Galvira.Tests.BankingForms
 {
 	// The model's rules that the payment forms rest on.
 	[Collection("Device")]
-	public class PaymtRulesTests : IDisposable
+	public class PaymtRulesTests : FinModel.WalletFileTests
 	{
-		private string m_sDir;
-		private SubFile m_aSubFile;
 		private Model m_aModel;
 		private Acct m_aAcct;
 
 		public PaymtRulesTests()
 		{
-			m_sDir = Path.Combine(Path.GetTempPath(), "galvira-paymtrules-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(m_sDir);
-			Device.Reset(Path.Combine(m_sDir, "data"));
-			Device.RegisterResources(typeof(Galvira.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"),
-				Path.Combine(AppContext.BaseDirectory, "Assets"));
-			App.CreateAppSingleton();
-			m_aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.SUCCESS, m_aSubFile.Create(Path.Combine(m_sDir, "Test.wallet"), 4096, "secret", 1000,
-				Guid.NewGuid(), SubFileSecurityFlags.NONE, SubFileCipher.AES_CTR_HMAC));
 			m_aModel = new Model(m_aSubFile);
 			m_aAcct = new Acct(m_aModel, AcctTypes.Bank);
 			m_aAcct.AcctName = "Giro";
@@ -36,11 +22,10 @@ namespace Galvira.Tests.BankingForms
 			m_aModel.Accts.AddAcct(m_aAcct);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			m_aModel.Close(false);
-			m_aSubFile.Close();
-			Directory.Delete(m_sDir, true);
+			base.Dispose();
 		}
 
 		private AcctStmtEntry _Book(DateTime tDate, decimal dAmount, string sPayee)

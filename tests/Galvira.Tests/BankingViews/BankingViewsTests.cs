@@ -1,11 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using Android.StandIn;
-using Galvira.AppBase;
 using Galvira.BankingViews;
 using Galvira.FinModel;
-using Galvira.SubFileSystem;
 using Galvira.Swift;
 using Xunit;
 using AcctStmtView = Galvira.BankingViews.AcctStmtView;
@@ -17,32 +14,20 @@ namespace Galvira.Tests.BankingViews
 	/// order, the category totals of a period.
 	/// </summary>
 	[Collection("Device")]
-	public class BankingViewsTests : IDisposable
+	public class BankingViewsTests : FinModel.WalletFileTests
 	{
-		private string m_sDir;
-		private SubFile m_aSubFile;
 		private Model m_aModel;
 
 		public BankingViewsTests()
 		{
-			m_sDir = Path.Combine(Path.GetTempPath(), "galvira-views-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(m_sDir);
-			Device.Reset(Path.Combine(m_sDir, "data"));
-			Device.RegisterResources(typeof(Galvira.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"),
-				Path.Combine(AppContext.BaseDirectory, "Assets"));
-			App.CreateAppSingleton();
-			m_aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.SUCCESS, m_aSubFile.Create(Path.Combine(m_sDir, "Test.wallet"), 4096, "secret", 1000,
-				Guid.NewGuid(), SubFileSecurityFlags.NONE, SubFileCipher.AES_CTR_HMAC));
 			m_aModel = new Model(m_aSubFile);
 			ModelSession.Create(m_aModel);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			ModelSession.Singleton?.Dispose();
-			m_aSubFile.Close();
-			Directory.Delete(m_sDir, true);
+			base.Dispose();
 		}
 
 		private Acct _AddAcct(string sName, decimal dBalance)

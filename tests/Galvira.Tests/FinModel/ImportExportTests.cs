@@ -3,10 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Android.StandIn;
-using Galvira.AppBase;
 using Galvira.FinModel;
-using Galvira.SubFileSystem;
 using Galvira.Swift;
 using Xunit;
 
@@ -17,31 +14,19 @@ namespace Galvira.Tests.FinModel
 	/// into a second account, which must then hold the same entries.
 	/// </summary>
 	[Collection("Device")]
-	public class ImportExportTests : IDisposable
+	public class ImportExportTests : WalletFileTests
 	{
-		private string m_sDir;
-		private SubFile m_aSubFile;
 		private Model m_aModel;
 
 		public ImportExportTests()
 		{
-			m_sDir = Path.Combine(Path.GetTempPath(), "galvira-impexp-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(m_sDir);
-			Device.Reset(Path.Combine(m_sDir, "data"));
-			Device.RegisterResources(typeof(Galvira.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"),
-				Path.Combine(AppContext.BaseDirectory, "Assets"));
-			App.CreateAppSingleton();
-			m_aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.SUCCESS, m_aSubFile.Create(Path.Combine(m_sDir, "Test.wallet"), 4096, "secret", 1000,
-				Guid.NewGuid(), SubFileSecurityFlags.NONE, SubFileCipher.AES_CTR_HMAC));
 			m_aModel = new Model(m_aSubFile);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			m_aModel.Close(false);
-			m_aSubFile.Close();
-			Directory.Delete(m_sDir, true);
+			base.Dispose();
 		}
 
 		private Acct _AddAcct(string sName)

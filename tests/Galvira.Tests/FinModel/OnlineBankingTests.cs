@@ -8,48 +8,33 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
-using Android.StandIn;
-using Galvira.AppBase;
 using Galvira.EBICS;
 using Galvira.FinModel;
 using Galvira.FinTS;
 using Galvira.Printing;
 using Galvira.Scraper;
-using Galvira.SubFileSystem;
 using Galvira.Tests.FinTS;
 using Xunit;
 
 namespace Galvira.Tests.FinModel
 {
 	[Collection("Device")]
-	public class OnlineBankingTests : IDisposable
+	public class OnlineBankingTests : WalletFileTests
 	{
-		private string m_sDir;
-		private SubFile m_aSubFile;
 		private Model m_aModel;
 
 		public OnlineBankingTests()
 		{
-			m_sDir = Path.Combine(Path.GetTempPath(), "galvira-online-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(m_sDir);
-			Device.Reset(Path.Combine(m_sDir, "data"));
-			Device.RegisterResources(typeof(Galvira.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"),
-				Path.Combine(AppContext.BaseDirectory, "Assets"));
-			App.CreateAppSingleton();
 			InAppPurchases.StarterBankCode = null;
-			m_aSubFile = new SubFile();
-			Assert.Equal(SubFileResult.SUCCESS, m_aSubFile.Create(Path.Combine(m_sDir, "Test.wallet"), 4096, "secret", 1000,
-				Guid.NewGuid(), SubFileSecurityFlags.NONE, SubFileCipher.AES_CTR_HMAC));
 			m_aModel = new Model(m_aSubFile);
 			ModelLicense.Singleton = new Galvira.Tests.Replenish.BankingLicense();
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			ModelLicense.Singleton = null;
 			m_aModel.Close(false);
-			m_aSubFile.Close();
-			Directory.Delete(m_sDir, true);
+			base.Dispose();
 		}
 
 		private Acct _AddAcct(string sBankCode, string sAcctNo, string sContactName)
