@@ -60,7 +60,7 @@ namespace Galvira.Forms {
     #region Activity implementation
 
     /// <summary>
-    /// Panel 0 is shown first; m_nCurrentPanelNumber starts at zero.
+    /// The wizard's start panel is shown first.
     /// </summary>
     protected override void OnCreate(Bundle aBundle) {
       base.OnCreate(aBundle);
@@ -76,6 +76,13 @@ namespace Galvira.Forms {
       m_aOKButton = FindViewById(Resource.Id.okButton);
       m_aOKButton.Click += OKButton_Click;
 
+      // A start panel outside 0 to PanelCount-1 (such as -1) ends the wizard at once, as a next panel does.
+      if (m_nCurrentPanelNumber < 0 || m_nCurrentPanelNumber >= m_aWizard.PanelCount) {
+        m_aWizard.WizardOK();
+        SetResult(Result.Ok);
+        Finish();
+        return;
+      }
       _SwitchPanel(m_nCurrentPanelNumber);
     }
 

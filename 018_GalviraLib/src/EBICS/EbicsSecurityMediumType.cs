@@ -19,8 +19,8 @@ namespace Galvira.EBICS
 		Keys = 6,
 		/// <summary>A key file of another program.</summary>
 		STAFile = 7,
-		/// <summary>A signature card (PVC).</summary>
-		PVC = 8,
+		/// <summary>The key file of another program that the import wizard imports (as STAFile).</summary>
+		PVC = STAFile,
 
 		SchlüsselFrei = Void,
 		Schlüsseldiskette = File,

@@ -64,6 +64,12 @@ namespace Galvira.Tests.Start
 		}
 
 		[Fact]
+		public void ImportEbicsOpensTheKeyFilePanel()
+		{
+			Assert.Contains("NewEbicsKeyFilePanel_KeyFileLabel", Run("menu ToolMenuItem_BankingSettings", "menu Importebicsmenuitem"));
+		}
+
+		[Fact]
 		public void EbicsAccessWhoseIniTheLicenceStopsIsNotKept()
 		{
 			Run("menu ToolMenuItem_AddEBICS", "type NewBankPanel_SearchTextEBICSLabel Testbank", "tap okButton",
