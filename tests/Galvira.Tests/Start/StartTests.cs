@@ -198,5 +198,17 @@ namespace Galvira.Tests.Start
 			Assert.IsType<StartActivity>(m_aHost.Activity);
 			Assert.Null(CloudGlue.Wallet);
 		}
+
+		[Fact]
+		public void ViewsShowNoButtonThatDoesNothing()
+		{
+			CreateWallet("Secret-Pass-42");
+			// the older screens' buttons (delete, print, send, SEPA) are not in the outbox and payees the drawer opens
+			Assert.DoesNotMatch("(delete|print|send)_image_button |sepa_button ", Run("menu ViewOutbox") + Run("menu ViewPayees"));
+			// nor an add button in the views that add nothing (the traces open from the help menu)
+			string sTraces = Run("menu HelpMenu_Caption", "tap List 0");
+			Assert.Contains("actionbar Toolbar \"ViewTraces\"", sTraces);
+			Assert.DoesNotContain("fab FloatingActionButton", Run("menu ViewTotals") + Run("menu ViewMandates") + sTraces);
+		}
 	}
 }
