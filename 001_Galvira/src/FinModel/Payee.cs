@@ -316,11 +316,12 @@ namespace Galvira.FinModel
 		}
 
 		/// <summary>
-		/// Removes the mandate data of a payer.
+		/// Removes the mandate data of a payer, which takes it out of the payers.
 		/// </summary>
 		public void DeleteMandate()
 		{
 			BeginUpdate();
+			PayeeType &= ~PayeeTypes.Payer;
 			MandateId = null;
 			MandateDateOfSignature = SwiftDate.NullDate;
 			MandateDateOfRevocation = SwiftDate.NullDate;
