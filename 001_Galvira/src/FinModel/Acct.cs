@@ -844,10 +844,12 @@ namespace Galvira.FinModel
 
         /// <summary>
         /// Sets the balance after the last statement entry; the running balances of the entries
-        /// are computed back from it.
+        /// are computed back from it. A null date changes only the value and keeps the balance's date.
         /// </summary>
         public void SetStmtBalance(decimal dValue, SwiftDate tDate)
         {
+            if (tDate.IsNull)
+                tDate = m_tStmtBalanceDate;
             if (dValue != m_dStmtBalanceValue || tDate != m_tStmtBalanceDate) {
                 m_dStmtBalanceValue = dValue;
                 m_tStmtBalanceDate = tDate;
