@@ -81,11 +81,11 @@ namespace Galvira.FinModel
 			get { return m_aModel; }
 		}
 
-		public bool RundrufOnStart
-		{
-			get { return m_aModel.RundrufOnStart; }
-			set { m_aModel.RundrufOnStart = value; }
-		}
+		/// <summary>
+		/// Send/receive when the main screen starts: taken from the setting when the session starts;
+		/// clearing it leaves the setting as it is.
+		/// </summary>
+		public bool RundrufOnStart { get; set; } = LocalSettings.RundrufOnStart;
 
 		#region Selection
 

@@ -52,8 +52,8 @@ namespace Galvira.FinModel
 		public const string SETTING_TOOLBARHIDDENEXTRAS = "ToolbarHiddenExtras";
 		public const string SETTING_BALANCECHARTENABLED = "BalanceChartEnabled";
 		public const string SETTING_SHOWCATEGORIES = "ShowCategories";
-		public const string SETTING_AMOUNTFORMAT = "AmountFormat";
-		public const string SETTING_AMOUNTFLAGS = "AmountFlags";
+		public const string SETTING_AMOUNTFORMAT = "ViewSettings_AmountFormat";
+		public const string SETTING_AMOUNTFLAGS = "ViewSettings_AmountFlags";
 
 		#endregion
 
@@ -165,8 +165,15 @@ namespace Galvira.FinModel
 
 		public static ModelAmountFlags AmountFlags
 		{
-			get												{ return (ModelAmountFlags)g_aSettings.GetIntValue(SETTING_AMOUNTFLAGS, (int)ModelAmountFlags.None); }
-			set												{ _SetValue(SETTING_AMOUNTFLAGS, ((int)value).ToString(), ((int)AmountFlags).ToString()); }
+			// BalanceDecimals is OldStyleAmounts and is kept there; the bit stored with the other
+			// flags is not read.
+			get												{ return ((ModelAmountFlags)g_aSettings.GetIntValue(SETTING_AMOUNTFLAGS, (int)ModelAmountFlags.None) & ~ModelAmountFlags.BalanceDecimals) | (OldStyleAmounts ? ModelAmountFlags.BalanceDecimals : ModelAmountFlags.None); }
+			set
+			{
+				string sOldValue = ((int)AmountFlags).ToString();
+				OldStyleAmounts = (value & ModelAmountFlags.BalanceDecimals) != 0;
+				_SetValue(SETTING_AMOUNTFLAGS, ((int)value).ToString(), sOldValue);
+			}
 		}
 
 		public static bool PrefixCurrency					{ get { return (AmountFlags & ModelAmountFlags.PrefixCurrency) != 0; } }

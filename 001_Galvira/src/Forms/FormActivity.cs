@@ -199,6 +199,14 @@ namespace Galvira.Forms
 			{
 			base.OnCreate(aBundle);
 
+			// A recreated activity (Recreate, e.g. by the theme settings) has no form, as ShowForm
+			// hands it to the first instance only: it returns to the program.
+			if (m_aForm == null)
+				{
+				Finish();
+				return;
+				}
+
 			// create new fragment and transaction
 			//
 			m_aFormFragment = new FormPanelFragment(m_aForm, m_nLayoutResID);

@@ -189,6 +189,8 @@ namespace Android.App
 				aNew.m_sTheme = aActivity.m_sTheme;
 				Device.s_vActivities[nIndex] = aNew;
 				aNew.PerformCreate(aState);
+				if (aNew.IsFinishing)
+					return;
 				aNew.PerformStart();
 				aNew.RestoreState(aState);
 				if (nIndex == Device.s_vActivities.Count - 1)
