@@ -198,7 +198,8 @@ namespace AndroidHost
 				throw new HostException("Which view?");
 			var vAll = Roots.SelectMany(Walk).ToList();
 			var aFound = vAll.Where(v => IdName(v) == sName).OrderBy(v => v.IsShown ? 0 : 1).FirstOrDefault()
-				?? vAll.Where(v => v.IsShown && IsNamed(v, sName)).FirstOrDefault();
+				?? vAll.Where(v => v.IsShown && IsNamed(v, sName)).FirstOrDefault()
+				?? Menus.SelectMany(Items).FirstOrDefault(i => i.IsActionViewExpanded && IsNamed(i, sName))?.ActionView;
 			return aFound ?? throw new HostException("No view '" + sName + "' on this screen.");
 		}
 
@@ -211,14 +212,14 @@ namespace AndroidHost
 				|| aView is TextView t && string.Equals(Plain(t.Hint), Plain(sName), StringComparison.OrdinalIgnoreCase);
 		}
 
-		// A form field's label: the first view after it (alone or in the component's row) that is what the
-		// command needs.
-		static View Beside(View aLabel, Func<View, bool> fnWanted)
+		// A form field's label: the first view after it (alone or in the component's row, or in the next nViews
+		// views) that is what the command needs.
+		static View Beside(View aLabel, Func<View, bool> fnWanted, int nViews = int.MaxValue)
 		{
 			if (!(aLabel is TextView) || aLabel.Parent is not ViewGroup aGroup)
 				return null;
 			int nLabel = aGroup.IndexOfChild(aLabel);
-			return Enumerable.Range(nLabel + 1, aGroup.ChildCount - nLabel - 1).Select(aGroup.GetChildAt).SelectMany(Walk).FirstOrDefault(v => v.IsShown && fnWanted(v));
+			return Enumerable.Range(nLabel + 1, Math.Min(nViews, aGroup.ChildCount - nLabel - 1)).Select(aGroup.GetChildAt).SelectMany(Walk).FirstOrDefault(v => v.IsShown && fnWanted(v));
 		}
 
 		// The view named in row N of a list on the top window (a row's button), or null.
@@ -257,11 +258,11 @@ namespace AndroidHost
 				Pick(sName, sPosition);
 				return;
 			}
+			// a field's label: the icon button in its row (an IBAN helper, a bank search); a selector's label: its selector
+			if (aView is TextView && !aView.HasOnClickListeners && (Beside(aView, v => v is ImageButton, 1) ?? Beside(aView, v => v is AbsSpinner)) is View aField)
+				aView = aField;
 			if (!aView.Enabled)
 				throw new HostException("'" + sName + "' is disabled.");
-			// a selector's label: its selector
-			if (aView is TextView && !aView.HasOnClickListeners && Beside(aView, v => v is AbsSpinner) is AbsSpinner aSelector)
-				aView = aSelector;
 			Activity?.OnUserInteraction();
 			// a spinner's tap opens its choices: the host lists them (pick ID N sets one)
 			if (aView is AbsSpinner aSpinner)
@@ -416,13 +417,16 @@ namespace AndroidHost
 			}
 		}
 
+		// a menu item is named by its id name or title; an expanded item's name stands for its action view (a search field)
+		static bool IsNamed(MenuItem aItem, string sName) => ResourceTable.NameOf("id", aItem.ItemId) == sName || string.Equals(aItem.Title, sName, StringComparison.OrdinalIgnoreCase);
+
 		static IEnumerable<MenuItem> Items(Android.Views.Menu aMenu) => aMenu.Items.SelectMany(i => new[] { i }.Concat(i.SubMenu is Android.Views.Menu s ? Items(s) : Enumerable.Empty<MenuItem>()));
 
 		void Menu(string sName)
 		{
 			foreach (var aMenu in Menus.ToList())
 			{
-				var aItem = Items(aMenu).FirstOrDefault(i => i.IsVisible && (ResourceTable.NameOf("id", i.ItemId) == sName || string.Equals(i.Title, sName, StringComparison.OrdinalIgnoreCase)));
+				var aItem = Items(aMenu).FirstOrDefault(i => i.IsVisible && IsNamed(i, sName));
 				if (aItem == null)
 					continue;
 				if (!aItem.IsEnabled)
@@ -500,6 +504,8 @@ namespace AndroidHost
 				aLine.Append(" \"").Append(sText.Replace("\n", "\\n")).Append('"');
 			if (aView is TextView t && string.IsNullOrEmpty(t.Text) && !string.IsNullOrEmpty(t.Hint))
 				aLine.Append(" hint \"").Append(t.Hint).Append('"');
+			else if (string.IsNullOrEmpty(sText) && !string.IsNullOrEmpty(aView.ContentDescription))
+				aLine.Append(" description \"").Append(aView.ContentDescription).Append('"');
 			if (aView is ICheckable c)
 				aLine.Append(c.Checked ? " [x]" : " [ ]");
 			if (aView is ProgressBar p && !p.Indeterminate)

@@ -51,6 +51,7 @@ namespace Galvira.Forms
 
 		private		string						m_sCaption;
 		private		string						m_sImageName;
+		private		string						m_sHelpText;
 
 		/// <summary>
 		/// The text shown on the button.
@@ -69,9 +70,17 @@ namespace Galvira.Forms
 		}
 
 		/// <summary>
-		/// What the button does, for the user who asks.
+		/// What the button does, for the user who asks (an image button's description).
 		/// </summary>
-		public string							HelpText { get; set; }
+		public string							HelpText
+		{
+			get	{ return m_sHelpText; }
+			set
+			{
+				m_sHelpText		= value;
+				OnAppearanceChanged();
+			}
+		}
 
 		/// <summary>
 		/// The name of the button's image (see FormPanelImpl.GetDrawable).
@@ -90,7 +99,7 @@ namespace Galvira.Forms
 		}
 
 		/// <summary>
-		/// Caption or ImageName changed.
+		/// Caption, ImageName or HelpText changed.
 		/// </summary>
 		protected virtual void OnAppearanceChanged()
 		{

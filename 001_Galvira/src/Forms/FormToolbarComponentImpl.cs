@@ -45,7 +45,7 @@ namespace Galvira.Forms
             {
                 aImageButton.SetImageDrawable(aImage);
             }
-            m_aButton.ContentDescription = Caption;
+            m_aButton.ContentDescription = Caption ?? HelpText;
         }
 
         /// <summary>

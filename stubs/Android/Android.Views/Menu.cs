@@ -98,6 +98,8 @@ namespace Android.Views
 		public IMenuItem Item { get; internal set; }
 		internal Func<IMenuItem, bool> OnItemPicked { get; set; }
 		internal IContextMenuContextMenuInfo MenuInfo { get; set; }
+		/// <summary>The toolbar that shows the menu: an expanded action view is put into it.</summary>
+		internal ViewGroup Bar { get; set; }
 		public IReadOnlyList<MenuItem> Items => m_vItems;
 
 		string Text(int nRes) => nRes == 0 ? "" : (m_aContext?.Resources ?? Android.Content.Res.Resources.Device).GetString(nRes);
@@ -139,7 +141,8 @@ namespace Android.Views
 
 		public IContextMenu SetHeaderTitle(ICharSequence sTitle) { HeaderTitle = sTitle?.ToString(); return this; }
 
-		/// <summary>Pick an item as the user would: the item's own listener first, then the menu's owner.</summary>
+		/// <summary>Pick an item as the user would: the item's own listener first, then the menu's owner;
+		/// then an item whose action view collapses (the toolbar's search) expands it into the bar, as Android does.</summary>
 		public bool Perform(IMenuItem aItem)
 		{
 			var aMine = aItem as MenuItem;
@@ -147,9 +150,8 @@ namespace Android.Views
 				return false;
 			if (aMine != null && aMine.IsCheckable)
 				aMine.SetChecked(aMine.m_fExclusive || !aMine.IsChecked);
-			if (aMine?.m_aClickListener != null && aMine.m_aClickListener.OnMenuItemClick(aItem))
-				return true;
-			return OnItemPicked?.Invoke(aItem) ?? false;
+			bool fDone = aMine?.m_aClickListener != null && aMine.m_aClickListener.OnMenuItemClick(aItem) || (OnItemPicked?.Invoke(aItem) ?? false);
+			return (aMine?.ExpandActionView() ?? false) || fDone;
 		}
 
 		/// <summary>Fill the menu from a menu resource (Resources/menu/NAME.xml).</summary>
@@ -261,7 +263,25 @@ namespace Android.Views
 		public void SetShowAsAction(ShowAsAction nAction) => ShowAsAction = nAction;
 		public IMenuItem SetActionView(View aView) { ActionView = aView; return this; }
 		public IMenuItem SetActionView(int nLayoutRes) { ActionView = LayoutInflater.From(m_aMenu.m_aContext).Inflate(nLayoutRes, null); return this; }
-		public bool CollapseActionView() { bool f = IsActionViewExpanded; IsActionViewExpanded = false; return f; }
+		internal bool ExpandActionView()
+		{
+			if (IsActionViewExpanded || ActionView == null || !ShowAsAction.HasFlag(ShowAsAction.CollapseActionView))
+				return false;
+			IsActionViewExpanded = true;
+			m_aMenu.Bar?.AddView(ActionView);
+			return true;
+		}
+
+		public bool CollapseActionView()
+		{
+			if (!IsActionViewExpanded)
+				return false;
+			IsActionViewExpanded = false;
+			m_aMenu.Bar?.RemoveView(ActionView);
+			// a search view clears its query when it collapses, as Android's does
+			(ActionView as AndroidX.AppCompat.Widget.SearchView)?.SetQuery("", false);
+			return true;
+		}
 		public IMenuItem SetOnMenuItemClickListener(IMenuItemOnMenuItemClickListener aListener) { m_aClickListener = aListener; return this; }
 		public override string ToString() => m_sTitle;
 	}

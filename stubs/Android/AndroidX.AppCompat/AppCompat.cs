@@ -147,7 +147,7 @@ namespace AndroidX.AppCompat.Widget
 			if (sMenu != null) InflateMenu(ResourceTable.IdOfReference(sMenu));
 		}
 
-		public IMenu Menu => m_aMenu ?? (m_aMenu = new Menu(Context) { OnItemPicked = i => RaiseMenuItemClick(i) });
+		public IMenu Menu => m_aMenu ?? (m_aMenu = new Menu(Context) { OnItemPicked = i => RaiseMenuItemClick(i), Bar = this });
 		public string Title { get; set; }
 		public string Subtitle { get; set; }
 		public Java.Lang.ICharSequence TitleFormatted { get => Title == null ? null : new Java.Lang.String(Title); set => Title = value?.ToString(); }

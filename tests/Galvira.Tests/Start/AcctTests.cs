@@ -26,6 +26,29 @@ namespace Galvira.Tests.Start
 		}
 
 		[Fact]
+		public void IbanHelperOfTheWizardsIbanFieldPutsTheIbanOfTheBankFoundIntoTheField()
+		{
+			string sScreen = Run("menu ToolMenuItem_AddAcct", "tap Bank_account", "tap NewAcctBankAcctPanel_IbanLabel", "type IbanHelperPanel_AcctNoLabel 202051",
+				"tap IbanHelperPanel_BankCodeLabel", "type BankSearchPanel_SearchTextLabel Test", "tap Testbank_Berlin", "tap action_submit", "tap action_cancel");
+			Assert.Contains("EditText \"DE44 1234 5678 0000 2020 51\"", sScreen);
+			Assert.Contains("NewAcctWizard_Title", sScreen);
+		}
+
+		[Fact]
+		public void SearchOfTheAccountViewLeavesTheMatchingEntriesAndClearingItBringsAllBack()
+		{
+			Acct aAcct = new Acct(ModelSession.Singleton.Model, AcctTypes.Bank) { AcctName = "Giro", Currency = "EUR" };
+			ModelSession.Singleton.Model.Accts.AddAcct(aAcct);
+			foreach (string sName in new[] { "Aral", "Bakery" })
+				aAcct.Stmt.Add(new AcctStmtEntry(aAcct, true) { PayeePayerName = sName, Amount = 4m });
+
+			string sScreen = Run("menu ViewAcct", "pick acctspinner 1", "menu Search", "type Search ara", "wait 600");
+			Assert.Contains("Aral |", sScreen);
+			Assert.DoesNotContain("Bakery", sScreen);
+			Assert.Contains("Bakery |", Run("type Search", "wait 600"));
+		}
+
+		[Fact]
 		public void BitcoinAccountIsKeptInBitcoin()
 		{
 			string sScreen = Run("menu ToolMenuItem_AddAcct", "tap NewAcctWizard_AcctTypeCrypto", "pick NewAcctAcctPanel_CurrencyLabel 0", "tap okButton");
