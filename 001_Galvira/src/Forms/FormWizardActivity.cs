@@ -78,9 +78,7 @@ namespace Galvira.Forms {
 
       // A start panel outside 0 to PanelCount-1 (such as -1) ends the wizard at once, as a next panel does.
       if (m_nCurrentPanelNumber < 0 || m_nCurrentPanelNumber >= m_aWizard.PanelCount) {
-        m_aWizard.WizardOK();
-        SetResult(Result.Ok);
-        Finish();
+        _FinishWizard();
         return;
       }
       _SwitchPanel(m_nCurrentPanelNumber);
@@ -163,6 +161,15 @@ namespace Galvira.Forms {
     }
 
     /// <summary>
+    /// Ends the wizard with an OK result.
+    /// </summary>
+    private void _FinishWizard() {
+      m_aWizard.WizardOK();
+      SetResult(Result.Ok);
+      Finish();
+    }
+
+    /// <summary>
     /// The wizard chooses the next panel; any number outside 0 to PanelCount-1, including a
     /// negative one, finishes the wizard with an OK result.
     /// </summary>
@@ -170,9 +177,7 @@ namespace Galvira.Forms {
       m_vPreviousPanels.Push(m_nCurrentPanelNumber);
       m_nCurrentPanelNumber = m_aWizard.WizardNext(m_nCurrentPanelNumber);
       if (m_nCurrentPanelNumber < 0 || m_nCurrentPanelNumber >= m_aWizard.PanelCount) {
-        m_aWizard.WizardOK();
-        SetResult(Result.Ok);
-        Finish();
+        _FinishWizard();
         return;
       }
 
