@@ -189,6 +189,14 @@ namespace Android.Content.Res
 	public class Configuration : Java.Lang.Object
 	{
 		public Configuration() { }
+		public Configuration(Configuration aOther)
+		{
+			ScreenLayout = aOther.ScreenLayout;
+			ScreenWidthDp = aOther.ScreenWidthDp;
+			ScreenHeightDp = aOther.ScreenHeightDp;
+			SmallestScreenWidthDp = aOther.SmallestScreenWidthDp;
+			Locale = aOther.Locale;
+		}
 
 		public ScreenLayout ScreenLayout { get; set; } = ScreenLayout.SizeNormal | ScreenLayout.LongYes;
 		public int ScreenWidthDp { get; set; } = 360;

@@ -223,9 +223,9 @@ namespace AndroidX.AppCompat.Widget
 
 		public class QueryTextSubmitEventArgs : EventArgs
 		{
-			public QueryTextSubmitEventArgs(bool fHandled, string sQuery) { Handled = fHandled; NewText = sQuery; }
+			public QueryTextSubmitEventArgs(bool fHandled, string sQuery) { Handled = fHandled; Query = sQuery; }
 			public bool Handled { get; set; }
-			public string NewText { get; }
+			public string Query { get; }
 		}
 
 		public class CloseEventArgs : EventArgs

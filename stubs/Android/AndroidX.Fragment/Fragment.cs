@@ -256,6 +256,16 @@ namespace AndroidX.Fragment.App
 		public FragmentTransaction BeginTransaction() => new Android.Support.V4.App.FragmentTransaction(this);
 		public Fragment FindFragmentByTag(string sTag) => m_vFragments.LastOrDefault(f => f.Tag == sTag);
 
+		internal readonly List<FragmentTransaction> m_vPending = new List<FragmentTransaction>();
+
+		public bool ExecutePendingTransactions()
+		{
+			var vPending = m_vPending.ToArray();
+			foreach (var aTransaction in vPending)
+				aTransaction.Run();
+			return vPending.Length > 0;
+		}
+
 		internal void DispatchState(int nState)
 		{
 			m_nState = nState;
@@ -403,8 +413,10 @@ namespace AndroidX.Fragment.App
 		public FragmentTransaction Replace(int nContainerId, Fragment aFragment, string sTag) => Op(() => m_aManager.Replace(nContainerId, aFragment, sTag));
 		public FragmentTransaction Remove(Fragment aFragment) => Op(() => m_aManager.Remove(aFragment));
 
-		void Run()
+		internal void Run()
 		{
+			if (!m_aManager.m_vPending.Remove(this))
+				return;
 			foreach (var fnOp in m_vOps)
 				fnOp();
 		}
@@ -414,6 +426,7 @@ namespace AndroidX.Fragment.App
 			if (m_fCommitted)
 				throw new Java.Lang.IllegalStateException("commit already called");
 			m_fCommitted = true;
+			m_aManager.m_vPending.Add(this);
 			Device.Post(Run);
 			return 1;
 		}

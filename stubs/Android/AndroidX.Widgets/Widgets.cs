@@ -100,6 +100,8 @@ namespace AndroidX.RecyclerView.Widget
 {
 	public class RecyclerView : ViewGroup
 	{
+		public const int NoPosition = -1;
+
 		Adapter m_aAdapter;
 		List<ViewHolder> m_vHolders;
 		bool m_fDirty = true;
