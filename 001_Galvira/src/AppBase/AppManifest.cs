@@ -87,9 +87,12 @@ namespace Galvira.AppBase
 			}
 
 			// Escaped \r and \n sequences in the text are turned into real line breaks once the
-			// hash has been checked.
-			AppAbout = AppAbout.Replace(@"\r", "\r");
-			AppAbout = AppAbout.Replace(@"\n", "\n");
+			// hash has been checked. A Localized block without AppAbout leaves it null.
+			if (AppAbout != null)
+			{
+				AppAbout = AppAbout.Replace(@"\r", "\r");
+				AppAbout = AppAbout.Replace(@"\n", "\n");
+			}
 
 			return true;
 		}
