@@ -166,9 +166,11 @@ namespace Galvira.Banking {
 			}
 			if(m_aIbanTextComp != null) {
 				m_aIbanTextComp.Text = aAcct.IBAN;
+				m_fAutoIBAN = Model.Squeeze(m_aIbanTextComp.Text) == null;
 			}
 			if(m_aBicTextComp != null) {
 				m_aBicTextComp.Text = aAcct.BIC;
+				m_fAutoBIC = Model.Squeeze(m_aBicTextComp.Text) == null;
 			}
 			if(m_aCreditorIDTextComp != null) {
 				m_aCreditorIDTextComp.Text = aAcct.CreditorID;
