@@ -543,7 +543,7 @@ namespace Galvira.Banking
 			// the default texts reset above.
 			if (m_nSecMediaType == OnlineContactSecurityMediaType.TanList)
 			{
-				string sBankCode = Model.Trim(m_aBankCodeTextComp.Text);
+				string sBankCode = Model.Squeeze(m_aBankCodeTextComp.Text);
 				FinBanks.FinBanksServer aFinBanksServer = this.Model.FindBankServer(sBankCode);
 				if (aFinBanksServer != null)
 				{
