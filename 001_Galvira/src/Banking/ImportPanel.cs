@@ -235,8 +235,8 @@ namespace Galvira.Banking
 
         private ImportExportSupports _GetSubject()
         {
-            // Cast throws if nothing is selected, since SelectedItem would be null.
-            return (ImportExportSupports)m_aSubjectSelectorComp.SelectedItem;
+            // Gives the default value if nothing is selected, since SelectedItem would be null.
+            return (ImportExportSupports)(m_aSubjectSelectorComp.SelectedItem ?? default(ImportExportSupports));
         }
     }
 }
