@@ -88,6 +88,12 @@ namespace Galvira.Banking
 			}
 		}
 		
+		protected override void OnDestroy()
+		{
+			m_aModel.Outbox.OrderPosted -= Outbox_OrderPosted;
+			base.OnDestroy();
+		}
+		
 		/// <summary>
 		/// Back is tried in three stages: the views' own back stacks, then returning to Home, and
 		/// only then exiting the activity.
@@ -784,7 +790,8 @@ namespace Galvira.Banking
 		{
 			if (aView != null && aView.Drawer != null)
 			{
-				m_aMainFrame.OpenDrawer(aView.Drawer);
+				DrawerLayout aFrame = (m_fSplitView && aView == m_aViewHome && aView != m_aViewCurrent) ? m_aNavFrame : m_aMainFrame;
+				aFrame.OpenDrawer(aView.Drawer);
 			}
 		}
 		
