@@ -430,9 +430,8 @@ namespace Galvira.Banking
             aTagView   = aView.FindViewById (Resource.Id.left_tag);
             aImageView = (ImageView) aView.FindViewById (Resource.Id.item_bitmap);
             
-            // Both aTextView1 and aTextView4 come from the same id, paymt_text4. aTextView1's text
-            // gets overwritten further down whenever aTextView4 is found.
-            aTextView1 = (TextView) aView.FindViewById (Resource.Id.paymt_text4);
+            // Each text view comes from its own id, paymt_text1 through paymt_text4.
+            aTextView1 = (TextView) aView.FindViewById (Resource.Id.paymt_text1);
             aTextView2 = (TextView) aView.FindViewById (Resource.Id.paymt_text2);
             aTextView3 = (TextView) aView.FindViewById (Resource.Id.paymt_text3);
             aTextView4 = (TextView) aView.FindViewById (Resource.Id.paymt_text4);
