@@ -848,11 +848,11 @@ namespace Galvira.Banking
 		private void PayeeCountry_ItemSelected(object sender, EventArgs e)
 		{
 			AcctCountryInfo aItem = (AcctCountryInfo)m_aPayeeCountrySelectorComp.SelectedItem;
-			if ((aItem != null) && (aItem.Code == "US"))
+			if ((m_aPayeeBankCodeTextComp != null) && (aItem != null) && (aItem.Code == "US"))
 			{
 				m_aPayeeBankCodeTextComp.Label = Txt.Get("PaymtSchemaPanelBase_PayeeRoutingLabel");
 			}
-			else
+			else if (m_aPayeeBankCodeTextComp != null)
 			{
 				m_aPayeeBankCodeTextComp.Label = ((PaymtSchemaField)m_aPayeeBankCodeTextComp.Tag).Label;
 			}
