@@ -109,6 +109,8 @@ namespace Galvira.Banking
             // Filling in the order account before the amount lets _SetBalanceText read the balance
             // of this account.
             FillInOrderAcct(aOrder.SourceAcct);
+            m_aDestAcctSelectorComp.SelectedItem = aOrder.DestinationAcct;
+            _UpdatePaymtLimits();
 
             m_aCalcPadComp.Amount = aOrder.Amount;
             m_aCalcPadComp.CurrencySymbol = m_aModel.RegionInfo.GetCurrencySymbol(
