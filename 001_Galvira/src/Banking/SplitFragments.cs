@@ -340,6 +340,7 @@ namespace Galvira.Banking {
             m_aLayoutParams = null;
             m_aAdapter = null;
             m_nContextPosition = -1;
+            base.OnDestroyView();
         }
 
         public override void OnCreateContextMenu(Android.Views.IContextMenu aMenu,
