@@ -184,7 +184,7 @@ namespace Galvira.Banking
 				m_nTransmissionStep++;
 				// Wrap example: a block of 10 bytes ends once step reaches 40 and goes back to
 				// step 2.
-				if(m_nTransmissionStep / 4 >= m_vbTransmissionBlock.Length)
+				if(m_vbTransmissionBlock == null || m_nTransmissionStep / 4 >= m_vbTransmissionBlock.Length)
 					m_nTransmissionStep = 2;
 
 				Invalidate();
