@@ -153,6 +153,7 @@ namespace Galvira.Banking {
             Activity.UnregisterForContextMenu(m_aListView);
             m_aListView = null;
             m_aAdapter = null;
+            base.OnDestroyView();
         }
 
         private void TanCtrl_EditorAction(object sender, TextView.EditorActionEventArgs e) {
@@ -230,10 +231,10 @@ namespace Galvira.Banking {
                 return;
             }
 
-            // Convert.ToInt32 throws on non-numeric text; only empty text and values of zero or
-            // below are rejected before this point.
-            int nSeqNo = System.Convert.ToInt32(sSeqNo);
-            if (nSeqNo <= 0) {
+            // Non-numeric or out-of-range text and values of zero or below are rejected as an
+            // invalid sequence number.
+            int nSeqNo;
+            if (!int.TryParse(sSeqNo, out nSeqNo) || nSeqNo <= 0) {
                 Galvira.Util.MsgBox.ShowError(Resource.String.error_tan_invalid_seqno);
                 return;
             }
