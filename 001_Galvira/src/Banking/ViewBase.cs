@@ -639,7 +639,7 @@ namespace Galvira.Banking
 
 		private void MenuButton_Click(object sender, EventArgs e)
 		{
-			OnMenu();
+			MenuButtonPressed();
 		}
 
 		private void SelectionFinishButton_Click(object sender, EventArgs e)
