@@ -294,6 +294,8 @@ namespace Galvira.Banking
 				aView = aItemLayout;
 			}
 
+			((TextView)((ViewGroup)aView).GetChildAt(1)).Text = m_sPlusItemText;
+
 			return aView;
 		}
 
@@ -373,6 +375,12 @@ namespace Galvira.Banking
 
 			ImageView aCheckImageView = null;
 			View aContentView = null;
+
+			if (aView != null && (!(aView is LinearLayout) || !(aView.FindViewById(Android.Resource.Id.Checkbox) is ImageView)
+					|| aView.FindViewById(Android.Resource.Id.Content) == null))
+			{
+				aView = null;
+			}
 
 			if (aView == null)
 			{
