@@ -223,17 +223,9 @@ namespace Galvira.Banking
 
 			// Total amount selected
 
-			string sAmount = null;
-			int nColor = Resource.Color.Black;
-
-			// The amount is shown only when the total is above -0.005, so green is used for totals
-			// of zero or more and red only for totals between -0.005 and 0. A lower total clears
-			// the text and leaves the colour black.
-			if (nTotalEUR > new decimal(-0.005))
-			{
-				sAmount = this.MainActivity.Model.FormatCurrency(nTotalEUR, "EUR");
-				nColor = nTotalEUR >= new decimal(0) ? Resource.Color.Green : Resource.Color.Red;
-			}
+			// Green for totals of zero or more, red for negative totals.
+			string sAmount = this.MainActivity.Model.FormatCurrency(nTotalEUR, "EUR");
+			int nColor = nTotalEUR >= new decimal(0) ? Resource.Color.Green : Resource.Color.Red;
 
 			m_aCheckedAmountTextView.Text = sAmount;
 			m_aCheckedAmountTextView.SetTextColor(this.MainActivity.Resources.GetColor(nColor));
