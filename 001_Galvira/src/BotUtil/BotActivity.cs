@@ -68,7 +68,11 @@ namespace Galvira.BotUtil
           }
 
           // Now replace the top-level fragment.
-          ReplaceFragment(0, FragmentParam);
+          // After the process was recreated the static field is empty and the fragment
+          // manager restores the saved fragment instead.
+          if (FragmentParam != null) {
+             ReplaceFragment(0, FragmentParam);
+          }
        }
 
     }
