@@ -242,12 +242,11 @@ namespace Galvira.FinModel
 			if (sZkaTranCode != null && sZkaTranCode.Length == 3)
 			{
 				int n = Model.ParseInt(sZkaTranCode);
-				// Values below 200 are looked up in the table, where 255 means no mapping. Above
+				// Values from 0 to 199 are looked up in the table, where 255 means no mapping. Above
 				// that, only 820 is recognised.
-				if (n < 200)
+				if (n >= 0 && n < 200 && n < g_vbZkaTranCodeToStmtEntryTranCode.Length)
 				{
-					// The table must have at least 200 entries, or codes near the top of the range
-					// would index past its end.
+					// Codes past the end of the table give Other.
 					byte vb = g_vbZkaTranCodeToStmtEntryTranCode[n];
 					if (vb != 255)
 					{
