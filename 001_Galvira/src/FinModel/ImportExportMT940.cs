@@ -151,7 +151,7 @@ public class ImportExportMT940 : ImportExport
 
 		// One file may hold several statements for different accounts, so they are read in a loop
 		// until ReadMT940 returns null.
-		using (FileStream fs = File.Open(sFilename, FileMode.Open)) {
+		using (FileStream fs = File.Open(sFilename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) {
 			SwiftReader sswReader = new SwiftReader(fs);
 			SwiftStatementReader sswStmtReader =
 					new SwiftStatementReader(sswReader, 940);
