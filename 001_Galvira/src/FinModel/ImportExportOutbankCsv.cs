@@ -250,7 +250,7 @@ public class ImportExportOutbankCsv : ImportExportCsv
 		// it in order.
 		int nFirstIndex = aCsv.File.IndexOf("Verwendungszweck_1");
 		// search for backwards compatible changes on CsvStmtIndex
-		int nLineCount = 14;
+		int nLineCount = (nFirstIndex >= 0) ? 14 : 0;
 		// Trailing empty purpose columns are dropped; with text only in columns 1 and 3 the result
 		// has three lines, the second one empty.
 		for (; nLineCount > 0;  nLineCount--) {
