@@ -700,12 +700,13 @@ namespace Galvira.FinModel
 
 		private static SwiftDate _ParseDate(string sDate)
 		{
-			// Null or empty yields NullDate; any other text must be in the form the YYYYMMDD
-			// format accepts, and callers compare against NullDate to detect a missing date.
+			// Null or empty yields NullDate; any other text, with dashes removed, must be in the
+			// form the YYYYMMDD format accepts, and callers compare against NullDate to detect a
+			// missing date.
 			if( sDate == null || sDate == "" )
 				return SwiftDate.NullDate;
 
-			return SwiftDate.Parse(sDate, SwiftDateFormat.YYYYMMDD);
+			return SwiftDate.Parse(sDate.Replace("-", ""), SwiftDateFormat.YYYYMMDD);
 		}
 
 		private static decimal _ParseAmount(string sAmount)
