@@ -170,13 +170,13 @@ public class ImportExportTabCategories : ImportExport
 
 			aWriter.Write(new string('\t', nLevel));
 			aWriter.Write(aCategory.Name as string);
-			if (aCategory.Description != null)
+			if (aCategory.Description != null || aCategory.Expression != null)
 			{
 				aWriter.Write(':');
 				aWriter.Write(aCategory.Description as string);
 			}
-			// With an expression but no description, only one colon is written, so on reimport the
-			// expression comes back as the description.
+			// With an expression but no description, an empty description is written, so on reimport
+			// the expression stays in its own field.
 			if (aCategory.Expression != null)
 			{
 				aWriter.Write(':');
