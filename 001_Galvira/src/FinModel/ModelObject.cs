@@ -161,7 +161,7 @@ namespace Galvira.FinModel {
     /// kind.
     /// </summary>
     protected virtual string FormatValue(PaymtSchemaField aSchemaField, object aValue) {
-      if (aValue == null) {
+      if (aValue == null && !aSchemaField.Tag.EndsWith("Category")) {
         return string.Empty;
       }
 
