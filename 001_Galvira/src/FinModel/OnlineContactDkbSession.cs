@@ -187,7 +187,7 @@ namespace Galvira.FinModel
 						string sBalance = null;
 						Regex aBalanceRegex = new Regex(@">\s*([+-]?\d{1,3}(?:\.|\d{3})*(?:,\d{2})?)\s*<");
 						Match aBalanceMatch = aBalanceRegex.Match(sTrHtml);
-						if (aBalanceMatch != null)
+						if (aBalanceMatch.Success)
 						{
 							GroupCollection aMatchGroups = aBalanceMatch.Groups;
 							if (aMatchGroups != null && aMatchGroups.Count > 1)
