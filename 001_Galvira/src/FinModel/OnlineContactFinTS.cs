@@ -1986,7 +1986,7 @@ namespace Galvira.FinModel
 							vPurpCodes = SepaPurposeCodeConverter.GetAllCodes();
 					}
 
-					return String.Join(":", vPurpCodes); }
+					return String.Join(":", vPurpCodes ?? new string[0]); }
 
 			return null;
 		}
