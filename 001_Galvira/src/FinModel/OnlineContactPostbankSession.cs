@@ -191,7 +191,7 @@ namespace Galvira.FinModel
             sBody = HttpPostQuery(sURL, vFormParams);
             
             // Look for CSV download link
-            string sDownloadLink = ScraperHelper.ScrapeLink(sBody, "action-pdf", "class");
+            string sDownloadLink = ScraperHelper.ScrapeLink(sBody, "action-csv", "class");
             Docket.TraceAppendLine("Download Link: " + (sDownloadLink ?? "(null)"));
 
             // A null result means the export file could not be fetched, so there is nothing to
