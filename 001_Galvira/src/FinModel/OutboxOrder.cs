@@ -321,12 +321,12 @@ namespace Galvira.FinModel
         {
             // Adds the type abbreviation in front of the text unless the text already starts with
             // it. For example, with an abbreviation of "ÜW" and a text of "Rent", the caption
-            // becomes "ÜW: Rent". m_sOrderText must not be null here.
+            // becomes "ÜW: Rent". A null text gives the abbreviation alone.
             get
             {
                 string sOrderTypeAbbr = OrderTypeAbbr + ": ";
                 string sOrderText = m_sOrderText;
-                if (!sOrderText.StartsWith(sOrderTypeAbbr))
+                if (sOrderText == null || !sOrderText.StartsWith(sOrderTypeAbbr))
                 {
                     sOrderText = sOrderTypeAbbr + sOrderText;
                 }
