@@ -289,6 +289,7 @@ namespace Galvira.FinModel {
 				aBinData.WriteString(m_sOrderID);
 				aBinData.WriteString((m_sUserCategory == "") ? " " : m_sUserCategory);
 			} catch (Exception) {
+				throw;
 			}
 		}
 
@@ -2066,6 +2067,8 @@ namespace Galvira.FinModel {
 			aXmlWriter.WriteElementString("PayeeAcctID", m_sPayeeAcctNo);
 
 			FinIntRemitt aRemitt = CreateFinIntRemitt();
+			if (aRemitt == null)
+				return false;
 			// The DTAZV record is generated from the full remittance and embedded as Base64 in the
 			// order XML.
 			FinDtaBuilder aDtaBuilder = FinDtaBuilder.GenerateDTAZV(aRemitt, 2007);
