@@ -83,7 +83,8 @@ namespace Galvira.FinModel
 			{
 				if (m_aTimer != null)
 					m_aTimer.Change(System.Threading.Timeout.Infinite, Timeout.Infinite);
-				_UpdateSearchResult(m_sSearchTerm);
+				lock (m_vSearchResult)
+					_UpdateSearchResult(m_sSearchTerm);
 				Refresh();
 			}
 			else
@@ -102,7 +103,8 @@ namespace Galvira.FinModel
 		/// </summary>
 		private void Timer_Callback(object aState)
 		{
-			_UpdateSearchResult(m_sSearchTerm);
+			lock (m_vSearchResult)
+				_UpdateSearchResult(m_sSearchTerm);
 			Refresh();
 		}
 
@@ -171,9 +173,12 @@ namespace Galvira.FinModel
 
 		protected override void OnProvideObjects(List<Paymt> vObjects)
 		{
-			foreach (Paymt aPaymt in m_vSearchResult)
+			lock (m_vSearchResult)
 			{
-				vObjects.Add(aPaymt);
+				foreach (Paymt aPaymt in m_vSearchResult)
+				{
+					vObjects.Add(aPaymt);
+				}
 			}
 		}
 
