@@ -287,6 +287,12 @@ namespace Galvira.Forms
 				_SetupEditMode(FormMode.EditDone);
 				break;
 				
+				case FormMode.EditDone:
+				// "back"
+				SetResult(Result.Ok, m_aForm.ResultIntent);
+				Finish();
+				break;
+				
 				default:
 				// "back"
 				base.OnBackPressed();
