@@ -482,9 +482,9 @@ namespace Galvira.Forms
             if (aTag == null) return null;
             foreach (FormComponent aComponent in m_vFormComponents)
             {
-                // Object == compares references, so a boxed value type or an equal but distinct
-                // string only matches the same instance.
-                if (aComponent.Tag == aTag)
+                // Compares by value, so a boxed value type or an equal but distinct string
+                // matches as well.
+                if (Object.Equals(aComponent.Tag, aTag))
                 {
                     return aComponent;
                 }
