@@ -82,6 +82,7 @@ namespace Galvira.Forms
 			// Lifecycle, result and context-menu callbacks are all passed straight to the panel,
 			// which holds the form logic.
 			m_aFormPanel.OnDestroyView();
+			base.OnDestroyView();
 			}
 
 		/// <summary>
