@@ -27,8 +27,8 @@ namespace Galvira.Forms
 	
 		internal void SetLabelTextView(TextView aLabelTextView, string sLabel)
 			{
-			Label = sLabel;
 			m_aLabelTextView = aLabelTextView;
+			Label = sLabel;
 			// A label with no text is hidden even when the component is visible, so empty labels
 			// take up no space.
 			m_aLabelTextView.Visibility = Visible ? _GetLabelVisibility() : ViewStates.Gone;
@@ -135,7 +135,11 @@ namespace Galvira.Forms
 			// If the button cannot take focus, focus goes to the nearest focusable view above it;
 			// FocusSearch may return null.
 			if (!m_aButton.RequestFocus())
-				m_aButton.FocusSearch(FocusSearchDirection.Up).RequestFocus();
+				{
+				View aAbove = m_aButton.FocusSearch(FocusSearchDirection.Up);
+				if (aAbove != null)
+					aAbove.RequestFocus();
+				}
 			}
 	
 		protected override void OnEnabledChanged(EventArgs e)
