@@ -96,6 +96,12 @@ namespace Galvira.Qif
 				throw new InvalidOperationException();
 
 			int nPeek = m_aTextReader.Peek();
+			while (nPeek == '\r' || nPeek == '\n')
+			{
+				m_aTextReader.ReadLine();
+				++m_nLine;
+				nPeek = m_aTextReader.Peek();
+			}
 			if (nPeek < 0)
 			{
 				m_nState = QifReaderState.EndOfText;
