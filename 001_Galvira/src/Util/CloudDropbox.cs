@@ -74,9 +74,10 @@ namespace Galvira.Util
 
 			// web client events
 			m_aWebClient.DownloadStringCompleted += WebClient_DownloadStringCompleted;
-			// All three completion handlers check m_nState first, so a late callback from an
+			// All completion handlers check m_nState first, so a late callback from an
 			// operation that is no longer current is ignored.
 			m_aWebClient.UploadDataCompleted += WebClient_UploadDataCompleted;
+			m_aWebClient.UploadStringCompleted += WebClient_UploadStringCompleted;
 			m_aWebClient.DownloadFileCompleted += WebClient_DownloadFileCompleted;
 
 			// state
@@ -95,6 +96,7 @@ namespace Galvira.Util
 				// web client events
 				m_aWebClient.DownloadStringCompleted -= WebClient_DownloadStringCompleted;
 				m_aWebClient.UploadDataCompleted -= WebClient_UploadDataCompleted;
+				m_aWebClient.UploadStringCompleted -= WebClient_UploadStringCompleted;
 				m_aWebClient.DownloadFileCompleted -= WebClient_DownloadFileCompleted;
 				m_aWebClient.Dispose();
 				m_aWebClient = null;
@@ -275,9 +277,8 @@ namespace Galvira.Util
 			aUriBuilder.Query = aUrlParams.ToString();
 
 			State = CloudState.DeletingFile;
-			// The request is sent as a GET through DownloadStringAsync even though it was signed
-			// as POST.
-			m_aWebClient.DownloadStringAsync(aUriBuilder.Uri);
+			// The request is sent as a POST with an empty body, matching the signed method.
+			m_aWebClient.UploadStringAsync(aUriBuilder.Uri, "POST", "");
 		}
 		#endregion
 
@@ -331,6 +332,15 @@ namespace Galvira.Util
 					_FindingAllFilesCompleted(e);
 					break;
 			}
+		}
+
+		void WebClient_UploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
+		{
+			if (m_nState != CloudState.DeletingFile)
+				return;
+
+			_UpdateStateFromOAuthState();
+			OnDeleteFileCompleted(e);
 		}
 
 		void WebClient_UploadDataCompleted(object sender, UploadDataCompletedEventArgs e)
