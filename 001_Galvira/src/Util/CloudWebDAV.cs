@@ -426,6 +426,7 @@ namespace Galvira.Util
             string sDate = aHttpResponse.Headers["Date"];
             DateTime aDateTime;
             DateTime.TryParse(sDate, out aDateTime);
+            aHttpResponse.Close();
 
 
             // All done - send notification that we completed our put
@@ -543,8 +544,8 @@ namespace Galvira.Util
          try
             {
             // Get the response. Since we don't need anything out of it we just
-            // throw it away - but the EndGetResponse does have to be called!
-            m_aHttpRequest.EndGetResponse(aResult);
+            // close it - but the EndGetResponse does have to be called!
+            m_aHttpRequest.EndGetResponse(aResult).Close();
 
             // All done - send notification that we completed our delete
             oEventArgs = new AsyncCompletedEventArgs(null, false, null);
