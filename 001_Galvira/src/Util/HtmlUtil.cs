@@ -73,6 +73,10 @@ namespace Galvira.Util
                         {
                             eState = HtmlDecodeParseState.StartNumericEntity;
                         }
+                        else if (ch == '&')
+                        {
+                            sText.Append('&');
+                        }
                         else
                         {
                             sEntityName = ch.ToString();
@@ -100,6 +104,12 @@ namespace Galvira.Util
                             sText.Append(_ResolveEntityName(sEntityName));
                             eState = HtmlDecodeParseState.Plain;
                         }
+                        else if (ch == '&')
+                        {
+                            sText.Append("&" + sEntityName);
+                            sEntityName = String.Empty;
+                            eState = HtmlDecodeParseState.StartEntity;
+                        }
                         else
                         {
                             sEntityName += ch;
@@ -112,9 +122,9 @@ namespace Galvira.Util
                             int nNum;
                             // An empty or non-numeric text, such as "&#;" or "&#1a;", fails to
                             // parse and is emitted unchanged.
-                            if (Int32.TryParse(sEntityName, out nNum))
+                            if (Int32.TryParse(sEntityName, out nNum) && nNum >= 0 && nNum <= 0x10FFFF)
                             {
-                                sText.Append((char)nNum);
+                                sText.Append(nNum <= 0xFFFF ? ((char)nNum).ToString() : Char.ConvertFromUtf32(nNum));
                             }
                             else
                             {
@@ -134,9 +144,9 @@ namespace Galvira.Util
                         {
                             int nNum;
                             if (Int32.TryParse(sEntityName,
-                                NumberStyles.HexNumber, null, out nNum))
+                                NumberStyles.HexNumber, null, out nNum) && nNum >= 0 && nNum <= 0x10FFFF)
                             {
-                                sText.Append((char)nNum);
+                                sText.Append(nNum <= 0xFFFF ? ((char)nNum).ToString() : Char.ConvertFromUtf32(nNum));
                             }
                             else
                             {
