@@ -234,9 +234,9 @@ namespace Galvira.Util
 
       // Quotes are optional here so unquoted attributes like name=x also match; for quoted values
       // the group still stops at the closing quote.
-      string sNameRegex = "\\s" + sNameAttribute + "\\s*=\\s*[\"']?([^\"']*)[\"']?\\s";
+      string sNameRegex = "\\s" + sNameAttribute + "\\s*=\\s*(?:[\"'](?<v>[^\"']*)[\"']|(?<v>[^\\s\"']*))\\s";
 
-      string sValueRegex = "\\s" + sValueAttribute + "\\s*=\\s*[\"']?([^\"']*)[\"']?\\s";
+      string sValueRegex = "\\s" + sValueAttribute + "\\s*=\\s*(?:[\"'](?<v>[^\"']*)[\"']|(?<v>[^\\s\"']*))\\s";
 
       Regex re = new Regex(sTagRegex);
 
