@@ -393,12 +393,15 @@ namespace Galvira.Cloud
                 return (false);
 
             // The cache is cleared before the change because the numeric-password flag is reset to
-            // NONE; the next read checks the file again.
+            // NONE; it is then refilled from the open file.
             m_fChecked = false;
             m_nSecFlags = SubFileSecurityFlags.HAS_NO_NUMERIC_PASSWORD;
             m_tFileGuid = Guid.Empty;
 
             SubFileResult nResult = m_aSubFile.ChangePassword(sNewPassword, 0, SubFileSecurityFlags.NONE);
+            m_fChecked = true;
+            m_nSecFlags = m_aSubFile.SecurityFlags;
+            m_tFileGuid = m_aSubFile.FileGuid;
             return (nResult == SubFileResult.SUCCESS);
         }
 
