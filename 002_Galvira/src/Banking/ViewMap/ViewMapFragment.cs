@@ -134,6 +134,7 @@ namespace Galvira.Banking.ViewMap
 			}
 			
 			if (m_aMapView != null) {
+				m_aMapView.OnDestroy ();
 				m_aMapView.Dispose ();
 				m_aMapView = null;
 			}
