@@ -113,6 +113,7 @@ namespace Galvira.BotBanking.ViewMap
 
 			if (m_aMapView != null)
 			{
+				m_aMapView.OnDestroy();
 				m_aMapView.Dispose();
 				m_aMapView = null;
 			}
@@ -245,8 +246,11 @@ namespace Galvira.BotBanking.ViewMap
 			// Update map and list
 			BankMapLocation[] vLocations = m_aModelView.BankMapLocations;
 			// Clear removes all markers, so only the set for the new filter is drawn.
-			m_aMap.Clear();
-			_AddMarkers(vLocations);
+			if (m_aMap != null)
+			{
+				m_aMap.Clear();
+				_AddMarkers(vLocations);
+			}
 			m_aAdapter.SetLocations(vLocations);
 		}
 
