@@ -52,8 +52,8 @@ namespace Galvira.BankingForms
 		[Obsolete]
 		public override void OnAttach(Android.App.Activity aActivity)
 		{
-			// Null when the host activity does not implement IAcctHubHostActivity; OnStart and
-			// OnStop check for that, but the settings button does not.
+			// Null when the host activity does not implement IAcctHubHostActivity; OnStart,
+			// OnStop and the settings button check for that.
 			m_aHostActivity = aActivity as IAcctHubHostActivity;
 			// Init must have been called before attach, because m_aAcct is used here.
 			m_aPayments = new PaymentsImpl(m_aAcct.Model, aActivity);
@@ -80,7 +80,7 @@ namespace Galvira.BankingForms
 
 			// Account settings
 			ImageButton aSettingsButton = aView.FindViewById<ImageButton>(Resource.Id.accthub_settingsbutton);
-			aSettingsButton.Click += (a, e) => m_aHostActivity.ShowAcctSettings(m_aAcct);
+			aSettingsButton.Click += (a, e) => { if (m_aHostActivity != null) m_aHostActivity.ShowAcctSettings(m_aAcct); };
 
 			// Copy Account details
 			ImageButton aCopyButton = aView.FindViewById<ImageButton>(Resource.Id.accthub_copybutton);
