@@ -183,8 +183,7 @@ namespace Galvira.BankingForms
             }
 
             AcctPayCheckSplit[] vSplits = aAcctPayCheck.GetPayCheckSplits();
-            // A null or empty split list hides the list and its header. Otherwise the header is
-            // not made visible again here.
+            // A null or empty split list hides the list and its header. Otherwise both are shown.
             if (vSplits != null && vSplits.Length > 0)
             {
                 int nSplits = vSplits.Length;
@@ -202,6 +201,8 @@ namespace Galvira.BankingForms
                     vItems[i] = aItem;
                 }
                 m_aSplitListBox.Items = vItems;
+                m_aSplitHeader.Visible = true;
+                m_aSplitListBox.Visible = true;
             }
             else
             {
