@@ -108,11 +108,15 @@ namespace Galvira.BankingForms {
 				}
 			}
 
+			if (SelectedAcct != null && Array.IndexOf(aAccts, SelectedAcct) < 0) {
+				Array.Resize(ref aAccts, aAccts.Length + 1);
+				aAccts[aAccts.Length - 1] = SelectedAcct;
+			}
+
 			// Load the Adapter
 			m_aAdapter.SetAcctChoices(aAccts);
 
-			// If SelectedAcct is not in Accts, IndexOf returns -1 and the spinner gets position
-			// -1.
+			// SelectedAcct is always among the choices here, so IndexOf finds it.
 			if (SelectedAcct != null) {
 				// Look for the current selection
 				var nIndex = Array.IndexOf(aAccts, SelectedAcct);
@@ -126,7 +130,7 @@ namespace Galvira.BankingForms {
 		void _UpdateSelectedAcct() {
 			// Without an Accts list the single-entry choice list must be rebuilt so it holds the
 			// new selection.
-			if (Accts == null) {
+			if (Accts == null || (SelectedAcct != null && Array.IndexOf(Accts, SelectedAcct) < 0)) {
 				_UpdateAccts();
 			} else {
 				// Look for the current selection
