@@ -165,9 +165,9 @@ namespace Galvira.BankingForms
 		{
 			if (m_aAcctEnabledCheckBox.Checked)
 			{
-				// Uses FormObject, not m_aSelectedAcct, so with a selector the restored flags come
-				// from the form object rather than the account being shown.
-				Acct aAcct = (Acct)FormObject;
+				// With a selector the restored flags come from the account being shown, otherwise
+				// from the form object.
+				Acct aAcct = m_fWithAcctSelector ? m_aSelectedAcct : (Acct)FormObject;
 
 				if (m_fAmountNotifications)
 				{
