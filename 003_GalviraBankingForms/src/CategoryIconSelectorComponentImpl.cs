@@ -124,6 +124,8 @@ namespace Galvira.BankingForms
 		{
 			m_fSelecting = true;
 			m_aSpinner.Adapter = (m_aAdapter = new CategoryIconSelectorAdapter(Form.Activity, this, Icons, m_aIconSource));
+			int nSpinnerPosition = (!Mandatory && SelectedIcon == null) ? 0 : m_aAdapter.FindIcon(SelectedIcon);
+			m_aSpinner.SetSelection(nSpinnerPosition);
 			m_fSelecting = false;
 		}
 
