@@ -94,6 +94,11 @@ namespace Galvira.BankingForms {
                 // budget time or amount for them, so their stored budget values stay as they were.
                 m_aBudgetTimeSelector.Visible = false;
                 m_aBudgetAmount.Visible = false;
+            } else {
+                m_aCatParentCtrl.Enabled = true;
+                m_aIconSelectorComp.Enabled = true;
+                m_aBucketSelector.Enabled = true;
+                BucketSelector_ItemSelected(m_aBucketSelector, EventArgs.Empty);
             }            
         }
 
