@@ -77,6 +77,10 @@ namespace Galvira.BankingForms
                     // BindingAdapterPosition can be NO_POSITION (-1) while the adapter updates,
                     // and that index would throw.
                     int nPosition = this.BindingAdapterPosition;
+                    if (nPosition == RecyclerView.NoPosition)
+                    {
+                        return;
+                    }//if
                     m_aAdapter.SetChecked(nPosition, !m_aAdapter.IsChecked(nPosition));
                 };
 
@@ -154,6 +158,7 @@ namespace Galvira.BankingForms
                 else
                 {
                     m_aSecondaryTextView.Text = aChoice.ListSecondaryText;
+                    m_aSecondaryTextView.Visibility = ViewStates.Visible;
                     m_aSecondaryTextView.SetTextColor(BotTheme.GetColor(m_aSecondaryTextView.Context, Resource.Attribute.shinyColorTextSecondary, aChoice.IsGhost));
                 }//if
             }//if
