@@ -137,7 +137,7 @@ namespace Galvira.BankingForms
 			if (m_aFromDateComp.Enabled && m_aFromDateComp.Date > DateTime.MinValue &&
 				m_aToDateComp.Enabled && m_aToDateComp.Date > DateTime.MinValue)
 			{
-				fAccept = (m_aFromDateComp.Date <= m_aToDateComp.Date);
+				fAccept = fAccept && (m_aFromDateComp.Date <= m_aToDateComp.Date);
 			}
 
 			return fAccept;
