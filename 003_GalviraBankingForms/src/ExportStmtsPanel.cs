@@ -161,7 +161,7 @@ namespace Galvira.BankingForms
       // DateTime.MinValue counts as not set.
       if( m_aFromDateComp.Enabled && m_aFromDateComp.Date > DateTime.MinValue &&
           m_aToDateComp.Enabled && m_aToDateComp.Date > DateTime.MinValue )
-        fAcceptable = m_aFromDateComp.Date <= m_aToDateComp.Date;
+        fAcceptable = fAcceptable && m_aFromDateComp.Date <= m_aToDateComp.Date;
 
       return fAcceptable;
     }
