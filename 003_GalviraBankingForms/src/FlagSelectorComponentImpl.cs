@@ -42,8 +42,9 @@ namespace Galvira.BankingForms {
 
 
 		protected override void OnAllFlagItemsChanged(System.EventArgs e) {
-			// The adapter is given the new list, but the spinner selection is not reapplied here.
+			// The adapter is given the new list, and the spinner selection is reapplied to match SelectedFlag.
 			m_aAdapter.FlagItems = AllFlagItems;
+			m_aSpinner.SetSelection(m_aAdapter.GetIndex(SelectedFlag));
 			base.OnAllFlagItemsChanged(e);
 		}
 
