@@ -88,7 +88,7 @@ namespace Galvira.BankingForms {
 			var aDir = aContext.CacheDir;
 			// The asset is written under its own name in the cache directory and overwritten on
 			// each construction.
-			var osFile = System.IO.Path.Combine(aDir.AbsolutePath, sAssetName);
+			var osFile = System.IO.Path.Combine(aDir.AbsolutePath, System.IO.Path.GetFileName(sAssetName));
 			Stream aAssetStream = App.Singleton.OpenAsset(sAssetName);
 			FileStream fsFile = System.IO.File.Create(osFile);
 
