@@ -270,7 +270,7 @@ namespace Galvira.BankingForms {
 						//
 						m_aDunningLevelSelector.Text = null;
 					}
-					else if (m_aDunningDateSelector.Date >= DateTime.Today) {
+					else if (m_aDunningDateSelector.Date <= DateTime.Today) {
 						// Don't allow increasing the dunning level into the future
 						//
 						var aInvoice = (Invoice) FormObject;
