@@ -145,7 +145,7 @@ namespace Galvira.BankingForms
             // Runs after the fields are set, because the bank name, methods and request all depend
             // on the current inputs.
             _UpdateBankName();
-            _UpdateOnlineBank(null);
+            _UpdateOnlineBank(aWizard.BankInfo);
             _StartBanksRequest(aWizard);
         }
 
@@ -514,8 +514,8 @@ namespace Galvira.BankingForms
             string sFinCommAddressHTTP = aBanksInfo?.GetAttribute("FinCommAddressHTTP");
             if (!String.IsNullOrEmpty(sFinCommAddressHTTP))
             {
-                // An HTTP communication address in the bank info is what enables EBICS here.
-                nSupportedBankingMethods |= BankingMethods.EbicsV3;
+                // An HTTP communication address in the bank info is what enables FinTS here.
+                nSupportedBankingMethods |= BankingMethods.FinTSV3;
             }
 
             // Disable online banking methods not allowed by the wizard.
