@@ -70,7 +70,7 @@ namespace Galvira.BankingForms
 				{
 					return FormWizardButton.NextButton;
 				}
-				else if (!m_aOnlineCheckBox.Checked)
+				else if (m_aOnlineCheckBox.Checked)
 				{
 					return FormWizardButton.NextButton;
 				}
