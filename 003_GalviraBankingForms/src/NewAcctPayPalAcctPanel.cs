@@ -50,13 +50,13 @@ namespace Galvira.BankingForms
 		{
 			get
 			{
-				// The button shows Add while the online box is ticked and Next otherwise. A null
+				// The button shows Next while the online box is ticked and Add otherwise. A null
 				// box means the form has not been created yet.
 				if (m_aOnlineCheckBox == null)
 				{
 					return FormWizardButton.NextButton;
 				}
-				else if (!m_aOnlineCheckBox.Checked)
+				else if (m_aOnlineCheckBox.Checked)
 				{
 					return FormWizardButton.NextButton;
 				}
