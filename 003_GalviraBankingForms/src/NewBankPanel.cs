@@ -48,7 +48,7 @@ namespace Galvira.BankingForms
 			m_aMaxResultsInfoComp.Visible = false;
 			m_aResultListComp = AddListBoxComponent(null);
 			// The result list shows a second line for each entry.
-			m_aResultListComp.Flags = FormSelectorComponentFlags.LineTwo | FormSelectorComponentFlags.NoSelection;
+			m_aResultListComp.Flags = FormSelectorComponentFlags.LineTwo;
 			// Tapping a result submits the form right away.
 			m_aResultListComp.ItemSelected += ResultListComp_ItemSelected;
 
