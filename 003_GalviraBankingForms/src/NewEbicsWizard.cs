@@ -74,12 +74,16 @@ public sealed class NewEbicsWizard : NewWizard {
 			// With no bank info found, the search text is parsed as a BIC; bank code, host ID and
 			// host URL are cleared so values from an earlier bank do not remain.
 			SepaBIC aBIC = SepaBIC.TryCapture(BankSearchText);
-			CountryCode = aBIC.CountryCode;
+			if (aBIC != null) {
+				CountryCode = aBIC.CountryCode;
+			}
 			BankCode = null;
 			aContact.BeginUpdate();
-			aContact.CountryCode = aBIC.CountryCode;
+			if (aBIC != null) {
+				aContact.CountryCode = aBIC.CountryCode;
+			}
 			aContact.Parameters["BankCode"] = null;
-			aContact.Parameters["BIC"] = aBIC.BIC;
+			aContact.Parameters["BIC"] = aBIC?.BIC;
 			aContact.HostID = null;
 			aContact.HostURL = null;
 			aContact.EndUpdate();
