@@ -104,6 +104,11 @@ namespace Galvira.BankingForms
 
         public override View OnCreateView(LayoutInflater aInflater, ViewGroup aViewGroup, Bundle aSavedInstanceState)
         {
+            if (g_aCredential == null)
+            {
+                DismissAllowingStateLoss();
+                return null;
+            }
             View    aView= aInflater.Inflate(Resource.Layout.onlinebankingactivity_credential, aViewGroup, false);
             aView.FindViewById<TextView>(Android.Resource.Id.Title).Text= g_aCredential.Caption;
             m_aActionButton= aView.FindViewById<FloatingActionButton>(Resource.Id.onlinebankingactivity_actionbutton);
@@ -300,6 +305,11 @@ namespace Galvira.BankingForms
                 // Clearing the dismiss message keeps the dialog from posting it to a handler after
                 // the view is torn down.
                 aDialog.SetDismissMessage(null);
+            }
+            if (m_aActionButton == null)
+            {
+                base.OnDestroyView();
+                return;
             }
 
             // The chosen tab is stored only when a flicker challenge was shown, since only then
