@@ -125,8 +125,10 @@ namespace Galvira.BankingForms
         // none.
         string sCreditorID = aOrder.CreditorId ?? aOrder.OrderingCustAcct?.CreditorID;
         m_aCreditorIdText.Text = SepaCreditorID.Format(sCreditorID);
+        m_fUserChangedCreditorId = false;
         string sInitiatorName = aOrder.InitiatorName ?? aOrder.OrderingCustAcct?.AcctOriginatorName;
         m_aInitiatorNameText.Text = sInitiatorName;
+        m_fUserChangedInitiatorName = false;
       }
       m_aBatchBookingSelector.SelectedIndex = (int)aOrder.BatchBooking;
     }
