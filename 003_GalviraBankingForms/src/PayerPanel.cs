@@ -77,7 +77,7 @@ namespace Galvira.BankingForms
             // normalisation that read-out and validation use.
             m_aBicTextComp.LostFocus += (object a, EventArgs e) => m_aBicTextComp.Text = SepaBIC.Capture(m_aBicTextComp.Text);
 
-            m_aMandateIdTextComp           = AddTextComponent(Txt.Get("PayerPanel_MandateIdLabel"), FormTextInputMode.DecimalNumber, FormAccessory.None);
+            m_aMandateIdTextComp           = AddTextComponent(Txt.Get("PayerPanel_MandateIdLabel"), FormTextInputMode.Text, FormAccessory.None);
             m_aMandateIdTextComp.Mandatory = true;
             // Squeeze matches the Model.Squeeze used on read-out and validation, so the reference
             // the user sees is the one that gets stored and checked.
