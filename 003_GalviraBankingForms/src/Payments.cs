@@ -2358,6 +2358,8 @@ namespace Galvira.BankingForms
 		private void _ShowSupaRequestRemitt(SupaUrlRequest aSupaUrlRequest)
 		{
 			AcctPaymt aAcctPaymt =  aSupaUrlRequest.GetPaymt(Model);
+			if (aAcctPaymt == null)
+				return;
 
 			// A Shiny, non-Business build opens requested remittances in the Shiny form. Other
 			// builds open them as SEPA in ConfirmOrder mode.
