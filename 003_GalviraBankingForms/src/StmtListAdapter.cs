@@ -37,7 +37,7 @@ public class StmtListAdapter : PaymtListAdapter {
 		// the Shiny variant.
 		base.UpdateIconDrawable(aIconView, aPaymt);
 
-		if (ModelOEM.Shiny) {
+		if (ModelOEM.Shiny && m_aCategoryIconSource != null) {
 			Color aColor = m_aCategoryIconSource.GetTintColor(aPaymt.AutoCategoryIconColor);
 			ColorStateList aTintList = ColorStateList.ValueOf(aColor);
 			// The background reuses the tint's RGB at a tenth of its alpha, e.g. alpha 255 gives
