@@ -190,7 +190,7 @@ namespace Galvira.BankingForms
                 // With a 10-byte block the steps run 0..39; after the last one the count returns
                 // to 2, so the sync bytes at index 0..1 show only once per challenge and each
                 // later loop restarts at the second sync byte.
-                if (m_nTransmissionStep / 4 >= m_vbTransmissionBlock.Length)
+                if (m_vbTransmissionBlock == null || m_nTransmissionStep / 4 >= m_vbTransmissionBlock.Length)
                 {
                     m_nTransmissionStep = 2;
                 }//if
