@@ -144,7 +144,7 @@ namespace Galvira.BankingViews
 				else if (SortColumn == null || SortOrder == TableSortOrder.None)
 				{
 					// Unsorted lists follow the stored order setting in the same way.
-					if (!ViewSettings.SortOrderDescending)
+					if (ViewSettings.SortOrderDescending)
 					{
 						return TableScrollPosition.Top;
 					}
