@@ -47,7 +47,7 @@ namespace Galvira.BotBanking.ListAdapters
 
             // tint icon form entry category
             
-            if (ModelOEM.Shiny)
+            if (ModelOEM.Shiny && m_aCategoryIconSource != null)
             {
                 Color aTintColor = m_aCategoryIconSource.GetTintColor(aPaymt.UserCategoryIconColor);
                 ColorStateList aTintList = ColorStateList.ValueOf(aTintColor);
