@@ -222,6 +222,13 @@ namespace Galvira.BotBanking.ListAdapters
             {
                 aList.Add(PREFIX_BALANCECHART);
             }
+            // The available-funds row shows only what a single account reports, so it is added
+            // only then.
+            if ((m_aModelView.SingleAcct != null)
+                && ((m_aModelView.SingleAcct.BalanceFlags & AcctBalanceFlags.LineOfCredit) != 0))
+            {
+                aList.Add(PREFIX_AVAILABLEITEM);
+            }
 
             return aList.ToArray();
         }
