@@ -279,13 +279,15 @@ namespace Galvira.Banking
 			// second request is dropped rather than queued.
 			if (m_aProgressDialog != null) { return; }
 			m_aProgressDialog = ProgressDialog.Show(Activity, "", GetString(Resource.String.viewtotals_pleasewait), true, false);
+			CategoryTotalsView aTotalsView = m_aTotalsView;
 			ThreadPool.QueueUserWorkItem((object e) =>
 			{
 				// Calculate runs on a pool thread; every view update, including dismissing the
 				// progress dialog, is posted back to the UI thread.
-				m_aTotalsView.Calculate();
+				aTotalsView.Calculate();
 				Activity.RunOnUiThread(() =>
 				{
+					if (m_aTotalsView != aTotalsView) { return; }
 					_Refresh();
 					// Teardown may already have dismissed and cleared the dialog while the
 					// calculation was running.
