@@ -994,7 +994,7 @@ namespace Galvira.BotBanking.Shared
         {
             // Submit and text change share one handler, so both report the same result. Returning
             // false leaves the search view's default handling in place.
-            e.Handled = OnSearchTextChange(e.NewText);
+            e.Handled = OnSearchTextChange(e.Query);
         }
 
         private void SearchView_QueryTextChange(object sender, SearchView.QueryTextChangeEventArgs e)
