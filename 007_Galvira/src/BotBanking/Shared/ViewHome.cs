@@ -127,6 +127,7 @@ namespace Galvira.BotBanking.Shared
 
 			if (m_aHomeView != null)
 			{
+				m_aHomeView.Changed -= new EventHandler<EventArgs>(HomeView_Changed);
 				m_aHomeView.Dispose();
 				m_aHomeView = null;
 			}
