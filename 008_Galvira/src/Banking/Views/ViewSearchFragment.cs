@@ -93,8 +93,6 @@ namespace Galvira.Banking.Views
 			}
 
 			m_aAdapter = null;
-			
-			base.OnDestroy();
 		}
 
 		//
