@@ -480,18 +480,26 @@ namespace Galvira.Banking.Views
 			//
 			// Call in on a thread.
 			//
+			CategoryTotalsView aTotalsView = m_aTotalsView;
+			Activity aActivity = Activity;
 			ThreadPool.QueueUserWorkItem((object state) =>
 			{
 				//
 				// Compute the totals.
 				//
-				m_aTotalsView.Calculate();
+				aTotalsView.Calculate();
 
 				//
 				// Move back to the UI and refresh the screen.
 				//
-				Activity.RunOnUiThread(() =>
+				aActivity.RunOnUiThread(() =>
 				{
+					// The view may have been destroyed while computing.
+					if (m_aTotalsView != aTotalsView || m_aChartView == null)
+					{
+						return;
+					}
+
 					//
 					// Dismiss the progress dialog.
 					//
