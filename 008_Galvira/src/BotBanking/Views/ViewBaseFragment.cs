@@ -816,7 +816,7 @@ namespace Galvira.BotBanking.Views
 		{
 			// Submit and change both go through the same hook. Handled takes the subclass result,
 			// so true stops the default SearchView handling.
-			e.Handled = OnBankingSearchTextChange(e.NewText);
+			e.Handled = OnBankingSearchTextChange(e.Query);
 		}
 
 		private void SearchView_QueryTextChange(object sender, SearchView.QueryTextChangeEventArgs e)
