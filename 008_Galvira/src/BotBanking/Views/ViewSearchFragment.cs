@@ -81,8 +81,6 @@ namespace Galvira.BotBanking.Views {
 				}
 
 			m_aAdapter = null;
-
-			base.OnDestroy();
 			}
 
 		protected override void OnBankingListViewItemClick(int nPosition) {
