@@ -48,7 +48,7 @@ namespace Galvira.BankingVision
 		{
 			base.OnCreate(aSavedInstanceState);
 
-			if (aSavedInstanceState == null)
+			if (aSavedInstanceState == null || g_aCurrentGrab == null)
 			{
 				g_aCurrentGrab = new PaymtGrabPhoto();
 			}
