@@ -56,8 +56,8 @@ namespace Galvira.BotBanking.Vision
 		{
 			base.OnCreate(aSavedInstanceState);
 
-			// Create a new GrabPhoto only in a new instance (not when the activity has just been re-created)
-			if (aSavedInstanceState == null)
+			// Create a new GrabPhoto in a new instance, or when no grab survived the re-creation
+			if (aSavedInstanceState == null || g_aCurrentGrab == null)
 			{
 				// The grab is static, so it survives activity re-creation and keeps the matches
 				// gathered so far; it is dropped only when the activity really finishes.
