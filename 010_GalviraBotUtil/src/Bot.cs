@@ -325,7 +325,7 @@ namespace Galvira.BotUtil
 			{
 				InputMethodManager aManager = aActivity.GetSystemService(Context.InputMethodService) as InputMethodManager;
 				if( aManager != null )
-					aManager.HideSoftInputFromWindow( aView != null ? aView.WindowToken : null, (HideSoftInputFlags) 0);
+					aManager.HideSoftInputFromWindow( aView != null ? aView.WindowToken : aActivity.Window.DecorView.WindowToken, (HideSoftInputFlags) 0);
 			}
 			catch
 			{
@@ -445,8 +445,8 @@ namespace Galvira.BotUtil
         //Context for new locale by overriding Configuration
         public static Context LocalizeContext( Context aContext, Locale aLocale )
         {
-            Configuration aConfiguration = aContext.Resources.Configuration;
-            // The locale is set on the context's current Configuration object before a new context
+            Configuration aConfiguration = new Configuration( aContext.Resources.Configuration );
+            // The locale is set on a copy of the context's current Configuration object before a new context
             // is built from it.
             aConfiguration.SetLocale( aLocale );
 
