@@ -27,16 +27,16 @@ namespace Galvira.BotUtil
             get
             {
                 // Compute the scaled image coordinates within the view
-                float fScale = (float)m_nViewWidth / (float)m_nImageWidth;
-                // The left and top offsets come from the unscaled image size; for example, a
+                float fScale = Math.Min(1f, Math.Min((float)m_nViewWidth / (float)m_nImageWidth, (float)m_nViewHeight / (float)m_nImageHeight));
+                // The left and top offsets come from the scaled image size; for example, a
                 // 400-wide view and a 200-wide image give a left of 100.
-                int l = (m_nViewWidth - m_nImageWidth) / 2;
-                int t = (m_nViewHeight - m_nImageHeight) / 2;
+                int l = (m_nViewWidth - (int)Math.Round(m_nImageWidth * fScale)) / 2;
+                int t = (m_nViewHeight - (int)Math.Round(m_nImageHeight * fScale)) / 2;
                 int w = (int)Math.Round(m_nImageWidth * fScale);
                 int h = (int)Math.Round(m_nImageHeight * fScale);
-                // The third and fourth arguments of Rect are right and bottom, but the scaled
-                // width and height are passed in those positions.
-                return new Android.Graphics.Rect(l, t, w, h);
+                // The third and fourth arguments of Rect are right and bottom, so the offsets
+                // are added to the scaled width and height.
+                return new Android.Graphics.Rect(l, t, l + w, t + h);
             }
         }
 
@@ -45,8 +45,8 @@ namespace Galvira.BotUtil
         {
             // Only bitmaps set through this method update the stored image size; drawables or
             // resources set in other ways leave it unchanged.
-            m_nImageWidth = bm.Width;
-            m_nImageHeight = bm.Height;
+            m_nImageWidth = bm != null ? bm.Width : 0;
+            m_nImageHeight = bm != null ? bm.Height : 0;
             base.SetImageBitmap(bm);
         }
 
