@@ -51,7 +51,10 @@ namespace Galvira.BotUtil
 
         public static void DismissCurrentInstance()
         {
-            var aInstance = BotProgressDialog.g_aHostActivity?.SupportFragmentManager?.FindFragmentByTag(BotProgressDialog.TAG) as BotProgressDialog;
+            var aFragmentManager = BotProgressDialog.g_aHostActivity?.SupportFragmentManager;
+            // Run any pending add transaction first, so a dialog that was just shown can be found.
+            aFragmentManager?.ExecutePendingTransactions();
+            var aInstance = aFragmentManager?.FindFragmentByTag(BotProgressDialog.TAG) as BotProgressDialog;
             // The host is cleared before dismissing, so a later dismiss call does nothing.
             BotProgressDialog.g_aHostActivity = null;
             if (aInstance != null)
