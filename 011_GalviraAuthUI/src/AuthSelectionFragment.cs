@@ -43,7 +43,7 @@ public class AuthSelectionFragment: AndroidX.Fragment.App.DialogFragment {
 		aRootView.FindViewById<TextView>(Android.Resource.Id.Title).Text = g_sSelectionHeading;
 		aRootView.FindViewById<TextView>(Resource.Id.onlinebankingactivity_selectionprompt).Text = g_sSelectionPrompt;
 		ListView aListView = aRootView.FindViewById<ListView>(Android.Resource.Id.List);
-		ArrayAdapter aArrayAdapter = new ArrayAdapter(aInflater.Context, Resource.Layout.authselectionitem, g_vSelectionObjects);
+		ArrayAdapter aArrayAdapter = new ArrayAdapter(aInflater.Context, Resource.Layout.authselectionitem, g_vSelectionObjects ?? new Object[0]);
 		aListView.Adapter = aArrayAdapter;
 		aListView.ItemClick += SelectionListView_ItemClick;
 		return aRootView;
