@@ -223,9 +223,14 @@ namespace Galvira.Scraper
             int iIdx = sValue.IndexOf(" ");
             string sCcy = sValue.Substring(0, iIdx);
             string sAmount = sValue.Substring(iIdx + 1);
-            // Characters before the first digit are dropped, so a sign is lost along with it.
+            // Characters before the first digit are dropped; a leading minus is applied afterwards.
+            bool fNegative = sAmount.TrimStart().StartsWith("-");
             sAmount = _RemoveExcessSign(sAmount);
             decimal fValue = ScraperUtil.ParseValue(sAmount, false);
+            if (fNegative)
+            {
+                fValue = -fValue;
+            }
 
             Sepa.SepaAmount aSepaAmount = new Sepa.SepaAmount("Amt", true);
             aSepaAmount.SetValue(fValue);
