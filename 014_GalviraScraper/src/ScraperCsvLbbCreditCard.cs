@@ -67,8 +67,8 @@ namespace Galvira.Scraper
 
             SepaTransactionDetails aTxDtls = new SepaTransactionDetails();
             SepaStatementEntry aEntry = SepaStatementEntry.CreateEntry(aTxDtls);
-            aEntry.BookingDate = tPerformanceDate;
-            aTxDtls.TransactionDateTime = tValutaDate;
+            aEntry.BookingDate = tValutaDate;
+            aTxDtls.TransactionDateTime = tPerformanceDate;
             aEntry.Amount.SetValue(nAmount);
             aEntry.Amount.Currency = "EUR";
             // Merge the two description entries:
