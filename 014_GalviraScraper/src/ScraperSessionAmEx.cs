@@ -347,7 +347,7 @@ namespace Galvira.Scraper {
 		private static HttpRequest _ApiGetRequest(string sURL) {
 			var aRequest = new HttpRequest(sURL, "GET", null);
 			aRequest.SetRequestHeader("Accept", "*/*");
-			aRequest.SetRequestHeader("Accept-Encoding", "gzip, deflate, br");
+			aRequest.SetRequestHeader("Accept-Encoding", "gzip");
 			aRequest.SetRequestHeader("origin", BASEURL);
 			return aRequest;
 		}
