@@ -135,8 +135,8 @@ namespace Galvira.Scraper
 
 			string sQuestion = urp.GetValue(INPUTFIELDNAME);
 
-			sQuestion.Replace("(", "^");
-			sQuestion.Replace(")", "$");
+			sQuestion = sQuestion.Replace("(", "^");
+			sQuestion = sQuestion.Replace(")", "$");
 
 			string sEncrPwd = _Encrypt(sChallengeResponse, sEncrKey);
 			string sEncrAnswerHash = sQuestion + "~" + sEncrPwd + "#";
