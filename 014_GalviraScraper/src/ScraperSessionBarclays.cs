@@ -327,6 +327,8 @@ namespace Galvira.Scraper
                 m_jsAccountsMaskedCardNumbers = jsAccountsMaskedCardNumbers;
                 m_sPendingAccountNumber = sPendingAccountNumber;
 
+                vAccts = _GetSepaAccounts(jsAccountList);
+
                 return aScraperResult;
             }
             else
@@ -365,6 +367,8 @@ namespace Galvira.Scraper
             // Null once every card is loaded, or the next card's number if it raises a new
             // challenge in turn.
             m_sPendingAccountNumber = sPendingAccountNumber;
+
+            vAccts = _GetSepaAccounts(m_jsAccountList);
 
             return aScraperResult;
         }
@@ -465,13 +469,13 @@ namespace Galvira.Scraper
 
             aStmt.Balances.Add(aBookedBalance);
 
-            // Here the available balance is added with CreditLineIncluded false, while
-            // OnDownloadBalances passes true for the same value.
-            SepaBalance aAvailableBalance = _GetSepaBalance(aAvailableAmount, SepaBalanceType.Available, aCreditLineAmount, false);
+            // Here the available balance is added with CreditLineIncluded true, as in
+            // OnDownloadBalances for the same value.
+            SepaBalance aAvailableBalance = _GetSepaBalance(aAvailableAmount, SepaBalanceType.Available, aCreditLineAmount, true);
 
             aStmt.Balances.Add(aAvailableBalance);
 
-            foreach (JsonObject jsTransaction in jsTransactions)
+            foreach (JsonObject jsTransaction in jsTransactions ?? new JsonArray())
             {
                 DateTime tBookingDate = _GetTransactionBookingDate(jsTransaction);
 
@@ -515,10 +519,15 @@ namespace Galvira.Scraper
                 ScraperResult aResultGetTransactionsCurrentPendingAccount = GetTransactions(jsAccount, sCurrentPendingAccountNumber, sUniqueKey, jsTwoFactorAuthentication, jsAccountsTransactions, jsAccountsMaskedCardNumbers);
 
                 // Reference comparison against the shared Success instance. Any other result,
-                // including a new challenge, stops here and sPendingAccountNumber stays null.
-                // OnContinueLogin then clears the stored pending number.
+                // including a new challenge, stops here. A new challenge keeps the same account
+                // pending so OnContinueLogin can retry it.
                 if (aResultGetTransactionsCurrentPendingAccount != ScraperResult.Success)
                 {
+                    if (aResultGetTransactionsCurrentPendingAccount.Code == ScraperResultCode.ChallengeResponseNeeded)
+                    {
+                        sPendingAccountNumber = sCurrentPendingAccountNumber;
+                    }
+
                     return aResultGetTransactionsCurrentPendingAccount;
                 }
             }
@@ -2130,7 +2139,7 @@ namespace Galvira.Scraper
         {
             DateTime tStatementDate = DateTimeOffset.Parse((string)jsStatement["StatementDate"]).DateTime;
 
-            if (tStatementDate == tDate)
+            if (tStatementDate.Date == tDate.Date)
             {
                 return true;
             }
