@@ -57,6 +57,8 @@ namespace Galvira.Scraper
 			if (tSpan.TotalSeconds < 1.1)
 				Thread.Sleep((int) (1100 - tSpan.TotalMilliseconds));
 
+			m_sSessionToken = null;
+
 			// A full registration runs only when the client key, server key or installation token
 			// is missing; otherwise the stored installation is reused and only a new session is
 			// opened.
