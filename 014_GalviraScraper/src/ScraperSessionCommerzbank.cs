@@ -225,7 +225,7 @@ namespace Galvira.Scraper {
       string sBalorig = ScraperUtil.Trim(ScraperHelper.ScrapeElement(sCurrentAccountArea, "h3"));
       // The heading must end with the account's currency. For example, "1.234,56 EUR" becomes
       // "1.234,56" before parsing; if nothing is left, that is a failure.
-      if (String.IsNullOrEmpty(sBalorig) || !sBalorig.EndsWith(sCurrency)) {
+      if (String.IsNullOrEmpty(sBalorig) || sCurrency == null || !sBalorig.EndsWith(sCurrency)) {
         return new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSessionCommerzbank_BalanceNotFound"), sDetailPage);
       }
       sBalorig = ScraperUtil.Trim(sBalorig.Substring(0, sBalorig.Length - sCurrency.Length));
