@@ -129,10 +129,8 @@ public class ScraperSessionFirstData : ScraperSession {
     } else {
 
       // Success.
-      _ScrapeAllCardData();
+      return _ScrapeAllCardData();
     }
-
-    return ScraperResult.Success;
   }
 
   public override ScraperResult OnContinueLogin(out SepaAccount[] vAccts, JsonObject jsCredential) {
@@ -158,8 +156,7 @@ public class ScraperSessionFirstData : ScraperSession {
 
     // The result of the challenge post is not checked. Card data is scraped from whatever session
     // state results.
-    _ScrapeAllCardData();
-    return ScraperResult.Success;
+    return _ScrapeAllCardData();
   }
 
   public override ScraperResult OnDownloadBalances(out SepaBalance[] vaBalances, SepaAccount aAcct) {
@@ -288,6 +285,9 @@ public class ScraperSessionFirstData : ScraperSession {
     // Determine whether we have a "Verfügung" column and a "Verfügbar" column.
 
     int iStartH = sTable.IndexOf("<th nowrap>Karte</th>");
+    if (iStartH < 0) {
+      return new ScraperResult(ScraperResultCode.ScraperFailure,Txt.Get("ScraperSessionFirstData_BadCardDataTable"),sHtml);
+    }
     int iEndH = sTable.IndexOf("</tr>",iStartH);
     string sHeaders = sTable.Substring(iStartH,iEndH - iStartH);
     // The tests use "> 0", not ">= 0". This is fine because the header slice starts with the
