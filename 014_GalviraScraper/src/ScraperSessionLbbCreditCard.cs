@@ -429,6 +429,12 @@ namespace Galvira.Scraper
                 aQuery.Add("bt_STMTCSV", "do");
                 string sCsvUrl = m_sSessionUrl + "?" + aQuery.ToString();
                 vbCSV = HttpGetRaw(sCsvUrl);
+                if (vbCSV == null)
+                    {
+                    return new ScraperResult(ScraperResultCode.ScraperFailure,
+                                             Txt.Get("ScraperSessionLbbCreditCard_NoStmtEntries"),
+                                             null);
+                    }
                 // Any failing past statement aborts the whole download, and the entries gathered
                 // so far are discarded.
                 aResult = _ImportCsv(vbCSV, aBookedEntries);
