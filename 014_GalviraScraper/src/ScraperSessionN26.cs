@@ -97,11 +97,11 @@ namespace Galvira.Scraper
 
 			var aHttpReq = new HttpRequest (m_sHostUrl + "/api/mfa/challenge", "POST", null);
 			aHttpReq.SetPostData (jsChallenge.ToByteArray (), "application/json; charset=utf-8", null);
-			HttpSendRequest (aHttpReq, false);
-
 			// The response body is read even when the request reports an HTTP error, so that a
 			// failed challenge can still report error_description.
 			ThrowOnHttpError = false;
+			HttpSendRequest (aHttpReq, false);
+
 			if (aHttpReq.ResponseData != null)
 			{
 				r = ContentEncoding.GetString (aHttpReq.ResponseData);
@@ -113,6 +113,7 @@ namespace Galvira.Scraper
 			m_sChallengeType = (string)jsResp["challengeType"];
 			if (String.IsNullOrEmpty (m_sChallengeType))
 			{
+				m_sMfaToken = null;
 				string sError = (string)jsResp["error"];
 				string sErrorDesc = (string)jsResp["error_description"];
 				return new ScraperResult (ScraperResultCode.LoginFailure, sErrorDesc, r);
@@ -163,6 +164,7 @@ namespace Galvira.Scraper
 			ThrowOnHttpError = false;
 			string r = HttpPostQuery ("https://api.tech26.de/oauth2/token", q);
 			ThrowOnHttpError = true;
+			m_sMfaToken = null;
 
 			jsResp = JsonObject.Parse (r);
 
@@ -305,6 +307,7 @@ namespace Galvira.Scraper
 
 		public override void OnLogout ()
 		{
+			m_sMfaToken = null;
 			m_sAccessToken = null;
 			m_aBalance = null;
 		}
