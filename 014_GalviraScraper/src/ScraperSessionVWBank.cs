@@ -432,6 +432,11 @@ namespace Galvira.Scraper
                 } else {
                     return null;
                 }
+            } else if (!string.IsNullOrEmpty(sCreditAmount) || !string.IsNullOrEmpty(sDebitAmount)) {
+                bool fCredit = !string.IsNullOrEmpty(sCreditAmount);
+                aEntr.Amount.Amount = ScraperUtil.ParseValue(fCredit ? sCreditAmount : sDebitAmount, true);
+                aEntr.Amount.Currency = sCurrency;
+                aEntr.Amount.CreditDebitIndicator = fCredit ? SepaCreditDebitIndicator.CreditTransaction : SepaCreditDebitIndicator.DebitTransaction;
             }
 
             string sPostingDate = jsTransaction.GetIfNotEmpty("PostingDate");
