@@ -232,6 +232,7 @@ namespace Galvira.Scraper
                 ScraperResult aResult = _ScrapeDocuments(tFromDate);
                 if(!aResult.IsSuccess)
                 {
+                    m_vDocuments = null;
                     jsDocList = null;
                     return aResult;
                 }
@@ -541,7 +542,7 @@ namespace Galvira.Scraper
         private ScraperResult _ScrapeDocuments(DateTime tFromDate)
         {
             // The list is created before any request. An early failure therefore still leaves a
-            // non-null, possibly partial list, and OnDownloadDocumentList will not scrape again.
+            // non-null, possibly partial list, which OnDownloadDocumentList discards on failure.
             m_vDocuments = new List<ScraperValnoRiaDocument>();
 
             // First, fetch Postkorb page.
