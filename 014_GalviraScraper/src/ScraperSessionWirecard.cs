@@ -128,7 +128,6 @@ namespace Galvira.Scraper
       m_aBookedBalance = null;
       m_aOnlineBalance = null;
       m_sLoginAlias = null;
-      m_sAliasType = null;
 
       //
       // Step 1: get a token
@@ -375,9 +374,13 @@ namespace Galvira.Scraper
           sResponse);
       }
       // Every element is cast to JsonObject. The in-progress entry with no to-period, shown above,
-      // still takes part in this loop.
+      // is skipped.
       foreach (JsonObject jsDetail in (JsonArray)jsDetails)
       {
+        if (String.IsNullOrEmpty((string)jsDetail["to-period"]) || String.IsNullOrEmpty((string)jsDetail["identifier"]))
+        {
+          continue;
+        }
         // Each statement covers one month; its year and month become the statement year and
         // sequence number below.
         DateTime tToDate = Convert.ToDateTime((string)jsDetail["to-period"]); // like: "2019-11-01T23:59:59.999Z"
@@ -501,8 +504,12 @@ namespace Galvira.Scraper
       {
         // Removes every booked entry whose first transaction timestamp equals that of any pending
         // entry, so a transaction reported both as pending and as booked appears once, as the
-        // pending entry. Matching is by exact TransactionDateTime only; entries without a
-        // transaction date all share DateTime.MinValue and so cancel each other out.
+        // pending entry. Matching is by exact TransactionDateTime only; a pending entry without a
+        // transaction date matches nothing.
+        if (aEntry.TransactionDetails[0].TransactionDateTime == DateTime.MinValue)
+        {
+          continue;
+        }
         lBookedEntries.RemoveAll(iEntry => iEntry.TransactionDetails[0].TransactionDateTime == aEntry.TransactionDetails[0].TransactionDateTime);
       }
 
