@@ -53,9 +53,9 @@ namespace Galvira.VisionML.Banking
 			// once.
 			string sMatchText = VisionUtil.FormatAmountGerman(nAmount);
 			// Confidence is the amount in cents, so larger amounts rank higher and totals tend to
-			// sort first. Example: 123.45 gives 12345. Casting a decimal to int throws
-			// OverflowException above about 21.4 million.
-			int nMatchConfidence = (int) (nAmount * 100);
+			// sort first. Example: 123.45 gives 12345. Values outside the int range are
+			// clamped to it.
+			int nMatchConfidence = (int) Math.Min(Math.Max(nAmount * 100, int.MinValue), int.MaxValue);
 			return new TextRecogMatch(aLine, nMatchConfidence, sMatchText, nAmount);
 		}
 
