@@ -129,9 +129,8 @@ namespace Galvira.VisionML.Banking
 			// added once for each.
 			_DoReg(@"(?:€|\bEURO?)[ +-]*(\d{1,3}(?:[.,]\d{3})*[.,]\d{2})(?:[^\d.,]|$)", "_GetAmounts.EuroLeft");
 			_DoReg(@"[ +-]*(\d{1,3}(?:[.,]\d{3})*[.,]\d{2})(?:[^\d.,]|$)(?:€|\bEURO?)", "_GetAmounts.EuroRight");
-			// The lookahead rejects an amount followed by a percent sign, or by any other
-			// character, since "." matches anything.
-			_DoReg(@"[ +-]*(\b\d{1,3}(?:[.,]\d{3})*[.,]\d{2}\b)(?!%|\s%|\s\s%|.)", "_GetAmounts.RemainingValues");
+			// The lookahead rejects an amount followed by a percent sign, or by a dot.
+			_DoReg(@"[ +-]*(\b\d{1,3}(?:[.,]\d{3})*[.,]\d{2}\b)(?!%|\s%|\s\s%|\.)", "_GetAmounts.RemainingValues");
 			_DoReg(@"[ +-]*(\b\d{4}[.,]\d{2}\b)", "_GetAmounts.4digits");
 
 			void _DoReg(string sRegExLocal, string sName)
