@@ -312,17 +312,25 @@ namespace Galvira.VisionML.Banking
             if (!aMatch1.Success)
                 return null; // Unable to find IBAN beginning
 
-            string sIBAN = aMatch1.Value;
-            string sIBANCountryCode = sIBAN.Substring(0, 2);
+            string sIBAN;
+            int nIndex;
+            Match aMatch2;
+            do
+            {
+                sIBAN = aMatch1.Value;
+                string sIBANCountryCode = sIBAN.Substring(0, 2);
 
-            // Extract remaining digits and stop when there are few unexpected spaces before/after
-            int nIndex = aMatch1.Index + aMatch1.Value.Length;
-            // The remaining character count comes from the country spec. For example, a German
-            // IBAN has 22 characters, so 18 more digits follow. Only digits are matched, so IBANs
-            // whose tail contains letters are not found.
-            int nBalanceLength = SepaIBANSpec.Find(sIBANCountryCode).Length - 4; // Subtract first 4 characters on top
-            var aRegex2 = new Regex("((?:[ \\t]*)\\d){" + nBalanceLength + "}");
-            var aMatch2 = aRegex2.Match(sInputText.Substring(nIndex));
+                // Extract remaining digits and stop when there are few unexpected spaces before/after
+                nIndex = aMatch1.Index + aMatch1.Value.Length;
+                // The remaining character count comes from the country spec. For example, a German
+                // IBAN has 22 characters, so 18 more digits follow. Only digits are matched, so IBANs
+                // whose tail contains letters are not found.
+                int nBalanceLength = SepaIBANSpec.Find(sIBANCountryCode).Length - 4; // Subtract first 4 characters on top
+                var aRegex2 = new Regex("((?:[ \\t]*)\\d){" + nBalanceLength + "}");
+                aMatch2 = aRegex2.Match(sInputText.Substring(nIndex));
+                aMatch1 = aMatch1.NextMatch();
+            }
+            while (!(aMatch2.Success && SepaIBAN.IsValid(VisionUtil.Squeeze(sIBAN + aMatch2.Value))) && aMatch1.Success);
             if (!aMatch2.Success)
                 return null; // Unable to read remaining digits of IBAN
 
