@@ -418,8 +418,9 @@ public sealed class HHDHost : BluetoothGattCallback, IHHDHost, BluetoothAdapter.
 						// Bonded arrives.
 						case Bond.None:   m_sBondingDeviceName = sName; aDevice.CreateBond(); break;
 						case Bond.Bonded: m_aGatt = aDevice.ConnectGatt( m_aContext, false, this ); break;
-						// Already pairing: this branch does nothing more.
-						case Bond.Bonding: break;
+						// Already pairing: record the name so OnReceiveBondStateChanged connects
+						// once Bonded arrives.
+						case Bond.Bonding: m_sBondingDeviceName = sName; break;
 					}
 				} );
 			}
