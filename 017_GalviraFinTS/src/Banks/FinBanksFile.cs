@@ -379,7 +379,7 @@ namespace Galvira.FinTS.Banks
             nSearchedBankIndex = nBankBeginIndex;
             nBankCount = m_vBanks.Count;
 
-            for (j = nBankBeginIndex;  j >= 0; j++)
+            for (j = nBankBeginIndex;  j >= 0; j--)
             {
                 if (_HasPredecessor(j))
                 {
@@ -387,23 +387,16 @@ namespace Galvira.FinTS.Banks
                     if (tToday >= aBank.ValidFrom)
                     {
                         nSearchedBankIndex = j - 1;
-                        continue;
+                        break;
                     }
                     else
                     {
-                        if (nSearchedBankIndex != nBankBeginIndex)
+                        aBegin = m_vBanks[nBankBeginIndex] as FinBanksInfoFromFile;
+                        if (tToday < aBegin.ValidFrom)
                         {
-                            break;
+                            nSearchedBankIndex = _GetEarliestBankIndex(nBankBeginIndex);
                         }
-                        else
-                        {
-                            aBegin = m_vBanks[nBankBeginIndex] as FinBanksInfoFromFile;
-                            if (tToday < aBegin.ValidFrom)
-                            {
-                                nSearchedBankIndex = _GetEarliestBankIndex(nBankBeginIndex);
-                            }
-                            break;
-                        }
+                        continue;
                     }
                 }
                 else
@@ -764,6 +757,10 @@ namespace Galvira.FinTS.Banks
                     nStringID = DecodeWord(vbContent, 2);
                     aString = g_aEncoding.GetString(vbContent, 4, nRecordLen - 4);
                     m_vStrings.Add(nStringID, aString);
+                    if (nStringID > m_nMaxStringID)
+                    {
+                        m_nMaxStringID = nStringID;
+                    }
                     break;
 
                 case FinBanksRecordTag.Bank:
@@ -778,6 +775,10 @@ namespace Galvira.FinTS.Banks
                     aServer = new FinBanksServerFromFile(this);
                     aServer.Decode(vbContent, 0, nRecordLen, nFileVersion);
                     m_vServers.Add(aServer.ServerID, aServer);
+                    if (aServer.ServerID > m_nMaxServerID)
+                    {
+                        m_nMaxServerID = aServer.ServerID;
+                    }
                     break;
                 } // switch
             }
