@@ -47,8 +47,8 @@ namespace Galvira.FinTS
         public bool MoveNext()
 			{
             m_nIndex++;
-            // Count is re-read on every step, and Count throws when the data is empty.
-            return m_nIndex < m_aBPD.Count;
+            // Count is re-read on every step; empty data ends the loop, since Count throws then.
+            return !m_aBPD.IsEmpty && m_nIndex < m_aBPD.Count;
 			}
 		}
 
