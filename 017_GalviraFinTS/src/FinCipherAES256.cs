@@ -21,7 +21,7 @@ namespace Galvira.FinTS
         if (b == 0x80)
           return nPadAmount;
         if (b != 0)
-          return nPadAmount;
+          return 0;
       }
       return 0;
     }
