@@ -492,7 +492,12 @@ namespace Galvira.FinTS
 			FinAuthenticateResult nResult = FinAuthenticateResult.Success;
 
 			if (m_nSecurityMediaType != FinSecurityMediaType.None)
-				nResult = SelectSecurityMedia (m_sSecurityMediaID);
+			{
+				IFinSecurityMedia aSecurityMedia = this.SecurityMedia;
+				if (aSecurityMedia.State == FinSecurityMediaState.None
+					|| aSecurityMedia.State == FinSecurityMediaState.Error)
+					nResult = aSecurityMedia.Select (m_sSecurityMediaID);
+			}
 
 			return nResult;
 		}
@@ -547,6 +552,8 @@ namespace Galvira.FinTS
 
 			FinAuthenticateResult nResult = FinAuthenticateResult.Success;
 			IFinSecurityMedia aSecurityMedia = this.SecurityMedia;
+			if (aSecurityMedia == null)
+				return FinAuthenticateResult.NoSecurityMedia;
 
 			// Select security media if not already selected
 			if (aSecurityMedia.State == FinSecurityMediaState.None
