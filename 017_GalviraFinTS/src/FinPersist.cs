@@ -194,10 +194,14 @@ namespace Galvira.FinTS
             // accepted.
             aXmlReader.MoveToContent();
             sRootTag = aXmlReader.LocalName;
+            bool fEmptyRoot = aXmlReader.IsEmptyElement;
             aXmlReader.ReadStartElement();
             ReadXml(aXmlReader);
             // ReadXml must consume every child, or ReadEndElement throws on the leftover content.
-            aXmlReader.ReadEndElement();
+            if (!fEmptyRoot)
+            {
+                aXmlReader.ReadEndElement();
+            }
             return sRootTag;
         }
 
