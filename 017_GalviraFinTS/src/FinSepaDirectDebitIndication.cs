@@ -101,9 +101,8 @@ namespace Galvira.FinTS
             get { return m_tAmount; }
             set
             {
-                // The check looks at the stored amount, not at the new value, so the first
-                // assignment of a non-positive amount is accepted.
-                if (!m_tAmount.IsNull && m_tAmount.Value <= 0)
+                // The check looks at the new value, so a non-positive amount is rejected.
+                if (!value.IsNull && value.Value <= 0)
                     throw new ArgumentException();
                 m_tAmount = value;
             }
