@@ -1247,14 +1247,18 @@ namespace Galvira.FinTS
 				{
 					return FinServiceResult.NeedTan;
 				}
+				if (aMessage.Success)
+				{
+					return FinServiceResult.Success;
+				}
 			}
 			else
 			{
 				throw new NotSupportedException("TAN-Prozessvariante nicht unterstützt!");
 			}
 
-			// Reaching this point also covers a successful reply without challenge data, which is
-			// reported as Error here.
+			// For process 1, reaching this point also covers a successful reply without challenge
+			// data, which is reported as Error here.
 			return FinServiceResult.Error;
 		}
 
