@@ -77,6 +77,7 @@ namespace Galvira.Banking
       m_aListView = null;
       m_aAdapter = null;
       m_nContextPosition = -1;
+      base.OnDestroyView();
     }
 
     //------------------------------------------------------------------------
