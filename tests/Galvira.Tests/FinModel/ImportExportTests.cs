@@ -156,7 +156,7 @@ namespace Galvira.Tests.FinModel
 			string sExport = Path.Combine(m_sDir, "export.tre");
 			Assert.Equal(ImportExportResult.Success, aFormat.ExportCategories(sExport, m_aModel.Categories));
 			string sText = File.ReadAllText(sExport, Encoding.ASCII);
-			Assert.Contains("\r\nWohnen:Haus und Hof\r\n\tMiete:Vermieter\r\n", sText);
+			Assert.Contains("\r\nWohnen:Haus und Hof\r\n\tMiete::Vermieter\r\n", sText);
 		}
 
 		[Fact]
