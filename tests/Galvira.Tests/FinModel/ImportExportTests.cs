@@ -88,6 +88,18 @@ namespace Galvira.Tests.FinModel
 			Assert.Equal(EXPECTED, vResult[1]);
 		}
 
+		[Fact]
+		public void Mt940_EntryWithTransactionCode199_IsImported()
+		{
+			string sFile = _Write("stmt199.sta",
+				":20:STARTUMS\r\n:25:10020030/1234567890\r\n:28C:0\r\n:60F:C140101EUR1000,00\r\n" +
+				":61:1401020102DR12,50NMSCNONREF\r\n:86:199?00SONSTIGES?20Miete?32Vermieter GmbH\r\n" +
+				":62F:C140102EUR987,50\r\n-\r\n", Encoding.ASCII);
+			Acct aAcct = _AddAcct("Giro");
+			Assert.Equal(ImportExportResult.Success, new ImportExportMT940().ImportStmt(sFile, aAcct));
+			Assert.Equal("2014-01-02 -12.50 Vermieter GmbH", _Describe(aAcct));
+		}
+
 		private const string CAMT_ENTRY =
 			"<Ntry><Amt Ccy=\"EUR\">{0}</Amt><CdtDbtInd>{1}</CdtDbtInd><Sts>BOOK</Sts><BookgDt><Dt>{2}</Dt></BookgDt>" +
 			"<ValDt><Dt>{2}</Dt></ValDt><BkTxCd/><NtryDtls><TxDtls><RltdPties><{3}><Nm>{4}</Nm></{3}></RltdPties>" +

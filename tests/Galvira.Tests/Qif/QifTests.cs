@@ -27,6 +27,20 @@ namespace Galvira.Tests.Qif
 		}
 
 		[Fact]
+		public void ReaderTakesAHeaderAfterABlankLine()
+		{
+			string sQif = "!Type:Bank\r\nD4/1'24\r\nT12,5\r\n^\r\n\r\n!Type:CCard\r\nD4/2'24\r\nT-3\r\n^\r\n";
+			using var aReader = new QifReader(new StringReader(sQif));
+			Assert.Equal(QifReaderState.Type, aReader.Read());
+			Assert.Equal(QifReaderState.TransactionItem, aReader.Read());
+			Assert.Equal(QifReaderState.Type, aReader.Read());
+			Assert.Equal(QifDataType.CCard, aReader.DataType);
+			Assert.Equal(QifReaderState.TransactionItem, aReader.Read());
+			Assert.Equal(-3m, ((QifTransaction)aReader.DataItem).Amount);
+			Assert.Equal(QifReaderState.EndOfText, aReader.Read());
+		}
+
+		[Fact]
 		public void DataLineBeforeAnyTypeHeaderIsRefused()
 		{
 			using var aReader = new QifReader(new StringReader("D1/1'24\nT1\n^\n"));
