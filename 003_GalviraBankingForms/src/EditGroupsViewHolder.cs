@@ -49,6 +49,9 @@ namespace Galvira.BankingForms {
 					// BindingAdapterPosition is read at click time rather than captured at bind
 					// time, because drags move holders between positions.
 					int nPosition = BindingAdapterPosition;
+					if (nPosition == RecyclerView.NoPosition) {
+						return;
+					}
 					m_aAdapter.SetChecked(nPosition, !m_aAdapter.IsChecked(nPosition));
 				};
 				m_aGripperImageView.Touch += delegate(object aSender, View.TouchEventArgs e) {
