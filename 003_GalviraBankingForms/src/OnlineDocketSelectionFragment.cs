@@ -49,6 +49,11 @@ namespace Galvira.BankingForms
 
 		public override View OnCreateView(LayoutInflater aInflater, ViewGroup aViewGroup, Bundle aSavedInstanceState)
 		{
+			if (g_vSelectionObjects == null)
+			{
+				DismissAllowingStateLoss();
+				return null;
+			}
 			View aView = aInflater.Inflate(Resource.Layout.onlinebankingactivity_selection, aViewGroup, false);
 
 			TextView aHeadingView = aView.FindViewById<TextView>(Android.Resource.Id.Title);
