@@ -182,8 +182,8 @@ namespace Galvira.BotBanking.ViewMap
 				// Move map
 				LatLng aLocation = new LatLng(fLat, fLng);
 				CameraUpdate aCameraUpdate = CameraUpdateFactory.NewLatLngZoom(aLocation, ZOOM_MYLOCATION);
-				// Assumes the map is ready; a click before OnMapReady would hit a null map.
-				m_aMap.AnimateCamera(aCameraUpdate);
+				// Before OnMapReady there is no map to move yet.
+				m_aMap?.AnimateCamera(aCameraUpdate);
 
 				// Switch to map view
 				_SwitchMapView(true);
@@ -272,7 +272,10 @@ namespace Galvira.BotBanking.ViewMap
 			if (e.Locations != null)
 			{
 				// Add marker for each location
-				_AddMarkers(e.Locations);
+				if (m_aMap != null)
+				{
+					_AddMarkers(e.Locations);
+				}
 
 				// Update list view
 				m_aAdapter.SetLocations(m_aModelView.BankMapLocations);
