@@ -193,8 +193,8 @@ namespace Galvira.Banking.ViewMap
 				m_aModelView.UpdateSearch (lat, lng);
 				
 				CameraUpdate aCameraUpdate = CameraUpdateFactory.NewLatLngZoom (new LatLng (lat, lng), ZOOM_MYLOCATION);
-				// Assumes the map is ready; a list tap before OnMapReady would find no map.
-				m_aMap.AnimateCamera (aCameraUpdate);
+				// Before OnMapReady there is no map to move yet.
+				if (m_aMap != null) m_aMap.AnimateCamera (aCameraUpdate);
 				_SwitchMapView (true);
 			}
 		}
@@ -256,7 +256,7 @@ namespace Galvira.Banking.ViewMap
 		private void ModelView_LocationsFound (Object sender, BankMapView.BankMapLocationEventArgs e)
 		{
 			if (e.Locations != null) {
-				_AddMarkers (e.Locations);
+				if (m_aMap != null) _AddMarkers (e.Locations);
 				m_aAdapter.SetLocations (m_aModelView.BankMapLocations);
 			}
 		}
@@ -270,8 +270,10 @@ namespace Galvira.Banking.ViewMap
 			BankMapLocation[] vLocations = m_aModelView.BankMapLocations;
 			// The map is cleared and redrawn in full because the filter can remove markers and
 			// adding would only add more.
-			m_aMap.Clear ();
-			_AddMarkers (vLocations);
+			if (m_aMap != null) {
+				m_aMap.Clear ();
+				_AddMarkers (vLocations);
+			}
 			m_aAdapter.SetLocations (vLocations);
 		}
 
