@@ -146,6 +146,7 @@ public sealed class ViewHome: ViewBase, IViewHomeListAdapterCallback
 
         if (m_aHomeView != null)
         {
+            m_aHomeView.Changed -= HomeView_Changed;
             m_aHomeView.Dispose();
             m_aHomeView = null;
         }
