@@ -494,6 +494,8 @@ namespace Galvira.FinTS
 			if (m_nSecurityMediaType != FinSecurityMediaType.None)
 			{
 				IFinSecurityMedia aSecurityMedia = this.SecurityMedia;
+				if (aSecurityMedia == null)
+					return FinAuthenticateResult.NoSecurityMedia;
 				if (aSecurityMedia.State == FinSecurityMediaState.None
 					|| aSecurityMedia.State == FinSecurityMediaState.Error)
 					nResult = aSecurityMedia.Select (m_sSecurityMediaID);
@@ -521,6 +523,8 @@ namespace Galvira.FinTS
 				throw new InvalidOperationException ();
 			FinAuthenticateResult nResult = FinAuthenticateResult.Success;
 			IFinSecurityMedia aSecurityMedia = this.SecurityMedia;
+			if (aSecurityMedia == null)
+				return FinAuthenticateResult.NoSecurityMedia;
 
 			// Select security media if not already selected
 			if (aSecurityMedia.State == FinSecurityMediaState.None
