@@ -431,17 +431,25 @@ namespace Galvira.FinTS
             // each test looks only at the current element.
             if (aXmlReader.IsStartElement("OrderingCustAcct"))
             {
+                bool fIsEmpty = aXmlReader.IsEmptyElement;
                 aXmlReader.ReadStartElement();
                 m_aOrderingCustAcct = new FinAcct();
-                m_aOrderingCustAcct.ReadXml(aXmlReader);
-                aXmlReader.ReadEndElement();
+                if (!fIsEmpty)
+                {
+                    m_aOrderingCustAcct.ReadXml(aXmlReader);
+                    aXmlReader.ReadEndElement();
+                }
             }
             if (aXmlReader.IsStartElement("PayeeAcct") || aXmlReader.IsStartElement("PayerAcct"))
             {
+                bool fIsEmpty = aXmlReader.IsEmptyElement;
                 aXmlReader.ReadStartElement();
                 m_aPayeePayerAcct = new FinAcct();
-                m_aPayeePayerAcct.ReadXml(aXmlReader);
-                aXmlReader.ReadEndElement();
+                if (!fIsEmpty)
+                {
+                    m_aPayeePayerAcct.ReadXml(aXmlReader);
+                    aXmlReader.ReadEndElement();
+                }
             }
             // The single-name form is a read-only alternative. It is split through the
             // PayeePayerName setter, and any _1 or _2 elements that follow override it.
