@@ -143,6 +143,32 @@ namespace Galvira.Tests.FinModel
 		}
 
 		[Fact]
+		public void LoadedBanksFileTakesTheNextBankCodeList()
+		{
+			string sBlzFile = Path.Combine(m_sDir, "blz.txt");
+			File.WriteAllLines(sBlzFile, new[] { _BlzLine("12345678", "Testbank Berlin", "TESTDEBBXXX") }, Encoding.Latin1);
+			Galvira.FinTS.Banks.FinBanksFile aWriter = new Galvira.FinTS.Banks.FinBanksFile();
+			Assert.True(aWriter.LoadBundesbankFile(sBlzFile));
+			string sBanksFile = Path.Combine(m_sDir, "FinBanks.dat");
+			aWriter.SaveAs(sBanksFile);
+
+			// the next list, read into the loaded file, adds a bank beside the known one
+			File.WriteAllLines(sBlzFile, new[] {
+				_BlzLine("12345678", "Testbank Berlin", "TESTDEBBXXX"),
+				_BlzLine("20030000", "Beispielbank Hamburg", "BSPLDEHHXXX") }, Encoding.Latin1);
+			Galvira.FinTS.Banks.FinBanksFile aUpdate = new Galvira.FinTS.Banks.FinBanksFile();
+			aUpdate.Load(sBanksFile);
+			Assert.True(aUpdate.LoadBundesbankFile(sBlzFile));
+			aUpdate.SaveAs(sBanksFile);
+
+			Galvira.FinBanks.FinBanksFile aBanksFile = new Galvira.FinBanks.FinBanksFile();
+			aBanksFile.Load(sBanksFile);
+			Galvira.FinBanks.BankInfoService aService = new Galvira.FinBanks.BankInfoService(aBanksFile);
+			Assert.Equal("Testbank Berlin", aService.FindBankInfo("DE", "12345678").BankName);
+			Assert.Equal("Beispielbank Hamburg", aService.FindBankInfo("DE", "20030000").BankName);
+		}
+
+		[Fact]
 		public void ExchangeRatesAreReadInTheFormatsOfTheEcbAndOfBitcoinCharts()
 		{
 			string sCubeFile = Path.Combine(m_sDir, "eurofxref-daily.xml");
