@@ -355,9 +355,10 @@ namespace Galvira.BotBanking.Vision
 			if (aAmountMatch != null)
 			{
 				// The amount goes back as whole cents in an int, e.g. 12.34 becomes 1234; the int
-				// cast drops any fraction below a cent.
+				// cast drops any fraction below a cent. An amount beyond the int range is left out.
 				decimal nAmountInCents = ((decimal)aAmountMatch.MatchValue) * 100.0M;
-				aResultIntent.PutExtra(GrabActivity.INTENT_EXTRA_AMOUNT, (int)nAmountInCents);
+				if (nAmountInCents <= int.MaxValue)
+					aResultIntent.PutExtra(GrabActivity.INTENT_EXTRA_AMOUNT, (int)nAmountInCents);
 			}
 
 			SetResult(Result.Ok, aResultIntent);
