@@ -240,6 +240,10 @@ namespace Galvira.Scraper
       // Download statement CSV
       //
       byte[] abCsv = HttpGetRaw(sAction);
+      if (abCsv == null)
+      {
+        return new ScraperResult(ScraperResultCode.ScraperFailure, Txt.Get("ScraperSessionMilesMore_ErrorCsvExportNotFound"), m_sLastHtmlPage);
+      }
 
       ScraperCsvMilesMore csverter = new ScraperCsvMilesMore();
 
