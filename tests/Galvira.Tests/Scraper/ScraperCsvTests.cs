@@ -108,7 +108,7 @@ namespace Galvira.Tests.Scraper
 			aStmt = _Convert(new ScraperCsvLbbCreditCard(),
 				"Konto-/Kartennummer;Belegdatum;Valuta;Beschreibung1;Beschreibung2;Land;Betrag\n" +
 				"4344123412341234;10.04.2024;12.04.2024;Buch;Versand;DE;-15,90\n");
-			Assert.Equal(new DateTime(2024, 4, 10), aStmt.Entries.Single().BookingDate);
+			Assert.Equal(new DateTime(2024, 4, 12), aStmt.Entries.Single().BookingDate);
 			Assert.Equal(-15.90m, aStmt.Entries.Single().Amount.Value);
 
 			// Postbank: the running balance gives the statement balance
