@@ -97,6 +97,12 @@ namespace Galvira.Tests.Scraper
 			Assert.Equal(-60m, aStmt.Entries.Single().Amount.Value);
 			Assert.Equal(3567.89m, aStmt.Balances.Single().Amount.Value);
 
+			// Barclaycard: a balance owed above the header keeps its minus
+			aStmt = _Convert(new ScraperCsvBarclays(),
+				"Aktueller Saldo;EUR -1.234,56\nBuchung/ Valuta;Belegdatum;Beschreibung;Karte;Karteninhaber;Betrag(EUR)\n" +
+				"07.03.2024;05.03.2024;Hotel;Visa;Max;-250,00\n");
+			Assert.Equal(-1234.56m, aStmt.Balances.Single().Amount.Value);
+
 			// Miles & More (ISO-8859-1): pending rows have no dates
 			aStmt = _Convert(new ScraperCsvMilesMore(),
 				"Saldo:;-100,00\nDatum:;31.05.2024\nBelegdatum;Wertstellung;Beschreibung;Betrag (EUR);Ursprünglicher Betrag\n" +
