@@ -175,6 +175,12 @@ namespace Galvira.Tests.Start
 			sScreen = Run("tap grabactivity_nextbutton");
 			Assert.Contains("\"Max Muster\"", sScreen);
 			Assert.Contains("\"DE89 3704 0044 0532 0130 00\"", sScreen);
+
+			// A total beyond 21.4 million is offered, and the transfer form still opens
+			sScreen = Run("back", "menu Remittmenuitem", "tap RemittTool_Photo", "text Erika Muster\\nIBAN DE89 3704 0044 0532 0130 00\\nBetrag 25.000.000,00 EUR",
+				"camera " + sPicture, "tap grabactivity_triggerbutton");
+			Assert.Contains("grabactivity_amountchip BotChipTextView \"25.000.000,00\"", sScreen);
+			Assert.Contains("AutoCompleteTextView \"Erika Muster\"", Run("tap grabactivity_nextbutton"));
 		}
 
 		[Fact]
