@@ -72,8 +72,8 @@ namespace Galvira.FinTS
 
     // @cat=Overrides
     // @type=int|integer
-    /// <summary>Returns the maximum key length in bits supported.</summary>
-    /// <returns>The maximum length in bits for an RSA key stored in this security media as a signed integer.</returns>
+    /// <summary>Returns the maximum key length in bytes supported.</summary>
+    /// <returns>The maximum length in bytes for an RSA key stored in this security media as a signed integer.</returns>
     /// <remarks>The effective value should be returned, which may depend on the installed key machinery.</remarks>
     // @access=protected
     // @meta=virtual|override

@@ -849,10 +849,10 @@ namespace Galvira.FinModel
                 if (aEntry.CurrencyCode != m_aAcct.Currency) {
                     continue;     // don't count foreign currency entries
                 }
-                // All entries of one date share the balance before the first of them, so
-                // EntryBalance with fOpening returns the same value for any of them.
+                // All entries of one date share the balance after the last of them, the day's
+                // balance (EntryDayBalance).
                 if (aEntry.EntryDate != tCurrentDate) {
-                    dPreBalance = dBalance;     // opening balance of current date
+                    dPreBalance = dBalance;     // closing balance of current date
                     tCurrentDate = aEntry.EntryDate;
                 }
                 aEntry.SetEntryBalance(dBalance, dPreBalance);

@@ -321,7 +321,7 @@ namespace Galvira.FinModel
         {
             // Adds the type abbreviation in front of the text unless the text already starts with
             // it. For example, with an abbreviation of "ÜW" and a text of "Rent", the caption
-            // becomes "ÜW: Rent". A null text gives the abbreviation alone.
+            // becomes "ÜW: Rent". A null text gives the abbreviation and colon alone.
             get
             {
                 string sOrderTypeAbbr = OrderTypeAbbr + ": ";

@@ -77,7 +77,8 @@ namespace Galvira.BotBanking.Views
 
 		protected override void OnBankingFABClick()
 		{
-			// The new asset is opened in read-only mode, the same way as an existing one.
+			// The new asset is handed over like an existing one; ShowAsset opens an asset without
+			// a parent as new.
 			AcctAsset aAsset = m_aAssetsView.NewAsset();
 			if (aAsset != null)
 				Payments?.ShowAsset(aAsset, FormMode.Readonly);

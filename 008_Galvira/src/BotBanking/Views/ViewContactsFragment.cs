@@ -97,8 +97,8 @@ namespace Galvira.BotBanking.Views
 			ListView.Adapter = m_aAdapter;
 			_UpdateAdapter();
 
-			// Contacts are deleted through OnDeleteModelObjects, but multi-select action mode is
-			// switched off here.
+			// Contacts are deleted through OnDeleteModelObjects in multi-select action mode; false
+			// leaves out its Print item.
 			EnableActionMode(false);
 
 			SetEmptyText(m_aModelView.EmptyText);
