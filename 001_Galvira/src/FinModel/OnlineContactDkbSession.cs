@@ -173,7 +173,7 @@ namespace Galvira.FinModel
 						string sExpiryDate = null;
 						Regex aExpiryDateRegex = new Regex(@">\s*(\d{2}\.\d{2}\.\d{4})\s*<");
 						Match aExpiryDateMatch = aExpiryDateRegex.Match(sTrHtml);
-						if (aExpiryDateMatch != null)
+						if (aExpiryDateMatch.Success)
 						{
 							GroupCollection aMatchGroups = aExpiryDateMatch.Groups;
 							if (aMatchGroups != null && aMatchGroups.Count > 1)
