@@ -142,8 +142,8 @@ namespace Galvira.BotUtil
 
 				if (aMethodManager != null)
 				{
-					// With no view, a null window token is passed on to the input method manager.
-					aMethodManager.HideSoftInputFromWindow (aView != null ? aView.WindowToken : null, 0);
+					// With no view, the window's own token is passed on to the input method manager.
+					aMethodManager.HideSoftInputFromWindow (aView != null ? aView.WindowToken : aActivity.Window.DecorView.WindowToken, 0);
 				}
 			}
 			catch
