@@ -261,7 +261,8 @@ namespace Galvira.BankingVision
 			__AddMatch(m_aInvoiceNumberChip, INTENT_EXTRA_INVOICENUMBER);
 			__AddMatch(m_aClientNumberChip, INTENT_EXTRA_CLIENTNUMBER);
 			TextRecogMatch aAmountMatch = m_aAmountChip.SelectedMatch;
-			if (aAmountMatch != null)
+			// An amount beyond the int range of cents is left out.
+			if (aAmountMatch != null && (decimal)aAmountMatch.MatchValue * 100M <= int.MaxValue)
 				aResultIntent.PutExtra(INTENT_EXTRA_AMOUNT, (int)((decimal)aAmountMatch.MatchValue * 100M));
 
 			SetResult(Result.Ok, aResultIntent);
