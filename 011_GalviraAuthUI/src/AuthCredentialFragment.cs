@@ -108,6 +108,11 @@ namespace Galvira.AuthUI
     //----OnCreateView
     public override View OnCreateView(LayoutInflater aInflater, ViewGroup aViewGroup, Bundle aSavedInstanceState)
     {
+      if (g_aCredential == null)
+      {
+        DismissAllowingStateLoss();
+        return null;
+      }
       View aView = aInflater.Inflate(Resource.Layout.authcredentialfragment, aViewGroup, false);
       //--Init View--
       aView.FindViewById<TextView>(Android.Resource.Id.Title).Text = g_aCredential.Caption;
@@ -367,6 +372,11 @@ namespace Galvira.AuthUI
       if (Dialog != null)
       {
         Dialog.SetDismissMessage(null);
+      }
+      if (m_aActionButton == null)
+      {
+        base.OnDestroyView();
+        return;
       }
       //--Remember the authentication method being used--
       if (g_aCredential.ChallengeHHDUC != null)
