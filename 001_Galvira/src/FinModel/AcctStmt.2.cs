@@ -1,6 +1,0 @@
-using Galvira.Swift;
-using Galvira.Util;
-
-namespace Galvira.FinModel
-{
-}
