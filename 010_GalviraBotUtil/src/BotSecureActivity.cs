@@ -29,15 +29,15 @@ namespace Galvira.BotUtil
         static bool g_fScreenShotEnabled = true;
 
         static long g_nLastUserInteraction;
-        static bool g_fBazinga;
-        static bool g_fSuppressBazinga;
+        static bool g_fTimedOut;
+        static bool g_fSuppressTimeout;
         
 		/// <summary>
 		/// Created once per process with no callback; the resumed activity sets itself as callback
 		/// when background locking is on.
 		/// </summary>
 		static BotProcessLifecycleTracker g_aAppLifecycleTracker = BotProcessLifecycleTracker.Register( null );
-		static bool g_fBazingaOnEnterBackground;
+		static bool g_fTimeoutOnEnterBackground;
 
 		bool m_fEnableTimeout = true;
 		Android.OS.Handler m_aTimeoutHandler;
@@ -56,8 +56,8 @@ namespace Galvira.BotUtil
 
 		public static bool SuppressTimeout
 		{
-			get{ return g_fSuppressBazinga; }
-			set{ g_fSuppressBazinga = value; }
+			get{ return g_fSuppressTimeout; }
+			set{ g_fSuppressTimeout = value; }
 		}
 
 		public static int TimeoutMilliseconds
@@ -111,13 +111,13 @@ namespace Galvira.BotUtil
 			set{ g_fScreenShotEnabled = value; }
 		}
 
-		public static bool BazingaOnEnterBackground
+		public static bool TimeoutOnEnterBackground
 		{
-			get{ return g_fBazingaOnEnterBackground; }
-			set{ g_fBazingaOnEnterBackground = value; }
+			get{ return g_fTimeoutOnEnterBackground; }
+			set{ g_fTimeoutOnEnterBackground = value; }
 		}
 
-		protected virtual void OnBazinga()
+		protected virtual void OnTimeout()
 		{
 			SetResult( Result.Canceled );
 			Finish();
@@ -137,7 +137,7 @@ namespace Galvira.BotUtil
 		protected override void OnCreate( Bundle aSavedInstanceState )
 		{
 			// A new screen clears the locked flag and starts counting inactivity from now.
-			g_fBazinga = false;
+			g_fTimedOut = false;
 			g_nLastUserInteraction = SystemClock.ElapsedRealtime();
 			base.OnCreate( aSavedInstanceState );
 		}
@@ -149,27 +149,27 @@ namespace Galvira.BotUtil
 			// applies to the next screen shown.
 			Window.SetFlags( g_fScreenShotEnabled ? 0 : WindowManagerFlags.Secure, WindowManagerFlags.Secure );
 
-			if( g_fBazingaOnEnterBackground )
+			if( g_fTimeoutOnEnterBackground )
 				g_aAppLifecycleTracker.Callback = this;
 
 			if( EnableTimeout )
 			{
 				// A lock that happened while another screen was active closes this screen too, so
 				// the whole stack unwinds.
-				if( g_fBazinga )
+				if( g_fTimedOut )
 				{
-					OnBazinga();
+					OnTimeout();
 					return;
 				}
 
-				if( !g_fSuppressBazinga )
+				if( !g_fSuppressTimeout )
 				{
 					long nElapsedTime = SystemClock.ElapsedRealtime();
 					// Time spent paused or in the background counts, since ElapsedRealtime keeps
 					// running during sleep.
 					if( nElapsedTime - g_nLastUserInteraction > TimeoutMilliseconds )
 					{
-						_Bazinga();
+						_Timeout();
 						return;
 					}
 				}
@@ -224,8 +224,8 @@ namespace Galvira.BotUtil
 
 		public void AppDidEnterBackground()
 		{
-			if( g_fBazingaOnEnterBackground )
-				_Bazinga();
+			if( g_fTimeoutOnEnterBackground )
+				_Timeout();
 		}
 
 		void _StopSecurityTimeout()
@@ -241,22 +241,22 @@ namespace Galvira.BotUtil
 		void _TimeoutHandler()
 		{
 			// While suppressed the timer is rearmed instead of locking.
-			if( g_fSuppressBazinga )
+			if( g_fSuppressTimeout )
 			{
 				RestartSecurityTimeout();
 				return;
 			}
 
-			_Bazinga();
+			_Timeout();
 		}
 
-		void _Bazinga()
+		void _Timeout()
 		{
-			// OnBazinga runs only once until a new screen is created; later calls are ignored.
-			if( g_fBazinga == false )
+			// OnTimeout runs only once until a new screen is created; later calls are ignored.
+			if( g_fTimedOut == false )
 			{
-				OnBazinga();
-				g_fBazinga = true;
+				OnTimeout();
+				g_fTimedOut = true;
 			}
 		}
 

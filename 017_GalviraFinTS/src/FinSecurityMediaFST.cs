@@ -142,9 +142,9 @@ namespace Galvira.FinTS
 				if (aDataEntry.Selector.StartsWith("PSID~RSAKEY|"))
 				{
 					byte[] vbPlain = _DecryptDataEntry(aDataEntry, vbFileSC);
-					FinSegment aXirsak = new FinSegment();
-					aXirsak.ParseBytes(vbPlain, 0, vbPlain.Length);
-					_AddKey(aDataEntry.Selector, aXirsak, vbFileSC);
+					FinSegment aKeySegment = new FinSegment();
+					aKeySegment.ParseBytes(vbPlain, 0, vbPlain.Length);
+					_AddKey(aDataEntry.Selector, aKeySegment, vbFileSC);
 				}
 			}
 			return FinAuthenticateResult.Success;
@@ -252,11 +252,11 @@ namespace Galvira.FinTS
 			return null;
 		}
 
-		private void _AddKey(string sSelector, FinSegment aXirsak, byte[] vbFileSC)
+		private void _AddKey(string sSelector, FinSegment aKeySegment, byte[] vbFileSC)
 		{
 			FinSecureKeyType nKeyType;
-			string sKeyType = aXirsak.GetStringElement(2, 4);
-			string sKeySource = aXirsak.GetStringElement(3, 1);
+			string sKeyType = aKeySegment.GetStringElement(2, 4);
+			string sKeySource = aKeySegment.GetStringElement(3, 1);
 			if (sKeySource == "S")
 			{
 				switch (sKeyType)
@@ -296,13 +296,13 @@ namespace Galvira.FinTS
 			byte[] vbPublic = null;
 			byte[] vbPrivate = null;
 			CryRipeMD160 aDigest = new CryRipeMD160();
-			FinByteBuffer aPublicSalt = aXirsak.GetBinaryElement(4, 1);
+			FinByteBuffer aPublicSalt = aKeySegment.GetBinaryElement(4, 1);
 			aDigest.Initialize();
 			aDigest.HashCore(vbFileSC);
 			aDigest.HashCore(aPublicSalt.Bytes, aPublicSalt.Offset, aPublicSalt.Length);
 			byte[] vbPublicT = aDigest.HashFinal();
-			FinByteBuffer aPublicCheck = aXirsak.GetBinaryElement(4, 2);
-			FinByteBuffer aPublicData = aXirsak.GetBinaryElement(4, 3);
+			FinByteBuffer aPublicCheck = aKeySegment.GetBinaryElement(4, 2);
+			FinByteBuffer aPublicData = aKeySegment.GetBinaryElement(4, 3);
 			// A key with no public check or public data is skipped silently, and so is a user key
 			// with no private data.
 			if (aPublicCheck == null || aPublicData == null)
@@ -313,12 +313,12 @@ namespace Galvira.FinTS
 			// Only user keys ("U") carry a private part; bank keys ("S") keep vbPrivate null.
 			if (sKeySource == "U")
 			{
-				FinByteBuffer aPrivateSalt = aXirsak.GetBinaryElement(5, 1);
+				FinByteBuffer aPrivateSalt = aKeySegment.GetBinaryElement(5, 1);
 				aDigest.Initialize();
 				aDigest.HashCore(vbFileSC);
 				aDigest.HashCore(aPrivateSalt.Bytes, aPrivateSalt.Offset, aPrivateSalt.Length);
 				byte[] vbPrivateT = aDigest.HashFinal();
-				FinByteBuffer aPrivateData = aXirsak.GetBinaryElement(5, 2);
+				FinByteBuffer aPrivateData = aKeySegment.GetBinaryElement(5, 2);
 				if (aPrivateData == null)
 				{
 					return;
@@ -326,12 +326,12 @@ namespace Galvira.FinTS
 				vbPrivate = _DecryptWithT(aPrivateData.Bytes, aPrivateData.Offset, aPrivateData.Length, vbPrivateT);
 			}
 			FinSecureKey aKey = new FinSecureKey(vbPublic, vbPrivate);
-			aKey.CountryCode = aXirsak.GetStringElement(2, 1);
-			aKey.BankCode = aXirsak.GetStringElement(2, 2);
-			aKey.UserID = aXirsak.GetStringElement(2, 3);
+			aKey.CountryCode = aKeySegment.GetStringElement(2, 1);
+			aKey.BankCode = aKeySegment.GetStringElement(2, 2);
+			aKey.UserID = aKeySegment.GetStringElement(2, 3);
 			aKey.KeyType = nKeyType;
-			aKey.KeyNumber = aXirsak.GetIntegerElement(2, 5);
-			aKey.KeyVersion = aXirsak.GetIntegerElement(2, 6);
+			aKey.KeyNumber = aKeySegment.GetIntegerElement(2, 5);
+			aKey.KeyVersion = aKeySegment.GetIntegerElement(2, 6);
 			// The last character of the selector gives the key state: 'A' means active and 'T'
 			// means passive.
 			switch (sSelector[sSelector.Length - 1])
