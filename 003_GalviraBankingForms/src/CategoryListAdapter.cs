@@ -77,7 +77,7 @@ namespace Galvira.BankingForms
 
 		public override Java.Lang.Object GetItem(int nPosition)
 		{
-			return new Java.Lang.Long((long)GetItemId(nPosition));
+			return new Java.Lang.Long(GetItemId(nPosition));
 		}
 
 		/// <summary>

@@ -70,7 +70,7 @@ namespace Galvira.BankingForms
         {
             NewAcctWizard aWizard = (NewAcctWizard)aObject;
 
-            FormSelectorItem aItem = m_aAcctTypeListBox.SelectedItem as FormSelectorItem;
+            FormSelectorItem aItem = m_aAcctTypeListBox.SelectedItem;
             if (aItem != null)
             {
                 // The item's object is the type string built in fill-in, turned back into the enum

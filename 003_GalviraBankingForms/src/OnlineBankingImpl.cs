@@ -71,7 +71,7 @@ public class OnlineBankingImpl : OnlineBanking {
 
 		// If there is a docket view visible, use it.
 
-		Activity aMainActivity = (Activity)m_aActivity;
+		Activity aMainActivity = m_aActivity;
 		// The inline docket bar is used only when the current activity layout has a container for
 		// it.
 		bool fHasDocket = aMainActivity.FindViewById(Resource.Id.mainactivity_docket) != null;

@@ -62,7 +62,7 @@ namespace Galvira.BankingForms
 			{
 				// Round-trips stored seconds through GetInterval so the selector index matches the
 				// enum the strings are ordered by.
-				ReplenishInterval nIntv	= (ReplenishInterval)ReplenishTasks.GetInterval( ReplenishTasks.IntervalSeconds );
+				ReplenishInterval nIntv	= ReplenishTasks.GetInterval( ReplenishTasks.IntervalSeconds );
 				m_aReplenishPeriodSelector.SelectedIndex	= (int)nIntv;
 			}
 			else

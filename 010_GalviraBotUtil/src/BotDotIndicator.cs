@@ -61,7 +61,7 @@ public class BotDotIndicator : View
         {
             // Zero is allowed and measures to the suggested minimum size with nothing drawn.
             // Negative values throw.
-            int nValue = (int)value;
+            int nValue = value;
             if (nValue < 0)
             {
                 throw new ArgumentException();
@@ -90,7 +90,7 @@ public class BotDotIndicator : View
         }
         set
         {
-            int nValue = (int)value;
+            int nValue = value;
             // Set Count before SelectedIndex, or a valid index is cleared to -1 while Count is
             // still too small.
             if (nValue < 0 || nValue >= m_nCount)
@@ -113,7 +113,7 @@ public class BotDotIndicator : View
         }
         set
         {
-            int nValue = (int)value;
+            int nValue = value;
             // The same rule as SelectedIndex: set Count first.
             if (nValue < 0 || nValue >= m_nCount)
             {

@@ -55,7 +55,7 @@ public class AuthTanBeamerView: View, Java.Lang.IRunnable {
 		}
 
 	protected override void OnMeasure(Int32 nWidthMeasureSpec, Int32 nHeightMeasureSpec) {
-		MeasureSpecMode aMeasureSpecMode = (MeasureSpecMode)MeasureSpec.GetMode(nWidthMeasureSpec);
+		MeasureSpecMode aMeasureSpecMode = MeasureSpec.GetMode(nWidthMeasureSpec);
 		Int32 nWidth;
 		// With no size limit from the parent, the view falls back to its suggested minimum size.
 		if ((aMeasureSpecMode == MeasureSpecMode.Exactly) || (aMeasureSpecMode == MeasureSpecMode.AtMost)) {
@@ -64,7 +64,7 @@ public class AuthTanBeamerView: View, Java.Lang.IRunnable {
 		else {
 			nWidth = SuggestedMinimumWidth;
 			}
-		aMeasureSpecMode = (MeasureSpecMode)MeasureSpec.GetMode(nHeightMeasureSpec);
+		aMeasureSpecMode = MeasureSpec.GetMode(nHeightMeasureSpec);
 		Int32 nHeight;
 		if ((aMeasureSpecMode == MeasureSpecMode.Exactly) || (aMeasureSpecMode == MeasureSpecMode.AtMost)) {
 			nHeight = MeasureSpec.GetSize(nHeightMeasureSpec);

@@ -478,10 +478,10 @@ namespace Galvira.Scraper
 		{
 			// Missing or non-numeric values fall back to 0 here, not to the field initialiser of
 			// 90.
-			m_nMaxStatementDays = (int)js.GetIfNotNaN<int>("m_nMaxStatementDays", 0);
+			m_nMaxStatementDays = js.GetIfNotNaN<int>("m_nMaxStatementDays", 0);
 			m_jsUserDetails = js["m_jsUserDetails"] as JsonObject;
 			m_vjsAccts = js["m_vjsAccts"] as JsonArray;
-			m_nState = (ScraperSessionState)js.GetIfNotNaN<ScraperSessionState>("m_nState", ScraperSessionState.Null);
+			m_nState = js.GetIfNotNaN<ScraperSessionState>("m_nState", ScraperSessionState.Null);
 
 			// The contact is optional in saved state; when absent the existing m_aContact is kept.
 			if (js.HasOwnProperty("m_aContact"))

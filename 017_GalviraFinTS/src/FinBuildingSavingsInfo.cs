@@ -71,7 +71,7 @@ namespace Galvira.FinTS
 
         public BuildingSavingsAcctType AcctType
         {
-            get { return (BuildingSavingsAcctType)m_nAcctType; }
+            get { return m_nAcctType; }
         }
 
 
@@ -81,7 +81,7 @@ namespace Galvira.FinTS
 
         public BuildingSavingsContractStatus ContractStatus
         {
-            get { return (BuildingSavingsContractStatus)m_nContractStatus; }
+            get { return m_nContractStatus; }
         }
 
 

@@ -88,7 +88,7 @@ namespace Galvira.FinTS
 			// Payee account, completed from IBAN and BIC where
 			// its fields are missing.
 			//
-			FinAcct aOrderingCustAcct = aIntRemitt.PayeeAcct.Clone() as FinAcct;
+			FinAcct aOrderingCustAcct = aIntRemitt.PayeeAcct.Clone();
 			if (aOrderingCustAcct.AcctNo == null || aOrderingCustAcct.AcctNo == "")
 			{
 				// For IBANs longer than 30 characters the leading four characters are removed

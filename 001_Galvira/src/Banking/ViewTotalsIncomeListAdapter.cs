@@ -129,7 +129,7 @@ namespace Galvira.Banking
 
 			TextView aCatName = (TextView) aConvertView.FindViewById(Resource.Id.ListItem_Heading_Amount_Name);
 			TextView aCatAmount = (TextView) aConvertView.FindViewById(Resource.Id.ListItem_Heading_Amount_Value);
-			View aCatGauge = (View) aConvertView.FindViewById(Resource.Id.ListItem_Child_Amount_Gauge);
+			View aCatGauge = aConvertView.FindViewById(Resource.Id.ListItem_Child_Amount_Gauge);
 			TextView aCatPercent = (TextView) aConvertView.FindViewById(Resource.Id.ListItem_Child_Amount_Percent);
 
 			aCatName.Text = aCat.Name;

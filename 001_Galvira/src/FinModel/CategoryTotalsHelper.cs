@@ -86,8 +86,8 @@ namespace Galvira.FinModel
                     // This is the offset of the quarter's first month within a three-month cycle.
                     // With StartMonth 2 it is 1, so quarters begin in February, May, August and
                     // November.
-                    int nQuarterStartMonth = (int)((m_aSettings.StartMonth-1)%3);
-                    nCurMonth = (int)((tDate.Month-1)%3);
+                    int nQuarterStartMonth = (m_aSettings.StartMonth-1)%3;
+                    nCurMonth = (tDate.Month-1)%3;
                     // Quarter starts are always the first of a month, and the start day and salary
                     // settings are ignored here.
                     tStartDate = new DateTime(tDate.Year,tDate.Month,1);

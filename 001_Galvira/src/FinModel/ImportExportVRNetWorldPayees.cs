@@ -54,17 +54,17 @@ public class ImportExportVRNetWorldPayees : ImportExportCsv
 	{
 		CsvValues aCsv = aCsvFile.CreateValues((int)CsvPayeeIndex._NumValues);
            
-		aCsv[(int)CsvPayeeIndex.Name] = "Name" as string;
-		aCsv[(int)CsvPayeeIndex.FirstName] = "Vorname" as string;
-		aCsv[(int)CsvPayeeIndex.StreetAdress] = "Adresse" as string;
-		aCsv[(int)CsvPayeeIndex.City] = "Wohnort" as string;
-		aCsv[(int)CsvPayeeIndex.ZipCode] = "Postleitzahl" as string;
-		aCsv[(int)CsvPayeeIndex.Company] = "Firma" as string;
-		aCsv[(int)CsvPayeeIndex.AcctNo] = "Kontonummer" as string;
-		aCsv[(int)CsvPayeeIndex.BankCode] = "Bankleitzahl" as string;
-		aCsv[(int)CsvPayeeIndex.Branch] = "Filiale" as string;
-		aCsv[(int)CsvPayeeIndex.IBAN] = "IBAN" as string;
-		aCsv[(int)CsvPayeeIndex.BIC] = "BIC (Swift-Code)" as string;
+		aCsv[(int)CsvPayeeIndex.Name] = "Name";
+		aCsv[(int)CsvPayeeIndex.FirstName] = "Vorname";
+		aCsv[(int)CsvPayeeIndex.StreetAdress] = "Adresse";
+		aCsv[(int)CsvPayeeIndex.City] = "Wohnort";
+		aCsv[(int)CsvPayeeIndex.ZipCode] = "Postleitzahl";
+		aCsv[(int)CsvPayeeIndex.Company] = "Firma";
+		aCsv[(int)CsvPayeeIndex.AcctNo] = "Kontonummer";
+		aCsv[(int)CsvPayeeIndex.BankCode] = "Bankleitzahl";
+		aCsv[(int)CsvPayeeIndex.Branch] = "Filiale";
+		aCsv[(int)CsvPayeeIndex.IBAN] = "IBAN";
+		aCsv[(int)CsvPayeeIndex.BIC] = "BIC (Swift-Code)";
 
 		// Write header:
 		aCsvFile.WriteHeader(aCsv);

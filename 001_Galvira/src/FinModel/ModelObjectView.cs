@@ -345,7 +345,7 @@ namespace Galvira.FinModel
 
 		protected virtual ModelDocument  OnCreateReportDocument()
 		{
-			return (ModelDocument)m_aModel.CreateReportDocument (m_nViewID, null);
+			return m_aModel.CreateReportDocument (m_nViewID, null);
 		}
 
 

@@ -50,7 +50,7 @@ namespace Galvira.FinTS.Banks
 
 		public override int Version
 		{
-			get  {  return ((int) m_nVersion);  }
+			get  {  return m_nVersion;  }
 			set
 			{
 				// The limit keeps the value within the UInt16 field and the two-byte word written
@@ -140,7 +140,7 @@ namespace Galvira.FinTS.Banks
 				// TimeSpan.Days truncates toward zero, so a time of day after BASEDATE counts only
 				// whole days. For example, 3.9 days is stored as 3.
 				TimeSpan tsDays = value - FinBanksInfo.BASEDATE;
-				int nDays = (int) tsDays.Days;
+				int nDays = tsDays.Days;
 				// Out-of-range dates are clamped rather than rejected. A date before BASEDATE
 				// reads back as BASEDATE, and one far in the future reads back as BASEDATE plus
 				// 65535 days.

@@ -303,7 +303,7 @@ namespace Galvira.BotBanking.Shared
 			aDatePicker.AddOnPositiveButtonClickListener(new PositiveButtonClickListener(m_aTotalsView));
 			// The listener holds only the totals view, so picking a date never refers back to this
 			// fragment.
-			aDatePicker.Show(((FragmentActivity)Activity).SupportFragmentManager, "aDatePicker");
+			aDatePicker.Show(Activity.SupportFragmentManager, "aDatePicker");
 		}
 
 
@@ -498,8 +498,8 @@ namespace Galvira.BotBanking.Shared
 				SKRect chartRect = m_aChartView.GetChartRect();
 				// FirstColumnSelected was checked to be at least 0, so the cast gives a valid
 				// column.
-				SKRect firstColumnRect = chartRenderer.ComputeColumnRect(chartRect, (int) m_aChart.FirstColumnSelected);
-				SKRect lastColumnRect = chartRenderer.ComputeColumnRect(chartRect, (int) m_aChart.LastColumnSelected);
+				SKRect firstColumnRect = chartRenderer.ComputeColumnRect(chartRect, m_aChart.FirstColumnSelected);
+				SKRect lastColumnRect = chartRenderer.ComputeColumnRect(chartRect, m_aChart.LastColumnSelected);
 
 				// Scrolls only when the selected columns are not fully visible, aligning the first
 				// one to the left edge minus the chart padding.

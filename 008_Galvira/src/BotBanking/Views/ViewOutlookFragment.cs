@@ -121,7 +121,7 @@ namespace Galvira.BotBanking.Views
 		// ------------------------------------------------------------------------
 		protected override void OnBankingListViewItemClick(int nPosition)
 		{
-			Paymt aPaymt = ((BotBanking.ListAdapters.PaymtListAdapter)m_aAdapter).GetPaymtAt(nPosition);
+			Paymt aPaymt = m_aAdapter.GetPaymtAt(nPosition);
 			// A null payment means the row at that position holds no payment.
 			if (aPaymt != null)
 			{
@@ -146,7 +146,7 @@ namespace Galvira.BotBanking.Views
 		// ------------------------------------------------------------------------
 		protected override ModelObject OnBankingGetObjectAt(int nPosition)
 		{
-			return ((BotBanking.ListAdapters.PaymtListAdapter)m_aAdapter).GetPaymtAt(nPosition);
+			return m_aAdapter.GetPaymtAt(nPosition);
 		}
 		//## --END METHOD--
 
@@ -165,7 +165,7 @@ namespace Galvira.BotBanking.Views
 		{
 			// The empty text is set after the items so it reflects the current list.
 			Paymt[] vPaymts = m_aModelView.GetObjects();
-			((BotBanking.ListAdapters.PaymtListAdapter)m_aAdapter).SetItems(vPaymts);
+			m_aAdapter.SetItems(vPaymts);
 			SetEmptyText(m_aModelView.EmptyText);
 		}
 		//## --END METHOD--
