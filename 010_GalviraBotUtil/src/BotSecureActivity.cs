@@ -22,7 +22,7 @@ namespace Galvira.BotUtil
 		/// <summary>
 		/// int.MaxValue, used as a marker meaning the timeout is disabled.
 		/// </summary>
-		const int TIMEOUT_OFF = 2147483647;
+		const int TIMEOUT_OFF = int.MaxValue;
 
 		static Java.Util.Locale g_aLocale;
         static int g_nTimeoutMilliseconds;

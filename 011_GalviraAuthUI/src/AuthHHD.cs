@@ -102,7 +102,7 @@ public class AuthHHD : IDisposable {
 	public void OnRequestPermissionsResult(Int32 nRequestCode, String[] vsPermissions, [GeneratedEnum] Permission[] vnGrantResults) {
 		// Only answers to request code 7473 are handled, and only after TransmitHHDUC has created
 		// the host.
-		if ((nRequestCode == 7473) && (m_aHHDHost != null)) {
+		if ((nRequestCode == HHDHost.REQUESTCODE_REQUESTPERMISSIONS) && (m_aHHDHost != null)) {
 			if (m_aHHDHost.HavePermissions()) {
 				_TransmitHHDUC();
 				}

@@ -65,16 +65,16 @@ namespace Galvira.Banking
 			string sMessage = null;
 
 			string sSubject = m_aSubjectTextComp.Text;
-			if (sSubject != null && sSubject.Length > 35)
+			if (sSubject != null && sSubject.Length > OrderCustMsg.MAXSUBJECTLENGTH)
 			{
-                sMessage = string.Format(Txt.Get("OrderCustMsgPanel_Subjecttoolong"), 35);
+                sMessage = string.Format(Txt.Get("OrderCustMsgPanel_Subjecttoolong"), OrderCustMsg.MAXSUBJECTLENGTH);
 			}
 			else
 			{
 				string sBodyText = m_aBodyTextComp.Text;
-				if (sBodyText == null || sBodyText.Length > 2048)
+				if (sBodyText == null || sBodyText.Length > OrderCustMsg.MAXBODYTEXTLENGTH)
 				{
-                    sMessage = string.Format(Txt.Get("OrderCustMsgPanel_Bodytexterror"), 2048);
+                    sMessage = string.Format(Txt.Get("OrderCustMsgPanel_Bodytexterror"), OrderCustMsg.MAXBODYTEXTLENGTH);
 				}
 			}
 

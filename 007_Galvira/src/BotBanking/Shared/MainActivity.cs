@@ -382,11 +382,11 @@ namespace Galvira.BotBanking.Shared
                     {
                         // Codes 2003 and 2004 are shared with OnActivityResult, where the grab
                         // results are routed to NewGrabbedRemitt.
-                        case 2003:
+                        case PaymentsImpl.REQUESTCODE_GRABREMITTQR:
                             Payments.StartGrabQR();
                             break;
 
-                        case 2004:
+                        case PaymentsImpl.REQUESTCODE_GRABREMITTPHOTO:
                             Payments.StartGrabPhoto();
                             break;
                     }
@@ -434,7 +434,7 @@ namespace Galvira.BotBanking.Shared
                     NavigateTo(ViewID.Home);
                     break;
 
-                case 1002:
+                case OnlineBankingImpl.REQUESTCODE_ONLINEINITIALIZECONTACT:
                     if(nResultCode == Result.Ok && g_aNewWizard != null && g_aNewWizard.NewContact != null)
                     {
                         m_aBanking.ShowIniLetter(g_aNewWizard.NewContact);
@@ -443,7 +443,7 @@ namespace Galvira.BotBanking.Shared
                     g_aNewWizard = null;
                     break;
 
-                case 2005:
+                case PaymentsImpl.REQUESTCODE_GRABPAYEEQR:
                     PaymtGrabResult aQRResult = QRCodeGrabber.ContinueGrab(nResultCode, aIntent);
 
                     if (aQRResult.IsSuccess)
@@ -452,7 +452,7 @@ namespace Galvira.BotBanking.Shared
                     }
                     break;
 
-                case 2006:
+                case PaymentsImpl.REQUESTCODE_GRABPAYEEPHOTO:
                     PaymtGrabResult aPhotoResult = PhotoGrabber.ContinueGrab(nResultCode, aIntent);
 
                     if (aPhotoResult.IsSuccess)
@@ -461,7 +461,7 @@ namespace Galvira.BotBanking.Shared
                     }
                     break;
 
-                case 2003:
+                case PaymentsImpl.REQUESTCODE_GRABREMITTQR:
                     PaymtGrabResult aRemittResult = QRCodeGrabber.ContinueGrab(nResultCode, aIntent);
 
                     if(aRemittResult.IsSuccess)
@@ -470,7 +470,7 @@ namespace Galvira.BotBanking.Shared
                     }
                     break;
 
-                case 2004:
+                case PaymentsImpl.REQUESTCODE_GRABREMITTPHOTO:
                     PaymtGrabResult aRemittPhotoResult = PhotoGrabber.ContinueGrab(nResultCode, aIntent);
 
                     if(aRemittPhotoResult.IsSuccess)
@@ -486,7 +486,7 @@ namespace Galvira.BotBanking.Shared
                     }
                     break;
 
-                case 1001:
+                case OnlineBankingImpl.REQUESTCODE_ONLINEBANKINGACTIVITY:
                     break;
             }
 
