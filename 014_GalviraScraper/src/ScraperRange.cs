@@ -242,7 +242,8 @@ namespace Galvira.Scraper
 
 					case ScraperElementPart.OuterHtml:
 						nStart = oMatch.Index;
-						nEnd = this._FindEndTag(sTag, oMatch.Index + oMatch.Length, out _);
+						// The outer range includes the closing tag itself, as in ScrapeAllElements.
+						this._FindEndTag(sTag, oMatch.Index + oMatch.Length, out nEnd);
 						break;
 
 					case ScraperElementPart.InnerHtml:

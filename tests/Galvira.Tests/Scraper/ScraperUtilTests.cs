@@ -48,5 +48,11 @@ namespace Galvira.Tests.Scraper
 			Assert.Equal("/out", ScraperHelper.ScrapeLinkContaining(HTML, "Beenden"));
 			Assert.Equal("B & C", HtmlUtil.HtmlDecode(HtmlUtil.StripHtmlTags("<b>B &amp; C</b>")));
 		}
+
+		[Fact]
+		public void ScraperRangeReadsElementsAndAttributesAsWritten()
+		{
+			Assert.Equal("<b>x</b>", new ScraperRange("<div><b>x</b></div>").ScrapeElementByPosition("b", 0, ScraperElementPart.OuterHtml).HtmlRange);
+		}
 	}
 }
