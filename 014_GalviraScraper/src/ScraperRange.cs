@@ -652,7 +652,8 @@ namespace Galvira.Scraper
 						else
 						{
 							oAttrName.Length = 0;
-							ns = State.STARTNAME; //name was wrong - start again...
+							oAttrName.Append(ch);
+							ns = State.COLLECTNAME; //name was wrong - ch starts the next name
 						}
 					}
 					break;

@@ -53,6 +53,7 @@ namespace Galvira.Tests.Scraper
 		public void ScraperRangeReadsElementsAndAttributesAsWritten()
 		{
 			Assert.Equal("<b>x</b>", new ScraperRange("<div><b>x</b></div>").ScrapeElementByPosition("b", 0, ScraperElementPart.OuterHtml).HtmlRange);
+			Assert.Equal("1", new ScraperRange("<input type=\"checkbox\" checked name=\"agb\" value=\"1\">").ScrapeInputValue("agb"));
 		}
 	}
 }
