@@ -509,8 +509,8 @@ namespace Galvira.Scraper
 		private static Regex _BuildElementTagRegex(string sTag)
 		{
 			// The tag name is inserted unescaped into the pattern, and group 1 captures the
-			// attribute text. "\s*" also lets "<a" match "<abbr ...>", for example.
-			return new Regex("<" + sTag + @"\s*([^>]*)>", RegexOptions.IgnoreCase);
+			// attribute text. The name must end after sTag, so "<a" does not match "<abbr ...>".
+			return new Regex("<" + sTag + @"(?![\w-])\s*([^>]*)>", RegexOptions.IgnoreCase);
 		}
 
 		private int _FindEndTag(string sTag, int nStartOffset, out int nEndOffset)
