@@ -159,9 +159,10 @@ namespace Galvira.Scraper
 		{
 			get
 			{
-				// Tags are stripped before a second decode, and the result is trimmed with no
-				// length limit.
-				return ScraperUtil.Trim(HtmlUtil.HtmlDecode(HtmlUtil.StripHtmlTags(this.HtmlRange)), int.MaxValue);
+				// Tags are stripped from the raw slice before its one decode, so "&lt;b&gt;" stays
+				// text, and the result is trimmed with no length limit.
+				if (IsNull) return null;
+				return ScraperUtil.Trim(HtmlUtil.HtmlDecode(HtmlUtil.StripHtmlTags(m_sHtml.Substring(m_nOffset, m_nLength))), int.MaxValue);
 			}
 		}
 
