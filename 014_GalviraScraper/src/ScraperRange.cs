@@ -604,8 +604,8 @@ namespace Galvira.Scraper
 				case State.STARTNAME:
 					if (ch == '/')
 					{
-						// "/" ends the scan even outside quotes, so in an unquoted value such as
-						// href=/x, the value stops at the slash.
+						// "/" between attributes ends the scan; in an unquoted value such as
+						// href=/a/b, only a "/" at the end of the tag does.
 						ns = State.DONE; //for self-closing tag, no more attributes
 					}
 					else if (!fSpace)
@@ -673,7 +673,7 @@ namespace Galvira.Scraper
 					break;
 
 				case State.COLLECTVALUE:
-					if (ch == '/')
+					if ((ch == '/') && (i == sAttrs.Length - 1))
 					{
 						ns = State.DONE; //for self-closing tag, no more attributes
 					}

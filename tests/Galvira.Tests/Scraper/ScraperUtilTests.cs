@@ -56,6 +56,7 @@ namespace Galvira.Tests.Scraper
 			Assert.Equal("1", new ScraperRange("<input type=\"checkbox\" checked name=\"agb\" value=\"1\">").ScrapeInputValue("agb"));
 			Assert.Equal("/kto", new ScraperRange("<abbr title=\"Konto\">Kto</abbr> <a href=\"/kto\">Kto</a>").ScrapeLinkContaining("Kto"));
 			Assert.Equal("1 <b> 2 &amp; 3", new ScraperRange("<td>1 &lt;b&gt; 2 &amp;amp; 3</td>").ScrapeElement("td").HtmlText);
+			Assert.Equal("/konto/umsaetze", new ScraperRange("<a href=/konto/umsaetze id=lnk>Umsätze</a>").ScrapeLink("lnk"));
 		}
 	}
 }
