@@ -159,9 +159,10 @@ namespace Galvira.Scraper
 		{
 			get
 			{
-				// Tags are stripped before a second decode, and the result is trimmed with no
-				// length limit.
-				return ScraperUtil.Trim(HtmlUtil.HtmlDecode(HtmlUtil.StripHtmlTags(this.HtmlRange)), int.MaxValue);
+				// Tags are stripped from the raw slice before its one decode, so "&lt;b&gt;" stays
+				// text, and the result is trimmed with no length limit.
+				if (IsNull) return null;
+				return ScraperUtil.Trim(HtmlUtil.HtmlDecode(HtmlUtil.StripHtmlTags(m_sHtml.Substring(m_nOffset, m_nLength))), int.MaxValue);
 			}
 		}
 
@@ -242,7 +243,8 @@ namespace Galvira.Scraper
 
 					case ScraperElementPart.OuterHtml:
 						nStart = oMatch.Index;
-						nEnd = this._FindEndTag(sTag, oMatch.Index + oMatch.Length, out _);
+						// The outer range includes the closing tag itself, as in ScrapeAllElements.
+						this._FindEndTag(sTag, oMatch.Index + oMatch.Length, out nEnd);
 						break;
 
 					case ScraperElementPart.InnerHtml:
@@ -508,8 +510,8 @@ namespace Galvira.Scraper
 		private static Regex _BuildElementTagRegex(string sTag)
 		{
 			// The tag name is inserted unescaped into the pattern, and group 1 captures the
-			// attribute text. "\s*" also lets "<a" match "<abbr ...>", for example.
-			return new Regex("<" + sTag + @"\s*([^>]*)>", RegexOptions.IgnoreCase);
+			// attribute text. The name must end after sTag, so "<a" does not match "<abbr ...>".
+			return new Regex("<" + sTag + @"(?![\w-])\s*([^>]*)>", RegexOptions.IgnoreCase);
 		}
 
 		private int _FindEndTag(string sTag, int nStartOffset, out int nEndOffset)
@@ -602,8 +604,8 @@ namespace Galvira.Scraper
 				case State.STARTNAME:
 					if (ch == '/')
 					{
-						// "/" ends the scan even outside quotes, so in an unquoted value such as
-						// href=/x, the value stops at the slash.
+						// "/" between attributes ends the scan; in an unquoted value such as
+						// href=/a/b, only a "/" at the end of the tag does.
 						ns = State.DONE; //for self-closing tag, no more attributes
 					}
 					else if (!fSpace)
@@ -651,7 +653,8 @@ namespace Galvira.Scraper
 						else
 						{
 							oAttrName.Length = 0;
-							ns = State.STARTNAME; //name was wrong - start again...
+							oAttrName.Append(ch);
+							ns = State.COLLECTNAME; //name was wrong - ch starts the next name
 						}
 					}
 					break;
@@ -670,7 +673,7 @@ namespace Galvira.Scraper
 					break;
 
 				case State.COLLECTVALUE:
-					if (ch == '/')
+					if ((ch == '/') && (i == sAttrs.Length - 1))
 					{
 						ns = State.DONE; //for self-closing tag, no more attributes
 					}
