@@ -19,6 +19,7 @@ namespace Galvira.Scraper
 
         FinContact              m_aFinContact;
         FinBanking              m_aFinBanking;
+        PinCredentialManager    m_aPinCredentialManager;
         string                  m_sOrderRef;
 
         /// <summary>
@@ -46,7 +47,8 @@ namespace Galvira.Scraper
 
         /// <summary>
         /// Both objects are stored as their binary stream in Base64. The restored FinBanking gets a
-        /// credential manager without a PIN, so the PIN is not carried through save and load.
+        /// credential manager without a PIN, so the PIN is not carried through save and load; the
+        /// next OnLogin hands it the entered PIN.
         /// </summary>
         public override void OnLoad(JsonObject js)
         {
@@ -63,7 +65,8 @@ namespace Galvira.Scraper
             {
                 // This constructor does not take the contact. The link is restored from the
                 // stream.
-                m_aFinBanking = new FinBanking(new FinCredentialManager(null));
+                m_aPinCredentialManager = new PinCredentialManager(null);
+                m_aFinBanking = new FinBanking(m_aPinCredentialManager);
                 using (var stream = new MemoryStream(Convert.FromBase64String((string)js["m_aFinBanking"])))
                 {
                     m_aFinBanking.Read(stream);
@@ -131,11 +134,15 @@ namespace Galvira.Scraper
                 m_aFinContact.TanMediaName = sTanMediaName;
             }
 
-            // An existing banking object is kept across retries, so the PIN in it is the one from
-            // the first attempt or none after a reload.
+            // An existing banking object is kept across retries and gets the PIN entered now.
             if (m_aFinBanking == null)
             {
-                m_aFinBanking = new FinBanking(m_aFinContact, new PinCredentialManager(sPIN));
+                m_aPinCredentialManager = new PinCredentialManager(sPIN);
+                m_aFinBanking = new FinBanking(m_aFinContact, m_aPinCredentialManager);
+            }
+            else
+            {
+                m_aPinCredentialManager.Pin = sPIN;
             }
 
             // BeginDialog may ask for a TAN process, TAN media or a challenge. _ProduceResult
@@ -636,6 +643,11 @@ namespace Galvira.Scraper
             public PinCredentialManager(string sPin) : base((IFinCredentialForm)null)
             {
                 m_sPin = sPin;
+            }
+
+            public string Pin
+            {
+                set { m_sPin = value; }
             }
 
             public override string GetPin(FinContact aContact)

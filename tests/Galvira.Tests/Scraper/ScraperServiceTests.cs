@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Galvira.FinTS;
+using Galvira.Interweb;
 using Galvira.Json;
 using Galvira.Scraper;
 using Galvira.Sepa;
+using Galvira.Tests.FinTS;
 using Xunit;
 
 namespace Galvira.Tests.Scraper
@@ -53,6 +59,49 @@ namespace Galvira.Tests.Scraper
 			Assert.True(aSession.OnDownloadStatement(out aStmt, vAccts[0], DateTime.Today.AddDays(-30)).IsSuccess);
 			Assert.NotEmpty(aStmt.Entries);
 			Assert.All(aStmt.Entries, e => Assert.True(e.BookingDate >= DateTime.Today.AddDays(-30)));
+		}
+
+		/// <summary>
+		/// A bank message of the FinTS test bank (PIN/TAN: the segments in a cryptogram that is not
+		/// enciphered).
+		/// </summary>
+		static string _BankMessage(string sDialogID, int nMsgNo, string sSegments)
+		{
+			string sContent = "HNVSK:998:3+PIN:1+998+1+2::0+1:20240305:120000+2:2:13:@8@00000000:5:1+280:12345678:user1:V:0:0+0'" +
+				"HNVSD:999:1+@" + sSegments.Length + "@" + sSegments + "'";
+			string sEnd = "HNHBS:6:1+" + nMsgNo + "'";
+			string sHead = "HNHBK:1:3+000000000000+300+" + sDialogID + "+" + nMsgNo + "'";
+			int nSize = sHead.Length + sContent.Length + sEnd.Length;
+			return sHead.Replace("000000000000", nSize.ToString("D12")) + sContent + sEnd;
+		}
+
+		static ScraperSessionFinTS _FinTSSession(string sUrl, string sBPD, string sUPD)
+		{
+			FinContact aFinContact = new FinContact(sUrl, 300, null, "12345678", "user1");
+			if (sBPD != null)
+				aFinContact.BPD = FinBankParamData.Read(new MemoryStream(Encoding.Latin1.GetBytes(sBPD)));
+			if (sUPD != null)
+				aFinContact.UPD = FinUserParamData.Read(new MemoryStream(Encoding.Latin1.GetBytes(sUPD)));
+			aFinContact.CustSysID = "SYS1";
+			var aSession = new ScraperSessionFinTS();
+			aSession.Init(aFinContact);
+			return aSession;
+		}
+
+		[Fact]
+		public void FinTSLoginAfterAWrongPinSendsTheNewPin()
+		{
+			string sPinError = _BankMessage("D1", 1, "HIRMG:2:2+9931::PIN falsch.'");
+			string sEnd = _BankMessage("D1", 2, "HIRMG:2:2+0100::Dialog beendet.'");
+			using (FinTestBank aBank = new FinTestBank(sPinError, sEnd, sPinError, sEnd))
+			{
+				ScraperSessionFinTS aSession = _FinTSSession(aBank.Url, null, null);
+				SepaAccount[] vAccts;
+				Assert.Equal(ScraperResultCode.WrongCredentials, aSession.OnLogin(out vAccts, new JsonObject { { "Password", "Pin1st" } }).Code);
+				int nFirst = aBank.Requests.Count;
+				aSession.OnLogin(out vAccts, new JsonObject { { "Password", "Pin2nd" } });
+				Assert.Contains("Pin2nd", Encoding.Latin1.GetString(aBank.Requests[nFirst]));
+			}
 		}
 	}
 }
