@@ -293,8 +293,8 @@ namespace Galvira.Scraper
                 {
                     // At most one earlier balance of the same type is compared. A later
                     // ClosingBooked replaces an earlier one, and an earlier PreviouslyClosedBooked
-                    // replaces a later one. In every other case both are kept, because the new
-                    // balance is always added.
+                    // replaces a later one; otherwise the kept one of these two types stays alone.
+                    // Balances of other types are all kept.
                     SepaBalance opening = list.Find(x => x.Type == aBalance.Type);
                     if (opening != null)
                     {
@@ -305,6 +305,10 @@ namespace Galvira.Scraper
                         else if (aBalance.Type == SepaBalanceType.PreviouslyClosedBooked && opening.Date > aBalance.Date)
                         {
                             list.Remove(opening);
+                        }
+                        else if (aBalance.Type == SepaBalanceType.ClosingBooked || aBalance.Type == SepaBalanceType.PreviouslyClosedBooked)
+                        {
+                            continue;
                         }
                     }
 

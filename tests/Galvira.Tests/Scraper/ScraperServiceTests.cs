@@ -103,5 +103,46 @@ namespace Galvira.Tests.Scraper
 				Assert.Contains("Pin2nd", Encoding.Latin1.GetString(aBank.Requests[nFirst]));
 			}
 		}
+
+		/// <summary>A camt.052 report of the test account with an opening and a closing balance.</summary>
+		static string _Camt052(string sOpening, string sClosing)
+		{
+			return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
+				"<Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:camt.052.001.02\"><BkToCstmrAcctRpt>" +
+				"<GrpHdr><MsgId>M" + sClosing + "</MsgId><CreDtTm>2024-03-05T08:00:00</CreDtTm></GrpHdr>" +
+				"<Rpt><Id>R" + sClosing + "</Id><CreDtTm>2024-03-05T08:00:00</CreDtTm>" +
+				"<Acct><Id><IBAN>DE89370400440532013000</IBAN></Id><Ccy>EUR</Ccy></Acct>" +
+				"<Bal><Tp><CdOrPrtry><Cd>PRCD</Cd></CdOrPrtry></Tp><Amt Ccy=\"EUR\">10.00</Amt><CdtDbtInd>CRDT</CdtDbtInd><Dt><Dt>" + sOpening + "</Dt></Dt></Bal>" +
+				"<Bal><Tp><CdOrPrtry><Cd>CLBD</Cd></CdOrPrtry></Tp><Amt Ccy=\"EUR\">20.00</Amt><CdtDbtInd>CRDT</CdtDbtInd><Dt><Dt>" + sClosing + "</Dt></Dt></Bal>" +
+				"</Rpt></BkToCstmrAcctRpt></Document>";
+		}
+
+		[Fact]
+		public void FinTSCamtReportsGiveOneOpeningAndOneClosingBalance()
+		{
+			const string BPD =
+				"HIBPA:5:3:4+12+280:12345678+Testbank+3+1+300+0'" +
+				"HICAZS:6:1:4+1+1+0+90:N:N:urn?:iso?:std?:iso?:20022?:tech?:xsd?:camt.052.001.02'" +
+				"HIPINS:7:1:4+1+1+0+5:20:6:Benutzerkennung::HKCAZ:N'";
+			const string UPD =
+				"HIUPA:8:4:4+user1+3+0'" +
+				"HIUPD:9:6:4+532013000::280:12345678+DE89370400440532013000+user1+1+EUR+Erika Muster++Girokonto++HKCAZ:1'";
+			const string OK = "HIRMG:2:2+0010::Nachricht entgegengenommen.'";
+			// the later report comes first
+			string sLater = _Camt052("2024-03-03", "2024-03-04"), sEarlier = _Camt052("2024-03-01", "2024-03-02");
+			using (FinTestBank aBank = new FinTestBank(
+				_BankMessage("D1", 1, OK + "HIRMS:3:2:4+0020::Auftrag ausgefuehrt.'" + BPD + UPD),
+				_BankMessage("D1", 2, OK + "HIRMS:3:2:3+0020::Umsaetze.'HICAZ:4:1:3+DE89370400440532013000+urn?:iso?:std?:iso?:20022?:tech?:xsd?:camt.052.001.02+@" +
+					sLater.Length + "@" + sLater + ":@" + sEarlier.Length + "@" + sEarlier + "'")))
+			{
+				ScraperSessionFinTS aSession = _FinTSSession(aBank.Url, BPD, UPD);
+				SepaAccount[] vAccts;
+				Assert.True(aSession.OnLogin(out vAccts, new JsonObject { { "Password", "1234" } }).IsSuccess);
+				SepaStatement aStmt;
+				Assert.True(aSession.OnDownloadStatement(out aStmt, vAccts[0], new DateTime(2024, 3, 1)).IsSuccess);
+				Assert.Equal(new[] { "CLBD 2024-03-04", "PRCD 2024-03-01" },
+					Array.ConvertAll(aStmt.Balances.ToArray(), b => b.TypeCode + " " + b.Date.ToString("yyyy-MM-dd")));
+			}
+		}
 	}
 }
