@@ -746,13 +746,13 @@ namespace Galvira.Scraper
             {
                 aResult = _DownloadTransactions(sIBAN, tEarlyDate, out aStmt);
             }
-            if (aStmt != null)
+            if (aStmt != null && aResult.IsSuccess)
             {
                 aStmt.Account = aAcct;
 
                 SepaBalance[] vaBalances;
-                // The statement's result becomes the balance result, so a statement error here
-                // gives way to the balance outcome.
+                // A statement read in full takes the balance result; a failed page keeps its
+                // failure.
                 aResult = OnDownloadBalances(out vaBalances, aAcct);
                 if (aResult.IsSuccess)
                 {

@@ -144,5 +144,43 @@ namespace Galvira.Tests.Scraper
 					Array.ConvertAll(aStmt.Balances.ToArray(), b => b.TypeCode + " " + b.Date.ToString("yyyy-MM-dd")));
 			}
 		}
+
+		/// <summary>
+		/// Answers a session's requests with the JSON of the first key found in the URL; a URL
+		/// without one gets HTTP 500 and no body.
+		/// </summary>
+		static void _FakeReply(HttpRequest aRequest, IDictionary<string, string> vReplies)
+		{
+			string sReply = null;
+			foreach (KeyValuePair<string, string> aReply in vReplies)
+				if (sReply == null && aRequest.Url.Contains(aReply.Key))
+					sReply = aReply.Value;
+			typeof(HttpRequest).GetProperty("HttpStatus").SetValue(aRequest, sReply != null ? 200 : 500);
+			typeof(HttpRequest).GetProperty("ResponseData").SetValue(aRequest, sReply != null ? Encoding.UTF8.GetBytes(sReply) : null);
+		}
+
+		class FakePostbankSession : ScraperSessionPostbank
+		{
+			public readonly Dictionary<string, string> Replies = new Dictionary<string, string>();
+
+			public override void HttpSendRequest(HttpRequest aRequest, bool fThrowOnHttpError)
+			{
+				_FakeReply(aRequest, Replies);
+			}
+		}
+
+		const string PB_IBAN = "DE89370400440532013000";
+
+		[Fact]
+		public void PostbankStatementFailsWhenALaterPageFails()
+		{
+			var aSession = new FakePostbankSession();
+			aSession.OnLoad(new JsonObject { { "m_vPBAccounts", new JsonArray { new JsonObject { { "IBAN", PB_IBAN }, { "Amount", "0" },
+				{ "Currency", "EUR" }, { "ProductType", "giro" }, { "LinkTransactions", "https://pb.test/tx" } } } } });
+			// the first page links to a second one that fails
+			aSession.Replies["pb.test/tx"] = "{\"_embedded\":{\"transactionDTOList\":[]},\"_links\":{\"next\":{\"href\":\"https://pb.test/page2\"}}}";
+			SepaStatement aStmt;
+			Assert.False(aSession.OnDownloadStatement(out aStmt, new SepaAccount { IBAN = new SepaIBAN(PB_IBAN) }, DateTime.Today).IsSuccess);
+		}
 	}
 }
