@@ -245,12 +245,14 @@ namespace Galvira.Scraper
                     m_sLogoutUrl = sLogoutUrl;
                 }
 
-                // An already authenticated session returns at once without a second factor, and
-                // accounts are not loaded on this path.
+                // An already authenticated session needs no second factor: it goes straight to
+                // the user check and the account download of OnContinueLogin.
                 var jsonAuthenticated = jsonResponse["postbankidAuthenticated"];
                 if (jsonAuthenticated != null && jsonAuthenticated.ValueAsBoolean)
                 {
-                    return ScraperResult.Success;
+                    m_sUserUrl = jsonResponse.GetIfNotEmpty("_links.self.href");
+                    m_sChallengeJson = null;
+                    return OnContinueLogin(out vAccts, jsCredential);
                 }
               
                 m_sUserUrl = jsonResponse.GetIfNotEmpty("_links.self.href");

@@ -172,6 +172,21 @@ namespace Galvira.Tests.Scraper
 		const string PB_IBAN = "DE89370400440532013000";
 
 		[Fact]
+		public void PostbankLoginOfAnAuthenticatedSessionLoadsTheAccounts()
+		{
+			var aSession = new FakePostbankSession();
+			aSession.Replies["authentication/login"] = "{\"messages\":[],\"postbankidAuthenticated\":true,\"_links\":{\"self\":{\"href\":\"https://pb.test/user\"}}}";
+			aSession.Replies["pb.test/user"] = "{\"postbankidAuthenticated\":true}";
+			aSession.Replies["financialstatus"] = "{\"businesspartners\":[{\"accounts\":[{\"iban\":\"" + PB_IBAN +
+				"\",\"amount\":\"12.34\",\"currency\":\"EUR\",\"productType\":\"giro\",\"_links\":{\"transactions\":{\"href\":\"https://pb.test/tx\"}}}]}]}";
+			SepaAccount[] vAccts;
+			Assert.True(aSession.OnLogin(out vAccts, new JsonObject { { "UserID", "u" }, { "Password", "p" } }).IsSuccess);
+			SepaBalance[] vBalances;
+			Assert.True(aSession.OnDownloadBalances(out vBalances, new SepaAccount { IBAN = new SepaIBAN(PB_IBAN) }).IsSuccess);
+			Assert.Equal(12.34m, vBalances[0].Amount.Value);
+		}
+
+		[Fact]
 		public void PostbankStatementFailsWhenALaterPageFails()
 		{
 			var aSession = new FakePostbankSession();
