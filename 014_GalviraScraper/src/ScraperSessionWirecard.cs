@@ -592,12 +592,12 @@ namespace Galvira.Scraper
       bool fIsCredit = jsTransaction["is-credit"];
 
       JsonObject jsAmount = jsTransaction["amount"] as JsonObject;
-      // The value is signed, e.g. -150 for a debit; it is stored as is, and the direction comes
-      // from is-credit.
+      // The value is signed, e.g. -150 for a debit; it is stored without its sign, and the
+      // direction comes from is-credit.
       decimal fAmount = jsAmount["value"];
       string sCurrency = jsAmount["currency"];
 
-      aEntry.Amount.Amount = fAmount;
+      aEntry.Amount.Amount = Math.Abs(fAmount);
       aEntry.Amount.CreditDebitIndicator = fIsCredit ? SepaCreditDebitIndicator.Credit : SepaCreditDebitIndicator.Debit;
       aEntry.Amount.Currency = sCurrency;
 

@@ -169,6 +169,16 @@ namespace Galvira.Tests.Scraper
 			}
 		}
 
+		class FakeWirecardSession : ScraperSessionWirecard
+		{
+			public readonly Dictionary<string, string> Replies = new Dictionary<string, string>();
+
+			public override void HttpSendRequest(HttpRequest aRequest, bool fThrowOnHttpError)
+			{
+				_FakeReply(aRequest, Replies);
+			}
+		}
+
 		const string PB_IBAN = "DE89370400440532013000";
 
 		[Fact]
@@ -196,6 +206,17 @@ namespace Galvira.Tests.Scraper
 			aSession.Replies["pb.test/tx"] = "{\"_embedded\":{\"transactionDTOList\":[]},\"_links\":{\"next\":{\"href\":\"https://pb.test/page2\"}}}";
 			SepaStatement aStmt;
 			Assert.False(aSession.OnDownloadStatement(out aStmt, new SepaAccount { IBAN = new SepaIBAN(PB_IBAN) }, DateTime.Today).IsSuccess);
+		}
+
+		[Fact]
+		public void WirecardDebitWithNegativeValueStaysADebit()
+		{
+			var aSession = new FakeWirecardSession();
+			aSession.Replies["transactions-lite-list"] = "{\"transactions\":[{\"reference-id\":\"1\",\"reference-type\":\"REGULAR_DEBIT\"," +
+				"\"booking-date\":\"2024-03-04T10:00:00.000Z\",\"amount\":{\"value\":-150,\"currency\":\"EUR\"},\"is-credit\":false}]}";
+			SepaStatement aStmt;
+			Assert.True(aSession.OnDownloadStatement(out aStmt, new SepaAccount(), new DateTime(2024, 3, 1)).IsSuccess);
+			Assert.Equal(-150m, aStmt.Entries[0].Amount.Value);
 		}
 	}
 }
