@@ -696,7 +696,7 @@ namespace Galvira.FinModel
 			case PaymtClass.DTAZV:
 			{
 				if (String.IsNullOrEmpty(this.PayeePayerBankCode)
-					&& String.IsNullOrEmpty(this.PayeePayerBankCode))
+					&& String.IsNullOrEmpty(this.PayeePayerBankAddress))
 				{
 					return Txt.Get("AcctPaymt_ErrorNeedPayeeBankCodeOrAddress");
 				}

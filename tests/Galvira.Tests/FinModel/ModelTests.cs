@@ -299,6 +299,27 @@ namespace Galvira.Tests.FinModel
 		}
 
 		[Fact]
+		public void InternationalTransferToABankGivenByItsAddressIsValid()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			aAcct.BankCode = "12030000";
+			aAcct.AcctNo = "202051";
+			AcctPaymt aPaymt = new AcctPaymt(aAcct);
+			aPaymt.Class = PaymtClass.DTAZV;
+			aPaymt.PayeePayerName = "John Smith";
+			aPaymt.PayeePayerAcctNo = "31926819";
+			aPaymt.PayeePayerCountryCode = "GB";
+			aPaymt.PayeePayerBankName = "Midland Bank";
+			aPaymt.PayeePayerBankAddress = "1 High Street" + Environment.NewLine + "London";
+			aPaymt.Amount = 100m;
+			aPaymt.CurrencyCode = "GBP";
+			aPaymt.CostBearer = IntRemittCostBearer.SHA;
+
+			Assert.Null(aPaymt.ValidateOrder(OutboxOrderType.IntRemitt));
+		}
+
+		[Fact]
 		public void StarterRefusesASecondBankCodeWhileUnpaid()
 		{
 			Model aModel = _CreateModel();
