@@ -1015,7 +1015,8 @@ namespace Galvira.FinModel
         public SwiftDate PurgeDate
         {
             get {
-                if (m_nStoragePeriod <= 0)
+                // Int32.MaxValue is the settings' "keep always" and lies beyond any date.
+                if (m_nStoragePeriod <= 0 || m_nStoragePeriod == Int32.MaxValue)
                     return SwiftDate.NullDate;
                 return new SwiftDate(DateTime.Today.AddDays(-m_nStoragePeriod));
             }

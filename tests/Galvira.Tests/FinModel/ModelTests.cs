@@ -320,6 +320,18 @@ namespace Galvira.Tests.FinModel
 		}
 
 		[Fact]
+		public void AccountKeepingEntriesAlwaysPurgesNone()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			aAcct.StoragePeriod = Int32.MaxValue;
+			_Book(aAcct, new DateTime(2001, 1, 2), -10m, "Shop", null);
+
+			Assert.False(aAcct.Stmt.Purge());
+			Assert.Equal(1, aAcct.Stmt.Count);
+		}
+
+		[Fact]
 		public void StarterRefusesASecondBankCodeWhileUnpaid()
 		{
 			Model aModel = _CreateModel();
