@@ -161,8 +161,8 @@ namespace Galvira.FinModel
 		{
 			ModelObjectList vOrdersToBeDeleted = new ModelObjectList();
 
-			// Active orders are always kept. So are orders without an account or without an entry
-			// date.
+			// Active orders are always kept. So are orders without an account or of an account
+			// that keeps all its entries (no purge date).
 			foreach (OutboxOrder aOrder in this)
 			{
 				// don't delete non terminated orders!
@@ -175,7 +175,7 @@ namespace Galvira.FinModel
 				if (aAcct == null)
 					continue;
 
-				SwiftDate tTreshhold = aOrder.EntryDate;
+				SwiftDate tTreshhold = aAcct.PurgeDate;
 
 				if (tTreshhold.IsNull)
 					continue;

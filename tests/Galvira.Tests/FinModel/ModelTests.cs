@@ -332,6 +332,26 @@ namespace Galvira.Tests.FinModel
 		}
 
 		[Fact]
+		public void PostingAnOrderDeletesTheSentOrdersOlderThanTheStoragePeriod()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			aAcct.StoragePeriod = 30;
+			OutboxOrder aOldOrder = new OutboxOrder(aModel);
+			aOldOrder.OrderAcctOID = aAcct.OID;
+			aModel.Outbox.PostOrder(aOldOrder);
+			aOldOrder.SetState(OutboxOrderState.Succeeded);
+			aOldOrder.SetEntryDateTime(DateTime.Now.AddDays(-60));
+
+			OutboxOrder aNewOrder = new OutboxOrder(aModel);
+			aNewOrder.OrderAcctOID = aAcct.OID;
+			aModel.Outbox.PostOrder(aNewOrder);
+
+			Assert.False(aModel.Outbox.Contains(aOldOrder));
+			Assert.True(aModel.Outbox.Contains(aNewOrder));
+		}
+
+		[Fact]
 		public void StarterRefusesASecondBankCodeWhileUnpaid()
 		{
 			Model aModel = _CreateModel();
