@@ -795,6 +795,12 @@ namespace Galvira.FinModel
 			break;
 		}
 		OutboxOrder aOrder = CreateOrder(nOrderType);
+		// A payment that makes no valid order stays saved, and null tells that nothing was posted.
+		if (aOrder == null)
+		{
+			EndUpdate();
+			return null;
+		}
 		this.Model.Outbox.PostOrder(aOrder);
 		// The outbox must have assigned the order's OID by the time PostOrder returns; that OID is
 		// the only link later used by GetOutboxOrder and RepairOutboxState.

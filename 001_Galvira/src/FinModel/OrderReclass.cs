@@ -263,6 +263,12 @@ namespace Galvira.FinModel
 				aDestinationPaymt.OutboxOID = aOrder.OID;
 				aDestinationPaymt.EndUpdate();
 			}
+			else
+			{
+				// ...or, with no order posted, take both payments back out
+				aSourcePaymt.Remove();
+				aDestinationPaymt.Remove();
+			}
 
 			return aOrder;
 		}

@@ -90,6 +90,26 @@ namespace Galvira.Tests.BankingForms
 		}
 
 		[Fact]
+		public void ReclassThatMakesNoOrderLeavesNoPayments()
+		{
+			Acct aSource = _AddOrderAcct();
+			Acct aDest = new Acct(m_aModel, AcctTypes.Bank);
+			aDest.AcctName = "Savings";
+			aDest.IBAN = "DE02120300000000202051";
+			aDest.BIC = "BYLADEM1001";
+			m_aModel.Accts.AddAcct(aDest);
+			OrderReclass aReclass = new OrderReclass();
+			aReclass.SourceAcct = aSource;
+			aReclass.DestinationAcct = aDest;
+			aReclass.Amount = 50m;
+
+			// The destination has no holder name, so the debit makes no SEPA order.
+			Assert.Null(aReclass.SubmitOrder(m_aModel.Outbox, OutboxOrderType.SepaReclassification));
+			Assert.Equal(0, aSource.Paymts.Count);
+			Assert.Equal(0, aDest.Paymts.Count);
+		}
+
+		[Fact]
 		public void StandingOrderOfAManualAccountIsKeptWithTheAccount()
 		{
 			Acct aAcct = new Acct(m_aModel, AcctTypes.Bank);
