@@ -299,6 +299,59 @@ namespace Galvira.Tests.FinModel
 		}
 
 		[Fact]
+		public void InternationalTransferToABankGivenByItsAddressIsValid()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			aAcct.BankCode = "12030000";
+			aAcct.AcctNo = "202051";
+			AcctPaymt aPaymt = new AcctPaymt(aAcct);
+			aPaymt.Class = PaymtClass.DTAZV;
+			aPaymt.PayeePayerName = "John Smith";
+			aPaymt.PayeePayerAcctNo = "31926819";
+			aPaymt.PayeePayerCountryCode = "GB";
+			aPaymt.PayeePayerBankName = "Midland Bank";
+			aPaymt.PayeePayerBankAddress = "1 High Street" + Environment.NewLine + "London";
+			aPaymt.Amount = 100m;
+			aPaymt.CurrencyCode = "GBP";
+			aPaymt.CostBearer = IntRemittCostBearer.SHA;
+
+			Assert.Null(aPaymt.ValidateOrder(OutboxOrderType.IntRemitt));
+		}
+
+		[Fact]
+		public void AccountKeepingEntriesAlwaysPurgesNone()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			aAcct.StoragePeriod = Int32.MaxValue;
+			_Book(aAcct, new DateTime(2001, 1, 2), -10m, "Shop", null);
+
+			Assert.False(aAcct.Stmt.Purge());
+			Assert.Equal(1, aAcct.Stmt.Count);
+		}
+
+		[Fact]
+		public void PostingAnOrderDeletesTheSentOrdersOlderThanTheStoragePeriod()
+		{
+			Model aModel = _CreateModel();
+			Acct aAcct = _AddAcct(aModel, "Giro");
+			aAcct.StoragePeriod = 30;
+			OutboxOrder aOldOrder = new OutboxOrder(aModel);
+			aOldOrder.OrderAcctOID = aAcct.OID;
+			aModel.Outbox.PostOrder(aOldOrder);
+			aOldOrder.SetState(OutboxOrderState.Succeeded);
+			aOldOrder.SetEntryDateTime(DateTime.Now.AddDays(-60));
+
+			OutboxOrder aNewOrder = new OutboxOrder(aModel);
+			aNewOrder.OrderAcctOID = aAcct.OID;
+			aModel.Outbox.PostOrder(aNewOrder);
+
+			Assert.False(aModel.Outbox.Contains(aOldOrder));
+			Assert.True(aModel.Outbox.Contains(aNewOrder));
+		}
+
+		[Fact]
 		public void StarterRefusesASecondBankCodeWhileUnpaid()
 		{
 			Model aModel = _CreateModel();
