@@ -125,8 +125,9 @@ namespace Galvira.FinModel
 			List<OutboxOrder> vOrders = new List<OutboxOrder>(vPaymts.Count);
 			foreach (AcctPaymt aPaymt in vPaymts) {
 				OutboxOrderType nOrderType = aPaymt.DeriveOrderType();
-				if (aPaymt.CanSubmitOrder(nOrderType))
-					vOrders.Add(aPaymt.SubmitOrder(aModel.Outbox, nOrderType));
+				OutboxOrder aOrder = aPaymt.CanSubmitOrder(nOrderType) ? aPaymt.SubmitOrder(aModel.Outbox, nOrderType) : null;
+				if (aOrder != null)
+					vOrders.Add(aOrder);
 			}
 			return vOrders.ToArray();
 		}
