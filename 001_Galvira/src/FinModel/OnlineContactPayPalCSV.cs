@@ -47,8 +47,8 @@ namespace Galvira.FinModel
 		/// <see cref="OnlineContactScreenScrapingSession.OnLogin"/>
 		protected override bool OnLogin(System.Collections.Generic.IList<Acct> vAcctList)
 		{
-			// The balance is cleared on every login, so OnDownloadBalance reports an error unless
-			// a later step of this session has set it again; nothing shown here sets it.
+			// The balance is cleared on every login, so OnDownloadBalance reports an error until
+			// OnDownloadEntries has set it from the downloaded CSV's balance column.
 			m_aBalance = null;
 			// A null PIN means the user cancelled the prompt, which is logged as info rather than
 			// as an error.
@@ -170,6 +170,8 @@ namespace Galvira.FinModel
 				if (sError == null) sError = Txt.Get("OnlineContactPayPalCSV_ErrorImport");
 				Docket.Append(OnlineDocketIcon.Error, sError);
 			}
+			else
+				m_aBalance = aBookedBalance;
 
 			OnlineContactResult nResultCode = (nResult == ImportExportResult.Success) ? OnlineContactResult.Success : OnlineContactResult.Error;
 			return nResultCode;
