@@ -94,7 +94,7 @@ namespace Galvira.Tests.FinTS
 		/// A complete bank message: head, cryptogram head, the segments in the cryptogram
 		/// (PIN/TAN: not enciphered) and end, with the message size in the head.
 		/// </summary>
-		static string _BankMessage(string sDialogID, int nMsgNo, string sSegments)
+		internal static string _BankMessage(string sDialogID, int nMsgNo, string sSegments)
 		{
 			string sContent = "HNVSK:998:3+PIN:1+998+1+2::0+1:20240305:120000+2:2:13:@8@00000000:5:1+280:12345678:user1:V:0:0+0'" +
 				"HNVSD:999:1+@" + sSegments.Length + "@" + sSegments + "'";

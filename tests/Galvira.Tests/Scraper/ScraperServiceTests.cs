@@ -61,20 +61,6 @@ namespace Galvira.Tests.Scraper
 			Assert.All(aStmt.Entries, e => Assert.True(e.BookingDate >= DateTime.Today.AddDays(-30)));
 		}
 
-		/// <summary>
-		/// A bank message of the FinTS test bank (PIN/TAN: the segments in a cryptogram that is not
-		/// enciphered).
-		/// </summary>
-		static string _BankMessage(string sDialogID, int nMsgNo, string sSegments)
-		{
-			string sContent = "HNVSK:998:3+PIN:1+998+1+2::0+1:20240305:120000+2:2:13:@8@00000000:5:1+280:12345678:user1:V:0:0+0'" +
-				"HNVSD:999:1+@" + sSegments.Length + "@" + sSegments + "'";
-			string sEnd = "HNHBS:6:1+" + nMsgNo + "'";
-			string sHead = "HNHBK:1:3+000000000000+300+" + sDialogID + "+" + nMsgNo + "'";
-			int nSize = sHead.Length + sContent.Length + sEnd.Length;
-			return sHead.Replace("000000000000", nSize.ToString("D12")) + sContent + sEnd;
-		}
-
 		static ScraperSessionFinTS _FinTSSession(string sUrl, string sBPD, string sUPD)
 		{
 			FinContact aFinContact = new FinContact(sUrl, 300, null, "12345678", "user1");
@@ -91,8 +77,8 @@ namespace Galvira.Tests.Scraper
 		[Fact]
 		public void FinTSLoginAfterAWrongPinSendsTheNewPin()
 		{
-			string sPinError = _BankMessage("D1", 1, "HIRMG:2:2+9931::PIN falsch.'");
-			string sEnd = _BankMessage("D1", 2, "HIRMG:2:2+0100::Dialog beendet.'");
+			string sPinError = FinTSTests._BankMessage("D1", 1, "HIRMG:2:2+9931::PIN falsch.'");
+			string sEnd = FinTSTests._BankMessage("D1", 2, "HIRMG:2:2+0100::Dialog beendet.'");
 			using (FinTestBank aBank = new FinTestBank(sPinError, sEnd, sPinError, sEnd))
 			{
 				ScraperSessionFinTS aSession = _FinTSSession(aBank.Url, null, null);
@@ -131,8 +117,8 @@ namespace Galvira.Tests.Scraper
 			// the later report comes first
 			string sLater = _Camt052("2024-03-03", "2024-03-04"), sEarlier = _Camt052("2024-03-01", "2024-03-02");
 			using (FinTestBank aBank = new FinTestBank(
-				_BankMessage("D1", 1, OK + "HIRMS:3:2:4+0020::Auftrag ausgefuehrt.'" + BPD + UPD),
-				_BankMessage("D1", 2, OK + "HIRMS:3:2:3+0020::Umsaetze.'HICAZ:4:1:3+DE89370400440532013000+urn?:iso?:std?:iso?:20022?:tech?:xsd?:camt.052.001.02+@" +
+				FinTSTests._BankMessage("D1", 1, OK + "HIRMS:3:2:4+0020::Auftrag ausgefuehrt.'" + BPD + UPD),
+				FinTSTests._BankMessage("D1", 2, OK + "HIRMS:3:2:3+0020::Umsaetze.'HICAZ:4:1:3+DE89370400440532013000+urn?:iso?:std?:iso?:20022?:tech?:xsd?:camt.052.001.02+@" +
 					sLater.Length + "@" + sLater + ":@" + sEarlier.Length + "@" + sEarlier + "'")))
 			{
 				ScraperSessionFinTS aSession = _FinTSSession(aBank.Url, BPD, UPD);
