@@ -251,7 +251,6 @@ namespace Galvira.Scraper
                 if (jsonAuthenticated != null && jsonAuthenticated.ValueAsBoolean)
                 {
                     m_sUserUrl = jsonResponse.GetIfNotEmpty("_links.self.href");
-                    m_sChallengeJson = null;
                     return OnContinueLogin(out vAccts, jsCredential);
                 }
               
